@@ -1,0 +1,1722 @@
+using Kingdee.BOS.App.Core.BosCheck.MetadataCheck;
+using Kingdee.BOS.App.Core.Checkin;
+using Kingdee.BOS.App.Core.Designer;
+using Kingdee.BOS.App.Core.EasyTableDesign;
+using Kingdee.BOS.App.Core.EasyTableDesign.Data;
+using Kingdee.BOS.App.Core.ElementConverterUtils;
+using Kingdee.BOS.App.Core.Meta;
+using Kingdee.BOS.App.Core.Mobile;
+using Kingdee.BOS.App.Core.PlugInProxy;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.AppServer;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.Bill.PlugIn;
+using Kingdee.BOS.Core.BusinessFlow;
+using Kingdee.BOS.Core.Designer;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.Enums;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.BarElement;
+using Kingdee.BOS.Core.Metadata.ConvertElement;
+using Kingdee.BOS.Core.Metadata.ElementMetadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Metadata.FunctionElement;
+using Kingdee.BOS.Core.Metadata.GroupingElement;
+using Kingdee.BOS.Core.Metadata.IndicatorElement;
+using Kingdee.BOS.Core.Metadata.LayoutElement;
+using Kingdee.BOS.Core.Metadata.Mobile;
+using Kingdee.BOS.Core.Metadata.ReportElement;
+using Kingdee.BOS.Core.Metadata.RptFormElement;
+using Kingdee.BOS.Core.Metadata.ServicePlugIn;
+using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args;
+using Kingdee.BOS.Core.Metadata.SystemElement;
+using Kingdee.BOS.Core.NotePrint;
+using Kingdee.BOS.Core.Report;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.KDThread;
+using Kingdee.BOS.LicenseControl;
+using Kingdee.BOS.Log;
+using Kingdee.BOS.MessageCenter.Contracts;
+using Kingdee.BOS.MessageCenter.Model;
+using Kingdee.BOS.Metadata.ToolBox;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.ParameterSecurity;
+using Kingdee.BOS.Permission;
+using Kingdee.BOS.Resource;
+using Kingdee.BOS.Security;
+using Kingdee.BOS.Serialization;
+using Kingdee.BOS.Util;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Transactions;
+using System.Xml.Linq;
+
+namespace Kingdee.BOS.App.Core
+{
+	public class MetadataXmlWriter : AppServerObject
+	{
+		private OperateOption _option;
+
+		private MetadtaServicePlugInProxy Proxy { get; set; }
+
+		private string TableName { get; set; }
+
+		private string LangTableName { get; set; }
+
+		private OperateOption Option
+		{
+			get
+			{
+				if (this._option == null)
+				{
+					this._option = OperateOption.Create();
+				}
+				return this._option;
+			}
+			set
+			{
+				this._option = value;
+			}
+		}
+
+		public MetadataXmlWriter(Context ctx) : base(ctx)
+		{
+			this.TableName = "T_META_OBJECTTYPE";
+			this.LangTableName = "T_META_OBJECTTYPE_L";
+		}
+
+		public void Initialize(OperateOption option)
+		{
+			this.Option = option;
+		}
+
+		private void CreateMetadtaServicePlugInProxy(int modelTypeId)
+		{
+			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
+			DomainModel domainModel = domainModelReader.GetDomainModel(modelTypeId);
+			this.Proxy = new MetadtaServicePlugInProxy(base.Context, domainModel);
+		}
+
+		public void Delete(string formId, ISV currentIsv)
+		{
+			this.BeforeDelete(formId, currentIsv);
+			AbstractBusinessMetadata table = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
+			if (table != null)
+			{
+				this.CreateMetadtaServicePlugInProxy(table.ModelTypeId);
+				this.Proxy.Metadata = table;
+			}
+			bool flag = table is FormMetadata;
+			List<string> list = new List<string>();
+			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out list))
+			{
+				if (formType.Read())
+				{
+				}
+				formType.Close();
+			}
+			List<SqlParam> idParams = new List<SqlParam>
+			{
+				new SqlParam("@FID", KDDbType.AnsiString, formId)
+			};
+			List<string> list2 = new List<string>();
+			// The delete order matters wherever a sub-select reads the table that a later
+			// statement clears. Function and console-detail language rows go before
+			// T_META_CONSOLEDETAIL, and mobile-console children go before T_BAS_MOBILECONSOLE. If
+			// these were reversed, the IN sub-selects would match nothing and leave orphan rows.
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
+			if (flag)
+			{
+				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
+				list2.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
+				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
+			}
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_ObjectFuncInterface"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FFormID=@FID", "T_META_LOOKUPCLASS"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE_L"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FFLOWID = @FID", "T_META_CONVERTLOOKUP"));
+			// This is a sub-select text, not a statement. It is embedded into three DELETEs that
+			// must all run before T_META_CONSOLEDETAIL itself is cleared.
+			string arg = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
+			// This sub-select is reused by two DELETEs, so the T_BAS_MOBILECONSOLE rows must
+			// survive until both have run.
+			string arg2 = string.Format("SELECT FID FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE");
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN ({1})", "T_BAS_MOBILECONSOLE_L", arg2));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FFUNCTIONID IN ({1})", "T_BAS_MOBILEUSERFUNCTION", arg2));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
+			// Layout views hang off the object through FDEPENDENCYOBJECTID. Their language rows
+			// are removed first, while the parent view rows still exist to resolve the FID
+			// sub-select.
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
+			// The warning-object tables are cleared only for model type 1300. Other model types
+			// never touch them.
+			if (table != null && table.ModelTypeId == 1300)
+			{
+				list2.Add("DELETE FROM T_BAS_WARNOBJPLUGIN_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID)");
+				list2.Add("DELETE FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID");
+				list2.Add("DELETE FROM T_BAS_WARNOBJECT_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID)");
+				list2.Add("DELETE FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID");
+			}
+			// Every statement uses the same @FID parameter list, so each one must filter only on
+			// @FID.
+			DBUtils.ExecuteBatch(base.Context, list2.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
+			// The version bump uses the current tick count as the new version. For example, a
+			// delete at tick 638000000000000000 stamps that value on the affected object so that
+			// readers comparing versions reload it.
+			this.UpdateMetaCacheForDelete(table, DateTime.Now.Ticks);
+			if (table != null)
+			{
+				this.Proxy.FireAfterDelete();
+				// After an extension is deleted, the extended-name rows of its first non-extended
+				// object are rebuilt, because those rows are derived from the whole extension
+				// chain.
+				if (flag && table.DevType == Enu_DevType.Extend)
+				{
+					this.UpdateObjectTypeExtName(base.Context, table.FirstNonExtendObjectID);
+				}
+			}
+		}
+
+		/// <summary>
+		/// This guard runs before any row is touched. The first throw is an ownership check; the
+		/// second blocks deletion while any sub-object row exists.
+		/// </summary>
+		private void BeforeDelete(string formId, ISV currentIsv)
+		{
+			if (!this.CanEdit(formId, currentIsv))
+			{
+				throw new KDBusinessException("####", ResManager.LoadKDString("您不是当前业务对象的开发商，不可以删除！", "002002030007933", SubSystemType.BOS, new object[0]));
+			}
+			bool flag = false;
+			string subClassName = "";
+			using (IDataReader subClassInfo = FormDBUtils.GetSubClassInfo(formId, base.Context))
+			{
+				while (subClassInfo.Read())
+				{
+					flag = true;
+					int lcid = base.Context.UserLocale.LCID;
+					int? intEx = DBReaderUtils.GetIntEx(subClassInfo, "FLocaleId");
+					// The loop prefers the sub-object name in the user's locale and stops at the
+					// first match. If no row matches the locale, the name stays empty and the
+					// generic message below is used instead.
+					if (lcid == intEx.GetValueOrDefault() && intEx != null)
+					{
+						subClassName = DBReaderUtils.GetString(subClassInfo, "fname");
+						break;
+					}
+				}
+			}
+			// Any sub-object row blocks deletion, whatever its locale. The locale only decides
+			// whether the message can name the sub-object.
+			if (flag)
+			{
+				if (subClassName != null && subClassName.Length > 0)
+				{
+					throw new KDBusinessException("###", string.Format(ResManager.LoadKDString("本对象存在子对象：{0}；不允许删除。", "002002030001960", SubSystemType.BOS, new object[0]), subClassName));
+				}
+				throw new KDBusinessException("###", ResManager.LoadKDString("本对象存在子对象，不允许删除。", "002002030001963", SubSystemType.BOS, new object[0]));
+			}
+		}
+
+		internal void PublishFormMenu(List<MenuPublishInfo> publishFormList)
+		{
+		}
+
+		private string GetFuncDetailParam(MenuPublishInfo item)
+		{
+			string result = string.Empty;
+			JSONObject jsonobject = new JSONObject();
+			switch (item.PublishType)
+			{
+			case 0:
+				jsonobject.Put("formType", "bill");
+				jsonobject.Put("FormId", item.FormID);
+				result = jsonobject.ToJSONString();
+				break;
+			case 1:
+				jsonobject.Put("formType", "list");
+				jsonobject.Put("FormId", item.FormID);
+				result = jsonobject.ToJSONString();
+				break;
+			}
+			return result;
+		}
+
+		internal void UnPublishFormMenu(List<MenuPublishInfo> unPublishFormList)
+		{
+		}
+
+		private string GetFuncDetailID(string objectID, int type)
+		{
+			string result = string.Empty;
+			string sql = string.Format("\r\n\t\t\t\tSelect Top 1 FID From T_META_FUNCDETAIL Where FObjectID=@FObjectID And FType=@FType \r\n\t\t\t\t", new object[0]);
+			List<SqlParam> parameters = new List<SqlParam>
+			{
+				new SqlParam("@FObjectID", DbType.AnsiString, objectID),
+				new SqlParam("@FType", DbType.Int32, type)
+			};
+			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
+			{
+				if (dataReader.Read())
+				{
+					result = DBReaderUtils.GetString(dataReader, "FID");
+				}
+				dataReader.Close();
+			}
+			return result;
+		}
+
+		public void UpdateBarItemTmplate(BarDataManager barDataManager, DomainModel domainModel, int elementTypeID)
+		{
+			string text = string.Empty;
+			string value = string.Empty;
+			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(new DomainModleDcxmlBinder(domainModel));
+			value = dcxmlSerializer.SerializeToString(barDataManager, null);
+			barDataManager.GetAllBarItems();
+			text = string.Format(" delete {0} WHERE felementtype = @FElementType and fmenuid = @FMenuID ; \n", "T_MDL_FORMMENUTPL");
+			List<SqlParam> list = new List<SqlParam>();
+			list.Add(new SqlParam("@FElementType", DbType.Int64, elementTypeID));
+			list.Add(new SqlParam("@FMenuID", DbType.AnsiString, barDataManager.Id));
+			DBUtils.Execute(base.Context, text, list);
+			text = string.Format("INSERT INTO {0} (FID, felementtype, fmenuid, fiscustom, FXml)", "T_MDL_FORMMENUTPL") + "  VALUES (@FID, @FElementType, @FMenuID, @FIsCustom, @FXml)";
+			string value2 = SequentialGuid.NewGuid().ToString();
+			string text2 = barDataManager.Id;
+			if (string.IsNullOrWhiteSpace(text2))
+			{
+				text2 = SequentialGuid.NewGuid().ToString();
+				barDataManager.Id = text2;
+			}
+			List<SqlParam> list2 = new List<SqlParam>();
+			list2.Add(new SqlParam("@FID", DbType.AnsiString, value2));
+			list2.Add(new SqlParam("@FElementType", DbType.Int32, elementTypeID));
+			list2.Add(new SqlParam("@FMenuID", DbType.AnsiString, text2));
+			list2.Add(new SqlParam("@FIsCustom", DbType.Int32, 1));
+			list2.Add(new SqlParam("@FXml", DbType.Xml, value));
+			DBUtils.Execute(base.Context, text, list2);
+			List<int> useLanguageIds = base.Context.UseLanguageIds;
+			using (List<int>.Enumerator enumerator = useLanguageIds.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					int sysLanguageId = enumerator.Current;
+					ResourceData resourceData = new ResourceData();
+					foreach (BarItem barItem in barDataManager.GetAllBarItems().Values)
+					{
+						LocaleValue localeValue = new LocaleValue(barItem.Name, sysLanguageId);
+						resourceData.AddItem(new ResItem
+						{
+							Name = string.Format("{0}.{1}.{2}", text2, barItem.Key, barItem.Name),
+							Value = localeValue[sysLanguageId]
+						});
+					}
+					value = dcxmlSerializer.SerializeToString(resourceData, null);
+					text = string.Format("INSERT INTO {0}(FID, FLocaleID, FXml)", "T_MDL_FORMMENUTPL_L") + " VALUES (@FId, @FLocaleID, @FXml)";
+					list2.Clear();
+					list2.Add(new SqlParam("@FId", DbType.AnsiString, value2));
+					list2.Add(new SqlParam("@FLocaleID", DbType.Int32, sysLanguageId));
+					list2.Add(new SqlParam("@FXml", DbType.Xml, value));
+					DBUtils.Execute(base.Context, text, list2);
+				}
+			}
+			dcxmlSerializer = null;
+		}
+
+		/// <summary>
+		/// Model type 790 skips every pre-save check, including the duplicate-id check.
+		/// </summary>
+		private void CheckBeforeSave(AbstractBusinessMetadata metadata)
+		{
+			if (metadata.ModelTypeId != 790)
+			{
+				string oldId = metadata.OldId;
+				string id = metadata.Id;
+				bool flag = string.IsNullOrWhiteSpace(oldId);
+				// The duplicate check runs only for a new object or a renamed one. Re-saving under
+				// the same id, ignoring case, would otherwise find its own row and fail.
+				if (flag || !id.Equals(oldId, StringComparison.OrdinalIgnoreCase))
+				{
+					string text = string.Empty;
+					// On these database types the comparison is made explicitly case-insensitive
+					// with upper(). On the others a plain equality is used.
+					if (base.Context.DatabaseType == DatabaseType.MS_SQL_Server || base.Context.DatabaseType == DatabaseType.DM || base.Context.DatabaseType == DatabaseType.KBaseDB)
+					{
+						text = string.Format("select count(fid) from {0} where upper(fid)=upper(@FormID)", this.TableName);
+					}
+					else
+					{
+						text = string.Format("select count(fid) from {0} where fid=@FormID", this.TableName);
+					}
+					if (DBUtils.ExecuteScalar<int>(base.Context, text, 0, new SqlParam[]
+					{
+						new SqlParam("@FormID", KDDbType.AnsiString, id)
+					}) > 0)
+					{
+						throw new KDException("###", string.Format(ResManager.LoadKDString("唯一标识为 {0} 的对象已经存在。", "002002030001966", SubSystemType.BOS, new object[0]), id));
+					}
+				}
+				// CheckLinkEntry removes link entities (EntityType 2) from the metadata in place.
+				// It therefore changes what is serialized afterwards, not just what is validated.
+				this.CheckLinkEntry(metadata);
+				this.CheckDisaField(metadata);
+				this.CheckControlFieldEndlessLoop(metadata);
+			}
+		}
+
+		/// <summary>
+		/// This check only applies to FormMetadata. A non-empty message from the check aborts the
+		/// save.
+		/// </summary>
+		private void CheckControlFieldEndlessLoop(AbstractBusinessMetadata metadata)
+		{
+			if (!(metadata is FormMetadata))
+			{
+				return;
+			}
+			string text = new ControlFieldEndlessLoopBosCheck().CheckForSave((FormMetadata)metadata);
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			{
+				throw new KDException("###", string.Format("{0}", text));
+			}
+		}
+
+		/// <summary>
+		/// The after-save-transaction plug-in event fires only after DoSave has committed and
+		/// written its log. If DoSave throws, the event never fires.
+		/// </summary>
+		internal void Save(AbstractBusinessMetadata metadata, bool bUpdateVersion = true)
+		{
+			this.DoSave(metadata, bUpdateVersion);
+			this.Proxy.FireAfterSaveTransaction();
+		}
+
+		/// <summary>
+		/// Failures are returned in the result rather than thrown. IsSuccess is already true when a
+		/// failure comes from the post-commit steps, which selects the "metadata saved but table
+		/// structure failed" message.
+		/// </summary>
+		internal IDEOperateResult SaveForIDE(AbstractBusinessMetadata metadata)
+		{
+			IDEOperateResult ideoperateResult = new IDEOperateResult();
+			IDEOperateResult result;
+			try
+			{
+				this.DoSave(metadata, true);
+				ideoperateResult.IsSuccess = true;
+				ideoperateResult.FuncResult = true;
+				this.Proxy.FireAfterSaveTransaction();
+				if (metadata is FormMetadata)
+				{
+					// For an extension, the extended-name rows are rebuilt for the first
+					// non-extended object; otherwise they are rebuilt for this object's own id.
+					this.UpdateObjectTypeExtName(base.Context, (metadata.DevType == Enu_DevType.Extend) ? metadata.FirstNonExtendObjectID : metadata.Id);
+				}
+				result = ideoperateResult;
+			}
+			catch (Exception ex)
+			{
+				if (ideoperateResult.IsSuccess)
+				{
+					ideoperateResult.MessageTitle = ResManager.LoadKDString("元数据保存成功，但是表结构信息保存出错。", "002002000004382", SubSystemType.BOS, new object[0]) + ex.Message;
+				}
+				else
+				{
+					ideoperateResult.MessageTitle = ex.Message;
+				}
+				KDExceptionDatabase ex2 = ex as KDExceptionDatabase;
+				if (ex2 != null)
+				{
+					string message = "Code:" + ex2.Code + ",FormId:" + metadata.Id + ",SqlSource:" + ex2.SqlSource;
+					Kingdee.BOS.Log.Logger.Error("BOS", message, ex2);
+				}
+				ideoperateResult.MessageDetail = ex.StackTrace;
+				ideoperateResult.IsSuccess = false;
+				result = ideoperateResult;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The save runs in a fixed order. It reads the old XML for the change log outside the
+		/// transaction. Inside the transaction it deletes the old rows under OldId, inserts the
+		/// kernel row, inserts one language row per used language, inserts the extra name and
+		/// extension rows, and fires AfterSave. After commit it writes the metadata log.
+		/// </summary>
+		private void DoSave(AbstractBusinessMetadata metadata, bool bUpdateVersion)
+		{
+			string value = string.Empty;
+			string text = string.Empty;
+			string text2 = string.Empty;
+			string text3 = string.Empty;
+			this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
+			this.Proxy.Metadata = metadata;
+			// SetTableName can redirect TableName and LangTableName through a plug-in, so it must
+			// run before CheckBeforeSave, whose duplicate query uses TableName.
+			this.SetTableName();
+			this.CheckBeforeSave(metadata);
+			string oldId = metadata.OldId;
+			string id = metadata.Id;
+			bool flag = string.IsNullOrWhiteSpace(oldId);
+			bool flag2 = metadata is FormMetadata;
+			bool flag3 = metadata is ConvertRuleMetaData;
+			Dictionary<int, string> dictionary = new Dictionary<int, string>();
+			Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+			// The previous XML is kept only to fill the change log, and only for forms and
+			// conversion rules being re-saved. A new object logs an empty source.
+			if (!flag && (flag2 || flag3))
+			{
+				string sql = string.Format("SELECT FKERNELXML FROM {0} WHERE FID=@FID", this.TableName);
+				List<SqlParam> parameters = new List<SqlParam>
+				{
+					new SqlParam("@FID", KDDbType.AnsiString, oldId)
+				};
+				using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
+				{
+					if (dataReader.Read())
+					{
+						text2 = Convert.ToString(dataReader[0]);
+					}
+					dataReader.Close();
+				}
+				// The language IDs are joined into the SQL text as integers, not passed as
+				// parameters. With an empty UseLanguageIds list the IN () clause would be empty.
+				sql = string.Format("SELECT FLOCALEID,FKERNELXMLLANG FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", this.LangTableName, string.Join<int>(",", base.Context.UseLanguageIds));
+				parameters = new List<SqlParam>
+				{
+					new SqlParam("@FID", KDDbType.AnsiString, oldId)
+				};
+				using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
+				{
+					while (dataReader.Read())
+					{
+						dictionary[Convert.ToInt32(dataReader[0])] = Convert.ToString(dataReader[1]);
+					}
+					dataReader.Close();
+				}
+			}
+			BeforeSaveMetadataArgs beforeSaveMetadataArgs = new BeforeSaveMetadataArgs();
+			beforeSaveMetadataArgs.Context = base.Context;
+			this.Proxy.FireBeforeSave(beforeSaveMetadataArgs);
+			// A plug-in can veto the save. When it does, the message of the first error row
+			// becomes the exception text, and nothing has been written yet.
+			if (beforeSaveMetadataArgs.Cancel)
+			{
+				throw new KDException("###", beforeSaveMetadataArgs.CheckResultes.ErrorRows.FirstOrDefault<PropertyCheckResultRow>().Message);
+			}
+			DcxmlBinder dcxmlBinder = this.Proxy.CreateDcxmlBinder();
+			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
+			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+			{
+				// The old rows are deleted under OldId, not Id, so a rename removes the row under
+				// the previous key. Language rows are removed only for the used languages, so rows
+				// for other locales survive the re-save.
+				if (!flag)
+				{
+					List<SqlObject> list = new List<SqlObject>();
+					List<SqlParam> oldIdParams = new List<SqlParam>
+					{
+						new SqlParam("@FID", KDDbType.AnsiString, oldId)
+					};
+					value = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
+					list.Add(new SqlObject(value, oldIdParams));
+					value = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", this.LangTableName, string.Join<int>(",", base.Context.UseLanguageIds));
+					list.Add(new SqlObject(value, oldIdParams));
+					if (flag2)
+					{
+						value = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID = @FID";
+						list.Add(new SqlObject(value, oldIdParams));
+						value = string.Format("DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID=@FID AND FLOCALEID IN ({0})", string.Join<int>(",", base.Context.UseLanguageIds));
+						list.Add(new SqlObject(value, oldIdParams));
+					}
+					DBUtils.ExecuteBatch(base.Context, list);
+				}
+				long ticks = DateTime.Now.Ticks;
+				// The kernel XML is serialized under culture 2052 with ResetLoacaleValueBy2052
+				// set. Per-language text is written separately in the loop below, with
+				// OnlyLocaleVale switched on.
+				dcxmlSerializer.ResetLoacaleValueBy2052 = true;
+				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				// When a base object exists, it is loaded so the serializer can write only the
+				// differences from it. With no base, the full metadata is written.
+				bool flag4 = !string.IsNullOrWhiteSpace(metadata.BaseObjectId);
+				if (flag4)
+				{
+					// The last loader argument depends on the parallel-extension setting. When
+					// that setting is on, an extension loads its base with that argument false.
+					if (!KDConfiguration.Current.IsEnableParallelExtendMetaData)
+					{
+						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, true);
+						abstractBusinessMetadata = metaDataLoadService.Load("");
+					}
+					else
+					{
+						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, metadata.DevType != Enu_DevType.Extend);
+						abstractBusinessMetadata = metaDataLoadService.Load("");
+					}
+				}
+				CultureInfo cultureInfo = new CultureInfo(2052);
+				dcxmlBinder.Culture = cultureInfo;
+				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+				text3 = text;
+				dcxmlSerializer.OnlyLocaleVale = false;
+				string inheritPath = (abstractBusinessMetadata == null) ? "" : abstractBusinessMetadata.InheritPath;
+				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FMainVersion, FKernelXml,FBaseObjectID,FDevType,FInheritPath,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FPACKAGEID)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FInheritPath,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FPACKAGEID)";
+				List<SqlParam> parameters = new List<SqlParam>
+				{
+					new SqlParam("@FId", KDDbType.AnsiString, id),
+					new SqlParam("@FModelTypeID", KDDbType.Int64, metadata.ModelTypeId),
+					new SqlParam("@FSubSysId", KDDbType.AnsiString, metadata.SubSystemId),
+					new SqlParam("@FModelTypeSubId", KDDbType.Int64, metadata.ModelTypeSubId),
+					new SqlParam("@FVersion", KDDbType.Int64, bUpdateVersion ? ticks : Convert.ToInt64(metadata.Version)),
+					new SqlParam("@FMainVersion", KDDbType.Int64, ticks),
+					new SqlParam("@FKernelXml", KDDbType.Xml, text),
+					new SqlParam("@FBaseObjectID", KDDbType.AnsiString, metadata.BaseObjectId),
+					new SqlParam("@FDevType", KDDbType.Int64, (int)metadata.DevType),
+					new SqlParam("@FInheritPath", KDDbType.String, inheritPath),
+					new SqlParam("@FModifierId", KDDbType.Int64, base.Context.UserId),
+					new SqlParam("@FComputerInfo", KDDbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)),
+					new SqlParam("@FSUPPLIERNAME", KDDbType.AnsiString, (metadata.ISV == null) ? "" : metadata.ISV.Name),
+					new SqlParam("@FPASSWORD", KDDbType.Binary, DBNull.Value)
+				};
+				// An empty or whitespace PackageId is stored as NULL. CanEdit treats NULL as
+				// editable by anyone.
+				parameters.Add(new SqlParam("@FPACKAGEID", KDDbType.AnsiString, string.IsNullOrWhiteSpace(metadata.PackageId) ? ((object)DBNull.Value) : metadata.PackageId));
+				DBUtils.Execute(base.Context, value, parameters);
+				// Saving an extension bumps the version of both its direct base and the first
+				// non-extended object, and clears the cached object-type data of the latter. This
+				// lets readers of either id reload the merged metadata.
+				if (metadata.DevType == Enu_DevType.Extend)
+				{
+					FormDBUtils.UpdateFormTypeVersion(new string[]
+					{
+						metadata.BaseObjectId
+					}, ticks, base.Context, metadata.ModelTypeId, this.TableName);
+					FormDBUtils.UpdateFormTypeVersion(metadata.FirstNonExtendObjectID, ticks, base.Context, metadata.ModelTypeId, this.TableName);
+					FormDBUtils.RemoveObjectTypeDataCache(base.Context, metadata.FirstNonExtendObjectID);
+				}
+				if (metadata.DevType == Enu_DevType.Base || metadata.DevType == Enu_DevType.Design)
+				{
+					FormDBUtils.UpdateFormTypeVersion(metadata.Id, ticks, base.Context, metadata.ModelTypeId, this.TableName);
+				}
+				if (metadata is NotePrintMetadata)
+				{
+					(metadata as NotePrintMetadata).NewVersionId = (bUpdateVersion ? ticks : Convert.ToInt64(metadata.Version));
+				}
+				// The just-written XML is deserialized over the base to obtain the merged result.
+				// That merged object is then the diff base for each language's XML, so language
+				// rows hold only text that differs from the merged kernel.
+				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
+				List<SqlObject> list2 = new List<SqlObject>();
+				dcxmlSerializer.OnlyLocaleVale = true;
+				if (flag2)
+				{
+					value = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
+					parameters = new List<SqlParam>
+					{
+						new SqlParam("@FID", KDDbType.AnsiString, id)
+					};
+					list2.Add(new SqlObject(value, parameters));
+				}
+				using (List<int>.Enumerator enumerator = base.Context.UseLanguageIds.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						int num = enumerator.Current;
+						// The thread culture is switched to each language while serializing and
+						// then restored. It is left unchanged when it already equals the target
+						// LCID, in which case the saved value stays null.
+						dcxmlBinder.Culture = new CultureInfo(num);
+						CultureInfo cultureInfo2 = null;
+						if (CultureInfo.CurrentCulture.LCID != num)
+						{
+							cultureInfo2 = Thread.CurrentThread.CurrentCulture;
+							Thread.CurrentThread.CurrentCulture = new CultureInfo(num);
+						}
+						text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+						dictionary2[num] = text;
+						if (cultureInfo2 != null)
+						{
+							Thread.CurrentThread.CurrentCulture = cultureInfo2;
+						}
+						value = string.Format("INSERT INTO {0} (FID, FLocaleID, FName, FKernelXmlLang) VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)", this.LangTableName);
+						parameters = new List<SqlParam>
+						{
+							new SqlParam("@FId", KDDbType.AnsiString, id),
+							new SqlParam("@FLocaleID", KDDbType.Int32, num),
+							new SqlParam("@FName", KDDbType.String, metadata.Name[num]),
+							new SqlParam("@FKernelXmlLang", KDDbType.Xml, text)
+						};
+						list2.Add(new SqlObject(value, parameters));
+						if (flag2)
+						{
+							value = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+							parameters = new List<SqlParam>
+							{
+								new SqlParam("@FENTRYID", KDDbType.AnsiString, id),
+								new SqlParam("@FLOCALEID", KDDbType.Int32, num),
+								new SqlParam("@FNAMEEX", KDDbType.String, metadata.Name[num])
+							};
+							list2.Add(new SqlObject(value, parameters));
+						}
+					}
+				}
+				if (flag2)
+				{
+					if (!flag)
+					{
+						if (!StringUtils.EqualsIgnoreCase(oldId, id))
+						{
+							value = "UPDATE T_META_OBJECTTYPE_E SET FID=@NewFId WHERE FID=@OldFID";
+							parameters = new List<SqlParam>
+							{
+								new SqlParam("@NewFId", KDDbType.AnsiString, id),
+								new SqlParam("@OldFID", KDDbType.AnsiString, oldId)
+							};
+							list2.Add(new SqlObject(value, parameters));
+						}
+					}
+					else
+					{
+						value = "INSERT INTO T_META_OBJECTTYPE_E (FID,FSEQ) VALUES (@FId,0)";
+						parameters = new List<SqlParam>
+						{
+							new SqlParam("@FId", KDDbType.AnsiString, id)
+						};
+						list2.Add(new SqlObject(value, parameters));
+					}
+				}
+				if (!ListUtils.IsEmpty<SqlObject>(list2))
+				{
+					DBUtils.ExecuteBatch(base.Context, list2);
+				}
+				// Supplier name and password are recomputed from the kernel XML that was just
+				// inserted, so this call must stay after that insert and inside the same
+				// transaction.
+				this.UpdateSupplierInfo(id);
+				// Only a newly created extension receives copies of its base object's layout
+				// views. A re-save does not copy them again.
+				if (flag && metadata.DevType == Enu_DevType.Extend)
+				{
+					this.CopyLayout(metadata.BaseObjectId, metadata.Id, metadata.ISV.Name, null);
+				}
+				this.Proxy.FireAfterSave();
+				kdtransactionScope.Complete();
+			}
+			MetadataLogParam metadataLogParam = new MetadataLogParam();
+			metadataLogParam.ObjectId = id;
+			metadataLogParam.Remark = string.Empty;
+			string editType;
+			// EditType is optional. When the option does not carry it, the log receives whatever
+			// TryGetVariableValue leaves in the out value.
+			this.Option.TryGetVariableValue<string>("EditType", out editType);
+			metadataLogParam.EditType = editType;
+			// Each log type records differently. Forms (type 1), conversion rules (5) and
+			// write-back rules (6) log the old XML, the new diff XML, a full serialization with no
+			// base, and the language XML on both sides. Print templates (4) log only their own XML
+			// with the declaration stripped. Any other metadata type writes no log.
+			if (flag2)
+			{
+				metadataLogParam.MetadataType = 1;
+				metadataLogParam.SourceXml = text2;
+				metadataLogParam.VersionXml = text3;
+				CultureInfo culture = new CultureInfo(2052);
+				dcxmlBinder.Culture = culture;
+				string text4 = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.FullVersionXml = text4;
+				metadataLogParam.SourceLangXmls = dictionary;
+				metadataLogParam.VersionLangXmls = dictionary2;
+				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
+				return;
+			}
+			if (metadata is NotePrintMetadata)
+			{
+				NotePrintMetadata notePrintMetadata = (NotePrintMetadata)metadata;
+				metadataLogParam.MetadataType = 4;
+				metadataLogParam.SourceXml = string.Empty;
+				metadataLogParam.VersionXml = notePrintMetadata.Xml.Replace("<?xml version=\"1.0\" encoding=\"utf-8\"?>", "");
+				metadataLogParam.FullVersionXml = string.Empty;
+				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
+				return;
+			}
+			if (metadata is ConvertRuleMetaData)
+			{
+				metadataLogParam.MetadataType = 5;
+				metadataLogParam.SourceXml = text2;
+				metadataLogParam.VersionXml = text3;
+				CultureInfo culture2 = new CultureInfo(2052);
+				dcxmlBinder.Culture = culture2;
+				string text5 = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.FullVersionXml = text5;
+				metadataLogParam.SourceLangXmls = dictionary;
+				metadataLogParam.VersionLangXmls = dictionary2;
+				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
+				return;
+			}
+			if (metadata is WriteBackRuleMetadata)
+			{
+				metadataLogParam.MetadataType = 6;
+				metadataLogParam.SourceXml = text2;
+				metadataLogParam.VersionXml = text3;
+				CultureInfo culture3 = new CultureInfo(2052);
+				dcxmlBinder.Culture = culture3;
+				string text6 = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.FullVersionXml = text6;
+				metadataLogParam.SourceLangXmls = dictionary;
+				metadataLogParam.VersionLangXmls = dictionary2;
+				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
+				return;
+			}
+		}
+
+		/// <summary>
+		/// Only print metadata with LocaleID above zero or exactly -1 is handled; any other value
+		/// does nothing. The existing extension row is always deleted. A row is then re-added for
+		/// the given locale, or for -1 only when Disabled is 1.
+		/// </summary>
+		internal void SaveExtend(AbstractBusinessMetadata metadata)
+		{
+			if (metadata is NotePrintMetadata)
+			{
+				NotePrintMetadata notePrintMetadata = metadata as NotePrintMetadata;
+				if (notePrintMetadata.LocaleID > 0 || notePrintMetadata.LocaleID == -1)
+				{
+					string sql = string.Empty;
+					using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+					{
+						sql = string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_NOTEPRINTEXTEND");
+						DBUtils.Execute(base.Context, sql, new List<SqlParam>
+						{
+							new SqlParam("@FID", KDDbType.AnsiString, metadata.Id)
+						});
+						if (notePrintMetadata.LocaleID != -1)
+						{
+							this.AddNotePrintExtend(notePrintMetadata, notePrintMetadata.LocaleID);
+						}
+						else if (notePrintMetadata.Disabled == 1)
+						{
+							this.AddNotePrintExtend(notePrintMetadata, -1);
+						}
+						kdtransactionScope.Complete();
+					}
+					// The metadata version cache is updated after commit, using NewVersionId,
+					// which DoSave set when the template was saved.
+					MetaVersionAsyncCache metaVersionAsyncCache = new MetaVersionAsyncCache();
+					string version = ObjectUtils.Object2String(notePrintMetadata.NewVersionId);
+					metaVersionAsyncCache.UpdateMetaVersion(base.Context, notePrintMetadata.Id, notePrintMetadata.ModelTypeId, version);
+				}
+			}
+		}
+
+		private void AddNotePrintExtend(NotePrintMetadata npMetadata, int localeID)
+		{
+			string sql = string.Format("INSERT INTO {0} (FId, FLOCALEID, FStatus,FDisabled)", "T_META_NOTEPRINTEXTEND") + "  VALUES (@FId, @FLocaleId, @FStatus,@FDisabled)";
+			List<SqlParam> parameters = new List<SqlParam>
+			{
+				new SqlParam("@FId", KDDbType.AnsiString, npMetadata.Id),
+				new SqlParam("@FLocaleID", KDDbType.Int32, localeID),
+				new SqlParam("@FStatus", KDDbType.Int32, npMetadata.Status),
+				new SqlParam("@FDisabled", KDDbType.Int32, npMetadata.Disabled)
+			};
+			DBUtils.Execute(base.Context, sql, parameters);
+		}
+
+		private void ClearUserFormParameter(AbstractBusinessMetadata metadata, string formId)
+		{
+			string text = formId;
+			// For an extension, form parameters are keyed by the first non-extended object's id.
+			// The LIKE pattern also removes keys that start with that id followed by at least one
+			// character; for example, id "BD_X" matches "BD_X_1".
+			if (metadata.DevType == Enu_DevType.Extend && !ObjectUtils.IsNullOrEmpty(metadata.FirstNonExtendObjectID))
+			{
+				text = metadata.FirstNonExtendObjectID;
+			}
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.AppendFormat("    DELETE FROM {0} WHERE FPARAOBJID = @FPARAOBJID or FPARAOBJID like @FPARAOBJIDLIKE", "T_BAS_FormParameter");
+			string sql = stringBuilder.ToString();
+			DBUtils.Execute(base.Context, sql, new List<SqlParam>
+			{
+				new SqlParam("@FPARAOBJID", KDDbType.AnsiString, text),
+				new SqlParam("@FPARAOBJIDLIKE", KDDbType.AnsiString, "%" + text + "_%")
+			});
+		}
+
+		private void SetTableName()
+		{
+			// A null TableName from the plug-in keeps the defaults. When TableName is set,
+			// LangTableName is taken from the plug-in as well, even if it is null.
+			GetTableNameArgs getTableNameArgs = this.Proxy.FireOnGetTableName();
+			if (getTableNameArgs.TableName != null)
+			{
+				this.TableName = getTableNameArgs.TableName;
+				this.LangTableName = getTableNameArgs.LangTableName;
+			}
+		}
+
+		internal void SaveLayoutView(AbstractBusinessMetadata metadata)
+		{
+			string value = string.Empty;
+			string text = string.Empty;
+			string text2 = string.Empty;
+			string text3 = string.Empty;
+			Dictionary<int, string> dictionary = new Dictionary<int, string>();
+			Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+			this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
+			this.Proxy.Metadata = metadata;
+			// A layout view is stored under LayoutViewId. Id is overwritten here, so later code
+			// and the caller see the view id rather than the form id.
+			metadata.Id = metadata.LayoutViewId;
+			string id = metadata.Id;
+			this.CheckLinkEntry(metadata);
+			if (string.IsNullOrWhiteSpace(metadata.DependencyObjectId))
+			{
+				throw new KDException("###", ResManager.LoadKDString("单据不存在, 视图无法创建。", "002002030007936", SubSystemType.BOS, new object[0]));
+			}
+			// Names longer than 50 characters are cut to 50 before storage. For example, a
+			// 60-character name keeps its first 50 characters.
+			foreach (int num in base.Context.UseLanguageIds)
+			{
+				if (metadata.Name[num].Length > 50)
+				{
+					metadata.Name[num] = metadata.Name[num].Substring(0, 50);
+				}
+			}
+			if (!string.IsNullOrWhiteSpace(metadata.OldLayoutViewId))
+			{
+				string sql = string.Format("SELECT FKERNELXML FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPEVIEW");
+				List<SqlParam> parameters = new List<SqlParam>
+				{
+					new SqlParam("@FID", KDDbType.AnsiString, metadata.OldLayoutViewId)
+				};
+				using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
+				{
+					while (dataReader.Read())
+					{
+						text2 = Convert.ToString(dataReader[0]);
+					}
+					dataReader.Close();
+				}
+				sql = string.Format("SELECT FLOCALEID,FKERNELXMLLANG FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", "T_META_OBJECTTYPEVIEW_L", string.Join<int>(",", base.Context.UseLanguageIds));
+				parameters = new List<SqlParam>
+				{
+					new SqlParam("@FID", KDDbType.AnsiString, metadata.OldLayoutViewId)
+				};
+				using (IDataReader dataReader2 = DBUtils.ExecuteReader(base.Context, sql, parameters))
+				{
+					while (dataReader2.Read())
+					{
+						dictionary[Convert.ToInt32(dataReader2[0])] = Convert.ToString(dataReader2[1]);
+					}
+					dataReader2.Close();
+				}
+			}
+			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+			{
+				// The delete uses the new id, not OldLayoutViewId. The old XML above was read
+				// under OldLayoutViewId for the log only.
+				if (!string.IsNullOrWhiteSpace(metadata.OldLayoutViewId))
+				{
+					List<SqlParam> idParams = new List<SqlParam>
+					{
+						new SqlParam("@FID", KDDbType.AnsiString, id)
+					};
+					value = string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPEVIEW");
+					DBUtils.Execute(base.Context, value, idParams);
+					value = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", "T_META_OBJECTTYPEVIEW_L", string.Join<int>(",", base.Context.UseLanguageIds));
+					DBUtils.Execute(base.Context, value, idParams);
+				}
+				long ticks = DateTime.Now.Ticks;
+				DcxmlBinder dcxmlBinder = this.Proxy.CreateDcxmlBinder();
+				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
+				dcxmlSerializer.ResetLoacaleValueBy2052 = true;
+				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				// The diff base for a view is its dependency object, loaded with BaseObjectId. An
+				// empty diff means nothing changed, and the view is refused.
+				MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.DependencyObjectId, false, false, metadata.ModelTypeId, null, false);
+				abstractBusinessMetadata = metaDataLoadService.Load(metadata.BaseObjectId);
+				CultureInfo cultureInfo = new CultureInfo(2052);
+				dcxmlBinder.Culture = cultureInfo;
+				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+				text3 = text;
+				if (string.IsNullOrEmpty(text))
+				{
+					throw new KDException("###", ResManager.LoadKDString("由于未做任何修改，不允许创建视图。", "002002030029041", SubSystemType.BOS, new object[0]));
+				}
+				dcxmlSerializer.OnlyLocaleVale = false;
+				value = string.Format("INSERT INTO {0} (FId, FVersion,FMainVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FDependencyObjectID,FPACKAGEID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion,@FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FDependencyObjectID,@FPACKAGEID)";
+				List<SqlParam> list = new List<SqlParam>();
+				list.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
+				list.Add(new SqlParam("@FVersion", KDDbType.Int64, ticks));
+				list.Add(new SqlParam("@FMainVersion", KDDbType.Int64, ticks));
+				list.Add(new SqlParam("@FKernelXml", KDDbType.Xml, text));
+				// An empty BaseObjectId is stored as a single space rather than NULL or an empty
+				// string.
+				list.Add(new SqlParam("@FBaseObjectID", KDDbType.AnsiString, ObjectUtils.IsNullOrEmpty(metadata.BaseObjectId) ? " " : metadata.BaseObjectId));
+				list.Add(new SqlParam("@FDevType", KDDbType.Int64, 0));
+				list.Add(new SqlParam("@FModifierId", KDDbType.Int64, base.Context.UserId));
+				list.Add(new SqlParam("@FComputerInfo", KDDbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)));
+				list.Add(new SqlParam("@FSUPPLIERNAME", KDDbType.AnsiString, metadata.ISV.Name));
+				list.Add(new SqlParam("@FPASSWORD", KDDbType.Binary, DBNull.Value));
+				list.Add(new SqlParam("@FDependencyObjectID", KDDbType.AnsiString, metadata.DependencyObjectId));
+				list.Add(new SqlParam("@FPACKAGEID", KDDbType.AnsiString, metadata.ISV.IsKingdee() ? "K3Cloud_ERP" : ((object)DBNull.Value)));
+				DBUtils.Execute(base.Context, value, list);
+				// Saving a view bumps the version of the first non-extended object in
+				// T_META_OBJECTTYPE, so that cached form metadata reloads with its views.
+				FormDBUtils.UpdateFormTypeVersion(metadata.FirstNonExtendObjectID, ticks, base.Context, 0, "T_META_OBJECTTYPE");
+				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
+				List<SqlObject> list2 = new List<SqlObject>();
+				dcxmlSerializer.OnlyLocaleVale = true;
+				foreach (int num2 in base.Context.UseLanguageIds)
+				{
+					dcxmlBinder.Culture = new CultureInfo(num2);
+					text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+					dictionary2[num2] = text;
+					value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+					list = new List<SqlParam>();
+					list.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
+					list.Add(new SqlParam("@FLocaleID", KDDbType.Int32, num2));
+					list.Add(new SqlParam("@FName", KDDbType.String, metadata.Name[num2]));
+					list.Add(new SqlParam("@FKernelXmlLang", KDDbType.Xml, text));
+					list2.Add(new SqlObject(value, list));
+				}
+				if (!ListUtils.IsEmpty<SqlObject>(list2))
+				{
+					DBUtils.ExecuteBatch(base.Context, list2);
+				}
+				kdtransactionScope.Complete();
+			}
+			// The multi-view cache entry for this view id is cleared after commit, so the next
+			// read picks up the new row.
+			IBusinessDataService service = ServiceFactory.GetService<IBusinessDataService>(base.Context);
+			FormMetadata formMetadata = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(base.Context).Load(base.Context, "BOS_BillMultiView", true);
+			service.ClearCache(base.Context, formMetadata.BusinessInfo.GetDynamicObjectType(), new List<object>
+			{
+				id
+			});
+			MetadataLogParam metadataLogParam = new MetadataLogParam();
+			metadataLogParam.ObjectId = id;
+			metadataLogParam.MetadataType = 3;
+			metadataLogParam.SourceXml = text2;
+			metadataLogParam.VersionXml = text3;
+			metadataLogParam.FullVersionXml = string.Empty;
+			metadataLogParam.SourceLangXmls = dictionary;
+			metadataLogParam.VersionLangXmls = dictionary2;
+			metadataLogParam.Remark = string.Empty;
+			string editType;
+			this.Option.TryGetVariableValue<string>("EditType", out editType);
+			metadataLogParam.EditType = editType;
+			FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
+		}
+
+		/// <summary>
+		/// Every view of the base object is copied to the extension under a new sequential GUID,
+		/// and the old id is recorded as the copy's FBaseObjectID. Names gain the localized "_扩展"
+		/// suffix with a counter: a name ending in the suffix plus a number has the number raised
+		/// by one, and any other name gets the suffix plus 1. The result is cut to 50 characters.
+		/// </summary>
+		private void CopyLayout(string baseObjectId, string extendObjectId, string ISVName, string password)
+		{
+			string value = string.Empty;
+			value = string.Format("select FID, FVersion, FKernelXml from {0} where FDependencyObjectID = @FDependencyObjectID ", "T_META_OBJECTTYPEVIEW");
+			List<SqlObject> list = new List<SqlObject>();
+			List<SqlParam> parameters = new List<SqlParam>
+			{
+				new SqlParam("@FDependencyObjectID", DbType.AnsiString, baseObjectId)
+			};
+			Dictionary<string, Tuple<string, long, string>> dictionary = new Dictionary<string, Tuple<string, long, string>>();
+			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, value, parameters))
+			{
+				while (dataReader.Read())
+				{
+					string value2 = DBReaderUtils.GetValue<string>(dataReader, "FID");
+					string value3 = SequentialGuid.NewGuid().ToString();
+					dictionary[value2] = new Tuple<string, long, string>(value3, DBReaderUtils.GetValue<long>(dataReader, "FVersion"), DBReaderUtils.GetValue<string>(dataReader, "FKernelXml"));
+				}
+			}
+			List<SqlObject> list2 = new List<SqlObject>();
+			Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
+			Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
+			string selectLangSql = string.Format("select FID, FLocaleID, FName, FKernelXmlLang from {0} where fid = @FID ", "T_META_OBJECTTYPEVIEW_L");
+			value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+			foreach (KeyValuePair<string, Tuple<string, long, string>> keyValuePair in dictionary)
+			{
+				parameters = new List<SqlParam>
+				{
+					new SqlParam("@FID", DbType.AnsiString, keyValuePair.Key)
+				};
+				using (IDataReader dataReader2 = DBUtils.ExecuteReader(base.Context, selectLangSql, parameters))
+				{
+					while (dataReader2.Read())
+					{
+						parameters = new List<SqlParam>
+						{
+							new SqlParam("@FId", DbType.AnsiString, keyValuePair.Value.Item1),
+							new SqlParam("@FLocaleID", DbType.Int32, DBReaderUtils.GetValue<int>(dataReader2, "FLocaleID"))
+						};
+						string value4 = DBReaderUtils.GetValue<string>(dataReader2, "FName");
+						string text = value4;
+						dictionary3[keyValuePair.Key] = text;
+						string val = ResManager.LoadKDString("_扩展", "002002030007939", SubSystemType.BOS, new object[0]);
+						// LastIndexOf is used so that only the final suffix is counted. For
+						// example, "V_扩展2" becomes "V_扩展3", while "V_扩展x" becomes "V_扩展x_扩展1".
+						int num = value4.LastIndexOf(val);
+						if (num > -1)
+						{
+							string s = value4.Substring(num + val.Length);
+							int num2 = 0;
+							if (int.TryParse(s, out num2))
+							{
+								string str = value4.Substring(0, num);
+								value4 = str + val + (num2 + 1);
+							}
+							else
+							{
+								value4 = value4 + val + "1";
+							}
+						}
+						else
+						{
+							value4 = value4 + val + "1";
+						}
+						if (value4.Length > 50)
+						{
+							value4 = value4.Substring(0, 50);
+						}
+						parameters.Add(new SqlParam("@FName", DbType.String, value4));
+						string value5 = DBReaderUtils.GetValue<string>(dataReader2, "FKernelXmlLang");
+						// When a language row has no XML, the new name is kept so that it can be
+						// written into the kernel XML's Form Name below instead. Otherwise the
+						// name is replaced directly in the language XML.
+						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(value5))
+						{
+							dictionary2[keyValuePair.Key] = value4;
+						}
+						else
+						{
+							value5 = Regex.Replace(value5, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + value4 + "${3}");
+						}
+						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, value5));
+						list2.Add(new SqlObject(value, parameters));
+					}
+				}
+			}
+			value = string.Format("INSERT INTO {0} (FId, FVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD, FDependencyObjectID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD, @FDependencyObjectID)";
+			foreach (KeyValuePair<string, Tuple<string, long, string>> keyValuePair2 in dictionary)
+			{
+				parameters = new List<SqlParam>
+				{
+					new SqlParam("@FId", DbType.AnsiString, keyValuePair2.Value.Item1),
+					new SqlParam("@FVersion", DbType.Int64, keyValuePair2.Value.Item2)
+				};
+				// The Form Name element in the kernel XML is rewritten only when a language row
+				// had empty XML. If several such rows exist, the last one read sets the name.
+				if (dictionary2.ContainsKey(keyValuePair2.Key) && dictionary3.ContainsKey(keyValuePair2.Key))
+				{
+					string value6 = Regex.Replace(keyValuePair2.Value.Item3, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + dictionary2[keyValuePair2.Key] + "${3}");
+					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, value6));
+				}
+				else
+				{
+					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, keyValuePair2.Value.Item3));
+				}
+				parameters.Add(new SqlParam("@FBaseObjectID", DbType.AnsiString, keyValuePair2.Key));
+				parameters.Add(new SqlParam("@FDevType", DbType.Int64, 0));
+				parameters.Add(new SqlParam("@FModifierId", DbType.Int64, base.Context.UserId));
+				parameters.Add(new SqlParam("@FComputerInfo", DbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)));
+				parameters.Add(new SqlParam("@FSUPPLIERNAME", DbType.AnsiString, ISVName));
+				parameters.Add(new SqlParam("@FPASSWORD", DbType.Binary, DBNull.Value));
+				parameters.Add(new SqlParam("@FDependencyObjectID", DbType.AnsiString, extendObjectId));
+				list.Add(new SqlObject(value, parameters));
+			}
+			// The view rows are inserted before their language rows, in two batches.
+			if (!ListUtils.IsEmpty<SqlObject>(list))
+			{
+				DBUtils.ExecuteBatch(base.Context, list);
+			}
+			if (!ListUtils.IsEmpty<SqlObject>(list2))
+			{
+				DBUtils.ExecuteBatch(base.Context, list2);
+			}
+		}
+
+		/// <summary>
+		/// A null ISV, a missing row, or an empty package id always allows editing, as does model
+		/// type 1600. Otherwise the developer code of the package must equal the ISV's Id or
+		/// DevCode, ignoring case; package K3CLOUD_ERP maps to the code "Kingdee", which is also
+		/// the default when a lookup finds nothing.
+		/// </summary>
+		internal bool CanEdit(string id, ISV currentIsv)
+		{
+			bool result;
+			if (currentIsv != null)
+			{
+				string sql = string.Format("SELECT FPackageId FROM {0} WHERE FId = @FId", this.TableName);
+				var enumerable = from dr in DBUtils.ExecuteEnumerable(base.Context, sql, CommandType.Text, new SqlParam[]
+				{
+					new SqlParam("@FId", DbType.AnsiString, id)
+				})
+				select new
+				{
+					PackageId = DBReaderUtils.GetValue<string>(dr, "FPackageId")
+				};
+				var package = enumerable.FirstOrDefault();
+				if (package == null)
+				{
+					result = true;
+				}
+				else if (string.IsNullOrWhiteSpace(package.PackageId))
+				{
+					result = true;
+				}
+				else
+				{
+					string packageId = package.PackageId;
+					string devCode = "";
+					string sql2 = "select FMODELTYPEID from T_META_OBJECTTYPE where FID=@FID";
+					string text = DBUtils.ExecuteScalar<string>(base.Context, sql2, "Kingdee", new SqlParam[]
+					{
+						new SqlParam("@FID", DbType.AnsiString, id)
+					});
+					if (packageId.ToUpperInvariant() == "K3CLOUD_ERP")
+					{
+						devCode = "Kingdee";
+					}
+					else
+					{
+						string sql3 = "select FDEVCODE from T_BOS_INSTALLEDPACKAGE where FPKGID=@FPKGID";
+						devCode = DBUtils.ExecuteScalar<string>(base.Context, sql3, "Kingdee", new SqlParam[]
+						{
+							new SqlParam("@FPKGID", DbType.AnsiString, packageId)
+						});
+					}
+					if (Convert.ToInt32(text) == 1600)
+					{
+						result = true;
+					}
+					else if (devCode.ToUpperInvariant() == currentIsv.Id.ToUpperInvariant() || devCode.ToUpperInvariant() == currentIsv.DevCode.ToUpperInvariant())
+					{
+						result = true;
+					}
+					else
+					{
+						result = false;
+					}
+				}
+			}
+			else
+			{
+				result = true;
+			}
+			return result;
+		}
+
+		private void UpdateSupplierInfo(string id)
+		{
+			string text = string.Empty;
+			string sql = string.Empty;
+			string str = string.Empty;
+			byte[] array = null;
+			List<SqlParam> list = new List<SqlParam>();
+			sql = string.Format("SELECT FKernelXml FROM {0} WHERE FId = @FId", this.TableName);
+			list.Clear();
+			list.Add(new SqlParam("@FId", DbType.AnsiString, id));
+			// This expects the kernel row to exist already; it is called right after the insert in
+			// DoSave.
+			str = DBUtils.ExecuteScalar(base.Context, sql, list).ToString();
+			bool flag = false;
+			// Only the first registration row is used. When the table is empty, the supplier
+			// columns are left as written by the insert.
+			sql = string.Format("SELECT TOP 1 FSupplierName,FPassword FROM {0}", "T_META_BOSREGINFO");
+			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql))
+			{
+				if (dataReader.Read())
+				{
+					text = DBReaderUtils.GetValue<string>(dataReader, "FSupplierName");
+					array = DBReaderUtils.GetValue<byte[]>(dataReader, "FPassword");
+					array = FormDBUtils.ComputePassword(str, array);
+					flag = true;
+				}
+			}
+			if (!flag)
+			{
+				return;
+			}
+			sql = string.Format("UPDATE {0} SET FSupplierName=@FSupplierName, FPassword=@FPassword WHERE FId=@FId", this.TableName);
+			list.Clear();
+			list.Add(new SqlParam("@FId", DbType.AnsiString, id));
+			list.Add(new SqlParam("@FSupplierName", DbType.AnsiString, text));
+			list.Add(new SqlParam("@FPassword", DbType.Binary, array));
+			DBUtils.Execute(base.Context, sql, list);
+		}
+
+		/// <summary>
+		/// This writes a full copy into the tables suffixed with "2", used by ReSave to rebuild
+		/// them. The kernel XML is serialized with the invariant culture, and languages whose LCID
+		/// equals the invariant one are skipped.
+		/// </summary>
+		internal void Save3(AbstractBusinessMetadata metadata, string fid)
+		{
+			string value = string.Empty;
+			string text = string.Empty;
+			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
+			DomainModel domainModel = domainModelReader.GetDomainModel(metadata.ModelTypeId);
+			string id = metadata.Id;
+			// The id is forced to fid, so the copy keeps the key it was loaded from even when the
+			// loaded metadata carries another id.
+			if (fid != id)
+			{
+				metadata.Id = fid;
+				id = fid;
+			}
+			MetadtaServicePlugInProxy metadtaServicePlugInProxy = new MetadtaServicePlugInProxy(base.Context, domainModel);
+			metadtaServicePlugInProxy.Metadata = metadata;
+			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+			{
+				long ticks = DateTime.Now.Ticks;
+				DcxmlBinder dcxmlBinder = new DomainModleDcxmlBinder(domainModel);
+				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
+				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				bool flag2 = !string.IsNullOrEmpty(metadata.BaseObjectId);
+				if (flag2)
+				{
+					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, false);
+					abstractBusinessMetadata = metaDataLoadService.Load("");
+				}
+				CultureInfo cultureInfo = new CultureInfo("");
+				dcxmlBinder.Culture = cultureInfo;
+				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName + "2") + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
+				List<SqlParam> parameters = new List<SqlParam>
+				{
+					new SqlParam("@FId", DbType.AnsiString, id),
+					new SqlParam("@FModelTypeID", DbType.Int64, metadata.ModelTypeId),
+					new SqlParam("@FSubSysId", DbType.AnsiString, metadata.SubSystemId),
+					new SqlParam("@FModelTypeSubId", DbType.Int64, metadata.ModelTypeSubId),
+					new SqlParam("@FVersion", DbType.Int64, ticks),
+					new SqlParam("@FKernelXml", DbType.Xml, text),
+					new SqlParam("@FBaseObjectID", DbType.AnsiString, metadata.BaseObjectId),
+					new SqlParam("@FDevType", DbType.Int64, (int)metadata.DevType)
+				};
+				DBUtils.Execute(base.Context, value, parameters);
+				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
+				foreach (int num in base.Context.UseLanguageIds)
+				{
+					if (num != cultureInfo.LCID)
+					{
+						dcxmlBinder.Culture = new CultureInfo(num);
+						text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+						value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName + "2") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+						parameters.Clear();
+						parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
+						parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, num));
+						parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[num]));
+						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, text));
+						DBUtils.Execute(base.Context, value, parameters);
+					}
+				}
+				kdtransactionScope.Complete();
+			}
+		}
+
+		internal void Save2(AbstractBusinessMetadata metadata)
+		{
+			string value = string.Empty;
+			string text = string.Empty;
+			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
+			DomainModel domainModel = domainModelReader.GetDomainModel(metadata.ModelTypeId);
+			string oldId = metadata.OldId;
+			string id = metadata.Id;
+			bool flag = string.IsNullOrWhiteSpace(oldId);
+			// Unlike CheckBeforeSave, this comparison is case-sensitive and is always run against
+			// TableName.
+			if (flag || !metadata.Id.Equals(metadata.OldId))
+			{
+				value = string.Format("select count(fid) from {0} where fid=@FID", this.TableName);
+				if (Convert.ToInt32(DBUtils.ExecuteScalar(base.Context, value, new List<SqlParam>
+				{
+					new SqlParam("@FID", DbType.AnsiString, metadata.Id)
+				})) > 0)
+				{
+					throw new KDException("###", string.Format(ResManager.LoadKDString("唯一标识为 {0} 的对象已经存在。", "002002030001966", SubSystemType.BOS, new object[0]), metadata.Id));
+				}
+			}
+			MetadtaServicePlugInProxy metadtaServicePlugInProxy = new MetadtaServicePlugInProxy(base.Context, domainModel);
+			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+			{
+				if (!flag)
+				{
+					List<SqlParam> oldIdParams = new List<SqlParam>
+					{
+						new SqlParam("@FID", DbType.AnsiString, oldId)
+					};
+					value = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
+					DBUtils.Execute(base.Context, value, oldIdParams);
+					value = string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName);
+					DBUtils.Execute(base.Context, value, oldIdParams);
+				}
+				long ticks = DateTime.Now.Ticks;
+				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(new DomainModleDcxmlBinder(domainModel));
+				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				bool flag2 = !string.IsNullOrEmpty(metadata.BaseObjectId);
+				if (flag2)
+				{
+					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, false);
+					abstractBusinessMetadata = metaDataLoadService.Load("");
+					text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+				}
+				else
+				{
+					text = metadtaServicePlugInProxy.Serialize(metadata);
+				}
+				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
+				List<SqlParam> parameters = new List<SqlParam>
+				{
+					new SqlParam("@FId", DbType.AnsiString, id),
+					new SqlParam("@FModelTypeID", DbType.Int64, metadata.ModelTypeId),
+					new SqlParam("@FSubSysId", DbType.AnsiString, metadata.SubSystemId),
+					new SqlParam("@FModelTypeSubId", DbType.Int64, metadata.ModelTypeSubId),
+					new SqlParam("@FVersion", DbType.Int64, ticks),
+					new SqlParam("@FKernelXml", DbType.Xml, text),
+					new SqlParam("@FBaseObjectID", DbType.AnsiString, metadata.BaseObjectId),
+					new SqlParam("@FDevType", DbType.Int64, (int)metadata.DevType)
+				};
+				DBUtils.Execute(base.Context, value, parameters);
+				foreach (int num in base.Context.UseLanguageIds)
+				{
+					// With a base object, each language's resources are serialized as a diff
+					// against the base's resources. Without one, the full resource set is written,
+					// or an empty string when there is none.
+					if (flag2)
+					{
+						metadtaServicePlugInProxy.Metadata = abstractBusinessMetadata;
+						ResourceData metadataResource = metadtaServicePlugInProxy.GetMetadataResource(num);
+						metadtaServicePlugInProxy.Metadata = metadata;
+						ResourceData metadataResource2 = metadtaServicePlugInProxy.GetMetadataResource(num);
+						text = dcxmlSerializer.SerializeToString(metadataResource2, metadataResource);
+					}
+					else
+					{
+						ResourceData metadataResource = metadtaServicePlugInProxy.GetMetadataResource(num);
+						text = "";
+						if (metadataResource != null)
+						{
+							text = dcxmlSerializer.SerializeToString(metadataResource, null);
+						}
+					}
+					value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName) + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+					parameters.Clear();
+					parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
+					parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, num));
+					parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[num]));
+					parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, text));
+					DBUtils.Execute(base.Context, value, parameters);
+				}
+				metadtaServicePlugInProxy.FireAfterSave();
+				kdtransactionScope.Complete();
+			}
+			metadtaServicePlugInProxy.FireAfterSaveTransaction();
+		}
+
+		/// <summary>
+		/// The "2" tables are rebuilt from every object in TableName inside one transaction. The
+		/// live tables are then renamed to "3" and the "2" tables take their names; sp_rename is
+		/// SQL Server specific. Objects that fail to load or save are skipped.
+		/// </summary>
+		private void ReSave()
+		{
+			string value = string.Format("select fid from {0}", this.TableName);
+			string[] formIds = (from p in DBUtils.ExecuteEnumerable(base.Context, value, CommandType.Text, new SqlParam[0])
+			select p.GetString(0)).ToArray<string>();
+			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
+			{
+				value = string.Format("Delete From {0}", this.LangTableName + "2");
+				DBUtils.Execute(base.Context, value);
+				value = string.Format("Delete From {0}", "T_META_OBJECTTYPE2");
+				DBUtils.Execute(base.Context, value);
+				foreach (string text in formIds)
+				{
+					try
+					{
+						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, text, false, false, 0, null, false);
+						AbstractBusinessMetadata metadata = metaDataLoadService.Load("");
+						this.Save3(metadata, text);
+					}
+					catch (Exception)
+					{
+					}
+				}
+				kdtransactionScope.Complete();
+			}
+			// The renames run after commit, each as its own statement. The live tables must be
+			// moved to "3" before the "2" tables can take their names.
+			value = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.TableName);
+			DBUtils.Execute(base.Context, value);
+			value = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.LangTableName);
+			DBUtils.Execute(base.Context, value);
+			value = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.TableName);
+			DBUtils.Execute(base.Context, value);
+			value = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.LangTableName);
+			DBUtils.Execute(base.Context, value);
+		}
+
+		/// <summary>
+		/// This applies only to entities other than link entities. An entity with a split-quantity
+		/// field (element type 41) of its own must set SrcEntityDisaFieldKey, or the save fails.
+		/// </summary>
+		private void CheckDisaField(AbstractBusinessMetadata metadata)
+		{
+			if (metadata is FormMetadata)
+			{
+				FormMetadata formMetadata = metadata as FormMetadata;
+				List<Entity> list = (from p in formMetadata.BusinessInfo.Entrys
+				where p.EntityType != 2
+				select p).ToList<Entity>();
+				using (List<Entity>.Enumerator enumerator = list.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						Entity entity = enumerator.Current;
+						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entity.SrcEntityDisaFieldKey))
+						{
+							List<Field> fields = entity.Fields;
+							List<Field> list2 = fields.Where((Field p) => p.ElementType == 41 && object.ReferenceEquals(p.Entity, entity)).ToList<Field>();
+							if (list2 != null && list2.Count > 0)
+							{
+								throw new KDException("###", string.Format(ResManager.LoadKDString("实体【{0}】设计了【拆分数量】字段，但是没有设计【拆分源单实体内码字段】属性，保存失败！", "002002000003405", SubSystemType.BOS, new object[0]), entity.Name.ToString()));
+							}
+						}
+					}
+				}
+			}
+		}
+
+		private void CheckLinkEntry(AbstractBusinessMetadata metadata)
+		{
+			if (metadata is FormMetadata)
+			{
+				FormMetadata formMetadata = metadata as FormMetadata;
+				Entity[] array = formMetadata.BusinessInfo.Entrys.Where((Entity t) => t.EntityType == 2).ToArray<Entity>();
+				// Fields are removed before their entity, and both loops run backwards so that
+				// removal does not shift the indexes still to be visited.
+				for (int i = array.Length - 1; i >= 0; i--)
+				{
+					for (int j = array[i].Fields.Count - 1; j >= 0; j--)
+					{
+						formMetadata.BusinessInfo.Remove(array[i].Fields[j]);
+					}
+					formMetadata.BusinessInfo.Remove(array[i]);
+				}
+			}
+		}
+
+		private bool IsExistsEntryByKey(BusinessInfo info, string key)
+		{
+			foreach (Entity entity in info.Entrys)
+			{
+				if (entity.Key == key)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The extended-name rows of the object are rebuilt from its merged metadata. Languages
+		/// with an empty name are skipped. Bill-type name rows are rebuilt only when the form has a
+		/// BillTypeField. Any error is logged and reported as false, not thrown.
+		/// </summary>
+		public bool UpdateObjectTypeExtName(Context ctx, string id)
+		{
+			bool result;
+			try
+			{
+				if (string.IsNullOrWhiteSpace(id))
+				{
+					result = false;
+				}
+				else
+				{
+					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(ctx, id, true, false, 0, null, false);
+					AbstractBusinessMetadata abstractBusinessMetadata = metaDataLoadService.Load("");
+					if (abstractBusinessMetadata == null)
+					{
+						result = false;
+					}
+					else
+					{
+						List<SqlObject> list = new List<SqlObject>();
+						string text = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID=@FID";
+						List<SqlParam> list2 = new List<SqlParam>();
+						list2.Add(new SqlParam("@FID", KDDbType.AnsiString, id));
+						list.Add(new SqlObject(text, list2));
+						text = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
+						// The DELETE and INSERT share one parameter list holding @FID, so the list
+						// must not be changed between them.
+						list.Add(new SqlObject(text, list2));
+						string sql = "DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID=@FENTRYID AND FLOCALEID=@FLOCALEID";
+						text = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+						foreach (int num in ctx.SysLanguageIds)
+						{
+							string text2 = abstractBusinessMetadata.Name[num];
+							if (!string.IsNullOrEmpty(text2))
+							{
+								list2 = new List<SqlParam>();
+								list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+								list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num));
+								list.Add(new SqlObject(sql, list2));
+								list2 = new List<SqlParam>();
+								list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+								list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num));
+								list2.Add(new SqlParam("@FNAMEEX", KDDbType.String, text2));
+								list.Add(new SqlObject(text, list2));
+							}
+						}
+						// The cast assumes the loaded metadata is FormMetadata. Any other type
+						// throws here and is caught below as a false result.
+						Element element = ((FormMetadata)abstractBusinessMetadata).BusinessInfo.Elements.FirstOrDefault((Element o) => o is BillTypeField);
+						if (element != null)
+						{
+							text = "DELETE FROM T_META_NEEDTYPEBILLNAMEEX WHERE FBILLFORMID=@FBILLFORMID";
+							list2 = new List<SqlParam>();
+							list2.Add(new SqlParam("@FBILLFORMID", KDDbType.AnsiString, id));
+							list.Add(new SqlObject(text, list2));
+							text = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX (FENTRYID,FBILLFORMID) VALUES (@FBILLFORMID,@FBILLFORMID)";
+							list.Add(new SqlObject(text, list2));
+							sql = "DELETE FROM T_META_NEEDTYPEBILLNAMEEX_L WHERE FENTRYID=@FENTRYID AND FLOCALEID=@FLOCALEID";
+							text = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+							foreach (int num2 in ctx.SysLanguageIds)
+							{
+								string text3 = abstractBusinessMetadata.Name[num2];
+								if (!string.IsNullOrEmpty(text3))
+								{
+									list2 = new List<SqlParam>();
+									list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+									list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num2));
+									list.Add(new SqlObject(sql, list2));
+									list2 = new List<SqlParam>();
+									list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+									list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num2));
+									list2.Add(new SqlParam("@FNAMEEX", KDDbType.String, text3));
+									list.Add(new SqlObject(text, list2));
+								}
+							}
+						}
+						DBUtils.ExecuteBatch(ctx, list);
+						result = true;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Kingdee.BOS.Log.Logger.Error("Meta", "更新扩展名称异常", ex);
+				result = false;
+			}
+			return result;
+		}
+
+		public void DeleteWarnObject(string formId, ISV currentIsv)
+		{
+			this.BeforeDelete(formId, currentIsv);
+			AbstractBusinessMetadata table = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
+			if (table != null)
+			{
+				this.CreateMetadtaServicePlugInProxy(table.ModelTypeId);
+				// Before any SQL runs, BeforeDelete throws if the caller does not own the object
+				// or if sub-objects still exist. The metadata loaded below may be null; in that
+				// case no proxy is created and the post-delete plug-in and cache steps are
+				// skipped.
+				this.Proxy.Metadata = table;
+			}
+			bool flag = table is FormMetadata;
+			List<string> list = new List<string>();
+			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out list))
+			{
+				if (formType.Read())
+				{
+				}
+				formType.Close();
+			}
+			List<SqlParam> idParams = new List<SqlParam>
+			{
+				new SqlParam("@FID", KDDbType.AnsiString, formId)
+			};
+			List<string> list2 = new List<string>();
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
+			if (flag)
+			{
+				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
+				list2.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
+				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
+			}
+			string arg = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", arg));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
+			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
+			// Every statement shares the single @FID parameter list, so each DELETE must filter on
+			// that one name. The whole list runs as one batch.
+			DBUtils.ExecuteBatch(base.Context, list2.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
+			// The version bump runs after the rows are gone so that caches keyed on the parent or
+			// own id reload. It returns at once when the metadata is null.
+			this.UpdateMetaCacheForDelete(table, DateTime.Now.Ticks);
+			if (table != null)
+			{
+				this.Proxy.FireAfterDelete();
+				// Deleting an extension changes the extended-name rows of the first non-extended
+				// object, so those rows are rebuilt from that object's metadata.
+				if (flag && table.DevType == Enu_DevType.Extend)
+				{
+					this.UpdateObjectTypeExtName(base.Context, table.FirstNonExtendObjectID);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Extensions bump and uncache the first non-extended object. Base and design objects bump
+		/// their own id. A null metadata does nothing.
+		/// </summary>
+		private void UpdateMetaCacheForDelete(AbstractBusinessMetadata metadata, long version)
+		{
+			if (metadata == null)
+			{
+				return;
+			}
+			if (metadata.DevType == Enu_DevType.Extend)
+			{
+				FormDBUtils.UpdateFormTypeVersion(metadata.FirstNonExtendObjectID, version, base.Context, metadata.ModelTypeId, this.TableName);
+				FormDBUtils.RemoveObjectTypeDataCache(base.Context, metadata.FirstNonExtendObjectID);
+			}
+			if (metadata.DevType == Enu_DevType.Base || metadata.DevType == Enu_DevType.Design)
+			{
+				FormDBUtils.UpdateFormTypeVersion(new string[]
+				{
+					metadata.Id
+				}, version, base.Context, metadata.ModelTypeId, this.TableName);
+			}
+		}
+	}
+}

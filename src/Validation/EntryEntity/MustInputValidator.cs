@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FormValidationElement.EntryEntity;
+using Kingdee.BOS.Core.Validation;
+using Kingdee.BOS.Resource;
+
+namespace Kingdee.BOS.App.Core.Validation.EntryEntity
+{
+	/// <summary>
+	/// 单据体必填校验
+	/// </summary>
+	public class MustInputValidator : EntryEntityValidatorBase<MustInputValidation>
+	{
+		/// <summary>
+		/// 是否是实体类型校验
+		/// </summary>
+		/// <returns></returns>
+		protected virtual bool IsEntityValidator
+		{
+			get { return this.Validation != null; }
+		}
+
+        /// <summary>
+        /// 校验当前分录数据包中数据
+        /// </summary>
+        /// <param name="dataEntities">当前数据包</param>
+        /// <param name="validateContext">校验上下文</param>
+        /// <param name="ctx">上下文</param>
+        public override void Validate(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx)
+		{
+			// Only level 1 is skipped when the user ignores warnings; other levels always run.
+			if (Validation.LevelId == 1)
+			{
+				// 提示级校验，用户选择"忽略提示并保存"后不再执行
+				if (validateContext.IgnoreWarning)
+				{
+					return;
+				}
+			}
+
+			CheckEntityMustInput(dataEntities, validateContext, ctx);
+		}
+
+		/// <summary>
+		/// 单据体必填校验
+		/// </summary>
+		/// <param name="dataEntities">当前数据包</param>
+		/// <param name="validateContext">校验上下文</param>
+		/// <param name="ctx">上下文</param>
+		protected virtual void CheckEntityMustInput(ExtendedDataEntity[] dataEntities, ValidateContext validateContext, Context ctx)
+		{
+			// Without a Validation object there is no rule to check.
+			if (!IsEntityValidator)
+			{
+				return;
+			}
+
+			Entity entity = GetEntity(EntityKey, validateContext.BusinessInfo);
+			BusinessInfo businessInfo = validateContext.BusinessInfo;
+			// First throws if the business info has no HeadEntity, so heads are looked up by that
+			// entity's key.
+			Entity entity2 = businessInfo.Entrys.First((Entity o) => o is HeadEntity);
+			ExtendedDataEntity[] array = base.ExtendedDataEntitySet.FindByEntityKey(entity2.Key);
+			// A null or empty detail array counts as missing rows for every head document.
+			bool flag = dataEntities == null || !(dataEntities.Length > 0);
+			string fmt = string.Format(ResManager.LoadKDString("分录实体“{0}”是必填项", "002002030008191", SubSystemType.BOS), entity.Name);
+			LocaleValue name = entity.Name;
+			bool flag2 = false;
+			if (entity is SubEntryEntity)
+			{
+				SubEntryEntity subEntryEntity = (SubEntryEntity)entity;
+				if (subEntryEntity.ParentEntity == null)
+				{
+					flag2 = true;
+					// An unset parent replaces the must-input message, so each head document gets
+					// the parent error instead.
+					fmt = string.Format(ResManager.LoadKDString("{0}的父单据体未设置!", "002002030008188", SubSystemType.BOS), entity.Name);
+				}
+			}
+			ExtendedDataEntity[] array2 = array;
+			foreach (ExtendedDataEntity obj in array2)
+			{
+				// Head entries without a data object are skipped and neither get nor lose an
+				// error.
+				if (obj.DataEntity == null)
+				{
+					continue;
+				}
+				string arg = Convert.ToString(entity2.DynamicObjectType.PrimaryKey.GetValueFast(obj.DataEntity));
+				// Every non-null head document is reported when the parent entry is unset, when no
+				// detail rows were passed, or when none of the passed rows has this head's
+				// DataEntityIndex; otherwise an earlier error from this validator is cleared.
+				if (flag2 || flag || dataEntities.All((ExtendedDataEntity o) => o.DataEntityIndex != obj.DataEntityIndex))
+				{
+					validateContext.AddError(obj.DataEntity, new ValidationErrorInfo(Validation.DisplayToFieldKey, arg, obj.DataEntityIndex, 0, "MustInputValidator", fmt, (string)name, Level));
+					continue;
+				}
+				validateContext.RemoveError(obj.DataEntity, Validation.DisplayToFieldKey, 0, "MustInputValidator");
+			}
+		}
+	}
+}

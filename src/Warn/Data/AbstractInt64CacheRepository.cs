@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+
+namespace Kingdee.BOS.App.Core.Warn.Data
+{
+    /// <summary>
+    /// Repository whose long keys come from the database sequence named after TableName.
+    /// </summary>
+    public abstract class AbstractInt64CacheRepository : AbstractPkIdCacheRepository<Int64>
+    {
+        public AbstractInt64CacheRepository(Context ctx)
+            : base(ctx)
+        {
+
+        }
+
+
+
+        /// <summary>
+        /// The sequence is keyed by TableName, so each table draws from its own range.
+        /// </summary>
+        public override List<long> CreatePKIds(int count)
+        {
+            return ServiceFactory.GetDBService(this.DBContext).GetSequenceInt64(this.DBContext, TableName, count).ToList();
+        }
+
+    }
+}
