@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
@@ -32,7 +31,7 @@ namespace Kingdee.BOS.App.Core
     /// </summary>
     public abstract class AbstractSave : AbstractOprerationService
     {
-        public AbstractSave(Kingdee.BOS.Context.Context ctx)
+        public AbstractSave(Context ctx)
             : base(ctx)
         {
         }

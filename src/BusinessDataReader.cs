@@ -6,7 +6,6 @@ using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Core.Query;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.BillType;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;

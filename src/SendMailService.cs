@@ -11,7 +11,6 @@ using Kingdee.BOS.Core.DynamicForm;
 using System.Linq;
 using System.IO;
 using Kingdee.BOS.Msg;
-using Kingdee.BOS.Context;
 using System.Data;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.NetworkCtrl;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
@@ -24,9 +23,9 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
         /// </summary>
         private static readonly IDataEntityType NETWORKCTRLOBJ = OrmUtils.GetDataEntityType(typeof(NetWorkCtrlMonitorInfo));
         private IDataManager _dataManager;
-        private Kingdee.BOS.Context.Context _context;
+        private Context _context;
 
-        public NetWorkCtrlMInfoRepository(Kingdee.BOS.Context.Context ctx)
+        public NetWorkCtrlMInfoRepository(Context ctx)
         {
             IDbDriver dbDriver = new OLEDbDriver(ctx);
             _dataManager = DataManagerUtils.GetDataManager(NETWORKCTRLOBJ, dbDriver);

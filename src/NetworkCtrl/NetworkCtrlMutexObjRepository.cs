@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.NetworkCtrl;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
@@ -21,9 +20,9 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
 
         private static readonly IDataEntityType NETWORKCTRLMUTEXOBJ = OrmUtils.GetDataEntityType(typeof(NetworkCtrlMutexObject));
         private IDataManager _dataManager;
-        private Kingdee.BOS.Context.Context _context;
+        private Context _context;
 
-        public NetworkCtrlMutexObjRepository(Kingdee.BOS.Context.Context ctx)
+        public NetworkCtrlMutexObjRepository(Context ctx)
         {
             IDbDriver dbDriver = new OLEDbDriver(ctx);
             _dataManager = DataManagerUtils.GetDataManager(NETWORKCTRLMUTEXOBJ, dbDriver);

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.NetworkCtrl;
 using Kingdee.BOS.Orm;
@@ -21,9 +20,9 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
 
         private static readonly IDataEntityType NETWORKCTRLOBJ = OrmUtils.GetDataEntityType(typeof(NetworkCtrlObject));
         private IDataManager _dataManager;
-        private Kingdee.BOS.Context.Context _context;
+        private Context _context;
 
-        public NetworkCtrlObjRepository(Kingdee.BOS.Context.Context ctx)
+        public NetworkCtrlObjRepository(Context ctx)
         {
             IDbDriver dbDriver = new OLEDbDriver(ctx);
             _dataManager = DataManagerUtils.GetDataManager(NETWORKCTRLOBJ, dbDriver);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.BusinessFlow;
 using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Core.Metadata;

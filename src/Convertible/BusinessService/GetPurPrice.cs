@@ -1,5 +1,4 @@
 using System;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Bill;

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.Warn.Builder;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormWarn;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Enums;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Kingdee.BOS.App.Core.Warn.Data;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.Warn.LlightApp;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser

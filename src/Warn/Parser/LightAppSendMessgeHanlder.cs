@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.LlightApp;

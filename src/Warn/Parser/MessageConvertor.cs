@@ -1,7 +1,6 @@
 #region Using Directives
 
 using System;
-using Kingdee.BOS.Context;
 using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
