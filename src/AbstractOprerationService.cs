@@ -18,7 +18,6 @@ using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.EntityElement;
 using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Log;
@@ -45,10 +44,8 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Drivers;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.SqlStatementData;
 using OpenResult = Kingdee.BOS.Core.Interaction.OperateOptionExt;
 using Kingdee.BOS.VerificationHelper.Verifiers;
-using Kingdee.BOS.BusinessEntity.ProjectDataMainPage;
 
 
 
@@ -1620,12 +1617,12 @@ namespace Kingdee.BOS.App.Core
             }
             foreach (string _var in strArray2)
             {
-                List<string> _args;
+                List<string> _args = null;
                 // A variable that matches a BOS_ function contributes the fields that function
                 // declares; otherwise the variable itself is added, cut at its first dot.
                 string _funcName = string.Format("BOS_{0}", _var);
                 FunctionManage _funcManage = this.GetFunctionLib(this.Ctx);
-                if (_funcManage.TryGetFuncPreparePropertys(_funcName, out _args, new FuncParameter { businessInfo = this.BusinessInfo }))
+                if (_funcManage.TryGetFuncPreparePropertys(_funcName, ref _args, new FuncParameter { businessInfo = this.BusinessInfo }))
                 {
                     if (_args != null)
                     {

@@ -11,7 +11,6 @@ using Kingdee.BOS.Util;
 
 using Context = Kingdee.BOS.Context;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
 using Kingdee.BOS.Resource;
 
 namespace Kingdee.BOS.App.Core

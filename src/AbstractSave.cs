@@ -11,16 +11,9 @@ using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.FlexGrid;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.ArchiveEntity;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.Core.MultiLanguage;
-using Kingdee.BOS.Orm.QueryInfo;
-using Kingdee.BOS.Core.DynamicForm.ExceptionHandler;
-using Kingdee.BOS.Core.Report.PlugIn;
-using Kingdee.BOS.Core.Report.PlugIn.Args;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.SqlBuilder;
 

@@ -6,13 +6,11 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.SubSystemElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.StatusElement;
 using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.DataEntity.Enums;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Util;
@@ -20,7 +18,6 @@ using Kingdee.BOS.Resource;
 using Kingdee.BOS.App.Core.BusinessFlow;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.NetworkCtrl;
-using Kingdee.BOS.Orm.DataModel;
 using Kingdee.BOS.App.Core.NetworkCtrl;
 
 namespace Kingdee.BOS.App.Core

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 
-using Kingdee.BOS.App.Core.MetaServicePlugIn.CreateLinkTableHelper;
+using Kingdee.BOS.App.Core.MetaServicePlugIn;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
@@ -1729,7 +1729,7 @@ namespace Kingdee.BOS.App.Core
                         new SqlParam("@FTABLENAME", KDDbType.AnsiString, bizvouchertableName)
                     });
                 //清除查询缓存，让获取凭证表时能每次重新判断凭证表是否存在。
-                FormDBUtils.RemoveObjectCache(ctx, new List<string>() { form.Id });
+                FormDBUtils.RemoveObjectCache(ctx, new string[] { form.Id });
                 return bizvouchertableName;
             }
             catch (Exception ex)

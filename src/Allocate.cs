@@ -15,7 +15,6 @@ using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.SqlBuilder;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,6 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Core.BusinessReader;
 
 namespace Kingdee.BOS.App.Core
 {

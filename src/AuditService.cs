@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.App.Core.Operation;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;

@@ -1,8 +1,6 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.Metadata.ObjectRelation;
-using Kingdee.BOS.Orm.ServicePipeline;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -13,7 +13,6 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
-using Kingdee.BOS.Core.Metadata.PreInsertData.DataType;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Data;
@@ -1225,7 +1224,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
         public string GetBaseDataPolicyType(Context ctx, string formId)
         {
             IMetaDataService metaDataService = ServiceHelper.GetService<IMetaDataService>();
-            MetaData metaData = metaDataService.Load(ctx, "META_BaseDataType", true);
+            AbstractBusinessMetadata metaData = metaDataService.Load(ctx, "META_BaseDataType", true);
             FormMetadata formMetadata = metaData as FormMetadata;
 
             IViewService viewService = ServiceHelper.GetService<IViewService>();

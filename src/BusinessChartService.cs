@@ -8,7 +8,6 @@ using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Objects;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Objects.DataEntity;
 using Kingdee.BOS.Core.Metadata.QueryElement;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -21,7 +20,6 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.Permission.Objects;
-using Kingdee.BOS.Core.ReportControl;
 using Kingdee.BOS.App.Data;
 
 namespace Kingdee.BOS.App.Core
@@ -669,7 +667,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="businessChart"></param>
         /// <param name="chartData"></param>
         /// <returns></returns>
-        private JSONObject CreateChartJSONObject(Context ctx, QueryInfo queryInfo, Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData)
+        private JSONObject CreateChartJSONObject(Context ctx, QueryInfo queryInfo, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData)
         {
             // Builds the chart JSON from rows already grouped by SQL, with each row holding one
             // summed y value per x key (and per month or status when grouping by those).
@@ -908,7 +906,7 @@ namespace Kingdee.BOS.App.Core
             #endregion
         }
 
-        private static string GetXDisplayValue(Context ctx, Core.BusinessChart.BusinessChart businessChart, bool isJustOneYear, string xvalue)
+        private static string GetXDisplayValue(Context ctx, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, bool isJustOneYear, string xvalue)
         {
             // An empty group value is shown as "other". Status values become their localized
             // captions, and month values become month labels.
@@ -936,7 +934,7 @@ namespace Kingdee.BOS.App.Core
         /// after the five-character year prefix is cut. A single non-numeric value clears the
         /// number list and stops.
         /// </summary>
-        private static void SetAllXValues(Context ctx, Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData, string xGatherFieldKey, List<int> listXValues, List<string> listXTextValues)
+        private static void SetAllXValues(Context ctx, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData, string xGatherFieldKey, List<int> listXValues, List<string> listXTextValues)
         {
             foreach (DynamicObject item in chartData)
             {
@@ -983,7 +981,7 @@ namespace Kingdee.BOS.App.Core
             }
         }
 
-        private static string GetBillStatusFieldDisplayValue(Context ctx, BillStatusField field, Core.BusinessChart.BusinessChart businessChart, string value)
+        private static string GetBillStatusFieldDisplayValue(Context ctx, BillStatusField field, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, string value)
         {
             // SingleOrDefault throws if two status items share a value. A value with no matching
             // item shows as "other".
@@ -1074,7 +1072,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="businessChart"></param>
         /// <param name="chartData"></param>
         /// <returns></returns>
-        private Dictionary<string, string> GetXFieldDisplayDatas(Context ctx, QueryInfo queryInfo, Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData)
+        private Dictionary<string, string> GetXFieldDisplayDatas(Context ctx, QueryInfo queryInfo, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, DynamicObject[] chartData)
         {
             // For a base data x field, this loads the referenced records and maps each id to its
             // display field in the user's language. Empty names become "other". Repeated names get
@@ -1375,7 +1373,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="businessChartObj"></param>
         /// <param name="chartData"></param>
         /// <returns></returns>
-        private JSONObject CreateChartJSONObject(Context ctx, Core.BusinessChart.BusinessChart businessChart, FormMetadata formMetadata, DynamicObject businessChartObj, DynamicObject[] chartData)
+        private JSONObject CreateChartJSONObject(Context ctx, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, FormMetadata formMetadata, DynamicObject businessChartObj, DynamicObject[] chartData)
         {
             JSONObject chart = CreateChartFrame(businessChart);
             Dictionary<string, Dictionary<object, double>> dictionYAndXValues = new Dictionary<string, Dictionary<object, double>>();
@@ -1511,7 +1509,7 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         /// <param name="businessChart"></param>
         /// <returns></returns>
-        private static JSONObject CreateChartFrame(Core.BusinessChart.BusinessChart businessChart)
+        private static JSONObject CreateChartFrame(Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart)
         {
             // The chart key is "chart" plus the display index, so charts with equal indexes share
             // a key.
@@ -1621,7 +1619,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="sqlBuilderParameter"></param>
         /// <param name="isGroupBySql"></param>
         /// <returns></returns>
-        private DynamicObject[] LoadDynamicObjectData(Context ctx, QueryInfo queryInfo, SqlBuilderParameter sqlBuilderParameter, Core.BusinessChart.BusinessChart businessChart, bool isGroupBySql = true)
+        private DynamicObject[] LoadDynamicObjectData(Context ctx, QueryInfo queryInfo, SqlBuilderParameter sqlBuilderParameter, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, bool isGroupBySql = true)
         {
             IDBService service = ServiceHelper.GetService<IDBService>();
 
@@ -1677,7 +1675,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="queryInfo"></param>
         /// <param name="businessChart"></param>
         /// <returns></returns>
-        private string CreateGroupBySql(string strSql, QueryInfo queryInfo, Core.BusinessChart.BusinessChart businessChart)
+        private string CreateGroupBySql(string strSql, QueryInfo queryInfo, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart)
         {
             StringBuilder retSql = new StringBuilder();
             string yFieldKey = getFieldKey(businessChart.YField);
@@ -1717,7 +1715,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="queryInfo"></param>
         /// <param name="businessChart"></param>
         /// <returns></returns>
-        private string GetXFieldFormId(QueryInfo queryInfo, Core.BusinessChart.BusinessChart businessChart)
+        private string GetXFieldFormId(QueryInfo queryInfo, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart)
         {
             if (businessChart.XField is BaseDataField)
             {
@@ -1732,7 +1730,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="queryInfo"></param>
         /// <param name="businessChart"></param>
         /// <returns></returns>
-        private string GetRealXFieldKey(QueryInfo queryInfo, Core.BusinessChart.BusinessChart businessChart)
+        private string GetRealXFieldKey(QueryInfo queryInfo, Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart)
         {
             SelectField selectField = queryInfo.GetSelectField(getFieldKey(businessChart.XField));
             //如果是基础资料型则返回ID，不然取出数据来后Key为对象，该对象无法被分组
@@ -1842,7 +1840,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="filterString"></param>
         /// <param name="queryInfo"></param>
         /// <returns></returns>
-        private SqlBuilderParameter CreateFilterParam(Core.BusinessChart.BusinessChart businessChart, DynamicObject businessChartObj, string filterString, QueryInfo queryInfo)
+        private SqlBuilderParameter CreateFilterParam(Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, DynamicObject businessChartObj, string filterString, QueryInfo queryInfo)
         {
             List<string> selectFieldKey = GetSelectFieldKeys(businessChart, businessChartObj);
 
@@ -1890,7 +1888,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="businessChart"></param>
         /// <param name="businessChartObj"></param>
         /// <returns></returns>
-        private List<string> GetSelectFieldKeys(Core.BusinessChart.BusinessChart businessChart, DynamicObject businessChartObj)
+        private List<string> GetSelectFieldKeys(Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart, DynamicObject businessChartObj)
         {
             // The grouping fields are added first, then y and x. For base data fields the display
             // subfield key is also added so the list SQL can reach its text.
@@ -1927,6 +1925,20 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         /// <param name="field"></param>
         /// <returns></returns>
+        // The text of a field's value in a row of the chart's list query: the row's column of the field's key, a
+        // referenced object by its name (or id).
+        private string GetFiledValue(Context ctx, DynamicObject item, Field field, FormMetadata formMetadata)
+        {
+            string key = field == null ? null : getFieldKey(field);
+            object value = key != null && item.DynamicObjectType.Properties.Contains(key) ? item[key] : null;
+            DynamicObject refObj = value as DynamicObject;
+            if (refObj != null)
+            {
+                value = refObj.DynamicObjectType.Properties.Contains("Name") ? refObj["Name"] : refObj.GetPrimaryKeyValue();
+            }
+            return value == null ? string.Empty : value.ToString();
+        }
+
         private string getFieldKey(Field field)
         {
             string key = (field.Key);

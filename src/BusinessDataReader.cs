@@ -17,16 +17,13 @@ using Kingdee.BOS.Core.Metadata.QueryElement;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.Cvp;
-using Kingdee.BOS.Orm.Data;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Drivers;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Persistence;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Serialization;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.AppServer;
-using Kingdee.BOS.Orm.MultiLanguage;
 using System.Linq;
 using Kingdee.BOS.Log;
 
@@ -559,7 +556,7 @@ namespace Kingdee.BOS.App.Core
                 {
                     IDataManager manager = DataManagerUtils.GetDataManager(dt, dbDriver);
                     // All cache misses are read in one batch call rather than one read per key.
-                    foreach (object obj in manager.Read(pks, option))
+                    foreach (object obj in manager.Read(pks.ToArray(), option))
                     {
                         if (dt.CacheType == DataEntityCacheType.Local)
                         {

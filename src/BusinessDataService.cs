@@ -16,7 +16,6 @@ namespace Kingdee.BOS.App.Core {
     using Kingdee.BOS.Core.Metadata.SystemElement;
     using Kingdee.BOS.Core.Objects.BillCodeRule;
     using Kingdee.BOS.Core.Objects.Group;
-    using Kingdee.BOS.Core.Objects.Permission.Objects;
     using Kingdee.BOS.Core.Permission;
     using Kingdee.BOS.Core.Permission.Objects;
     using Kingdee.BOS.JSON;

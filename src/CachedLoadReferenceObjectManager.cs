@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="dt">数据实体元数据</param>
         /// <param name="driver">数据库驱动</param>
         /// <param name="onlyDbProperty">是否只查询数据库支持属性</param>
-        public CachedLoadReferenceObjectManager(Kingdee.BOS.Context ctx, IDataEntityType dt, IDbDriver driver, bool onlyDbProperty)
+        public CachedLoadReferenceObjectManager(Kingdee.BOS.Context ctx, IDataEntityType dt, IDbDriver driver, bool onlyDbProperty = false)
             : base(dt, driver, onlyDbProperty)
         {
             if (ctx == null)

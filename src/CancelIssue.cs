@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Contracts.DataModel.Bill;
 using Kingdee.BOS.JSON;
 using System.Collections.Generic;
 using System.Data;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
+using DynamicObject = Kingdee.BOS.Orm.DataEntity.DynamicObject;
 using System.Linq;
 using System.Reflection;
 using Kingdee.BOS;
@@ -214,7 +215,7 @@ namespace Kingdee.BOS.App.Core
 
         public void SplitConvertRule(Context ctx, string flowId = null)
         {
-            DesignerMetadataService.SplitConvertRuleService service = new DesignerMetadataService.SplitConvertRuleService(ctx);
+            Convertible.DesignerMetadataService.SplitConvertRuleService service = new Convertible.DesignerMetadataService.SplitConvertRuleService(ctx);
             service.SplitConvertRule(flowId);
         }
 

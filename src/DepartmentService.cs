@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS;
-using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Util;

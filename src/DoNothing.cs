@@ -1,7 +1,5 @@
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.App.Core.Localization;
-using Kingdee.BOS.Orm.Metadata.EntityMap;
 
 namespace Kingdee.BOS.App.Core
 {

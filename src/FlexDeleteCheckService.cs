@@ -4,13 +4,9 @@ using System.Linq;
 using System.Text;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.SqlBuilder;
-using Kingdee.BOS.SqlBuilder.Elements;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.SqlBuilder.Statements.Base;
 using System.Data;
-using Kingdee.BOS.KSql.Core;
 using Kingdee.BOS.Resource;
 
 namespace Kingdee.BOS.App.Core

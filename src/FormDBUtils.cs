@@ -108,7 +108,7 @@ namespace Kingdee.BOS.App.Core
         /// <returns></returns>
         internal static string GetModelTypeCacheKey(string formId, int modelTypeId = 0)
         {
-            return ElementMetadata.DomainModel.GetModelTypeCacheKey(formId, modelTypeId);
+            return Kingdee.BOS.Core.Metadata.ElementMetadata.DomainModel.GetModelTypeCacheKey(formId, modelTypeId);
         }
 
         internal static bool IsExistMetaObjectType(Context ctx, string formId, int modelTypeId)

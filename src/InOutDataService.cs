@@ -858,7 +858,7 @@ namespace Kingdee.BOS.App.Core
                         // time, in place of the source values.
                         if (ss != null && d.DynamicObjectType.Properties.ContainsKey(ForbidStatus) && StringUtils.EqualsIgnoreCase(ForbidStatus_B, d.DynamicObjectType.Properties[ForbidStatus].GetValue(d) as string) && f is BaseDataField)
                         {
-                            ((f as BaseDataField).RefIDDynamicProperty.SetValue(nd, ctx.UserId));
+                            (f as BaseDataField).RefIDDynamicProperty.SetValue(nd, ctx.UserId);
                             ss.SetValue(nd, new TimeService().GetSystemDateTime(ctx));
                         }
                         else if (f is BaseDataField)

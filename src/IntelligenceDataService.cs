@@ -94,7 +94,7 @@ namespace Kingdee.BOS.App.Core
             }
             dynCloudInfo["FIntelligenceUrl"] = tuple3.Item2;
             dynCloudInfo["FIntelligenceCloud"] = tuple3.Item1;
-            settingService.Save(ctx, "BAS_IntelligenceDataSystemParam", dynCloudInfo);
+            settingService.Save(ctx, "BAS_IntelligenceDataSystemParam", dynCloudInfo, 0L, 0L);
         }
 
         private Tuple<string, string> GetPublicCloudInfo(Context ctx)
@@ -144,7 +144,7 @@ namespace Kingdee.BOS.App.Core
             }
             dynCloudInfo["FIntelligenceUrl"] = host;
             dynCloudInfo["FIntelligenceCloud"] = cloudStr;
-            settingService.Save(ctx, "BAS_IntelligenceDataSystemParam", dynCloudInfo);
+            settingService.Save(ctx, "BAS_IntelligenceDataSystemParam", dynCloudInfo, 0L, 0L);
         }
         private static string GetAccessToken()
         {

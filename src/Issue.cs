@@ -31,6 +31,10 @@ namespace Kingdee.BOS.App.Core
 
         }
 
+        protected override void ExecuteOperatinTransaction(Kingdee.BOS.Orm.DataEntity.DynamicObject[] objs)
+        {
+        }
+
         /// <summary>
         /// 使用基础资料下放。
         /// </summary>

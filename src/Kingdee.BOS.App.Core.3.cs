@@ -37,6 +37,12 @@ namespace Kingdee.BOS.App.Core
     {
         private const string EMPTY = "EMPTY";
 
+        // A parameter of no organisation and no account book (as Load(ctx, 0, 0, id) reads it).
+        public virtual IOperationResult Save(Context ctx, BusinessInfo info, DynamicObject obj)
+        {
+            return this.Save(ctx, info, obj, 0, 0, false);
+        }
+
         public virtual IOperationResult Save(Context ctx, 
             BusinessInfo info,
             DynamicObject obj, long orgId, long acctBookId, bool ignoreWarning, long acctpolicyId = 0, string operationNumber = "")			
@@ -65,7 +71,7 @@ namespace Kingdee.BOS.App.Core
             // from the save still apply.
             operateOption.SetIgnoreWarning(false);
 
-            SaveService save = new SysParaSave(ctx);
+            AbstractSave save = new SysParaSave(ctx);
             save.Initialize(info, fo.Operation, operateOption);
             (save as SysParaSave).ParameterObjId = parameterObjId;
             (save as SysParaSave).OrgId = orgId;
@@ -1195,7 +1201,7 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
             OperateOption operateOption = OperateOption.Create();
             operateOption.SetIgnoreWarning(false);
 
-            SaveService save = new SysParaSave(ctx);
+            AbstractSave save = new SysParaSave(ctx);
             save.Initialize(info, fo.Operation, operateOption);
             (save as SysParaSave).ParameterObjId = parameterObjId;
             (save as SysParaSave).OrgId = orgId;

@@ -1,5 +1,4 @@
 using System;
-using Kingdee.BOS.DataEntity.OrmObjects;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Core;
@@ -8,7 +7,6 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.OrmEngine;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Resource;

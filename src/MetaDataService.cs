@@ -18,10 +18,7 @@ using Kingdee.BOS.Cache;
 
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.BusinessEntity;
-using Kingdee.BOS.Core.BusinessEntity.MultiLanSearch;
 
-using Kingdee.BOS.Core.Convertible;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.Const;
 using Kingdee.BOS.Core.Designer;
@@ -42,8 +39,6 @@ using Kingdee.BOS.MC.ServiceFacade.KDServiceClient;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.ProductModel.KDElement;
-using Kingdee.BOS.Server.Utils;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Metadata.SystemElement;
 
@@ -442,7 +437,7 @@ namespace Kingdee.BOS.App.Core
             }
 
             MetadataXmlWriter mataWriter = new MetadataXmlWriter(ctx);
-            if (metadata.DevType == Core.Metadata.Enu_DevType.DEVTYPE_TMPLAYOUTVIEW)
+            if (metadata.DevType == Enu_DevType.DEVTYPE_TMPLAYOUTVIEW)
             {
                 mataWriter.SaveLayoutView(metadata);
             }
@@ -468,7 +463,7 @@ namespace Kingdee.BOS.App.Core
             {
                 mataWriter.Initialize(option);
             }
-            if (metadata.DevType == Core.Metadata.Enu_DevType.DEVTYPE_TMPLAYOUTVIEW)
+            if (metadata.DevType == Enu_DevType.DEVTYPE_TMPLAYOUTVIEW)
             {
                 mataWriter.SaveLayoutView(metadata);
             }
@@ -609,7 +604,7 @@ namespace Kingdee.BOS.App.Core
         public AbstractBusinessMetadata LoadByModelTypeId(Context ctx, string id, int modelTypeId, bool bRuntime = true)
         {
             MetadataXmlReader mataReader = new MetadataXmlReader(ctx);
-            return mataReader.Load(id, bRuntime,modelTypeId:modelTypeId);
+            return mataReader.Load(id, bRuntime,modeltypeId:modelTypeId);
         }
 
          public AbstractBusinessMetadata LoadBaseObjectMetaData(Context ctx, string baseObjectId, bool bLoadSubObject = false)
@@ -733,7 +728,7 @@ namespace Kingdee.BOS.App.Core
                     DevType = DBReaderUtils.GetValue<int>(p, "fdevtype"),
                 }).ToList();
                                         
-                ObjectTypeTree objtree = new ObjectTypeTree(specificFormId, metalist);
+                ObjectTypeTree objtree = new ObjectTypeTree(specificFormId, metalist, true);
 
                  formIds = objtree.GetNodeIds().ToList();
             

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.Configuration;
 using Kingdee.BOS.Cache;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Log;

@@ -1,11 +1,5 @@
 using Kingdee.BOS.App.Core.BosCheck.MetadataCheck;
-using Kingdee.BOS.App.Core.Checkin;
-using Kingdee.BOS.App.Core.Designer;
-using Kingdee.BOS.App.Core.EasyTableDesign;
-using Kingdee.BOS.App.Core.EasyTableDesign.Data;
-using Kingdee.BOS.App.Core.ElementConverterUtils;
 using Kingdee.BOS.App.Core.Meta;
-using Kingdee.BOS.App.Core.Mobile;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.AppServer;
@@ -22,13 +16,6 @@ using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Metadata.FunctionElement;
-using Kingdee.BOS.Core.Metadata.GroupingElement;
-using Kingdee.BOS.Core.Metadata.IndicatorElement;
-using Kingdee.BOS.Core.Metadata.LayoutElement;
-using Kingdee.BOS.Core.Metadata.Mobile;
-using Kingdee.BOS.Core.Metadata.ReportElement;
-using Kingdee.BOS.Core.Metadata.RptFormElement;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args;
 using Kingdee.BOS.Core.Metadata.SystemElement;
@@ -36,15 +23,11 @@ using Kingdee.BOS.Core.NotePrint;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.KDThread;
-using Kingdee.BOS.LicenseControl;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.MessageCenter.Contracts;
 using Kingdee.BOS.MessageCenter.Model;
-using Kingdee.BOS.Metadata.ToolBox;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.ParameterSecurity;
-using Kingdee.BOS.Permission;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Security;
 using Kingdee.BOS.Serialization;
@@ -1005,8 +988,8 @@ namespace Kingdee.BOS.App.Core
 			}
 			// The multi-view cache entry for this view id is cleared after commit, so the next
 			// read picks up the new row.
-			IBusinessDataService service = ServiceFactory.GetService<IBusinessDataService>(base.Context);
-			FormMetadata formMetadata = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(base.Context).Load(base.Context, "BOS_BillMultiView", true);
+			IBusinessDataService service = Kingdee.BOS.Contracts.ServiceFactory.GetService<IBusinessDataService>(base.Context);
+			FormMetadata formMetadata = (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<IMetaDataService>(base.Context).Load(base.Context, "BOS_BillMultiView", true);
 			service.ClearCache(base.Context, formMetadata.BusinessInfo.GetDynamicObjectType(), new List<object>
 			{
 				id

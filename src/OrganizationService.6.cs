@@ -8,7 +8,6 @@ using System.Text;
 using Kingdee.BOS;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
@@ -92,7 +91,7 @@ namespace Kingdee.BOS.App.Core
                 return false;
             }
             AllocateCheckParameter cudSaveSrvParam = new AllocateCheckParameter();
-            Type pkType = businessInfo.GetForm().PkFieldType;
+            Type pkType = businessInfo.GetForm().GetPkFieldType();
             cudSaveSrvParam.CreateOrgId = createOrgId;
             cudSaveSrvParam.CurBusinessInfo = businessInfo;
             cudSaveSrvParam.DestOrgIds = destOrgIds;

@@ -90,9 +90,9 @@ namespace Kingdee.BOS.App.Core
             int allCount = autoALLOCATINFOList.Count;
 
             // Filter metadata is loaded once and cached on the service instance for later runs.
-            if (this.filterMetaData == null)
+            if (filterMetaData == null)
             {
-                this.filterMetaData = filterService.GetFilterMetaData(bosCtx, string.Empty);
+                filterMetaData = filterService.GetFilterMetaData(bosCtx, string.Empty);
             }
 
             // 得到过滤方案元数据信息
@@ -102,7 +102,7 @@ namespace Kingdee.BOS.App.Core
             // 得到过滤方案的动态对象类型
             DynamicObjectType schemeObjectType = schemeMetadata.BusinessInfo.GetDynamicObjectType();
             FilterObject filterObject = new FilterObject();
-            filterObject.FilterMetaData = this.filterMetaData;
+            filterObject.FilterMetaData = filterMetaData;
 
             //将元数据信息加入到对象中
             QueryInfo queryInfo = srcBillMetadata.BusinessInfo.GetQueryInfo();
@@ -289,7 +289,7 @@ namespace Kingdee.BOS.App.Core
                         if (pks.Count > 0)
                         {
                             //多组织引用过滤：20150926
-                            this.FilterOutAllocatedDatas(bosCtx, entity, businessInfo, formInfo, useOrgKey, createOrgId, allocateOrgID, pks);
+                            FilterOutAllocatedDatas(bosCtx, entity, businessInfo, formInfo, useOrgKey, createOrgId, allocateOrgID, pks);
                         }
 
                         if (pks.Count == 0)

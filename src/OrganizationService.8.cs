@@ -26,7 +26,6 @@ namespace Kingdee.BOS.App.Core
     /// </summary>
     public partial class OrganizationService : IOrganizationService, IComputeTaskExecutor, IScheduleService
     {
-        private const string syncFailInfos = "syncFailInfos";
 
         /// <summary>
         /// 发送平台消息

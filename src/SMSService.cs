@@ -1391,13 +1391,13 @@ namespace Kingdee.BOS.App.Core
                     smsInfo.MessgeDetail = messInfo.MessgeDetail;
                     smsInfo.PhoneInfos = messInfo.PhoneInfos;
                     smsInfo.SMSMessage = messInfo.SMSMessage;
-                    var result = new ResultInfo<CloudApiInfo>(string.Empty, null) { Successful = false };
-                    result = InnerSendSMSbyKingdee(ctx, smsInfo, smsResult);
-                    if (!result.Successful)
+                    var cloudResult = new ResultInfo<CloudApiInfo>(string.Empty, null) { Successful = false };
+                    cloudResult = InnerSendSMSbyKingdee(ctx, smsInfo, smsResult);
+                    if (!cloudResult.Successful)
                     {
-                        smsResult.ErrorMsg = ObjectUtils.GetString(result.Message);
+                        smsResult.ErrorMsg = ObjectUtils.GetString(cloudResult.Message);
                     }
-                    return result.Successful;
+                    return cloudResult.Successful;
                 }
             }
             if (url == null || userName == null || password == null)

@@ -17,8 +17,6 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.App.Core.BusinessFlow;
 using Kingdee.BOS.Core.NetworkCtrl;
-using Kingdee.BOS.Orm.Metadata.FieldElement;
-using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.App.Core.WebAPI;

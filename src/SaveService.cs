@@ -1,9 +1,11 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Cache;
 using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
@@ -133,7 +135,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="option">保存选项</param>
         /// <param name="operationNumber">指定操作码</param>
         /// <returns>保存结果</returns>
-        public virtual IOperationResult Save(Kingdee.BOS.Context ctx, BusinessInfo info, DynamicObject[] dataEntities, OperateOption option, string operationNumber = "")
+        public virtual IOperationResult Save(Kingdee.BOS.Context ctx, BusinessInfo info, DynamicObject[] dataEntities, OperateOption option = null, string operationNumber = "")
         {
             //得到具体的操作对象
             FormOperation operation = null;

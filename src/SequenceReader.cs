@@ -2,7 +2,6 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.AppServer;
 using Kingdee.BOS.Collections.Generic;
-using Kingdee.BOS.Core.EntityElement;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -292,6 +291,12 @@ namespace Kingdee.BOS.App.Core
     public IEnumerable<int> GetSequence(string key, int count)
     {
       return this.GetSequence<int>(key, count);
+    }
+
+    // One value of a sequence that needs no key (string or Guid).
+    public IEnumerable<T> GetSequence<T>()
+    {
+      return this.GetSequence<T>(null, 1);
     }
 
     public IEnumerable<T> GetSequence<T>(string key, int count)

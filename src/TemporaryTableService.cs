@@ -1,17 +1,6 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.App.KSqlParser.Context;
-using Kingdee.BOS.BusinessEntity.App.Permission;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.AccessMetadata;
-using Kingdee.BOS.Core.App.CommonEntity;
-using Kingdee.BOS.Core.Services;
-using Kingdee.BOS.Core.Session;
-using Kingdee.BOS.DataEntity.Entity;
-using Kingdee.BOS.DataEntity.Metadata;
-using Kingdee.BOS.DataEntity.Metadata.BusinessEntity;
-using Kingdee.BOS.DataEntity.Metadata.DataEntity;
-using Kingdee.BOS.DataEntity.Metadata.DynamicObject;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Resource;
@@ -25,12 +14,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Transactions;
-using Kingdee.BOS.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.BusinessEntity.App.BaseData;
 using Kingdee.BOS.App;
-using Kingdee.BOS.Util.SSDT;
-using Kingdee.BOS.Util.SSDT.Template;
 using Kingdee.BOS.App.Core.DataBase;
 using System.Data.Common;
 using Oracle.DataAccess.Client;
@@ -412,6 +397,11 @@ namespace Kingdee.BOS.App.Core
         }
 
         #region 标记删除  
+        public static bool DeleteTemporaryTableName(Context ctx, string tablename)
+        {
+            return DeleteTemporaryTableName(ctx, new string[] { tablename });
+        }
+
         /// <summary>
         /// 标记删除临时表--事务中使用
         /// </summary>

@@ -1,9 +1,7 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.Organizations;
-using Kingdee.BOS.BusinessEntity.Organizations.Model;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Ers;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;

@@ -1721,7 +1721,7 @@ WHERE  b.FPHONE!=' ' and b.FPHONE is not null and EXISTS ({0} WHERE b.FID=a.FUSE
         {
             int regUserLogId = 1;
             // The ID of the new log row is not used.
-            ServiceFactory.GetUserService(ctx).SaveRegUserLog(ctx, operateName, regUserName, operateResult, description, out regUserLogId);
+            ServiceFactory.GetUserService(ctx).SaveRegUserLog(ctx, operateName, regUserName, operateResult, description, ref regUserLogId);
         }
 
         #endregion

@@ -16,7 +16,6 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.SqlBuilder;
 
 namespace Kingdee.BOS.App.Core
 {

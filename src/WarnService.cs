@@ -11,7 +11,6 @@ using Kingdee.BOS.Contracts.Workflow;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Schedule;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Cycle;
 using Kingdee.BOS.Core.Warn.Enums;
@@ -42,7 +41,7 @@ namespace Kingdee.BOS.App.Core
 			//获取符合条件的工控计划任务列表
 			WarnReader warnReader = new WarnReader(ctx);
 			//获取工控计划任务
-			IList<Kingdee.BOS.Core.Schedule.Schedule> scheduleLib= warnReader.GetWarnScheduleList(true, exeCuteType, warnIds);
+			IList<Kingdee.BOS.Core.Schedule> scheduleLib= warnReader.GetWarnScheduleList(true, exeCuteType, warnIds);
 			//根据工控计划执行预警分析
 			foreach (var schedule in scheduleLib)
 			{
@@ -51,12 +50,12 @@ namespace Kingdee.BOS.App.Core
 
         }
 
-		public void Run(Context ctx, Kingdee.BOS.Core.Schedule.Schedule schedule)
+		public void Run(Context ctx, Kingdee.BOS.Core.Schedule schedule)
 		{
 			this.Run(ctx, schedule, WarnEnums.ExecuteType.WarnPlan);
 		}
 
-		public void Run(Context ctx, Kingdee.BOS.Core.Schedule.Schedule schedule, Kingdee.BOS.Core.Warn.Enums.WarnEnums.ExecuteType exeCuteType)
+		public void Run(Context ctx, Kingdee.BOS.Core.Schedule schedule, Kingdee.BOS.Core.Warn.Enums.WarnEnums.ExecuteType exeCuteType)
 		{
 			if (!(schedule is WarnSchedule warnSchedule))
 			{
@@ -75,7 +74,7 @@ namespace Kingdee.BOS.App.Core
 		/// <param name="exeCuteType"></param>
 		/// <param name="parameters">传入的参数集合，可为null</param>
 		/// <returns></returns>
-		public ResultInfo Run(Context ctx, Kingdee.BOS.Core.Schedule.Schedule schedule, WarnEnums.ExecuteType exeCuteType, Dictionary<string, string> parameters)
+		public ResultInfo Run(Context ctx, Kingdee.BOS.Core.Schedule schedule, WarnEnums.ExecuteType exeCuteType, Dictionary<string, string> parameters)
 		{
 			if (!(schedule is WarnSchedule warnSchedule))
 			{
@@ -140,7 +139,7 @@ namespace Kingdee.BOS.App.Core
 		/// <param name="exeCuteType"></param>
 		/// <param name="parameters">传入的参数集合，可为null</param>
 		/// <returns></returns>
-		public WarnRunResult RunSchedule(Context ctx, Kingdee.BOS.Core.Schedule.Schedule schedule, WarnEnums.ExecuteType exeCuteType, Dictionary<string, string> parameters)
+		public WarnRunResult RunSchedule(Context ctx, Kingdee.BOS.Core.Schedule schedule, WarnEnums.ExecuteType exeCuteType, Dictionary<string, string> parameters)
 		{
 			if (!(schedule is WarnSchedule warnSchedule))
 			{
@@ -261,7 +260,7 @@ namespace Kingdee.BOS.App.Core
                     //发送方式
                     int fSendMode = 1;
                     int.TryParse((warnMessageSettingInfo["FSendModes"] ?? "").ToString(), out fSendMode);
-                    msgSetting.SendModes = (WarnEnums.SendModes)fSendMode;
+                    msgSetting.SendModes = (WarnSolutionMessageType)fSendMode;
                     //消息标题
                     msgSetting.TitleSetting = (warnMessageSettingInfo["Title"] ?? string.Empty).ToString();
                     //消息内容模板
@@ -387,7 +386,7 @@ namespace Kingdee.BOS.App.Core
 		{
 			WarnReader warnReader = new WarnReader(ctx);
 			//获取工控计划任务
-			IList<Kingdee.BOS.Core.Schedule.Schedule> schedulLib = warnReader.GetWarnScheduleList(null, null, warnId);
+			IList<Kingdee.BOS.Core.Schedule> schedulLib = warnReader.GetWarnScheduleList(null, null, warnId);
 			if (schedulLib.Count > 0)
 			{
 				return schedulLib[0] as WarnSchedule;

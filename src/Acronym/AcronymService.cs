@@ -1,7 +1,6 @@
 using System.Data;
 using Kingdee.BOS;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.App.Data;

@@ -6,11 +6,9 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Metadata.BusinessService;
-using Kingdee.BOS.Contracts.SysOption;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs;
 using Kingdee.BOS.Util;
@@ -24,14 +22,11 @@ using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Log;
-using Kingdee.BOS.Core.BusinessRule;
 using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using System.Transactions;
 using Kingdee.BOS.Core.Const;
-using Kingdee.BOS.Core.Metadata.EntityElement.BusinessRuleElement;
 using Kingdee.BOS.Authentication;
-using Kingdee.BOS.Contracts.OperShortcut;
 
 namespace Kingdee.BOS.App.Core.AppBusinessService
 {

@@ -1,21 +1,18 @@
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Bill.BaseInfoSynAllocate;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Enums;
+using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
-using Kingdee.BOS.Core.MultiLanguage;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.SqlBuilder;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Workflow.Contracts.Upgrade;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -47,7 +44,7 @@ namespace Kingdee.BOS.App.Core.BaseService
             if (ids.Length <= 0)
                 return;
             var metadataReader = new MetadataXmlReader(ctx);
-            var metadata = (FormMetadata)metadataReader.Load(formId:formId); 
+            var metadata = (FormMetadata)metadataReader.Load(formId); 
             var businessinfo = metadata.BusinessInfo;
             var form = businessinfo.GetForm();
             // These keys are stored on the instance and read by IsCreateOrgUpdate, so that method
@@ -87,7 +84,7 @@ namespace Kingdee.BOS.App.Core.BaseService
         {
             StatusOperateInfo operateField = new StatusOperateInfo();
             var metadataReader = ServiceFactory.GetMetaDataService(ctx);
-            var metadata = (FormMetadata)metadataReader.Load(ctx, formId: formId);
+            var metadata = (FormMetadata)metadataReader.Load(ctx, formId);
             var businessinfo = metadata.BusinessInfo;
             //是否有禁用字段
             var statusField = businessinfo.GetField("FForbidStatus") as BillStatusField;

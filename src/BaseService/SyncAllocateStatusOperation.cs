@@ -1,11 +1,8 @@
-using Kingdee.BOS.App.Core.BaseServiceContract;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.BusinessEntity.Visit;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.SalesOrganization;
 using Kingdee.BOS.Util;
 using Kingdee.BOS;
 using Kingdee.BOS.Log;

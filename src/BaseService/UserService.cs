@@ -1201,7 +1201,7 @@ update T_SEC_USER set FKDPASSPORTID=null,FISREGISTER='0' where FUSERID in ({0});
             string encryptPhone = ObjectUtils.GetString(new FieldEncryptionHelper(ctx).Encryption(phoneInfo.Value, true));
             // The SHA column is hashed from the plain value, not the encrypted one, so lookups can
             // hash the incoming phone directly.
-            string phoneSha = Kingdee.BOS.DataEntity.AesEncrypUtils.GetSha256Hash(phoneInfo.Value);
+            string phoneSha = AesEncrypUtils.GetSha256Hash(phoneInfo.Value);
             string sql = string.Format("UPDATE {0} SET FPHONE=@FPHONE,FPHONE_SHA=@FPHONE_SHA WHERE {1}=@FKEYID ", tableName, keyFieldName);
             List<SqlParam> sqlParams = new List<SqlParam>
             {
@@ -1966,7 +1966,7 @@ update T_SEC_USER set FKDPASSPORTID=null,FISREGISTER='0' where FUSERID in ({0});
                 }
                 // The hash is taken of the plain phone regardless of the encryption setting, so
                 // FPHONE_SHA stays consistent with CreatePhoneEncryptSqlObject.
-                string sha256 = Kingdee.BOS.DataEntity.AesEncrypUtils.GetSha256Hash(licRegUser.Phone);
+                string sha256 = AesEncrypUtils.GetSha256Hash(licRegUser.Phone);
                 dynamicParams.Add(new SqlParam("@FPHONE_SHA", KDDbType.AnsiString, sha256)); // 手机
 
                 dynamicParams.Add(new SqlParam("@FUSERID", KDDbType.Int64, checkUser.UserID)); // 用户ID

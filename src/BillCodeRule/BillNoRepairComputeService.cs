@@ -1,6 +1,5 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Authentication;
-using Kingdee.BOS.BusinessEntity.ServiceExtend;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Metadata;

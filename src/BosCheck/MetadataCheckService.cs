@@ -6,7 +6,6 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.BosCheck;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.DataEntity.Elements;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Log;

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Text;
 using Kingdee.BOS.AppServer;
 using Kingdee.BOS.Cache;
+using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.BusinessFlow;
-using Kingdee.BOS.Core.BusinessFlow.Extend;
 using Kingdee.BOS.App.Core.Convertible;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Kernel;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
@@ -19,7 +18,6 @@ using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Data;
 using System.Data;
 using Kingdee.BOS.Core.Util;
-using Kingdee.BOS.Core.Metadata.WriteBack;
 using System.Transactions;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow

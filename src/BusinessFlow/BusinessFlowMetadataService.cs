@@ -9,22 +9,16 @@ using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.MsgPush.Core;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS;
-using Kingdee.BOS.Rule;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Workflow.Contracts;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.BusinessFlowElement;
 using Kingdee.BOS.Serialization;
 using Kingdee.BOS.Log;
-using Kingdee.Xuntong;
 using Kingdee.BOS.Contracts.Report;
-using Kingdee.BOS.Log.DataAnalysis;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Core.BusinessFlow.Extend;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow
 {

@@ -5,7 +5,6 @@ using System.Text;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Core.Metadata.BusinessElement;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -20,16 +19,13 @@ using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.App.Core.BusinessFlow.OperationController;
 using Kingdee.BOS.Core.BusinessFlow.DistributeLogic;
-using Kingdee.BOS.App.Core.Service;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Core.BusinessFlow.WriteBackHandler;
-using Kingdee.BOS.Core.Metadata.FormElement.PrintTemplate;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Scripting;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Core.Metadata.FieldElement.LotField;
+using static Kingdee.BOS.Core.Metadata.FieldElement.LotField;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Core.BusinessFlow;
@@ -39,7 +35,7 @@ using Kingdee.BOS.App.Core.NetworkCtrl;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow
 {
-    internal class BusinessFlowWriteBack : BusinessFlowTracker<Id>
+    internal partial class BusinessFlowWriteBack : BusinessFlowTracker<Id>
     {
 
         #region 私有变量

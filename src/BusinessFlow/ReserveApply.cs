@@ -1,4 +1,3 @@
-using Kingdee.BOS.Core.Reserve;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow
 {

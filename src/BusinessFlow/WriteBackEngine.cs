@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit;
-using Kingdee.BOS.App.Core.ConvertOperationPlugIn;
 using Kingdee.BOS.App.Core.NetworkCtrl;
 using Kingdee.BOS.App.Core.Query;
 using Kingdee.BOS.App.Data;
@@ -9,18 +8,14 @@ using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Core.BusinessFlow.DistributeLogic;
 using Kingdee.BOS.Core.BusinessFlow.PlugIn;
 using Kingdee.BOS.Core.BusinessFlow.PlugIn.Args;
-using Kingdee.BOS.Core.Contexts;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.ValidatorPlugIn;
-using Kingdee.BOS.Core.Exceptions;
 using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.Util;
-using Kingdee.BOS.Core.Metadata.ValidationElement;
 using Kingdee.BOS.Core.NetworkCtrl;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Util;
@@ -28,9 +23,6 @@ using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.DataEntity.Base;
-using Kingdee.BOS.Orm.DataEntity.Base.Dynamic;
-using Kingdee.BOS.Orm.DataEntity.Metadata;
 using Kingdee.BOS.Orm.Drivers;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
@@ -1322,7 +1314,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             {
                 return _dicDefaultCache[sField];
             }
-            var result = sField.DefValue;
+            object result = sField.DefValue;
             // Lot and base-data text fields return the raw default value unless they are in
             // direct-input mode.
             if (sField is LotField)

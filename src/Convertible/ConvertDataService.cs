@@ -7,7 +7,6 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.SqlBuilder;
-using Kingdee.BOS.DataCommon;
 using Kingdee.BOS.App.Core.Query;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs;
@@ -17,13 +16,10 @@ using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.AppServer;
-using Kingdee.BOS.Contracts.BusinessCore.Service.Convertible;
-using Kingdee.BOS.Core.Permission.Filter;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.KDThread;
-using Kingdee.BOS.Util.Parallel.TaskSchuduler;
 
 namespace Kingdee.BOS.App.Core.Convertible
 {

@@ -7,7 +7,6 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.BusinessPolicyModel;
-using Kingdee.BOS.Core.Metadata.EditModeElement;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;

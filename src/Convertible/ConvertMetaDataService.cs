@@ -333,12 +333,12 @@ namespace Kingdee.BOS.App.Core.Convertible
             // of flow versions whose object type is the target form, and the first hit wins. The
             // result may be null when nothing matches.
             List<NodeElement> targetNodes = null;
-            if (!flow.TryGetNode(targetFormId, ref targetNodes))
+            if (!flow.TryGetNode(targetFormId, out targetNodes))
             {
                 var dependeds = flows.Where(p => StringUtils.EqualsIgnoreCase(p.ObjectTypeId, targetFormId));
                 foreach (var item in dependeds)
                 {
-                    if (flow.TryGetNode(item.Id, ref targetNodes))
+                    if (flow.TryGetNode(item.Id, out targetNodes))
                     {
                         return targetNodes;
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Authorization;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Cvp;
 using Kingdee.BOS.Core.Cvp.Mk;
@@ -14,8 +13,6 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.SConstants;
-using Kingdee.BOS.SqlBuilder;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Core.CvpManage

@@ -6,11 +6,8 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Cvp;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Log;
-using Kingdee.BOS.Metadata;
-using Kingdee.BOS.Orm.Algorithm;
 using Kingdee.BOS.Orm.Cvp;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.SConstants;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Core.CvpManage

@@ -1,7 +1,6 @@
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;

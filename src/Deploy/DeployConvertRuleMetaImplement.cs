@@ -6,27 +6,17 @@ using System.Globalization;
 using System.Threading;
 using System.Transactions;
 using Kingdee.BOS.App.Core.Meta;
-using Kingdee.BOS.App.Core.Message;
-using Kingdee.BOS.App.Core.WriteBackRule;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.DynamicForm;
-using Kingdee.BOS.Core.Meta;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
-using Kingdee.BOS.Core.Sim;
-using Kingdee.BOS.Core.Sim.ConversionPlugIn;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.Schedule;
-using Kingdee.BOS.WaitingCenter;
-using Kingdee.BOS.Core.Metadata.SchemeElement;
 using Kingdee.BOS.Core.Deploy;
 using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.Debug;
 using System.Collections.Concurrent;
 
 namespace Kingdee.BOS.App.Core.Deploy

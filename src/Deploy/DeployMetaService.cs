@@ -1,13 +1,11 @@
 #pragma warning disable 1591
 using System;
-using Kingdee.BOS.App.Core.Import;
 using Kingdee.BOS.App.Core.Meta;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Orm.Query;
 using Kingdee.BOS.Core.Deploy;
 
 namespace Kingdee.BOS.App.Core.Deploy

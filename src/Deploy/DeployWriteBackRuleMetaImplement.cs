@@ -1,7 +1,6 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Deploy;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.KSQL;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
@@ -77,13 +76,13 @@ namespace Kingdee.BOS.App.Core.Deploy
                 DBUtils.Execute(ctx, sql, paramList);
                 // Integrate rules update the version on both the base object and the first
                 // non-extended object.
-                if (deployMetaInfo.DevType == Metadata.Enu_DevType.Integrate)
+                if (deployMetaInfo.DevType == Enu_DevType.Integrate)
                 {
                     FormDBUtils.UpdateFormTypeVersion(new string[] { deployMetaInfo.BaseObjectId }, ctx, deployMetaInfo.ModelTypeId, "T_BF_WRITEBACKRULE");
                     FormDBUtils.UpdateFormTypeVersion(deployMetaInfo.FirstNonExtendObjectID, version, ctx, deployMetaInfo.ModelTypeId, "T_BF_WRITEBACKRULE");
                 }
                 // 只支持更新自己的表单
-                if (deployMetaInfo.DevType == Metadata.Enu_DevType.Form || deployMetaInfo.DevType == Metadata.Enu_DevType.User)
+                if (deployMetaInfo.DevType == Enu_DevType.Form || deployMetaInfo.DevType == Enu_DevType.User)
                 {
                     FormDBUtils.UpdateFormTypeVersion(deployMetaInfo.Id, version, ctx, deployMetaInfo.ModelTypeId, "T_BF_WRITEBACKRULE");
                 }
@@ -112,7 +111,7 @@ namespace Kingdee.BOS.App.Core.Deploy
                 ClearUserFormParameter(ctx, deployInfo.DevType, deployInfo.FirstNonExtendObjectID, formId);
 
                 // 初始化表单布局
-                if (result == 1 && deployMetaInfo.DevType == Metadata.Enu_DevType.Integrate)
+                if (result == 1 && deployMetaInfo.DevType == Enu_DevType.Integrate)
                 {
                     CopyLayout(ctx, deployInfo.BaseObjectId, deployInfo.Id, deployInfo.Isv.Name, null);
                 }
@@ -177,7 +176,7 @@ namespace Kingdee.BOS.App.Core.Deploy
                 }
                 deployInfo.MetaXml[2052] = Convert.ToString(reader["FKernelXml"]);
                 deployInfo.BaseObjectId = Convert.ToString(reader["FBaseObjectID"]);
-                deployInfo.DevType = (Metadata.Enu_DevType)Convert.ToInt32(reader["FDevType"]);
+                deployInfo.DevType = (Enu_DevType)Convert.ToInt32(reader["FDevType"]);
                 deployInfo.InheritPath = Convert.ToString(reader["FInheritPath"]);
                 deployInfo.SourceFormId = Convert.ToString(reader["FSOURCEFORMID"]);
                 deployInfo.TargetFormId = Convert.ToString(reader["FTARGETFORMID"]);

@@ -408,5 +408,28 @@ namespace Kingdee.BOS.App.Core.InputOutput
                 });
             }
         }
+
+        /// <summary>
+        /// Required fields are always imported and exported, except the form's primary key.
+        /// </summary>
+        private bool MustImportField(BusinessInfo info, Field field) {
+            return field.IsMustInput() && !StringUtils.EqualsIgnoreCase(field.FieldName, info.GetForm().PkFieldName);
+        }
+
+        /// <summary>
+        /// Checks each tab against the entity it is named after: every column must name a field,
+        /// and on the header tab the document numbers must be all filled or all blank.
+        /// </summary>
+        private void CheckDataSetData(DataSet dataSet, BusinessInfo businessInfo, ref IOperationResult result) {
+            foreach (DataTable dt in dataSet.Tables) {
+                string entityKey = InputOutputHelper.GetEntityKeyFromTableName(dt.TableName);
+                Entity entry = businessInfo.Entrys.FirstOrDefault(e => StringUtils.EqualsIgnoreCase(e.Key, entityKey));
+                CheckErrField(entry, dt, businessInfo, ref result);
+                Field billNoField = businessInfo.GetBillNoField();
+                if (entry != null && entry == businessInfo.Entrys[0] && billNoField != null && dt.Columns.Contains(billNoField.Key)) {
+                    CheckBillNo(dt, businessInfo, result);
+                }
+            }
+        }
     }
 }

@@ -131,9 +131,9 @@ namespace Kingdee.BOS.App.Core.InputOutput
             var dbEntry = businessInfo.Entrys.Where(p => p.ElementType == 34).FirstOrDefault();
             // When a key detail entry exists, it is put last in the order. Its columns then come
             // after every other section that shares the first sheet.
-            var keyEntry = businessInfo.Entrys.Where(p => p.ElementType == 35 && (p as EntryEntity).IsKeyEntry).FirstOrDefault();
+            var keyEntry = businessInfo.Entrys.Where(p => p.ElementType == 35 && (p as EntryEntity).IsKeyEntry == 1).FirstOrDefault();
             //与单据头共用一张表的单元：描述单元、关键表体
-            var entity = businessInfo.Entrys.Where(p => p.ElementType == 38 || (p.ElementType == 35 && (p as EntryEntity).IsKeyEntry)).ToList();
+            var entity = businessInfo.Entrys.Where(p => p.ElementType == 38 || (p.ElementType == 35 && (p as EntryEntity).IsKeyEntry == 1)).ToList();
 
             int splitNum = 0;
             List<Entity> targetEntitys = new List<Entity>();

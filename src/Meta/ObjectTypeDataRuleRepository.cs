@@ -1,9 +1,6 @@
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.QueryElement;
-using Kingdee.BOS.Core.Metadata.SchemeElement;
-using Kingdee.BOS.Core.Metadata.SchemeElement.Support;
-using Kingdee.BOS.Core.Metadata.WebApiFilterElement;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Orm.DataEntity;

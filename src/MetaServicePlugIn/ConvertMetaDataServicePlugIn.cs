@@ -7,7 +7,6 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;
-using Kingdee.BOS.Core.Metadata.PropertyElement;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args;
 using Kingdee.BOS.Resource;

@@ -4,7 +4,6 @@ using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.StateTracker;
-using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;

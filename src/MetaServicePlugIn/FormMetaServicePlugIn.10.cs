@@ -10,15 +10,12 @@ using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Core.Metadata.AreaElement.ViewLayout;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Core.Metadata.FormElement.PropertyExtend;
 using Kingdee.BOS.Core.Permission;
-using Kingdee.BOS.Orm.Metadata.PrimitiveTypeEntity;
 using System.Reflection.Emit;
 using System.Xml;
 using System.Linq.Expressions;
@@ -27,15 +24,9 @@ using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.Util.Enum;
 using System.Data;
 using Kingdee.BOS.Core.Bill;
-using Kingdee.BOS.Core.MsgPush;
-using Kingdee.BOS.Util.TaskRunner;
-using Kingdee.BOS.Core.Metadata.FormElement.ExpandExtend;
 using Kingdee.BOS.Core.Bill.PlugIn;
-using Kingdee.BOS.Log.Interface;
-using Kingdee.BOS.KSql;
 
 namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 {

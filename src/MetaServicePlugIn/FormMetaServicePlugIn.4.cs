@@ -14,7 +14,6 @@ using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
-using Kingdee.BOS.Core.Metadata.OperationElement;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Log;

@@ -8,7 +8,6 @@ using System.Linq;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.App.Core;
-using Kingdee.BOS.Core.MultiLanguage;
 
 namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 {

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Exceptions;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn;
-using Kingdee.BOS.Core.Metadata.XpathAttributes;
-using Kingdee.BOS.DataEntity.Metadata.Service;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
@@ -19,8 +16,6 @@ using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.FileServer.Core;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.ProductModel;
-using Kingdee.BOS.Contracts.SPA;
-using Kingdee.BOS.DataEntity.Schedule;
 
 namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 {

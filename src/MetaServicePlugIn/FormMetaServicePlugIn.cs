@@ -72,7 +72,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             this.CreateFlexFieldRefProperties(formMetadata, formMetadata.BusinessInfo);
 
             this.SetBillNoMustInputPropertie(formMetadata.BusinessInfo);
-            base.LoadNetworkCtrlObjects(formMetadata.BusinessInfo.GetForm());
+            this.LoadNetworkCtrlObjects(formMetadata.BusinessInfo.GetForm());
             this.ColPagerhandle(formMetadata);
             //统一设置多级审核的字段
             this.CreateMultiApprovalEntity(formMetadata);

@@ -8,14 +8,12 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args;
-using Kingdee.BOS.Core.Metadata.ServicePlugIn.DynamicForm;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Orm.Metadata;
-using Kingdee.BOS.Core.Metadata.ServicePlugIn.Args.DynamicForm;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.Core.NotePrint;
 

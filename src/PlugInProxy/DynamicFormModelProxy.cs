@@ -9,7 +9,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Core.BasedataController.Args;
+using Kingdee.BOS.Core.Base.BasedataController.Args;
 
 namespace Kingdee.BOS.App.Core.PlugInProxy
 {

@@ -12,6 +12,7 @@ using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Kingdee.BOS.Core.Features;
 using Kingdee.BOS.App.Core.RealTimeWarn;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
@@ -8,18 +7,10 @@ using Kingdee.BOS;
 using Kingdee.BOS.Core.RealTimeWarn;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Core.Warn;
-using Kingdee.BOS.Core.Warn.Runtime;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.Session;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.BusinessEntity.Itf;
-using Kingdee.BOS.Core.Runtime;
-using Kingdee.BOS.Log.EventArgs;
-using Kingdee.BOS.Core.BusinessFlow.ExceptionHandle;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.Contracts.Integration;
-using Kingdee.BOS.Core.Configuration.Itf;
 using Kingdee.BOS.App.Core.RealTimeWarn.Cache;
 using Kingdee.BOS.App.Core.RealTimeWarn.MQ;
 

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.Infrastructure.MsgReminder;
 
 namespace Kingdee.BOS.App.Core.RealTimeWarn
 {

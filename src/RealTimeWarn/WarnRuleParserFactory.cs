@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.Infrastructure.MsgReminder;
 using Kingdee.BOS.Core.RealTimeWarn;
 using Kingdee.BOS.Orm.DataEntity;
 

@@ -4,6 +4,7 @@ using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Bill.BillDesignInfo;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;

@@ -156,7 +156,7 @@ namespace Kingdee.BOS.App.Core.Report
             BusinessDataReader dataReader = new BusinessDataReader(ctx);
             MetadataXmlReader metadataLoader = new MetadataXmlReader(ctx);
             // 载入表单数据
-            FormMetadata formMetadata = metadataLoader.Load(formId, true, true, fixMobLayout: false) as FormMetadata;
+            FormMetadata formMetadata = metadataLoader.Load(formId, true, true) as FormMetadata;
 
             BusinessInfo businessInfo = formMetadata == null ? null : formMetadata.BusinessInfo;
             if (businessInfo == null)
@@ -172,7 +172,7 @@ namespace Kingdee.BOS.App.Core.Report
                 {
                     // A report that is not a WNReportForm leaves reportColumnKeys null, so
                     // SetImage runs without a column filter.
-                    FormMetadata form = (FormMetadata)metadataLoader.Load(reportId, true, true, fixMobLayout: false);
+                    FormMetadata form = (FormMetadata)metadataLoader.Load(reportId, true, true);
                     WNReportForm rptForm = form.BusinessInfo.GetForm() as WNReportForm;
                     if (rptForm != null)
                     {

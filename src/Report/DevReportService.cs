@@ -14,6 +14,7 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
+using Kingdee.BOS.Core.WNReport;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.App.Core.Query;
@@ -25,6 +26,7 @@ using Kingdee.BOS.Util;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.FileServer.Core;
 using Kingdee.BOS.FileServer.Core.Object;
+using Kingdee.BOS.FileServer.Core.Proxys;
 using System.Net;
 using Kingdee.BOS.Contracts;
 

@@ -34,6 +34,25 @@ namespace Kingdee.BOS.App.Core.Report
             }
         }
 
+        /// <summary>
+        /// The report instance of the parameter's page: made and initialized on first use, then
+        /// kept under the page id until ClearCache removes it.
+        /// </summary>
+        public SysReport GetSysReportInstanceCache(ReportServiceParameter parameter)
+        {
+            lock (lockobj)
+            {
+                SysReport report;
+                if (!_cache.TryGetValue(parameter.PageId ?? string.Empty, out report))
+                {
+                    report = new SysReport(parameter);
+                    report.Initialize();
+                    _cache[parameter.PageId ?? string.Empty] = report;
+                }
+                return report;
+            }
+        }
+
         private static void startnew(AsynResult ar)
         {
             // Only failures that carry an exception are logged; a callback with no exception is

@@ -5,7 +5,6 @@ using Kingdee.BOS.AppServer;
 using Kingdee.BOS.App;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.Cache;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 
 namespace Kingdee.BOS.App.Core.SQLScript

@@ -680,7 +680,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService
                     //添加消息 
                     if (msgType == ScheduelMsgType.Error)
                     {
-                        Message message = (Message)new DynamicObject(Message.MessageDynamicObjectType);
+                        Message message = new Message(Message.MessageDynamicObjectType);
                         message.Title = string.Format("执行计划【{0}】运行时发生异常。", schedule.Name.ToString());
                         message.Content = extraMsg;
                         message.SenderId = ctx.UserId;

@@ -5,11 +5,7 @@ using System.Linq;
 using Kingdee.BOS.App.Core.Convertible;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.AppServer;
-using Kingdee.BOS.Business.PlugIn.Args;
-using Kingdee.BOS.Core.Args;
 using Kingdee.BOS.Core.BusinessFlow;
-using Kingdee.BOS.Core.List.PlugIn;
-using Kingdee.BOS.Core.List.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -23,11 +19,9 @@ using Kingdee.BOS.Orm;
 using System.Reflection;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.ServiceHelper;
-using Kingdee.BOS.Orm.Util;
 using Kingdee.BOS.App.Core.StateTracker;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Enums;
-using Kingdee.BOS.Core.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core.StateTracker
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Kingdee.BOS.App.Core.Extenstions;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Core.StateTracker.DataEntities;
 using Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit;
@@ -10,7 +9,6 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.Bill.PlugIn;
 using Kingdee.BOS.Core.Bill.PlugIn.WriteBackArgs;
-using Kingdee.BOS.Core.DependencyInjection;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -19,6 +17,7 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Drivers;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core.StateTracker
 {

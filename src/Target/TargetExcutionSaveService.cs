@@ -9,20 +9,14 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.DynamicForm.Operation;
-using Kingdee.BOS.Core.DynamicForm.ControlModel;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Core.Target;
 using Kingdee.BOS.App.Core.Warn;
-using Kingdee.BOS.Core.FilterSqlBuilder;
-using Kingdee.BOS.Core.SysRpt;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
-using Kingdee.BOS.Core.SysRpt.ReportDataHelper;
 using Kingdee.BOS.Core.List;
-using Kingdee.BOS.Core.List.FieldPickerElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Parameter;
 
 namespace Kingdee.BOS.App.Core.Target
 {

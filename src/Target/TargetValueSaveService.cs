@@ -4,7 +4,6 @@ using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Target;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Target;
-using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;

@@ -22,7 +22,6 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.Warn;
 using Kingdee.BOS.Core.Warn.Time;
 using Kingdee.BOS.Orm;
 

@@ -68,7 +68,7 @@ namespace Kingdee.BOS.App.Core.TrackAllFlow
             {
                 return allCrossIdArgs;
             }
-            var viewObj = new ViewService().LoadSingle(_context, pkValue, businessInfo);
+            var viewObj = new ViewService().LoadSingle(_context, pkValue, businessInfo, null);
 
             if (viewObj == null)
             {

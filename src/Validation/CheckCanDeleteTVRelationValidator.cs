@@ -19,7 +19,6 @@ using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.Metadata.FormValidationElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Core.BusinessRule;
 namespace Kingdee.BOS.App.Core.Validation
 {
     /// <summary>

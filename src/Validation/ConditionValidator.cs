@@ -254,7 +254,7 @@ namespace Kingdee.BOS.App.Core.Validation
 				}
 				return string.Format("{0}{1}", text2, text).Trim();
 			}
-			else if (entity is EntryEntity && !(entity is SubEntryEntity))
+			else if (entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity && !(entity is SubEntryEntity))
 			{
 				int num = row.RowIndex + 1;
 				if (entity.SeqDynamicProperty != null && row.DataEntity.DynamicObjectType.Properties.ContainsKey(entity.SeqDynamicProperty.Name))

@@ -63,7 +63,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
         protected override string GetErrorMessage(Field field, int rowIndex)
         {
-            if (field.Entity is EntryEntity)
+            if (field.Entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity)
             {
                 // rowIndex is zero-based, so it is shown plus one.
                 return string.Format(ResManager.LoadKDString("单据体实体【{0}】第【{1}】行分录字段{2}输入日期超出限定范围[{3}---{4}]", "002002000023374", SubSystemType.BD, new object[0]), new object[] { field.Entity.Name, rowIndex + 1, field.Name, string.IsNullOrWhiteSpace(field.GetMinDataScope()) ? "N/A" : field.GetMinDataScope(), string.IsNullOrWhiteSpace(field.GetMaxDataScope()) ? "N/A" : field.GetMaxDataScope() });

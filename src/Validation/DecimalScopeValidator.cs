@@ -32,7 +32,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
         protected override string GetErrorMessage(Field field, int rowIndex)
         {
-            if (field.Entity is EntryEntity)
+            if (field.Entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity)
             {
                 // rowIndex is zero-based, so it is shown plus one; header fields fall through to
                 // the plain message.

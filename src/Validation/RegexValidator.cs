@@ -260,7 +260,7 @@ namespace Kingdee.BOS.App.Core.Validation
                 strErrMsg = string.Format(ResManager.LoadKDString("单据体【{0}】第【{1}】行分录对应的子单据体实体【{2}】的第【{3}】行分录", "002002000020640", SubSystemType.BOS),
                     subEntryEntity.ParentEntity.Name, entryIndex, entity.Name, subEntryIndex) + strErrMsg;
             }
-            else if (entity is EntryEntity)
+            else if (entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity)
             {
                 // 单据体
                 int entryIndex = item.RowIndex + 1;

@@ -100,7 +100,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
         protected virtual string GetErrorMessage(Field field, int rowIndex)
         {
-            if (field.Entity is EntryEntity)
+            if (field.Entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity)
             {
                 // rowIndex is zero-based, so it is shown plus one: row index 2 reads as row 3.
                 return string.Format(ResManager.LoadKDString("单据体实体【{0}】第【{1}】行分录字段{2}输入超出限定范围[{3}---{4}]", "002002000023372", SubSystemType.BD, new object[0]), new object[] { field.Entity.Name, rowIndex + 1, field.Name, field.GetMinDataScope(), field.GetMaxDataScope() });

@@ -1,7 +1,5 @@
-using Kingdee.BOS.BusinessEntity.Validation;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Metadata.QingModel;
 using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata;

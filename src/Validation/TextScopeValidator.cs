@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.Core.Validation
         /// <returns>错误消息</returns>
         protected override string GetErrorMessage(Field field, int rowIndex)
         {
-            if (field.Entity is EntryEntity)
+            if (field.Entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity)
             {
                 // Row numbers in the message start at 1, so rowIndex 0 is shown as row 1.
                 return string.Format(ResManager.LoadKDString("单据体实体【{0}】第【{1}】行分录字段{2}输入长度超出限定范围[{3}---{4}]", "002002000023373", SubSystemType.BASE)

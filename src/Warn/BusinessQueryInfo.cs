@@ -51,7 +51,7 @@ namespace Kingdee.BOS.App.Core.Warn
             var entityKeys = this.GetEntityTableKeys(selectedFieldKeys);
             // The entity table keys only exist once the field keys are known, so this step must
             // follow the primary key step; merging ignores case, so no key appears twice.
-            selectedFieldKeys = WarnParserHelper.MargeListIgnoreCase<string>(selectedFieldKeys, entityKeys);
+            selectedFieldKeys = WarnParserHelper.MargeListIgnoreCase(selectedFieldKeys, entityKeys);
             // When the merge leaves nothing usable, the first select field of the query is added
             // so the SQL still has at least one column. If the merge returned null, the Add below
             // would throw.
@@ -181,7 +181,7 @@ namespace Kingdee.BOS.App.Core.Warn
             // present are not added again.
             var selectedFieldKeys = selectKeys.Select(c => c.ToUpperInvariant()).ToList();
 
-            this.SqlBuilderParameter.SelectedFieldKeys = WarnParserHelper.MargeListIgnoreCase<string>(this.SqlBuilderParameter.SelectedFieldKeys, selectedFieldKeys);
+            this.SqlBuilderParameter.SelectedFieldKeys = WarnParserHelper.MargeListIgnoreCase(this.SqlBuilderParameter.SelectedFieldKeys, selectedFieldKeys);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Kingdee.BOS.App.Core.Warn
         public void AddSelectKey(List<Field> fields)
         {
             var keys = CreateSelectFieldKeys(fields);
-            this.SqlBuilderParameter.SelectedFieldKeys = WarnParserHelper.MargeListIgnoreCase<string>(this.SqlBuilderParameter.SelectedFieldKeys, keys);
+            this.SqlBuilderParameter.SelectedFieldKeys = WarnParserHelper.MargeListIgnoreCase(this.SqlBuilderParameter.SelectedFieldKeys, keys);
         }
 
         /// <summary>

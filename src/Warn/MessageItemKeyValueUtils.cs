@@ -43,14 +43,14 @@ namespace Kingdee.BOS.App.Core.Warn
             }
         }
 
-        /// <param name="isNullEmpty">空位填充空格</param>
-        public static string ToJSONString(JSONObject json, bool isNullEmpty = false)
+        /// <param name="needSerializeKey">空位填充空格</param>
+        public static string ToJSONString(JSONObject json, bool needSerializeKey = false)
         {
-            // An empty object gives "", or " " when isNullEmpty is set, so a placeholder slot is
+            // An empty object gives "", or " " when needSerializeKey is set, so a placeholder slot is
             // not left blank.
             if (ObjectUtils.IsEmptyPrimaryKey(json))
             {
-                if (isNullEmpty)
+                if (needSerializeKey)
                 {
                     return " ";
                 }

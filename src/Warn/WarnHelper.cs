@@ -23,7 +23,6 @@ using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Core.Warn.PlugIn;
 using Kingdee.BOS.Core.Warn.PlugIn.Args;
-using Kingdee.BOS.Core.Warn.Util;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Msg;

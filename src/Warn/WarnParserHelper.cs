@@ -11,7 +11,6 @@ using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
-using Kingdee.BOS.Core.Metadata.SchemaElement;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.LlightApp;
 using Kingdee.BOS.Core.Warn.Message;
@@ -459,7 +458,7 @@ namespace Kingdee.BOS.App.Core.Warn
                                       select new WarnVariableField(c.FiledName.ToUpperInvariant())
                                       {
                                           FormField = c.Field,
-                                          WarnVariableType = c.IsBelongToWarnDataSource? Kingdee.BOS.Core.Warn.WarnVariableType.Database: Kingdee.BOS.Core.Warn.WarnVariableType.Formula,
+                                          WarnVariableType = c.IsBelongToWarnDataSource? Kingdee.BOS.Core.Warn.LlightApp.WarnVariableType.Database: Kingdee.BOS.Core.Warn.LlightApp.WarnVariableType.Formula,
                                           MessageVeriable = c,
                                           Key = c.Key
                                       }).ToList();

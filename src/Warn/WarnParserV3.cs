@@ -805,7 +805,7 @@ namespace Kingdee.BOS.App.Core.Warn
 					string text = string.Empty;
 					if (localeValue != null)
 					{
-						text = string.Concat(localeValue);
+						text = string.Concat(localeValue.Values);
 						// The configured LCID forces the simplified Chinese title. Otherwise the
 						// title is all locale values concatenated.
 						if (KDConfiguration.Current.GetAppSettingItemValue("_warnXunTongMsLCID") == "2052")
@@ -1052,7 +1052,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			try
 			{
 				DynamicObjectType dynamicObjectType = warnDataSourceBusinessInfo.GetDynamicObjectType();
-				DynamicDataDictionary<WarnRowDynamicObject> dynamicDataDictionary = new DynamicDataDictionary<WarnRowDynamicObject>(text, dynamicObjectType.PrimaryKey.Name);
+				DynamicDataDictionary dynamicDataDictionary = new DynamicDataDictionary(text, dynamicObjectType.PrimaryKey.Name);
 				List<object> list2 = hashSet.ToList<object>();
 				int num = 0;
 				// Records are loaded in batches of 1000 keys. For example, 2500 keys are fetched

@@ -8,6 +8,7 @@ using Kingdee.BOS.Msg;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 using System;
+using XunTongMessage = Kingdee.BOS.App.Core.Warn.XunTongHanlder.XunTongMessage;
 
 namespace Kingdee.BOS.App.Core.Warn
 {

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Contracts;
 using Kingdee.BOS.Core.BosCheck;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;

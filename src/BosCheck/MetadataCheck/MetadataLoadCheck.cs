@@ -2,7 +2,6 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.BosCheck;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.NotBillHead.ServiceArgs;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck

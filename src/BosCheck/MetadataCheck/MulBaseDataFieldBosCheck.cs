@@ -1,7 +1,6 @@
 using System.Linq;
 using Kingdee.BOS.Core.BosCheck;
 using Kingdee.BOS.Core.DynamicForm.Operation;
-using Kingdee.BOS.Core.DynamicForm.Operation.Deserializer;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;

@@ -21,13 +21,9 @@ using System.Xml;
 using System.IO;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.App.Core.BusinessFlow;
-using Kingdee.BOS.MsgPush;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
-using Kingdee.BOS.ServiceFacade.KDServiceFx.Message;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.BusinessEntity;
-using Kingdee.BOS.Orm.Metadata.EntityElement;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
 {

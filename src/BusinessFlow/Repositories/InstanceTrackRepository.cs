@@ -1,7 +1,6 @@
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Core.BusinessFlow.ServiceArgs;
-using Kingdee.BOS.DataEntity.Metadata;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Util;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Kingdee.BOS.BusinessFlow;
 using Kingdee.BOS.Core.BusinessFlow;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Util;
@@ -98,6 +97,25 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
                 }
 
             }
+        }
+
+        protected override void DoTaskBefore()
+        {
+        }
+
+        /// <summary>
+        /// 把源单行的真实反写量累加到源单提交字段；携带值规则直接写入所带的值
+        /// </summary>
+        protected override void DoTask()
+        {
+            if (WriteBackRow.WT == (int)WriteBackType.CVal)
+            {
+                BOSDynamicRow.SetFieldValue(SourceCommitField.Key, WriteBackRow.CVal);
+                SetPkValue(SourceCommitField);
+                return;
+            }
+            decimal commitValue = Convert.ToDecimal(BOSDynamicRow.GetFieldValue(SourceCommitField.Key));
+            BOSDynamicRow.SetFieldValue(SourceCommitField.Key, commitValue + SourceRow.Val);
         }
 
         /// <summary>

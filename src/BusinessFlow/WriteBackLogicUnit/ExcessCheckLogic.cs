@@ -1,6 +1,5 @@
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Scripting;
-using Kingdee.BOS.BusinessFlow;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.Util;

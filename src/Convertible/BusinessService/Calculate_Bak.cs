@@ -6,7 +6,6 @@ using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.Metadata.BusinessEntity;
 using Kingdee.BOS.Util;
 using System;
 using System.ComponentModel;

@@ -12,10 +12,8 @@ using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Msg;
 
-using Kingdee.BOS.App.Core.Service.BOTP;
 using Kingdee.BOS.Core.BusinessFlow.DataEntity;
 using Kingdee.BOS.Core.Interaction;
-using Kingdee.BOS.App.Core.Service.Forecast;
 using Kingdee.BOS.App.Data;
 
 

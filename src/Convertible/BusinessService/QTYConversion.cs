@@ -13,10 +13,8 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Msg;
 using System.Data;
 
-using Kingdee.BOS.App.Core.Service.BOTP;
 using Kingdee.BOS.Core.BusinessFlow.DataEntity;
 using Kingdee.BOS.Core.Interaction;
-using Kingdee.BOS.App.Core.Service.Forecast;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Resource;
 using System.Reflection;

@@ -24,7 +24,6 @@ using Kingdee.BOS.Core.Metadata.BusinessService;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Core.Validation;
-using Kingdee.BOS.Core.List.QueryBuilderParameter;
 
 using Kingdee.BOS.Contracts.Globalization.Tax;
 using Kingdee.BOS.Core.Globalization.Tax;

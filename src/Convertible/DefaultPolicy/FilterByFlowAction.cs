@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
         public BusinessInfo TargetBusinessInfo { get; set; }
 
         [InputProperty]
-        public PlugIn.ConvertPlugInProxy EventProxy { get; set; }
+        public ConvertPlugInProxy EventProxy { get; set; }
 
 
         /// <summary>

@@ -1,16 +1,11 @@
 using Kingdee.BOS.Core.Metadata.ConvertElement;
-using Kingdee.BOS.Core.Assistant;
 using Kingdee.BOS.Core.Const;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.ConvertElement.PlugIn.Args;
-using Kingdee.BOS.Core.Orm.MetaModel;
-using Kingdee.BOS.Core.Orm.Util;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.DataEntity.Serialization;
-using Kingdee.BOS.Orm.Serialization;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 using System;
@@ -18,15 +13,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.ConvertElement.PlugIn;
 using Kingdee.BOS.Core.SqlBuilder;
-using Kingdee.BOS.Orm.DataEntity.Fitter;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Core.BusinessPolicyModel;
 using Kingdee.BOS;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.App.Core.FormModelPlugInService;
 using Kingdee.BOS.App.Core.Query;
-using Kingdee.BOS.Contracts.BusinessModel.FormModelPlugIn;
-using Kingdee.BOS.App.Quota;
 
 namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
 {

@@ -1,7 +1,8 @@
 using Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush;
 using Kingdee.BOS.App.Core.Convertible.GetSourceFieldValue;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.Core.CommonFilter.Impl;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Metadata;
@@ -11,7 +12,6 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Objects;
-using Kingdee.BOS.Core.Page.PageOperation;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.AppServer;
-using Kingdee.BOS.Metadata.Serialization;
-using Kingdee.BOS.ServiceFacade.KDServiceFx.ServiceActions;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.Metadata;
@@ -11,7 +9,6 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.SchemaSetting;
 using Kingdee.BOS.Core.DynamicForm.Operation;
 
 namespace Kingdee.BOS.App.Core.Convertible.DesignerMetadataService

@@ -11,7 +11,6 @@ using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.App.Core.Validation;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Log;
-using Kingdee.BOS.Core.Exceptions;
 
 namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 {

@@ -1,6 +1,4 @@
 using System;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper.DynamicFieldProcess;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.App.Core.Convertible.BatchRequest;

@@ -9,7 +9,6 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.DataManager;
 using Kingdee.BOS.App.Data;
 
 namespace Kingdee.BOS.App.Core.Convertible.MappingHelper

@@ -1,4 +1,3 @@
-using Kingdee.BOS.Core.Mapping;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;

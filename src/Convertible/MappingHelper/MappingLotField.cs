@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper.DynamicFieldProcess;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Resource;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper;
-using Kingdee.BOS.App.Convertible.MappingRule.MappingHelper.DynamicFieldProcess;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;

@@ -11,4 +11,11 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.MQ
 
         int Count { get; }
     }
+
+    /// <summary>
+    /// The queue of real-time alert messages.
+    /// </summary>
+    public interface IMessageQueue : IMessageQueue<MessageItem>
+    {
+    }
 }

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.FormFilter;
 using Kingdee.BOS.App.Core.RealTimeWarn.Cache;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;

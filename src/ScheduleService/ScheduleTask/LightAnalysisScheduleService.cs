@@ -4,7 +4,6 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.BusinessEntity;
-using Kingdee.BOS.Orm.Metadata.FormElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Log;
 

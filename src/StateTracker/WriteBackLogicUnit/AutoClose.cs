@@ -219,7 +219,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
                     closeLowerLimitValue = v;
                 }
             }
-            writebackValue = Convert.ToDecimal(entityData[this.Writeback_PropertyKey]);
+            writebackValue = Convert.ToDecimal(entityData[Writeback_PropertyKey]);
             // For example, a control value of 100, a limit of 90 and a write-back of 89.995 at
             // precision 2 give a difference of 0.005, which is at most 0.01, so the row is closed.
             var diffNum = ctrlValue * closeLowerLimitValue / 100 - writebackValue;

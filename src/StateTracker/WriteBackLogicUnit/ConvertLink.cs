@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.Logic;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.App.Data;

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App;
-using Kingdee.BOS.App.Core.Logic;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.App.Data;

@@ -12,9 +12,9 @@ using Kingdee.BOS.Core.Bill.PlugIn.WriteBackArgs;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.Expression;
 using Kingdee.BOS.Core.Metadata.Expression.FuncDefine;
+using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
@@ -152,7 +152,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
         private void HandleUnitTransferLogic(ExtendedDataEntity dataEntity)
         {
             // Rows whose data fetch failed are flagged unavailable and left untouched.
-            bool isAvailableData = Convert.ToBoolean(dataEntity[base.IsAvailableData_PropertyKey]);
+            bool isAvailableData = Convert.ToBoolean(dataEntity[IsAvailableData_PropertyKey]);
 
             // 如果取数失败，不处理
             if (!isAvailableData)

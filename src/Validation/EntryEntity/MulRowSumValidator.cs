@@ -14,6 +14,7 @@ using Kingdee.BOS.Core.Metadata.FormValidationElement;
 using Kingdee.BOS.Core.Metadata.FormValidationElement.EntryEntity;
 using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 

@@ -7,7 +7,6 @@ using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Core.Warn.PlugIn.Args;
-using Kingdee.BOS.Core.Warn.SolutionData;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
@@ -265,7 +264,7 @@ namespace Kingdee.BOS.App.Core.Warn.Builder
 		{
 			WarnMessageSetting 	messageSetting = this.WarnMessage.MessageSetting;
 			DynamicObject messageSetDynamicObject = messageSetting.WarnMessageSetDataObject;
-			MessageEntity msgEntity = new DynamicObject(MessageEntity.MessageEntityType) as MessageEntity;
+			MessageEntity msgEntity = (MessageEntity)new DynamicObject(MessageEntity.MessageEntityType);
 			msgEntity.MsgType = MessageType.NewMessageType;
 			msgEntity.ObjectTypeId = this.ParsingContext.WarnObjectBusinessInfo.GetForm().Id;
 			//设置 消息标题

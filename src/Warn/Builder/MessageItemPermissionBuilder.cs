@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.Warn.Data;
-using Kingdee.BOS.App.Core.Warn.Message;
 using Kingdee.BOS.App.Core.Warn.Parser;
 using Kingdee.BOS.App.Core.Warn.Variable;
 using Kingdee.BOS.Contracts;
@@ -13,7 +12,6 @@ using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.Core.Warn.DataEntity;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
@@ -129,7 +127,7 @@ namespace Kingdee.BOS.App.Core.Warn.Builder
                 foreach (var item in items)
                 {
                     msgItemsList.Add(item);
-                    IDictionary<string, string> dataRowValues = WarnMessageVariableContianer.GetDataSourceRowVariables(item.WarnRowData);
+                    var dataRowValues = WarnMessageVariableContianer.GetDataSourceRowVariables(item.WarnRowData);
 
                     //添加到展示消息
                     SendDisplayWarnMessage sendDisplayWarnMessage = new SendDisplayWarnMessage(DisplayMessageBusinessInfo.GetDynamicObjectType());

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.Warn.Data;
-using Kingdee.BOS.App.Core.Warn.Message;
 using Kingdee.BOS.App.Core.Warn.Parser;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
@@ -10,7 +9,6 @@ using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.Core.Warn.DataEntity;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;

@@ -2,14 +2,12 @@ using Kingdee.BOS.App.Core.Warn.MessageLink;
 using Kingdee.BOS.App.Core.Warn.Parser;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.Core.Context;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
-using Kingdee.BOS.Core.Metadata.Warn;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
@@ -23,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using MessageType = Kingdee.BOS.BusinessEntity.BusinessFlow.MessageType;
 
 namespace Kingdee.BOS.App.Core.Warn.Builder
 {

@@ -306,7 +306,7 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 				// message id is stored.
 				warnSendMessageCollection.GetWarnUserMsgIdDictionary(warnMessageItem);
 				string text = string.Empty;
-				bool flag = warnSendMessageCollection.TryGetWarnUserMsgId(warnMessageItem, userId, ref text);
+				bool flag = warnSendMessageCollection.TryGetWarnUserMsgId(warnMessageItem, userId, out text);
 				// A failed lookup must not leave a partial value behind, so the id is reset to
 				// empty.
 				if (!flag)

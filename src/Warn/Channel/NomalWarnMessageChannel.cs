@@ -3,7 +3,6 @@ using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.MobileElement;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Enums;
 using Kingdee.BOS.Core.Warn.Message;

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.Warn.WarnHandlers;
 using Kingdee.BOS.App.Core.Warn.XunTongHanlder;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.Core.Metadata;

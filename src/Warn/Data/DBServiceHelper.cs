@@ -1,5 +1,4 @@
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.ViewModel;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;

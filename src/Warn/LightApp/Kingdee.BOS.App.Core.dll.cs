@@ -10,7 +10,6 @@ namespace Kingdee.BOS.App.Core.Warn.LightApp
     using Kingdee.BOS.Core;
     using Kingdee.BOS.Core.Metadata;
     using Kingdee.BOS.Core.Metadata.FieldElement;
-    using Kingdee.BOS.Core.Resources;
     using Kingdee.BOS.Core.Warn;
     using Kingdee.BOS.Core.Warn.LlightApp;
     using Kingdee.BOS.JSON;

@@ -2,8 +2,6 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts.Warn;
 using Kingdee.BOS.Core.DynamicForm;
-using Kingdee.BOS.Core.Message;
-using Kingdee.BOS.Core.Message.ServiceArgs;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Warn.LlightApp;

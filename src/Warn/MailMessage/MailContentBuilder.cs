@@ -6,7 +6,6 @@ using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.GroupElement;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.Core.Warn.MailMessage;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Core.Warn.PlugIn;
 using Kingdee.BOS.Orm.DataEntity;

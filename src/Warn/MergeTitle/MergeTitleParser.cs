@@ -4,7 +4,6 @@ using System.Linq;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.Warn.Variable;
 using Kingdee.BOS.App.Core.Warn.Parser;
 using Kingdee.BOS.Log;
 

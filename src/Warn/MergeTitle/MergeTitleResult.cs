@@ -1,4 +1,3 @@
-using Kingdee.BOS.Core.Warn.Timing;
 
 namespace Kingdee.BOS.App.Core.Warn.MergeTitle
 {

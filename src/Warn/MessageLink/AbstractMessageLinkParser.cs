@@ -1,5 +1,4 @@
 using Kingdee.BOS.Core.Warn.Message;
-using Kingdee.BOS.Core.Warn.Message.LinkParse;
 using Kingdee.BOS.JSON;
 
 namespace Kingdee.BOS.App.Core.Warn.MessageLink

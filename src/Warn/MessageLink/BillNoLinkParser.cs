@@ -1,7 +1,6 @@
 using System;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Warn.Message.LinkParse;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Core.Warn.Message;
 

@@ -1,10 +1,8 @@
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Warn.Message.LinkParse;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.Core.Warn.Message.Template;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Core.Warn.MessageLink

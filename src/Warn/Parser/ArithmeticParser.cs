@@ -1,8 +1,6 @@
 using Kingdee.BOS.App.Core.Warn.Builder;
 using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Metadata.FormWarn;
-using Kingdee.BOS.Core.Metadata.FormWarn.Element;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Enums;
 using Kingdee.BOS.Core.Warn.Message;

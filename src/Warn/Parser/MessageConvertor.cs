@@ -1,13 +1,10 @@
 #region Using Directives
 
 using System;
-using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Warn;
-using Kingdee.BOS.Core.Warn.Arith;
 using Kingdee.BOS.Core.Warn.Message;
-using Kingdee.BOS.Core.Warn.Metadata;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 

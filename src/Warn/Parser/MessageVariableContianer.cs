@@ -6,25 +6,19 @@ using System.Text;
 using Kingdee.BOS.App.Core.Report;
 using Kingdee.BOS.App.Core.Warn.Variable;
 using Kingdee.BOS.Core.Const;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.Args.BillShow;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.Report;
-using Kingdee.BOS.Core.ImportExport;
 using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
-using Kingdee.BOS.Core.Metadata.Decompose;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
 using Kingdee.BOS.Core.Warn;
+using Kingdee.BOS.Core.Warn.LlightApp;
 using Kingdee.BOS.Core.Warn.Reader;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Warn.Message;
-using Kingdee.BOS.Core.Warn.Provider;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.Core.Warn.ConvertService;
-using Kingdee.BOS.Base.ConvertService;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser
 {

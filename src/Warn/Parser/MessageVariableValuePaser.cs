@@ -5,11 +5,7 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.App.Core.Report;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Core.Interaction;
-using Kingdee.BOS.Core.ImportExport;
-using Kingdee.BOS.OrmEngine;
-using Kingdee.BOS.Core.Metadata.Decompose;
 using Kingdee.BOS.Orm;
-using Kingdee.BOS.Core.Metadata.Store;
 using Kingdee.BOS.App.Core.Warn.Builder;
 using Kingdee.BOS.Core.Warn;
 

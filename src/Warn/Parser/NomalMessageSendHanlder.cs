@@ -1,9 +1,7 @@
 using Kingdee.BOS;
-using Kingdee.BOS.App.Core.Warn.Enums;
 using Kingdee.BOS.App.Core.Warn.LightApp;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Contracts;
-using Kingdee.BOS.Core.MessageCenter.Message.DynamicObject;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
@@ -17,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Kingdee.BOS.Core.MessageCenter.LightApp.DynamicObject;
 using Kingdee.BOS.App.Core.Warn.MergeTitle;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.RefEdit;
 using Kingdee.BOS.App.Core.Warn.LightApp;
 using Kingdee.BOS.App.Core.Warn.MergeTitle;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;

@@ -125,7 +125,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
             var warnObjectVariables = this.WarnMessage.MessageVariablies.Where(x => x.IsBelongToWarnDataSource).ToArray();
 
 
-            WarnVariableField[] warnSoluctionVariables = this.WarnMessageVariableContianer.WarnSolutionVariables;
+            var warnSoluctionVariables = this.WarnMessageVariableContianer.WarnSolutionVariables;
 
             IEnumerable<WarnRowData> warnRowDatas = null;
             // With no filter, every row in the collection is used.

@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Kingdee.BOS.Core.BusinessRule;
-using Kingdee.BOS.Core.KeyValue;
 using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Runtime;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.DataEntity.Serialization;
-using Kingdee.BOS.Orm.DynamicObjectSchemaSerialize;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Receiver;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser

@@ -1,8 +1,4 @@
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.App.Data.SqlBuilder;
-using Kingdee.BOS.BusinessEntity.Operation;
-using Kingdee.BOS.Core.DataEntity.Utils;
-using Kingdee.BOS.Core.Metadata.DataEntity;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;

@@ -1,0 +1,15 @@
+-- Time zones (ITimeService.GetTimeZones): offsets in minutes from UTC, names by locale.
+CREATE TABLE IF NOT EXISTS T_BD_TIMEZONES (
+    FId BIGINT NOT NULL PRIMARY KEY,
+    FNumber VARCHAR(30) NOT NULL,
+    FTimeOffset INT NOT NULL DEFAULT 0,
+    FForbidStatus CHAR(1) NOT NULL DEFAULT 'A',
+    FDocumentStatus CHAR(1) NOT NULL DEFAULT 'C'
+);
+
+CREATE TABLE IF NOT EXISTS T_BD_TIMEZONES_L (
+    FId BIGINT NOT NULL,
+    FLOCALEID INT NOT NULL,
+    FName VARCHAR(255),
+    PRIMARY KEY (FId, FLOCALEID)
+);

@@ -1,0 +1,12 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.IYunZhiJiaService: the members this library calls through it.
+namespace Kingdee.BOS.Contracts
+{
+    using System;
+
+    public interface IYunZhiJiaService
+    {
+        Boolean IsAutoConfigure(Context ctx);
+        Boolean IsStartUnifiedProcess(Context ctx);
+        System.Collections.Generic.List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> GetUsers(Context ctx, long[] userIds);
+    }
+}

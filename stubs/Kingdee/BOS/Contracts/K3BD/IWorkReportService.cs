@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.K3BD.IWorkReportService, a service contract of this library.
+namespace Kingdee.BOS.Contracts.K3BD
+{
+    public interface IWorkReportService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.Messages.IMapStatusMqService, a contract that no class of this library implements.
+namespace Kingdee.BOS.Contracts.Messages
+{
+    public interface IMapStatusMqService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.Messages.IQYWeiXinService, a service contract of this library.
+namespace Kingdee.BOS.Contracts.Messages
+{
+    public interface IQYWeiXinService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.Warn.IWarnAppSettingDetialService, a service contract of this library.
+namespace Kingdee.BOS.Contracts.Warn
+{
+    public interface IWarnAppSettingDetialService
+    {
+    }
+}

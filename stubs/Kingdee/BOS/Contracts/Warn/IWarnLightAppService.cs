@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Contracts.Warn.IWarnLightAppService, a service contract of this library.
+namespace Kingdee.BOS.Contracts.Warn
+{
+    public interface IWarnLightAppService
+    {
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for the platform's Kingdee.BOS.Core.Metadata.FormMetadata: a form's metadata, its business part and its layouts.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Kingdee.BOS.Core.Metadata
+{
+    public class FormMetadata : AbstractBusinessMetadata
+    {
+        public List<LayoutInfo> LayoutInfos { get; set; } = new List<LayoutInfo>();
+
+        // A form whose metadata a provider builds has an id of the form "formId@providerKey".
+        public static bool IsDynamicFromId(string id)
+        {
+            return !string.IsNullOrEmpty(id) && id.IndexOf('@') > 0;
+        }
+
+        // Drops what a loaded metadata only needs while it is designed: nothing is kept for that here.
+        public void Cleanup()
+        {
+        }
+
+        // Orders each layout's appearances by their tab index.
+        public void SortControlbyTabIndex()
+        {
+            foreach (LayoutInfo layout in this.LayoutInfos)
+            {
+                List<Appearance> ordered = layout.Appearances.OrderBy(a => a is FieldElement.FieldAppearance ? ((FieldElement.FieldAppearance)a).Tabindex : 0).ToList();
+                layout.Appearances.Clear();
+                layout.Appearances.AddRange(ordered);
+            }
+        }
+
+        public void AddLayoutInfo(LayoutInfo layoutInfo)
+        {
+            this.LayoutInfos.Add(layoutInfo);
+        }
+
+        // The default layout, the first.
+        public LayoutInfo GetLayoutInfo()
+        {
+            return this.LayoutInfos.FirstOrDefault();
+        }
+
+        public LayoutInfo GetLayoutInfoByKey(string key)
+        {
+            return this.LayoutInfos.FirstOrDefault(l => string.Equals(l.Key, key, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Id, key, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the platform's Kingdee.BOS.Core.Metadata.MetaDataType: the type numbers of metadata elements (an element's ElementType) and of stored models (a metadata's ModelTypeId); the stand-in's own numbering.
+namespace Kingdee.BOS.Core.Metadata
+{
+    public static class MetaDataType
+    {
+        public const int Head = 1;
+
+        public const int EntryEntity = 2;
+
+        public const int SubEntryEntity = 3;
+
+        public const int TreeEntryEntity = 4;
+
+        public const int HistoryEntity = 5;
+
+        public const int LeaveWordEntity = 6;
+
+        public const int OptionEntryEntity = 7;
+
+        public const int SubReportEntity = 8;
+
+        public const int DisassemblyQtyField = 50;
+
+        public const int BusinessFlow = 700;
+
+        public const int BusinessFlowVersion = 710;
+    }
+}

@@ -1,0 +1,92 @@
+// Stand-in for the platform's Kingdee.BOS.Core.Metadata.QueryElement.QueryInfo: the query a form's metadata gives, its tables (one an entity) and its columns (one a field).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Metadata.FieldElement;
+
+namespace Kingdee.BOS.Core.Metadata.QueryElement
+{
+    public class QueryInfo
+    {
+        public QueryInfo(BusinessInfo businessInfo)
+        {
+            this.Businessinfo = businessInfo;
+            this.SelectFields = new List<SelectField>();
+            this.EntityTables = new List<EntityTable>();
+            this.SelectRefFieldsMap = new Dictionary<string, List<SelectField>>(StringComparer.OrdinalIgnoreCase);
+            if (businessInfo == null)
+            {
+                return;
+            }
+            List<Entity> entities = businessInfo.Entrys;
+            for (int i = 0; i < entities.Count; i++)
+            {
+                Entity entity = entities[i];
+                this.EntityTables.Add(new EntityTable
+                {
+                    Key = entity.Key,
+                    TableName = entity.TableName,
+                    TableNameAs = string.IsNullOrEmpty(entity.TableAlias) ? "t" + i : entity.TableAlias,
+                    EntryPkFieldName = entity.EntryPkFieldName,
+                    Seq = i,
+                    PkFieldName = businessInfo.GetForm() == null ? null : businessInfo.GetForm().PkFieldName
+                });
+            }
+            foreach (Field field in businessInfo.GetFieldList().Where(f => !string.IsNullOrEmpty(f.FieldName)))
+            {
+                EntityTable table = this.EntityTables.FirstOrDefault(t => field.Entity != null && t.Key == field.Entity.Key) ?? this.EntityTables.FirstOrDefault();
+                this.AddSelectedField(new SelectField
+                {
+                    Key = field.Key,
+                    FieldName = field.Key,
+                    FullFieldName = table == null ? field.FieldName : table.TableNameAs + "." + field.FieldName,
+                    FieldType = (SqlStorageType)field.FieldType,
+                    PropertyType = typeof(object),
+                    EntityTable = table,
+                    Field = field,
+                    Caption = field.Name
+                });
+            }
+        }
+
+        public BusinessInfo Businessinfo { get; private set; }
+
+        public List<SelectField> SelectFields { get; private set; }
+
+        public List<EntityTable> EntityTables { get; private set; }
+
+        // The columns read through each look-up field, by the field's key.
+        public Dictionary<string, List<SelectField>> SelectRefFieldsMap { get; private set; }
+
+        public SelectField FormIdField { get; set; }
+
+        public SelectField IsolationOrgField { get; set; }
+
+        // The table of that entity; null when the query has none.
+        public EntityTable GetEntityTable(string entityKey)
+        {
+            return this.EntityTables.FirstOrDefault(t => string.Equals(t.Key, entityKey, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public SelectField GetSelectField(string key)
+        {
+            return this.SelectFields.FirstOrDefault(f => string.Equals(f.Key, key, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void AddSelectedField(SelectField selectField)
+        {
+            this.SelectFields.Add(selectField);
+            if (selectField.Key != null && selectField.Key.Contains("."))
+            {
+                List<SelectField> refs;
+                if (!this.SelectRefFieldsMap.TryGetValue(selectField.RealKey, out refs))
+                {
+                    refs = new List<SelectField>();
+                    this.SelectRefFieldsMap[selectField.RealKey] = refs;
+                }
+                refs.Add(selectField);
+            }
+        }
+    }
+}

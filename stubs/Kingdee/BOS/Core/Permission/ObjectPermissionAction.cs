@@ -1,0 +1,16 @@
+// Stand-in for the platform's Kingdee.BOS.Core.Permission.ObjectPermissionAction: a permission item asked for on a form.
+namespace Kingdee.BOS.Core.Permission
+{
+    public class ObjectPermissionAction
+    {
+        // The form id.
+        public string Id { get; set; }
+
+        public int PermissionControl { get; set; }
+
+        public string SubSystemId { get; set; }
+
+        // The permission item id.
+        public string InvName { get; set; }
+    }
+}

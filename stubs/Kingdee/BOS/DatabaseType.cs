@@ -1,0 +1,45 @@
+// Stand-in for the platform's Kingdee.BOS.DatabaseType: the database product of a data centre (spellings the code uses for one product share a value).
+namespace Kingdee.BOS
+{
+    public enum DatabaseType
+    {
+        MS_SQL_Server,
+        MSSQL = MS_SQL_Server,
+        MSSql = MS_SQL_Server,
+        MsSql = MS_SQL_Server,
+        SqlServer = MS_SQL_Server,
+        SQLServer = MS_SQL_Server,
+        MS_SQL_Server_Inner,
+        Oracle,
+        Oracle9,
+        Oracle10,
+        ORACLE12C,
+        ORACLE18C,
+        Oracle_Inner,
+        Oracle_OEM,
+        OracleServiceName,
+        OracleDBName,
+        PostgreSQL,
+        PostgreSql = PostgreSQL,
+        Postgres = PostgreSQL,
+        MySql,
+        MySQL = MySql,
+        Mysql = MySql,
+        DB2,
+        DM,
+        DMDb,
+        Dameng,
+        KDM,
+        GBase,
+        GaussDB,
+        Kingbase,
+        Kdbase,
+        KBaseDB,
+        KingbaseSQLServer,
+        OceanBase,
+        OceanBase_Oracle,
+        OpenBase,
+        EAS,
+        Cache
+    }
+}

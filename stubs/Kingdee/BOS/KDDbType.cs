@@ -1,0 +1,46 @@
+// Stand-in for the platform's Kingdee.BOS.KDDbType: parameter types of SqlParam.
+namespace Kingdee.BOS
+{
+    public enum KDDbType
+    {
+        AnsiString,
+        AnsiStringFixedLength,
+        String,
+        StringFixedLength,
+        StringNVarChar,
+        StringUnicode,
+        StringN,
+        STRING,
+        Text,
+        Clob,
+        Xml,
+        Int16,
+        Int32,
+        Integer,
+        Int64,
+        BigInt,
+        Decimal,
+        Boolean,
+        Byte,
+        Binary,
+        Date,
+        DateTime,
+        DATETIME,
+        Object,
+        Lookup,
+        Udt,
+        Structured,
+        DataTable,
+        udt_inttable,
+        udt_varchartable,
+        udt_nvarchartable,
+        udt_Text,
+        Udt_IntList,
+        Udt_VarcharList,
+        StringArray,
+        AnsiStringArray,
+        AnsiStringArray10000,
+        Int64Array,
+        BigIntArray
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the platform's Kingdee.BOS.Msg.AbstractXTMessage: what every message to the mobile chat platform carries (public account, receivers, text).
+using System.Collections.Generic;
+
+namespace Kingdee.BOS.Msg
+{
+    public abstract class AbstractXTMessage
+    {
+        public string AppId { get; set; }
+
+        public string PubAcctCode { get; set; }
+
+        public string PubAcctKey { get; set; }
+
+        public bool IsOpenUser { get; set; }
+
+        public List<string> Users { get; set; }
+
+        public string Text { get; set; }
+
+        public string msgSource { get; set; }
+
+        public string msgSummary { get; set; }
+    }
+}

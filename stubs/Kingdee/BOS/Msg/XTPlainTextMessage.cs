@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Msg.XTPlainTextMessage: a plain text message to the mobile chat platform.
+namespace Kingdee.BOS.Msg
+{
+    public class XTPlainTextMessage : AbstractXTMessage
+    {
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for the platform's Kingdee.BOS.Orm.Metadata.DataEntity.DynamicComplexProperty: a DynamicProperty holding one object of another type.
+using Kingdee.BOS.Orm.DataEntity;
+
+namespace Kingdee.BOS.Orm.Metadata.DataEntity
+{
+    public class DynamicComplexProperty : DynamicProperty, IComplexProperty
+    {
+        public DynamicComplexProperty(DynamicObjectType reflectedType, string name, int ordinal, DynamicObjectType complexType, bool isReadonly, object[] attributes)
+            : base(reflectedType, name, ordinal, typeof(DynamicObject), isReadonly, attributes)
+        {
+            this.ComplexPropertyType = complexType;
+        }
+
+        public DynamicObjectType ComplexPropertyType { get; private set; }
+
+        IDataEntityType IComplexProperty.ComplexPropertyType
+        {
+            get { return this.ComplexPropertyType; }
+        }
+
+        internal override object CreateValue(DynamicObject owner)
+        {
+            return null;
+        }
+
+        internal override DynamicProperty CopyTo(DynamicObjectType reflectedType, int ordinal)
+        {
+            return new DynamicComplexProperty(reflectedType, this.Name, ordinal, this.ComplexPropertyType, this.IsReadOnly, this.Attributes);
+        }
+    }
+}

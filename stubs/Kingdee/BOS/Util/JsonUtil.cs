@@ -1,0 +1,13 @@
+// Stand-in for the platform's Kingdee.BOS.Util.JsonUtil: JSON text of an object through Newtonsoft.Json.
+using Newtonsoft.Json;
+
+namespace Kingdee.BOS.Util
+{
+    public static class JsonUtil
+    {
+        public static string Serialize(object value, bool indented = false)
+        {
+            return JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the platform's Kingdee.BOS.Workflow.Contracts.ICancelAssignService, a service contract of this library.
+namespace Kingdee.BOS.Workflow.Contracts
+{
+    public interface ICancelAssignService
+    {
+    }
+}
