@@ -17,13 +17,9 @@ using Kingdee.BOS.JSON;
 using Kingdee.BOS.BusinessEntity.Organizations;
 using System.Data;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.SqlAndWhere;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Core.Metadata.OrgAndMdAllocate;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Metadata.OrgSolutionElement;
-using Kingdee.BOS.BusinessEntity.BillSnapShot;
 using Kingdee.BOS.Core.Metadata.Operation;
 using Kingdee.BOS.Resource;
 

@@ -1,6 +1,5 @@
 using Kingdee.BOS.App.Core.BusinessFlow;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Contracts.DataModel.Bill;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.Operation;
@@ -18,8 +17,6 @@ using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Drivers;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.EntityMap;
-using Kingdee.BOS.Orm.Utils;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using System;

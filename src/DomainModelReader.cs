@@ -8,8 +8,6 @@ using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.App;
-using Kingdee.BOS.Core.App.Dependency;
 using Kingdee.BOS.Core.Metadata.MetaCheck;
 
 namespace Kingdee.BOS.App.Core

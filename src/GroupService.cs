@@ -10,10 +10,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Kingdee.BOS.Core.Objects;
-using Kingdee.BOS.SqlBuilder;
 using System.Linq;
 using Kingdee.BOS.Core.Permission.Objects;
-using Kingdee.BOS.App.Core.ServicePlugIn;
 using Kingdee.BOS.App.Data;
 
 namespace Kingdee.BOS.App.Core  

@@ -8,19 +8,13 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.SqlBuilder;
-using Kingdee.BOS.Core.Server;
 using Kingdee.BOS.Core.Cloud;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.App;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Const;
-using Kingdee.BOS.Core.Metadata.BusinessRule;
-using Kingdee.BOS.Core.Metadata.DataEntity;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Core.Rule;
-using Kingdee.BOS.Core.Rule.Validator;
 using Kingdee.BOS.DataEntity;
-using Kingdee.BOS.MultiLanguage;
 using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.App.Core

@@ -13,18 +13,13 @@ namespace Kingdee.BOS.App.Core
     using Kingdee.BOS.Contracts;
     using Kingdee.BOS.Core;
     using Kingdee.BOS.Core.DynamicForm;
-    using Kingdee.BOS.Core.DynamicForm.DependencySort;
     using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
     using Kingdee.BOS.Core.Metadata;
     using Kingdee.BOS.Core.Metadata.ConvertElement;
-    using Kingdee.BOS.Core.Metadata.DataEntity;
     using Kingdee.BOS.Core.Metadata.EntityElement;
     using Kingdee.BOS.Core.Metadata.FieldElement;
     using Kingdee.BOS.Core.Metadata.StatusElement;
-    using Kingdee.BOS.Core.Metadata.ValidateElement;
     using Kingdee.BOS.Core.Objects.Workflow;
-    using Kingdee.BOS.Core.ParseExpression;
-    using Kingdee.BOS.FileServer.Core.Proxy;
     using Kingdee.BOS.JSON;
     using Kingdee.BOS.Log;
     using Kingdee.BOS.Mobile;

@@ -20,7 +20,6 @@ namespace Kingdee.BOS.App.Core
     using Kingdee.BOS.Core.Metadata.FormElement;
     using Kingdee.BOS.Core.Objects;
     using Kingdee.BOS.Core.Objects.BaseData;
-    using Kingdee.BOS.Core.Objects.SqlBuilder;
     using Kingdee.BOS.Core.SqlBuilder;
     using Kingdee.BOS.Orm;
     using Kingdee.BOS.Orm.DataEntity;

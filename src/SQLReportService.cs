@@ -7,7 +7,6 @@ using Kingdee.BOS.Core.Interaction;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Report;
 using Kingdee.BOS.Core.SqlBuilder;
-using Kingdee.BOS.Core.Utils;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Util;
 using System;

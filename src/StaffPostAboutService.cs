@@ -8,7 +8,6 @@ using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.BusinessEntity.StaffPost;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Objects.Post;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;

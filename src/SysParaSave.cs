@@ -5,10 +5,8 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata.EntityElement;
-using Kingdee.BOS.Operation;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.DataEntityInternal;
 using Kingdee.BOS.Serialization;
 using System.Globalization;
 
@@ -16,7 +14,6 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Apm.DataChange;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.Apm;
-using Kingdee.BOS.Core.Metadata.CommonFilter;
 using System.Xml;
 using Kingdee.BOS.Core.Validation;
 using Kingdee.BOS.Core.Metadata.FieldElement;

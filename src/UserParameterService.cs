@@ -20,7 +20,6 @@ using Kingdee.BOS.App.Core.DefaultValueService;
 using Kingdee.BOS.App.Core.PlugInProxy;
 using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.App.MetaData;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Serialization;
 using Kingdee.BOS.Util;
@@ -499,7 +498,7 @@ namespace Kingdee.BOS.App.Core
         /// <param name="sKey"></param>
         /// <param name="bFormatXml">是否增加头行尾行标记</param>
         /// <returns></returns>
-        internal List<SqlObject> GetSaveSqlObject(string parameterObjId, long userId, string xml, string sKey, bool bFormatXml)
+        internal List<SqlObject> GetSaveSqlObject(string parameterObjId, long userId, string xml, string sKey = "", bool bFormatXml = true)
         {
             List<SqlObject> sqlObjs = new List<SqlObject>();
             var pObjIdPara = new SqlParam("@FParameterObjId", DbType.AnsiString, parameterObjId);

@@ -21,7 +21,6 @@ using Kingdee.BOS.Contracts.ManagementCenter;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Objects.UserManager;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.KDHttpUtility;

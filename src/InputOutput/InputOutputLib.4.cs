@@ -8,7 +8,6 @@ using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Util;
-using Kingdee.BOS.Data;
 using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm;

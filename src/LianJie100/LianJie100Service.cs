@@ -2,6 +2,7 @@ using Kingdee.BOS.App.Core.WeiXin;
 using Kingdee.BOS.Contracts.LaiJie100;
 using Kingdee.BOS.Core.Objects.WeiXin;
 using Kingdee.BOS.JSON;
+using Kingdee.BOS.KDHttpUtility;
 using Kingdee.BOS.LianJie100;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.QyWeiXin.Entities.Menu;

@@ -118,7 +118,7 @@ namespace Kingdee.BOS.App.Core.Messages
                 using (var tran = new KDTransactionScope(TransactionScopeOption.Required))
                 {
                     var saveService = new SaveService();
-                    saveService.Save(ctx, dyObj);
+                    saveService.Save(ctx, new DynamicObject[] { dyObj });
                     var mqService = ServiceHelper.GetService<IMapStatusMqService>();
                     mqService.UpdateMapStateMqExceptionMsgId(ctx, msg, (int)dyObj["Id"]);
                 }

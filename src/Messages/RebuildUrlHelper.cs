@@ -1,7 +1,5 @@
 using Kingdee.BOS.Contracts;
 using Newtonsoft.Json;
-using Kingdee.BOS.BusinessEntity.Message;
-using Kingdee.BOS.Contracts.Manage;
 using Kingdee.BOS.Util;
 using Kingdee.BOS;
 using System.Web;

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Kingdee.BOS.App.Core.EncryptManage;
 using Kingdee.BOS.App.Core.CvpManage;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Cvp.Mk;

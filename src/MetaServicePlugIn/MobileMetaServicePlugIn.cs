@@ -13,12 +13,10 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using System.Data;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Resource.RightRes;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Core.Permission;
-using Kingdee.BOS.Core.DataEntity;
 
 namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 {

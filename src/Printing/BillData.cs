@@ -2,7 +2,6 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
-using Kingdee.BOS.Core.Metadata.FlexType;
 using Kingdee.BOS.Core.NotePrint;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;

@@ -1,13 +1,10 @@
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Metadata.DCEModel;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
-using Kingdee.BOS.Core.Objects.SqlBuilder;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core.Permission.Objects;
 using Kingdee.BOS.Core.SqlBuilder;

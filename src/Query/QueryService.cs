@@ -25,7 +25,6 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.EntityElement;
 using Kingdee.BOS.SQL;
 using Kingdee.BOS.Util;
 using Context = Kingdee.BOS.Context;

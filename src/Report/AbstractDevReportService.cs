@@ -1,5 +1,4 @@
 using Kingdee.BOS;
-using Kingdee.BOS.App.Core.Image;
 using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.Bill.BillDesignInfo;

@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.Messages;
-using Kingdee.BOS.App.Core.Warn.WarnHandlers;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.BusinessEntity.Warn;
 using Kingdee.BOS.Contracts;

@@ -91,6 +91,8 @@ namespace Kingdee.BOS
 
         public LightAppContext LightApp { get; set; }
 
+        public Kingdee.BOS.Core.Objects.WeiXin.WeiXinUserMapping WXApp { get; set; }
+
         public Context LogDBContext { get; set; }
 
         public Thread CurrentThread

@@ -26,6 +26,12 @@ namespace Kingdee.BOS.BusinessEntity
         {
         }
 
+        // A failure, with its message.
+        public ResultInfo(string message)
+            : base(message, false)
+        {
+        }
+
         public ResultInfo(string message, T result)
             : this(message, result, false)
         {

@@ -30,6 +30,8 @@ namespace Kingdee.BOS.Contracts
         DataRuleFilterObject LoadDataRuleFilter(Context ctx, DataRuleFilterParamenter filterParameter);
 
         // Field permissions: whether the form takes part, and the fields each object hides or shows.
+        List<Role> GetUserRoles(Context ctx, long userId);
+
         bool IsJoinFieldPermission(Context ctx, Core.Permission.BusinessObject businessObject);
 
         System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> GetNotAllowFieldList(Context ctx, System.Collections.Generic.List<Core.Permission.BusinessObject> businessObjects, Core.Permission.FieldInv fieldInv);

@@ -3,6 +3,7 @@ namespace Kingdee.BOS.Contracts
 {
     public interface IThirdPartySystemService
     {
+        Kingdee.BOS.BusinessEntity.ThirdSystem.MobileManagerUrl GetManagerUrl(Context ctx);
         Kingdee.BOS.BusinessEntity.ThirdSystem.MobileStandardsIntegrationConfig GetMobileStandardsIntegrationConfig(Context ctx);
     }
 }

@@ -3,5 +3,6 @@ namespace Kingdee.BOS.Contracts
 {
     public interface IYunZhiJiaAccessService
     {
+        Kingdee.BOS.BusinessEntity.YunZhiJia.ReportResult<Kingdee.BOS.BusinessEntity.YunZhiJia.Token> GetAccessToken(Context ctx, string appId, Kingdee.BOS.BusinessEntity.YunZhiJia.ScopeType scope);
     }
 }

@@ -7,6 +7,7 @@ namespace Kingdee.BOS.Contracts
     {
         Boolean IsAutoConfigure(Context ctx);
         Boolean IsStartUnifiedProcess(Context ctx);
+        Kingdee.BOS.BusinessEntity.YunZhiJia.YunZhiJiaInfo GetYunZhiJiaInfo(Context ctx);
         System.Collections.Generic.List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> GetUsers(Context ctx, long[] userIds);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the platform's Kingdee.BOS.Contracts.ServiceFactory: resolves a contract to the class of
-// Kingdee.BOS.App.Core that implements it, found by a scan of that assembly.
+// Kingdee.BOS.App.Core that implements it, found by a scan of that assembly, else to the platform's own service here.
 namespace Kingdee.BOS.Contracts
 {
     using System;
@@ -28,26 +28,38 @@ namespace Kingdee.BOS.Contracts
                     types = e.Types.Where(t => t != null).ToArray();
                 }
                 var map = new Dictionary<Type, Type>();
-                // A class named as the contract without its "I" wins over other implementations.
-                foreach (var t in types.Where(t => t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
-                    .OrderBy(t => t.FullName, StringComparer.Ordinal))
+                AddImplementations(map, types);
+                // The platform's own services, which no class of the library implements, come from this assembly.
+                var platform = new Dictionary<Type, Type>();
+                AddImplementations(platform, typeof(ServiceFactory).Assembly.GetTypes());
+                foreach (var pair in platform.Where(p => !map.ContainsKey(p.Key)))
                 {
-                    foreach (var i in t.GetInterfaces())
-                    {
-                        if (!map.ContainsKey(i) || i.Name == "I" + t.Name)
-                        {
-                            map[i] = t;
-                        }
-                    }
+                    map[pair.Key] = pair.Value;
                 }
                 implementations = map;
             }
             Type impl;
             if (!implementations.TryGetValue(contract, out impl))
             {
-                throw new NotSupportedException("stand-in: no class of Kingdee.BOS.App.Core implements " + contract.FullName);
+                throw new NotSupportedException("stand-in: no class of Kingdee.BOS.App.Core or of the platform implements " + contract.FullName);
             }
             return impl;
+        }
+
+        // A class named as the contract without its "I" wins over other implementations.
+        private static void AddImplementations(Dictionary<Type, Type> map, IEnumerable<Type> types)
+        {
+            foreach (var t in types.Where(t => t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal))
+            {
+                foreach (var i in t.GetInterfaces())
+                {
+                    if (!map.ContainsKey(i) || i.Name == "I" + t.Name)
+                    {
+                        map[i] = t;
+                    }
+                }
+            }
         }
 
         public static T GetService<T>(Context ctx)

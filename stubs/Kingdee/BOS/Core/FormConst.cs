@@ -41,6 +41,10 @@ namespace Kingdee.BOS.Core
         // Sub-system ids of the system settings and of the management console's centres (this stand-in's own ids).
         public const string SubSystem_SysSetting = "SubSystem_SysSetting";
 
+        public const string SubSystem_YDSZ = "SubSystem_YDSZ";
+
+        public const string SubSystem_OrgManange = "SubSystem_OrgManange";
+
         public const string MC_DataCenter = "MC_DataCenter";
 
         public const string MC_HighAvailability = "MC_HighAvailability";

@@ -5,5 +5,8 @@ namespace Kingdee.BOS.Core
     {
         // The server's folder for temporary files, below its base directory.
         public const string TEMPFILEPATH = "TempFilePath";
+
+        // The user parameter key of the print page settings.
+        public const string PRINTPAGESETTING_KEY = "PrintPageSetting";
     }
 }

@@ -32,6 +32,13 @@ namespace Kingdee.BOS.KDHttpUtility
             return Send(Create(url, "POST", timeout), data ?? new byte[0], contentType);
         }
 
+        public static string HttpPost(string url, CookieContainer cookieContainer, string postData, Encoding encoding, int timeout)
+        {
+            HttpWebRequest request = Create(url, "POST", timeout);
+            request.CookieContainer = cookieContainer;
+            return Send(request, (encoding ?? Encoding.UTF8).GetBytes(postData ?? string.Empty), "application/json");
+        }
+
         private static HttpWebRequest Create(string url, string method, int timeout)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);

@@ -5,6 +5,20 @@ namespace Kingdee.BOS.Msg
 {
     public abstract class AbstractXTMessage
     {
+        public string MsgAppID { get; set; }
+
+        public List<XTReceiverInfo> SourceUsers { get; set; }
+
+        public bool IsBackMsg { get; set; }
+
+        public int dbId { get; set; }
+
+        public string ToEid { get; set; }
+
+        public string ToEids { get; set; }
+
+        public string TodoMsgIds { get; set; }
+
         public string AppId { get; set; }
 
         public string PubAcctCode { get; set; }

@@ -5,6 +5,8 @@ namespace Kingdee.BOS.Msg
 {
     public class ErrorLogMessage
     {
+        public bool IsBackMsg { get; set; }
+
         public int id { get; set; }
 
         public bool isSuccess { get; set; }

@@ -3,5 +3,9 @@ namespace Kingdee.BOS.Msg
 {
     public class XTPlainTextMessage : AbstractXTMessage
     {
+        public int Todo { get; set; }
+
+        public string Url { get; set; }
+
     }
 }

@@ -3,6 +3,12 @@ namespace Kingdee.BOS.Msg
 {
     public class XTSendResult
     {
+        public string BodyInfo { get; set; }
+
+        public string Data { get; set; }
+
+        public string MsgId { get; set; }
+
         public bool IsSuccess { get; set; }
 
         public string Msg { get; set; }

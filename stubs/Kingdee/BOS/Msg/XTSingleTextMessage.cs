@@ -3,6 +3,10 @@ namespace Kingdee.BOS.Msg
 {
     public class XTSingleTextMessage : AbstractXTMessage
     {
+        public int Todo { get; set; }
+
+        public string Zip { get; set; }
+
         public string Title { get; set; }
 
         public string Date { get; set; }

@@ -3,6 +3,24 @@ namespace Kingdee.BOS.Msg
 {
     public class XunTongMessage : AbstractXTMessage
     {
+        public string Html { get; set; }
+
+        public bool IsSync { get; set; }
+
+        public string Name { get; set; }
+
+        public string PKValue { get; set; }
+
+        public string PassUrl { get; set; }
+
+        public string Pic { get; set; }
+
+        public string TagId { get; set; }
+
+        public string headImg { get; set; }
+
+        public string itemtitle { get; set; }
+
         public string Title { get; set; }
 
         public string Date { get; set; }

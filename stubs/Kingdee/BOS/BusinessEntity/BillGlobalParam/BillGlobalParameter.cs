@@ -35,6 +35,26 @@ namespace Kingdee.BOS.BusinessEntity.BillGlobalParam
             }
         }
 
+        // Print controls: the number of prints is limited (to MaxPrints), and only audited bills print.
+        public bool PrintControl
+        {
+            get { return this.Read("PrintControl"); }
+        }
+
+        public int MaxPrints
+        {
+            get
+            {
+                object value = this.Data != null && this.Data.DynamicObjectType.Properties.Contains("MaxPrints") ? this.Data["MaxPrints"] : null;
+                return value == null || value == DBNull.Value ? 0 : Convert.ToInt32(value);
+            }
+        }
+
+        public bool PrintAfterApprove
+        {
+            get { return this.Read("PrintAfterApprove"); }
+        }
+
         private bool Read(string name)
         {
             if (this.Data == null || !this.Data.DynamicObjectType.Properties.Contains(name))

@@ -3,5 +3,6 @@ namespace Kingdee.BOS.Contracts.Messages
 {
     public interface IMapStatusMqService
     {
+        void UpdateMapStateMqExceptionMsgId(Context ctx, Kingdee.BOS.Core.Schedules.AsyncMessage msg, int exceptionMsgId);
     }
 }

@@ -4,5 +4,7 @@ namespace Kingdee.BOS.Contracts.Permission
     public interface IPermissionParameteService
     {
         Core.Objects.Permission.Objects.PermissionDataRuleSetting GetPermissionDataRuleSetting(Context ctx);
+
+        Core.Objects.Permission.Objects.SysAdminPermissionParameterSetting GetSysAdminParameterSetting(Context ctx);
     }
 }

@@ -20,6 +20,19 @@ namespace Kingdee.BOS.Core.Bill
 
         public Context Context { get; set; }
 
+        public string PageId { get; set; }
+
+        public Metadata.OperationStatus Status { get; set; }
+
+        public Metadata.CreateFrom CreateFrom { get; set; }
+
+        public string DefaultBillTypeId { get; set; }
+
+        public Metadata.FormMetadata FormMetaData { get; set; }
+
+        // The form service the view runs under.
+        public string ServiceName { get; set; }
+
         public void SetCustomParameter(string key, object value)
         {
             _customParameters[key] = value;

@@ -1,9 +1,9 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Metadata.LookUpObject: what a look-up field references (form, table and its key columns).
 namespace Kingdee.BOS.Core.Metadata
 {
-    public class LookUpObject
+    public class LookUpObject : PreInsertData.AbstractPreInsertData
     {
-        public string Id { get; set; }
+        public override string Id { get; set; }
 
         public string FormId { get; set; }
 

@@ -11,6 +11,8 @@ namespace Kingdee.BOS.Core.NotePrint
 
         public string TemplateId { get; set; }
 
+        public bool EnableAdvantege { get; set; }
+
         public bool IsEconomizePaper { get; set; }
 
         public bool UsePaperInfo { get; set; }

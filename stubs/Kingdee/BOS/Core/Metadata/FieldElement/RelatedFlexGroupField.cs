@@ -51,6 +51,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             }
         }
 
+        // The display text of a flex value as a view shows it; the platform's display formats are not rebuilt here.
+        public string GetDisplayName(DynamicForm.IDynamicFormView view, DynamicObject flexValue, BaseDataField baseDataField, DynamicObject baseDataValue, EnumDisplayNameSpecies species, RelatedFlexGroupFieldAppearance appearance, Dictionary<string, string> cache)
+        {
+            throw new System.NotSupportedException("stand-in: RelatedFlexGroupField.GetDisplayName");
+        }
+
         // The display text of the values gathered above, joined by the separator.
         public string GetDisplayName(object values, string separator)
         {

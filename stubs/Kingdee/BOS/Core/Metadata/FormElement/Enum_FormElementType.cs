@@ -3,6 +3,6 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 {
     public static class Enum_FormElementType
     {
-        public const int AttachmentForm = 500;
+        public const int AttachmentForm = 600;
     }
 }

@@ -30,6 +30,11 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         }
 
         // The form's enabled list plug-ins, in their order, created from their class names.
+        public List<DynamicForm.PlugIn.AbstractDynamicFormPlugIn> CreateFormPlugIns()
+        {
+            return FormOperation.CreatePlugIns<DynamicForm.PlugIn.AbstractDynamicFormPlugIn>(this.FormPlugins);
+        }
+
         public List<object> CreateListPlugIns()
         {
             return FormOperation.CreatePlugIns<object>(this.ListPlugins);
