@@ -28,7 +28,7 @@ namespace Kingdee.BOS.App.Core
         {
             // The locale id is formatted into the SQL text, while the FID stays a parameter. Only
             // the first row is returned, and null is returned when there is no match.
-            string strSql = string.Format(@" SELECT A.FID, B.FNAME, A.FISDEPENDBASEINFO, A.FBASEINFO, A.FFORMID, A.FSEPARATOR, A.FDISPLAYFORMAT, A.FDISPLAYNAMESPECIES, A.FPREDEFINED, A.FVALCOMFORMID FROM {0} A LEFT JOIN {1} B ON A.FID = B.FID AND B.FlocaleId = {2} WHERE FID = @FID ", "T_BAS_FLEX", "T_BAS_FLEX_L", ctx.UserLocale.LCID);
+            string strSql = string.Format(@" SELECT A.FID, B.FNAME, A.FISDEPENDBASEINFO, A.FBASEINFO, A.FFORMID, A.FSEPARATOR, A.FDISPLAYFORMAT, A.FDISPLAYNAMESPECIES, A.FPREDEFINED, A.FVALCOMFORMID FROM {0} A LEFT JOIN {1} B ON A.FID = B.FID AND B.FlocaleId = {2} WHERE A.FID = @FID ", "T_BAS_FLEX", "T_BAS_FLEX_L", ctx.UserLocale.LCID);
             SqlParam[] xParams = new SqlParam[]{
                 new SqlParam("@FID", DbType.Int32, flexTypeId)
             };

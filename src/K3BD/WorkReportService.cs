@@ -119,7 +119,7 @@ namespace Kingdee.BOS.App.Core.K3BD
             string sql1 = string.Format("select sum(FCOUNTS) as counts from T_BAS_STCUSERPROCESS where FMONTH={{ts'{1}'}} and FUSERID={0}", ctx.UserId, month.ToString("yyyy-MM-dd HH:mm:ss"));
             DynamicObjectCollection result1 =
                 DBUtils.ExecuteDynamicObject(ctx, sql1, null, null, CommandType.Text);
-            string counts = result1[0]["counts"].ToString();
+            string counts = Convert.ToString(result1[0]["counts"]);
             int processCount = string.IsNullOrWhiteSpace(counts) ? 0 : Convert.ToInt32(counts);
 
             // Keeps the top three processes by count; ties in FCOUNTS get distinct row numbers, so
@@ -152,7 +152,7 @@ namespace Kingdee.BOS.App.Core.K3BD
                 ("select sum(FCOUNTS) as counts from T_BAS_STCUSERPROCESS where FMONTH={{ts'{1}'}} and FUSERID={0}", ctx.UserId, month.ToString("yyyy-MM-dd HH:mm:ss"));
             DynamicObjectCollection myresult =
                 DBUtils.ExecuteDynamicObject(ctx, sql1, null, null, CommandType.Text);
-            string counts = myresult[0]["counts"].ToString();
+            string counts = Convert.ToString(myresult[0]["counts"]);
             int processCount = string.IsNullOrWhiteSpace(counts) ? 0 : Convert.ToInt32(counts);
 
             // This total has no user filter, so it is the sum across all users for the month and
@@ -160,7 +160,7 @@ namespace Kingdee.BOS.App.Core.K3BD
             string sql2 = string.Format("select sum(FCOUNTS) as counts from T_BAS_STCUSERPROCESS where FMONTH={{ts'{0}'}}", month.ToString("yyyy-MM-dd HH:mm:ss"));
             DynamicObjectCollection result =
                 DBUtils.ExecuteDynamicObject(ctx, sql2, null, null, CommandType.Text);
-            string counts2 = result[0]["counts"].ToString();
+            string counts2 = Convert.ToString(result[0]["counts"]);
             int processCountTotal = string.IsNullOrWhiteSpace(counts2) ? 0 : Convert.ToInt32(counts2);
 
             return new MyProcessReport { ProcessCount = processCount, ProcessCountAllUsers = processCountTotal };

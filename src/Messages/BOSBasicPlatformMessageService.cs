@@ -99,7 +99,7 @@ namespace Kingdee.BOS.App.Core.Messages
                 // not enlisted in the caller's transaction and is not rolled back with it.
                 using (KDTransactionScope ts = new KDTransactionScope(System.Transactions.TransactionScopeOption.Suppress))
                 {
-                    IMessageSendService _messageSend = ServiceFactory.GetMessageSendService(ctx);
+                    IMessageSendService _messageSend = Kingdee.BOS.MessageCenter.Contracts.ServiceFactory.GetMessageSendService(ctx);
                     // Send failures are only logged with message and stack trace and never reach
                     // the caller, which has already returned. The service is closed in every case.
                     try
@@ -130,7 +130,7 @@ namespace Kingdee.BOS.App.Core.Messages
                     }
                     finally
                     {
-                        ServiceFactory.CloseService(_messageSend);
+                        Kingdee.BOS.Contracts.ServiceFactory.CloseService(_messageSend);
                     }
 
                     // Reached even after a logged failure, since the catch does not rethrow.

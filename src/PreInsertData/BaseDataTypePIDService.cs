@@ -5,6 +5,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Core.Metadata.PreInsertData.DataType;
 using Kingdee.BOS.Core.Util;
+using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.DynamicForm;

@@ -11,6 +11,7 @@ using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertData.NetWorkCtrl;
 using Kingdee.BOS.App.Data;
 using NetworkCtrlType = Kingdee.BOS.Core.NetworkCtrl.NetworkCtrlType;
+using Kingdee.BOS.Core.NetworkCtrl;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Orm.DataEntity;

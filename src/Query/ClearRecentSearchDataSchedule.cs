@@ -64,7 +64,7 @@ namespace Kingdee.BOS.App.Core.Query
             }
             else
             {
-                string sqlStr = StringUtils.GetSqlWithCardinality(selectIds.Count, "@FPKIDs", 1);
+                string sqlStr = StringUtils.GetSqlWithCardinality(selectIds.Count, "@FPKIDs", 1, false);
                 pars.Add(new SqlParam("@FPKIDs", KDDbType.BigIntArray, selectIds.ToArray()));
                 // The cardinality subquery exposes the array elements as column FID on alias b,
                 // matched against FPKID.

@@ -9,6 +9,7 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.YunZhiJia;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Contracts.Messages;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Msg;

@@ -11,7 +11,7 @@ namespace Kingdee.BOS.Contracts
 
         string GetProductCustomName(Context ctx);
 
-        Kingdee.BOS.BusinessEntity.SimpleProductInfo GetSimpleProductInfo(Context ctx);
+        Kingdee.BOS.ProductModel.KDSimpleProduct GetSimpleProductInfo(Context ctx);
 
         Kingdee.BOS.ProductModel.KDProduct GetProductModel(Context ctx);
 

@@ -50,6 +50,8 @@ namespace Kingdee.BOS.Contracts
 
         List<UserType> AbtainUserType(Context ctx);
 
+        List<UserType> GetUserTypes(Context ctx, bool includeAll);
+
         // The users the role holds.
         List<Kingdee.BOS.WorkflowMember.UserMember> GetUserInRole(Context ctx, Role role);
     }

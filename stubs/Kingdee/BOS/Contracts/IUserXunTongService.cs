@@ -14,5 +14,8 @@ namespace Kingdee.BOS.Contracts
         void UpdateXunTongUserMap(Context ctx, List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> userMapInfoList);
         bool IsSyncUserAmount(Context ctx);
         bool IsAddNewRegUser(Context ctx);
+        void SaveYunzhijiaLogReceiver(Context ctx, List<Kingdee.BOS.BusinessEntity.YunZhiJia.YunZhiJiaMsgReceiver> msgReceiver);
+        List<Kingdee.BOS.Msg.XTReceiverInfo> GetYunZhiJiaMsgReceiversByUserIds(Context ctx, List<long> userIds);
+        List<Kingdee.BOS.Msg.XTReceiverInfo> GetYunZhiJiaMsgReceiversByOpenIds(Context ctx, List<string> openIds);
     }
 }

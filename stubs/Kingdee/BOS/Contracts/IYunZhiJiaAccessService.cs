@@ -1,8 +1,8 @@
 // Stand-in for the platform's Kingdee.BOS.Contracts.IYunZhiJiaAccessService, a service contract of this library.
 namespace Kingdee.BOS.Contracts
 {
-    public interface IYunZhiJiaAccessService
+    public interface IYunZhiJiaAccessService : IOpenAccessService
     {
-        Kingdee.BOS.BusinessEntity.YunZhiJia.ReportResult<Kingdee.BOS.BusinessEntity.YunZhiJia.Token> GetAccessToken(Context ctx, string appId, Kingdee.BOS.BusinessEntity.YunZhiJia.ScopeType scope);
+        Kingdee.BOS.ProductModel.LightApp GetLightAppOfBuildBySelf(Context ctx, string appId);
     }
 }

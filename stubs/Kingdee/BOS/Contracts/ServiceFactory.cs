@@ -18,20 +18,11 @@ namespace Kingdee.BOS.Contracts
         {
             if (implementations == null)
             {
-                Type[] types;
-                try
-                {
-                    types = Assembly.Load("Kingdee.BOS.App.Core").GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types.Where(t => t != null).ToArray();
-                }
                 var map = new Dictionary<Type, Type>();
-                AddImplementations(map, types);
+                AddImplementations(map, Assembly.Load("Kingdee.BOS.App.Core"));
                 // The platform's own services, which no class of the library implements, come from this assembly.
                 var platform = new Dictionary<Type, Type>();
-                AddImplementations(platform, typeof(ServiceFactory).Assembly.GetTypes());
+                AddImplementations(platform, typeof(ServiceFactory).Assembly);
                 foreach (var pair in platform.Where(p => !map.ContainsKey(p.Key)))
                 {
                     map[pair.Key] = pair.Value;
@@ -47,8 +38,17 @@ namespace Kingdee.BOS.Contracts
         }
 
         // A class named as the contract without its "I" wins over other implementations.
-        private static void AddImplementations(Dictionary<Type, Type> map, IEnumerable<Type> types)
+        private static void AddImplementations(Dictionary<Type, Type> map, Assembly assembly)
         {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(t => t != null).ToArray();
+            }
             foreach (var t in types.Where(t => t.IsClass && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .OrderBy(t => t.FullName, StringComparer.Ordinal))
             {

@@ -18,6 +18,13 @@ namespace Kingdee.BOS.JSON
         {
         }
 
+        // A missing key reads as null (callers test jsonObj["key"] == null), not as an error.
+        public new object this[string key]
+        {
+            get { return this.Get(key); }
+            set { base[key] = value; }
+        }
+
         public static JSONObject Parse(string json)
         {
             if (string.IsNullOrWhiteSpace(json))

@@ -21,6 +21,11 @@ namespace Kingdee.BOS.KDThread
             QuequeTask(null, action, callback);
         }
 
+        public static void QuequeTask(Context ctx, Action action)
+        {
+            QuequeTask(ctx, action, null);
+        }
+
         public static void QuequeTask(Context ctx, Action action, Action<AsynResult> callback)
         {
             ThreadPool.QueueUserWorkItem(state =>

@@ -5,6 +5,10 @@ namespace Kingdee.BOS.Msg
     {
         public string Html { get; set; }
 
+        public Kingdee.BOS.Msg.UnifiedProcessModel.ToDoData toDoData { get; set; }
+
+        public ExtendFields extendFields { get; set; }
+
         public bool IsSync { get; set; }
 
         public string Name { get; set; }

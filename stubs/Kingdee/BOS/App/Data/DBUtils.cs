@@ -20,6 +20,13 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex TableFunctionRegex = new Regex(@"\bTABLE\s*\(\s*(?=fn_StrSplit\s*\()", RegexOptions.IgnoreCase);
 
+        // EXISTS ((SELECT b.FID FROM unnest(@p) b(FID)) WHERE ...): the parenthesised cardinality form of StringUtils used as a query.
+        private static readonly Regex ExistsCardinalityRegex = new Regex(@"\bEXISTS\s*\(\s*\((SELECT b\.FID FROM unnest\(@\w+\) b\(FID\))\)", RegexOptions.IgnoreCase);
+
+        private static readonly Regex DeleteRegex = new Regex(@"\bDELETE\s+(?!FROM\b)(?=[\w.]+\s+WHERE\b)", RegexOptions.IgnoreCase);
+
+        private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
+
         // Set by the host and the tests, e.g. "Host=127.0.0.1;Username=kd;Password=kd;Database=kd".
         public static string ConnectionString { get; set; }
 
@@ -515,9 +522,12 @@ namespace Kingdee.BOS.App.Data
             return command;
         }
 
-        // The two SQL Server forms that no database function can carry: SELECT TOP n, and TABLE(fn_StrSplit(...)).
+        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, EXISTS over the parenthesised cardinality form and {ts'...'}.
         internal static string Rewrite(string sql)
         {
+            sql = DeleteRegex.Replace(sql, "DELETE FROM ");
+            sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
+            sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");
             Match match;
             while ((match = TopRegex.Match(sql)).Success)
             {

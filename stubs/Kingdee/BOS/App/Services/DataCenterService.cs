@@ -4,7 +4,6 @@ namespace Kingdee.BOS.App.Services
 {
     using System;
     using Kingdee.BOS.App.Data;
-    using Kingdee.BOS.BusinessEntity;
     using Kingdee.BOS.Contracts;
     using Kingdee.BOS.DataCenterInfo;
     using Kingdee.BOS.ProductModel;
@@ -38,9 +37,9 @@ namespace Kingdee.BOS.App.Services
             return ctx.CustomName;
         }
 
-        public SimpleProductInfo GetSimpleProductInfo(Context ctx)
+        public KDSimpleProduct GetSimpleProductInfo(Context ctx)
         {
-            return new SimpleProductInfo();
+            return new KDSimpleProduct();
         }
 
         public KDProduct GetProductModel(Context ctx)

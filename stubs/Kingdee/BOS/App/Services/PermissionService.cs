@@ -133,6 +133,11 @@ namespace Kingdee.BOS.App.Services
             return new List<UserType> { UserType.NormalUser };
         }
 
+        public List<UserType> GetUserTypes(Context ctx, bool includeAll)
+        {
+            return this.AbtainUserType(ctx);
+        }
+
         public List<UserMember> GetUserInRole(Context ctx, Role role)
         {
             string sql = "SELECT DISTINCT U.FUSERID, U.FNAME FROM T_SEC_USERORG UO "

@@ -43,7 +43,7 @@ namespace Kingdee.BOS.BusinessEntity.YunZhiJia
 
         public YunZhiJiaTeamInfo teamInfo { get; set; }
 
-        public YZJVersion YZJVersion { get; set; }
+        public Kingdee.BOS.Core.YunZhiJia.YZJVersion YZJVersion { get; set; }
 
         public bool StartUnifiedProcessFlg { get; set; }
 

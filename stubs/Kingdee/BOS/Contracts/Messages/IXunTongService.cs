@@ -11,5 +11,12 @@ namespace Kingdee.BOS.Contracts.Messages
         XTSendResult AnsySendMessage(Context ctx, XunTongMessage message, string appId);
         XTSendResult AnsySendPlainTextMessage(Context ctx, XTPlainTextMessage msg, string appId);
         XTSendResult AnsySendSingleMessage(Context ctx, XTSingleTextMessage msg, string appId);
+        XTSendResult AnsyChangeMsgStatus(Context ctx, TodoStatusMessage message);
+        XTSendResult AnsySendPlainTextMessage(Context ctx, XTPlainTextMessage msg);
+        XTSendResult AnsySendSingleMessage(Context ctx, XTSingleTextMessage message);
+        XTSendResult SendMessage(Context ctx, XunTongMessage message);
+        XTSendResult AnsyPushToDoMessage(Context ctx, XunTongMessage message);
+        XTSendResult AnsySendSimpleTextMessage(Context ctx, XTPlainTextMessage msg);
+        Kingdee.BOS.BusinessEntity.YunZhiJia.ReportResult<string> CheckMsgStatus(Context ctx, string token, string sourcetype, string sourceitemid, string openid);
     }
 }

@@ -9,6 +9,23 @@ namespace Kingdee.BOS.Core.Enums
             XT = 0
         }
 
+        // A record's forbid status (FForbidStatus): A in use, B forbidden.
+        public enum Enu_ForbidStatus
+        {
+            A = 0,
+            B = 1
+        }
+
+        // A record's document status (FDocumentStatus): A created, B submitted, C audited, D re-audit, Z temporary.
+        public enum Enu_XDocumentStatus
+        {
+            A = 0,
+            B = 1,
+            C = 2,
+            D = 3,
+            Z = 4
+        }
+
         // Whether a report's temporary data is kept in tables or in views.
         public enum Enu_TempTableType
         {

@@ -12,7 +12,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public static readonly DynamicProperty CategoryProperty = EnumObjectType.RegisterSimpleProperty("Category", typeof(int), 0, false, new SimplePropertyAttribute { Alias = "FCATEGORY" });
 
-        public static readonly DynamicProperty IsSysPresetProperty = EnumObjectType.RegisterSimpleProperty("IsSysPreset", typeof(bool), false, false, new SimplePropertyAttribute { Alias = "FISSYSPRESET" });
+        public static readonly DynamicProperty IsSysPresetProperty = EnumObjectType.RegisterSimpleProperty("IsSysPreset", typeof(string), "0", false, new SimplePropertyAttribute { Alias = "FISSYSPRESET" });
 
         public static readonly DynamicProperty NameProperty = EnumObjectType.RegisterSimpleProperty("Name", typeof(LocaleValue), null, false, new SimplePropertyAttribute { Alias = "FNAME" });
 
@@ -40,9 +40,10 @@ namespace Kingdee.BOS.Core.Metadata
             set { CategoryProperty.SetValue(this.DataEntity, value); }
         }
 
-        public bool IsSysPreset
+        // "1" for an enum the platform presets, else "0" (the FISSYSPRESET column).
+        public string IsSysPreset
         {
-            get { return (bool)IsSysPresetProperty.GetValue(this.DataEntity); }
+            get { return (string)IsSysPresetProperty.GetValue(this.DataEntity); }
             set { IsSysPresetProperty.SetValue(this.DataEntity, value); }
         }
 

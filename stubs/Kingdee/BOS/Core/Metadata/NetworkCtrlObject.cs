@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Core.NetworkCtrl;
 
 namespace Kingdee.BOS.Core.Metadata
 {
@@ -67,6 +68,34 @@ namespace Kingdee.BOS.Core.Metadata
             this.Start = Convert.ToString(get("Start")) == "1" || true.Equals(get("Start"));
             this.NetCtrlName = get("Name") as LocaleValue ?? new LocaleValue();
             this.Description = get("Description") as LocaleValue ?? new LocaleValue();
+        }
+
+        public string MetaObjectID
+        {
+            get { return this.MetaObjectId; }
+        }
+
+        // The object as a DynamicObject of that type: the inverse of SetValue.
+        public DynamicObject BuildDynamicObject(Kingdee.BOS.Orm.Metadata.DataEntity.DynamicObjectType dynamicObjectType)
+        {
+            DynamicObject data = new DynamicObject(dynamicObjectType);
+            Action<string, object> set = (name, value) =>
+            {
+                Kingdee.BOS.Orm.Metadata.DataEntity.DynamicProperty property;
+                if (dynamicObjectType.Properties.TryGetValue(name, out property))
+                {
+                    data[name] = property.PropertyType == typeof(bool) && value is string ? (object)((string)value == "1") : value;
+                }
+            };
+            set("Id", this.Id);
+            set("Number", this.NetCtrlNumber);
+            set("MetaObjectId", this.MetaObjectId);
+            set("Type", (int)this.Type);
+            set("IsDefault", this.IsDefaultInternal);
+            set("Start", this.StartInternal);
+            set("Name", this.NetCtrlName);
+            set("Description", this.Description);
+            return data;
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Report.IReportData: a report's rows and what the client shows them with.
 using System.Collections.Generic;
 using System.Data;
-using Kingdee.BOS.Core.CommonFilter;
 
 namespace Kingdee.BOS.Core.Report
 {

@@ -1,7 +1,6 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Report.ReportData: the plain holder of a report's data.
 using System.Collections.Generic;
 using System.Data;
-using Kingdee.BOS.Core.CommonFilter;
 
 namespace Kingdee.BOS.Core.Report
 {

@@ -6,6 +6,22 @@ namespace Kingdee.BOS.MessageCenter.Model
 {
     public class ObjectMessageSendInfo
     {
+        public object MessageTemplateInfo { get; set; }
+
+        public string TopClass { get; set; }
+
+        public string SubSystem { get; set; }
+
+        public string MsgSettingId { get; set; }
+
+        public string SourceId { get; set; }
+
+        public string SerialNum { get; set; }
+
+        public string HandleTag { get; set; }
+
+        public string LinkPKId { get; set; }
+
         public string ObjectTypeId { get; set; }
 
         public string PkId { get; set; }

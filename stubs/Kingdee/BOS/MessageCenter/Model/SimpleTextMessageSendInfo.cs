@@ -3,6 +3,14 @@ namespace Kingdee.BOS.MessageCenter.Model
 {
     public class SimpleTextMessageSendInfo
     {
+        public string TopClass { get; set; }
+
+        public string SubSystem { get; set; }
+
+        public string SourceId { get; set; }
+
+        public string SerialNum { get; set; }
+
         public string Title { get; set; }
 
         public string Content { get; set; }

@@ -5,6 +5,9 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 {
     public class FormAppearance : ControlAppearance
     {
+        // Whether the form's fields take part in field permissions.
+        public int FieldPermissionControl { get; set; }
+
         public int ModeTypeSubId { get; set; }
 
         public BarDataManager Menu { get; set; }

@@ -2,6 +2,7 @@
 // properties, and turned into data objects by property name.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -16,6 +17,27 @@ namespace Kingdee.BOS.Core.Metadata.PreInsertData
 
         public string CDT { get; set; }
 
+        // The simple (and localized) values of the data object the record was taken from, by property name.
+        protected Dictionary<string, object> Values { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        // Takes the values of a data object; the record's id is its "Id".
+        public virtual void SetValue(DynamicObject data)
+        {
+            foreach (DynamicProperty property in data.DynamicObjectType.Properties)
+            {
+                object value = property.GetValue(data);
+                if (value == null || IsSimple(value.GetType()) || value is LocaleValue)
+                {
+                    this.Values[property.Name] = value;
+                }
+            }
+            object id;
+            if (this.Values.TryGetValue("Id", out id) && id != null)
+            {
+                this.Id = id.ToString();
+            }
+        }
+
         public virtual string SerializeToString()
         {
             return ToXml(this, this.GetType().Name).ToString();
@@ -24,6 +46,13 @@ namespace Kingdee.BOS.Core.Metadata.PreInsertData
         public virtual DynamicObject BuildDynamicObject(DynamicObjectType dynamicObjectType)
         {
             DynamicObject data = new DynamicObject(dynamicObjectType);
+            foreach (KeyValuePair<string, object> value in this.Values)
+            {
+                if (dynamicObjectType.Properties.ContainsKey(value.Key))
+                {
+                    data[value.Key] = value.Value;
+                }
+            }
             foreach (PropertyInfo property in this.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && IsSimple(p.PropertyType)))
             {
                 if (dynamicObjectType.Properties.ContainsKey(property.Name))

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.Metadata;
 
 namespace Kingdee.BOS.Core.Report.PlugIn

@@ -1,5 +1,5 @@
-// Stand-in for the platform's Kingdee.BOS.Core.Metadata.NetworkCtrlType: what a network control object guards (data centre, system, sub-system, function, bill operation ...).
-namespace Kingdee.BOS.Core.Metadata
+// Stand-in for the platform's Kingdee.BOS.Core.NetworkCtrl.NetworkCtrlType: what a network control object guards (data centre, system, sub-system, function, bill operation ...).
+namespace Kingdee.BOS.Core.NetworkCtrl
 {
     public enum NetworkCtrlType
     {

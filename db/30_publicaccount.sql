@@ -1,0 +1,4 @@
+-- Public accounts and their subscribers (PublicAccountService).
+CREATE TABLE IF NOT EXISTS T_BAS_PUBLICACCOUNT (
+    FID bigint PRIMARY KEY, FACCOUNTID varchar(255), FACCOUNTKEY varchar(255), FACCOUNTKEYENCRP varchar(2000) DEFAULT ' ', FSTATUS integer DEFAULT 0);
+CREATE TABLE IF NOT EXISTS T_MOB_PUBSSB (FENTRYID serial PRIMARY KEY, FID bigint, FUSERID integer);

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Util;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Base-data services: assistant-data code check, control-policy target organisations, uncommon characters, log backups.
+public class BaseDataTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void AssistantDataCodeIsTakenByAnotherEntryOfTheSameTypeOnly()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FENTRYID LIKE 't2-%';"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID, FNUMBER) VALUES ('t2-e1', 't2-type', 'A01')");
+        var type = new DynamicObjectType("BOS_ASSISTANTDATA_DETAIL");
+        type.RegisterSimpleProperty("Id", typeof(string));
+        type.RegisterSimpleProperty("Number", typeof(string));
+        type.RegisterSimpleProperty("Fid_id", typeof(string));
+        var entry = new DynamicObject(type);
+        entry["Number"] = "A01";
+        entry["Fid_id"] = "t2-type";
+        var service = (AssistantDataService)Program.GetService("AssistantDataService", ctx);
+        Assert.True(service.IsExistSameCode(ctx, entry));
+        entry["Id"] = "t2-e1";
+        entry.DataEntityState.FromDatabase = true;
+        Assert.False(service.IsExistSameCode(ctx, entry));
+        entry["Fid_id"] = "t2-other";
+        entry["Id"] = "t2-e2";
+        Assert.False(service.IsExistSameCode(ctx, entry));
+    }
+
+    [Fact]
+    public void ControlPolicySavesTheUpdatedTargetOrganisationsWithTheirProperties()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_BDCtrlPropEntry WHERE FTARGETORGENTRYID IN (SELECT FTARGETORGENTRYID FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p');"
+            + " DELETE FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p'");
+        var propType = new DynamicObjectType("PropertyEntrys");
+        foreach (string name in new[] { "Key", "ControlTypeId", "DefaultValue", "Locked" }) propType.RegisterSimpleProperty(name, typeof(object));
+        var orgType = new DynamicObjectType("TargetOrgEntrys");
+        orgType.RegisterSimpleProperty("TargetOrg_Id", typeof(object));
+        orgType.RegisterSimpleProperty("IsForbidden", typeof(object));
+        orgType.RegisterCollectionProperty("PropertyEntrys", propType);
+        var orgs = new DynamicObjectCollection(orgType);
+        foreach (int id in new[] { 101, 102 })
+        {
+            var org = new DynamicObject(orgType);
+            org["TargetOrg_Id"] = id;
+            org["IsForbidden"] = true;
+            var props = new DynamicObjectCollection(propType);
+            var prop = new DynamicObject(propType);
+            prop["Key"] = "FName";
+            prop["ControlTypeId"] = 2;
+            prop["Locked"] = "True";
+            props.Add(prop);
+            org["PropertyEntrys"] = props;
+            orgs.Add(org);
+        }
+        var service = (BaseDataControlPolicyService)Program.GetService("BaseDataControlPolicyService", ctx);
+        service.ExtendBatchSave(ctx, orgs, new List<string> { "102" }, "t2-p");
+        Assert.Equal(102, DBUtils.ExecuteScalar<int>(ctx, "SELECT FTARGETORGID FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p' AND FISFORBIDDEN = '1'"));
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT count(1) FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p'"));
+        Assert.Equal("FName 2 ' ' 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT p.FKEY || ' ' || p.FCONTROLTYPEID || ' ''' || p.FDEFAULTVALUE || ''' ' || p.FLOCKED FROM T_ORG_BDCtrlPropEntry p"
+            + " JOIN T_ORG_BDCtrlTOrgEntry o ON o.FTARGETORGENTRYID = p.FTARGETORGENTRYID WHERE o.FPOLICYID = 't2-p'"));
+    }
+
+    [Fact]
+    public void UncommonCharactersAreReadOnceAndThenServedFromTheCache()
+    {
+        CacheUtil.ClearCache(ctx.DBId, "Kingdee.BOS.App.Core.Acronym", "BOS_UNCOMMONCHARACTER");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ACRONYM WHERE FACRONYM LIKE 't2%'; INSERT INTO T_BAS_ACRONYM VALUES ('囧', 't2j')");
+        var first = (DynamicObjectCollection)Program.Call("IAcronymService", "GetUncommonCharacter", new JArray());
+        Assert.Contains(first, c => (string)c["FCHINESE"] == "囧" && (string)c["FACRONYM"] == "t2j");
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_ACRONYM VALUES ('槑', 't2m')");
+        Assert.Same(first, Program.Call("IAcronymService", "GetUncommonCharacter", new JArray()));
+    }
+
+    [Fact]
+    public void BackupFileIdIsFoundByTheBackupId()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BackupFile WHERE FID = 't2-b'; INSERT INTO T_BAS_BackupFile VALUES ('t2-b', 'file-9')");
+        Assert.Equal("file-9", Program.Call("ILogClearService", "GetBackupFileId", new JArray { "t2-b" }));
+        Assert.Equal("", Program.Call("ILogClearService", "GetBackupFileId", new JArray { "t2-none" }));
+    }
+}

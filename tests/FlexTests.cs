@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Util;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IFlexService: flex types, auxiliary properties enabled per organisation and flex item names.
+public class FlexTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void FlexTypeIsFoundByIdOrFormWithItsNameInTheUserLocale()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FLEX WHERE FID = 90401; DELETE FROM T_BAS_FLEX_L WHERE FID = 90401;"
+            + " INSERT INTO T_BAS_FLEX (FID, FFORMID) VALUES (90401, 't2-flexform'); INSERT INTO T_BAS_FLEX_L (FID, FLOCALEID, FNAME) VALUES (90401, 2052, '仓位'), (90401, 1033, 'Location')");
+        var byId = (FlexType)Program.Call("FlexService", "GetFlexType", new JArray { 90401 });
+        Assert.Equal("t2-flexform", byId.FormId);
+        Assert.Equal("仓位", ((DynamicObject)byId)["FNAME"]);
+        Assert.Equal("90401", ((FlexType)Program.Call("FlexService", "GetFlexType", new JArray { "t2-flexform" })).Id);
+        Assert.Null(Program.Call("FlexService", "GetFlexType", new JArray { 90409 }));
+    }
+
+    [Fact]
+    public void AuxPropertiesAreTheAuditedOnesEnabledInEachOrganisation()
+    {
+        CacheUtil.ClearCache(ctx.DBId, "BD_ORG_AUXPROPERTY", "AllOrgAuxProperty");
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_FLEXAUXPROPERTY WHERE FID BETWEEN 90411 AND 90419; DELETE FROM T_BD_FLEXAUXPROPERTYENTITY WHERE FID BETWEEN 90411 AND 90419;"
+            + " INSERT INTO T_BD_FLEXAUXPROPERTY VALUES (90411, 'COLOR', 'C'), (90412, 'SIZE', 'C'), (90413, 'DRAFT', 'A');"
+            + " INSERT INTO T_BD_FLEXAUXPROPERTYENTITY (FID, FORGANIZATIONID, FISENABLE) VALUES (90411, 9041, '1'), (90411, 9041, '1'), (90412, 9041, '0'), (90412, 9042, '1'), (90413, 9041, '1')");
+        var org1 = (Dictionary<long, string>)Program.Call("IFlexService", "GetAuxPropIdByOrgId", new JArray { 9041 });
+        Assert.Equal(new Dictionary<long, string> { { 90411, "COLOR" } }, org1);
+        Assert.Equal("SIZE", ((Dictionary<long, string>)Program.Call("IFlexService", "GetAuxPropIdByOrgId", new JArray { 9042 }))[90412]);
+        Assert.Empty((Dictionary<long, string>)Program.Call("IFlexService", "GetAuxPropIdByOrgId", new JArray { 9049 }));
+    }
+
+    [Fact]
+    public void FlexItemNamesAreKeyedByTheUpperCaseNumber()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_FLEXITEMPROPERTY WHERE FID BETWEEN 90421 AND 90429; DELETE FROM T_BD_FLEXITEMPROPERTY_L WHERE FID BETWEEN 90421 AND 90429;"
+            + " INSERT INTO T_BD_FLEXITEMPROPERTY VALUES (90421, 't2_lot'), (90422, 't2_bin');"
+            + " INSERT INTO T_BD_FLEXITEMPROPERTY_L (FID, FLOCALEID, FNAME) VALUES (90421, 2052, '批号'), (90421, 1033, 'Lot')");
+        var names = (Dictionary<string, string>)Program.Call("IFlexService", "GetFlexTypeName", new JArray());
+        Assert.Equal("批号", names["T2_LOT"]);
+        Assert.True(names.ContainsKey("T2_BIN"));
+        var all = (Dictionary<string, LocaleValue>)Program.Call("IFlexService", "GetFlexTypeNameAllLang", new JArray());
+        Assert.Equal("Lot", all["T2_LOT"][1033]);
+        Assert.False(all.ContainsKey("T2_BIN"));
+    }
+}

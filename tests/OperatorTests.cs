@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IOperatorService: operators on the posts that report directly to given posts.
+public class OperatorTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void DirectSubOperatorsAreTheAuditedEnabledStaffOfPostsReportingInThatLine()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_STAFF WHERE FSTAFFID BETWEEN 90251 AND 90259; DELETE FROM T_BD_OPERATORENTRY WHERE FSTAFFID BETWEEN 90251 AND 90259;"
+            + " DELETE FROM T_ORG_POSTREPORTLINE WHERE FSUPERIORPOST = 9020;"
+            + " INSERT INTO T_ORG_POSTREPORTLINE (FPOSTID, FSUPERIORPOST, FREPORTTYPE) VALUES (9021, 9020, 'R1'), (9022, 9020, 'R2');"
+            + " INSERT INTO T_BD_STAFF (FSTAFFID, FPOSTID, FEMPINFOID, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES (90251, 9021, 1, 'C', 'A'), (90252, 9021, 2, 'A', 'A'), (90253, 9021, 3, 'C', 'B'), (90254, 9022, 4, 'C', 'A');"
+            + " INSERT INTO T_BD_OPERATORENTRY VALUES (90251, 90251), (90252, 90252), (90253, 90253), (90254, 90254)");
+        Assert.Equal(new List<long> { 90251 }, Program.Call("IOperatorService", "GetDirectSubOperators", new JArray { "R1", new JArray { 9020 } }));
+        Assert.Equal(new List<long> { 90254 }, Program.Call("IOperatorService", "GetDirectSubOperators", new JArray { "R2", new JArray { 9020 } }));
+        Assert.Empty((List<long>)Program.Call("IOperatorService", "GetDirectSubOperators", new JArray { "R1", new JArray() }));
+    }
+}
