@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using Kingdee.BOS.App.Core.Common;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.HelpAssistant;
 using Kingdee.BOS.Core;

@@ -10,13 +10,10 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Menu;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs;
-using Kingdee.BOS.ServiceHelper.Excel;
-using Kingdee.BOS.Core.Migration;
 using Kingdee.BOS.App.Data;
 
 namespace Kingdee.BOS.App.Core.MainConsole

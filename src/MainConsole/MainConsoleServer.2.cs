@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.JSON;
-using Kingdee.BOS.Components;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.App;
 using Kingdee.BOS.Resource;

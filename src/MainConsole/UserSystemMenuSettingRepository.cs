@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using Kingdee.BOS.BusinessEntity.BusinessFramework;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.MainConsole;

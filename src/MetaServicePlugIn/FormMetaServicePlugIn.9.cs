@@ -6,10 +6,7 @@ using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormValidationElement;
-using Kingdee.BOS.Core.Metadata.OptionElement;
-using Kingdee.BOS.Core.Reflection;
 using System.Collections.Concurrent;
-using Kingdee.BOS.App.ExceptionEx;
 using System.Reflection;
 using Kingdee.BOS.App.Core.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertData;
@@ -31,7 +28,6 @@ using Kingdee.BOS.Core.Bill;
 
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.DataEntity.Metadata.Service;
 
 namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 {

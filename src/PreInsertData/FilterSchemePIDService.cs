@@ -9,7 +9,6 @@ using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertData.FilterScheme;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.FieldElement;
 using Kingdee.BOS.Util;
 using System.Collections.Concurrent;
 

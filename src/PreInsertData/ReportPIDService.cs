@@ -9,7 +9,6 @@ using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
-using Kingdee.BOS.Orm.Metadata.FieldElement;
 using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.App.Core.PreInsertData

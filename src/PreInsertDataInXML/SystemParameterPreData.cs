@@ -1,5 +1,4 @@
 using Kingdee.BOS.App.Core.PreInsertDataInXML;
-using Kingdee.BOS.App.Core.PreInsertDataInXML.BatchData;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;
@@ -11,7 +10,6 @@ using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertDataInXML;
 using Kingdee.BOS.Core.SqlBuilder;
-using Kingdee.BOS.DataEntity.Metadata.Builder;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Serialization;

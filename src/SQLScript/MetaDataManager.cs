@@ -9,7 +9,6 @@ using System.Xml;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.AppServer;
 using Kingdee.BOS.Core;
-using Kingdee.BOS.Core.Database;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertDataInXML;

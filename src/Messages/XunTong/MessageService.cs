@@ -9,7 +9,6 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Msg;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
 using System.Collections.Generic;
 using Kingdee.Xuntong;
 using Kingdee.BOS.Log;

@@ -1,7 +1,6 @@
 using System;
 using Kingdee.BOS.KDThread;
 using Kingdee.Xuntong.Api;
-using Kingdee.Xuntong.Base;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;

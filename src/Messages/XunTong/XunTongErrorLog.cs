@@ -5,7 +5,6 @@ using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Msg;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.WeiXin.Util.Xml;
 using System;
 using System.Collections.Generic;
 using System.Linq;

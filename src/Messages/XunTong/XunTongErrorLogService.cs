@@ -11,7 +11,6 @@ using Kingdee.BOS.Log;
 using Kingdee.BOS.Msg;
 using Kingdee.BOS.Msg.UnifiedProcessModel;
 using Kingdee.BOS.Resource;
-using Kingdee.BOS.Service.Message;
 using Kingdee.BOS.Util;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using Kingdee.BOS.App.Core.YZJPortalIntegration;
 using Kingdee.BOS.BusinessEntity.YunZhiJia;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Log;

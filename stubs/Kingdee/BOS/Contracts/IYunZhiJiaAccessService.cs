@@ -4,5 +4,6 @@ namespace Kingdee.BOS.Contracts
     public interface IYunZhiJiaAccessService : IOpenAccessService
     {
         Kingdee.BOS.ProductModel.LightApp GetLightAppOfBuildBySelf(Context ctx, string appId);
+        Kingdee.BOS.BusinessEntity.YunZhiJia.ReportResult<Kingdee.BOS.BusinessEntity.YunZhiJia.Token> GetGroupAccessToken(Context ctx, Kingdee.BOS.BusinessEntity.YunZhiJia.SecretType sectype);
     }
 }

@@ -41,6 +41,32 @@ namespace Kingdee.BOS.Core
         // Sub-system ids of the system settings and of the management console's centres (this stand-in's own ids).
         public const string SubSystem_SysSetting = "SubSystem_SysSetting";
 
+        public const string MC_PerformanceManagement = "MC_PerformanceManagement";
+
+        public const string ML_BuildOnLine = "ML_BuildOnLine";
+
+        public const string SubFunc_CloudClearService = "SubFunc_CloudClearService";
+
+        public const string SubFunc_OrgChange = "SubFunc_OrgChange";
+
+        public const string SubSystem_BussinessChange = "SubSystem_BussinessChange";
+
+        public const string SubSystem_CloudService = "SubSystem_CloudService";
+
+        public const string SubSystem_ConsoleSetting = "SubSystem_ConsoleSetting";
+
+        public const string SubSystem_DataWiseServise = "SubSystem_DataWiseServise";
+
+        public const string SubSystem_Initialize = "SubSystem_Initialize";
+
+        public const string SubSystem_LogManage = "SubSystem_LogManage";
+
+        public const string SubSystem_MessagePlatform = "SubSystem_MessagePlatform";
+
+        public const string SubSystem_Need = "SubSystem_Need";
+
+        public const string SubSystem_Warn = "SubSystem_Warn";
+
         public const string SubSystem_YDSZ = "SubSystem_YDSZ";
 
         public const string SubSystem_OrgManange = "SubSystem_OrgManange";

@@ -5,6 +5,11 @@ namespace Kingdee.BOS.BusinessEntity.YunZhiJia
     {
         public string EID { get; set; }
 
+        public bool IsConfig
+        {
+            get { return !string.IsNullOrEmpty(this.EID); }
+        }
+
         public string Name { get; set; }
 
         public string KeyFilePath { get; set; }

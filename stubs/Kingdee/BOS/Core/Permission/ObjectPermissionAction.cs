@@ -3,6 +3,18 @@ namespace Kingdee.BOS.Core.Permission
 {
     public class ObjectPermissionAction
     {
+        public ObjectPermissionAction()
+        {
+        }
+
+        public ObjectPermissionAction(string id, string subSystemId, int permissionControl, string invName)
+        {
+            this.Id = id;
+            this.SubSystemId = subSystemId;
+            this.PermissionControl = permissionControl;
+            this.InvName = invName;
+        }
+
         // The form id.
         public string Id { get; set; }
 
