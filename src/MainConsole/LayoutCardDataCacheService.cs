@@ -244,7 +244,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
             {
                 //设置当前用户为此缓存发起用户
                 ctx.UserId = userId;
-                UserManager.UserPersonalInfo userPersonalInfo = iUserService.GetUserPersonalInfo(ctx);
+                BusinessEntity.UserManager.UserPersonalInfo userPersonalInfo = iUserService.GetUserPersonalInfo(ctx);
                 ctx.UserName = userPersonalInfo != null ? userPersonalInfo.UserName : string.Empty;
                 foreach (AbstractDynamicFormPlugIn plugin in objPlugIns)
                 {

@@ -8,17 +8,13 @@ using Kingdee.BOS.Core;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Core.Messages;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Config;
 using Kingdee.BOS.Core.Const;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Resource;
 using Kingdee.BOS.Core.Permission;
-using Kingdee.BOS.Core.MsgPush;
-using Kingdee.BOS.Orm.Json2DataEntity;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.DynamicForm;
@@ -26,10 +22,6 @@ using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.Interaction;
-using Kingdee.BOS.Core.Workflow;
-using Kingdee.BOS.DataEntity.Remind;
-using Kingdee.BOS.KDMobileExceptionEx;
-using Kingdee.BOS.Util.SystemProperties;
 using Kingdee.BOS.DataEntity.KDH5Card;
 
 namespace Kingdee.BOS.App.Core.MainConsole

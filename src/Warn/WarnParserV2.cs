@@ -26,7 +26,6 @@ using Kingdee.BOS.Core.Warn.LlightApp;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Core.Warn.PlugIn;
 using Kingdee.BOS.Core.Warn.PlugIn.Args;
-using Kingdee.BOS.Core.Warn.Util;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;

@@ -4,33 +4,24 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.BusinessEntity.Login;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Msg;
 using Kingdee.BOS.AppServer;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.Metadata.BusinessEntity;
-using Kingdee.BOS.Orm.Metadata.EntityElement;
 using Kingdee.BOS.Util;
-using Kingdee.BOS.Core.DependencyManager;
-using Kingdee.Xuntong.MsgModel;
 using Newtonsoft.Json;
 using Kingdee.Xuntong.Api;
 using Kingdee.Xuntong;
 using Kingdee.Xuntong.Api.Request;
 using Kingdee.BOS.KDThread;
-using Kingdee.BOS.Core.FileInfo.Imp;
 using Kingdee.BOS.FileServer.Core;
 using System.ServiceModel;
-using Kingdee.BOS.App.Core.ConfigurationOption;
 using Kingdee.BOS.App.Core.YunZhiJia;
 using Kingdee.BOS.Cache;
 using Kingdee.BOS.MessageCenter.Contracts;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.BusinessEntity.YunZhiJia;
-using Kingdee.BOS.ServiceFacade.KDServiceFx;
-using Kingdee.BOS.KDSocket;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core.Messages.XunTong
@@ -316,7 +307,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             // "u7" give "m1u7". An empty Users list sends no to-do entries.
             foreach (string user in message.Users)
             {
-                message.toDoData.Todo.Add(new UnifiedProcessModel.TodoInfo()
+                message.toDoData.Todo.Add(new Msg.UnifiedProcessModel.TodoInfo()
                 {
                     Approver = user,
                         BizId = message.toDoData.YzjMsgId + user,
@@ -391,10 +382,10 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                     sendResult.MsgId = pushResult.MsgId;
                     if (!pushResult.IsSuccess)
                     {
-                        XuntongLogHelper.SaveErrorLogInfo(ctx, message, sendResult);
+                        XuntongLogHelper.SaveErrorLogInfo(ctx, message, sendResult, XTMsgType.ChangeMsgStatus);
                     }
                     sendResult.Data = pushResult.Data;;
-                    XuntongLogHelper.SaveXunTongLogInfo(ctx, message, sendResult);
+                    XuntongLogHelper.SaveXunTongLogInfo(ctx, message, sendResult, XTMsgType.ChangeMsgStatus);
 
                 }, _yunZhiJiaUrl);
             return sendResult;
@@ -419,7 +410,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             }
 
             YZJUnifiedProcessService service = new YZJUnifiedProcessService();
-            UnifiedProcessModel.ChangeToDoDataStatusData data = new UnifiedProcessModel.ChangeToDoDataStatusData
+            Msg.UnifiedProcessModel.ChangeToDoDataStatusData data = new Msg.UnifiedProcessModel.ChangeToDoDataStatusData
             {
                 AppId = msg.AppId,
                 BizIds = new List<string>() { msg.MsgIds }

@@ -15,7 +15,6 @@ using Kingdee.Xuntong;
 using Kingdee.Xuntong.Api;
 using Kingdee.Xuntong.Api.Request;
 using Kingdee.BOS.ProductModel;
-using Kingdee.Xuntong.Helper;
 using Kingdee.BOS.Contracts;
 
 namespace Kingdee.BOS.App.Core.Messages.XunTong

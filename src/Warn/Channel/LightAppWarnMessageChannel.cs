@@ -1,19 +1,12 @@
-using Kingdee.BOS.App.Core.Common.Warn;
 using Kingdee.BOS.App.Core.Warn.LightApp;
-using Kingdee.BOS.App.Core.Warn.Message;
 using Kingdee.BOS.App.Core.Warn.Parser;
-using Kingdee.BOS.App.Core.Warn.Send;
 using Kingdee.BOS.App.Core.Warn.Summary;
-using Kingdee.BOS.Cache.Util;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Enums;
 using Kingdee.BOS.Core.Warn.LlightApp;
 using Kingdee.BOS.Core.Warn.Message;
-using Kingdee.BOS.Core.Warn.ParserStrategy;
-using Kingdee.BOS.Core.Warn.Strategy;
-using Kingdee.BOS.Core.Warn.Send;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.WebApi.Client;
 using System;
@@ -21,13 +14,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS.App.Core.Warn.Arithmetic;
 using Kingdee.BOS.BusinessEntity;
-using Kingdee.BOS.Util.JsonUtil;
 using System.Data;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Orm.Metadata.AttributeElement;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.App.Core.Warn.Channel

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Kingdee.BOS.Core.DataEntity;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Enums;
 using Kingdee.BOS.Core.Warn.Message;
@@ -31,7 +30,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
         /// <param name="warnSchedule"></param>
         /// <param name="runResult"></param>
         /// <param name="warnMessage"></param>
-        public void RecordOutNumberResult(Context.Context ctx, WarnSchedule warnSchedule, WarnParseRunResult runResult, WarnMessage warnMessage)
+        public void RecordOutNumberResult(Context ctx, WarnSchedule warnSchedule, WarnParseRunResult runResult, WarnMessage warnMessage)
         {
             // Over-limit recording must never escape to the caller; every failure is turned into
             // an Error status on runResult instead.
@@ -86,7 +85,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
         /// <param name="warnMessage">消息</param>
         /// <param name="warnSchedule">监控方案</param>
         /// <param name="runResult">运行结果</param>
-        public void RecordParserResult(Context.Context ctx, WarnMessage warnMessage, WarnSchedule warnSchedule, WarnParseRunResult runResult)
+        public void RecordParserResult(Context ctx, WarnMessage warnMessage, WarnSchedule warnSchedule, WarnParseRunResult runResult)
         {
             // The writer is created outside the try, so a failure in its constructor reaches the
             // caller, while failures in the writes below are only logged.

@@ -1,14 +1,6 @@
 using Kingdee.BOS.App.Core.Warn.Arithmetic;
 using Kingdee.BOS.App.Core.Warn.LightApp;
-using Kingdee.BOS.App.Core.Warn.Parser.Items;
 using Kingdee.BOS.App.Core.Warn.Summary;
-using Kingdee.BOS.App.Core.Warn.User;
-using Kingdee.BOS.Authorization;
-using Kingdee.BOS.Authorization.FilterCondition;
-using Kingdee.BOS.Core.Authorization;
-using Kingdee.BOS.Core.DataEntity;
-using Kingdee.BOS.Core.DataEntity.Query;
-using Kingdee.BOS.Core.DataEntity.Query.Common;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata;
@@ -17,15 +9,11 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Metadata.QueryElement;
-using Kingdee.BOS.Core.Metadata.ReportElement;
 using Kingdee.BOS.Core.Permission;
-using Kingdee.BOS.Core.Permission.PermissionObject;
-using Kingdee.BOS.Core.Permission.PermissionObject.Args;
 using Kingdee.BOS.Core.SqlBuilder;
 using Kingdee.BOS.Core.Warn;
 using Kingdee.BOS.Core.Warn.Message;
 using Kingdee.BOS.Orm.DataEntity;
-using Kingdee.BOS.Report;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.WorkflowMember;
@@ -35,15 +23,11 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata.ControlElement;
-using Kingdee.BOS.App.Core.ConvertService;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Authorization.PermissionObject;
 using Kingdee.BOS.MC;
 using Kingdee.BOS.App.Core.Warn.Variable;
 using Kingdee.BOS.Core.Warn.LlightApp;
-using Kingdee.BOS.Core.Warn.VariableComputeResult;
-using Kingdee.BOS.Core.DependencyInjection;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser
 {

@@ -18,7 +18,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
         public LightAppMessageSummaryRepository _lightAppMessageSummaryRepository;
         public WarnUserMessagerRepository _warnUserMessagerRepository;
 
-        public Context.Context Context { get; private set; }
+        public Context Context { get; private set; }
         public string WarnSoluctionId { get; private set; }
         public int LightAppSettingId { get; private set; }
         public WarnLightAppSetting WarnLightAppSetting { get; private set; }
@@ -28,7 +28,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
         /// warnLightAppSetting must not be null; its Id and detail setting are read here and then
         /// fixed for the life of this object.
         /// </summary>
-        public LightAppRepository(Context.Context ctx,  string warnSoluctionId, WarnLightAppSetting warnLightAppSetting)
+        public LightAppRepository(Context ctx,  string warnSoluctionId, WarnLightAppSetting warnLightAppSetting)
         {
             this.Context = ctx;
             this.WarnSoluctionId = warnSoluctionId;

@@ -19,7 +19,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
     public class LightAppSendMessgeHanlder
     {
         public ParsingContext ParsingContext { get; private set; }
-        public Context.Context Context { get { return this.ParsingContext.Context; } }
+        public Context Context { get { return this.ParsingContext.Context; } }
         public WarnLightAppSetting WarnLightAppSetting
         {
             get

@@ -1,6 +1,6 @@
 namespace Kingdee.BOS.App.Core.Warn.Parser
 {
-    using Context = Context.Context;
+    using Context = Kingdee.BOS.Context;
     using WarnLightAppSetting = Kingdee.BOS.Core.Warn.LlightApp.WarnLightAppSetting;
 
     public class LightAppSettingProvider : ILightAppSettingProvider

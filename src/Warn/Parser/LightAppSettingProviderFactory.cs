@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser
 {
-    using Context = Context.Context;
+    using Context = Kingdee.BOS.Context;
     using WarnLightAppSetting = Kingdee.BOS.Core.Warn.LlightApp.WarnLightAppSetting;
 
     public class LightAppSettingProviderFactory

@@ -17,6 +17,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 using Kingdee.BOS.App.Core.Warn.Variable;
 using Kingdee.BOS.App.Core.Warn.MergeTitle;
+using SummaryField = Kingdee.BOS.Core.CommonFilter.SummaryField;
 
 namespace Kingdee.BOS.App.Core.Warn.Parser {
     /// <summary>

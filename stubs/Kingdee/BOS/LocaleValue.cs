@@ -48,6 +48,11 @@ namespace Kingdee.BOS
             }
         }
 
+        public string GetString(int lcid)
+        {
+            return this[lcid];
+        }
+
         public int Count
         {
             get { return this.values.Count; }

@@ -9,5 +9,11 @@ namespace Kingdee.BOS.Contracts
     {
         JSONArray GetSearchMenuData(Context ctx, string siteId, out HashSet<string> subSystem, out HashSet<string> allHasPermissionObjectTypes);
         DataSet GetHtml5UserList(Context ctx, Dictionary<string, object> userParameters);
+
+        Dictionary<int, List<Kingdee.BOS.BusinessEntity.MainConsole.Html5CardInfo>> GetUsersHtml5LayoutCardList(Context ctx, List<int> userIds);
+
+        System.Tuple<string, List<Kingdee.BOS.SqlParam>> GetCardCacheInsertItem(Context ctx, Kingdee.BOS.BusinessEntity.MainConsole.Html5CardInfo cardItem, string valueObj);
+
+        System.Tuple<string, List<Kingdee.BOS.SqlParam>> GetCardCacheUpdateItem(Context ctx, Kingdee.BOS.BusinessEntity.MainConsole.Html5CardInfo cardItem, string valueObj);
     }
 }

@@ -13,7 +13,10 @@ namespace Kingdee.BOS.Contracts
 
         Kingdee.BOS.BusinessEntity.ResultInfo UpdateUserGroup(Context ctx, System.Collections.Generic.List<Kingdee.BOS.BusinessEntity.UserManager.RegUserInfo> userList);
 
+        Kingdee.BOS.BusinessEntity.UserManager.UserPersonalInfo GetUserPersonalInfo(Context ctx);
+
         void ResetUserLic(Context ctx, string productInstanceID);
+        List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> GetAllUsers(Context ctx);
         void ResetUserLicPassPortID(Context ctx, string productInstanceID);
         List<MailInfo> GetUserEmailsById(Context ctx, List<string> UserIds);
         List<Kingdee.BOS.Msg.PhoneInfo> GetUsePhoneById(Context ctx, List<string> UserIds);

@@ -8,6 +8,7 @@ namespace Kingdee.BOS.Contracts
         string GetXunTongOpenID(Context ctx, int userID);
         Kingdee.BOS.BusinessEntity.UserManager.UserOptionConfig GetUserOperationConfig(Context ctx);
         List<string> GetXunTongOpenIds(Context ctx, List<string> userIds);
+        List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> GetUserMapByLongUserId(Context ctx, List<long> userids);
         void UpdateXunTongUserMap(Context ctx, Dictionary<string, string> openIDAndPhoneList);
         void DeleteXunTongUserMap(Context ctx);
         void DeleteXunTongUserMap(Context ctx, List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> userMapInfoList);

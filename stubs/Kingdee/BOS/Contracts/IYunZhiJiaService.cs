@@ -8,6 +8,8 @@ namespace Kingdee.BOS.Contracts
         Boolean IsAutoConfigure(Context ctx);
         Boolean IsStartUnifiedProcess(Context ctx);
         Kingdee.BOS.BusinessEntity.YunZhiJia.YunZhiJiaInfo GetYunZhiJiaInfo(Context ctx);
+        Kingdee.BOS.BusinessEntity.ResultInfo<Kingdee.BOS.BusinessEntity.YunZhiJia.YunZhiJiaInfo> Initialize(Context ctx);
+        Kingdee.BOS.BusinessEntity.ResultInfo SaveYZJConfig(Context ctx, Kingdee.BOS.BusinessEntity.YunZhiJia.YunZhiJiaInfo info);
         System.Collections.Generic.List<Kingdee.BOS.BusinessEntity.YunZhiJia.UserMapInfo> GetUsers(Context ctx, long[] userIds);
     }
 }

@@ -12,5 +12,9 @@ namespace Kingdee.BOS.Msg
         public bool IsDelete { get; set; }
 
         public bool IsSync { get; set; }
+
+        public string flowId { get; set; }
+
+        public string activityId { get; set; }
     }
 }

@@ -24,5 +24,7 @@ namespace Kingdee.BOS.ProductModel
         public int KickoutType { get; set; }
 
         public bool IsNeedKickOut { get; set; }
+
+        public int ClientType { get; set; }
     }
 }

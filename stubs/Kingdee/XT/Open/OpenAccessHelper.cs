@@ -1,5 +1,7 @@
 // Stand-in for the platform's Kingdee.XT.Open.OpenAccessHelper: the mobile chat platform's open interface client, which reaches no server here; every call answers with an empty reply.
+using System.Collections.Generic;
 using Kingdee.XT.Open.Model;
+using Kingdee.XT.Open.Result;
 
 namespace Kingdee.XT.Open
 {
@@ -33,5 +35,28 @@ namespace Kingdee.XT.Open
         {
             return string.Empty;
         }
+
+        // The account calls answer as the unreachable platform: a failed result.
+        public PersonResult GetPerson(int type, string[] phones)
+        {
+            return new PersonResult { success = false, error = Unreachable, data = new List<PersonInfo>() };
+        }
+
+        public PersonResult GetAllPerson(int begin, int count)
+        {
+            return new PersonResult { success = false, error = Unreachable, data = new List<PersonInfo>() };
+        }
+
+        public DefaultResult AddPerson(List<PersonInfo> persons)
+        {
+            return new DefaultResult { success = false, error = Unreachable, data = new List<DefaultResult.MsgResult>() };
+        }
+
+        public DefaultResult UpdatePersonStatus(List<PersonStatusInfo> persons)
+        {
+            return new DefaultResult { success = false, error = Unreachable, data = new List<DefaultResult.MsgResult>() };
+        }
+
+        private const string Unreachable = "mobile chat platform unreachable";
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Msg.MessageSend: a sent message of the outbox with its receivers (a data object).
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
@@ -100,9 +103,40 @@ namespace Kingdee.BOS.Core.Msg
             set { this["ObjectTypeId"] = value; }
         }
 
-        public DynamicObjectCollection Receivers
+        public ReceiverList Receivers
         {
-            get { return (DynamicObjectCollection)this["Receivers"]; }
+            get { return new ReceiverList((DynamicObjectCollection)this["Receivers"]); }
+        }
+
+        // The receivers held in the "Receivers" collection property, seen as ReceiverEntity items.
+        public class ReceiverList : IEnumerable<ReceiverEntity>
+        {
+            private readonly DynamicObjectCollection _items;
+
+            public ReceiverList(DynamicObjectCollection items)
+            {
+                _items = items;
+            }
+
+            public int Count
+            {
+                get { return _items.Count; }
+            }
+
+            public void Add(ReceiverEntity item)
+            {
+                _items.Add(item);
+            }
+
+            public IEnumerator<ReceiverEntity> GetEnumerator()
+            {
+                return _items.Cast<ReceiverEntity>().GetEnumerator();
+            }
+
+            IEnumerator IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
+            }
         }
 
         public class ReceiverEntity : DynamicObject
@@ -124,6 +158,11 @@ namespace Kingdee.BOS.Core.Msg
             {
                 get { return (MsgUser)this["Receiver"]; }
                 set { this["Receiver"] = value; }
+            }
+
+            public long Recevier_Id
+            {
+                get { return Receiver == null ? 0L : Receiver.Id; }
             }
 
             public MessageSend MessageSend

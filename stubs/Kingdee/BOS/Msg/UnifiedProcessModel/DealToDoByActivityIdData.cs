@@ -3,5 +3,8 @@ namespace Kingdee.BOS.Msg.UnifiedProcessModel
 {
     public class DealToDoByActivityIdData : UnifiedProcessBaseData
     {
+        public string FlowId { get; set; }
+
+        public string ActivityId { get; set; }
     }
 }

@@ -3,5 +3,14 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn
 {
     public abstract class AbstractDynamicFormPlugIn
     {
+        public Context Context { get; protected set; }
+
+        public object View { get; protected set; }
+
+        public virtual void SetContext(Context ctx, object view)
+        {
+            this.Context = ctx;
+            this.View = view;
+        }
     }
 }

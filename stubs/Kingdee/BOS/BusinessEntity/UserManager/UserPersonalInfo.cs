@@ -1,8 +1,8 @@
-// Stand-in for the platform's Kingdee.BOS.BusinessEntity.UserPersonalInfo: the name and picture of the current user.
+// Stand-in for the platform's Kingdee.BOS.BusinessEntity.UserManager.UserPersonalInfo: the name and picture of the current user.
 using System;
 using System.Collections.Generic;
 
-namespace Kingdee.BOS.BusinessEntity
+namespace Kingdee.BOS.BusinessEntity.UserManager
 {
     public class UserPersonalInfo
     {
