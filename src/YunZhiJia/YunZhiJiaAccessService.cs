@@ -14,7 +14,6 @@ using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Contracts.Cvp;
 using Kingdee.BOS.Core.YunZhiJia;
 using Kingdee.BOS.JSON;
-using Kingdee.BOS.KDConfiguration;
 using Kingdee.BOS.KDHttpUtility;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;

@@ -9,7 +9,6 @@ using Kingdee.BOS.BusinessEntity.YunZhiJia.Access;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
-using Kingdee.BOS.Core.Objects.Passport;
 using Kingdee.BOS.Core.Util;
 using Kingdee.BOS.DataEntity;
 using Kingdee.BOS.JSON;

@@ -57,6 +57,26 @@ namespace Kingdee.XT.Open
             return new DefaultResult { success = false, error = Unreachable, data = new List<DefaultResult.MsgResult>() };
         }
 
+        public DefaultResult<GroupSecretsInfo> GetNewkey(string userName, string password, string productId)
+        {
+            return new DefaultResult<GroupSecretsInfo> { success = false, error = Unreachable };
+        }
+
+        public DefaultResult<List<GroupSecret>> GetNewkey(string userName, string password)
+        {
+            return new DefaultResult<List<GroupSecret>> { success = false, error = Unreachable };
+        }
+
+        public DefaultResult<string> GetOldKey(string userName, string password)
+        {
+            return new DefaultResult<string> { success = false, error = Unreachable };
+        }
+
+        public DefaultResult<List<CompanyInfo>> GetAdminCompany(string userName, string password)
+        {
+            return new DefaultResult<List<CompanyInfo>> { success = false, error = Unreachable };
+        }
+
         private const string Unreachable = "mobile chat platform unreachable";
     }
 }

@@ -31,10 +31,10 @@ namespace Kingdee.BOS.App.Data
             return DBUtils.ExecuteBatch(ctx, sqlObjects);
         }
 
-        public static IDataReader ExecuteReader(Context ctx, string strSQL, List<SqlParam> paramList, List<EncryptFieldInfo> encryptInfos)
+        public static IDataReader ExecuteReader(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, List<EncryptFieldInfo> encryptInfos)
         {
             CheckPlain(paramList, encryptInfos);
-            return DBUtils.ExecuteReader(ctx, strSQL, (IEnumerable<SqlParam>)paramList ?? new SqlParam[0]);
+            return DBUtils.ExecuteReader(ctx, strSQL, paramList ?? new SqlParam[0]);
         }
 
         public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, IEnumerable<EncryptFieldInfo> encryptInfos, IDataEntityType dt = null, IDictionary<string, Type> propertyTypeMaps = null, CommandType cmdType = CommandType.Text, params SqlParam[] paramList)

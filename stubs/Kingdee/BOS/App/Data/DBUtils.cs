@@ -114,6 +114,11 @@ namespace Kingdee.BOS.App.Data
             return ExecuteScalar(ctx, strSQL, (IEnumerable<SqlParam>)paramList);
         }
 
+        public static object ExecuteScalar(Context ctx, string strSQL, List<SqlParam> paramList)
+        {
+            return ExecuteScalar(ctx, strSQL, (IEnumerable<SqlParam>)paramList);
+        }
+
         public static object ExecuteScalar(Context ctx, string strSQL, IEnumerable<SqlParam> paramList)
         {
             return Run(cmd => cmd.ExecuteScalar(), strSQL, paramList, CommandType.Text, 0, false);

@@ -3,5 +3,6 @@ namespace Kingdee.BOS.BusinessEntity.CloudPlatform
 {
     public class YunZhiJiaAuthResult
     {
+        public UserAccessToken data { get; set; }
     }
 }

@@ -3,5 +3,14 @@ namespace Kingdee.BOS.Msg.UnifiedProcessModel
 {
     public class InitData : UnifiedProcessBaseData
     {
+        public string TypeId { get; set; }
+
+        public string TypeName { get; set; }
+
+        public string AppName { get; set; }
+
+        public System.Collections.Generic.List<InitField> Field { get; set; }
+
+        public string WebUrl { get; set; }
     }
 }

@@ -22,5 +22,19 @@ namespace Kingdee.XT.Open.Model
         public string regSource { get; set; }
 
         public string status { get; set; }
+
+        public string birthday { get; set; }
+
+        public string contact { get; set; }
+
+        public string gender { get; set; }
+
+        public string isHidePhone { get; set; }
+
+        public string jobNo { get; set; }
+
+        public string orgUserType { get; set; }
+
+        public string phones { get; set; }
     }
 }

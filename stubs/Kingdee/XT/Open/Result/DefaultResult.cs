@@ -9,7 +9,7 @@ namespace Kingdee.XT.Open.Result
 
         public string error { get; set; }
 
-        public int errorCode { get; set; }
+        public string errorCode { get; set; }
 
         public List<MsgResult> data { get; set; }
 
@@ -21,5 +21,16 @@ namespace Kingdee.XT.Open.Result
 
             public string msg { get; set; }
         }
+    }
+
+    public class DefaultResult<T>
+    {
+        public bool success { get; set; }
+
+        public string error { get; set; }
+
+        public string errorCode { get; set; }
+
+        public T data { get; set; }
     }
 }

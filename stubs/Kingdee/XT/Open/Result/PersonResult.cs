@@ -10,7 +10,7 @@ namespace Kingdee.XT.Open.Result
 
         public string error { get; set; }
 
-        public int errorCode { get; set; }
+        public string errorCode { get; set; }
 
         public List<PersonInfo> data { get; set; }
     }

@@ -9,6 +9,11 @@ namespace Kingdee.BOS.MC.ServiceFacade.KDServiceClient
     {
         public string HostURL { get; set; }
 
+        public bool SaveMDCStart(string dbId, string tenantId)
+        {
+            throw new WebException("The management centre is not reachable: " + this.HostURL, WebExceptionStatus.ConnectFailure);
+        }
+
         public string GetManageCenterId()
         {
             throw new WebException("The management centre is not reachable: " + this.HostURL, WebExceptionStatus.ConnectFailure);

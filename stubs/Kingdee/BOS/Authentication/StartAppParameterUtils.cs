@@ -1,7 +1,7 @@
-// Stand-in for the platform's Kingdee.BOS.Util.StartAppParameterUtils: the text encoding of start-up arguments.
+// Stand-in for the platform's Kingdee.BOS.Authentication.StartAppParameterUtils: the text encoding of start-up arguments.
 using System.Text;
 
-namespace Kingdee.BOS.Util
+namespace Kingdee.BOS.Authentication
 {
     public static class StartAppParameterUtils
     {
