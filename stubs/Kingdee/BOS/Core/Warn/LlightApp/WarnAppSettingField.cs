@@ -13,7 +13,7 @@ namespace Kingdee.BOS.Core.Warn.LlightApp
 
         public string key { get; set; }
 
-        public string Name { get; set; }
+        public LocaleValue Name { get; set; }
 
         public int Apptype { get; set; }
     }

@@ -1,0 +1,87 @@
+using System;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The scheduler (IScheduleBusinessService) as the application server drives it: read a schedule row, claim it, run its plug-in, mark it.
+public class ScheduleServiceTests
+{
+    private readonly Context ctx = Program.Start();
+    private const string Plugin = "Kingdee.BOS.App.Core.Query.ClearRecentSearchDataSchedule,Kingdee.BOS.App.Core";
+
+    // The scheduler's class, as the host finds it by name (the platform's contract stand-in lists none of its members).
+    private static Kingdee.BOS.App.Core.ScheduleService.ScheduleService Service()
+    {
+        return new Kingdee.BOS.App.Core.ScheduleService.ScheduleService();
+    }
+
+    // One schedule row of type id, executing at the given offset in minutes from now.
+    private void Insert(string id, string cls, string status, int unit, int interval, string cron, int minutesFromNow)
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '" + id + "'; DELETE FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID = '" + id + "';"
+            + " DELETE FROM T_BAS_SCHEDULEINFOLOG WHERE FSCHEDULETYPEID = '" + id + "';"
+            + " INSERT INTO T_BAS_SCHEDULETYPE (FSCHEDULETYPEID, FSCHEDULECLASS) VALUES ('" + id + "', '" + cls + "');"
+            + " INSERT INTO T_BAS_SCHEDULEINFO (FSCHEDULEID, FSCHEDULETYPEID, FEXECUTEINTERVAL, FEXECUTEINTERVALUNIT, FEXECUTETIME, FBEGINTIME, FENDTIME, FSTATUS, FISAUTOEXECUTE, FCRON, FNOTES)"
+            + " VALUES ('" + id + "', '" + id + "', " + interval + ", '" + unit + "', LOCALTIMESTAMP + interval '" + minutesFromNow + " minutes', TIMESTAMP '2020-01-01', TIMESTAMP '2099-01-01', '" + status + "', '1', '" + cron + "', 'old')");
+    }
+
+    private Tuple<string, DateTime, string> Row(string id)
+    {
+        var r = DBUtils.ExecuteDynamicObject(ctx, "SELECT FSTATUS, FEXECUTETIME, FNOTES FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '" + id + "'")[0];
+        return Tuple.Create(r[0].ToString(), Convert.ToDateTime(r[1]), r[2].ToString());
+    }
+
+    [Fact]
+    public void RunClaimsAReadyCronScheduleRunsItsPluginAndSetsTheNextCronTimeAfterNow()
+    {
+        Insert("sv_cron", Plugin, "0", 5, 0, "0 0 3 * * ?", -3000);
+        Schedule schedule = Service().GetSchedule(ctx, "sv_cron");
+        Assert.Equal(ExecuteIntervalUnit.Corn, schedule.ExecuteIntervalUnit);
+        Service().RunSchedule(ctx, schedule);
+
+        var row = Row("sv_cron");
+        Assert.Equal("0", row.Item1);
+        Assert.StartsWith("成功完成执行", row.Item3);
+        Assert.Equal(new TimeSpan(3, 0, 0), row.Item2.TimeOfDay);
+        Assert.InRange(row.Item2, DateTime.Now, DateTime.Now.AddDays(1));
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FINFOSTATUS FROM T_BAS_SCHEDULEINFOLOG WHERE FSCHEDULETYPEID = 'sv_cron'"));
+    }
+
+    [Fact]
+    public void ALateMinuteScheduleCatchesUpOnItsOwnGridOfIntervals()
+    {
+        // 60-minute interval, due 150 minutes ago: the next run is 30 minutes from now (grid of the old time), not now + 60.
+        Insert("sv_min", Plugin, "0", 0, 60, "", -150);
+        DateTime due = Row("sv_min").Item2;
+        Service().RunSchedule(ctx, Service().GetSchedule(ctx, "sv_min"));
+        Assert.Equal(due.AddMinutes(180), Row("sv_min").Item2);
+    }
+
+    [Fact]
+    public void AScheduleAlreadyClaimedIsNotRunAgainAndKeepsItsRow()
+    {
+        Insert("sv_busy", Plugin, "2", 0, 60, "", -10);
+        var before = Row("sv_busy");
+        Schedule schedule = Service().GetSchedule(ctx, "sv_busy");
+        schedule.Status = ScheduleStatus.New;
+        Service().RunSchedule(ctx, schedule);
+        Assert.Equal(before, Row("sv_busy"));
+    }
+
+    [Fact]
+    public void AnUnknownPluginClassLeavesTheScheduleUnrunWithTheReasonInItsNotes()
+    {
+        Insert("sv_bad", "No.Such.Schedule,Kingdee.BOS.App.Core", "0", 0, 60, "", -10);
+        DateTime due = Row("sv_bad").Item2;
+        Service().RunSchedule(ctx, Service().GetSchedule(ctx, "sv_bad"));
+        var row = Row("sv_bad");
+        Assert.Equal("0", row.Item1);
+        Assert.Equal(due, row.Item2);
+        Assert.StartsWith("计划未执行", row.Item3);
+        Assert.Contains("服务插件无效", row.Item3);
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FINFOSTATUS FROM T_BAS_SCHEDULEINFOLOG WHERE FSCHEDULETYPEID = 'sv_bad'"));
+    }
+}

@@ -1,0 +1,35 @@
+using Kingdee.BOS;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.BusinessEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// ISendMailService.Send with an explicit server, as the host calls it; the SMTP gateway is unreachable here.
+public class SendMailTests
+{
+    private readonly Context ctx = Program.Start();
+
+    private static ResultInfo Send(string title, string host, params string[] to)
+    {
+        return (ResultInfo)Program.Call("ISendMailService", "Send",
+            new JArray(host, 25, false, "sender@example.com", "sender", "pwd", title, "body", new JArray(to)));
+    }
+
+    [Fact]
+    public void AnUnreachableServerIsReportedAsAWrongServerSetting()
+    {
+        ResultInfo result = Send("title", "127.0.0.1", "a@example.com");
+        Assert.False(result.Successful);
+        Assert.Equal("发送服务器或端口号设置不正确，请联系管理员进行修改配置。", result.Message);
+    }
+
+    [Fact]
+    public void MailIsCheckedBeforeItIsSent()
+    {
+        Assert.Equal("请填写邮件标题和内容!", Send("", "127.0.0.1", "a@example.com").Message);
+        Assert.Equal("请填写发送服务器地址、发送人邮箱和账号!", Send("title", "", "a@example.com").Message);
+        Assert.Equal("电子邮件地址不合法！not-a-mail", Send("title", "127.0.0.1", "a@example.com", "not-a-mail").Message);
+        // Blank receivers are skipped, so a list of only blanks has no receiver.
+        Assert.Equal("请添加收件人邮箱地址!", Send("title", "127.0.0.1", " ").Message);
+    }
+}
