@@ -26,3 +26,10 @@ CREATE OR REPLACE FUNCTION replicate(anyelement, integer) RETURNS text
 -- TABLE(fn_StrSplit(@ids, ',', kind)): the stand-in DBUtils drops the TABLE( ) and binds @ids as an array.
 CREATE OR REPLACE FUNCTION fn_strsplit(anyarray, text, integer) RETURNS TABLE(fid anyelement)
     AS 'SELECT unnest($1)' LANGUAGE sql IMMUTABLE;
+
+-- DATEDIFF(part, a, b) as the number of part boundaries crossed from a to b (the DBUtils rewrite quotes the part).
+CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS bigint AS $$
+    SELECT (EXTRACT(EPOCH FROM date_trunc(u, $3) - date_trunc(u, $2)) / CASE u WHEN 'second' THEN 1 WHEN 'minute' THEN 60 WHEN 'hour' THEN 3600 ELSE 86400 END)::bigint
+    FROM (SELECT CASE lower($1) WHEN 's' THEN 'second' WHEN 'ss' THEN 'second' WHEN 'second' THEN 'second' WHEN 'n' THEN 'minute' WHEN 'mi' THEN 'minute'
+        WHEN 'minute' THEN 'minute' WHEN 'hh' THEN 'hour' WHEN 'hour' THEN 'hour' WHEN 'd' THEN 'day' WHEN 'dd' THEN 'day' WHEN 'day' THEN 'day' END AS u) p
+$$ LANGUAGE sql STABLE;

@@ -27,6 +27,9 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
+        // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql.
+        private static readonly Regex DateDiffRegex = new Regex(@"\bDATEDIFF\s*\(\s*([A-Za-z]+)\s*,", RegexOptions.IgnoreCase);
+
         // Set by the host and the tests, e.g. "Host=127.0.0.1;Username=kd;Password=kd;Database=kd".
         public static string ConnectionString { get; set; }
 
@@ -527,11 +530,12 @@ namespace Kingdee.BOS.App.Data
             return command;
         }
 
-        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, EXISTS over the parenthesised cardinality form and {ts'...'}.
+        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, DATEDIFF's bare date part, EXISTS over the parenthesised cardinality form and {ts'...'}.
         internal static string Rewrite(string sql)
         {
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
+            sql = DateDiffRegex.Replace(sql, "datediff('$1',");
             sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");
             Match match;
             while ((match = TopRegex.Match(sql)).Success)

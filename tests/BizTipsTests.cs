@@ -1,0 +1,36 @@
+using System;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IBizTipsInfosService's plain-row jobs as the host resolves and calls them, on T_BOS_BIZTIPS.
+public class BizTipsTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void LastDateIsTheNewestModifyDate()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID IN ('t9b1', 't9b2');"
+            + " INSERT INTO T_BOS_BIZTIPS (FID, FNUMBER, FMODIFYDATE) VALUES ('t9b1', 'T9B1', '2090-01-02 03:04:05'), ('t9b2', 'T9B2', '2089-01-01')");
+        var last = (DateTime)Program.Call("IBizTipsInfosService", "GetBizTipsLastDate", new JArray(""));
+        Assert.Equal(new DateTime(2090, 1, 2, 3, 4, 5), last);
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID IN ('t9b1', 't9b2')");
+    }
+
+    [Fact]
+    public void FieldUpdateWritesBooleansAsFlagsByNumberAndRefusesNonIdentifiers()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID = 't9b3';"
+            + " INSERT INTO T_BOS_BIZTIPS (FID, FNUMBER, FISUNHIT) VALUES ('t9b3', 'T9B3', '0')");
+        var param = new JObject { ["Keys"] = new JArray("T9B3"), ["PropertyName"] = "FIsUnhit", ["DBType"] = (int)KDDbType.Boolean, ["Value"] = true };
+        Assert.True((bool)Program.Call("IBizTipsInfosService", "UpdateBizTipsInfosField", new JArray("", param)));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISUNHIT FROM T_BOS_BIZTIPS WHERE FID = 't9b3'", null));
+
+        param["PropertyName"] = "FISUNHIT='0' --";
+        Assert.False((bool)Program.Call("IBizTipsInfosService", "UpdateBizTipsInfosField", new JArray("", param)));
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID = 't9b3'");
+    }
+}
