@@ -33,3 +33,10 @@ CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS bigint A
     FROM (SELECT CASE lower($1) WHEN 's' THEN 'second' WHEN 'ss' THEN 'second' WHEN 'second' THEN 'second' WHEN 'n' THEN 'minute' WHEN 'mi' THEN 'minute'
         WHEN 'minute' THEN 'minute' WHEN 'hh' THEN 'hour' WHEN 'hour' THEN 'hour' WHEN 'd' THEN 'day' WHEN 'dd' THEN 'day' WHEN 'day' THEN 'day' END AS u) p
 $$ LANGUAGE sql STABLE;
+
+-- FISSUCCESS != 1 on a char(1) flag: SQL Server converts implicitly; compare as text here.
+CREATE OR REPLACE FUNCTION char_ne_int(bpchar, integer) RETURNS boolean
+    AS 'SELECT $1::text <> $2::text' LANGUAGE sql IMMUTABLE;
+DO $$ BEGIN
+    CREATE OPERATOR <> (LEFTARG = bpchar, RIGHTARG = integer, FUNCTION = char_ne_int);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;

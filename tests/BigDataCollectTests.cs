@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core.K3BD;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Xunit;
+
+// BigDataCollectService on the rows of db/30_bigdatacollect.sql.
+public class BigDataCollectTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void FinanceUsersAreRecordedOnceListedWhenTheyExistAndClearedAlone()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERROLERECORD WHERE FUSERID IN (910001, 910002); DELETE FROM T_SEC_USER WHERE FUSERID = 910001;"
+            + " INSERT INTO T_SEC_USER (FUSERID, FKDPASSPORTID, FNAME) VALUES (910001, 'p910001', 'fin');"
+            + " INSERT INTO T_BAS_USERROLERECORD (FID, FUSERID, FROLETYPE) VALUES (910009, 910002, '2')");
+        var service = new BigDataCollectService();
+        service.RecordFinUserByLongId(ctx, 910001);
+        service.RecordFinUserByLongId(ctx, 910001);
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_USERROLERECORD WHERE FUSERID = 910001 AND FROLETYPE = '1'", 0L));
+
+        var listed = service.QueryFinUserList(ctx);
+        Assert.Contains(listed, r => Convert.ToInt64(r["FUSERID"]) == 910001 && (string)r["FUserName"] == "fin");
+
+        service.DeleteFinUserList(ctx);
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_USERROLERECORD WHERE FROLETYPE = '1'", 0L));
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_USERROLERECORD WHERE FUSERID = 910002", 0L));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERROLERECORD WHERE FUSERID = 910002; DELETE FROM T_SEC_USER WHERE FUSERID = 910001");
+    }
+
+    [Fact]
+    public void ClientTypeIsAppendedForTheContextUserWithTodaysDate()
+    {
+        var service = new BigDataCollectService();
+        long before = DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_CLIENTTYPESTATISTIC WHERE FAUTHENTICATIONTYPE = 917", 0L);
+        service.RecordClientType(ctx, 917);
+        Assert.Equal(before + 1, DBUtils.ExecuteScalar<long>(ctx,
+            "SELECT COUNT(1) FROM T_BAS_CLIENTTYPESTATISTIC WHERE FAUTHENTICATIONTYPE = 917 AND FSTCDATE = '" + DateTime.Now.ToString("yyyyMMdd") + "'", 0L));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_CLIENTTYPESTATISTIC WHERE FAUTHENTICATIONTYPE = 917");
+    }
+}

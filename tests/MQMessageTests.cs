@@ -1,0 +1,41 @@
+using System;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core.Messages;
+using Kingdee.BOS.App.Core.ScheduleService;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Schedules;
+using Xunit;
+
+// MQMessageService runs the queued message's service with the message's own context and data.
+public class MQMessageTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public class RecordingService : IAsyncService
+    {
+        public static object Seen;
+        public void Excute(Context ctx, object arg)
+        {
+            if ("fail".Equals(arg)) throw new InvalidOperationException("fail");
+            Seen = arg;
+        }
+        public string GetDataInfo(object arg) { return null; }
+    }
+
+    [Fact]
+    public void QueuedServiceRunsWithTheMessageDataAndAFailureIsStillHandled()
+    {
+        var service = new MQMessageService();
+        var msg = new AsyncMessage { Context = ctx, ServiceType = typeof(RecordingService).AssemblyQualifiedName, DataInfo = "tt10", MqMsgType = 'A' };
+        RecordingService.Seen = null;
+        // With no MQExecuteWaitTime configured the call returns at once and the work goes on in the background.
+        Assert.True(service.ExcuteMessageService(ctx, msg));
+        for (int i = 0; i < 50 && RecordingService.Seen == null; i++) System.Threading.Thread.Sleep(100);
+        Assert.Equal("tt10", RecordingService.Seen);
+
+        msg.DataInfo = "fail";
+        Assert.True(service.ExcuteMessageService(ctx, msg));
+        msg.ServiceType = "No.Such.Service, Nowhere";
+        Assert.True(service.ExcuteMessageService(ctx, msg));
+    }
+}
