@@ -1,5 +1,6 @@
 // The start: does the application server's part for this library, serving one request from the command line:
 // AppServer.exe <contract or class name> <method> [JSON array of the arguments after the Context].
+// It starts the real-time alert queue's processor and lets the work the request hands to other threads end before it exits.
 namespace Kingdee.BOS.App.Host
 {
     using System;
@@ -8,8 +9,12 @@ namespace Kingdee.BOS.App.Host
     using System.IO;
     using System.Linq;
     using System.Reflection;
+    using System.Threading;
+    using Kingdee.BOS.App.Core.RealTimeWarn.MQ;
     using Kingdee.BOS.App.Data;
     using Kingdee.BOS.Contracts;
+    using Kingdee.BOS.Orm.DataEntity;
+    using Kingdee.BOS.Orm.Metadata.DataEntity;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Npgsql;
@@ -27,11 +32,17 @@ namespace Kingdee.BOS.App.Host
                 Console.Error.WriteLine("usage: AppServer.exe <contract or class> <method> [json array of arguments]");
                 return 2;
             }
+            IMQProcessor processor = new MQProcessorProvider().GetMQProcessor();
             try
             {
+                Start();
+                processor.Start();
                 object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray());
-                Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented,
-                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
+                Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings
+                {
+                    ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+                    Converters = { new DynamicObjectConverter() }
+                }));
                 return 0;
             }
             catch (Exception e)
@@ -43,6 +54,31 @@ namespace Kingdee.BOS.App.Host
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
+            finally
+            {
+                // The queued alerts are handled before the processor stops.
+                WaitForBackgroundWork(0);
+                processor.Stop();
+            }
+        }
+
+        // Waits until the alert queue is empty and no more thread-pool threads are busy than the given number.
+        public static void WaitForBackgroundWork(int busyBefore)
+        {
+            IMessageQueue queue = new WarnMessageQueueProvider().GetQueue();
+            for (int idle = 0; idle < 2; )
+            {
+                idle = BusyThreads() <= busyBefore && queue.Count == 0 ? idle + 1 : 0;
+                Thread.Sleep(idle == 0 ? 100 : 20);
+            }
+        }
+
+        private static int BusyThreads()
+        {
+            int available, max, io;
+            ThreadPool.GetAvailableThreads(out available, out io);
+            ThreadPool.GetMaxThreads(out max, out io);
+            return max - available;
         }
 
         // Reads the settings, hands the connection string to the data layer, applies db/*.sql once and builds the Context.
@@ -71,13 +107,20 @@ namespace Kingdee.BOS.App.Host
                     }
                 }
                 KeyValueConfigurationCollection settings = config.AppSettings.Settings;
-                context = new Context
+                Context ctx = new Context
                 {
                     DBId = new NpgsqlConnectionStringBuilder(DBUtils.ConnectionString).Database,
                     UserId = long.Parse(settings["UserId"].Value),
                     UserName = settings["UserName"].Value,
-                    UserLocale = new CultureInfo(int.Parse(settings["Locale"].Value))
+                    UserLocale = new CultureInfo(int.Parse(settings["Locale"].Value)),
+                    UserToken = Guid.NewGuid().ToString()
                 };
+                // What the server sets at a user's login: the passport the user row holds and the data centre's time zone.
+                ctx.KDPassportId = DBUtils.ExecuteScalar<string>(ctx, "SELECT FKDPASSPORTID FROM T_SEC_USER WHERE FUSERID = @FUSERID", null,
+                    new SqlParam("@FUSERID", KDDbType.Int64, ctx.UserId));
+                ctx.SystemTimeZone = new Kingdee.BOS.App.Core.TimeService().GetDataCenterSysTimeZone(ctx);
+                ctx.CurrentUserTimeZone = ctx.SystemTimeZone;
+                context = ctx;
                 return context;
             }
         }
@@ -89,7 +132,9 @@ namespace Kingdee.BOS.App.Host
             Type cls = types.FirstOrDefault(t => t.IsClass && !t.IsAbstract && (t.Name == name || t.FullName == name));
             if (cls != null)
             {
-                return Activator.CreateInstance(cls);
+                // A class made with the Context alone gets it.
+                bool takesContext = cls.GetConstructor(Type.EmptyTypes) == null && cls.GetConstructor(new[] { typeof(Context) }) != null;
+                return takesContext ? Activator.CreateInstance(cls, ctx) : Activator.CreateInstance(cls);
             }
             Type contract = types.SelectMany(t => t.GetInterfaces()).FirstOrDefault(i => i.Name == name || i.FullName == name);
             if (contract == null)
@@ -99,30 +144,75 @@ namespace Kingdee.BOS.App.Host
             return typeof(ServiceFactory).GetMethod("GetService").MakeGenericMethod(contract).Invoke(null, new object[] { ctx });
         }
 
-        // Calls the method of that name whose parameters after the Context take the arguments.
+        // Calls the method of that name whose parameters take the arguments: after the Context, or alone when it takes none.
+        // Work it hands to the thread pool ends before the call returns.
         public static object Call(string service, string method, JArray args)
         {
             Context ctx = Start();
             object target = GetService(service, ctx);
-            foreach (MethodInfo m in target.GetType().GetMethods().Where(m => m.Name == method && m.GetParameters().Length == args.Count + 1))
+            int busyBefore = BusyThreads();
+            foreach (MethodInfo m in target.GetType().GetMethods().Where(m => m.Name == method)
+                .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1))
             {
                 ParameterInfo[] ps = m.GetParameters();
+                int first = ps.Length > 0 && ps[0].ParameterType == typeof(Context) ? 1 : 0;
+                if (ps.Length - first != args.Count)
+                {
+                    continue;
+                }
                 object[] values = new object[ps.Length];
-                values[0] = ctx;
+                if (first == 1)
+                {
+                    values[0] = ctx;
+                }
                 try
                 {
-                    for (int i = 1; i < ps.Length; i++)
+                    for (int i = first; i < ps.Length; i++)
                     {
-                        values[i] = args[i - 1].ToObject(ps[i].ParameterType);
+                        Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
+                        values[i] = args[i - first].ToObject(type);
                     }
                 }
                 catch (Exception)
                 {
                     continue;
                 }
-                return m.Invoke(target, values);
+                object result = m.Invoke(target, values);
+                WaitForBackgroundWork(busyBefore);
+                return result;
             }
             throw new MissingMethodException(target.GetType().FullName, method);
+        }
+
+        // Prints a document as its values, property by property, and a document type by its name.
+        public class DynamicObjectConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return typeof(DynamicObject).IsAssignableFrom(objectType) || typeof(IDataEntityType).IsAssignableFrom(objectType);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                DynamicObject obj = value as DynamicObject;
+                if (obj == null)
+                {
+                    writer.WriteValue(((IDataEntityType)value).Name);
+                    return;
+                }
+                writer.WriteStartObject();
+                foreach (DynamicProperty property in obj.DynamicObjectType.Properties)
+                {
+                    writer.WritePropertyName(property.Name);
+                    serializer.Serialize(writer, property.GetValue(obj));
+                }
+                writer.WriteEndObject();
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }
