@@ -1,11 +1,16 @@
 // Stand-in for the platform's Kingdee.BOS.Serialization.DcxmlSerializer: writes data entities as XML (one element a property, nested for complex and collection properties) and reads them back through a binder.
+// Plain classes without data entity attributes (the metadata containers) are written by their public properties and read back onto a given base object,
+// collection items matched by their Id or Key, so that a form's XML applies over its base form and its language XML over its kernel.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 
 namespace Kingdee.BOS.Serialization
@@ -50,6 +55,13 @@ namespace Kingdee.BOS.Serialization
 
         public void Serialize(XmlWriter writer, object dataEntity, object context)
         {
+            if (IsPlain(dataEntity))
+            {
+                writer.WriteStartElement(XmlConvert.EncodeLocalName(dataEntity.GetType().Name));
+                this.WritePlain(writer, dataEntity, new List<object>());
+                writer.WriteEndElement();
+                return;
+            }
             IDataEntityType dt = this.Binder.GetDataEntityType(dataEntity);
             writer.WriteStartElement(XmlConvert.EncodeLocalName(this.Binder.BindToName(dt)));
             this.WriteProperties(writer, dt, dataEntity, false);
@@ -109,6 +121,19 @@ namespace Kingdee.BOS.Serialization
             XmlDocument doc = new XmlDocument { XmlResolver = null };
             doc.Load(reader);
             XmlElement root = doc.DocumentElement;
+            string rootName = XmlConvert.DecodeName(root.LocalName);
+            if (context != null && IsPlain(context) && context.GetType().Name == rootName)
+            {
+                this.ReadPlain(root, context);
+                return context;
+            }
+            Type plainType = this.ResolvePlainType(rootName, typeof(object));
+            if (plainType != null && IsPlain(plainType))
+            {
+                object plain = Activator.CreateInstance(plainType, true);
+                this.ReadPlain(root, plain);
+                return plain;
+            }
             Dictionary<string, string> attributes = root.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.Name, a => a.Value);
             IDataEntityType dt;
             if (!this.Binder.TryBindToType(XmlConvert.DecodeName(root.LocalName), attributes, out dt))
@@ -157,6 +182,319 @@ namespace Kingdee.BOS.Serialization
                 {
                     property.SetValue(dataEntity, ToValue(child.InnerText, property.PropertyType, this.Culture));
                 }
+            }
+        }
+
+        private static readonly Dictionary<Type, object> Defaults = new Dictionary<Type, object>();
+
+        private static readonly Dictionary<string, Type> PlainTypes = new Dictionary<string, Type>();
+
+        private int Lcid
+        {
+            get { return this.Binder.Culture == null || this.Binder.Culture.LCID == CultureInfo.InvariantCulture.LCID ? 2052 : this.Binder.Culture.LCID; }
+        }
+
+        private static bool IsPlain(object dataEntity)
+        {
+            return dataEntity != null && !(dataEntity is DynamicObject) && IsPlain(dataEntity.GetType());
+        }
+
+        private static bool IsPlain(Type type)
+        {
+            return !typeof(DynamicObject).IsAssignableFrom(type) && !IsSimple(type) && !typeof(IEnumerable).IsAssignableFrom(type)
+                && OrmUtils.GetDataEntityType(type).Properties.Count == 0;
+        }
+
+        private static bool IsSimple(Type type)
+        {
+            Type t = Nullable.GetUnderlyingType(type) ?? type;
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid)
+                || t == typeof(TimeSpan) || t == typeof(LocaleValue);
+        }
+
+        // A reference to another element (a field's entity, an entity's fields) is not stored: the element stands in its own list.
+        private static bool IsElementReference(Type type)
+        {
+            return typeof(Kingdee.BOS.Core.Metadata.FieldElement.Field).IsAssignableFrom(type) || typeof(Kingdee.BOS.Core.Metadata.EntityElement.Entity).IsAssignableFrom(type)
+                || typeof(IDataEntityType).IsAssignableFrom(type) || typeof(IDataEntityProperty).IsAssignableFrom(type) || typeof(Type).IsAssignableFrom(type)
+                || typeof(Delegate).IsAssignableFrom(type) || typeof(DynamicObject).IsAssignableFrom(type);
+        }
+
+        private static Type ItemType(Type listType)
+        {
+            Type enumerable = listType.IsGenericType && listType.GetGenericTypeDefinition() == typeof(IEnumerable<>) ? listType
+                : listType.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            return enumerable == null ? typeof(object) : enumerable.GetGenericArguments()[0];
+        }
+
+        // The properties a plain object stores: those it can be given, and the lists it holds.
+        private static IEnumerable<PropertyInfo> StoredProperties(object obj)
+        {
+            foreach (PropertyInfo p in obj.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (!p.CanRead || p.GetIndexParameters().Length > 0 || p.GetGetMethod() == null || IsElementReference(p.PropertyType))
+                {
+                    continue;
+                }
+                bool list = typeof(IList).IsAssignableFrom(p.PropertyType);
+                if (list && IsElementReference(ItemType(p.PropertyType)))
+                {
+                    continue;
+                }
+                if (p.GetSetMethod() != null)
+                {
+                    yield return p;
+                }
+                else if (list)
+                {
+                    object first = SafeGet(p, obj);
+                    if (first != null && ReferenceEquals(first, SafeGet(p, obj)))
+                    {
+                        yield return p;
+                    }
+                }
+            }
+        }
+
+        private static object SafeGet(PropertyInfo p, object obj)
+        {
+            try
+            {
+                return p.GetValue(obj, null);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        private static object DefaultOf(Type type)
+        {
+            lock (Defaults)
+            {
+                object value;
+                if (!Defaults.TryGetValue(type, out value))
+                {
+                    try
+                    {
+                        value = Activator.CreateInstance(type, true);
+                    }
+                    catch (Exception)
+                    {
+                        value = null;
+                    }
+                    Defaults[type] = value;
+                }
+                return value;
+            }
+        }
+
+        private string Text(object value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            LocaleValue locale = value as LocaleValue;
+            if (locale != null)
+            {
+                return locale[this.Lcid];
+            }
+            return value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value.ToString();
+        }
+
+        private void WritePlain(XmlWriter writer, object obj, List<object> path)
+        {
+            path.Add(obj);
+            object defaults = DefaultOf(obj.GetType());
+            foreach (PropertyInfo p in StoredProperties(obj))
+            {
+                object value = SafeGet(p, obj);
+                if (value == null || path.Any(o => ReferenceEquals(o, value)))
+                {
+                    continue;
+                }
+                if (IsSimple(p.PropertyType) || IsSimple(value.GetType()))
+                {
+                    string text = this.Text(value);
+                    if (text == null || (this.OnlyLocaleVale && !(value is LocaleValue))
+                        || (defaults != null && !(value is LocaleValue) && text == this.Text(SafeGet(p, defaults))))
+                    {
+                        continue;
+                    }
+                    writer.WriteElementString(XmlConvert.EncodeLocalName(p.Name), text);
+                }
+                else if (value is IEnumerable)
+                {
+                    List<object> items = ((IEnumerable)value).Cast<object>().Where(i => i != null && IsPlain(i) && !path.Any(o => ReferenceEquals(o, i))).ToList();
+                    if (items.Count == 0)
+                    {
+                        continue;
+                    }
+                    writer.WriteStartElement(XmlConvert.EncodeLocalName(p.Name));
+                    foreach (object item in items)
+                    {
+                        writer.WriteStartElement(XmlConvert.EncodeLocalName(item.GetType().Name));
+                        this.WritePlain(writer, item, path);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteEndElement();
+                }
+                else if (IsPlain(value))
+                {
+                    writer.WriteStartElement(XmlConvert.EncodeLocalName(p.Name));
+                    if (value.GetType() != p.PropertyType)
+                    {
+                        writer.WriteAttributeString("type", value.GetType().Name);
+                    }
+                    this.WritePlain(writer, value, path);
+                    writer.WriteEndElement();
+                }
+            }
+            path.RemoveAt(path.Count - 1);
+        }
+
+        private void ReadPlain(XmlElement element, object target)
+        {
+            foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
+            {
+                PropertyInfo p = target.GetType().GetProperty(XmlConvert.DecodeName(child.LocalName), BindingFlags.Instance | BindingFlags.Public);
+                if (p == null || p.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
+                bool settable = p.GetSetMethod() != null;
+                if (IsSimple(p.PropertyType))
+                {
+                    if (p.PropertyType == typeof(LocaleValue))
+                    {
+                        LocaleValue locale = (LocaleValue)SafeGet(p, target) ?? new LocaleValue();
+                        locale[this.Lcid] = child.InnerText;
+                        if (settable)
+                        {
+                            p.SetValue(target, locale, null);
+                        }
+                    }
+                    else if (!this.OnlyLocaleVale && settable)
+                    {
+                        p.SetValue(target, ToValue(child.InnerText, p.PropertyType, CultureInfo.InvariantCulture), null);
+                    }
+                }
+                else if (typeof(IList).IsAssignableFrom(p.PropertyType))
+                {
+                    IList list = (IList)SafeGet(p, target);
+                    if (list == null && settable && !p.PropertyType.IsAbstract && !p.PropertyType.IsInterface)
+                    {
+                        list = (IList)Activator.CreateInstance(p.PropertyType);
+                        p.SetValue(target, list, null);
+                    }
+                    if (list != null)
+                    {
+                        this.ReadItems(child, target, list, ItemType(p.PropertyType));
+                    }
+                }
+                else
+                {
+                    Type type = child.HasAttribute("type") ? this.ResolvePlainType(child.GetAttribute("type"), p.PropertyType) : p.PropertyType;
+                    if (type == null || !IsPlain(type))
+                    {
+                        continue;
+                    }
+                    object value = SafeGet(p, target);
+                    if (value == null || value.GetType() != type)
+                    {
+                        value = Activator.CreateInstance(type, true);
+                    }
+                    this.ReadPlain(child, value);
+                    if (settable)
+                    {
+                        p.SetValue(target, value, null);
+                    }
+                }
+            }
+        }
+
+        // Items already in the list are read over where the XML names the same Id (or Key), or stands at the same place without one;
+        // new items go in through the owner's Add when it has one, so that it ties them in.
+        private void ReadItems(XmlElement listElement, object owner, IList list, Type itemType)
+        {
+            int index = 0;
+            foreach (XmlElement itemElement in listElement.ChildNodes.OfType<XmlElement>())
+            {
+                Type type = this.ResolvePlainType(XmlConvert.DecodeName(itemElement.LocalName), itemType);
+                if (type == null)
+                {
+                    index++;
+                    continue;
+                }
+                XmlElement idElement = itemElement["Id"] ?? itemElement["Key"];
+                object existing = null;
+                if (idElement != null)
+                {
+                    PropertyInfo idProperty = type.GetProperty(idElement.LocalName);
+                    existing = list.Cast<object>().FirstOrDefault(i => i != null && idProperty != null && idProperty.DeclaringType.IsInstanceOfType(i)
+                        && string.Equals(Convert.ToString(SafeGet(idProperty, i), CultureInfo.InvariantCulture), idElement.InnerText, StringComparison.OrdinalIgnoreCase));
+                }
+                else if (index < list.Count && list[index] != null && list[index].GetType() == type)
+                {
+                    existing = list[index];
+                }
+                if (existing != null)
+                {
+                    this.ReadPlain(itemElement, existing);
+                }
+                else if (!this.OnlyLocaleVale)
+                {
+                    object item = Activator.CreateInstance(type, true);
+                    this.ReadPlain(itemElement, item);
+                    MethodInfo add = owner.GetType().GetMethod("Add", new[] { itemType });
+                    if (add != null && add.DeclaringType != typeof(object))
+                    {
+                        add.Invoke(owner, new[] { item });
+                    }
+                    else
+                    {
+                        list.Add(item);
+                    }
+                }
+                index++;
+            }
+        }
+
+        // The class an element name stands for: the binder's, else the expected class or the class of that name derived from it.
+        private Type ResolvePlainType(string name, Type expected)
+        {
+            IDataEntityType dt;
+            if (this.Binder.TryBindToType(name, new Dictionary<string, string>(), out dt) && dt != null)
+            {
+                object instance = null;
+                try
+                {
+                    instance = dt.CreateInstance();
+                }
+                catch (Exception)
+                {
+                }
+                if (instance != null && expected.IsInstanceOfType(instance))
+                {
+                    return instance.GetType();
+                }
+            }
+            if (expected.Name == name && !expected.IsAbstract && !expected.IsInterface)
+            {
+                return expected;
+            }
+            string key = expected.FullName + "|" + name;
+            lock (PlainTypes)
+            {
+                Type type;
+                if (!PlainTypes.TryGetValue(key, out type))
+                {
+                    type = new[] { expected == typeof(object) ? typeof(DcxmlSerializer).Assembly : expected.Assembly, typeof(DcxmlSerializer).Assembly }.Distinct().SelectMany(a => a.GetTypes())
+                        .FirstOrDefault(t => t.Name == name && !t.IsAbstract && expected.IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+                    PlainTypes[key] = type;
+                }
+                return type;
             }
         }
 

@@ -1,0 +1,23 @@
+-- Test data: a plain bill (a header and one entry) for the jobs that take any bill, stored as the metadata service stores a form.
+CREATE TABLE IF NOT EXISTS T_TEST_BILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FDATE timestamp, FNOTE varchar(255), FCREATORID bigint, FCREATEDATE timestamp);
+CREATE TABLE IF NOT EXISTS T_TEST_BILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestBill', 100, 'BOS', '1', '1', 0,
+'<FormMetadata><Id>BOS_TestBill</Id><Name>测试单据</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><Name>测试单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
+<FormOperations>
+<FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName></FormOperation>
+<FormOperation><Id>Submit</Id><Key>Submit</Key><Name>提交</Name><Operation>Submit</Operation><OperationId>9</OperationId><OperationName>提交</OperationName></FormOperation>
+<FormOperation><Id>Audit</Id><Key>Audit</Key><Name>审核</Name><Operation>Audit</Operation><OperationId>10</OperationId><OperationName>审核</OperationName></FormOperation>
+<FormOperation><Id>Delete</Id><Key>Delete</Key><Name>删除</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>删除</OperationName></FormOperation>
+</FormOperations></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>单据头</Name><ElementType>34</ElementType><TableName>T_TEST_BILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<EntryEntity><Id>FEntity</Id><Key>FEntity</Key><Name>明细</Name><ElementType>35</ElementType><TableName>T_TEST_BILLENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
+<BillNoField><Id>FBillNo</Id><Key>FBillNo</Key><Name>单据编号</Name><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></BillNoField>
+<BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><Name>单据状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
+<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName></DateField>
+<TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
+<TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName><MustInput>1</MustInput></TextField>
+<QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
+</Elements></BusinessInfo></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestBill', 2052, '测试单据', NULL) ON CONFLICT DO NOTHING;
