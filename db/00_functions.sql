@@ -40,3 +40,51 @@ CREATE OR REPLACE FUNCTION char_ne_int(bpchar, integer) RETURNS boolean
 DO $$ BEGIN
     CREATE OPERATOR <> (LEFTARG = bpchar, RIGHTARG = integer, FUNCTION = char_ne_int);
 EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+
+-- The SQL Server and Oracle names of the other forms the code's SQL uses.
+CREATE OR REPLACE FUNCTION ucase(text) RETURNS text
+    AS 'SELECT upper($1)' LANGUAGE sql IMMUTABLE;
+
+CREATE OR REPLACE FUNCTION nvl(anycompatible, anycompatible) RETURNS anycompatible
+    AS 'SELECT COALESCE($1, $2)' LANGUAGE sql IMMUTABLE;
+
+-- GETDATE() - 1, SYSDATE - 1: a number of days.
+CREATE OR REPLACE FUNCTION timestamp_minus_days(timestamp, integer) RETURNS timestamp
+    AS 'SELECT $1 - make_interval(days => $2)' LANGUAGE sql IMMUTABLE;
+DO $$ BEGIN
+    CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = timestamp_minus_days);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+
+-- A varchar id compared with a number column: SQL Server converts the text to the number.
+CREATE OR REPLACE FUNCTION text_eq_bigint(text, bigint) RETURNS boolean
+    AS 'SELECT $1::bigint = $2' LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION bigint_eq_text(bigint, text) RETURNS boolean
+    AS 'SELECT $1 = $2::bigint' LANGUAGE sql IMMUTABLE;
+DO $$ BEGIN
+    CREATE OPERATOR = (LEFTARG = text, RIGHTARG = bigint, FUNCTION = text_eq_bigint, COMMUTATOR = =);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN
+    CREATE OPERATOR = (LEFTARG = bigint, RIGHTARG = text, FUNCTION = bigint_eq_text, COMMUTATOR = =);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+
+-- The platform's catalogue (KSQL_USERTABLES, KSQL_USERCOLUMNS, KSQL_INDEXES) and the Oracle one (USER_TABLES, USER_VIEWS, USER_CONSTRAINTS, USER_CONS_COLUMNS) that
+-- the code reads: names in upper case as the code writes them, compared regardless of case (citext) as SQL Server compares them.
+CREATE EXTENSION IF NOT EXISTS citext;
+CREATE OR REPLACE VIEW KSQL_USERTABLES AS
+    SELECT upper(table_name)::citext AS KSQL_TABNAME FROM information_schema.tables WHERE table_schema = current_schema() AND table_type = 'BASE TABLE';
+CREATE OR REPLACE VIEW KSQL_USERCOLUMNS AS
+    SELECT upper(table_name)::citext AS KSQL_COL_TABNAME, upper(column_name)::citext AS KSQL_COL_NAME, upper(table_name)::citext AS TABLE_NAME,
+        upper(column_name)::citext AS COLUMN_NAME, upper(data_type)::citext AS DATA_TYPE, COALESCE(character_maximum_length, numeric_precision) AS DATA_LENGTH
+    FROM information_schema.columns WHERE table_schema = current_schema();
+CREATE OR REPLACE VIEW KSQL_INDEXES AS
+    SELECT upper(indexname)::citext AS KSQL_INDNAME, upper(tablename)::citext AS KSQL_IND_TABNAME FROM pg_indexes WHERE schemaname = current_schema();
+CREATE OR REPLACE VIEW USER_TABLES AS SELECT KSQL_TABNAME AS TABLE_NAME FROM KSQL_USERTABLES;
+CREATE OR REPLACE VIEW USER_VIEWS AS
+    SELECT upper(table_name)::citext AS VIEW_NAME FROM information_schema.views WHERE table_schema = current_schema();
+CREATE OR REPLACE VIEW USER_CONSTRAINTS AS
+    SELECT upper(constraint_name)::citext AS CONSTRAINT_NAME, upper(table_name)::citext AS TABLE_NAME,
+        CASE constraint_type WHEN 'PRIMARY KEY' THEN 'P' WHEN 'FOREIGN KEY' THEN 'R' WHEN 'UNIQUE' THEN 'U' ELSE 'C' END AS CONSTRAINT_TYPE
+    FROM information_schema.table_constraints WHERE table_schema = current_schema();
+CREATE OR REPLACE VIEW USER_CONS_COLUMNS AS
+    SELECT upper(constraint_name)::citext AS CONSTRAINT_NAME, upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, ordinal_position AS POSITION
+    FROM information_schema.key_column_usage WHERE table_schema = current_schema();

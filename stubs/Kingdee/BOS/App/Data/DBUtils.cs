@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Npgsql;
+using Npgsql.Schema;
 using NpgsqlTypes;
 
 namespace Kingdee.BOS.App.Data
@@ -29,6 +30,31 @@ namespace Kingdee.BOS.App.Data
 
         // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql.
         private static readonly Regex DateDiffRegex = new Regex(@"\bDATEDIFF\s*\(\s*([A-Za-z]+)\s*,", RegexOptions.IgnoreCase);
+
+        private static readonly Regex InsertRegex = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w#""])", RegexOptions.IgnoreCase);
+
+        private static readonly Regex BracketRegex = new Regex(@"\[([A-Za-z_][^\[\]]*)\]");
+
+        private static readonly Regex MinusRegex = new Regex(@"\bMINUS\b", RegexOptions.IgnoreCase);
+
+        private static readonly Regex SysdateRegex = new Regex(@"\bSYSDATE\b(?!\s*\()", RegexOptions.IgnoreCase);
+
+        private static readonly Regex PurgeRegex = new Regex(@"(\bDROP\s+TABLE\s+[\w.]+)\s+PURGE\b", RegexOptions.IgnoreCase);
+
+        // WITH name [(columns)] AS ( without RECURSIVE.
+        private static readonly Regex WithRegex = new Regex(@"\bWITH\s+(?!RECURSIVE\b)(\w+)\s*(\([^()]*\))?\s*AS\s*\(", RegexOptions.IgnoreCase);
+
+        private static readonly Regex RowNumRegex = new Regex(@"\s*\b(?<where>WHERE|AND)\s+ROWNUM\s*(?<op><=|<|=)\s*(?<n>\d+)(?<and>\s+AND\b)?", RegexOptions.IgnoreCase);
+
+        private static readonly Regex ConnectByRegex = new Regex(@"\bCONNECT\s+BY\s+(NOCYCLE\s+)?PRIOR\b", RegexOptions.IgnoreCase);
+
+        // Words that begin a statement of a T-SQL batch where they begin a line, and the words that end an IF's condition.
+        private static readonly Regex StatementStartRegex = new Regex(@"^(INSERT|UPDATE|DELETE|TRUNCATE|DROP|CREATE|ALTER|EXEC|EXECUTE|MERGE)$", RegexOptions.IgnoreCase);
+
+        private static readonly Regex ConditionEndRegex = new Regex(@"^(BEGIN|SELECT|WITH|SET|IF|DECLARE|PRINT|RETURN)$", RegexOptions.IgnoreCase);
+
+        // IF in DROP TABLE IF EXISTS, ADD COLUMN IF NOT EXISTS and the like belongs to the statement.
+        private static readonly Regex IfOfDdlRegex = new Regex(@"\b(TABLE|INDEX|VIEW|SEQUENCE|COLUMN|SCHEMA|EXTENSION|FUNCTION|TRIGGER|CONSTRAINT|TYPE|DATABASE|ROLE)\s*$", RegexOptions.IgnoreCase);
 
         // Set by the host and the tests, e.g. "Host=127.0.0.1;Username=kd;Password=kd;Database=kd".
         public static string ConnectionString { get; set; }
@@ -194,7 +220,7 @@ namespace Kingdee.BOS.App.Data
         public static IDataReader ExecuteReader(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType, CommandBehavior behavior = CommandBehavior.Default)
         {
             // The rows are read at once, so the connection is free again for the caller's next command.
-            return Load(strSQL, paramList, cmdType).CreateDataReader();
+            return new SchemaReader(Load(strSQL, paramList, cmdType).CreateDataReader(), () => GetSchemaTable(strSQL, paramList, cmdType));
         }
 
         public static IEnumerable<IDataRecord> ExecuteEnumerable(Context ctx, string strSQL, CommandType cmdType = CommandType.Text, params SqlParam[] paramList)
@@ -414,9 +440,108 @@ namespace Kingdee.BOS.App.Data
             return count;
         }
 
+        // The platform's type name of a reader column's ProviderType (a System.Data.DbType code), the same for every database.
         public static string GetColumnType(int providerType, DatabaseType databaseType)
         {
-            throw new NotSupportedException("stand-in: DBUtils.GetColumnType");
+            string name;
+            return TypeNames.TryGetValue((DbType)providerType, out name) ? name : "NVARCHAR";
+        }
+
+        private static readonly Dictionary<DbType, string> TypeNames = new Dictionary<DbType, string>
+        {
+            { DbType.AnsiString, "VARCHAR" }, { DbType.AnsiStringFixedLength, "CHAR" }, { DbType.String, "NCLOB" }, { DbType.Int16, "SMALLINT" }, { DbType.Int32, "INT" },
+            { DbType.Int64, "BIGINT" }, { DbType.Decimal, "DECIMAL" }, { DbType.Double, "FLOAT" }, { DbType.DateTime, "DATETIME" }, { DbType.Binary, "BLOB" },
+            { DbType.Xml, "XMLTYPE" }, { DbType.Boolean, "BIT" }
+        };
+
+        private static readonly Dictionary<string, DbType> PostgresTypes = new Dictionary<string, DbType>
+        {
+            { "character varying", DbType.AnsiString }, { "character", DbType.AnsiStringFixedLength }, { "text", DbType.String }, { "smallint", DbType.Int16 },
+            { "integer", DbType.Int32 }, { "bigint", DbType.Int64 }, { "numeric", DbType.Decimal }, { "double precision", DbType.Double }, { "real", DbType.Double },
+            { "timestamp without time zone", DbType.DateTime }, { "timestamp with time zone", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
+            { "xml", DbType.Xml }, { "boolean", DbType.Boolean }
+        };
+
+        // The schema table of the platform's reader: ColumnName, ColumnSize, NumbericScale, DataTypeName and an integer ProviderType in the platform's type names,
+        // AllowDBNull as 1 or 0, IsKey and DefaultValue, read from PostgreSQL's description of the statement.
+        private static DataTable GetSchemaTable(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
+        {
+            DataTable schema = new DataTable("SchemaTable");
+            schema.Columns.Add("ColumnName", typeof(string));
+            schema.Columns.Add("ColumnOrdinal", typeof(int));
+            schema.Columns.Add("ColumnSize", typeof(int));
+            schema.Columns.Add("NumbericScale", typeof(int));
+            schema.Columns.Add("DataType", typeof(Type));
+            schema.Columns.Add("DataTypeName", typeof(string));
+            schema.Columns.Add("ProviderType", typeof(int));
+            schema.Columns.Add("AllowDBNull", typeof(int));
+            schema.Columns.Add("IsKey", typeof(bool));
+            schema.Columns.Add("DefaultValue", typeof(string));
+            return Run(command =>
+            {
+                using (NpgsqlDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
+                {
+                    foreach (NpgsqlDbColumn column in reader.GetColumnSchema())
+                    {
+                        DbType type;
+                        if (!PostgresTypes.TryGetValue(column.DataTypeName ?? string.Empty, out type))
+                        {
+                            type = DbType.AnsiString;
+                        }
+                        int size = column.ColumnSize > 0 ? column.ColumnSize.Value : type == DbType.Decimal ? column.NumericPrecision ?? 0 : 0;
+                        schema.Rows.Add(SourceName(command.CommandText, column.ColumnName), column.ColumnOrdinal ?? 0, size, column.NumericScale ?? 0, column.DataType, TypeNames[type], (int)type,
+                            column.AllowDBNull == false ? 0 : 1, column.IsKey == true, Regex.Replace(column.DefaultValue ?? string.Empty, @"::[\w ]+$", string.Empty));
+                    }
+                }
+                return schema;
+            }, strSQL, paramList, cmdType, 0, false);
+        }
+
+        // The reader DBUtils hands out: the rows read at once, and the platform's schema table.
+        private sealed class SchemaReader : System.Data.Common.DbDataReader
+        {
+            private readonly DataTableReader rows;
+            private readonly Func<DataTable> schema;
+
+            public SchemaReader(DataTableReader rows, Func<DataTable> schema)
+            {
+                this.rows = rows;
+                this.schema = schema;
+            }
+
+            public override DataTable GetSchemaTable() { return this.schema(); }
+            public override int Depth { get { return this.rows.Depth; } }
+            public override int FieldCount { get { return this.rows.FieldCount; } }
+            public override bool HasRows { get { return this.rows.HasRows; } }
+            public override bool IsClosed { get { return this.rows.IsClosed; } }
+            public override int RecordsAffected { get { return this.rows.RecordsAffected; } }
+            public override object this[int ordinal] { get { return this.rows[ordinal]; } }
+            public override object this[string name] { get { return this.rows[name]; } }
+            public override void Close() { this.rows.Close(); }
+            public override bool GetBoolean(int ordinal) { return this.rows.GetBoolean(ordinal); }
+            public override byte GetByte(int ordinal) { return this.rows.GetByte(ordinal); }
+            public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return this.rows.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
+            public override char GetChar(int ordinal) { return this.rows.GetChar(ordinal); }
+            public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return this.rows.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
+            public override string GetDataTypeName(int ordinal) { return this.rows.GetDataTypeName(ordinal); }
+            public override DateTime GetDateTime(int ordinal) { return this.rows.GetDateTime(ordinal); }
+            public override decimal GetDecimal(int ordinal) { return this.rows.GetDecimal(ordinal); }
+            public override double GetDouble(int ordinal) { return this.rows.GetDouble(ordinal); }
+            public override IEnumerator GetEnumerator() { return this.rows.GetEnumerator(); }
+            public override Type GetFieldType(int ordinal) { return this.rows.GetFieldType(ordinal); }
+            public override float GetFloat(int ordinal) { return this.rows.GetFloat(ordinal); }
+            public override Guid GetGuid(int ordinal) { return this.rows.GetGuid(ordinal); }
+            public override short GetInt16(int ordinal) { return this.rows.GetInt16(ordinal); }
+            public override int GetInt32(int ordinal) { return this.rows.GetInt32(ordinal); }
+            public override long GetInt64(int ordinal) { return this.rows.GetInt64(ordinal); }
+            public override string GetName(int ordinal) { return this.rows.GetName(ordinal); }
+            public override int GetOrdinal(string name) { return this.rows.GetOrdinal(name); }
+            public override string GetString(int ordinal) { return this.rows.GetString(ordinal); }
+            public override object GetValue(int ordinal) { return this.rows.GetValue(ordinal); }
+            public override int GetValues(object[] values) { return this.rows.GetValues(values); }
+            public override bool IsDBNull(int ordinal) { return this.rows.IsDBNull(ordinal); }
+            public override bool NextResult() { return this.rows.NextResult(); }
+            public override bool Read() { return this.rows.Read(); }
         }
 
         private static T Run<T>(Func<NpgsqlCommand, T> action, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout, bool newConnection)
@@ -425,35 +550,23 @@ namespace Kingdee.BOS.App.Data
             NpgsqlConnection connection = transaction != null ? transaction.Connection : OpenConnection();
             try
             {
-                using (NpgsqlCommand command = CreateCommand(connection, transaction, strSQL, paramList, cmdType))
+                List<BatchNode> batch = cmdType == CommandType.Text ? ParseBatch(strSQL) : null;
+                if (batch == null)
                 {
-                    if (commandTimeout > 0)
-                    {
-                        command.CommandTimeout = commandTimeout;
-                    }
-                    // In a transaction a failed statement is undone alone, as SQL Server does, so the caller may go on.
-                    if (transaction != null)
-                    {
-                        transaction.Save("kd_statement");
-                    }
-                    try
-                    {
-                        T result = action(command);
-                        if (transaction != null)
-                        {
-                            transaction.Release("kd_statement");
-                        }
-                        return result;
-                    }
-                    catch (PostgresException ex)
-                    {
-                        if (transaction != null)
-                        {
-                            transaction.Rollback("kd_statement");
-                        }
-                        throw new KDExceptionDatabase(ex.SqlState, ex.MessageText, command.CommandText, ex);
-                    }
+                    return Run(action, connection, transaction, Rewrite(strSQL), paramList, cmdType, commandTimeout);
                 }
+                // An IF batch: each condition is asked of the database when it is reached, and the statements of the branches taken run in order.
+                List<string> chosen = new List<string>();
+                Walk(batch, chosen, condition =>
+                {
+                    if (chosen.Count > 0)
+                    {
+                        Run(cmd => cmd.ExecuteNonQuery(), connection, transaction, string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
+                        chosen.Clear();
+                    }
+                    return Convert.ToInt32(Run(cmd => cmd.ExecuteScalar(), connection, transaction, "SELECT CASE WHEN " + Rewrite(condition) + " THEN 1 ELSE 0 END", paramList, cmdType, commandTimeout)) == 1;
+                });
+                return Run(action, connection, transaction, chosen.Count == 0 ? "DO $$ BEGIN END $$" : string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
             }
             finally
             {
@@ -462,6 +575,240 @@ namespace Kingdee.BOS.App.Data
                     connection.Dispose();
                 }
             }
+        }
+
+        private static T Run<T>(Func<NpgsqlCommand, T> action, NpgsqlConnection connection, NpgsqlTransaction transaction, string sql, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout)
+        {
+            using (NpgsqlCommand command = CreateCommand(connection, transaction, sql, paramList, cmdType))
+            {
+                if (commandTimeout > 0)
+                {
+                    command.CommandTimeout = commandTimeout;
+                }
+                // In a transaction a failed statement is undone alone, as SQL Server does, so the caller may go on.
+                if (transaction != null)
+                {
+                    transaction.Save("kd_statement");
+                }
+                try
+                {
+                    T result = action(command);
+                    if (transaction != null)
+                    {
+                        transaction.Release("kd_statement");
+                    }
+                    return result;
+                }
+                catch (PostgresException ex)
+                {
+                    if (transaction != null)
+                    {
+                        transaction.Rollback("kd_statement");
+                    }
+                    throw new KDExceptionDatabase(ex.SqlState, ex.MessageText, command.CommandText, ex);
+                }
+            }
+        }
+
+        private class BatchNode
+        {
+            public string Sql;
+            public string Condition;
+            public List<BatchNode> Then = new List<BatchNode>();
+            public List<BatchNode> Else = new List<BatchNode>();
+        }
+
+        private static void Walk(List<BatchNode> nodes, List<string> chosen, Func<string, bool> test)
+        {
+            foreach (BatchNode node in nodes)
+            {
+                if (node.Condition == null)
+                {
+                    chosen.Add(Rewrite(node.Sql));
+                }
+                else
+                {
+                    Walk(test(node.Condition) ? node.Then : node.Else, chosen, test);
+                }
+            }
+        }
+
+        // The statements of a T-SQL batch holding IF [NOT] EXISTS (...) [BEGIN ... END] [ELSE ...], or null when it holds no IF.
+        private static List<BatchNode> ParseBatch(string sql)
+        {
+            int pos = 0;
+            List<BatchNode> nodes = ParseBlock(sql, ref pos, false);
+            return nodes.Any(n => n.Condition != null) ? nodes : null;
+        }
+
+        private static List<BatchNode> ParseBlock(string sql, ref int pos, bool untilEnd)
+        {
+            List<BatchNode> nodes = new List<BatchNode>();
+            while ((pos = SkipSeparators(sql, pos, true)) < sql.Length)
+            {
+                if (untilEnd && IsWord(sql, pos, "END"))
+                {
+                    pos += 3;
+                    break;
+                }
+                nodes.Add(ParseStatement(sql, ref pos));
+            }
+            return nodes;
+        }
+
+        private static BatchNode ParseStatement(string sql, ref int pos)
+        {
+            BatchNode node = new BatchNode();
+            int start = pos;
+            if (IsWord(sql, pos, "IF"))
+            {
+                // The condition runs to the first word outside brackets that begins the branch.
+                pos = ScanTopLevel(sql, pos + 2, (i, word) => word != ";" && (ConditionEndRegex.IsMatch(word) || StatementStartRegex.IsMatch(word)));
+                node.Condition = sql.Substring(start + 2, pos - start - 2);
+                node.Then = ParseBranch(sql, ref pos);
+                int next = SkipSeparators(sql, pos, true);
+                if (IsWord(sql, next, "ELSE"))
+                {
+                    pos = next + 4;
+                    node.Else = ParseBranch(sql, ref pos);
+                }
+                return node;
+            }
+            // A plain statement ends at ';', at ELSE or END outside CASE, at a batch IF, or where a line begins another statement.
+            int cases = 0;
+            pos = ScanTopLevel(sql, pos, (i, word) =>
+            {
+                if (i == start)
+                {
+                    return false;
+                }
+                if (word == ";")
+                {
+                    return true;
+                }
+                if (string.Equals(word, "CASE", StringComparison.OrdinalIgnoreCase))
+                {
+                    cases++;
+                }
+                else if (string.Equals(word, "END", StringComparison.OrdinalIgnoreCase))
+                {
+                    return cases-- == 0;
+                }
+                else if (string.Equals(word, "ELSE", StringComparison.OrdinalIgnoreCase))
+                {
+                    return cases == 0;
+                }
+                else if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
+                {
+                    return !IfOfDdlRegex.IsMatch(sql.Substring(0, i));
+                }
+                return StatementStartRegex.IsMatch(word) && sql.LastIndexOf('\n', i) >= 0 && sql.Substring(sql.LastIndexOf('\n', i) + 1, i - sql.LastIndexOf('\n', i) - 1).Trim().Length == 0;
+            });
+            node.Sql = sql.Substring(start, pos - start);
+            return node;
+        }
+
+        private static List<BatchNode> ParseBranch(string sql, ref int pos)
+        {
+            pos = SkipSeparators(sql, pos, false);
+            if (IsWord(sql, pos, "BEGIN"))
+            {
+                pos += 5;
+                return ParseBlock(sql, ref pos, true);
+            }
+            return new List<BatchNode> { ParseStatement(sql, ref pos) };
+        }
+
+        private static int SkipSeparators(string sql, int pos, bool semicolons)
+        {
+            while (pos < sql.Length && (char.IsWhiteSpace(sql[pos]) || (semicolons && sql[pos] == ';')))
+            {
+                pos++;
+            }
+            return pos;
+        }
+
+        private static bool IsWord(string sql, int pos, string word)
+        {
+            return string.Compare(sql, pos, word, 0, word.Length, StringComparison.OrdinalIgnoreCase) == 0
+                && (pos + word.Length == sql.Length || !IsWordChar(sql[pos + word.Length]));
+        }
+
+        private static bool IsWordChar(char c)
+        {
+            return char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#' || c == '$';
+        }
+
+        // Hands each ';' and each word outside brackets, strings and comments from start on to visit, and gives the position where visit answers true, or the end.
+        private static int ScanTopLevel(string sql, int start, Func<int, string, bool> visit)
+        {
+            int depth = 0;
+            for (int i = start; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                if (c == '\'')
+                {
+                    i = sql.IndexOf('\'', i + 1);
+                    if (i < 0)
+                    {
+                        break;
+                    }
+                }
+                else if (c == '$' && i + 1 < sql.Length && sql[i + 1] == '$')
+                {
+                    i = sql.IndexOf("$$", i + 2, StringComparison.Ordinal) + 1;
+                    if (i <= 0)
+                    {
+                        break;
+                    }
+                }
+                else if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
+                {
+                    i = sql.IndexOf('\n', i);
+                    if (i < 0)
+                    {
+                        break;
+                    }
+                }
+                else if (c == '/' && i + 1 < sql.Length && sql[i + 1] == '*')
+                {
+                    i = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                    if (i < 0)
+                    {
+                        break;
+                    }
+                    i++;
+                }
+                else if (c == '(' || c == '[')
+                {
+                    depth++;
+                }
+                else if (c == ')' || c == ']')
+                {
+                    depth--;
+                }
+                else if (depth == 0 && c == ';')
+                {
+                    if (visit(i, ";"))
+                    {
+                        return i;
+                    }
+                }
+                else if (depth == 0 && (char.IsLetter(c) || c == '_') && (i == 0 || !IsWordChar(sql[i - 1])))
+                {
+                    int end = i;
+                    while (end < sql.Length && IsWordChar(sql[end]))
+                    {
+                        end++;
+                    }
+                    if (visit(i, sql.Substring(i, end - i)))
+                    {
+                        return i;
+                    }
+                    i = end - 1;
+                }
+            }
+            return sql.Length;
         }
 
         private static DataTable Load(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
@@ -518,7 +865,7 @@ namespace Kingdee.BOS.App.Data
 
         private static NpgsqlCommand CreateCommand(NpgsqlConnection connection, NpgsqlTransaction transaction, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
-            NpgsqlCommand command = new NpgsqlCommand(Rewrite(strSQL), connection, transaction);
+            NpgsqlCommand command = new NpgsqlCommand(strSQL, connection, transaction);
             command.CommandType = cmdType;
             if (paramList != null)
             {
@@ -530,10 +877,20 @@ namespace Kingdee.BOS.App.Data
             return command;
         }
 
-        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, DATEDIFF's bare date part, EXISTS over the parenthesised cardinality form and {ts'...'}.
+        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part,
+        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names and a WITH that refers to itself; and the Oracle forms of the code's branches
+        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM and CONNECT BY.
         internal static string Rewrite(string sql)
         {
+            sql = OutsideStrings(sql, text =>
+            {
+                text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
+                text = MinusRegex.Replace(text, "EXCEPT");
+                text = SysdateRegex.Replace(text, "LOCALTIMESTAMP");
+                return PurgeRegex.Replace(text, "$1");
+            });
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
+            sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
             sql = DateDiffRegex.Replace(sql, "datediff('$1',");
             sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");
@@ -551,7 +908,70 @@ namespace Kingdee.BOS.App.Data
                 int close = FindEnd(sql, open + 1);
                 sql = sql.Substring(0, match.Index) + sql.Substring(match.Index + match.Length, close - match.Index - match.Length) + sql.Substring(close + 1);
             }
+            string source = sql;
+            sql = WithRegex.Replace(source, m => Regex.IsMatch(source.Substring(m.Index + m.Length, FindEnd(source, m.Index + m.Length) - m.Index - m.Length), @"\b" + m.Groups[1].Value + @"\b", RegexOptions.IgnoreCase)
+                ? m.Value.Insert(4, " RECURSIVE") : m.Value);
+            // ROWNUM compared with a number keeps that many rows of its query level; elsewhere it numbers the rows.
+            while ((match = RowNumRegex.Match(sql)).Success)
+            {
+                int count = int.Parse(match.Groups["n"].Value, CultureInfo.InvariantCulture) - (match.Groups["op"].Value == "<" ? 1 : 0);
+                string rest = match.Groups["and"].Success ? match.Groups["where"].Value + " " : string.Empty;
+                sql = sql.Substring(0, match.Index) + " " + rest + sql.Substring(match.Index + match.Length);
+                int end = FindEnd(sql, match.Index + 1);
+                sql = sql.Substring(0, end) + " LIMIT " + count + " " + sql.Substring(end);
+            }
+            sql = Regex.Replace(sql, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase);
+            string tree;
+            while ((match = ConnectByRegex.Match(sql)).Success && (tree = ConnectBy(sql, match)) != null)
+            {
+                sql = tree;
+            }
             return sql;
+        }
+
+        // SELECT cols FROM table [alias] [WHERE w] START WITH s CONNECT BY PRIOR a = b (either order) becomes a recursive WITH of the rows under the start rows, level counting from 1;
+        // other forms (joins) are left to the database, which refuses them.
+        private static string ConnectBy(string sql, Match match)
+        {
+            int end = FindEnd(sql, match.Index);
+            int start = match.Index;
+            for (int depth = 0; start > 0 && !(sql[start - 1] == '(' && depth == 0); start--)
+            {
+                depth += sql[start - 1] == ')' ? 1 : sql[start - 1] == '(' ? -1 : 0;
+            }
+            string level = sql.Substring(start, end - start);
+            Match query = Regex.Match(level, @"^\s*(?<pre>/\*dialect\*/)?\s*SELECT\s+(?<cols>.+?)\s+FROM\s+(?<table>[\w.]+)(\s+(?!WHERE\b|START\b|CONNECT\b)(?<alias>\w+))?\s+(WHERE\s+(?<where>.+?)\s+)?"
+                + @"(START\s+WITH\s+(?<start>.+?)\s+)?CONNECT\s+BY\s+(NOCYCLE\s+)?PRIOR\s+(?<a>[\w.]+)\s*=\s*(?<b>[\w.]+)(\s+START\s+WITH\s+(?<start>.+?))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!query.Success)
+            {
+                return null;
+            }
+            string alias = query.Groups["alias"].Success ? query.Groups["alias"].Value : "kd_t";
+            string parent = query.Groups["a"].Value.Split('.').Last(), child = query.Groups["b"].Value.Split('.').Last();
+            string tree = string.Format("WITH RECURSIVE kd_tree AS (SELECT {1}.*, 1 AS level FROM {0} {1} WHERE {2} UNION ALL SELECT {1}.*, kd_tree.level + 1 FROM {0} {1} JOIN kd_tree ON {1}.{3} = kd_tree.{4}) SELECT {5} FROM kd_tree {1}{6}",
+                query.Groups["table"].Value, alias, query.Groups["start"].Value, child, parent, query.Groups["cols"].Value,
+                query.Groups["where"].Success ? " WHERE " + query.Groups["where"].Value : string.Empty);
+            return sql.Substring(0, start) + query.Groups["pre"].Value + tree + sql.Substring(end);
+        }
+
+        // Applies the rewrite to the text outside the string literals.
+        private static string OutsideStrings(string sql, Func<string, string> rewrite)
+        {
+            StringBuilder result = new StringBuilder();
+            int pos = 0;
+            while (pos < sql.Length)
+            {
+                int quote = sql.IndexOf('\'', pos);
+                int close = quote < 0 ? -1 : sql.IndexOf('\'', quote + 1);
+                if (close < 0)
+                {
+                    result.Append(rewrite(sql.Substring(pos)));
+                    break;
+                }
+                result.Append(rewrite(sql.Substring(pos, quote - pos))).Append(sql, quote, close - quote + 1);
+                pos = close + 1;
+            }
+            return result.ToString();
         }
 
         // The position of the ')' closing the level that start is in, or of the statement's end.
@@ -642,14 +1062,21 @@ namespace Kingdee.BOS.App.Data
                     parameter.NpgsqlDbType = NpgsqlDbType.Array | NpgsqlDbType.Bigint;
                     parameter.Value = Items(value).Select(v => Convert.ToInt64(v, CultureInfo.InvariantCulture)).ToArray();
                     break;
+                case KDDbType.DataTable:
+                case KDDbType.Udt:
+                case KDDbType.Structured:
+                    // A table of values: numbers go as a bigint array, anything else as a text array.
+                    if (Items(value).Any() && Items(value).All(v => v is int || v is long || v is short || v is decimal))
+                    {
+                        goto case KDDbType.BigIntArray;
+                    }
+                    goto case KDDbType.StringArray;
                 case KDDbType.udt_varchartable:
                 case KDDbType.udt_nvarchartable:
                 case KDDbType.Udt_VarcharList:
                 case KDDbType.StringArray:
                 case KDDbType.AnsiStringArray:
                 case KDDbType.AnsiStringArray10000:
-                case KDDbType.Udt:
-                case KDDbType.Structured:
                     parameter.NpgsqlDbType = NpgsqlDbType.Array | NpgsqlDbType.Text;
                     parameter.Value = Items(value).Select(v => Convert.ToString(v, CultureInfo.InvariantCulture)).ToArray();
                     break;
@@ -674,6 +1101,10 @@ namespace Kingdee.BOS.App.Data
             if (value is string)
             {
                 return ((string)value).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+            if (value is DataTable)
+            {
+                return ((DataTable)value).Rows.Cast<DataRow>().Select(r => r[0]);
             }
             IEnumerable items = value as IEnumerable;
             return items == null ? new[] { value } : items.Cast<object>();

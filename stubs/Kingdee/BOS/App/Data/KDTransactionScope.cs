@@ -86,6 +86,11 @@ namespace Kingdee.BOS.App.Data
                 }
                 try
                 {
+                    // A transaction whose connection broke is already over (Npgsql leaves it without a connection); there is nothing left to end.
+                    if (this.transaction.Connection == null)
+                    {
+                        return;
+                    }
                     if (this.Failed)
                     {
                         this.transaction.Rollback();
