@@ -120,6 +120,18 @@ namespace Kingdee.BOS.App.Host
                 {
                     continue;
                 }
+                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context.
+                for (int i = 1; i < ps.Length; i++)
+                {
+                    Kingdee.BOS.Core.Schedule schedule = values[i] as Kingdee.BOS.Core.Schedule;
+                    if (schedule != null)
+                    {
+                        IScheduleBusinessService lister = target as IScheduleBusinessService;
+                        Kingdee.BOS.Core.Schedule listed = lister == null ? null : lister.GetAllScheduleList(ctx).FirstOrDefault(s => s.ScheduleId == schedule.ScheduleId);
+                        values[i] = listed ?? schedule;
+                        ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
+                    }
+                }
                 return m.Invoke(target, values);
             }
             throw new MissingMethodException(target.GetType().FullName, method);

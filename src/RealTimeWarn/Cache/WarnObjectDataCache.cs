@@ -18,9 +18,10 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
             : base(GetContextAreaCacheKey(ctx), objectTypeId)
         {
             // The base constructor has already run with the id by the time this check throws.
-            if (objectTypeId == null || string.IsNullOrEmpty(objectTypeId))
+            // An empty id is allowed: ClearAllCache clears the whole area through it.
+            if (objectTypeId == null)
             {
-                throw new ArgumentException("the parameter objectTypeId is null or empty");
+                throw new ArgumentException("the parameter objectTypeId is null");
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the platform's Kingdee.BOS.VerificationHelper.Verifiers.FeatureVerifier: the licence check of
-// features. No licence server is here, so every feature is refused.
+// features. No licence server is here, so every feature is refused: CheckFeatures answers false for each, and
+// CheckFeature, whose callers heed no answer, throws the refusal as OnlyViewVerifier does.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,7 +15,7 @@ namespace Kingdee.BOS.VerificationHelper.Verifiers
 
         public static bool CheckFeature(Context ctx, string featureId)
         {
-            return false;
+            throw new KDException("BOS", string.Format("The licence does not allow the feature {0}: no licence server is reachable.", featureId));
         }
     }
 }

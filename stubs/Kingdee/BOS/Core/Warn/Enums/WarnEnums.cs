@@ -46,7 +46,8 @@ namespace Kingdee.BOS.Core.Warn.Enums
             GoalEvalDataFailed = 36,
             GoalEvalFormulaFailed = 37,
             IsDisableSendEmailDxYzj = 38,
-            Local = 39,
+            // A plan row in the scheduler's idle status (0, where Initialize puts it back) is one the precise service picks up.
+            Local = 0,
             MessageEmpty = 40,
             Reached = 41,
             ReceivedAndDone = 42,
