@@ -1,5 +1,6 @@
 // Stand-in for the platform's Kingdee.BOS.KDConfiguration: the server's settings, read from the appSettings of the
-// running program's config file (e.g. host/App.config), each under its property's name; unset ones take their type's default.
+// running program's config file (e.g. host/App.config), each under its property's name; unset ones take their type's default,
+// and an unset text setting answers an empty string, as the platform's configuration does.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -41,7 +42,7 @@ namespace Kingdee.BOS
             string text = GetValue(key);
             if (string.IsNullOrWhiteSpace(text))
             {
-                return defaultValue;
+                return defaultValue == null && typeof(T) == typeof(string) ? (T)(object)string.Empty : defaultValue;
             }
             Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             return (T)TypeDescriptor.GetConverter(type).ConvertFromString(null, CultureInfo.InvariantCulture, text.Trim());
