@@ -18,7 +18,7 @@ public class TrialInfoTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_TRIALINFO_L WHERE FID LIKE 'T5%'; DELETE FROM T_BAS_TRIALINFO WHERE FID LIKE 'T5%';"
             + " INSERT INTO T_BAS_TRIALINFO (FID, FNUMBER, FFORMID, FSTATUS, FENDTIME, FAPPLYUSER) VALUES ('T5A', 'T5N', 'BAS_Regulation', 'not-encrypted', 'not-encrypted', 7), ('T5B', 'T5N', 'T5_FORM', '', '', 0);"
-            + " INSERT INTO T_BAS_TRIALINFO_L (FID, FLOCALEID, FNAME) VALUES ('T5A', " + ctx.UserLocale.LCID + ", '合并报表')");
+            + " INSERT INTO T_BAS_TRIALINFO_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T5A-L', 'T5A', " + ctx.UserLocale.LCID + ", '合并报表')");
         CacheUtil.ClearCache(ctx.DBId, "TrialInfo", "TrialInfoCache" + ctx.UserLocale.LCID);
 
         var all = (List<TrialInfo>)Program.Call("ITrialInfoService", "GetAllUsefulTrialInfo", new JArray(true));

@@ -3,7 +3,7 @@ namespace Kingdee.BOS.BusinessEntity.Warn
 {
     public class MailInfo
     {
-        public MailInfo(long userId, string userName, string userEMail)
+        public MailInfo(long userId, string userEMail, string userName)
         {
             this.UserID = userId;
             this.UserName = userName;
