@@ -19,7 +19,8 @@ namespace Kingdee.BOS.JSON
 
         public static object DeserializeObject(string json, Type type)
         {
-            if (json == null)
+            // Blank text holds no value, as for JsonConvert: the caller keeps its defaults.
+            if (string.IsNullOrWhiteSpace(json))
             {
                 return null;
             }
