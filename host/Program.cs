@@ -92,6 +92,9 @@ namespace Kingdee.BOS.App.Host
                 }
                 // CodeBase, not Location: a test runner may run a shadow copy of this assembly.
                 string exe = new Uri(typeof(Program).Assembly.CodeBase).LocalPath;
+                // Assemblies of the platform that the code loads by name are the stand-in's.
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                    new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");
@@ -176,6 +179,18 @@ namespace Kingdee.BOS.App.Host
                 catch (Exception)
                 {
                     continue;
+                }
+                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context.
+                for (int i = first; i < ps.Length; i++)
+                {
+                    Kingdee.BOS.Core.Schedule schedule = values[i] as Kingdee.BOS.Core.Schedule;
+                    if (schedule != null)
+                    {
+                        IScheduleBusinessService lister = target as IScheduleBusinessService;
+                        Kingdee.BOS.Core.Schedule listed = lister == null ? null : lister.GetAllScheduleList(ctx).FirstOrDefault(s => s.ScheduleId == schedule.ScheduleId);
+                        values[i] = listed ?? schedule;
+                        ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
+                    }
                 }
                 object result = m.Invoke(target, values);
                 WaitForBackgroundWork(busyBefore);
