@@ -108,6 +108,8 @@ namespace Kingdee.BOS.App.Host
                             command.ExecuteNonQuery();
                         }
                     }
+                    // Types the scripts made (citext) are known to the connections that follow.
+                    connection.ReloadTypes();
                 }
                 KeyValueConfigurationCollection settings = config.AppSettings.Settings;
                 Context ctx = new Context

@@ -18,6 +18,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
 <TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName><MustInput>1</MustInput></TextField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
-</Elements></BusinessInfo></FormMetadata>')
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestBill', 2052, '测试单据', NULL) ON CONFLICT DO NOTHING;

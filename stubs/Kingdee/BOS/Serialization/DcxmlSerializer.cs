@@ -306,14 +306,17 @@ namespace Kingdee.BOS.Serialization
         private void WritePlain(XmlWriter writer, object obj, List<object> path)
         {
             path.Add(obj);
+            List<object> written = new List<object>();
             object defaults = DefaultOf(obj.GetType());
             foreach (PropertyInfo p in StoredProperties(obj))
             {
                 object value = SafeGet(p, obj);
-                if (value == null || path.Any(o => ReferenceEquals(o, value)))
+                // An object or list the object shows under two names is written once.
+                if (value == null || path.Any(o => ReferenceEquals(o, value)) || (!IsSimple(value.GetType()) && written.Any(o => ReferenceEquals(o, value))))
                 {
                     continue;
                 }
+                written.Add(value);
                 if (IsSimple(p.PropertyType) || IsSimple(value.GetType()))
                 {
                     string text = this.Text(value);
