@@ -5,6 +5,7 @@ namespace Kingdee.BOS.App.Host
 {
     using System;
     using System.Configuration;
+    using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
     using System.Linq;
@@ -13,6 +14,9 @@ namespace Kingdee.BOS.App.Host
     using Kingdee.BOS.App.Core.RealTimeWarn.MQ;
     using Kingdee.BOS.App.Data;
     using Kingdee.BOS.Contracts;
+    using Kingdee.BOS.Core.Metadata;
+    using Kingdee.BOS.Core.Metadata.EntityElement;
+    using Kingdee.BOS.Core.Metadata.FieldElement;
     using Kingdee.BOS.Orm.DataEntity;
     using Kingdee.BOS.Orm.Metadata.DataEntity;
     using Newtonsoft.Json;
@@ -172,13 +176,43 @@ namespace Kingdee.BOS.App.Host
                 }
                 try
                 {
+                    // A form the call names (by a metadata argument or a form id) gives its documents their type.
+                    BusinessInfo form = null;
                     for (int i = first; i < ps.Length; i++)
                     {
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
-                        values[i] = args[i - first].ToObject(type);
+                        JToken arg = args[i - first];
+                        if (IsDocuments(type) && arg.Type != JTokenType.Null)
+                        {
+                            continue;
+                        }
+                        if ((type == typeof(BusinessInfo) || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
+                        {
+                            AbstractBusinessMetadata metadata = ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)arg, true);
+                            form = ((FormMetadata)metadata).BusinessInfo;
+                            values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
+                            continue;
+                        }
+                        values[i] = arg.ToObject(type);
+                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && form == null && values[i] != null)
+                        {
+                            form = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)values[i], true)).BusinessInfo;
+                        }
+                    }
+                    for (int i = first; i < ps.Length; i++)
+                    {
+                        Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
+                        if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
+                        {
+                            if (form == null)
+                            {
+                                throw new ArgumentException("documents need the form the call names");
+                            }
+                            values[i] = ToDocuments(args[i - first], type, form);
+                        }
                     }
                 }
-                catch (Exception)
+                catch (Exception e) when (!(e is KDException))
                 {
                     continue;
                 }
@@ -199,6 +233,72 @@ namespace Kingdee.BOS.App.Host
                 return result;
             }
             throw new MissingMethodException(target.GetType().FullName, method);
+        }
+
+        private static bool IsDocuments(Type type)
+        {
+            return typeof(DynamicObject).IsAssignableFrom(type)
+                || (type.IsArray && typeof(DynamicObject).IsAssignableFrom(type.GetElementType()))
+                || (type.IsGenericType && type.GetGenericArguments().Length == 1 && typeof(DynamicObject).IsAssignableFrom(type.GetGenericArguments()[0])
+                    && type.IsAssignableFrom(typeof(List<DynamicObject>)))
+                || type == typeof(DynamicObjectCollection);
+        }
+
+        // A JSON object is a document of the form, an array a list of them.
+        private static object ToDocuments(JToken json, Type type, BusinessInfo form)
+        {
+            DynamicObjectType docType = form.GetDynamicObjectType();
+            if (typeof(DynamicObject).IsAssignableFrom(type))
+            {
+                return ToDocument((JObject)json, docType, form);
+            }
+            List<DynamicObject> docs = ((JArray)json).Select(j => ToDocument((JObject)j, docType, form)).ToList();
+            if (type.IsArray)
+            {
+                return docs.ToArray();
+            }
+            if (type == typeof(DynamicObjectCollection))
+            {
+                DynamicObjectCollection collection = new DynamicObjectCollection(docType);
+                collection.AddRange(docs);
+                return collection;
+            }
+            return docs;
+        }
+
+        // Values are set by field key (or entity key for an entry's rows) or by property name.
+        private static DynamicObject ToDocument(JObject json, DynamicObjectType type, BusinessInfo form)
+        {
+            DynamicObject doc = new DynamicObject(type);
+            foreach (JProperty value in json.Properties())
+            {
+                Field field = form.GetField(value.Name);
+                Entity entity = form.GetEntity(value.Name);
+                DynamicProperty property = field != null && field.DynamicProperty != null && type.Properties.Contains(field.DynamicProperty) ? field.DynamicProperty
+                    : entity != null && entity.DynamicProperty != null && type.Properties.Contains(entity.DynamicProperty) ? entity.DynamicProperty
+                    : type.Properties.ContainsKey(value.Name) ? type.Properties[value.Name] : null;
+                if (property == null)
+                {
+                    throw new ArgumentException(string.Format("{0} has no field or property {1}", type.Name, value.Name));
+                }
+                if (property is DynamicCollectionProperty)
+                {
+                    DynamicObjectCollection rows = (DynamicObjectCollection)property.GetValue(doc);
+                    foreach (JObject row in value.Value.Children<JObject>())
+                    {
+                        rows.Add(ToDocument(row, ((DynamicCollectionProperty)property).CollectionItemPropertyType, form));
+                    }
+                }
+                else if (property is DynamicComplexProperty)
+                {
+                    property.SetValue(doc, ToDocument((JObject)value.Value, ((DynamicComplexProperty)property).ComplexPropertyType, form));
+                }
+                else
+                {
+                    property.SetValue(doc, value.Value.ToObject(property.PropertyType));
+                }
+            }
+            return doc;
         }
 
         // Prints a document as its values, property by property, and a document type by its name.
