@@ -231,3 +231,17 @@ CREATE TABLE IF NOT EXISTS T_META_OPERATEVALIDATOR (FENTRYID bigint PRIMARY KEY)
 ALTER TABLE T_META_OPERATEVALIDATOR ADD COLUMN IF NOT EXISTS FID bigint;
 ALTER TABLE T_META_OPERATEVALIDATOR ADD COLUMN IF NOT EXISTS FVALIDATORCLASS varchar(255);
 ALTER TABLE T_META_OPERATEVALIDATOR ADD COLUMN IF NOT EXISTS FERRORMESSAGEV varchar(2000);
+
+-- The kinds of validation rules a form operation may hold (GetFormValidationTypes), run by the stand-in's validation elements.
+INSERT INTO T_MDL_FORMVALIDATIONTYPE (FTYPEID, FCATEGORYID, FTIMINGPOINT, FRUNTIMECLASS) VALUES
+ (1, 1, 'Save', 'Kingdee.BOS.Core.Metadata.FormValidationElement.RequiredValidation,Kingdee.BOS.Stubs'),
+ (2, 1, 'Save', 'Kingdee.BOS.Core.Metadata.FormValidationElement.StringFormatValidation,Kingdee.BOS.Stubs'),
+ (3, 1, 'Save', 'Kingdee.BOS.Core.Metadata.FormValidationElement.FieldRepeatValidation,Kingdee.BOS.Stubs'),
+ (4, 1, 'Save', 'Kingdee.BOS.Core.Metadata.FormValidationElement.ConditionValidation,Kingdee.BOS.Stubs'),
+ (5, 2, 'Save', 'Kingdee.BOS.Core.Metadata.FormValidationElement.BillExistValidation,Kingdee.BOS.Stubs'),
+ (6, 2, 'Delete', 'Kingdee.BOS.Core.Metadata.FormValidationElement.IsPushValidation,Kingdee.BOS.Stubs')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_MDL_FORMVALIDATIONTYPE_L (FTYPEID, FLOCALEID, FNAME, FDESCRIPTION) VALUES
+ (1, 2052, '必录校验', '字段必须录入'), (2, 2052, '格式校验', '文本须符合格式<br>格式为正则表达式'), (3, 2052, '重复校验', '字段值不能重复'),
+ (4, 2052, '条件校验', '单据须满足条件'), (5, 2052, '单据存在校验', '单据须仍存在'), (6, 2052, '下推校验', '已下推的单据不能删除')
+ON CONFLICT DO NOTHING;
