@@ -27,3 +27,16 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_FormulaDefinition</Id><Key>BD_FormulaDefinition</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_FormulaDefinition', 2052, '公式定义') ON CONFLICT DO NOTHING;
+
+-- Function interfaces forms may implement, with the plug-in that checks them (FormMetaServicePlugIn).
+CREATE TABLE IF NOT EXISTS T_META_FUNCINTERFACE (FID bigint PRIMARY KEY, FNUMBER varchar(100), FMETACHECKCLASS varchar(255));
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_FuncInterface', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_FuncInterface</Id><Name>功能接口</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_FuncInterface</Id><Key>BOS_FuncInterface</Key><Name>功能接口</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_FUNCINTERFACE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FMetaCheckClass</Id><Key>FMetaCheckClass</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMETACHECKCLASS</FieldName><PropertyName>MetaCheckClass</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_FuncInterface</Id><Key>BOS_FuncInterface</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FuncInterface', 2052, '功能接口') ON CONFLICT DO NOTHING;
+

@@ -132,6 +132,12 @@ namespace Kingdee.BOS.Serialization
             {
                 object plain = Activator.CreateInstance(plainType, true);
                 this.ReadPlain(root, plain);
+                // Metadata read from its stored XML is stored under its id.
+                Kingdee.BOS.Core.Metadata.AbstractBusinessMetadata metadata = plain as Kingdee.BOS.Core.Metadata.AbstractBusinessMetadata;
+                if (metadata != null && string.IsNullOrEmpty(metadata.OldId))
+                {
+                    metadata.OldId = metadata.Id;
+                }
                 return plain;
             }
             Dictionary<string, string> attributes = root.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.Name, a => a.Value);
@@ -201,7 +207,8 @@ namespace Kingdee.BOS.Serialization
 
         private static bool IsPlain(Type type)
         {
-            return !typeof(DynamicObject).IsAssignableFrom(type) && !IsSimple(type) && !typeof(IEnumerable).IsAssignableFrom(type)
+            return !typeof(DynamicObject).IsAssignableFrom(type) && !IsSimple(type) && !typeof(IEnumerable).IsAssignableFrom(type) && !type.IsAbstract
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 && OrmUtils.GetDataEntityType(type).Properties.Count == 0;
         }
 
@@ -232,7 +239,7 @@ namespace Kingdee.BOS.Serialization
         {
             foreach (PropertyInfo p in obj.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (!p.CanRead || p.GetIndexParameters().Length > 0 || p.GetGetMethod() == null || IsElementReference(p.PropertyType))
+                if (!p.CanRead || p.GetIndexParameters().Length > 0 || p.GetGetMethod() == null || IsElementReference(p.PropertyType) || p.IsDefined(typeof(DbIgnoreAttribute), true))
                 {
                     continue;
                 }

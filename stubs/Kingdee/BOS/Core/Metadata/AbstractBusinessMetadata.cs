@@ -35,6 +35,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string ForbidStatus { get; set; }
 
+        // Runtime state of a loaded metadata, not stored with it.
+        [Kingdee.BOS.Orm.DataEntity.DbIgnore]
         public bool EmbedRefObjectLoaded { get; set; }
 
         public BusinessInfo BusinessInfo { get; set; } = new BusinessInfo();
@@ -45,6 +47,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string Version { get; set; }
 
+        [Kingdee.BOS.Orm.DataEntity.DbIgnore]
         public bool RunTime { get; set; }
 
         public bool HasExtends { get; set; }
