@@ -45,7 +45,8 @@ public class MetaDataServiceTests
         meta.Name[2052] = "改名单据";
         service.Save(ctx, meta);
 
-        var again = (FormMetadata)service.Load(ctx, "BOS_TestBill", true);
+        // A design-time load reads the stored rows, not the process's cache.
+        var again = (FormMetadata)service.Load(ctx, "BOS_TestBill", false);
         Assert.Equal("摘要", again.BusinessInfo.GetField("FNote").Name[2052]);
         Assert.Equal("改名单据", (string)DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_META_OBJECTTYPE_L WHERE FID = 'BOS_TestBill' AND FLOCALEID = 2052", null));
         Assert.Equal(2, again.BusinessInfo.Entrys.Count);
