@@ -79,6 +79,7 @@ CREATE OR REPLACE VIEW KSQL_USERCOLUMNS AS
 CREATE OR REPLACE VIEW KSQL_INDEXES AS
     SELECT upper(indexname)::citext AS KSQL_INDNAME, upper(tablename)::citext AS KSQL_IND_TABNAME FROM pg_indexes WHERE schemaname = current_schema();
 CREATE OR REPLACE VIEW USER_TABLES AS SELECT KSQL_TABNAME AS TABLE_NAME FROM KSQL_USERTABLES;
+CREATE OR REPLACE VIEW TABS AS SELECT TABLE_NAME FROM USER_TABLES;
 CREATE OR REPLACE VIEW USER_VIEWS AS
     SELECT upper(table_name)::citext AS VIEW_NAME FROM information_schema.views WHERE table_schema = current_schema();
 CREATE OR REPLACE VIEW USER_CONSTRAINTS AS
@@ -88,3 +89,10 @@ CREATE OR REPLACE VIEW USER_CONSTRAINTS AS
 CREATE OR REPLACE VIEW USER_CONS_COLUMNS AS
     SELECT upper(constraint_name)::citext AS CONSTRAINT_NAME, upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, ordinal_position AS POSITION
     FROM information_schema.key_column_usage WHERE table_schema = current_schema();
+-- PostgreSQL keeps no creation time of a table or view: CREATED is empty.
+CREATE OR REPLACE VIEW USER_OBJECTS AS
+    SELECT TABLE_NAME AS OBJECT_NAME, 'TABLE'::text AS OBJECT_TYPE, NULL::timestamp AS CREATED FROM USER_TABLES
+    UNION ALL SELECT VIEW_NAME, 'VIEW', NULL FROM USER_VIEWS;
+
+CREATE OR REPLACE FUNCTION regexp_like(text, text) RETURNS boolean
+    AS 'SELECT $1 ~ $2' LANGUAGE sql IMMUTABLE;
