@@ -1,16 +1,80 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Core.Messages;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The stand-in data layer runs the code's SQL Server and KSQL forms on PostgreSQL: batches, catalogue names, parameters, readers and transactions.
+// The stand-in data layer runs the code's SQL Server, KSQL and Oracle forms on PostgreSQL: IF batches, catalogue names, table parameters, the reader's schema table and transactions.
 public class DataLayerDialectTests
 {
     private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void AnIfExistsBatchWithParametersUpdatesAnExistingRowElseInsertsIt()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERPARAMETER WHERE FKEY = 'NextEntrySchemeId' AND FPARAMETEROBJID = 'dl_Form'");
+        Program.Call("IUserParameterService", "UpdateNextEntrySchemeId", new JArray("dl_Form", "scheme1"));
+        Program.Call("IUserParameterService", "UpdateNextEntrySchemeId", new JArray("dl_Form", "scheme2"));
+        var rows = DBUtils.ExecuteDynamicObject(ctx, "SELECT FPARAMETERS FROM T_BAS_USERPARAMETER WHERE FKEY = 'NextEntrySchemeId' AND FPARAMETEROBJID = 'dl_Form'");
+        Assert.Single(rows);
+        Assert.Equal("<SchemeId>scheme2</SchemeId>", rows[0]["FPARAMETERS"]);
+    }
+
+    [Fact]
+    public void ABeginEndBlockOfStatementsWithoutSemicolonsRunsOnlyForATableTheCatalogueHolds()
+    {
+        // KSQL_USERTABLES names compare regardless of case, as on SQL Server; the unsafe name never reaches the SQL.
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLDROP1; CREATE TABLE TMPDLDROP1 (FID INT)");
+        new TemporaryTableService().DropTable(ctx, new HashSet<string> { "TmpDlDrop1", "TMPDLNONE", "bad name;drop" });
+        Assert.False(DBUtils.IsExistTable(ctx, "TMPDLDROP1"));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "IF EXISTS (SELECT 1 FROM KSQL_USERTABLES WHERE KSQL_TABNAME = 'TMPDLNONE') SELECT 1 ELSE SELECT 0", -1));
+    }
+
+    [Fact]
+    public void SqlServerFormsRunAsWritten()
+    {
+        // [bracketed] names, a WITH that refers to itself, INSERT without INTO, TOP, and a varchar id list against a number column.
+        Assert.Equal(3L, DBUtils.ExecuteScalar<long>(ctx, "WITH [T_DL_CTE] ([FID]) AS (SELECT 1 UNION ALL SELECT [FID] + 1 FROM [T_DL_CTE] WHERE [FID] < 3) SELECT COUNT(*) FROM [T_DL_CTE]", 0L));
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLINS; CREATE TABLE TMPDLINS (FID BIGINT)");
+        DBUtils.Execute(ctx, "INSERT TMPDLINS SELECT 5 UNION ALL SELECT 6");
+        Assert.Equal(6L, DBUtils.ExecuteScalar<long>(ctx, "SELECT TOP 1 FID FROM TMPDLINS WHERE FID IN (SELECT b.FID FROM unnest(@ids) b(FID)) ORDER BY FID DESC", 0L,
+            new SqlParam("@ids", KDDbType.udt_varchartable, new[] { "5", "6" })));
+        DBUtils.Execute(ctx, "DROP TABLE TMPDLINS");
+    }
+
+    [Fact]
+    public void StuckSchedulesAreFreedThroughTheTableParameterOfTheirTypeIds()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID IN ('dl_stuck', 'dl_long'); DELETE FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID IN ('dl_stuck', 'dl_long');"
+            + " INSERT INTO T_BAS_SCHEDULETYPE (FSCHEDULETYPEID, FSCHEDULECLASS) VALUES ('dl_stuck', 'x'), ('dl_long', 'x');"
+            + " INSERT INTO T_BAS_SCHEDULEINFO (FSCHEDULEID, FSCHEDULETYPEID, FEXECUTEINTERVAL, FEXECUTEINTERVALUNIT, FEXECUTETIME, FBEGINTIME, FENDTIME, FSTATUS, FISAUTOEXECUTE, FCRON, FNOTES, FAUTORECOVERYTIME)"
+            + " VALUES ('dl_stuck', 'dl_stuck', 60, '0', LOCALTIMESTAMP - interval '150 minutes', TIMESTAMP '2020-01-01', TIMESTAMP '2099-01-01', '2', '1', '', '', 30),"
+            + " ('dl_long', 'dl_long', 60, '0', LOCALTIMESTAMP - interval '150 minutes', TIMESTAMP '2020-01-01', TIMESTAMP '2099-01-01', '2', '1', '', '', 1440)");
+        new Kingdee.BOS.App.Core.ScheduleService.ScheduleService().UpdateAutoRecoverSchedules(ctx);
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'dl_stuck'"));
+        Assert.Equal("2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'dl_long'"));
+    }
+
+    [Fact]
+    public void ScriptBuildersReadTheColumnsTypesAndKeysOfTheReadersSchemaTable()
+    {
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLRPT; CREATE TABLE TMPDLRPT (FID INT PRIMARY KEY, FNAME VARCHAR(50) NOT NULL DEFAULT '', FAMOUNT DECIMAL(18,2));"
+            + " INSERT INTO TMPDLRPT VALUES (1, 'a', 1.5)");
+        var service = new SQLScriptService();
+        string create = service.GenCreateTableSQL(ctx, new[] { "TMPDLRPT" });
+        Assert.Contains("IF NOT EXISTS (SELECT * FROM KSQL_USERTABLES WHERE KSQL_TABNAME = 'TMPDLRPT')", create);
+        Assert.Contains("FID INT", create, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("FNAME VARCHAR(50) DEFAULT ''", create, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("FAMOUNT DECIMAL(18,2)", create, StringComparison.OrdinalIgnoreCase);
+        string insert = service.GenInsertSQLScript(ctx, "PostgreSQL", "TMPDLRPT", "", "FID", "dl", "*", null)["SQLScript"];
+        Assert.Contains("VALUES (1,'a',1.50)", insert);
+        DBUtils.Execute(ctx, "DROP TABLE TMPDLRPT");
+    }
 
     [Fact]
     public void TheResendFlagIsClearedWhenTheQueuedWorkEnds()

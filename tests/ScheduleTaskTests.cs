@@ -81,12 +81,17 @@ public class ScheduleTaskTests
     }
 
     [Fact]
-    public void TemporaryTableCleanOnThisDatabaseLogsTheFailedDialectQueriesAndKeepsTheRegister()
+    public void TemporaryTableCleanDropsOldRegisteredTablesAndForgetsNamesWhoseTableIsGone()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1OLD';"
-            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FUSERTOKEN, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPT1OLD', 't1', 1, LOCALTIMESTAMP - interval '2 days')");
+        // The clean-up's Oracle SQL (MINUS, SYSDATE, ROWNUM, TABS, DROP ... PURGE) as the stand-in translates it.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN ('TMPT1OLD', 'TMPT1GONE', 'TMPT1NEW'); DROP TABLE IF EXISTS TMPT1OLD; DROP TABLE IF EXISTS TMPT1NEW;"
+            + " CREATE TABLE TMPT1OLD (FID INT); CREATE TABLE TMPT1NEW (FID INT);"
+            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FUSERTOKEN, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPT1OLD', 't1', 0, LOCALTIMESTAMP - interval '2 days'),"
+            + " ('TMPT1GONE', 't1', 1, LOCALTIMESTAMP - interval '2 days'), ('TMPT1NEW', 't1', 0, LOCALTIMESTAMP)");
         Run("TemporaryTableService");
-        Assert.Equal(1L, Convert.ToInt64(DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1OLD'")));
+        Assert.Equal(0L, Convert.ToInt64(DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1GONE'")));
+        Assert.False(DBUtils.IsExistTable(ctx, "TMPT1OLD"));
+        Assert.True(DBUtils.IsExistTable(ctx, "TMPT1NEW"));
     }
 
     [Fact]
