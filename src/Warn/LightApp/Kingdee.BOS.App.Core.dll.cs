@@ -489,7 +489,7 @@ INNER JOIN T_BAS_WARNUSERSUMMARY US ON US.FSUMMARYID = SU.FID AND US.FUSERID=@FU
   INNER JOIN T_BAS_WARNAPPSETTING SI ON SI.FID = LM.FLAPPSETID
   INNER JOIN T_BAS_WARNINSIDEMESSAGE IM ON UM.FWARNMSGID = IM.FID
   INNER JOIN T_BAS_WARNSOLUTION WS ON WS.FID =SI.FWARNSOLUTIONID
- WHERE EXISTS(" + messageIdsSqlStr + " WHERE cardSql.FID= UM.FID)";
+ WHERE EXISTS(" + messageIdsSqlStr + " WHERE b.FID= UM.FID)";
             List<SqlParam> paramList = new List<SqlParam> {
                  new SqlParam("@IDS", KDDbType.udt_inttable, messageIds.ToArray())
             };
@@ -504,7 +504,7 @@ INNER JOIN T_BAS_WARNUSERSUMMARY US ON US.FSUMMARYID = SU.FID AND US.FUSERID=@FU
                     WarnInsideMessage message = new WarnInsideMessage
                     {
                         KeyValue = reader["FKeyValue"].ToString(),
-                        Id = reader["FMSGID"].ToString(),
+                        Id = reader["MSGID"].ToString(),
                         IsProcess = reader["FProcessStatus"].ToString() == "1",
                         Title = reader["FTitle"].ToString(),
                         Content = reader["FContent"].ToString()

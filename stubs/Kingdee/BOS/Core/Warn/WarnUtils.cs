@@ -89,9 +89,11 @@ namespace Kingdee.BOS.Core.Warn
             }
         }
 
+        // The font colour of a message of that alert level: plain text, then blue, orange and red as the level rises.
         public static string GetLevleMessageColorRGBString(int level)
         {
-            throw new NotSupportedException("stand-in: WarnUtils.GetLevleMessageColorRGBString");
+            string[] colors = { "rgb(51,51,51)", "rgb(0,112,192)", "rgb(255,153,0)", "rgb(255,0,0)" };
+            return colors[Math.Max(0, Math.Min(level, colors.Length - 1))];
         }
     }
 }
