@@ -21,8 +21,14 @@ namespace Kingdee.BOS.Util
             KCacheManagerFactory.Instance.GetCacheManager(region, area).Put(key, value, expire);
         }
 
+        // An empty region with no key clears the whole area.
         public static void ClearCache(string area, string region, string key = null)
         {
+            if (string.IsNullOrEmpty(region) && key == null)
+            {
+                KCacheManager.ClearArea(area);
+                return;
+            }
             IKCacheManager manager = KCacheManagerFactory.Instance.GetCacheManager(region, area);
             if (key == null)
             {
