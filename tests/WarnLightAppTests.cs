@@ -4,6 +4,7 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.App.Core.Warn.LightApp;
 using Kingdee.BOS.Core.Warn.LlightApp;
 using Newtonsoft.Json.Linq;
@@ -67,6 +68,86 @@ public class WarnLightAppTests
         Assert.Equal(new[] { "FBillNo:单据编号", "FDate:日期" }, rows.Rows.Cast<DataRow>().Select(r => r["FFIELD"] + ":" + r["FNAME"]));
         Assert.Equal(lcid, System.Convert.ToInt32(rows.Rows[0]["FLOCALEID"]));
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNAPPSETTINGFIELD_L WHERE FNAME = '旧'", -1));
+    }
+
+    // A plan's light-app setting (7701), one summary for the user with one group and one message.
+    private void SeedInbox()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNAPPSETTING WHERE FID = 7701; DELETE FROM T_BAS_WARNAPPSETTING_L WHERE FID = 7701;"
+            + " DELETE FROM T_BAS_WARNSOLUTION WHERE FID = 'tl-p1'; DELETE FROM T_BAS_WARNAPPUSERSETSTATUS WHERE FLAPPSETID = 7701;"
+            + " DELETE FROM T_BAS_WARNLIGHTAPPSUMMARY WHERE FLAPPSETID = 7701; DELETE FROM T_BAS_WARNUSERSUMMARY WHERE FLAPPSETID = 7701;"
+            + " DELETE FROM T_BAS_WARNAPPMSGSUMMARY WHERE FLAPPSETID = 7701; DELETE FROM T_BAS_WARNLIGHTAPPMSG WHERE FLAPPSETID = 7701;"
+            + " DELETE FROM T_BAS_WARNLIGHTAPPMSGGROUP WHERE FID = 77601; DELETE FROM T_BAS_WARNUSERMESSAGE WHERE FID = 77801;"
+            + " INSERT INTO T_BAS_WARNSOLUTION (FID, FWARNLEVEL, FWARNOBJECT) VALUES ('tl-p1', '3', 'TW_Object');"
+            + " INSERT INTO T_BAS_WARNAPPSETTING VALUES (7701, 'tl-p1', now(), now());"
+            + " INSERT INTO T_BAS_WARNAPPSETTING_L VALUES (7711, 7701, " + ctx.UserLocale.LCID + ", '逾期订单', '');"
+            + " INSERT INTO T_BAS_WARNLIGHTAPPSUMMARY VALUES (77001, 'tl-p1', 7701, 1, TIMESTAMP '2026-12-01 09:00', '{}', '2 张订单逾期\n请处理');"
+            + " INSERT INTO T_BAS_WARNUSERSUMMARY VALUES (77101, " + ctx.UserId + ", 77001, 7701, 0);"
+            + " INSERT INTO T_BAS_WARNAPPMSGSUMMARY VALUES (77201, 77001, 7701, 'D1', '销售部', '300', 'BD_Department', 'FDeptId', '金额');"
+            + " INSERT INTO T_BAS_WARNLIGHTAPPMSG VALUES (77301, 77001, 7701, '{}');"
+            + " INSERT INTO T_BAS_WARNLIGHTAPPMSGGROUP VALUES (77601, 77201, 77001, 77301);"
+            + " INSERT INTO T_BAS_WARNUSERMESSAGE VALUES (77801, " + ctx.UserId + ", 77301, 'tl-none', TIMESTAMP '2026-12-01 09:00')");
+    }
+
+    [Fact]
+    public void APlansSettingHeadIsReusedAndReadWithItsTitle()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNAPPSETTING_L WHERE FID IN (SELECT FID FROM T_BAS_WARNAPPSETTING WHERE FWARNSOLUTIONID = 'tl-p2');"
+            + " DELETE FROM T_BAS_WARNAPPSETTING WHERE FWARNSOLUTIONID = 'tl-p2'");
+        var head = (WarnAppSetting)Program.Call("IWarnAppSettingService", "AddGetWarnAppSetting", new JArray(new JObject { ["WarnSolutionId"] = "tl-p2" }));
+        var again = (WarnAppSetting)Program.Call("IWarnAppSettingService", "AddGetWarnAppSetting", new JArray(new JObject { ["WarnSolutionId"] = "tl-p2" }));
+        Assert.Equal(head.Id, again.Id);
+        Assert.Equal(head.Id, Program.Call("IWarnAppSettingService", "GetLightAppFidBySoluctionId", new JArray("tl-p2")));
+        Program.Call("IWarnAppSettingService", "AddGetWarnAppTitle", new JArray("逾期订单", head.Id));
+        var setting = (WarnLightAppSetting)Program.Call("IWarnAppSettingService", "GetWarnLightAppSettingBySoluctionId", new JArray("tl-p2"));
+        Assert.Equal("逾期订单", setting.Title);
+        Assert.Equal(0, Program.Call("IWarnAppSettingService", "GetLightAppFidBySoluctionId", new JArray("tl-none")));
+
+        Assert.True(((ResultInfo)Program.Call("IWarnAppSettingService", "DeleteWarnAppSettingByWarnId", new JArray("tl-p2"))).Successful);
+        Assert.False(((ResultInfo)Program.Call("IWarnAppSettingService", "DeleteWarnAppSettingByWarnId", new JArray("tl-p2"))).Successful);
+    }
+
+    [Fact]
+    public void TheInboxShowsUnhiddenSummariesInTheirLevelColourAndTheirGroups()
+    {
+        SeedInbox();
+        SummaryMessage summary = Assert.Single((SummaryMessageCollection)Program.Call("IWarnLightAppService", "GetUserSummaryMessage", new JArray(ctx.UserId)), m => m.SettingAppId == 7701);
+        Assert.Equal("逾期订单", summary.Title);
+        Assert.Equal("2 张订单逾期<br/>请处理", summary.Content);
+        Assert.Equal("rgb(255,0,0)", summary.FontColor);
+        var message = (WarnAppMessage)Program.Call("IWarnLightAppService", "GetUserWarnAppGroupMessage", new JArray(77101));
+        Assert.Equal("销售部", Assert.Single(message.MessageGroup).GroupDisplay);
+
+        Assert.True(((ResultInfo)Program.Call("IWarnLightAppService", "SetUserSummaryMessageRead", new JArray(77101))).Successful);
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT FEDITSTATUS FROM T_BAS_WARNUSERSUMMARY WHERE FENTRYID = 77101", -1));
+        Program.Call("IWarnLightAppService", "SetUserDisplayMsgSetting", new JArray(ctx.UserId, 7701, false));
+        Program.Call("IWarnLightAppService", "SetUserDisplayMsgSetting", new JArray(ctx.UserId, 7701, false));
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNAPPUSERSETSTATUS WHERE FLAPPSETID = 7701", -1));
+        Assert.DoesNotContain(((SummaryMessageCollection)Program.Call("IWarnLightAppService", "GetUserSummaryMessage", new JArray(ctx.UserId))), m => m.SettingAppId == 7701);
+        var switches = (UserDisplayMsgSettingCollection)Program.Call("IWarnLightAppService", "GetUserDisplayMsgSettingCollection", new JArray(ctx.UserId));
+        Assert.False(switches.Single(x => x.AppSettingId == 7701).IsEnable);
+    }
+
+    [Fact]
+    public void MessagesThatDoNotResolveAreNeitherProcessedNorReminded()
+    {
+        SeedInbox();
+        var process = (ResultInfo)Program.Call("IWarnLightAppService", "ProcessMessage", new JArray(77801));
+        Assert.False(process.Successful);
+        Assert.Equal("指定消息不存在或是消息内容不完整", process.Message);
+        var remind = (ResultInfo)Program.Call("IWarnLightAppService", "SendRemindersMessasgeToOpeIds", new JArray { new JArray(77801), new JArray("ope1", "") });
+        Assert.False(remind.Successful);
+        Assert.Equal("用户opeid为空", remind.Message);
+    }
+
+    [Fact]
+    public void SummariesOfASettingAreDeletedOnlyWhenCreatedAfterTheTime()
+    {
+        SeedInbox();
+        Assert.Equal(new List<long> { 77001 }, Program.Call("IWarnLightAppService", "GetWarnSummaryIdsByLAppSettingId", new JArray(7701)));
+        Assert.False((bool)Program.Call("IWarnLightAppService", "DeleteWarnSummaryBySettingId", new JArray(7701, "2026-12-05T00:00:00")));
+        Assert.True((bool)Program.Call("IWarnLightAppService", "DeleteWarnSummaryBySettingId", new JArray(7701, "2026-11-30T00:00:00")));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNUSERSUMMARY WHERE FLAPPSETID = 7701", -1));
     }
 
     private string Fields(int lappsetId)
