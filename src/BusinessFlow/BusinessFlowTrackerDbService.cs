@@ -1345,7 +1345,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             List<Sheet<T>> updSheets = new List<Sheet<T>>();
             updSheets.Add(sheet);
 
-            var tables = this._rWriteHelper.SheetToDataTable(this.Cxt, updSheets, updSheets, 10000);
+            var tables = this._rWriteHelper.SheetToDataTable(this.Cxt, updSheets, new List<Sheet<T>>(), 10000);
 
             using (var tx = new KDTransactionScope(TransactionScopeOption.Required))
             {
