@@ -19,5 +19,6 @@ CREATE TABLE IF NOT EXISTS T_BAS_SYSPARAMETER (
     FACCTPOLICYID BIGINT NOT NULL DEFAULT 0,
     FPARAMETERS TEXT
 );
--- BFHisDataRepository marks the end of moving archive files with a parameter row of this id.
+-- BFHisDataRepository marks the end of moving archive files with a parameter row of this id; the SMS
+-- service (SMSService.InintMcSmsInfo) also asks for one parameter row by its FID.
 ALTER TABLE T_BAS_SYSPARAMETER ADD COLUMN IF NOT EXISTS FID VARCHAR(100);
