@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Core.DataBase.IndexRebuild;
+using Kingdee.BOS.App.Core.EnvironmentDetect;
+using Kingdee.BOS.App.EnvironmentDetect;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core;
+using Kingdee.BOS.DataCenterInfo;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -102,7 +104,7 @@ public class ScheduleTaskTests
     }
 
     [Fact]
-    public void IndexRebuildRunsOnOracleOnlyWhenTheScheduleSwitchesItOnAndRejectsThisDatabase()
+    public void IndexRebuildRunsOnOracleOnlyWhenTheScheduleSwitchesItOnAndDoesNothingOnThisDatabase()
     {
         var task = new IndexScheduleService();
         var oracle = new Context { DatabaseType = DatabaseType.Oracle };
@@ -110,8 +112,9 @@ public class ScheduleTaskTests
         Assert.False(task.IsVaild(oracle, new Schedule { Parameters = "not json" }));
         Assert.True(task.IsVaild(oracle, new Schedule { Parameters = "{\"OracleVaildStatus\":\"TRUE\"}" }));
         Assert.True(task.IsVaild(ctx, new Schedule()));
-        var e = Assert.Throws<TargetInvocationException>(() => Run("IndexScheduleService"));
-        Assert.IsType<NotImplementedException>(e.InnerException);
+        Run("IndexScheduleService");
+        Assert.IsType<OracleDataBaseInfo>(EnvironmentDetectHelper.ConvertDataBase(new OracleDataCenterInfo { DatabaseType = DatabaseType.PostgreSQL }));
+        Assert.Throws<NotImplementedException>(() => EnvironmentDetectHelper.ConvertDataBase(new OracleDataCenterInfo { DatabaseType = DatabaseType.DB2 }));
     }
 
     [Fact]

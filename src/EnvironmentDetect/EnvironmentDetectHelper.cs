@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Core.EnvironmentDetect
                     return d1;
                 }
                 else if (dataCenter.DatabaseType == Kingdee.BOS.DatabaseType.Oracle || dataCenter.DatabaseType == Kingdee.BOS.DatabaseType.Mysql
-                    || dataCenter.DatabaseType == Kingdee.BOS.DatabaseType.Kingbase)
+                    || dataCenter.DatabaseType == Kingdee.BOS.DatabaseType.Kingbase || dataCenter.DatabaseType == Kingdee.BOS.DatabaseType.PostgreSQL)
                 {
                     var d = dataCenter as OracleDataCenterInfo;
                     var d1 = new OracleDataBaseInfo();

@@ -3,8 +3,10 @@ namespace Kingdee.BOS.BusinessEntity
 {
     public class ResultInfo
     {
+        // A success, as the callers' plain returns take it.
         public ResultInfo()
         {
+            this.Successful = true;
         }
 
         public ResultInfo(string message, bool successful)

@@ -60,7 +60,7 @@ namespace Kingdee.BOS.App.Services
         public IDataCenterInfo GetBusinessDataCenterInfo(string dbId)
         {
             NpgsqlConnectionStringBuilder db = Database();
-            return new PostgreSqlDataCenter
+            return new OracleDataCenterInfo
             {
                 Id = db.Database,
                 DatabaseType = DatabaseType.PostgreSQL,
@@ -73,10 +73,6 @@ namespace Kingdee.BOS.App.Services
         private static NpgsqlConnectionStringBuilder Database()
         {
             return new NpgsqlConnectionStringBuilder(DBUtils.ConnectionString);
-        }
-
-        private class PostgreSqlDataCenter : AbstarctDataCenterInfo
-        {
         }
     }
 }

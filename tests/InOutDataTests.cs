@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.JSON;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IInOutDataService (Excel import and export) as the host calls it: assistant-data sequences, users' import
+// column mappings and the export records of the export queue.
+public class InOutDataTests
+{
+    private readonly Context ctx = Program.Start();
+
+    private static object Call(string method, params object[] args)
+    {
+        return Program.Call("IInOutDataService", method, new JArray(args));
+    }
+
+    [Fact]
+    public void AssistantDataSequenceIsTheHighestOfTheCategoryOrZero()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATA WHERE FID IN ('t23a', 't23b'); DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID IN ('t23a', 't23b');"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID, FNUMBER) VALUES ('t23a', 'T23A'), ('t23b', 'T23B');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID, FSEQ) VALUES ('t23a1', 't23a', 3), ('t23a2', 't23a', 7), ('t23b1', 't23b', 9)");
+        Assert.Equal(7, Call("GetMaxASSISTANTDATASeq", "T23A"));
+        Assert.Equal(0, Call("GetMaxASSISTANTDATASeq", "T23-NONE"));
+    }
+
+    [Fact]
+    public void ImportMappingIsTheCurrentUsersOwn()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_IMPORTTEMPLATESETS WHERE FFORMID = 'T23_BILL';"
+            + " INSERT INTO T_BAS_IMPORTTEMPLATESETS (FID, FFORMID, FCREATORID, FCONFIGDATA, FVERSION) VALUES ('t23m1', 'T23_BILL', " + ctx.UserId + ", '{\"FBillNo\":\"A\"}', '42'),"
+            + " ('t23m2', 'T23_BILL', " + (ctx.UserId + 1) + ", '{\"FBillNo\":\"B\"}', '43')");
+        Assert.Equal("A", ((JSONObject)Call("GetUserConfigData", "T23_BILL"))["FBillNo"]);
+        Assert.Equal("42", Call("GetUserConfigDataVersion", "T23_BILL"));
+        Assert.Null(Call("GetUserConfigData", "T23_NONE"));
+        Assert.Equal(KDTimeZone.MinSystemDateTime.Ticks.ToString(), Call("GetUserConfigDataVersion", "T23_NONE"));
+    }
+
+    [Fact]
+    public void ExportRecordsRunEndAndAbandonedOnesBreak()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_EXPORTRECORD WHERE FID BETWEEN 2301 AND 2309;"
+            + " INSERT INTO T_BAS_EXPORTRECORD (FID, FOPERATIONSTATUS) VALUES (2301, 'A'), (2302, 'B'), (2303, 'A')");
+        Assert.Equal(true, Program.Call("IInOutDataService", "WaitToExport", new JArray(2303L, null, null)));
+        Func<long, string> status = id => DBUtils.ExecuteScalar<string>(ctx, "SELECT FOPERATIONSTATUS FROM T_BAS_EXPORTRECORD WHERE FID = " + id);
+        Assert.Equal(new[] { "D", "D", "B" }, new[] { 2301L, 2302L, 2303L }.Select(status));
+
+        Call("UpdateExportSuccess", 2303L);
+        Assert.Equal("C", status(2303));
+        Assert.NotNull(DBUtils.ExecuteScalar<object>(ctx, "SELECT FCOSTTIME FROM T_BAS_EXPORTRECORD WHERE FID = 2303"));
+        Call("UpdateExportError", 2302L, new string('x', 2100));
+        Assert.Equal("E", status(2302));
+        Assert.Equal(1950, DBUtils.ExecuteScalar<int>(ctx, "SELECT LENGTH(FMESSAGE) FROM T_BAS_EXPORTRECORD WHERE FID = 2302", 0));
+        Call("UpdateExportBreak", 2303L);
+        Assert.Equal("D", status(2303));
+    }
+}

@@ -1,0 +1,40 @@
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core.PreInsertData;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.PreInsertData.Visible;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The pre-insert data services (AbstractInsertDataService) as the platform's pre-insert tool calls them: Generate for a
+// form and locale, Clear at the end.
+public class PreInsertDataTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void SingleOrgVisibilityIsGeneratedFromTheFormsRowsAndNotForOtherLocales()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SINGLEORGVISIBLE WHERE FFORMID LIKE 'T23%';"
+            + " INSERT INTO T_META_SINGLEORGVISIBLE VALUES ('T23_BILL', 'FA', 1), ('T23_BILL', 'FB', 0), ('T23_OTHER', 'FC', 1)");
+        var service = new SingleOrgVisiblePIDService();
+        var visible = (SingleOrgVisibles)Assert.Single(service.Generate(ctx, new FormMetadata { Id = "T23_BILL" }, 0));
+        Assert.Equal(new[] { "FA:1", "FB:0" }, visible.items.Select(i => i.FieldKey + ":" + i.NotVisible).OrderBy(s => s));
+        Assert.Null(service.Generate(ctx, new FormMetadata { Id = "T23_BILL" }, 2052));
+        Assert.Null(service.Generate(ctx, new FormMetadata { Id = "T23_NONE" }, 0));
+    }
+
+    [Fact]
+    public void ClearingDropsGrantedFunctionPermissionsAndResetsTheFixedPermissionItem()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_FUNCPERMISSIONENTRY WHERE FENTRYID BETWEEN 2371 AND 2379;"
+            + " INSERT INTO T_SEC_FUNCPERMISSIONENTRY VALUES (2371, '1'), (2372, '0')");
+        Program.Call("SyncPermissionItemService", "Clear", new JArray());
+        Assert.Equal("2372", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FENTRYID::text, ',') FROM T_SEC_FUNCPERMISSIONENTRY WHERE FENTRYID BETWEEN 2371 AND 2379"));
+        Program.Call("PermissionObjectPIDService", "Clear", new JArray());
+        Program.Call("PermissionObjectPIDService", "Clear", new JArray());
+        Assert.Equal("6e44119a58cb4a8e86f6c385e14a17ad", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FPREPERITEMID, ',') FROM T_SEC_PERMISSIONITEMENTRY WHERE FITEMID = '4ce350fdd203407cab4939d50f0022cc'"));
+    }
+}
