@@ -22,6 +22,7 @@ public class DevReportTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_DEVREPORT WHERE FREPORTID LIKE 'T23%'; DELETE FROM T_BOS_DEVREPORT_L WHERE FREPORTID LIKE 'T23%';"
             + " DELETE FROM T_SEC_PERMISSIONOBJECT WHERE FITEMID LIKE 'T23%'; DELETE FROM T_SEC_PERMISSIONOBJECTENTRY WHERE FITEMID LIKE 'T23%';"
+            + " DELETE FROM T_SEC_PERMISSIONOBJECT_L WHERE FITEMID LIKE 'T23%';"
             + " INSERT INTO T_BOS_DEVREPORT (FREPORTID, FBILLFORMID, FSUBSYSTEMID, FREPORTTYPE) VALUES ('T23R1', 'T23_BILL', 'T23SYS', 1),"
             + " ('T23R2', 'T23_BILL', 'T23SYS', 2), ('T23R3', '', 'T23OTHER', 1);"
             + " INSERT INTO T_BOS_DEVREPORT_L VALUES ('t23l1', 'T23R1', " + ctx.UserLocale.LCID + ", 'bill report'), ('t23l2', 'T23R1', 1033, 'other locale');"
@@ -42,6 +43,29 @@ public class DevReportTests
         DynamicObject template = Assert.Single((DynamicObjectCollection)Program.Call("IDevReportRuntimeService", "GetBillReportTemplate", new JArray("T23_BILL")));
         Assert.Equal("bill report", template["FName"]);
         Assert.Null(Call("GetReportIdByBillFormId", "T23_NONE"));
+    }
+
+    [Fact]
+    public void SavingUpsertsReportsAndTheirNamesAndGivesMultiReportsAPermissionObject()
+    {
+        Seed();
+        var reports = new DataTable("t_BOS_DevReport");
+        foreach (string column in new[] { "FREPORTID", "FBILLFORMID", "FSUBSYSTEMID", "FUSERDEFINE", "FREPORTTYPE", "FSELECTEDPAGE", "FNAME" })
+        {
+            reports.Columns.Add(column);
+        }
+        reports.Rows.Add("T23R1", "T23_BILL2", "T23SYS", "1", "1", "p", "2052==new name#%1033==English");
+        reports.Rows.Add("T23R4", "", "T23SYS", "0", "2", "", "2052==multi");
+        var data = new DataSet();
+        data.Tables.Add(reports);
+        Assert.Equal(true, new Kingdee.BOS.App.Core.Report.DevReportService().SaveReport(ctx, data));
+
+        Assert.Equal("T23_BILL2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID FROM T_BOS_DEVREPORT WHERE FREPORTID = 'T23R1'"));
+        Assert.Equal("English,new name", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FNAME, ',' ORDER BY FNAME) FROM T_BOS_DEVREPORT_L WHERE FREPORTID = 'T23R1'"));
+        Assert.Equal("T23R2,T23R4", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FITEMID, ',' ORDER BY FITEMID) FROM T_SEC_PERMISSIONOBJECT WHERE FITEMID LIKE 'T23%'"));
+        Assert.Equal(3L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_SEC_PERMISSIONOBJECTENTRY WHERE FITEMID = 'T23R4'", 0));
+        Assert.Equal("multi", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_SEC_PERMISSIONOBJECT_L WHERE FITEMID = 'T23R4'"));
+        Assert.Equal(false, Call("SaveReport", new JObject { ["other"] = new JArray() }));
     }
 
     [Fact]

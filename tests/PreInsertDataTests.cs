@@ -24,6 +24,12 @@ public class PreInsertDataTests
         Assert.Equal(new[] { "FA:1", "FB:0" }, visible.items.Select(i => i.FieldKey + ":" + i.NotVisible).OrderBy(s => s));
         Assert.Null(service.Generate(ctx, new FormMetadata { Id = "T23_BILL" }, 2052));
         Assert.Null(service.Generate(ctx, new FormMetadata { Id = "T23_NONE" }, 0));
+
+        visible.items.ForEach(i => i.NotVisible = 1 - i.NotVisible);
+        visible.items.Add(new SingleOrgVisible { FieldKey = "FD", NotVisible = 1 });
+        service.ExecuteUpdate(ctx, visible, true);
+        Assert.Equal("FA:1,FB:0,FD:1", DBUtils.ExecuteScalar<string>(ctx,
+            "SELECT string_agg(FFIELDKEY || ':' || FNOTVISIBLE, ',' ORDER BY FFIELDKEY) FROM T_META_SINGLEORGVISIBLE WHERE FFORMID = 'T23_BILL'"));
     }
 
     [Fact]
