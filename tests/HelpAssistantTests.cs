@@ -6,7 +6,7 @@ using Kingdee.BOS.BusinessEntity.HelpAssistant;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IHelpAssistantService.IsExistHelpAssistInfo as the host resolves and calls it.
+// IHelpAssistantService.IsExistHelpAssistInfo and GetHelpAssistInfo as the host resolves and calls them.
 public class HelpAssistantTests
 {
     private readonly Context ctx = Program.Start();
@@ -44,5 +44,18 @@ public class HelpAssistantTests
         Assert.False(result.Successful);
         Assert.Equal("params is null !", result.Message);
         Assert.False(result.Result.IsExist);
+    }
+
+    [Fact]
+    public void HelpOfAScreenComesWithItsEntriesAndTheirDetails()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_HELPASSISTANTDETAIL WHERE FENTRYID = 8811; DELETE FROM T_BAS_HELPASSISTANTENTRY WHERE FID = 8811; DELETE FROM T_BAS_HELPASSISTANTINFO WHERE FID = 8811;"
+            + " INSERT INTO T_BAS_HELPASSISTANTINFO (FID, FYYID, FNAME, FSUBSYSID, FHELPTYPE, FFORBIDSTATUS, FDOCUMENTSTATUS) VALUES (8811, '8812', 'h', 'T8SYS2', '系统', 'A', 'C');"
+            + " INSERT INTO T_BAS_HELPASSISTANTENTRY (FENTRYID, FID, FTITLE, FTYPE) VALUES (8811, 8811, 'guide', 'video');"
+            + " INSERT INTO T_BAS_HELPASSISTANTDETAIL (FDETAILID, FENTRYID, FURL, FTEXTTITLE, FTAG) VALUES (8811, 8811, 'http://127.0.0.1/h', 'intro', 'new')");
+        var help = JToken.FromObject(Program.Call("IHelpAssistantService", "GetHelpAssistInfo", new JArray(new JObject { ["HelpType"] = 0, ["subsystemId"] = "T8SYS2" })));
+        Assert.True((bool)help["Successful"]);
+        Assert.Equal("guide", (string)help["Result"]["Contents"][0]["CTitle"]);
+        Assert.Equal("http://127.0.0.1/h", (string)help["Result"]["Contents"][0]["Details"][0]["Url"]);
     }
 }

@@ -7,7 +7,8 @@ using Kingdee.BOS.Core.Metadata;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IUserOftenFuncGroupService: the user's groups of often used functions, as the host resolves and calls it.
+// IUserOftenFuncGroupService: the user's groups of often used functions, as the host resolves and calls it; IMainConsoleServer: function
+// cards, standard-app to-do cards, monitor cards and privacy consents.
 public class MainConsoleTests
 {
     private readonly Context ctx = Program.Start();
@@ -48,5 +49,39 @@ public class MainConsoleTests
         Program.Call("IUserOftenFuncGroupService", "DeleOfenFuncGroup", new JArray(3202));
         Assert.Equal(0L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_FUNCTIONGROUP_L WHERE FID = 3202"));
         Assert.Equal(new[] { "3201", "3203" }, ((List<TreeNode>)Program.Call("IUserOftenFuncGroupService", "GetUserFuncGroupTrees", new JArray())).ConvertAll(n => n.id));
+    }
+
+    [Fact]
+    public void AFunctionsCardIsSetByItsIdOrByTheUsersSubFunction()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FUNCTION WHERE FID BETWEEN 7001 AND 7009; INSERT INTO T_BAS_FUNCTION (FID, FSUBFUNCID, FCREATORID) VALUES"
+            + " (7001, 'SF70', " + ctx.UserId + "), (7002, 'SF70', 7099), (7003, 'SF71', " + ctx.UserId + ")");
+        Program.Call("IMainConsoleServer", "UpdateCommonFunctionCardId", new JArray("7003", 5, true));
+        Program.Call("IMainConsoleServer", "UpdateCommonFunctionCardId", new JArray("SF70", 6, false));
+        Assert.Equal("7001:6 7002:0 7003:5", DBUtils.ExecuteScalar(ctx, "SELECT string_agg(FID || ':' || FCARDID, ' ' ORDER BY FID) FROM T_BAS_FUNCTION WHERE FID BETWEEN 7001 AND 7009"));
+    }
+
+    [Fact]
+    public void AToDoCardIsCopiedToANodeOnceAndANewStyleCardIsOnlyEnabledAgain()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_STDAPPTODOLISTCARD WHERE FID LIKE 'c74%' OR FNODEID = 'n74';"
+            + " INSERT INTO T_BAS_STDAPPTODOLISTCARD (FID, FNODEID, FCARDTYPE, FSEQ, FUSERID, FISNEWSTDCARD, FCARDSTATUS) VALUES"
+            + " ('c74a', 'n0', 'todo', 1, -1, '0', '1'), ('c74b', 'n74', 'todo', 1, " + ctx.UserId + ", '1', '0')");
+        string copy = (string)Program.Call("IMainConsoleServer", "StdConsoleAddCardFromList", new JArray("c74a", "n74", 3));
+        Assert.Equal(1L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_STDAPPTODOLISTCARD WHERE FID = '" + copy + "' AND FNODEID = 'n74' AND FSEQ = 3 AND FCARDTYPE = 'todo'"));
+        Assert.Equal("c74b", Program.Call("IMainConsoleServer", "StdConsoleAddCardFromList", new JArray("c74b", "n74", 4)));
+        Assert.Equal("1:4", DBUtils.ExecuteScalar(ctx, "SELECT FCARDSTATUS || ':' || FSEQ FROM T_BAS_STDAPPTODOLISTCARD WHERE FID = 'c74b'"));
+    }
+
+    [Fact]
+    public void MonitorCardsComeInSequenceAndAConsentIsRecordedForTheUser()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_MONITORCARDDETAIL WHERE FID = 7801; DELETE FROM T_BAS_USERPRIVACYSTATICS WHERE FINST_CODE = 'i78';"
+            + " INSERT INTO T_BAS_MONITORCARDDETAIL (FID, FENTRYID, FSEQ, FCARDTYPE, FCARDNAME, FPARAMETER) VALUES (7801, 7802, 2, 't2', 'second', 'p2'), (7801, 7803, 1, 't1', 'first', 'p1')");
+        var cards = JToken.FromObject(Program.Call("IMainConsoleServer", "GetMyMonitor", new JArray(7801)));
+        Assert.Equal(new[] { "first", "second" }, cards.Select(c => (string)c["CardName"]));
+
+        Program.Call("IMainConsoleServer", "InsertDataForUserPrivacyBigDataCollection", new JArray("i78", true));
+        Assert.Equal(ctx.UserId + ":1:" + ctx.DBId, DBUtils.ExecuteScalar(ctx, "SELECT FUSERID || ':' || FISAGREE || ':' || FDBID FROM T_BAS_USERPRIVACYSTATICS WHERE FINST_CODE = 'i78'"));
     }
 }

@@ -1,0 +1,62 @@
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IXunTongService and IYunZhiJiaAccessService as the host resolves and calls them, on the chat platform's tables.
+public class XunTongTests
+{
+    private readonly Context ctx = Program.Start();
+
+    private static JToken Call(string service, string method, params object[] args)
+    {
+        return JToken.FromObject(Program.Call(service, method, new JArray(args.Select(a => a == null ? JValue.CreateNull() : JToken.FromObject(a)))));
+    }
+
+    [Fact]
+    public void ReceiversAreMappedToTheirOpenIdsAndAPublicAccountWithoutUsersIsRefused()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_XTUSERMAP WHERE FID IN (2401, 2402); INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2401, 'x24a', 2401), (2402, 'x24b', 2402)");
+        Assert.Equal(new[] { "x24a" }, Call("IXunTongService", "GetXTUserFromUsers", (object)new[] { "2401", "2409" }).ToObject<string[]>());
+
+        var refused = Call("IXunTongService", "GetReceiveUsers", new[] { "PUSH_PUB_USERS" }, "XT-0024", false);
+        Assert.False((bool)refused["IsSuccess"]);
+        Assert.Equal("users is null", (string)refused["Msg"]);
+        Assert.True((bool)Call("IXunTongService", "GetReceiveUsers", new[] { "PUSH_ALL_USERS" }, "XT-0024", true)["IsSuccess"]);
+    }
+
+    [Fact]
+    public void FailedMessagesOfTheLastMonthWithFewerThanThreeRetriesAreListed()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOGENTITY; DELETE FROM T_BAS_YUNZHIJIAERRORLOG;"
+            + " INSERT INTO T_BAS_YUNZHIJIAERRORLOG (FID, FINTERFACETYPE, FDATETIME, FISSUCCESS) VALUES"
+            + " (2411, '1', now() - interval '1 day', '0'), (2412, '1', now() - interval '40 day', '0'), (2413, '1', now(), '1'), (2414, '1', now(), '0');"
+            + " INSERT INTO T_BAS_YUNZHIJIAERRORLOGENTITY (FENTITYID, FID) VALUES (2411, 2411), (2412, 2411), (2413, 2414), (2414, 2414), (2415, 2414)");
+        Assert.Equal(new[] { 2411 }, Call("IXunTongService", "GetErrorLogList").Select(m => (int)m["id"]).ToArray());
+    }
+
+    [Fact]
+    public void FlowsAreCompletedWithTheLightAppsTokenAndTheFailedCallIsLogged()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_BAS_YUNZHIJIALOG; DELETE FROM T_BAS_LIGHTAPPS WHERE FAPPID = '10681';"
+            + " INSERT INTO T_BAS_LIGHTAPPS (FID, FAPPID, FAPPSECRET) VALUES (2421, '10681', 's24')");
+        var result = Call("IXunTongService", "ChangeAssignProcessToCompleted", new[] { "f24" }, "10681");
+        Assert.False((bool)result["IsSuccess"]);
+        Assert.Equal("acctoken is empty", (string)result["Msg"]);
+        Assert.Equal(1L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_YUNZHIJIALOG WHERE FISSUCCESS = 0 AND FERRORINFO LIKE '%acctoken is empty%'"));
+        Assert.Equal(1L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_YUNZHIJIAERRORLOG WHERE FISSUCCESS = '0' AND FMSGINFO LIKE '%f24%'"));
+    }
+
+    [Fact]
+    public void LightAppsAreFoundByTheirNumericId()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_LIGHTAPPS WHERE FAPPID IN ('2431', '2432'); INSERT INTO T_BAS_LIGHTAPPS (FID, FAPPID, FAPPSECRET) VALUES (2431, '2431', 's2431')");
+        var found = Call("IYunZhiJiaAccessService", "GetLightAppInfo", "2431");
+        Assert.True((bool)found["success"]);
+        Assert.Equal("s2431", (string)found["data"]["AppSecret"]);
+        Assert.Equal("appId:2432 not exist", (string)Call("IYunZhiJiaAccessService", "GetLightAppInfo", "2432")["error"]);
+        Assert.Contains("轻应用ID不对", (string)Call("IYunZhiJiaAccessService", "GetLightAppInfo", "abc")["error"]);
+    }
+}
