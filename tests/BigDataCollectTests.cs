@@ -4,6 +4,7 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Core.K3BD;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // BigDataCollectService on the rows of db/30_bigdatacollect.sql.
@@ -40,5 +41,17 @@ public class BigDataCollectTests
         Assert.Equal(before + 1, DBUtils.ExecuteScalar<long>(ctx,
             "SELECT COUNT(1) FROM T_BAS_CLIENTTYPESTATISTIC WHERE FAUTHENTICATIONTYPE = 917 AND FSTCDATE = '" + DateTime.Now.ToString("yyyyMMdd") + "'", 0L));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_CLIENTTYPESTATISTIC WHERE FAUTHENTICATIONTYPE = 917");
+    }
+
+    [Fact]
+    public void UIModeAndOnlineActionsAreAppendedWithTodaysDate()
+    {
+        var service = new BigDataCollectService();
+        string today = DateTime.Now.ToString("yyyyMMdd");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_UIPATTERNSTATISTIC WHERE FSTCDATE = '" + today + "'; DELETE FROM T_BAS_ONLINEACTIONSTATISTIC WHERE FSTCDATE = '" + today + "'");
+        Program.Call("IBigDataCollectService", "RecordUIPatterns", new JArray(1));
+        service.RecordOnlineActions(ctx, (Kingdee.BOS.BusinessEntity.K3BD.OnlineActions)2);
+        Assert.Equal(ctx.UserId, DBUtils.ExecuteScalar<long>(ctx, "SELECT FUSERID FROM T_BAS_UIPATTERNSTATISTIC WHERE FUIPATTERN = 1 AND FSTCDATE = '" + today + "'", 0L));
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_ONLINEACTIONSTATISTIC WHERE FACTIONTYPE = 2 AND FSTCDATE = '" + today + "'", 0L));
     }
 }

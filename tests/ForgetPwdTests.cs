@@ -48,4 +48,24 @@ public class ForgetPwdTests
         Assert.Equal(1, service.GetSendMailCodeTimes(ctx, phone, day));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_FORGETPWDTOKEN WHERE FGUID = @g", new SqlParam("@g", KDDbType.AnsiString, guid));
     }
+
+    [Fact]
+    public void ACheckedCodeStaysCheckedUntilTheResetSucceedsAndEachResetIsCounted()
+    {
+        string guid = Guid.NewGuid().ToString("N");
+        var service = new ForgetPwdService();
+        DateTime now = DateTime.Now;
+        service.SavePhoneToken(ctx, new TokenInfo { Token = "555", StartTime = now, EndTime = now.AddMinutes(5), phoneNumber = "t4p" }, guid);
+        Assert.False((bool)Program.Call("IForgetPwdService", "IsTokenChecked", new JArray(guid)));
+        Assert.True((bool)Program.Call("IForgetPwdService", "UpdateCheckedToken", new JArray(guid)));
+        Assert.True(service.IsTokenChecked(ctx, guid));
+        Assert.True(service.UpdateSuccessToken(ctx, guid));
+        Assert.False(service.IsTokenChecked(ctx, guid));
+        Assert.False(service.UpdateCheckedToken(ctx, "no-such-guid"));
+
+        long before = DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_FORGETPWDSTATISTIC WHERE FUSERID = 9406", 0L);
+        service.ResetPwdStatistic(ctx, new ForgetPwdStatistic { UserID = 9406, SendMethor = "1", IsResetPwd = "1", STCTime = now });
+        Assert.Equal(before + 1, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_FORGETPWDSTATISTIC WHERE FUSERID = 9406", 0L));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FORGETPWDTOKEN WHERE FGUID = @g", new SqlParam("@g", KDDbType.AnsiString, guid));
+    }
 }

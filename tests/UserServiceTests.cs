@@ -1,7 +1,10 @@
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using System.Collections.Generic;
 using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.BusinessEntity.UserManager;
+using Kingdee.BOS.BusinessEntity.Warn;
 using Kingdee.BOS.Util;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -49,5 +52,34 @@ public class UserServiceTests
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 96002; INSERT INTO T_SEC_USER (FUSERID, FEMAIL) VALUES (96002, 'u96002@example.com')");
         Assert.Equal(96002L, Program.Call("UserService", "GetUserIdByPhoneORMail", new JArray("u96002@example.com")));
         Assert.Equal(0L, Program.Call("UserService", "GetUserIdByPhoneORMail", new JArray("nobody96002@example.com")));
+    }
+
+    [Fact]
+    public void APassportBelongsToOneUserAndASessionShowsAPasswordChangedSinceItsLogin()
+    {
+        User(96003, "u96003", "x", "s");
+        User(96004, "u96004", "x", "s");
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERPASSPORT WHERE FUSERID IN (96003, 96004); DELETE FROM T_SEC_USERIDEPORT WHERE FUSERID = 96003; DELETE FROM T_SEC_PASSWORDHISTORY WHERE FUSERID = 96003");
+        Program.Call("IUserService", "SaveUserPassport", new JArray(JObject.FromObject(new { UserID = 96003, PassportID = "pp96003" })));
+        Program.Call("IUserService", "SaveUserPassport", new JArray(JObject.FromObject(new { UserID = 96004, PassportID = "pp96003" })));
+        Assert.Null(Program.Call("IUserService", "GetUserPassportByUserID", new JArray(96003L)));
+        Assert.Equal("pp96003", ((UserPassportInfo)Program.Call("IUserService", "GetUserPassportByUserID", new JArray(96004L))).PassportID);
+        Assert.Equal("pp96003", DBUtils.ExecuteScalar<string>(ctx, "SELECT FKDPASSPORTID FROM T_SEC_USER WHERE FUSERID = 96004", ""));
+
+        var service = new Kingdee.BOS.App.Core.BaseService.UserService();
+        service.SaveUserPassportIDE(ctx, new UserPassportInfo { UserID = 96003, PassportID = "pp96003", AccessToken = "tok96003" });
+        Assert.False(service.CheckUserPassportChange(ctx, "tok96003"));
+        DBUtils.Execute(ctx, "INSERT INTO T_SEC_PASSWORDHISTORY (FHISTORYID, FUSERID, FPASSWORD, FCREATEDATE) VALUES (96003, 96003, 'p', now() + interval '1 minute')");
+        Assert.True(service.CheckUserPassportChange(ctx, "tok96003"));
+        Assert.False(service.CheckUserPassportChange(ctx, "no-such-token"));
+    }
+
+    [Fact]
+    public void MailsOfUsersComeWithTheirNames()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 96005; INSERT INTO T_SEC_USER (FUSERID, FNAME, FEMAIL) VALUES (96005, 'name96005', 'u96005@example.com')");
+        var mails = (List<MailInfo>)Program.Call("UserService", "GetUserEmailsById", JArray.Parse("[[\"96005\"]]"));
+        Assert.Equal("name96005", mails[0].UserName);
+        Assert.Equal("u96005@example.com", mails[0].UserEMail);
     }
 }

@@ -67,4 +67,19 @@ public class WorkReportTests
         Assert.Equal(24.0, rows[0]["OnlineDuration"]);
         Assert.Equal(3.5, rows[1]["OnlineDuration"]);
     }
+
+    [Fact]
+    public void TheYearlyReportJoinsItsKeywordAndTheMostUsedFormAndIsNullWithoutARow()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YEARLYREPORT WHERE FUSERID = " + ctx.UserId + "; DELETE FROM T_BAS_YEARLYREPORTFORMS WHERE FUSERID = " + ctx.UserId);
+        Assert.Null(Program.Call("IWorkReportService", "QueryYearlyReport", new JArray()));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YEARLYREPORTKEYWORD WHERE FID = 96401; INSERT INTO T_BAS_YEARLYREPORTKEYWORD (FID, FWORD) VALUES (96401, '勤奋');"
+            + " INSERT INTO T_BAS_YEARLYREPORT (FUSERID, FDAYS, FDURATION, FWORKTIME, FKEYWORD) VALUES (" + ctx.UserId + ", 200, 1500, 'A', 96401);"
+            + " INSERT INTO T_BAS_YEARLYREPORTFORMS (FUSERID, FFORMID, FCOUNTER) VALUES (" + ctx.UserId + ", 'F96401', 3), (" + ctx.UserId + ", 'F96402', 9)");
+        var report = (YearlyReport)Program.Call("IWorkReportService", "QueryYearlyReport", new JArray());
+        Assert.Equal(200, report.Days);
+        Assert.Equal("勤奋", report.KeyWord);
+        Assert.Equal("F96402", report.FreqFormId);
+        Assert.Equal(9, report.FreqUsedCounts);
+    }
 }
