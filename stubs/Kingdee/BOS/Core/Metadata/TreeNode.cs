@@ -19,6 +19,13 @@ namespace Kingdee.BOS.Core.Metadata
 
         public string cls { get; set; }
 
-        public List<TreeNode> children { get; set; } = new List<TreeNode>();
+        private List<TreeNode> _children;
+
+        // The list is made when it is first read, so a node whose children were set to null can still take some.
+        public List<TreeNode> children
+        {
+            get { return _children ?? (_children = new List<TreeNode>()); }
+            set { _children = value; }
+        }
     }
 }
