@@ -615,7 +615,7 @@ namespace Kingdee.BOS.App.Core
             }
             else
             {
-                sqlSb.Append(@"select FORGID
+                sqlSb.Append(@"select b.FORGID
                             from t_org_bizrelation a 
                             inner join t_org_bizrelationEntry b on a.FBIZRELATIONID=b.FBIZRELATIONID
                             where a.FBRTYPEID = @BRTYPEID and b.FRELATIONORGID = @FRELATIONORGID");
