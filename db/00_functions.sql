@@ -89,6 +89,21 @@ CREATE OR REPLACE VIEW USER_CONSTRAINTS AS
 CREATE OR REPLACE VIEW USER_CONS_COLUMNS AS
     SELECT upper(constraint_name)::citext AS CONSTRAINT_NAME, upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, ordinal_position AS POSITION
     FROM information_schema.key_column_usage WHERE table_schema = current_schema();
+CREATE OR REPLACE VIEW USER_TAB_COLUMNS AS
+    SELECT upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, upper(data_type) AS DATA_TYPE,
+        COALESCE(character_maximum_length, numeric_precision) AS DATA_LENGTH, numeric_precision AS DATA_PRECISION, numeric_scale AS DATA_SCALE,
+        CASE is_nullable WHEN 'YES' THEN 'Y' ELSE 'N' END AS NULLABLE, column_default AS DATA_DEFAULT
+    FROM information_schema.columns WHERE table_schema = current_schema();
+CREATE OR REPLACE VIEW USER_INDEXES AS
+    SELECT upper(t.relname)::citext AS TABLE_NAME, upper(i.relname)::citext AS INDEX_NAME, CASE WHEN x.indisunique THEN 'UNIQUE' ELSE 'NONUNIQUE' END AS UNIQUENESS
+    FROM pg_index x JOIN pg_class i ON i.oid = x.indexrelid JOIN pg_class t ON t.oid = x.indrelid WHERE t.relnamespace = current_schema()::regnamespace;
+CREATE OR REPLACE VIEW USER_IND_COLUMNS AS
+    SELECT upper(i.relname)::citext AS INDEX_NAME, upper(t.relname)::citext AS TABLE_NAME, upper(a.attname)::citext AS COLUMN_NAME
+    FROM pg_index x JOIN pg_class i ON i.oid = x.indexrelid JOIN pg_class t ON t.oid = x.indrelid
+    JOIN pg_attribute a ON a.attrelid = t.oid AND a.attnum = ANY (x.indkey) WHERE t.relnamespace = current_schema()::regnamespace;
+CREATE OR REPLACE VIEW ALL_TRIGGERS AS
+    SELECT DISTINCT upper(event_object_table)::citext AS TABLE_NAME, upper(trigger_name)::citext AS TRIGGER_NAME FROM information_schema.triggers;
+
 -- PostgreSQL keeps no creation time of a table or view: CREATED is empty.
 CREATE OR REPLACE VIEW USER_OBJECTS AS
     SELECT TABLE_NAME AS OBJECT_NAME, 'TABLE'::text AS OBJECT_TYPE, NULL::timestamp AS CREATED FROM USER_TABLES
@@ -96,3 +111,14 @@ CREATE OR REPLACE VIEW USER_OBJECTS AS
 
 CREATE OR REPLACE FUNCTION regexp_like(text, text) RETURNS boolean
     AS 'SELECT $1 ~ $2' LANGUAGE sql IMMUTABLE;
+
+-- EXEC P_ALTERPK 'name', 'table', 'columns', 'clustered': the table's primary key, made anew.
+CREATE OR REPLACE PROCEDURE p_alterpk(text, text, text, text) AS $$
+DECLARE old text;
+BEGIN
+    SELECT conname INTO old FROM pg_constraint WHERE conrelid = lower($2)::regclass AND contype = 'p';
+    IF old IS NOT NULL THEN
+        EXECUTE format('ALTER TABLE %s DROP CONSTRAINT %I', $2, old);
+    END IF;
+    EXECUTE format('ALTER TABLE %s ADD CONSTRAINT %s PRIMARY KEY (%s)', $2, $1, $3);
+END $$ LANGUAGE plpgsql;

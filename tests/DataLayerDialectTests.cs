@@ -48,6 +48,20 @@ public class DataLayerDialectTests
     }
 
     [Fact]
+    public void KsqlDdlBuildsAGroupLevelTableWhoseKeyAndIndexTheOracleCatalogueViewsShow()
+    {
+        // IF NOT EXISTS over KSQL_USERTABLES/KSQL_INDEXES, INT IDENTITY(1,1), NVARCHAR and EXEC P_ALTERPK; then user_cons_columns, user_tab_columns, user_indexes.
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLGRP; DROP TABLE IF EXISTS TMPDLGRPLEVEL; CREATE TABLE TMPDLGRP (FID INT PRIMARY KEY, FNUMBER VARCHAR(100), FGROUPID VARCHAR(36),"
+            + " FPARENTID INT DEFAULT 0, FFULLPARENTID VARCHAR(500), FLEFT INT, FRIGHT INT)");
+        Assert.Equal("TMPDLGRPLEVEL", Program.Call("IBusinessDataService", "GetFormGroupLevelTableName", new JArray("TMPDLGRP")));
+        Assert.Equal("ID", Program.Call("IDBService", "GetPrimaryKey", new JArray("TMPDLGRPLEVEL")));
+        var schema = (Dictionary<string, Kingdee.BOS.Core.DbSchema.DbTableSchema>)Program.Call("IDBService", "GetTableSchema", new JArray { new JArray("TMPDLGRPLEVEL") });
+        Assert.Contains(schema["TMPDLGRPLEVEL"].Columns, c => c.Name == "FGROUPID" && c.Length == 36 && c.Nullable);
+        Assert.Contains(schema["TMPDLGRPLEVEL"].Indexes, i => i.Name == "IDX_PDLGRPLEVEL");
+        DBUtils.Execute(ctx, "DROP TABLE TMPDLGRPLEVEL; DROP TABLE TMPDLGRP");
+    }
+
+    [Fact]
     public void StuckSchedulesAreFreedThroughTheTableParameterOfTheirTypeIds()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID IN ('dl_stuck', 'dl_long'); DELETE FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID IN ('dl_stuck', 'dl_long');"
