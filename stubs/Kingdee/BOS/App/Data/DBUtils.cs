@@ -718,11 +718,13 @@ namespace Kingdee.BOS.App.Data
                 {
                     return cases == 0;
                 }
-                else if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
+                string before = sql.Substring(0, i).TrimEnd(' ', '\t');
+                if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
                 {
-                    return !IfOfDdlRegex.IsMatch(sql.Substring(0, i));
+                    // A new IF follows the end of a line or of a value; IF in DROP TABLE IF EXISTS and the like belongs to the statement.
+                    return Regex.IsMatch(before, @"[\n)'\d]$") && !IfOfDdlRegex.IsMatch(before);
                 }
-                return StatementStartRegex.IsMatch(word) && sql.LastIndexOf('\n', i) >= 0 && sql.Substring(sql.LastIndexOf('\n', i) + 1, i - sql.LastIndexOf('\n', i) - 1).Trim().Length == 0;
+                return StatementStartRegex.IsMatch(word) && before.EndsWith("\n", StringComparison.Ordinal);
             });
             node.Sql = sql.Substring(start, pos - start);
             return node;
@@ -946,7 +948,7 @@ namespace Kingdee.BOS.App.Data
                 int end = FindEnd(sql, match.Index + 1);
                 sql = sql.Substring(0, end) + " LIMIT " + count + " " + sql.Substring(end);
             }
-            sql = Regex.Replace(sql, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase);
+            sql = OutsideStrings(sql, text => Regex.Replace(text, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase));
             // Oracle's FROM (subquery) without an alias gets one.
             for (match = FromSubqueryRegex.Match(sql); match.Success; match = FromSubqueryRegex.Match(sql, match.Index + match.Length))
             {
