@@ -22,6 +22,8 @@ namespace Kingdee.BOS
 
         public string DataCenterName { get; set; }
 
+        // The database the data centre really is: the code's PostgreSQL branches (sequences, catalogue reads) run as written; DBUtils translates the
+        // SQL Server forms of its common SQL and the Oracle forms of the branches it shares with other databases.
         public DatabaseType DatabaseType { get; set; } = DatabaseType.PostgreSQL;
 
         public long UserId { get; set; }
