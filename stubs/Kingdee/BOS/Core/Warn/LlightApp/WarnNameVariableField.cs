@@ -8,6 +8,8 @@ namespace Kingdee.BOS.Core.Warn.LlightApp
             this.Name = name;
         }
 
+        // The constructor a JSON object of the field (id, field, key, name) is built with.
+        [Newtonsoft.Json.JsonConstructor]
         public WarnNameVariableField(string id, string field, string key, string name) : base(id, field, key)
         {
             this.Name = name;
