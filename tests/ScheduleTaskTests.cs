@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Core.DataBase.IndexRebuild;
+using Kingdee.BOS.App.Core.EnvironmentDetect;
+using Kingdee.BOS.App.EnvironmentDetect;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core;
+using Kingdee.BOS.DataCenterInfo;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -81,12 +83,17 @@ public class ScheduleTaskTests
     }
 
     [Fact]
-    public void TemporaryTableCleanOnThisDatabaseLogsTheFailedDialectQueriesAndKeepsTheRegister()
+    public void TemporaryTableCleanDropsOldRegisteredTablesAndForgetsNamesWhoseTableIsGone()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1OLD';"
-            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FUSERTOKEN, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPT1OLD', 't1', 1, LOCALTIMESTAMP - interval '2 days')");
+        // The clean-up's Oracle SQL (MINUS, SYSDATE, ROWNUM, TABS, DROP ... PURGE) as the stand-in translates it.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN ('TMPT1OLD', 'TMPT1GONE', 'TMPT1NEW'); DROP TABLE IF EXISTS TMPT1OLD; DROP TABLE IF EXISTS TMPT1NEW;"
+            + " CREATE TABLE TMPT1OLD (FID INT); CREATE TABLE TMPT1NEW (FID INT);"
+            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FUSERTOKEN, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPT1OLD', 't1', 0, LOCALTIMESTAMP - interval '2 days'),"
+            + " ('TMPT1GONE', 't1', 1, LOCALTIMESTAMP - interval '2 days'), ('TMPT1NEW', 't1', 0, LOCALTIMESTAMP)");
         Run("TemporaryTableService");
-        Assert.Equal(1L, Convert.ToInt64(DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1OLD'")));
+        Assert.Equal(0L, Convert.ToInt64(DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPT1GONE'")));
+        Assert.False(DBUtils.IsExistTable(ctx, "TMPT1OLD"));
+        Assert.True(DBUtils.IsExistTable(ctx, "TMPT1NEW"));
     }
 
     [Fact]
@@ -102,7 +109,7 @@ public class ScheduleTaskTests
     }
 
     [Fact]
-    public void IndexRebuildRunsOnOracleOnlyWhenTheScheduleSwitchesItOnAndRejectsThisDatabase()
+    public void IndexRebuildRunsOnOracleOnlyWhenTheScheduleSwitchesItOnAndDoesNothingOnThisDatabase()
     {
         var task = new IndexScheduleService();
         var oracle = new Context { DatabaseType = DatabaseType.Oracle };
@@ -110,8 +117,9 @@ public class ScheduleTaskTests
         Assert.False(task.IsVaild(oracle, new Schedule { Parameters = "not json" }));
         Assert.True(task.IsVaild(oracle, new Schedule { Parameters = "{\"OracleVaildStatus\":\"TRUE\"}" }));
         Assert.True(task.IsVaild(ctx, new Schedule()));
-        var e = Assert.Throws<TargetInvocationException>(() => Run("IndexScheduleService"));
-        Assert.IsType<NotImplementedException>(e.InnerException);
+        Run("IndexScheduleService");
+        Assert.IsType<OracleDataBaseInfo>(EnvironmentDetectHelper.ConvertDataBase(new OracleDataCenterInfo { DatabaseType = DatabaseType.PostgreSQL }));
+        Assert.Throws<NotImplementedException>(() => EnvironmentDetectHelper.ConvertDataBase(new OracleDataCenterInfo { DatabaseType = DatabaseType.DB2 }));
     }
 
     [Fact]
