@@ -194,7 +194,8 @@ namespace Kingdee.BOS.App.Host
                             continue;
                         }
                         values[i] = arg.ToObject(type);
-                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && form == null && values[i] != null)
+                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && form == null && values[i] != null
+                            && ps.Any(p => IsDocuments(p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType)))
                         {
                             form = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)values[i], true)).BusinessInfo;
                         }
