@@ -33,6 +33,23 @@ namespace Kingdee.BOS.Core.Metadata.QueryElement
                     PkFieldName = businessInfo.GetForm() == null ? null : businessInfo.GetForm().PkFieldName
                 });
             }
+            // The keys are columns of the query too: the form's key on its head (FID), an entry's as <entity key>_<key column>.
+            foreach (EntityTable table in this.EntityTables.Where(t => !string.IsNullOrEmpty(t.EntryPkFieldName)))
+            {
+                string key = entities[table.Seq] is EntryEntity ? table.Key + "_" + table.EntryPkFieldName : table.PkFieldName;
+                if (key != null && (table.Seq == 0 || entities[table.Seq] is EntryEntity))
+                {
+                    this.AddSelectedField(new SelectField
+                    {
+                        Key = key,
+                        FieldName = key,
+                        FullFieldName = table.TableNameAs + "." + table.EntryPkFieldName,
+                        FieldType = SqlStorageType.SqlBigInt,
+                        PropertyType = typeof(long),
+                        EntityTable = table
+                    });
+                }
+            }
             foreach (Field field in businessInfo.GetFieldList().Where(f => !string.IsNullOrEmpty(f.FieldName)))
             {
                 EntityTable table = this.EntityTables.FirstOrDefault(t => field.Entity != null && t.Key == field.Entity.Key) ?? this.EntityTables.FirstOrDefault();
