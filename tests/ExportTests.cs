@@ -39,4 +39,12 @@ public class ExportTests
         Program.Call("IExportService", "SetProgressRateValue", new JArray("T3S", 40, 400));
         Assert.Equal(Tuple.Create(3951L, "B", 40, 400, "running"), Program.Call("IExportService", "GetExportCenterStatus", new JArray("T3S")));
     }
+
+    [Fact]
+    public void ExportFilesAreRecordedForTheirScheme()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_EXPORTFILE WHERE FSCHEMEID = 'T23S'");
+        Program.Call("IExportService", "AddExportFile", new JArray("T23S", "t23.xlsx"));
+        Assert.Equal("t23.xlsx", DBUtils.ExecuteScalar<string>(ctx, "SELECT FFILENAME FROM T_BAS_EXPORTFILE WHERE FSCHEMEID = 'T23S' AND NOT FISSTORAGEK3CLOUD"));
+    }
 }

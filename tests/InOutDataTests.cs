@@ -58,4 +58,11 @@ public class InOutDataTests
         Call("UpdateExportBreak", 2303L);
         Assert.Equal("D", status(2303));
     }
+
+    [Fact]
+    public void JoiningTheExportQueueRecordsAWaitingJobOfTheUser()
+    {
+        long id = (long)Call("JoinToExportQueue", 7);
+        Assert.Equal("A/7/" + ctx.UserId, DBUtils.ExecuteScalar<string>(ctx, "SELECT FOPERATIONSTATUS || '/' || FTOTALROWCOUNT || '/' || FUSERID FROM T_BAS_EXPORTRECORD WHERE FID = " + id));
+    }
 }

@@ -329,6 +329,8 @@ namespace Kingdee.BOS.Core.Metadata
                     Entity parent = entity.ParentEntity ?? this.ParentOf(entity) ?? head;
                     entity.DynamicProperty = parent.DynamicObjectType.RegisterCollectionProperty(entity.EntryName, entity.DynamicObjectType);
                 }
+                // The form's id names the type's extension, which the data-entity cache keys its region by.
+                head.DynamicObjectType.ExtendName = form == null ? head.Key : form.Id;
                 this._typesBuilt = true;
             }
             return head.DynamicObjectType;
