@@ -1,11 +1,12 @@
-// Stand-in for the platform's Kingdee.BOS.Core.Metadata.MetaDataType: the type numbers of metadata elements (an element's ElementType) and of stored models (a metadata's ModelTypeId); the stand-in's own numbering.
+// Stand-in for the platform's Kingdee.BOS.Core.Metadata.MetaDataType: the type numbers of metadata elements (an element's ElementType) and of stored models (a metadata's ModelTypeId);
+// the head and entry entities as the code's own constants and the domain model's element types number them (34, 35), the rest the stand-in's own numbering.
 namespace Kingdee.BOS.Core.Metadata
 {
     public static class MetaDataType
     {
-        public const int Head = 1;
+        public const int Head = 34;
 
-        public const int EntryEntity = 2;
+        public const int EntryEntity = 35;
 
         public const int SubEntryEntity = 3;
 

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The import, export, report and query jobs that take a form, on the test bill (tests/data/BOS_TestBill.sql) and its rows.
+public class InOutFormTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public InOutFormTests()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(InOutFormTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (2391, 2392); DELETE FROM T_TEST_BILLENTRY WHERE FID IN (2391, 2392);"
+            + " INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (2391, 'T23-1', 'A', 'n1'), (2392, 'T23-2', 'C', 'n2');"
+            + " INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (23911, 2391, 1, 'm1', 2), (23921, 2392, 1, 'm2', 3)");
+    }
+
+    [Fact]
+    public void ImportTemplatesAndExportSheetsHoldTheFormsFieldsByEntity()
+    {
+        var template = (DataSet)Program.Call("IInOutDataService", "GetImportTemplateData", new JArray("BOS_TestBill"));
+        DataTable sheet = Assert.Single(template.Tables.Cast<DataTable>());
+        Assert.Equal(new[] { "FBillNo", "FMaterialName", "FQty" }, new[] { "FBillNo", "FMaterialName", "FQty" }.Where(k => sheet.Columns.Contains(k)));
+        Assert.StartsWith("*", (string)sheet.Rows[1]["FMaterialName"]);
+        Assert.False(((string)sheet.Rows[1]["FNote"]).StartsWith("*"));
+
+        var export = (DataSet)Program.Call("IInOutDataService", "GetExportData", new JArray("BOS_TestBill", new JArray(), false));
+        Assert.Equal("FBillNo", export.Tables[0].Rows[0]["FBillNo"]);
+        Assert.NotNull(Program.Call("IInOutDataService", "LoadTemplateWithDefault", new JArray("BOS_TestBill")));
+    }
+
+    [Fact]
+    public void QueriesAndReportSourcesReadTheBillsThroughTheirForm()
+    {
+        var rows = (DynamicObjectCollection)Program.Call("IQueryService", "GetDynamicObjectCollection",
+            JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}],'FilterClauseWihtKey':\"FDocumentStatus = 'C'\"}, null]"));
+        Assert.Contains("T23-2", rows.Select(r => (string)r["FBillNo"]));
+        Assert.DoesNotContain("T23-1", rows.Select(r => (string)r["FBillNo"]));
+        Assert.True((long)Program.Call("ConvertCountQueryService", "GetDataRowCount", JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, null]")) >= 2);
+        var missing = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IQueryService", "GetDynamicObjectCollection", JArray.Parse("[{'FormId':'BOS_TestBill'}, null]")));
+        Assert.IsType<ArgumentNullException>(missing.InnerException);
+
+        var schema = (Tuple<DataSet, Dictionary<string, string>>)Program.Call("IDevReportService", "GetSchemaData", new JArray("BOS_TestBill"));
+        Assert.Equal(new[] { "T_TEST_BILL", "T_TEST_BILLENTRY" }, schema.Item1.Tables.Cast<DataTable>().Select(t => t.TableName));
+        Assert.Equal("单据编号", schema.Item2["T_TEST_BILL.FBillNo"]);
+    }
+}
