@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 // IUserOftenFuncGroupService: the user's groups of often used functions, as the host resolves and calls it; IMainConsoleServer: function
-// cards, standard-app to-do cards, monitor cards and privacy consents.
+// cards, the console's functions and screens, standard-app to-do cards, cached card values, monitor cards and privacy consents.
 public class MainConsoleTests
 {
     private readonly Context ctx = Program.Start();
@@ -83,5 +83,33 @@ public class MainConsoleTests
 
         Program.Call("IMainConsoleServer", "InsertDataForUserPrivacyBigDataCollection", new JArray("i78", true));
         Assert.Equal(ctx.UserId + ":1:" + ctx.DBId, DBUtils.ExecuteScalar(ctx, "SELECT FUSERID || ':' || FISAGREE || ':' || FDBID FROM T_BAS_USERPRIVACYSTATICS WHERE FINST_CODE = 'i78'"));
+    }
+
+    [Fact]
+    public void ASubsystemListsItsFunctionsAndTheirEnabledScreensInTheUsersLocale()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_CONSOLEDETAIL_L WHERE FPKID LIKE 'T66%'; DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID LIKE 'T66%'; DELETE FROM T_META_CONSOLESUBFUNC_L WHERE FPKID LIKE 'T66%';"
+            + " DELETE FROM T_META_CONSOLESUBFUNC WHERE FSUBFUNCID LIKE 'T66%'; DELETE FROM T_META_SUBSYSTEM WHERE FID = 'T66S';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID) VALUES ('T66_OBJ', 100) ON CONFLICT DO NOTHING;"
+            + " INSERT INTO T_META_SUBSYSTEM (FID, FSHOWFORMID) VALUES ('T66S', 'T66_SHOW'); INSERT INTO T_META_CONSOLESUBFUNC (FSUBFUNCID, FSUBSYSTEMID, FSEQ) VALUES ('T66F', 'T66S', 1);"
+            + " INSERT INTO T_META_CONSOLESUBFUNC_L (FPKID, FSUBFUNCID, FLOCALEID, FNAME) VALUES ('T66F', 'T66F', 2052, '功能');"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FSUBFUNCID, FOBJECTID, FSEQ, FSTATUS) VALUES ('T66D', 'T66F', 'T66_OBJ', 2, '1'), ('T66X', 'T66F', 'T66_OBJ', 3, '0');"
+            + " INSERT INTO T_META_CONSOLEDETAIL_L (FPKID, FDETAILFUNCID, FLOCALEID, FNAME) VALUES ('T66D', 'T66D', 2052, '界面'), ('T66X', 'T66X', 2052, '停用')");
+        var tree = (System.Data.DataTable)Program.Call("IMainConsoleServer", "GetSystemSubFuncAndDetail", new JArray("T66S"));
+        Assert.Equal(new[] { "T66F:0", "T66D:T66F" }, tree.Rows.Cast<System.Data.DataRow>().Select(r => r["fid"] + ":" + r["fnodeparent"]));
+        Assert.Equal("T66_SHOW", Program.Call("IMainConsoleServer", "GetSubSystemMenuIfo", new JArray("T66S")));
+        Assert.Equal("界面", Program.Call("IMainConsoleServer", "GetNameByDetailFuncId", new JArray("T66D")));
+    }
+
+    [Fact]
+    public void ACardsCachedValueIsWrittenUpdatedAndReadForTheUserUntilMidnight()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_CARDCACHEDATA WHERE FCARDID = 75");
+        JObject Card(string operation, string value) => new JObject { ["OperateType"] = operation, ["CardId"] = 75, ["FormId"] = "BOS_H5DataViewCard", ["SchemaId"] = "s75", ["ValueObject"] = value };
+        Program.Call("IMainConsoleServer", "CardCacheData", new JArray(Card("insert", "v1")));
+        Program.Call("IMainConsoleServer", "CardCacheData", new JArray(Card("update", "v2")));
+        Assert.Equal("v2", (string)JToken.FromObject(Program.Call("IMainConsoleServer", "CardCacheData", new JArray(Card("read", null))))["ValueObject"]);
+        DBUtils.Execute(ctx, "UPDATE T_BAS_CARDCACHEDATA SET FLASTUPDATETIME = now() - interval '2 day' WHERE FCARDID = 75");
+        Assert.Equal("", (string)JToken.FromObject(Program.Call("IMainConsoleServer", "CardCacheData", new JArray(Card("read", null))))["ValueObject"]);
     }
 }

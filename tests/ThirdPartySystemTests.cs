@@ -55,4 +55,12 @@ public class ThirdPartySystemTests
         var blank = JToken.FromObject(Program.Call("IThirdPartySystemService", "GetThirdUserMapInfo", new JArray(new JObject { ["eid"] = "", ["userId"] = "1" })));
         Assert.Equal("请传入正确的用户信息！", (string)blank["Message"]);
     }
+
+    [Fact]
+    public void ManagerUrlsFallBackToThePortalWhileTheMobileCloudIsUnreachable()
+    {
+        var urls = JToken.FromObject(Program.Call("IThirdPartySystemService", "GetManagerUrl", new JArray()));
+        Assert.Equal("https://portal.example/", (string)urls["HostUrl"]);
+        Assert.Equal("https://portal.example/mobile/webport.html", (string)urls["WebPortUrl"]);
+    }
 }

@@ -184,7 +184,11 @@ namespace Kingdee.BOS.App.Core.Messages
                     }
                     else
                     {
-                        logInfos.Add(MappingLogInfoByDataReader(reader));
+                        LogInfo header = MappingLogInfoByDataReader(reader);
+                        if (header != null)
+                        {
+                            logInfos.Add(header);
+                        }
                     }
                 }
                 reader.Close();
