@@ -177,12 +177,11 @@ namespace Kingdee.BOS.App.Core.DynamiceService
                 // an exception.
                 if (xml != null)
                 {
-                    // XmlWriter writing to a StringBuilder declares UTF-16 in its header, while
-                    // these bytes are UTF-8; the reader relies on the actual bytes, not the
-                    // declared encoding.
-                    using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+                    // XmlWriter writing to a StringBuilder declares UTF-16 in its header, so the
+                    // text is read as text, not as bytes of another encoding.
+                    using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
                     {
-                        model = (T)Ser.ReadObject(ms);
+                        model = (T)Ser.ReadObject(reader);
                     }
                 }
                 return model;
