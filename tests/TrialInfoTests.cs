@@ -41,4 +41,12 @@ public class TrialInfoTests
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_TRIALINFO WHERE FID LIKE 'T5C%'");
         Assert.Equal(2, ((List<string>)Program.Call("ITrialInfoService", "GetAllTrialFormId", new JArray("T5NUM"))).Count);
     }
+
+    [Fact]
+    public void ANewTrialIsWrittenWithItsNameInTheUsersLanguage()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TRIALINFO_L WHERE FID IN (SELECT FID FROM T_BAS_TRIALINFO WHERE FFORMID = 'T5W'); DELETE FROM T_BAS_TRIALINFO WHERE FFORMID = 'T5W'");
+        Program.Call("TrialInfoWriter", "UpdateOrInsertTrialInfo", JArray.Parse("[[{FormId: 'T5W', Number: 'T5WN', Name: '试用功能', EndTime: '2027-01-01T00:00:00', Status: '0'}]]"));
+        Assert.Equal("试用功能", DBUtils.ExecuteScalar<string>(ctx, "SELECT L.FNAME FROM T_BAS_TRIALINFO H JOIN T_BAS_TRIALINFO_L L ON L.FID = H.FID WHERE H.FFORMID = 'T5W' AND L.FLOCALEID = " + ctx.UserLocale.LCID, ""));
+    }
 }

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Cvp;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// ICvpService (database field encryption): the whitelist of fields that may be encrypted, as the host resolves and calls it.
+public class CvpTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void AFieldIsWhitelistedOnceAndAFieldAddedAgainIsNamed()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPWHITELIST WHERE FOBJECTTYPEID = 'F97101'");
+        JArray args = JArray.Parse("[{Items: [{FormId: 'F97101', FieldKey: 'FPHONE'}]}]");
+        Assert.Null(((CvpActivateResult)Program.Call("ICvpService", "CreateCvpWhiteList", args)).Message);
+        args = JArray.Parse("[{Items: [{FormId: 'F97101', FieldKey: 'FPHONE'}, {FormId: 'F97101', FieldKey: 'FMAIL'}]}]");
+        var again = (CvpActivateResult)Program.Call("ICvpService", "CreateCvpWhiteList", args);
+        Assert.True(again.Success);
+        Assert.Contains("FPHONE", again.Message);
+        Assert.Equal(2L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BOS_CVPWHITELIST WHERE FOBJECTTYPEID = 'F97101' AND FISENABLE = 0", 0L));
+    }
+}
