@@ -138,9 +138,14 @@ namespace Kingdee.BOS.App.Host
         public static object GetService(string name, Context ctx)
         {
             Type[] types = Assembly.Load("Kingdee.BOS.App.Core").GetTypes();
-            Type cls = types.FirstOrDefault(t => t.IsClass && !t.IsAbstract && (t.Name == name || t.FullName == name));
+            Type cls = types.FirstOrDefault(t => t.IsClass && (!t.IsAbstract || t.IsSealed) && (t.Name == name || t.FullName == name));
             if (cls != null)
             {
+                // A static class: its methods are called on the type.
+                if (cls.IsAbstract)
+                {
+                    return cls;
+                }
                 // A class made with the Context alone gets it.
                 bool takesContext = cls.GetConstructor(Type.EmptyTypes) == null && cls.GetConstructor(new[] { typeof(Context) }) != null;
                 return takesContext ? Activator.CreateInstance(cls, ctx) : Activator.CreateInstance(cls);
@@ -160,7 +165,8 @@ namespace Kingdee.BOS.App.Host
             Context ctx = Start();
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
-            foreach (MethodInfo m in target.GetType().GetMethods().Where(m => m.Name == method)
+            Type targetType = target as Type ?? target.GetType();
+            foreach (MethodInfo m in targetType.GetMethods().Where(m => m.Name == method)
                 .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1))
             {
                 ParameterInfo[] ps = m.GetParameters();
@@ -228,11 +234,11 @@ namespace Kingdee.BOS.App.Host
                         ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
                     }
                 }
-                object result = m.Invoke(target, values);
+                object result = m.Invoke(target is Type ? null : target, values);
                 WaitForBackgroundWork(busyBefore);
                 return result;
             }
-            throw new MissingMethodException(target.GetType().FullName, method);
+            throw new MissingMethodException(targetType.FullName, method);
         }
 
         private static bool IsDocuments(Type type)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
@@ -48,5 +49,15 @@ public class SMSTests
     {
         var e = Assert.Throws<TargetInvocationException>(() => Program.Call("ISMSService", "SendSMS", new JArray(new JArray("13800000000"), "hello")));
         Assert.Equal("短信配置未启用", e.InnerException.Message);
+    }
+
+    [Fact]
+    public void UsageAndTheAllowancePullStopAtTheUnreachableManagementCentreAndLeaveTheStoredAllowance()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_INTERPOSEMESINFO WHERE FID = 97301; INSERT INTO T_BAS_INTERPOSEMESINFO (FID, FINITVALUE, FTENANTID) VALUES (97301, 'v', '')");
+        var refused = Assert.Throws<TargetInvocationException>(() => Program.Call("ISMSService", "GetSMSCount", new JArray()));
+        Assert.IsType<System.Net.WebException>(refused.InnerException);
+        Program.Call("SmsPullMCSmsInfo", "Execute", new JArray("http://127.0.0.1:9/k3cloud/"));
+        Assert.Equal("v", DBUtils.ExecuteScalar<string>(ctx, "SELECT FINITVALUE FROM T_BAS_INTERPOSEMESINFO WHERE FID = 97301", ""));
     }
 }

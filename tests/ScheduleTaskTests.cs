@@ -128,6 +128,16 @@ public class ScheduleTaskTests
         Run("LightAnalysisScheduleService");
     }
 
+    [Theory]
+    [InlineData("LightAnalysisScheduleService")]
+    [InlineData("IntelligenceDataScheduleService")]
+    public void CloudDataTasksWithParametersStopAtTheSignInServiceWhichIssuesNoCertificate(string task)
+    {
+        string parameters = "{\"userName\":\"u1\",\"lcid\":2052,\"serverUrl\":\"http://127.0.0.1:9/k3cloud/\"}";
+        var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call(task, "Run", new JArray(new JObject { ["ScheduleId"] = "t1", ["Parameters"] = parameters })));
+        Assert.IsType<UnauthorizedAccessException>(e.GetBaseException());
+    }
+
     [Fact]
     public void TrialSyncWritesNothingWhenTheLicenceOffersNoTrial()
     {
