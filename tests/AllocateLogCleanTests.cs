@@ -1,0 +1,28 @@
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The scheduled clean-up of allocation logs (AllocateLogCleanService), run by its class name as the host runs a schedule.
+public class AllocateLogCleanTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void LogsOlderThanTheKeptMonthsGoWithTheirDetailsAndLanguageRows()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCLOGINFO; DELETE FROM T_ORG_AUTOALLOCLOGINFO_L; DELETE FROM T_ORG_AUTOALLOCLOGDETAIL; DELETE FROM T_ORG_AUTOALLOCLOGDETAIL_L;"
+            + " DELETE FROM T_BAS_USERPARAMETER WHERE FPARAMETEROBJID = 'AutoAllocLogBackupCount';"
+            + " INSERT INTO T_BAS_USERPARAMETER (FID, FKEY, FUSERID, FPARAMETEROBJID, FPARAMETERS) VALUES ('t77p', '', -1, 'AutoAllocLogBackupCount', '{\"monthCount\":2,\"isSetCleanLog\":true}');"
+            + " INSERT INTO T_ORG_AUTOALLOCLOGINFO (FID, FSTARTTIME) VALUES (7701, now() - interval '3 months'), (7702, now() - interval '1 month');"
+            + " INSERT INTO T_ORG_AUTOALLOCLOGINFO_L (FPKID, FID, FLOCALEID) VALUES (77011, 7701, 2052), (77021, 7702, 2052);"
+            + " INSERT INTO T_ORG_AUTOALLOCLOGDETAIL (FID, FAUTOALLOCLOGDETAILID) VALUES (7701, 77012), (7702, 77022);"
+            + " INSERT INTO T_ORG_AUTOALLOCLOGDETAIL_L (FPKID, FAUTOALLOCLOGDETAILID, FLOCALEID) VALUES (77013, 77012, 2052), (77023, 77022, 2052)");
+        Program.Call("AllocateLogCleanService", "Run", new JArray(new JObject()));
+        Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGINFO", ""));
+        Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGINFO_L", ""));
+        Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGDETAIL", ""));
+        Assert.Equal("77022", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FAUTOALLOCLOGDETAILID::text, ',') FROM T_ORG_AUTOALLOCLOGDETAIL_L", ""));
+    }
+}
