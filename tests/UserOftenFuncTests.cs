@@ -1,0 +1,39 @@
+using System.Data;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IUserOftenFuncService's cloud-app shortcuts and the free positions among a user's favourites, as the host resolves and calls it.
+public class UserOftenFuncTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void CloudAppsOfATypeAreListedRenamedAndDeleted()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_CLOUDAPPITEM WHERE FID BETWEEN 8301 AND 8309; DELETE FROM T_BAS_CLOUDAPPITEM_L WHERE FID BETWEEN 8301 AND 8309;"
+            + " INSERT INTO T_BAS_CLOUDAPPITEM (FID, FSEQ, FAPPPATH, FCLOUDTYPE, FCREATORID) VALUES (8301, 2, '/a', '1', " + ctx.UserId + "),"
+            + " (8302, 1, '/b', '1', " + ctx.UserId + "), (8303, 1, '/c', '2', " + ctx.UserId + ");"
+            + " INSERT INTO T_BAS_CLOUDAPPITEM_L (FID, FLOCALEID, FNAME) VALUES (8301, " + ctx.UserLocale.LCID + ", 'A'), (8302, " + ctx.UserLocale.LCID + ", 'B'),"
+            + " (8303, " + ctx.UserLocale.LCID + ", 'C')");
+        var apps = (DataTable)Program.Call("IUserOftenFuncService", "GetCurrentCloudAppList", new JArray("1"));
+        Assert.Equal(new object[] { "B", "A" }, new[] { apps.Rows[0]["FNAME"], apps.Rows[1]["FNAME"] });
+        Program.Call("IUserOftenFuncService", "EditCloudApp", new JArray("A2", "/a2", "8301"));
+        Program.Call("IUserOftenFuncService", "DeleteCloudApp", new JArray { new JArray(8302) });
+        apps = (DataTable)Program.Call("IUserOftenFuncService", "GetCurrentCloudAppList", new JArray("1"));
+        Assert.Equal(1, apps.Rows.Count);
+        Assert.Equal("A2", apps.Rows[0]["FNAME"]);
+        Assert.Equal("/a2", apps.Rows[0]["FAPPPATH"]);
+    }
+
+    [Fact]
+    public void TheFirstFreeFavouritePositionFollowsTheUsedOnes()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FUNCTION WHERE FCREATORID = " + ctx.UserId);
+        Assert.Equal(1, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeq", new JArray()));
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_FUNCTION (FID, FSEQ, FCREATORID) VALUES (8311, 1, " + ctx.UserId + "), (8312, 2, " + ctx.UserId + "), (8313, 4, " + ctx.UserId + ")");
+        Assert.Equal(3, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeq", new JArray()));
+    }
+}
