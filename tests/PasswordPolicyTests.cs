@@ -1,0 +1,20 @@
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IPasswordPolicyService's lockout state on T_SEC_USER, as the host resolves and calls it.
+public class PasswordPolicyTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void UnlockingAllUsersClearsTheirErrorCountsLocksAndUnlockTimes()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID IN (8601, 8602);"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FERRORCOUNT, FISLOCK, FUNLOCKTIME) VALUES (8601, 'p1', 5, '1', now()), (8602, 'p2', 2, '0', NULL)");
+        Program.Call("IPasswordPolicyService", "UnlockAllUser", new JArray());
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_SEC_USER WHERE FUSERID IN (8601, 8602) AND (FERRORCOUNT <> 0 OR FISLOCK <> '0' OR FUNLOCKTIME IS NOT NULL)", -1L));
+    }
+}
