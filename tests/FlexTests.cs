@@ -51,4 +51,16 @@ public class FlexTests
         Assert.Equal("Lot", all["T2_LOT"][1033]);
         Assert.False(all.ContainsKey("T2_BIN"));
     }
+
+    [Fact]
+    public void StockLocationsAreTheAuditedEnabledFlexValues()
+    {
+        CacheUtil.ClearCache(ctx.DBId, "FlexValueProperty");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FLEXVALUES WHERE FID BETWEEN 90421 AND 90429;"
+            + " INSERT INTO T_BAS_FLEXVALUES (FID, FFLEXNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES"
+            + " (90421, 'BIN', 'C', 'A'), (90422, 'OLD', 'C', 'B'), (90423, 'NEW', 'A', 'A')");
+        var locations = (Dictionary<long, string>)Program.Call("IFlexService", "GetStockLocId", new JArray());
+        Assert.Equal("BIN", locations[90421]);
+        Assert.False(locations.ContainsKey(90422) || locations.ContainsKey(90423));
+    }
 }
