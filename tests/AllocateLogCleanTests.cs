@@ -1,5 +1,7 @@
 using Kingdee.BOS;
+using Kingdee.BOS.App.Core.Utils;
 using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Cache;
 using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,6 +21,8 @@ public class AllocateLogCleanTests
             + " INSERT INTO T_ORG_AUTOALLOCLOGINFO_L (FPKID, FID, FLOCALEID) VALUES (77011, 7701, 2052), (77021, 7702, 2052);"
             + " INSERT INTO T_ORG_AUTOALLOCLOGDETAIL (FID, FAUTOALLOCLOGDETAILID) VALUES (7701, 77012), (7702, 77022);"
             + " INSERT INTO T_ORG_AUTOALLOCLOGDETAIL_L (FPKID, FAUTOALLOCLOGDETAILID, FLOCALEID) VALUES (77013, 77012, 2052), (77023, 77022, 2052)");
+        // The parameter is read through the user-parameter cache, which an earlier run may have filled.
+        KCacheManagerFactory.Instance.GetCacheManager(UserParameterUtils.RuturnUserParameterRegion(), ctx.GetDBCacheKey()).ClearRegion();
         Program.Call("AllocateLogCleanService", "Run", new JArray(new JObject()));
         Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGINFO", ""));
         Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGINFO_L", ""));
