@@ -195,7 +195,7 @@ namespace Kingdee.BOS.App.Host
                             continue;
                         }
                         values[i] = arg.ToObject(type);
-                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && formId == null)
+                        if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
                         }
