@@ -7,13 +7,13 @@ ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FMODELTYPESUBID int NOT N
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FVERSION varchar(30);
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FMAINVERSION varchar(30);
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FKERNELXML text;
-ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FBASEOBJECTID varchar(100) NOT NULL DEFAULT ' ';
+ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FBASEOBJECTID varchar(100) DEFAULT ' ';
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FDEVTYPE int NOT NULL DEFAULT 0;
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FINHERITPATH varchar(1000);
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FMODIFIERID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FMODIFYDATE timestamp;
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FCOMPUTERINFO varchar(255);
-ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FSUPPLIERNAME varchar(100) NOT NULL DEFAULT ' ';
+ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FSUPPLIERNAME varchar(100) DEFAULT ' ';
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FPASSWORD bytea;
 ALTER TABLE T_META_OBJECTTYPE ADD COLUMN IF NOT EXISTS FPACKAGEID varchar(100);
 
@@ -147,14 +147,23 @@ ALTER TABLE T_MDL_FORMMENUTPL ADD COLUMN IF NOT EXISTS FXML text;
 CREATE TABLE IF NOT EXISTS T_MDL_FORMMENUTPL_L (FID varchar(100) NOT NULL, FLOCALEID int NOT NULL, PRIMARY KEY (FID, FLOCALEID));
 ALTER TABLE T_MDL_FORMMENUTPL_L ADD COLUMN IF NOT EXISTS FXML text;
 
--- The model types the code names (bill 100, dynamic form 200, base data 400, business monitoring 1300) and the element types their forms hold.
+-- The model types the code names (bill 100, dynamic form 200, base data 400, report 500, print template 600, business flow 760/770,
+-- write-back and conversion rules 780/790, business monitoring 1300, mobile bill 1400), each with its metadata service plug-in, and the element types their forms hold.
 INSERT INTO T_MDL_DOMAINMODETYPE (FID, FSEQ, FMETADATASERVICECLASS) VALUES
  (100, 1, 'Kingdee.BOS.App.Core.MetaServicePlugIn.FormMetaServicePlugIn,Kingdee.BOS.App.Core'),
  (200, 2, 'Kingdee.BOS.App.Core.MetaServicePlugIn.FormMetaServicePlugIn,Kingdee.BOS.App.Core'),
  (400, 3, 'Kingdee.BOS.App.Core.MetaServicePlugIn.BaseMetaServicePlugIn,Kingdee.BOS.App.Core'),
- (1300, 4, 'Kingdee.BOS.App.Core.MetaServicePlugIn.WarnMetaServicePlugIn,Kingdee.BOS.App.Core')
+ (1300, 4, 'Kingdee.BOS.App.Core.MetaServicePlugIn.WarnMetaServicePlugIn,Kingdee.BOS.App.Core'),
+ (500, 5, 'Kingdee.BOS.App.Core.MetaServicePlugIn.FormMetaServicePlugIn,Kingdee.BOS.App.Core'),
+ (600, 6, 'Kingdee.BOS.App.Core.MetaServicePlugIn.NoteTemplateMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
+ (760, 7, 'Kingdee.BOS.App.Core.MetaServicePlugIn.BusinessFlowVersionMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
+ (770, 8, 'Kingdee.BOS.App.Core.MetaServicePlugIn.BusinessFlowMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
+ (780, 9, 'Kingdee.BOS.App.Core.MetaServicePlugIn.WriteBackRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
+ (790, 10, 'Kingdee.BOS.App.Core.MetaServicePlugIn.ConvertRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
+ (1400, 11, 'Kingdee.BOS.App.Core.MetaServicePlugIn.MobileMetaServicePlugIn,Kingdee.BOS.App.Core')
 ON CONFLICT DO NOTHING;
-INSERT INTO T_MDL_DOMAINMODETYPE_L (FID, FLOCALEID, FNAME) VALUES (100, 2052, '单据'), (200, 2052, '动态表单'), (400, 2052, '基础资料'), (1300, 2052, '业务监控')
+INSERT INTO T_MDL_DOMAINMODETYPE_L (FID, FLOCALEID, FNAME) VALUES (100, 2052, '单据'), (200, 2052, '动态表单'), (400, 2052, '基础资料'), (1300, 2052, '业务监控'),
+ (500, 2052, '报表'), (600, 2052, '套打模板'), (760, 2052, '业务流程版本'), (770, 2052, '业务流程'), (780, 2052, '反写规则'), (790, 2052, '单据转换规则'), (1400, 2052, '移动单据')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_ELEMENTTYPE (FID, FTYPEID, FELEMENTCLASS, FAPPEARANCECLASS) VALUES
  (100, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
@@ -195,14 +204,16 @@ INSERT INTO T_MDL_DOMAINMODELELEMENTMAP (FENTRYID, FID, FELEMENTTYPEID, FSEQ)
 SELECT m.FID * 1000 + e.FID, m.FID, e.FID, e.FID FROM T_MDL_DOMAINMODETYPE m CROSS JOIN T_MDL_ELEMENTTYPE e
 WHERE e.FID < 100 OR e.FID = m.FID
 ON CONFLICT DO NOTHING;
--- The properties the designer shows and the template sets: the key prefix of each element type and the layout key of a form.
+-- The properties the designer shows and a new form's template takes its defaults from: the layout key of a form and the primary key columns of forms and entities.
 INSERT INTO T_MDL_ELEMENTPROPERTY (FID, FFIELDNAME, FPROPERTYNAME, FVALUETYPE, FMULLANGUAGE) VALUES
- ('Key', 'FKey', 'Key', 16, 0), ('Name', 'FName', 'Name', 16, 1), ('LayoutKey', 'FLayoutKey', 'LayoutKey', 16, 0), ('Caption', 'FCaption', 'Caption', 16, 1)
+ ('Key', 'FKey', 'Key', 16, 0), ('Name', 'FName', 'Name', 16, 1), ('LayoutKey', 'FLayoutKey', 'LayoutKey', 16, 0), ('Caption', 'FCaption', 'Caption', 16, 1),
+ ('PkFieldName', 'FPkFieldName', 'PkFieldName', 16, 0), ('EntryPkFieldName', 'FEntryPkFieldName', 'EntryPkFieldName', 16, 0)
 ON CONFLICT DO NOTHING;
-INSERT INTO T_MDL_ELEMENTPROPERTY_L (FID, FLOCALEID, FNAME) VALUES ('Key', 2052, '标识'), ('Name', 2052, '名称'), ('LayoutKey', 2052, '布局标识'), ('Caption', 2052, '标题')
+INSERT INTO T_MDL_ELEMENTPROPERTY_L (FID, FLOCALEID, FNAME) VALUES ('Key', 2052, '标识'), ('Name', 2052, '名称'), ('LayoutKey', 2052, '布局标识'), ('Caption', 2052, '标题'),
+ ('PkFieldName', 2052, '主键字段'), ('EntryPkFieldName', 2052, '实体主键字段')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_DOMAINMODELELPROPMAP (FENTRYID, FELEMENTPROPERTYID, FSEQ, FDEFAULTVALUE)
-SELECT m.FENTRYID, p.FID, 0, CASE WHEN p.FID = 'LayoutKey' THEN '_Default' WHEN p.FID = 'Key' THEN 'F' ELSE NULL END
+SELECT m.FENTRYID, p.FID, 0, CASE WHEN p.FID = 'LayoutKey' THEN '_Default' WHEN p.FID IN ('PkFieldName', 'EntryPkFieldName') THEN 'FID' ELSE NULL END
 FROM T_MDL_DOMAINMODELELEMENTMAP m CROSS JOIN T_MDL_ELEMENTPROPERTY p
 ON CONFLICT DO NOTHING;
 
@@ -328,3 +339,26 @@ ALTER TABLE T_META_FUNCDETAIL ADD COLUMN IF NOT EXISTS FOBJECTID varchar(100);
 ALTER TABLE T_META_FUNCDETAIL ADD COLUMN IF NOT EXISTS FTYPE int NOT NULL DEFAULT 0;
 ALTER TABLE T_META_FUNCDETAIL ADD COLUMN IF NOT EXISTS FPARAMETERS varchar(2000);
 CREATE TABLE IF NOT EXISTS T_META_MENUFUNC (FMENUID varchar(100) NOT NULL, FFUNCID varchar(100) NOT NULL, PRIMARY KEY (FMENUID, FFUNCID));
+
+-- Lookup classes of base-data forms, conversion rules looked up by source and target form, and the mobile console (a form's delete clears its rows).
+CREATE TABLE IF NOT EXISTS T_META_LOOKUPCLASS (FFORMID varchar(100) PRIMARY KEY);
+ALTER TABLE T_META_LOOKUPCLASS ADD COLUMN IF NOT EXISTS FID varchar(100);
+ALTER TABLE T_META_LOOKUPCLASS ADD COLUMN IF NOT EXISTS FCONTROLLERCLASS varchar(255);
+CREATE TABLE IF NOT EXISTS T_META_CONVERTLOOKUP (FID varchar(100) PRIMARY KEY);
+ALTER TABLE T_META_CONVERTLOOKUP ADD COLUMN IF NOT EXISTS FFLOWID varchar(100);
+ALTER TABLE T_META_CONVERTLOOKUP ADD COLUMN IF NOT EXISTS FRULEID varchar(100);
+ALTER TABLE T_META_CONVERTLOOKUP ADD COLUMN IF NOT EXISTS FSOURCEFORMID varchar(100);
+ALTER TABLE T_META_CONVERTLOOKUP ADD COLUMN IF NOT EXISTS FTARGETFORMID varchar(100);
+CREATE TABLE IF NOT EXISTS T_BAS_MOBILECONSOLE (FID varchar(100) PRIMARY KEY);
+ALTER TABLE T_BAS_MOBILECONSOLE ADD COLUMN IF NOT EXISTS FOBJECTID varchar(100);
+CREATE TABLE IF NOT EXISTS T_BAS_MOBILECONSOLE_L (FPKID varchar(100) PRIMARY KEY);
+ALTER TABLE T_BAS_MOBILECONSOLE_L ADD COLUMN IF NOT EXISTS FID varchar(100);
+ALTER TABLE T_BAS_MOBILECONSOLE_L ADD COLUMN IF NOT EXISTS FLOCALEID int;
+ALTER TABLE T_BAS_MOBILECONSOLE_L ADD COLUMN IF NOT EXISTS FNAME varchar(255);
+CREATE TABLE IF NOT EXISTS T_BAS_MOBILEUSERFUNCTION (FID varchar(100) PRIMARY KEY);
+ALTER TABLE T_BAS_MOBILEUSERFUNCTION ADD COLUMN IF NOT EXISTS FFUNCTIONID varchar(100);
+
+-- The shared cache of loaded runtime metadata (MetaDataLoadService); rows the stand-in cannot serialise are simply not written.
+CREATE TABLE IF NOT EXISTS T_META_OBJECTTYPECACHE (FID varchar(100) PRIMARY KEY);
+ALTER TABLE T_META_OBJECTTYPECACHE ADD COLUMN IF NOT EXISTS FVALUE bytea;
+ALTER TABLE T_META_OBJECTTYPECACHE ADD COLUMN IF NOT EXISTS FVERSION varchar(100);

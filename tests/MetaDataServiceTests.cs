@@ -81,4 +81,32 @@ public class MetaDataServiceTests
             JArray.Parse("['BOS_TestBill',[{'FBillNo':'A','FEntity':[{'FMaterialName':'M1','FQty':1}]}],null,'']")));
         Assert.Contains("licence", (refused.InnerException ?? refused).Message);
     }
+
+    [Fact]
+    public void ANewFormFromTheBillTemplateSavesLoadsAndDeletes()
+    {
+        foreach (string table in new[] { "T_META_OBJECTTYPE", "T_META_OBJECTTYPE_L", "T_META_OBJECTTYPE_E", "T_META_OBJECTTYPENAMEEX" })
+        {
+            DBUtils.Execute(ctx, "DELETE FROM " + table + " WHERE FID = 'BOS_TmplBill'");
+        }
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID = 'BOS_TmplBill'");
+        var service = new MetaDataService();
+        var meta = service.CreateFormTemplate(ctx, 100);
+        meta.Id = "BOS_TmplBill";
+        meta.BusinessInfo.GetForm().Id = "BOS_TmplBill";
+        meta.ModelTypeId = 100;
+        meta.Name[2052] = "模板单据";
+        service.Save(ctx, meta);
+
+        var loaded = (FormMetadata)service.Load(ctx, "BOS_TmplBill", false);
+        Assert.Equal(meta.BusinessInfo.GetEntity(0).TableName, loaded.BusinessInfo.GetEntity(0).TableName);
+        var duplicate = service.CreateFormTemplate(ctx, 100);
+        duplicate.Id = "BOS_TmplBill";
+        duplicate.ModelTypeId = 100;
+        var again = Assert.Throws<KDException>(() => service.Save(ctx, duplicate));
+        Assert.Equal("唯一标识为 BOS_TmplBill 的对象已经存在。", again.Message);
+
+        service.Delete(ctx, "BOS_TmplBill", null);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TmplBill'", 0));
+    }
 }
