@@ -140,3 +140,35 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('ORG_Organizations', 2052, '组织机构') ON CONFLICT DO NOTHING;
 
+
+-- The business-object catalogue and the bill types, on the metadata's own tables.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ObjectType', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_ObjectType</Id><Name>业务对象</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><Name>业务对象</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_OBJECTTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<IntegerField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODELTYPEID</FieldName><PropertyName>FModelTypeId</PropertyName></IntegerField>
+<TextField><Id>FSubSysId</Id><Key>FSubSysId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSID</FieldName><PropertyName>FSubSysId</PropertyName></TextField>
+<IntegerField><Id>FDevType</Id><Key>FDevType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEVTYPE</FieldName><PropertyName>FDevType</PropertyName></IntegerField>
+<TextField><Id>FBaseObjectId</Id><Key>FBaseObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBASEOBJECTID</FieldName><PropertyName>FBaseObjectId</PropertyName></TextField>
+<TextField><Id>FInheritPath</Id><Key>FInheritPath</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FINHERITPATH</FieldName><PropertyName>FInheritPath</PropertyName></TextField>
+<TextField><Id>FMainVersion</Id><Key>FMainVersion</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAINVERSION</FieldName><PropertyName>FMainVersion</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ObjectType', 2052, '业务对象') ON CONFLICT DO NOTHING;
+
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillType', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_BillType</Id><Name>单据类型</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_BillType</Id><Key>BOS_BillType</Key><Name>单据类型</Name><ElementType>400</ElementType><PkFieldName>FBILLTYPEID</PkFieldName><PkFieldType>String</PkFieldType><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation><FormOperation><Id>Delete</Id><Key>Delete</Key><Name>Delete</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>Delete</OperationName></FormOperation></FormOperations></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLTYPE</TableName><EntryPkFieldName>FBILLTYPEID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
+<TextField><Id>FBillFormId</Id><Key>FBillFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLFORMID</FieldName><PropertyName>BillFormId</PropertyName></TextField>
+<CheckBoxField><Id>FIsDefault</Id><Key>FIsDefault</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISDEFAULT</FieldName><PropertyName>IsDefault</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FPrintAfterAudit</Id><Key>FPrintAfterAudit</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPRINTAFTERAUDIT</FieldName><PropertyName>FPRINTAFTERAUDIT</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FControlPrintCount</Id><Key>FControlPrintCount</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCONTROLPRINTCOUNT</FieldName><PropertyName>FCONTROLPRINTCOUNT</PropertyName></CheckBoxField>
+<IntegerField><Id>FMaxPrintCount</Id><Key>FMaxPrintCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAXPRINTCOUNT</FieldName><PropertyName>FMAXPRINTCOUNT</PropertyName></IntegerField>
+<TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>ForbidStatus</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillType</Id><Key>BOS_BillType</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillType', 2052, '单据类型') ON CONFLICT DO NOTHING;
+
