@@ -122,3 +122,18 @@ BEGIN
     END IF;
     EXECUTE format('ALTER TABLE %s ADD CONSTRAINT %s PRIMARY KEY (%s)', $2, $1, $3);
 END $$ LANGUAGE plpgsql;
+
+-- INFORMATION_SCHEMA.TABLES as SQL Server shows it, read by DBUtils in its place: a table name compared with a varchar column compares regardless
+-- of case, so the upper-case names the code registers for the tables it creates match PostgreSQL's folded names.
+CREATE OR REPLACE FUNCTION varchar_eq_citext(varchar, citext) RETURNS boolean
+    AS 'SELECT lower($1) = lower($2::text)' LANGUAGE sql IMMUTABLE;
+CREATE OR REPLACE FUNCTION citext_eq_varchar(citext, varchar) RETURNS boolean
+    AS 'SELECT lower($1::text) = lower($2)' LANGUAGE sql IMMUTABLE;
+DO $$ BEGIN
+    CREATE OPERATOR = (LEFTARG = varchar, RIGHTARG = citext, FUNCTION = varchar_eq_citext, COMMUTATOR = =);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+DO $$ BEGIN
+    CREATE OPERATOR = (LEFTARG = citext, RIGHTARG = varchar, FUNCTION = citext_eq_varchar, COMMUTATOR = =);
+EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+CREATE OR REPLACE VIEW KSQL_INFORMATION_TABLES AS
+    SELECT table_catalog, table_schema, table_name::citext AS table_name, table_type FROM information_schema.tables;

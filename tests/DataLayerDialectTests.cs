@@ -36,6 +36,17 @@ public class DataLayerDialectTests
     }
 
     [Fact]
+    public void TemporaryTablesRegisteredInUpperCaseAreCountedAgainstTheFoldedCatalogueNames()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE IF EXISTS TMPDLCOUNT1; CREATE TABLE TMPDLCOUNT1 (FID INT)");
+        var service = new TemporaryTableService();
+        int before = service.CountNeedDeleteTemporaryTable(ctx);
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPDLCOUNT1', 0, LOCALTIMESTAMP - interval '2 days')");
+        Assert.Equal(before + 1, service.CountNeedDeleteTemporaryTable(ctx));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE TMPDLCOUNT1");
+    }
+
+    [Fact]
     public void SqlServerFormsRunAsWritten()
     {
         // [bracketed] names, a WITH that refers to itself, INSERT without INTO, TOP, and a varchar id list against a number column.
