@@ -88,7 +88,7 @@ public class DataLayerDialectTests
     [Fact]
     public void ScriptBuildersReadTheColumnsTypesAndKeysOfTheReadersSchemaTable()
     {
-        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLRPT; CREATE TABLE TMPDLRPT (FID INT PRIMARY KEY, FNAME VARCHAR(50) NOT NULL DEFAULT '', FAMOUNT DECIMAL(18,2));"
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLRPT; CREATE TABLE TMPDLRPT (FID INT PRIMARY KEY, FNAME VARCHAR(50) NOT NULL DEFAULT '', FAMOUNT DECIMAL(18,2), FDATE TIMESTAMP);"
             + " INSERT INTO TMPDLRPT VALUES (1, 'a', 1.5)");
         var service = new SQLScriptService();
         string create = service.GenCreateTableSQL(ctx, new[] { "TMPDLRPT" });
@@ -96,6 +96,7 @@ public class DataLayerDialectTests
         Assert.Contains("FID INT", create, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("FNAME VARCHAR(50) DEFAULT ''", create, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("FAMOUNT DECIMAL(18,2)", create, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("FDATE DATETIME", create, StringComparison.OrdinalIgnoreCase);
         string insert = service.GenInsertSQLScript(ctx, "PostgreSQL", "TMPDLRPT", "", "FID", "dl", "*", null)["SQLScript"];
         Assert.Contains("VALUES (1,'a',1.50)", insert);
         DBUtils.Execute(ctx, "DROP TABLE TMPDLRPT");

@@ -481,7 +481,7 @@ namespace Kingdee.BOS.App.Data
         {
             { "character varying", DbType.AnsiString }, { "character", DbType.AnsiStringFixedLength }, { "text", DbType.String }, { "smallint", DbType.Int16 },
             { "integer", DbType.Int32 }, { "bigint", DbType.Int64 }, { "numeric", DbType.Decimal }, { "double precision", DbType.Double }, { "real", DbType.Double },
-            { "timestamp without time zone", DbType.DateTime }, { "timestamp with time zone", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
+            { "timestamp", DbType.DateTime }, { "timestamptz", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
             { "xml", DbType.Xml }, { "boolean", DbType.Boolean }
         };
 
