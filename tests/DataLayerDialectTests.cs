@@ -98,7 +98,7 @@ public class DataLayerDialectTests
         Assert.Contains("FAMOUNT DECIMAL(18,2)", create, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("FDATE DATETIME", create, StringComparison.OrdinalIgnoreCase);
         string insert = service.GenInsertSQLScript(ctx, "PostgreSQL", "TMPDLRPT", "", "FID", "dl", "*", null)["SQLScript"];
-        Assert.Contains("VALUES (1,'a',1.50)", insert);
+        Assert.Contains("VALUES (1,'a',1.50,null)", insert);
         DBUtils.Execute(ctx, "DROP TABLE TMPDLRPT");
     }
 
