@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
@@ -44,6 +45,20 @@ public class DataLayerDialectTests
         DBUtils.Execute(ctx, "INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPDLCOUNT1', 0, LOCALTIMESTAMP - interval '2 days')");
         Assert.Equal(before + 1, service.CountNeedDeleteTemporaryTable(ctx));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE TMPDLCOUNT1");
+    }
+
+    [Fact]
+    public void TheOracleNoticeQueryKeepsTheNewestPublishedNoticesWithTheirFirstThirtyCharacters()
+    {
+        // ROWNUM over an unaliased ordered subquery, SUBSTR from 0.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_IMPORTANTNOTICE WHERE FID LIKE 'dl-%';"
+            + " INSERT INTO T_BAS_IMPORTANTNOTICE (FID, FTITLE, FPUBLISHSTATUS, FPUBLISHDATE, FCONTENT) VALUES"
+            + " ('dl-1', 'older', 1, '2098-01-01', '" + new string('y', 40) + "'), ('dl-2', 'newer', 1, '2098-01-02', 'short'), ('dl-3', 'draft', 0, '2098-01-03', '')");
+        System.Data.DataTable table = new ImprotantNoticeService().GetCurrentImportantNoticeList(ctx);
+        var rows = table.Rows.Cast<System.Data.DataRow>().Where(r => ((string)r["fid"]).StartsWith("dl-")).ToArray();
+        Assert.Equal(new[] { "newer", "older" }, Array.ConvertAll(rows, r => (string)r["ftitle"]));
+        Assert.Equal(30, ((string)rows[1]["FCONTENT"]).Length);
+        Assert.InRange(table.Rows.Count, 2, 20);
     }
 
     [Fact]

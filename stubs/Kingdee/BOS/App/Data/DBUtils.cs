@@ -49,6 +49,8 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex RowNumRegex = new Regex(@"\s*\b(?<where>WHERE|AND)\s+ROWNUM\s*(?<op><=|<|=)\s*(?<n>\d+)(?<and>\s+AND\b)?", RegexOptions.IgnoreCase);
 
+        private static readonly Regex SubstrRegex = new Regex(@"\bSUBSTR\s*\(", RegexOptions.IgnoreCase);
+
         private static readonly Regex FromSubqueryRegex = new Regex(@"\bFROM\s*\((?=\s*SELECT\b)", RegexOptions.IgnoreCase);
 
         // The SQL Server and KSQL column types PostgreSQL names otherwise.
@@ -904,7 +906,7 @@ namespace Kingdee.BOS.App.Data
 
         // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part,
         // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
-        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM and CONNECT BY.
+        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
         internal static string Rewrite(string sql)
         {
             sql = OutsideStrings(sql, text =>
@@ -960,6 +962,16 @@ namespace Kingdee.BOS.App.Data
                 if (close < sql.Length && sql[close] == ')' && Regex.IsMatch(sql.Substring(close + 1), @"^\s*($|[);]|(WHERE|ORDER|GROUP|UNION|LIMIT|EXCEPT)\b)", RegexOptions.IgnoreCase))
                 {
                     sql = sql.Insert(close + 1, " kd_sub");
+                }
+            }
+            // Oracle's SUBSTR(s, 0, n) starts at the first character, as SUBSTR(s, 1, n) does.
+            for (match = SubstrRegex.Match(sql); match.Success; match = SubstrRegex.Match(sql, match.Index + match.Length))
+            {
+                int open = match.Index + match.Length;
+                List<string> args = SplitTopLevel(sql.Substring(open, FindEnd(sql, open) - open)).ToList();
+                if (args.Count == 3 && args[1] == "0")
+                {
+                    sql = sql.Substring(0, open) + args[0] + ", 1, " + args[2] + sql.Substring(FindEnd(sql, open));
                 }
             }
             string tree;
