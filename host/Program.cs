@@ -178,6 +178,7 @@ namespace Kingdee.BOS.App.Host
                 {
                     // A form the call names (by a metadata argument or a form id) gives its documents their type.
                     BusinessInfo form = null;
+                    string objectTypeId = null;
                     for (int i = first; i < ps.Length; i++)
                     {
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
@@ -194,6 +195,10 @@ namespace Kingdee.BOS.App.Host
                             continue;
                         }
                         values[i] = arg.ToObject(type);
+                        if (type == typeof(string) && ps[i].Name.IndexOf("objecttypeid", StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            objectTypeId = (string)values[i];
+                        }
                         if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && form == null && values[i] != null)
                         {
                             form = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)values[i], true)).BusinessInfo;
@@ -204,6 +209,11 @@ namespace Kingdee.BOS.App.Host
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
                         if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
                         {
+                            // An object type id names the documents' form too.
+                            if (form == null && objectTypeId != null)
+                            {
+                                form = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, objectTypeId, true)).BusinessInfo;
+                            }
                             if (form == null)
                             {
                                 throw new ArgumentException("documents need the form the call names");

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
@@ -59,6 +61,73 @@ public class WarnRealTimeTests
         Assert.IsType<ArgumentException>(noDocument.InnerException);
         var noQueue = Assert.Throws<TargetInvocationException>(() => Program.Call("IRealTimeWarnService", "AddToWarn", new JArray("TW_Order", null, "SAVE")));
         Assert.IsType<ArgumentException>(noQueue.InnerException);
+    }
+
+    // The test bill (tests/data) with one rule on its save that has no conditions to meet (either set may pass: '0').
+    private void SeedTestBillRule()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(WarnRealTimeTests).Assembly.CodeBase).LocalPath);
+        while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")))
+        {
+            dir = System.IO.Path.GetDirectoryName(dir);
+        }
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_REGULATION_L WHERE FID = 'tw-r3'; DELETE FROM T_BAS_RTWARNEXERESULT WHERE FBILLNO = 'RT004'; DELETE FROM T_TEST_BILL WHERE FID = 99101;"
+            + " INSERT INTO T_BAS_RTIMEWARNSOLUTION (FID, FBILLNO, FDOCUMENTSTATUS, FFORBIDSTATUS, FOBJECTTYPEID) VALUES ('tw-s4', 'RT004', 'C', 'A', 'BOS_TestBill');"
+            + " INSERT INTO T_BAS_REGULATION (FID, FREGULARNUMBER, FREGULAROBJECT, FCHOSECONDITION, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES ('tw-r3', 'R3', 'BOS_TestBill', '0', 'C', 'A');"
+            + " INSERT INTO T_BAS_REGULATION_L (FID, FLOCALEID, FREGULARNAME) VALUES ('tw-r3', 2052, '保存即预警');"
+            + " INSERT INTO T_BAS_RTWARNSLRULE (FID, FRULEID, FWARNLEVEL, FOPEVENT, FMESSAGECHANNEL, FMSGRECEIVERID) VALUES ('tw-s4', 'tw-r3', '1', '2', '1', '1');"
+            + " INSERT INTO T_BAS_REGTRIGGERSELECT VALUES ('tw-t3', 'tw-r3', 'SAVE');"
+            + " INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (99101, 'TW001', 'A')");
+    }
+
+    private string Records()
+    {
+        return string.Join(",", DBUtils.ExecuteDynamicObject(ctx, "SELECT D.FRULEID, D.FSENDSTATUS FROM T_BAS_RTWARNEXERESULT R"
+            + " INNER JOIN T_BAS_RTWARNEXEDETAIL D ON D.FID = R.FID WHERE R.FBILLNO = 'RT004'").Select(r => r[0] + ":" + r[1]));
+    }
+
+    [Fact]
+    public void ADocumentMeetingARuleWarnsAndItsRunIsRecorded()
+    {
+        SeedTestBillRule();
+        var result = (WarnResult)Program.Call("IRealTimeWarnService", "ExecuteWarn", new JArray("BOS_TestBill", new JObject { ["Id"] = 99101, ["FBillNo"] = "TW001" }, "SAVE", 0));
+        Assert.True(result.IsWarning);
+        Assert.Equal("tw-r3:1", Records());
+        var other = (WarnResult)Program.Call("IRealTimeWarnService", "ExecuteWarn", new JArray("BOS_TestBill", new JObject { ["Id"] = 99101 }, "AUDIT", 0));
+        Assert.False(other.IsWarning);
+    }
+
+    [Fact]
+    public void ABatchReloadsItsDocumentsByKeyAndRecordsTheRun()
+    {
+        SeedTestBillRule();
+        var results = (List<WarnResult>)Program.Call("IRealTimeWarnService", "ExecuteWarnBatch", new JArray("BOS_TestBill", new JArray(), new JArray("SAVE"), new JArray("99101"), 0));
+        Assert.True(Assert.Single(results).IsWarning);
+        Assert.StartsWith("tw-r3:", Records());
+        Assert.Empty((List<WarnResult>)Program.Call("IRealTimeWarnService", "ExecuteWarnBatch", new JArray("TW_None", null, new JArray("SAVE"), new JArray("1"), 0)));
+    }
+
+    [Fact]
+    public void AQueuedDocumentIsParsedLaterByTheQueuesProcessor()
+    {
+        SeedTestBillRule();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_REGULATION_L WHERE FID = 'tw-r4'; INSERT INTO T_BAS_REGULATION (FID, FREGULARNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES ('tw-r4', 'R4', 'C', 'A');"
+            + " INSERT INTO T_BAS_RTWARNSLRULE (FID, FRULEID, FWARNLEVEL, FOPEVENT) VALUES ('tw-s4', 'tw-r4', '1', '2'); INSERT INTO T_BAS_REGTRIGGERSELECT VALUES ('tw-t4', 'tw-r4', 'AUDIT')");
+        var processor = new Kingdee.BOS.App.Core.RealTimeWarn.MQ.MQProcessorProvider().GetMQProcessor();
+        processor.Start();
+        try
+        {
+            Program.Call("IRealTimeWarnService", "AddToWarn", new JArray("BOS_TestBill", new JObject { ["Id"] = 99101 }, "DELETE"));
+            Assert.Equal("", Records());
+            // The queue's run is at the operation's end: the rule on another operation is recorded as not triggered.
+            Program.Call("IRealTimeWarnService", "AddToWarn", new JArray("BOS_TestBill", new JObject { ["Id"] = 99101 }, "SAVE"));
+            Assert.StartsWith("tw-r4:", Records());
+        }
+        finally
+        {
+            processor.Stop();
+        }
     }
 
     [Fact]
