@@ -194,3 +194,16 @@ ALTER TABLE T_BAS_WARNUSERMESSAGE ADD COLUMN IF NOT EXISTS FUSERID bigint;
 ALTER TABLE T_BAS_WARNUSERMESSAGE ADD COLUMN IF NOT EXISTS FLAPPMSGID bigint;
 ALTER TABLE T_BAS_WARNUSERMESSAGE ADD COLUMN IF NOT EXISTS FWARNMSGID varchar(36);
 ALTER TABLE T_BAS_WARNUSERMESSAGE ADD COLUMN IF NOT EXISTS FCREATETIME timestamp;
+
+-- The public account form the alert reminders read by number (SYS_YWJK): its account id and key (IWarnLightAppService.LoadPubAccount).
+ALTER TABLE T_BAS_PUBLICACCOUNT ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PublicAccount', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_PublicAccount</Id><Name>公共号</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_PublicAccount</Id><Key>BOS_PublicAccount</Key><Name>公共号</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>PUBLICACCOUNT</Id><Key>PUBLICACCOUNT</Key><ElementType>34</ElementType><TableName>T_BAS_PUBLICACCOUNT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FAccountID</Id><Key>FAccountID</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FACCOUNTID</FieldName><PropertyName>AccountID</PropertyName></TextField>
+<TextField><Id>FAccountKey</Id><Key>FAccountKey</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FACCOUNTKEY</FieldName><PropertyName>AccountKey</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PublicAccount</Id><Key>BOS_PublicAccount</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PublicAccount', 2052, '公共号') ON CONFLICT DO NOTHING;

@@ -141,6 +141,21 @@ public class WarnLightAppTests
     }
 
     [Fact]
+    public void ARemindNeedsTheAccountsCloudHostElseTheChatPlatformAnswers()
+    {
+        SeedInbox();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tl-i1'; DELETE FROM T_BAS_PUBLICACCOUNT WHERE FNUMBER = 'SYS_YWJK';"
+            + " INSERT INTO T_BAS_WARNINSIDEMESSAGE (FID, FCONTENT) VALUES ('tl-i1', '2 张订单逾期'); UPDATE T_BAS_WARNUSERMESSAGE SET FWARNMSGID = 'tl-i1' WHERE FID = 77801;"
+            + " INSERT INTO T_BAS_PUBLICACCOUNT (FID, FACCOUNTID, FACCOUNTKEY, FNUMBER) VALUES (99301, 'XT01', 'key', 'SYS_YWJK')");
+        var noHost = (ResultInfo)Program.Call("IWarnLightAppService", "SendRemindersMessasge", new JArray(77801, "ope1"));
+        Assert.Equal("未配置轻应用外网地址", noHost.Message);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_PUBLICACCOUNT WHERE FNUMBER = 'SYS_YWJK'");
+        var sent = (ResultInfo)Program.Call("IWarnLightAppService", "SendRemindersMessasge", new JArray(77801, "ope1"));
+        Assert.False(sent.Successful);
+        Assert.NotEqual("未配置轻应用外网地址", sent.Message);
+    }
+
+    [Fact]
     public void SummariesOfASettingAreDeletedOnlyWhenCreatedAfterTheTime()
     {
         SeedInbox();
