@@ -105,6 +105,30 @@ public class WarnPlanTests
     }
 
     [Fact]
+    public void HistoryOlderThanTheKeptMonthsIsClearedAtTheClearTimeOnly()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERPARAMETER WHERE FPARAMETEROBJID IN ('WarnClearRuleSettingKey', 'WarnClearRuleTaskKey');"
+            + " DELETE FROM T_BAS_WARNEXECUTERESULT WHERE FEXECUTERESULTID LIKE 'tw-%'; DELETE FROM T_BAS_WARNEXECUTEDETAIL WHERE FDETAILID LIKE 'tw-%';"
+            + " INSERT INTO T_BAS_WARNEXECUTERESULT (FEXECUTERESULTID, FWARNID, FEXECUTESTARTTIME) VALUES ('tw-old', 'tw-p1', now() - interval '5 months'), ('tw-new', 'tw-p1', now() - interval '1 month');"
+            + " INSERT INTO T_BAS_WARNEXECUTEDETAIL (FDETAILID, FEXECUTERESULTID) VALUES ('tw-dold', 'tw-old'), ('tw-dnew', 'tw-new')");
+        var service = new Kingdee.BOS.App.Core.UserParameterService();
+        service.Save(ctx, "WarnClearRuleSettingKey", -1, new WarnClearRuleSetting { IsEnabled = false, LastMonth = 3, ClearTime = DateTime.Now.AddMinutes(-10) }.ToJsonString(), "", false);
+        Program.Call("IWarnService", "ExecuteDataClearTask", new JArray());
+        Assert.Equal("tw-dnew,tw-dold", Kept());
+
+        service.Save(ctx, "WarnClearRuleSettingKey", -1, new WarnClearRuleSetting { IsEnabled = true, LastMonth = 3, ClearTime = DateTime.Now.AddMinutes(-10) }.ToJsonString(), "", false);
+        Program.Call("IWarnService", "ExecuteDataClearTask", new JArray());
+        Assert.Equal("tw-dnew", Kept());
+        var setting = WarnClearRuleSetting.Deserialize(service.Load(ctx, "WarnClearRuleSettingKey", -1, ""));
+        Assert.Equal(DateTime.Now.Date.AddDays(1), setting.NextTime.Date);
+    }
+
+    private string Kept()
+    {
+        return string.Join(",", DBUtils.ExecuteDynamicObject(ctx, "SELECT FDETAILID FROM T_BAS_WARNEXECUTEDETAIL WHERE FDETAILID LIKE 'tw-%' ORDER BY 1").Select(r => r[0]));
+    }
+
+    [Fact]
     public void TheAlertLicenceCheckRefuses()
     {
         var refused = Assert.Throws<TargetInvocationException>(() => Program.Call("IWarnService", "WarnLicControl", new JArray(2)));
