@@ -1,4 +1,5 @@
 // Stand-in for the platform's Kingdee.BOS.Core.ExtendedDataEntity: a data row with its bill and row position and a bag of extra values.
+using System;
 using System.Collections.Generic;
 using Kingdee.BOS.Orm.DataEntity;
 
@@ -46,7 +47,8 @@ namespace Kingdee.BOS.Core
                 object value;
                 if (this._extends != null && this._extends.TryGetValue(key, out value))
                 {
-                    return value;
+                    // A value left as a batch request's answer (Func<object>) is read as that answer.
+                    return value is Func<object> ? ((Func<object>)value)() : value;
                 }
                 if (this.DataEntity != null && this.DataEntity.DynamicObjectType.Properties.ContainsKey(key))
                 {
