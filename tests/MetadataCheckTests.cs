@@ -1,4 +1,6 @@
+using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
@@ -7,27 +9,25 @@ using Kingdee.BOS.Core.BosCheck.Dto;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The metadata check tasks of IMetadataCheckService: two check items (field checks, of type 1, and entity checks, of type 2) run on one form.
+// The metadata check tasks of IMetadataCheckService with the check items db/ ships, run on the test bill.
 public class MetadataCheckTests
 {
     private readonly Context ctx = Program.Start();
 
     public MetadataCheckTests()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CHECKITEM; DELETE FROM T_BOS_CHECKITEM_L;"
-            + " INSERT INTO T_BOS_CHECKITEM (FID, FCHECKDOMAIN, FCHECKTYPE, FPRIORITY, FCLASSNAME) VALUES"
-            + " ('MCT1', '1', '1', '1', 'Kingdee.BOS.App.Core.BosCheck.MetadataCheck.FieldBosCheck,Kingdee.BOS.App.Core'),"
-            + " ('MCT2', '1', '2', '1', 'Kingdee.BOS.App.Core.BosCheck.MetadataCheck.EntityBosCheck,Kingdee.BOS.App.Core');"
-            + " INSERT INTO T_BOS_CHECKITEM_L (FID, FLOCALEID, FNAME) VALUES ('MCT1', " + ctx.UserLocale.LCID + ", '字段'), ('MCT2', " + ctx.UserLocale.LCID + ", '实体')");
+        string dir = Path.GetDirectoryName(new Uri(typeof(MetadataCheckTests).Assembly.CodeBase).LocalPath);
+        string data = Path.Combine(dir, "data", "BOS_TestBill.sql");
+        DBUtils.Execute(ctx, File.ReadAllText(File.Exists(data) ? data : Path.Combine(dir, "..", "..", "..", "data", "BOS_TestBill.sql")));
     }
 
     [Fact]
     public void ACheckTaskIsCreatedForTheMatchingItemsAndRunsToItsEnd()
     {
-        var started = (ResponseDto)Program.Call("IMetadataCheckService", "BeginCheck", JArray.Parse("[{CheckTypeList:[1],ObjectList:{'BD_MATERIAL':'物料'}}]"));
+        var started = (ResponseDto)Program.Call("IMetadataCheckService", "BeginCheck", JArray.Parse("[{CheckTypeList:[1],PriorityList:[3],ObjectList:{'BOS_TestBill':'测试单据'}}]"));
         Assert.Equal(0, started.Code);
         string taskId = started.Msg;
-        Assert.Equal("MCT1", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCHECKITEMID, ',') FROM T_BOS_CHECKTASKENTRY WHERE FID = @FID", "", new SqlParam("@FID", KDDbType.String, taskId)));
+        Assert.Equal("BOS_EntityBosCheck", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCHECKITEMID, ',') FROM T_BOS_CHECKTASKENTRY WHERE FID = @FID", "", new SqlParam("@FID", KDDbType.String, taskId)));
         // The check runs on a background task; it leaves the waiting and running states when it ends.
         Stopwatch watch = Stopwatch.StartNew();
         string status;
@@ -36,7 +36,9 @@ public class MetadataCheckTests
         {
             Thread.Sleep(200);
         }
-        Assert.DoesNotContain(status, "012");
+        Assert.Equal("3", status);
+        Assert.True(DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BOS_CHECKTASKDETAIL d JOIN T_BOS_CHECKTASKENTRY e ON d.FENTRYID = e.FENTRYID WHERE e.FID = @FID AND d.FCHECKOBJECT = 'BOS_TestBill'", 0,
+            new SqlParam("@FID", KDDbType.String, taskId)) > 0);
         var progress = (BosCheckResultResponseDto)Program.Call("IMetadataCheckService", "GetTaskProgress", new JArray(taskId, null));
         Assert.Equal(100, progress.Progress);
         Assert.Single(progress.TaskEntrys);
@@ -45,7 +47,7 @@ public class MetadataCheckTests
     [Fact]
     public void RequestsWithoutItemsOrTasksAreAnswered()
     {
-        var none = (ResponseDto)Program.Call("IMetadataCheckService", "BeginCheck", JArray.Parse("[{CheckTypeList:[3],ObjectList:{'BD_MATERIAL':'物料'}}]"));
+        var none = (ResponseDto)Program.Call("IMetadataCheckService", "BeginCheck", JArray.Parse("[{CheckTypeList:[1],PriorityList:[1],ObjectList:{'BOS_TestBill':'测试单据'}}]"));
         Assert.Equal(1, none.Code);
         Assert.Equal("找不到合适的检测项", none.Msg);
         Assert.Equal(1, ((ResponseDto)Program.Call("IMetadataCheckService", "StopCheck", JArray.Parse("['']"))).Code);
