@@ -23,6 +23,8 @@ public class BusinessFlowTests
             + " ('r1', 'i1', 1, 't_PUR_POOrderEntry', 11, 't_STK_InStockEntry', 21, '0', NOW(), 0),"
             + " ('r2', 'i1', 1, 't_PUR_POOrderEntry', 12, 't_STK_InStockEntry', 22, '0', NOW(), 1);"
             + " INSERT INTO T_BF_INSTANCEAMOUNT VALUES ('d1', 'r1', 'FQty', 'FRealQty', 5, NOW())");
+        // The table definitions are cached per database; the next read takes the rows above.
+        new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
     }
 
     [Fact]
@@ -87,5 +89,21 @@ public class BusinessFlowTests
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FFVERSION FROM T_BF_INSTANCESNAP WHERE FCID = 'BFTS1'", ""));
         var e = Assert.ThrowsAny<Exception>(() => Program.Call("IBusinessFlowTrackerService", "GetUpgrateTotalCount", new JArray()));
         Assert.Contains("不再支持升级为表形式存储", (e.InnerException ?? e).Message);
+    }
+}
+
+// A flow chart's design saved through the flow service as the designer hands it over (its name is a LocaleValue, which a request's JSON can't carry).
+public class BusinessFlowDesignTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void ASavedFlowChartIsStoredAsAProcessDefinition()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_PROCDEF WHERE FID = 'BFT_FLOW1'; DELETE FROM T_BF_PROCDEF_L WHERE FID = 'BFT_FLOW1'");
+        var model = new Kingdee.BOS.Core.BusinessFlow.BusinessflowModel { Id = "BFT_FLOW1", Number = "BF001", Name = new Kingdee.BOS.LocaleValue("测试流程", ctx.UserLocale.LCID), KernelXml = "<FlowElement/>", DesignerXml = "<d/>" };
+        Assert.Equal("BFT_FLOW1", new Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataService().SaveModel(ctx, model));
+        Assert.Equal("BF001", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNUMBER FROM T_BF_PROCDEF WHERE FID = 'BFT_FLOW1'", ""));
+        Assert.Equal("测试流程", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_BF_PROCDEF_L WHERE FID = 'BFT_FLOW1'", ""));
     }
 }

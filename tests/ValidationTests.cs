@@ -19,19 +19,20 @@ public class ValidationTests
     {
         string dir = Path.GetDirectoryName(new Uri(typeof(ValidationTests).Assembly.CodeBase).LocalPath);
         string data = Path.Combine(dir, "data", "BOS_TestBill.sql");
-        DBUtils.Execute(ctx, File.ReadAllText(File.Exists(data) ? data : Path.Combine(dir, "..", "..", "..", "data", "BOS_TestBill.sql")));
-        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_Bill';"
-            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML)"
-            + " SELECT 'FLT_Bill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, replace(replace(replace(FKERNELXML, 'BOS_TestBill', 'FLT_Bill'),"
-            + " '</Validations></FormOperation>', '<FieldRepeatValidation><Id>NoRepeat</Id><Key>NoRepeat</Key><Express>FBillHead:FBillNo</Express></FieldRepeatValidation></Validations></FormOperation>'),"
-            + " '<OperationName>删除</OperationName></FormOperation>', '<OperationName>删除</OperationName><Validations><IsPushValidation><Id>Pushed</Id><Key>Pushed</Key></IsPushValidation></Validations></FormOperation>')"
-            + " FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill';"
+        // The test bill's own script, made into FLT_Bill with two more rules.
+        string form = File.ReadAllText(File.Exists(data) ? data : Path.Combine(dir, "..", "..", "..", "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", "FLT_Bill")
+            .Replace("</Validations></FormOperation>", "<FieldRepeatValidation><Id>NoRepeat</Id><Key>NoRepeat</Key><Express>FBillHead:FBillNo</Express></FieldRepeatValidation></Validations></FormOperation>")
+            .Replace("<OperationName>删除</OperationName></FormOperation>", "<OperationName>删除</OperationName><Validations><IsPushValidation><Id>Pushed</Id><Key>Pushed</Key></IsPushValidation></Validations></FormOperation>");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_Bill'; DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'FLT_Bill';" + form);
+        DBUtils.Execute(ctx, ""
             + " DELETE FROM T_TEST_BILL WHERE FID IN (801, 802); DELETE FROM T_TEST_BILLENTRY WHERE FID IN (801, 802);"
             + " INSERT INTO T_TEST_BILL (FID, FBILLNO) VALUES (801, 'FLT001'), (802, 'FLT002');"
             + " INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME) VALUES (8011, 801, 1, 'M'), (8021, 802, 1, 'M');"
             + " DELETE FROM T_BF_TABLEDEFINE WHERE FTABLEID = 9; INSERT INTO T_BF_TABLEDEFINE VALUES (9, 'FLT_Bill', 'FEntity', 't_Test_BillEntry', 'T_TEST_BILLENTRY', 5009);"
             + " DELETE FROM T_BF_INSTANCEENTRY WHERE FROUTEID = 'rflt';"
             + " INSERT INTO T_BF_INSTANCEENTRY VALUES ('rflt', 'iflt', 1, 't_Test_BillEntry', 8011, 't_STK_InStockEntry', 31, '0', NOW(), 0)");
+        // The table definitions are cached per database; the next read takes the rows above.
+        new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
     }
 
     [Fact]

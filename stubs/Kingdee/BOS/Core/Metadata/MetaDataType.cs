@@ -22,8 +22,8 @@ namespace Kingdee.BOS.Core.Metadata
 
         public const int DisassemblyQtyField = 50;
 
-        public const int BusinessFlow = 700;
+        public const int BusinessFlow = 770;
 
-        public const int BusinessFlowVersion = 710;
+        public const int BusinessFlowVersion = 760;
     }
 }
