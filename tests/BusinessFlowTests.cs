@@ -81,6 +81,17 @@ public class BusinessFlowTests
     }
 
     [Fact]
+    public void TheScheduledArchiveMovesOldWriteBackSnapshotsToHistoryCompressed()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'WBT%'; DELETE FROM T_BF_INSTANCESNAPHIS WHERE FCID LIKE 'WBT%';"
+            + " INSERT INTO T_BF_INSTANCESNAP (FCID, FXMLBODY, FCREATETIME, FMODIFYTIME, FFVERSION) VALUES"
+            + " ('WBT1', '<x/>', NOW() - INTERVAL '1 year', NOW() - INTERVAL '1 year', '2'), ('WBT2', '<x/>', NOW(), NOW(), '2')");
+        Program.Call("WBRecordSchedule", "Run", JArray.Parse("[{ScheduleId:'WBT'}]"));
+        Assert.Equal("WBT2", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCID, ',') FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'WBT%'", ""));
+        Assert.Equal("WBT1 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCID || ' ' || FZIPTYPE, ',') FROM T_BF_INSTANCESNAPHIS WHERE FCID LIKE 'WBT%' AND FXMLBODY IS NULL AND FXMLZIP <> ''", ""));
+    }
+
+    [Fact]
     public void TheOldSnapshotUpgradeMarksTheSnapshotAndTheTableFormIsRefused()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCESNAP WHERE FCID = 'BFTS1';"
