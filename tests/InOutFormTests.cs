@@ -6,6 +6,9 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.Core.NotePrint;
+using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -52,5 +55,17 @@ public class InOutFormTests
         var schema = (Tuple<DataSet, Dictionary<string, string>>)Program.Call("IDevReportService", "GetSchemaData", new JArray("BOS_TestBill"));
         Assert.Equal(new[] { "T_TEST_BILL", "T_TEST_BILLENTRY" }, schema.Item1.Tables.Cast<DataTable>().Select(t => t.TableName));
         Assert.Equal("单据编号", schema.Item2["T_TEST_BILL.FBillNo"]);
+    }
+
+    [Fact]
+    public void BillsWithoutAUsableNoteTemplateAreNotPrinted()
+    {
+        var plan = (PrintOperationResult)Program.Call("IPrintService", "GetPrintOperationResult", JArray.Parse("[{'FormId':'BOS_TestBill','BillIds':['2391','2392']}]"));
+        Assert.False(plan.Success);
+        Assert.Contains("T23-1(2391)", plan.ErrMessage);
+        Assert.Null(Program.Call("IPrintService", "GetPrintOperationResult", JArray.Parse("[{'FormId':'BOS_TestBill'}]")));
+        Assert.False(((PrintTemplateSetting)Program.Call("IPrintService", "GetPrintTemplateSetting", new JArray("BOS_TestBill", 1L))).ValidateNotePermission);
+        var pages = (ResultInfo<List<JSONObject>>)Program.Call("IPrintService", "GenerateNotePrintPage", JArray.Parse("[{'FormId':'BOS_TestBill','ItemList':[{'TemplateId':'T1','BillId':'2391'}]}]"));
+        Assert.Equal("UsableTemplates is null Or Empty (formId is BOS_TestBill)", pages.Message);
     }
 }

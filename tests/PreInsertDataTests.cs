@@ -43,4 +43,14 @@ public class PreInsertDataTests
         Program.Call("PermissionObjectPIDService", "Clear", new JArray());
         Assert.Equal("6e44119a58cb4a8e86f6c385e14a17ad", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FPREPERITEMID, ',') FROM T_SEC_PERMISSIONITEMENTRY WHERE FITEMID = '4ce350fdd203407cab4939d50f0022cc'"));
     }
+
+    [Fact]
+    public void ClearingRepairsBaseDataTypesCreatorDateAndSubsystem()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID IN ('BOS_ExportRecord', 'T23_NOFORM');"
+            + " INSERT INTO T_META_BASEDATATYPE (FBASEDATATYPEID, FCREATORID) VALUES ('BOS_ExportRecord', 0), ('T23_NOFORM', 7)");
+        Program.Call("BaseDataTypePIDService", "Clear", new JArray());
+        Assert.Equal("16394/BOS,7/", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FCREATORID || '/' || COALESCE(FSUBSYSTEMID, ''), ',' ORDER BY FBASEDATATYPEID)"
+            + " FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID IN ('BOS_ExportRecord', 'T23_NOFORM') AND FCREATEDATE IS NOT NULL"));
+    }
 }
