@@ -49,6 +49,13 @@ public class InOutFormTests
         Assert.Contains("T23-2", rows.Select(r => (string)r["FBillNo"]));
         Assert.DoesNotContain("T23-1", rows.Select(r => (string)r["FBillNo"]));
         Assert.True((long)Program.Call("ConvertCountQueryService", "GetDataRowCount", JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, null]")) >= 2);
+        var byIds = new Kingdee.BOS.App.Core.Query.QueryService().GetDynamicObjectCollection(ctx, new Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter
+        {
+            FormId = "BOS_TestBill",
+            SelectItems = Kingdee.BOS.Core.Metadata.SelectorItemInfo.CreateItems("FBillNo"),
+            FilterClauseWihtKey = "exists (" + Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(2, "@FID", 1, false) + " where b.FID = t0.FID)"
+        }, new List<SqlParam> { new SqlParam("@FID", KDDbType.udt_inttable, new[] { 2392L, 1L }) });
+        Assert.Equal("T23-2", Assert.Single(byIds)["FBillNo"]);
         var missing = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IQueryService", "GetDynamicObjectCollection", JArray.Parse("[{'FormId':'BOS_TestBill'}, null]")));
         Assert.IsType<ArgumentNullException>(missing.InnerException);
 

@@ -109,6 +109,7 @@ namespace Kingdee.BOS.Core.SqlBuilder
         }
 
         // The expression with each field key (outside quoted text) replaced by its column; the fields' tables join the query.
+        // The column of an id set (StringUtils.GetSqlWithCardinality's "unnest(@p) b(FID)") is no field key.
         public string GetRealExpress(string expression)
         {
             if (string.IsNullOrWhiteSpace(expression))
@@ -118,7 +119,7 @@ namespace Kingdee.BOS.Core.SqlBuilder
             string[] parts = expression.Split('\'');
             for (int i = 0; i < parts.Length; i += 2)
             {
-                parts[i] = Regex.Replace(parts[i], @"(?<![\w.@#$])[A-Za-z_][\w.]*", m => this.ToColumn(m.Value));
+                parts[i] = Regex.Replace(parts[i], @"(?<![\w.@#$])(?<!unnest\(@\w+\) b\()[A-Za-z_][\w.]*", m => this.ToColumn(m.Value));
             }
             return string.Join("'", parts);
         }
