@@ -98,7 +98,7 @@ namespace Kingdee.BOS.App.Host
                 string exe = new Uri(typeof(Program).Assembly.CodeBase).LocalPath;
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
-                    new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                    new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.Business.DynamicForm" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");

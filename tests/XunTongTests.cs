@@ -59,4 +59,14 @@ public class XunTongTests
         Assert.Equal("appId:2432 not exist", (string)Call("IYunZhiJiaAccessService", "GetLightAppInfo", "2432")["error"]);
         Assert.Contains("轻应用ID不对", (string)Call("IYunZhiJiaAccessService", "GetLightAppInfo", "abc")["error"]);
     }
+
+    [Fact]
+    public void AUsersMapIsReplacedWhenItIsSavedAgainAndFoundByOpenId()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_XTUSERMAP WHERE FUSERID = 2341 OR FOPENID LIKE 'o23%'");
+        Program.Call("IYunZhiJiaService", "SaveUserMap", new JArray(new JObject { ["UserId"] = 2341, ["OpenId"] = "o23a", ["Phone"] = "13800000023" }));
+        Program.Call("IYunZhiJiaService", "SaveUserMap", new JArray(new JObject { ["UserId"] = 2341, ["OpenId"] = "o23b", ["Phone"] = "13800000023" }));
+        Assert.Equal(0, (int)Call("IYunZhiJiaService", "GetK3CloudUser", "o23a"));
+        Assert.Equal(1L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_SEC_XTUSERMAP WHERE FUSERID = 2341 AND FOPENID = 'o23b' AND FPHONE_SHA <> ''"));
+    }
 }
