@@ -1,7 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Serialization;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -68,5 +74,50 @@ public class XunTongTests
         Program.Call("IYunZhiJiaService", "SaveUserMap", new JArray(new JObject { ["UserId"] = 2341, ["OpenId"] = "o23b", ["Phone"] = "13800000023" }));
         Assert.Equal(0, (int)Call("IYunZhiJiaService", "GetK3CloudUser", "o23a"));
         Assert.Equal(1L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_SEC_XTUSERMAP WHERE FUSERID = 2341 AND FOPENID = 'o23b' AND FPHONE_SHA <> ''"));
+    }
+
+    // The chat platform's parameters as a saved BOS_XunTongConfig row holds them (their save stops at the licence check), or none.
+    private void Config(bool enabled)
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_XunTongConfig'");
+        if (enabled)
+        {
+            var form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_XunTongConfig", true);
+            var config = new DynamicObject(form.BusinessInfo.GetDynamicObjectType());
+            config["FEID"] = "e24";
+            config["FEnabled"] = true;
+            config["FDBID"] = ctx.DBId;
+            string xml = new DcxmlSerializer(new DynamicObjectDcxmlBinder(form.BusinessInfo)) { NeedDBIgnore = false }.SerializeToString(config);
+            DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FPARAMETERS) VALUES ('t24', 'BOS_XunTongConfig', @X)",
+                new List<SqlParam> { new SqlParam("@X", KDDbType.String, xml) });
+        }
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
+    }
+
+    [Fact]
+    public void ANoticeReachesThePushServerOnlyOnceTheTeamIsConfiguredAndSendingIsOn()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2441; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2441, 'x24c', 2441)");
+        var message = new JObject { ["Users"] = new JArray("2441"), ["Title"] = "t", ["Text"] = "hello", ["PubAcctCode"] = "XT-24", ["PubAcctKey"] = "k24" };
+        try
+        {
+            Config(false);
+            Assert.Contains("未启用云之家发送消息", (string)Call("IXunTongService", "AnsySendMessage", message)["Msg"]);
+            var defaults = Call("IThirdPartySystemService", "GetMobileStandardsIntegrationConfig");
+            Assert.False((bool)defaults["SendLightAppMsg"]);
+
+            Config(true);
+            Assert.Equal("e24", (string)Call("IYunZhiJiaService", "GetYunZhiJiaInfo")["EID"]);
+            defaults = Call("IThirdPartySystemService", "GetMobileStandardsIntegrationConfig");
+            Assert.True((bool)defaults["SendLightAppMsg"] && (bool)defaults["ResendLightAppMsg"]);
+            Assert.Equal(7, (int)defaults["ResendLightAppMsgTimeLimit"]);
+            var sent = Call("IXunTongService", "AnsySendMessage", message);
+            Assert.False((bool)sent["IsSuccess"]);
+            Assert.Contains("unreachable", (string)sent["Msg"]);
+        }
+        finally
+        {
+            Config(false);
+        }
     }
 }
