@@ -54,4 +54,17 @@ public class BigDataCollectTests
         Assert.Equal(ctx.UserId, DBUtils.ExecuteScalar<long>(ctx, "SELECT FUSERID FROM T_BAS_UIPATTERNSTATISTIC WHERE FUIPATTERN = 1 AND FSTCDATE = '" + today + "'", 0L));
         Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_BAS_ONLINEACTIONSTATISTIC WHERE FACTIONTYPE = 2 AND FSTCDATE = '" + today + "'", 0L));
     }
+
+    [Fact]
+    public void FinanceRolesAreThoseGrantedTheQueryGroupOfTheGeneralLedger()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_SYSPERMISSIONINFOENTRY WHERE FID LIKE 'sp975%'; DELETE FROM T_SEC_SYSPERMISSIONINFO WHERE FID LIKE 'sp975%'; DELETE FROM T_SEC_ROLE WHERE FROLEID IN (97501, 97502);"
+            + " INSERT INTO T_SEC_ROLE (FROLEID) VALUES (97501), (97502); INSERT INTO T_META_SUBSYSTEM (FID) VALUES ('GL') ON CONFLICT DO NOTHING;"
+            + " INSERT INTO T_META_FORMENUMITEM (FENUMID, FID, FVALUE, FSEQ) VALUES ('e97501', 'af6f30ae-8ad4-45d5-9fa9-6da06a690e2c', 'q', 1), ('e97502', 'a1d6b10c-87d4-4fb0-97f8-3fa983f50c44', 'y', 0) ON CONFLICT DO NOTHING;"
+            + " INSERT INTO T_SEC_SYSPERMISSIONINFO (FID, FROLEID, FSUBSYSTEMID) VALUES ('sp97501', 97501, 'GL'), ('sp97502', 97502, 'GL');"
+            + " INSERT INTO T_SEC_SYSPERMISSIONINFOENTRY (FID, FGROUP, FPERMISSIONSTATUS) VALUES ('sp97501', 'q', 'y'), ('sp97502', 'q', 'n')");
+        var roles = (System.Collections.Generic.List<int>)Program.Call("IBigDataCollectService", "QueryFinRoleList", new JArray());
+        Assert.Contains(97501, roles);
+        Assert.DoesNotContain(97502, roles);
+    }
 }
