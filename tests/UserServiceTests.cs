@@ -72,6 +72,14 @@ public class UserServiceTests
         DBUtils.Execute(ctx, "INSERT INTO T_SEC_PASSWORDHISTORY (FHISTORYID, FUSERID, FPASSWORD, FCREATEDATE) VALUES (96003, 96003, 'p', now() + interval '1 minute')");
         Assert.True(service.CheckUserPassportChange(ctx, "tok96003"));
         Assert.False(service.CheckUserPassportChange(ctx, "no-such-token"));
+
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERPASSPORTACTIVATE WHERE FPASSPORTID = 'pp96003'");
+        service.ActivateKdPassport(ctx, "pp96003");
+        Assert.True(service.IsActivateKdPassport(ctx, "pp96003"));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISREGISTER FROM T_SEC_USER WHERE FUSERID = 96004", ""));
+        Assert.Equal(new[] { 96004L }, service.ReverseActivation(ctx, new[] { 96003L, 96004L }));
+        Assert.False(service.IsActivateKdPassport(ctx, "pp96003"));
+        Assert.Null(Program.Call("IUserService", "GetUserPassportByUserID", new JArray(96004L)));
     }
 
     [Fact]
