@@ -90,4 +90,34 @@ public class UserServiceTests
         Assert.Equal("name96005", mails[0].UserName);
         Assert.Equal("u96005@example.com", mails[0].UserEMail);
     }
+
+    [Fact]
+    public void GroupsSkipSystemUsersFacesNeedAUserAndAnImageAndStaffLinksAreLogged()
+    {
+        User(97701, "u97701", "x", "s");
+        User(16001, "u16001", "x", "s");
+        var service = new Kingdee.BOS.App.Core.BaseService.UserService();
+        Assert.True(((ResultInfo)Program.Call("UserService", "UpdateUserGroup", JArray.Parse("[[{UserID: 97701, ApplicationGroup: 'g1'}, {UserID: 16001, ApplicationGroup: 'g1'}]]"))).Successful);
+        Assert.Equal("g1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FAPPGROUP FROM T_SEC_USER WHERE FUSERID = 97701", ""));
+        Assert.Null(DBUtils.ExecuteScalar<string>(ctx, "SELECT FAPPGROUP FROM T_SEC_USER WHERE FUSERID = 16001", null));
+
+        Assert.True(service.UpdateFaceImage(ctx, 97701, "iVBORw0KGgo=", "uid97701"));
+        Assert.Equal("uid97701", DBUtils.ExecuteScalar<string>(ctx, "SELECT FFACEUID FROM T_SEC_USER WHERE FUSERID = 97701", ""));
+        Assert.False(service.UpdateFaceImage(ctx, 0, "", ""));
+
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERSTAFFLOG WHERE FUSERID = 97701");
+        service.WriteStaffUserLog(ctx, new StaffUserLog { UserId = 97701, Environment = "test", IsSucess = true, Description = "link ok" });
+        service.WriteStaffUserLog(ctx, null);
+        Assert.Equal("1link ok", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS || FDESCRIPTION FROM T_SEC_USERSTAFFLOG WHERE FUSERID = 97701", ""));
+    }
+
+    [Fact]
+    public void LogoffTimeGoesOnTheUsersNewestLoginOnly()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERLOGINSTATISTICS WHERE FUSERID = " + ctx.UserId + ";"
+            + " INSERT INTO T_BAS_USERLOGINSTATISTICS (FID, FUSERID, FGSID, FLOGINTIME) VALUES (97711, " + ctx.UserId + ", '', now() - interval '3 hours'), (97712, " + ctx.UserId + ", '', now() - interval '1 hours')");
+        Program.Call("UserService", "StatisticUserLogoff", new JArray());
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_USERLOGINSTATISTICS WHERE FLOGOFFTIME IS NOT NULL AND FUSERID = " + ctx.UserId, 0L));
+        Assert.Equal(97712L, DBUtils.ExecuteScalar<long>(ctx, "SELECT FID FROM T_BAS_USERLOGINSTATISTICS WHERE FLOGOFFTIME IS NOT NULL AND FUSERID = " + ctx.UserId, 0L));
+    }
 }
