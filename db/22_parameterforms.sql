@@ -25,3 +25,34 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_IntelligenceDataSystemParam</Id><Key>BAS_IntelligenceDataSystemParam</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_IntelligenceDataSystemParam', 2052, '智能数据参数') ON CONFLICT DO NOTHING;
+-- The password policy (PasswordPolicyService): length, character kinds, validity, alerts, reuse and lockout settings.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
+<TextField><Id>FCharTypes</Id><Key>FCharTypes</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>CharTypes</PropertyName></TextField>
+<TextField><Id>FDefaultPWD</Id><Key>FDefaultPWD</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>DefaultPWD</PropertyName></TextField>
+<IntegerField><Id>FMinLength</Id><Key>FMinLength</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>MinLength</PropertyName></IntegerField>
+<IntegerField><Id>FValidDays</Id><Key>FValidDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ValidDays</PropertyName></IntegerField>
+<IntegerField><Id>FAlertDays</Id><Key>FAlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>AlertDays</PropertyName></IntegerField>
+<IntegerField><Id>FModifyDays</Id><Key>FModifyDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ModifyDays</PropertyName></IntegerField>
+<IntegerField><Id>FModifyAlertDays</Id><Key>FModifyAlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ModifyAlertDays</PropertyName></IntegerField>
+<IntegerField><Id>FNotRepeatDays</Id><Key>FNotRepeatDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>NotRepeatDays</PropertyName></IntegerField>
+<IntegerField><Id>FErrorLockCount</Id><Key>FErrorLockCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ErrorLockCount</PropertyName></IntegerField>
+<IntegerField><Id>FHowLongUnlock</Id><Key>FHowLongUnlock</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>HowLongUnlock</PropertyName></IntegerField>
+<IntegerField><Id>FTimeUnit</Id><Key>FTimeUnit</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>TimeUnit</PropertyName></IntegerField>
+<IntegerField><Id>FSysPWDCount</Id><Key>FSysPWDCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>SysPWDCount</PropertyName></IntegerField>
+<CheckBoxField><Id>FEnableValid</Id><Key>FEnableValid</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableValid</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableAlert</Id><Key>FEnableAlert</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableAlert</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableModify</Id><Key>FEnableModify</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableModify</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableModifyAlert</Id><Key>FEnableModifyAlert</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableModifyAlert</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableNotRepeat</Id><Key>FEnableNotRepeat</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableNotRepeat</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableErrorLock</Id><Key>FEnableErrorLock</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableErrorLock</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableAutoUnlock</Id><Key>FEnableAutoUnlock</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableAutoUnlock</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FEnableSysPWD</Id><Key>FEnableSysPWD</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableSysPWD</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FDisableSysPWD</Id><Key>FDisableSysPWD</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>DisableSysPWD</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FIsMandatory</Id><Key>FIsMandatory</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsMandatory</PropertyName></CheckBoxField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPolicy', 2052, '密码策略') ON CONFLICT DO NOTHING;

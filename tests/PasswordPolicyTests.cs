@@ -1,6 +1,7 @@
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -16,5 +17,27 @@ public class PasswordPolicyTests
             + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FERRORCOUNT, FISLOCK, FUNLOCKTIME) VALUES (8601, 'p1', 5, '1', now()), (8602, 'p2', 2, '0', NULL)");
         Program.Call("IPasswordPolicyService", "UnlockAllUser", new JArray());
         Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_SEC_USER WHERE FUSERID IN (8601, 8602) AND (FERRORCOUNT <> 0 OR FISLOCK <> '0' OR FUNLOCKTIME IS NOT NULL)", -1L));
+    }
+
+    [Fact]
+    public void ThePolicyNeedsTheLengthAndCharacterKindsItNamesAndDescribesThem()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('SEC_PasswordPolicy', 0, 0, 0,"
+            + " '<SEC_PasswordPolicy><MinLength>6</MinLength><CharTypes>1,2</CharTypes></SEC_PasswordPolicy>')");
+        try
+        {
+            Assert.True((bool)Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("Abc123")));
+            Assert.Equal("新密码不符合密码规则，请重新输入！", Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("abcdefgh"))).InnerException.Message);
+            Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("1a")));
+            Assert.Equal("请输入6-20位含数字、字母的密码", (string)Program.Call("IPasswordPolicyService", "GetPolicyLabel", new JArray()));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'");
+            cache.ClearRegion();
+        }
     }
 }
