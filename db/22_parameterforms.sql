@@ -56,3 +56,13 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPolicy', 2052, '密码策略') ON CONFLICT DO NOTHING;
+-- The base-data types and their control strategy (BaseDataService.GetBaseDataPolicyType), on T_META_BASEDATATYPE.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('META_BaseDataType', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>META_BaseDataType</Id><Name>基础资料类型</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><Name>基础资料类型</Name><ElementType>200</ElementType><PkFieldName>FBASEDATATYPEID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_BASEDATATYPE</TableName><EntryPkFieldName>FBASEDATATYPEID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FStrategyType</Id><Key>FStrategyType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTRATEGYTYPE</FieldName><PropertyName>StrategyType</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('META_BaseDataType', 2052, '基础资料类型') ON CONFLICT DO NOTHING;

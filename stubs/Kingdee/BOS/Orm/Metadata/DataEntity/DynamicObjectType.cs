@@ -39,7 +39,14 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         public DynamicObjectType BaseType { get; private set; }
 
-        public string ExtendName { get; set; }
+        private string _extendName;
+
+        // A type that no extension renames keeps its own name.
+        public string ExtendName
+        {
+            get { return _extendName ?? this.Name; }
+            set { _extendName = value; }
+        }
 
         public DataEntityCacheType CacheType { get; set; }
 
