@@ -138,9 +138,14 @@ namespace Kingdee.BOS.App.Host
         public static object GetService(string name, Context ctx)
         {
             Type[] types = Assembly.Load("Kingdee.BOS.App.Core").GetTypes();
-            Type cls = types.FirstOrDefault(t => t.IsClass && !t.IsAbstract && (t.Name == name || t.FullName == name));
+            Type cls = types.FirstOrDefault(t => t.IsClass && (!t.IsAbstract || t.IsSealed) && (t.Name == name || t.FullName == name));
             if (cls != null)
             {
+                // A static class: its methods are called on the type.
+                if (cls.IsAbstract)
+                {
+                    return cls;
+                }
                 // A class made with the Context alone gets it.
                 bool takesContext = cls.GetConstructor(Type.EmptyTypes) == null && cls.GetConstructor(new[] { typeof(Context) }) != null;
                 return takesContext ? Activator.CreateInstance(cls, ctx) : Activator.CreateInstance(cls);
@@ -160,7 +165,8 @@ namespace Kingdee.BOS.App.Host
             Context ctx = Start();
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
-            foreach (MethodInfo m in target.GetType().GetMethods().Where(m => m.Name == method)
+            Type targetType = target as Type ?? target.GetType();
+            foreach (MethodInfo m in targetType.GetMethods().Where(m => m.Name == method)
                 .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1))
             {
                 ParameterInfo[] ps = m.GetParameters();
@@ -178,6 +184,7 @@ namespace Kingdee.BOS.App.Host
                 {
                     // A form the call names (by a metadata argument or a form id) gives its documents their type.
                     BusinessInfo form = null;
+                    string formId = null;
                     for (int i = first; i < ps.Length; i++)
                     {
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
@@ -194,10 +201,9 @@ namespace Kingdee.BOS.App.Host
                             continue;
                         }
                         values[i] = arg.ToObject(type);
-                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && form == null && values[i] != null
-                            && ps.Any(p => IsDocuments(p.ParameterType)))
+                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && formId == null)
                         {
-                            form = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)values[i], true)).BusinessInfo;
+                            formId = (string)values[i];
                         }
                     }
                     for (int i = first; i < ps.Length; i++)
@@ -205,10 +211,11 @@ namespace Kingdee.BOS.App.Host
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
                         if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
                         {
-                            if (form == null)
+                            if (form == null && formId == null)
                             {
                                 throw new ArgumentException("documents need the form the call names");
                             }
+                            form = form ?? ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo;
                             values[i] = ToDocuments(args[i - first], type, form);
                         }
                     }
@@ -229,11 +236,11 @@ namespace Kingdee.BOS.App.Host
                         ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
                     }
                 }
-                object result = m.Invoke(target, values);
+                object result = m.Invoke(target is Type ? null : target, values);
                 WaitForBackgroundWork(busyBefore);
                 return result;
             }
-            throw new MissingMethodException(target.GetType().FullName, method);
+            throw new MissingMethodException(targetType.FullName, method);
         }
 
         private static bool IsDocuments(Type type)
