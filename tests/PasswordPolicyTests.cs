@@ -2,6 +2,7 @@ using Kingdee.BOS;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -29,5 +30,27 @@ public class PasswordPolicyTests
         Assert.True(Verify(16394, "Abc#12345").Successful);
         Assert.True(Verify(97801, "888888").Successful);
         Assert.Equal("密码不能为：888888", ((ResultInfo)Program.Call("AdminPasswordPolicer", "ForceVerifyPassword", new JArray(16394, "888888"))).Message);
+    }
+
+    [Fact]
+    public void ThePolicyNeedsTheLengthAndCharacterKindsItNamesAndDescribesThem()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('SEC_PasswordPolicy', 0, 0, 0,"
+            + " '<SEC_PasswordPolicy><MinLength>6</MinLength><CharTypes>1,2</CharTypes></SEC_PasswordPolicy>')");
+        try
+        {
+            Assert.True((bool)Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("Abc123")));
+            Assert.Equal("新密码不符合密码规则，请重新输入！", Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("abcdefgh"))).InnerException.Message);
+            Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("1a")));
+            Assert.Equal("请输入6-20位含数字、字母的密码", (string)Program.Call("IPasswordPolicyService", "GetPolicyLabel", new JArray()));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'");
+            cache.ClearRegion();
+        }
     }
 }
