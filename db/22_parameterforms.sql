@@ -1,17 +1,4 @@
--- The platform's system-parameter form, in its plainest working form: the parameters the code reads from it
--- (KDConfigurationService upload whitelist and batch flex control, BaseDataSavePlugIn delayed allocation sync).
--- Its values are stored as XML in T_BAS_SYSPARAMETER; the form has no table of its own.
-INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PlatformConfig', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><Name>平台参数</Name><ElementType>200</ElementType></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
-<TextField><Id>FUploadWhiteList</Id><Key>FUploadWhiteList</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>UploadWhiteList</PropertyName></TextField>
-<IntegerField><Id>FIsEnableBatchControlFlex</Id><Key>FIsEnableBatchControlFlex</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsEnableBatchControlFlex</PropertyName></IntegerField>
-<CheckBoxField><Id>FSyncAllocateDelay</Id><Key>FSyncAllocateDelay</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>SyncAllocateDelay</PropertyName></CheckBoxField>
-</Elements></BusinessInfo>
-<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
-INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PlatformConfig', 2052, '平台参数') ON CONFLICT DO NOTHING;
+-- Parameter forms that the code reads beside those of 21_forms.sql.
 -- The intelligence-data parameters: the intelligence service's and the visual-identity host's addresses and the cloud they were
 -- found on (IntelligenceDataService, VisualIdentityService).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_IntelligenceDataSystemParam', 200, 'BOS', '1', '1',
@@ -25,37 +12,6 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_IntelligenceDataSystemParam</Id><Key>BAS_IntelligenceDataSystemParam</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_IntelligenceDataSystemParam', 2052, '智能数据参数') ON CONFLICT DO NOTHING;
--- The password policy (PasswordPolicyService): length, character kinds, validity, alerts, reuse and lockout settings.
-INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
-<TextField><Id>FCharTypes</Id><Key>FCharTypes</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>CharTypes</PropertyName></TextField>
-<TextField><Id>FDefaultPWD</Id><Key>FDefaultPWD</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>DefaultPWD</PropertyName></TextField>
-<IntegerField><Id>FMinLength</Id><Key>FMinLength</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>MinLength</PropertyName></IntegerField>
-<IntegerField><Id>FValidDays</Id><Key>FValidDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ValidDays</PropertyName></IntegerField>
-<IntegerField><Id>FAlertDays</Id><Key>FAlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>AlertDays</PropertyName></IntegerField>
-<IntegerField><Id>FModifyDays</Id><Key>FModifyDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ModifyDays</PropertyName></IntegerField>
-<IntegerField><Id>FModifyAlertDays</Id><Key>FModifyAlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ModifyAlertDays</PropertyName></IntegerField>
-<IntegerField><Id>FNotRepeatDays</Id><Key>FNotRepeatDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>NotRepeatDays</PropertyName></IntegerField>
-<IntegerField><Id>FErrorLockCount</Id><Key>FErrorLockCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ErrorLockCount</PropertyName></IntegerField>
-<IntegerField><Id>FHowLongUnlock</Id><Key>FHowLongUnlock</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>HowLongUnlock</PropertyName></IntegerField>
-<IntegerField><Id>FTimeUnit</Id><Key>FTimeUnit</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>TimeUnit</PropertyName></IntegerField>
-<IntegerField><Id>FSysPWDCount</Id><Key>FSysPWDCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>SysPWDCount</PropertyName></IntegerField>
-<CheckBoxField><Id>FEnableValid</Id><Key>FEnableValid</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableValid</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableAlert</Id><Key>FEnableAlert</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableAlert</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableModify</Id><Key>FEnableModify</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableModify</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableModifyAlert</Id><Key>FEnableModifyAlert</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableModifyAlert</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableNotRepeat</Id><Key>FEnableNotRepeat</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableNotRepeat</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableErrorLock</Id><Key>FEnableErrorLock</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableErrorLock</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableAutoUnlock</Id><Key>FEnableAutoUnlock</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableAutoUnlock</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FEnableSysPWD</Id><Key>FEnableSysPWD</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>EnableSysPWD</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FDisableSysPWD</Id><Key>FDisableSysPWD</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>DisableSysPWD</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FIsMandatory</Id><Key>FIsMandatory</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsMandatory</PropertyName></CheckBoxField>
-</Elements></BusinessInfo>
-<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
-INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPolicy', 2052, '密码策略') ON CONFLICT DO NOTHING;
 -- The base-data types and their control strategy (BaseDataService.GetBaseDataPolicyType), on T_META_BASEDATATYPE.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('META_BaseDataType', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>META_BaseDataType</Id><Name>基础资料类型</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>

@@ -44,7 +44,7 @@ public class StaffPostTests
     public void UsersOfPersonsAreEveryUserLinkedToThem()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID BETWEEN 90311 AND 90319;"
-            + " INSERT INTO T_SEC_USER VALUES (90311, 701), (90312, 701), (90313, 703), (90314, 704)");
+            + " INSERT INTO T_SEC_USER (FUSERID, FLINKOBJECT) VALUES (90311, 701), (90312, 701), (90313, 703), (90314, 704)");
         var users = (ResultInfo<List<long>>)Program.Call("IStaffPostAboutService", "GetUserIdByPersonId", new JArray { new JArray { 701, 703, 701 } });
         Assert.True(users.Successful, users.Message);
         users.Result.Sort();
