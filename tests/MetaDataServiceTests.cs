@@ -109,4 +109,44 @@ public class MetaDataServiceTests
         service.Delete(ctx, "BOS_TmplBill", null);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TmplBill'", 0));
     }
+
+    [Fact]
+    public void AnEnumerationGoesToTheRecycleBinAndComesBack()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_FORMENUMHIS WHERE FID = 'tenum9'; DELETE FROM T_META_FORMENUMHIS_L WHERE FID = 'tenum9'; DELETE FROM T_META_FORMENUMITEMHIS WHERE FID = 'tenum9';"
+            + " DELETE FROM T_META_FORMENUMITEMHIS_L WHERE FENUMID = 'tenum9a'; DELETE FROM T_META_FORMENUM WHERE FID = 'tenum9'; DELETE FROM T_META_FORMENUM_L WHERE FID = 'tenum9';"
+            + " DELETE FROM T_META_FORMENUMITEM WHERE FID = 'tenum9'; DELETE FROM T_META_FORMENUMITEM_L WHERE FENUMID = 'tenum9a';"
+            + " INSERT INTO T_META_FORMENUM (FID, FCATEGORY, FISSYSPRESET) VALUES ('tenum9', 1, '1'); INSERT INTO T_META_FORMENUM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('tenum9l', 'tenum9', 2052, '颜色');"
+            + " INSERT INTO T_META_FORMENUMITEM (FENUMID, FID, FVALUE, FSEQ) VALUES ('tenum9a', 'tenum9', 'R', 1); INSERT INTO T_META_FORMENUMITEM_L (FPKID, FENUMID, FLOCALEID, FCAPTION) VALUES ('tenum9al', 'tenum9a', 2052, '红')");
+        Assert.True((bool)Program.Call("IMetaDataService", "IsPresetEnumType", new JArray("tenum9")));
+        Assert.False((bool)Program.Call("IMetaDataService", "IsPresetEnumType", new JArray("no-such-enum")));
+
+        Assert.True((bool)Program.Call("IMetaDataService", "AddEnumObjectToRecycle", new JArray("tenum9")));
+        var recycled = (System.Collections.Generic.List<EnumObjectHIS>)Program.Call("IMetaDataService", "GetRecycleEnumObjectList", new JArray());
+        Assert.Equal("颜色", recycled.Single(e => e.Id == "tenum9").Name[2052]);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_FORMENUMITEM WHERE FID = 'tenum9'", 0));
+
+        Assert.True((bool)Program.Call("IMetaDataService", "RecoverEnumObject", new JArray("tenum9")));
+        var live = (System.Collections.Generic.List<Kingdee.BOS.Orm.DataEntity.DynamicObject>)Program.Call("IMetaDataService", "GetEnumObjectList", new JArray());
+        Assert.Contains(live, e => (string)e["Id"] == "tenum9");
+        Assert.Equal("红", DBUtils.ExecuteScalar<string>(ctx, "SELECT FCAPTION FROM T_META_FORMENUMITEM_L WHERE FENUMID = 'tenum9a'", null));
+    }
+
+    [Fact]
+    public void TheConsoleListsItsSubFunctionsAndMenusAndHidesAFormsMenus()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_CONSOLESUBFUNC WHERE FSUBFUNCID = 'tsub9'; DELETE FROM T_META_CONSOLESUBFUNC_L WHERE FSUBFUNCID = 'tsub9';"
+            + " DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 'tdet9'; DELETE FROM T_META_CONSOLEDETAIL_L WHERE FDETAILFUNCID = 'tdet9';"
+            + " INSERT INTO T_META_CONSOLESUBFUNC (FSUBFUNCID, FSUBSYSTEMID, FNUMBER, FSEQ) VALUES ('tsub9', 'BOS', 'S9', 9);"
+            + " INSERT INTO T_META_CONSOLESUBFUNC_L (FPKID, FSUBFUNCID, FLOCALEID, FNAME) VALUES ('tsub9l', 'tsub9', 2052, '测试子功能');"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FSUBFUNCID, FNUMBER, FOBJECTID, FSEQ) VALUES ('tdet9', 'tsub9', 'D9', 'BOS_TestBill', 1);"
+            + " INSERT INTO T_META_CONSOLEDETAIL_L (FPKID, FDETAILFUNCID, FLOCALEID, FNAME) VALUES ('tdet9l', 'tdet9', 2052, '测试菜单')");
+        var subs = (System.Collections.IEnumerable)Program.Call("IMetaDataService", "GetSubFuncList", new JArray());
+        Assert.Contains(subs.Cast<dynamic>(), s => s.SubFuncID == "tsub9" && s.Name[2052] == "测试子功能");
+        var menus = ((System.Collections.IEnumerable)Program.Call("IMetaDataService", "GetConsoleDetailFunc", new JArray("tsub9"))).Cast<dynamic>().ToList();
+        Assert.Equal("BOS_TestBill", (string)menus.Single().ObjectTypeId);
+
+        Assert.True((bool)Program.Call("IMetaDataService", "SetPublishedDetailFuncVisible", new JArray("BOS_TestBill", 0)));
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FVISIBLE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 'tdet9'", null));
+    }
 }

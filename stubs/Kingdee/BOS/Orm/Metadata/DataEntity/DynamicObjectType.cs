@@ -39,7 +39,14 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         public DynamicObjectType BaseType { get; private set; }
 
-        public string ExtendName { get; set; }
+        private string _extendName;
+
+        // The name the type is known by among extended forms; its own name unless set.
+        public string ExtendName
+        {
+            get { return _extendName ?? this.Name; }
+            set { _extendName = value; }
+        }
 
         public DataEntityCacheType CacheType { get; set; }
 
