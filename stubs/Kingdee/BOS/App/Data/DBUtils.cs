@@ -35,6 +35,9 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex BracketRegex = new Regex(@"\[([A-Za-z_][^\[\]]*)\]");
 
+        // INFORMATION_SCHEMA.TABLES: the view of db/00_functions.sql that compares names as SQL Server does.
+        private static readonly Regex InformationTablesRegex = new Regex(@"\bINFORMATION_SCHEMA\.TABLES\b", RegexOptions.IgnoreCase);
+
         private static readonly Regex MinusRegex = new Regex(@"\bMINUS\b", RegexOptions.IgnoreCase);
 
         private static readonly Regex SysdateRegex = new Regex(@"\bSYSDATE\b(?!\s*\()", RegexOptions.IgnoreCase);
@@ -45,6 +48,28 @@ namespace Kingdee.BOS.App.Data
         private static readonly Regex WithRegex = new Regex(@"\bWITH\s+(?!RECURSIVE\b)(\w+)\s*(\([^()]*\))?\s*AS\s*\(", RegexOptions.IgnoreCase);
 
         private static readonly Regex RowNumRegex = new Regex(@"\s*\b(?<where>WHERE|AND)\s+ROWNUM\s*(?<op><=|<|=)\s*(?<n>\d+)(?<and>\s+AND\b)?", RegexOptions.IgnoreCase);
+
+        private static readonly Regex SubstrRegex = new Regex(@"\bSUBSTR\s*\(", RegexOptions.IgnoreCase);
+
+        private static readonly Regex FromSubqueryRegex = new Regex(@"\bFROM\s*\((?=\s*SELECT\b)", RegexOptions.IgnoreCase);
+
+        // The SQL Server and KSQL column types PostgreSQL names otherwise.
+        private static readonly Regex TypeNameRegex = new Regex(@"\b(N?VARCHAR\s*\(\s*MAX\s*\)|NVARCHAR|NCHAR|NTEXT|N?CLOB|DATETIME|IMAGE|BLOB)\b", RegexOptions.IgnoreCase);
+
+        private static readonly Dictionary<string, string> SqlServerTypes = new Dictionary<string, string>
+        {
+            { "VARCHAR(MAX)", "TEXT" }, { "NVARCHAR(MAX)", "TEXT" }, { "NVARCHAR", "VARCHAR" }, { "NCHAR", "CHAR" }, { "NTEXT", "TEXT" }, { "CLOB", "TEXT" }, { "NCLOB", "TEXT" },
+            { "DATETIME", "TIMESTAMP" }, { "IMAGE", "BYTEA" }, { "BLOB", "BYTEA" }
+        };
+
+        private static readonly Regex IdentityRegex = new Regex(@"\bIDENTITY\s*\(\s*(\d+)\s*,\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
+
+        private static readonly Regex DropIndexRegex = new Regex(@"\bDROP\s+INDEX\s+\w+\.(\w+)", RegexOptions.IgnoreCase);
+
+        private static readonly Regex AlterAddRegex = new Regex(@"(\bALTER\s+TABLE\s+[\w.]+)\s+ADD\s*\((.*)\)(?=\s*;?\s*$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        // EXEC procedure 'a', 'b': a procedure of db/ called with its arguments.
+        private static readonly Regex ExecRegex = new Regex(@"^\s*EXEC(?:UTE)?\s+(?!IMMEDIATE\b)(\w+)\s+(.*?)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex ConnectByRegex = new Regex(@"\bCONNECT\s+BY\s+(NOCYCLE\s+)?PRIOR\b", RegexOptions.IgnoreCase);
 
@@ -458,7 +483,7 @@ namespace Kingdee.BOS.App.Data
         {
             { "character varying", DbType.AnsiString }, { "character", DbType.AnsiStringFixedLength }, { "text", DbType.String }, { "smallint", DbType.Int16 },
             { "integer", DbType.Int32 }, { "bigint", DbType.Int64 }, { "numeric", DbType.Decimal }, { "double precision", DbType.Double }, { "real", DbType.Double },
-            { "timestamp without time zone", DbType.DateTime }, { "timestamp with time zone", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
+            { "timestamp", DbType.DateTime }, { "timestamptz", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
             { "xml", DbType.Xml }, { "boolean", DbType.Boolean }
         };
 
@@ -698,11 +723,13 @@ namespace Kingdee.BOS.App.Data
                 {
                     return cases == 0;
                 }
-                else if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
+                string before = sql.Substring(0, i).TrimEnd(' ', '\t');
+                if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
                 {
-                    return !IfOfDdlRegex.IsMatch(sql.Substring(0, i));
+                    // A new IF follows the end of a line or of a value; IF in DROP TABLE IF EXISTS and the like belongs to the statement.
+                    return Regex.IsMatch(before, @"[\n)'\d]$") && !IfOfDdlRegex.IsMatch(before);
                 }
-                return StatementStartRegex.IsMatch(word) && sql.LastIndexOf('\n', i) >= 0 && sql.Substring(sql.LastIndexOf('\n', i) + 1, i - sql.LastIndexOf('\n', i) - 1).Trim().Length == 0;
+                return StatementStartRegex.IsMatch(word) && before.EndsWith("\n", StringComparison.Ordinal);
             });
             node.Sql = sql.Substring(start, pos - start);
             return node;
@@ -878,17 +905,24 @@ namespace Kingdee.BOS.App.Data
         }
 
         // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part,
-        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names and a WITH that refers to itself; and the Oracle forms of the code's branches
-        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM and CONNECT BY.
+        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
+        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
         internal static string Rewrite(string sql)
         {
             sql = OutsideStrings(sql, text =>
             {
                 text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
                 text = MinusRegex.Replace(text, "EXCEPT");
+                text = InformationTablesRegex.Replace(text, "KSQL_INFORMATION_TABLES");
                 text = SysdateRegex.Replace(text, "LOCALTIMESTAMP");
+                text = TypeNameRegex.Replace(text, m => SqlServerTypes[Regex.Replace(m.Groups[1].Value.ToUpperInvariant(), @"\s", string.Empty)]);
+                text = IdentityRegex.Replace(text, "GENERATED BY DEFAULT AS IDENTITY (START WITH $1 INCREMENT BY $2)");
+                text = DropIndexRegex.Replace(text, "DROP INDEX $1");
                 return PurgeRegex.Replace(text, "$1");
             });
+            sql = ExecRegex.Replace(sql, "CALL $1($2)");
+            // ALTER TABLE t ADD (a type, b type): one ADD a column.
+            sql = AlterAddRegex.Replace(sql, m => m.Groups[1].Value + " ADD " + string.Join(", ADD ", SplitTopLevel(m.Groups[2].Value)));
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
@@ -920,7 +954,26 @@ namespace Kingdee.BOS.App.Data
                 int end = FindEnd(sql, match.Index + 1);
                 sql = sql.Substring(0, end) + " LIMIT " + count + " " + sql.Substring(end);
             }
-            sql = Regex.Replace(sql, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase);
+            sql = OutsideStrings(sql, text => Regex.Replace(text, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase));
+            // Oracle's FROM (subquery) without an alias gets one.
+            for (match = FromSubqueryRegex.Match(sql); match.Success; match = FromSubqueryRegex.Match(sql, match.Index + match.Length))
+            {
+                int close = FindEnd(sql, match.Index + match.Length);
+                if (close < sql.Length && sql[close] == ')' && Regex.IsMatch(sql.Substring(close + 1), @"^\s*($|[);]|(WHERE|ORDER|GROUP|UNION|LIMIT|EXCEPT)\b)", RegexOptions.IgnoreCase))
+                {
+                    sql = sql.Insert(close + 1, " kd_sub");
+                }
+            }
+            // Oracle's SUBSTR(s, 0, n) starts at the first character, as SUBSTR(s, 1, n) does.
+            for (match = SubstrRegex.Match(sql); match.Success; match = SubstrRegex.Match(sql, match.Index + match.Length))
+            {
+                int open = match.Index + match.Length;
+                List<string> args = SplitTopLevel(sql.Substring(open, FindEnd(sql, open) - open)).ToList();
+                if (args.Count == 3 && args[1] == "0")
+                {
+                    sql = sql.Substring(0, open) + args[0] + ", 1, " + args[2] + sql.Substring(FindEnd(sql, open));
+                }
+            }
             string tree;
             while ((match = ConnectByRegex.Match(sql)).Success && (tree = ConnectBy(sql, match)) != null)
             {
@@ -952,6 +1005,23 @@ namespace Kingdee.BOS.App.Data
                 query.Groups["table"].Value, alias, query.Groups["start"].Value, child, parent, query.Groups["cols"].Value,
                 query.Groups["where"].Success ? " WHERE " + query.Groups["where"].Value : string.Empty);
             return sql.Substring(0, start) + query.Groups["pre"].Value + tree + sql.Substring(end);
+        }
+
+        // The parts of a list between the commas outside brackets.
+        private static IEnumerable<string> SplitTopLevel(string list)
+        {
+            int start = 0;
+            int depth = 0;
+            for (int i = 0; i < list.Length; i++)
+            {
+                depth += list[i] == '(' ? 1 : list[i] == ')' ? -1 : 0;
+                if (list[i] == ',' && depth == 0)
+                {
+                    yield return list.Substring(start, i - start).Trim();
+                    start = i + 1;
+                }
+            }
+            yield return list.Substring(start).Trim();
         }
 
         // Applies the rewrite to the text outside the string literals.

@@ -41,7 +41,7 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         private string _extendName;
 
-        // The name the type is known by among extended forms; its own name unless set.
+        // A type that no extension renames keeps its own name.
         public string ExtendName
         {
             get { return _extendName ?? this.Name; }
