@@ -37,6 +37,14 @@ public class DataLayerDialectTests
     }
 
     [Fact]
+    public void TheOracleBlockDroppingTemporaryTablesRunsAsADoBlock()
+    {
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLDROP2; CREATE TABLE TMPDLDROP2 (FID INT)");
+        TemporaryTableUtil.DropTable(ctx, new HashSet<string> { "TMPDLDROP2", "TMPDLNONE" });
+        Assert.False(DBUtils.IsExistTable(ctx, "TMPDLDROP2"));
+    }
+
+    [Fact]
     public void TemporaryTablesRegisteredInUpperCaseAreCountedAgainstTheFoldedCatalogueNames()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE IF EXISTS TMPDLCOUNT1; CREATE TABLE TMPDLCOUNT1 (FID INT)");
