@@ -1,0 +1,56 @@
+using Kingdee.BOS;
+using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// IPasswordPolicyService's lockout state on T_SEC_USER, as the host resolves and calls it.
+public class PasswordPolicyTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void UnlockingAllUsersClearsTheirErrorCountsLocksAndUnlockTimes()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID IN (8601, 8602);"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FERRORCOUNT, FISLOCK, FUNLOCKTIME) VALUES (8601, 'p1', 5, '1', now()), (8602, 'p2', 2, '0', NULL)");
+        Program.Call("IPasswordPolicyService", "UnlockAllUser", new JArray());
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(1) FROM T_SEC_USER WHERE FUSERID IN (8601, 8602) AND (FERRORCOUNT <> 0 OR FISLOCK <> '0' OR FUNLOCKTIME IS NOT NULL)", -1L));
+    }
+
+    [Fact]
+    public void OnlyTheAdministratorsPasswordIsHeldToLengthAndKindsOfCharacters()
+    {
+        ResultInfo Verify(long user, string password) => (ResultInfo)Program.Call("AdminPasswordPolicer", "VerifyPassword", new JArray(user, password));
+        Assert.False(Verify(16394, "888888").Successful);
+        Assert.False(Verify(16394, "Ab#1").Successful);
+        Assert.Contains("数字", Verify(16394, "abcdefgh").Message);
+        Assert.True(Verify(16394, "Abc#12345").Successful);
+        Assert.True(Verify(97801, "888888").Successful);
+        Assert.Equal("密码不能为：888888", ((ResultInfo)Program.Call("AdminPasswordPolicer", "ForceVerifyPassword", new JArray(16394, "888888"))).Message);
+    }
+
+    [Fact]
+    public void ThePolicyNeedsTheLengthAndCharacterKindsItNamesAndDescribesThem()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('SEC_PasswordPolicy', 0, 0, 0,"
+            + " '<SEC_PasswordPolicy><MinLength>6</MinLength><CharTypes>1,2</CharTypes></SEC_PasswordPolicy>')");
+        try
+        {
+            Assert.True((bool)Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("Abc123")));
+            Assert.Equal("新密码不符合密码规则，请重新输入！", Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("abcdefgh"))).InnerException.Message);
+            Assert.ThrowsAny<System.Exception>(() => Program.Call("IPasswordPolicyService", "CheckPassword", new JArray("1a")));
+            Assert.Equal("请输入6-20位含数字、字母的密码", (string)Program.Call("IPasswordPolicyService", "GetPolicyLabel", new JArray()));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'");
+            cache.ClearRegion();
+        }
+    }
+}
