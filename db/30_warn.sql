@@ -207,3 +207,16 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PublicAccount</Id><Key>BOS_PublicAccount</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PublicAccount', 2052, '公共号') ON CONFLICT DO NOTHING;
+
+-- The alert plan form (BAS_WarnSolution) in its plainest form: the plan row's number, warn object, level and run flag.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnSolution', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnSolution</Id><Name>监控方案</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnSolution</Id><Key>BAS_WarnSolution</Key><Name>监控方案</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNSOLUTION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FBillNo</Id><Key>FBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></TextField>
+<TextField><Id>FWarnObject</Id><Key>FWarnObject</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNOBJECT</FieldName><PropertyName>WarnObject</PropertyName></TextField>
+<TextField><Id>FWarnLevel</Id><Key>FWarnLevel</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNLEVEL</FieldName><PropertyName>WarnLevel</PropertyName></TextField>
+<TextField><Id>FRun</Id><Key>FRun</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRUN</FieldName><PropertyName>Run</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnSolution</Id><Key>BAS_WarnSolution</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnSolution', 2052, '监控方案') ON CONFLICT DO NOTHING;

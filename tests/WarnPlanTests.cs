@@ -94,6 +94,41 @@ public class WarnPlanTests
         Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNMESSAGESET WHERE FID = 'tw-m1'", -1));
     }
 
+    // An alert message plug-in of the test warn object: it handles the messages it is given.
+    public class TwMessagePlugIn : Kingdee.BOS.Core.Warn.PlugIn.AbstractWarnMessagePlugIn
+    {
+        public override void ProcessWarnMessage(Kingdee.BOS.Core.Warn.PlugIn.Args.ProcessWarnMessageEventArgs e)
+        {
+            e.IsProcessByPlugin = true;
+        }
+    }
+
+    // A warn object (test data) whose data source is the plan form itself, with the message plug-in or none.
+    private void WarnObject(string id, bool withPlugIn)
+    {
+        string plugIn = withPlugIn ? "<WarnMsgPlugins><PlugIn><ClassName>" + typeof(TwMessagePlugIn).AssemblyQualifiedName + "</ClassName></PlugIn></WarnMsgPlugins>" : "";
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = '" + id + "'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('" + id + "', 1300, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>" + id + "</Id><ModelTypeId>1300</ModelTypeId><BusinessInfo><Elements><WarnForm><Id>" + id + "</Id><Key>" + id + "</Key><ElementType>1300</ElementType>"
+            + "<DataSourceId>BAS_WarnSolution</DataSourceId>" + plugIn + "</WarnForm></Elements></BusinessInfo></FormMetadata>')");
+    }
+
+    [Fact]
+    public void MessagesAreProcessedOnlyWhenAPlugInHandlesThemAndNotTwice()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNINSIDEMESSAGE WHERE FID LIKE 'tw-%';"
+            + " INSERT INTO T_BAS_WARNINSIDEMESSAGE (FID, FMESSAGEID, FKEYVALUE, FPROCESSSTATUS) VALUES ('tw-i1', 'tw-g1', '{}', '0'), ('tw-i2', 'tw-g1', '{}', '1')");
+        WarnObject("TW_Plain", false);
+        WarnObject("TW_Handled", true);
+        var service = new Kingdee.BOS.App.Core.WarnService();
+        string msg;
+        Assert.False(service.ProcessWarnMessage(ctx, "tw-i2", "TW_Handled", out msg));
+        Assert.Equal("所选监控消息记录都已被处理，您无需再处理", msg);
+        Assert.False(service.ProcessWarnMessage(ctx, "tw-i1,tw-i2", "TW_Plain", out msg));
+        Assert.Equal("监控消息无需处理！", msg);
+        Assert.True(service.ProcessWarnMessage(ctx, "tw-i1,tw-i2", "TW_Handled", out msg));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPROCESSSTATUS FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tw-i1'", ""));
+    }
+
     [Fact]
     public void SelectedMessagesAreMarkedProcessedByTheUser()
     {
