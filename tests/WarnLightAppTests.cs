@@ -156,6 +156,22 @@ public class WarnLightAppTests
     }
 
     [Fact]
+    public void ALightAppMessageOfAPlanIsMarkedProcessedOnce()
+    {
+        SeedInbox();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tl-i2'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'TL_Object';"
+            + " INSERT INTO T_BAS_WARNINSIDEMESSAGE (FID, FKEYVALUE, FPROCESSSTATUS, FTITLE, FCONTENT) VALUES ('tl-i2', '{}', '0', 'SO1', '逾期');"
+            + " UPDATE T_BAS_WARNUSERMESSAGE SET FWARNMSGID = 'tl-i2' WHERE FID = 77801; UPDATE T_BAS_WARNSOLUTION SET FWARNOBJECT = 'TL_Object' WHERE FID = 'tl-p1';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('TL_Object', 1300, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>TL_Object</Id><ModelTypeId>1300</ModelTypeId><BusinessInfo><Elements><WarnForm><Id>TL_Object</Id><Key>TL_Object</Key><ElementType>1300</ElementType>"
+            + "<DataSourceId>BAS_WarnSolution</DataSourceId></WarnForm></Elements></BusinessInfo></FormMetadata>')");
+        Assert.True(((ResultInfo)Program.Call("IWarnLightAppService", "ProcessMessageList", new JArray { new JArray(77801) })).Successful);
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPROCESSSTATUS FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tl-i2'", ""));
+        var again = (ResultInfo)Program.Call("IWarnLightAppService", "ProcessMessage", new JArray(77801));
+        Assert.Equal("所选监控消息记录都已被处理，您无需再处理", again.Message);
+    }
+
+    [Fact]
     public void SummariesOfASettingAreDeletedOnlyWhenCreatedAfterTheTime()
     {
         SeedInbox();
