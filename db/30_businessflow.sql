@@ -80,3 +80,6 @@ INSERT INTO T_MDL_DOMAINMODETYPE (FID, FMETADATASERVICECLASS) VALUES
  (780, 'Kingdee.BOS.App.Core.MetaServicePlugIn.WriteBackRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
  (790, 'Kingdee.BOS.App.Core.MetaServicePlugIn.ConvertRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core')
 ON CONFLICT DO NOTHING;
+-- The bill tables the state tracker follows, numbered per form (CreateLinkTableHelper, ConvertHelper).
+CREATE TABLE IF NOT EXISTS T_META_TRACKERBILLTABLE (FTABLEID INT PRIMARY KEY);
+ALTER TABLE T_META_TRACKERBILLTABLE ADD COLUMN IF NOT EXISTS FTABLENAME VARCHAR(100), ADD COLUMN IF NOT EXISTS FOBJECTTYPEID VARCHAR(100);
