@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
@@ -33,6 +34,31 @@ public class DataLayerDialectTests
         new TemporaryTableService().DropTable(ctx, new HashSet<string> { "TmpDlDrop1", "TMPDLNONE", "bad name;drop" });
         Assert.False(DBUtils.IsExistTable(ctx, "TMPDLDROP1"));
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "IF EXISTS (SELECT 1 FROM KSQL_USERTABLES WHERE KSQL_TABNAME = 'TMPDLNONE') SELECT 1 ELSE SELECT 0", -1));
+    }
+
+    [Fact]
+    public void TemporaryTablesRegisteredInUpperCaseAreCountedAgainstTheFoldedCatalogueNames()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE IF EXISTS TMPDLCOUNT1; CREATE TABLE TMPDLCOUNT1 (FID INT)");
+        var service = new TemporaryTableService();
+        int before = service.CountNeedDeleteTemporaryTable(ctx);
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME, FPROCESSTYPE, FCREATEDATE) VALUES ('TMPDLCOUNT1', 0, LOCALTIMESTAMP - interval '2 days')");
+        Assert.Equal(before + 1, service.CountNeedDeleteTemporaryTable(ctx));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'TMPDLCOUNT1'; DROP TABLE TMPDLCOUNT1");
+    }
+
+    [Fact]
+    public void TheOracleNoticeQueryKeepsTheNewestPublishedNoticesWithTheirFirstThirtyCharacters()
+    {
+        // ROWNUM over an unaliased ordered subquery, SUBSTR from 0.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_IMPORTANTNOTICE WHERE FID LIKE 'dl-%';"
+            + " INSERT INTO T_BAS_IMPORTANTNOTICE (FID, FTITLE, FPUBLISHSTATUS, FPUBLISHDATE, FCONTENT) VALUES"
+            + " ('dl-1', 'older', 1, '2098-01-01', '" + new string('y', 40) + "'), ('dl-2', 'newer', 1, '2098-01-02', 'short'), ('dl-3', 'draft', 0, '2098-01-03', '')");
+        System.Data.DataTable table = new ImprotantNoticeService().GetCurrentImportantNoticeList(ctx);
+        var rows = table.Rows.Cast<System.Data.DataRow>().Where(r => ((string)r["fid"]).StartsWith("dl-")).ToArray();
+        Assert.Equal(new[] { "newer", "older" }, Array.ConvertAll(rows, r => (string)r["ftitle"]));
+        Assert.Equal(30, ((string)rows[1]["FCONTENT"]).Length);
+        Assert.InRange(table.Rows.Count, 2, 20);
     }
 
     [Fact]
@@ -77,7 +103,7 @@ public class DataLayerDialectTests
     [Fact]
     public void ScriptBuildersReadTheColumnsTypesAndKeysOfTheReadersSchemaTable()
     {
-        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLRPT; CREATE TABLE TMPDLRPT (FID INT PRIMARY KEY, FNAME VARCHAR(50) NOT NULL DEFAULT '', FAMOUNT DECIMAL(18,2));"
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLRPT; CREATE TABLE TMPDLRPT (FID INT PRIMARY KEY, FNAME VARCHAR(50) NOT NULL DEFAULT '', FAMOUNT DECIMAL(18,2), FDATE TIMESTAMP);"
             + " INSERT INTO TMPDLRPT VALUES (1, 'a', 1.5)");
         var service = new SQLScriptService();
         string create = service.GenCreateTableSQL(ctx, new[] { "TMPDLRPT" });
@@ -85,8 +111,9 @@ public class DataLayerDialectTests
         Assert.Contains("FID INT", create, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("FNAME VARCHAR(50) DEFAULT ''", create, StringComparison.OrdinalIgnoreCase);
         Assert.Contains("FAMOUNT DECIMAL(18,2)", create, StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("FDATE DATETIME", create, StringComparison.OrdinalIgnoreCase);
         string insert = service.GenInsertSQLScript(ctx, "PostgreSQL", "TMPDLRPT", "", "FID", "dl", "*", null)["SQLScript"];
-        Assert.Contains("VALUES (1,'a',1.50)", insert);
+        Assert.Contains("VALUES (1,'a',1.50,null)", insert);
         DBUtils.Execute(ctx, "DROP TABLE TMPDLRPT");
     }
 
