@@ -56,3 +56,27 @@ ALTER TABLE T_META_NOTEPRINTEXTEND ADD COLUMN IF NOT EXISTS FSTATUS CHAR(1);
 ALTER TABLE T_META_NOTEPRINTEXTEND ADD COLUMN IF NOT EXISTS FDISABLED INT NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS T_BOS_TEMPLATESETTING (FID VARCHAR(100) PRIMARY KEY);
 ALTER TABLE T_BOS_TEMPLATESETTING ADD COLUMN IF NOT EXISTS FOBJECTID VARCHAR(100);
+
+-- The form of move-report print booklets (BOS_MoveRptNoteRecord), stored as the metadata service stores a form.
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FMOVERPTID VARCHAR(100);
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FNOTETEMPLATEID VARCHAR(100);
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FBOOKPAGELIMIT INT;
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FCREATORID BIGINT;
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FBILLSTATUS INT;
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FTITLEEXPRESSION VARCHAR(1000);
+ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FTITLEPERSISTENT VARCHAR(1000);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_MoveRptNoteRecord', 200, 'BOS', '1', '1', 0,
+'<FormMetadata><Id>BOS_MoveRptNoteRecord</Id><Name>移动报表套打记录</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_MoveRptNoteRecord</Id><Key>BOS_MoveRptNoteRecord</Key><Name>移动报表套打记录</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>Int32</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>套打记录</Name><ElementType>34</ElementType><TableName>T_BOS_MOVERPTBOOKPRINT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<BaseDataField><Id>FMoveRptId</Id><Key>FMoveRptId</Key><Name>报表</Name><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMOVERPTID</FieldName><PropertyName>FMoveRptId</PropertyName></BaseDataField>
+<BaseDataField><Id>FNoteTemplateId</Id><Key>FNoteTemplateId</Key><Name>套打模板</Name><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTETEMPLATEID</FieldName><PropertyName>FNoteTemplateId</PropertyName></BaseDataField>
+<IntegerField><Id>FBookPageLimit</Id><Key>FBookPageLimit</Key><Name>每册页数上限</Name><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBOOKPAGELIMIT</FieldName><PropertyName>FBookPageLimit</PropertyName></IntegerField>
+<DateTimeField><Id>FCreateDate</Id><Key>FCreateDate</Key><Name>创建日期</Name><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEDATE</FieldName><PropertyName>FCreateDate</PropertyName></DateTimeField>
+<CreaterField><Id>FCreatorId</Id><Key>FCreatorId</Key><Name>创建人</Name><ElementType>16</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATORID</FieldName><PropertyName>FCreatorId</PropertyName></CreaterField>
+<IntegerField><Id>FBillStatus</Id><Key>FBillStatus</Key><Name>单据状态</Name><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLSTATUS</FieldName><PropertyName>FBillStatus</PropertyName></IntegerField>
+<TextField><Id>FTitleExpression</Id><Key>FTitleExpression</Key><Name>标题表达式</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLEEXPRESSION</FieldName><PropertyName>FTitleExpression</PropertyName></TextField>
+<TextField><Id>FTitlePersistent</Id><Key>FTitlePersistent</Key><Name>标题</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLEPERSISTENT</FieldName><PropertyName>FTitlePersistent</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_MoveRptNoteRecord</Id><Key>BOS_MoveRptNoteRecord</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;

@@ -104,6 +104,11 @@ public class PrintTests
 
         var noPages = (ResultInfo<DynamicObject>)Print("CreateMoveRptPrintBookRecord", new MoveRptPrintParam { FormId = "T23_RPT", TemplateId = "T1", BookPageLimit = 0 });
         Assert.Equal("MoveRptPrintParam.BookPageLimit, Need To More Than Zero; Input:0", noPages.Message);
+        var noTitle = (ResultInfo<DynamicObject>)Print("CreateMoveRptPrintBookRecord", new MoveRptPrintParam { FormId = "T23_RPT", TemplateId = "T1", BookPageLimit = 10, TitleExpression = " " });
+        Assert.False(noTitle.Successful);
+        var record = (ResultInfo<DynamicObject>)Print("CreateMoveRptPrintBookRecord", new MoveRptPrintParam { FormId = "T23_RPT", TemplateId = "T1", BookPageLimit = 10, TitleExpression = "t" });
+        Assert.True(record.Successful);
+        Assert.Equal("T23_RPT/T1/10/" + ctx.UserId, Scalar("SELECT FMOVERPTID || '/' || FNOTETEMPLATEID || '/' || FBOOKPAGELIMIT || '/' || FCREATORID FROM T_BOS_MOVERPTBOOKPRINT WHERE FID = " + record.Result[0]));
     }
 
     [Fact]
