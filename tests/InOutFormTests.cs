@@ -75,4 +75,24 @@ public class InOutFormTests
         var pages = (ResultInfo<List<JSONObject>>)Program.Call("IPrintService", "GenerateNotePrintPage", JArray.Parse("[{'FormId':'BOS_TestBill','ItemList':[{'TemplateId':'T1','BillId':'2391'}]}]"));
         Assert.Equal("UsableTemplates is null Or Empty (formId is BOS_TestBill)", pages.Message);
     }
+
+    [Fact]
+    public void ImportedBillsMissARequiredEntryFieldOnlyWhereItIsBlank()
+    {
+        var form = ((Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx)
+            .Load(ctx, "BOS_TestBill", true)).BusinessInfo;
+        var bill = new DynamicObject(form.GetDynamicObjectType());
+        var entries = (DynamicObjectCollection)bill["FEntity"];
+        foreach (string material in new[] { "m1", "" })
+        {
+            var entry = new DynamicObject(entries.DynamicCollectionItemPropertyType);
+            entry["MaterialName"] = material;
+            entries.Add(entry);
+        }
+        var set = new Kingdee.BOS.Core.ExtendedDataEntitySet();
+        set.Parse(new[] { bill }, form);
+        Kingdee.BOS.Core.DynamicForm.IOperationResult result = new Kingdee.BOS.Core.DynamicForm.OperationResult();
+        Assert.False(new Kingdee.BOS.App.Core.InputOutput.InputOutputLib().CheckDynamicObject(set, form, ref result));
+        Assert.Contains("FMaterialName", Assert.Single(result.OperateResult).Message);
+    }
 }
