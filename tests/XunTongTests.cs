@@ -87,6 +87,8 @@ public class XunTongTests
             config["FEID"] = "e24";
             config["FEnabled"] = true;
             config["FDBID"] = ctx.DBId;
+            config["FCloudServiceHost"] = "http://127.0.0.1:9/k3cloud";
+            config["StartYZJUnifiedProc"] = true;
             string xml = new DcxmlSerializer(new DynamicObjectDcxmlBinder(form.BusinessInfo)) { NeedDBIgnore = false }.SerializeToString(config);
             DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FPARAMETERS) VALUES ('t24', 'BOS_XunTongConfig', @X)",
                 new List<SqlParam> { new SqlParam("@X", KDDbType.String, xml) });
@@ -114,6 +116,27 @@ public class XunTongTests
             var sent = Call("IXunTongService", "AnsySendMessage", message);
             Assert.False((bool)sent["IsSuccess"]);
             Assert.Contains("unreachable", (string)sent["Msg"]);
+        }
+        finally
+        {
+            Config(false);
+        }
+    }
+
+    [Fact]
+    public void ABillTypeIsRegisteredWithTheFlowCentreOnlyWithAToken()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_MOB_YZJUNITPROFIELDENTRY WHERE FID = 2901; DELETE FROM T_MOB_YZJUNITPROBILLCONFIG_L WHERE FID = 2901; DELETE FROM T_MOB_YZJUNITPROBILLCONFIG WHERE FID = 2901;"
+            + " DELETE FROM T_BAS_LIGHTAPPS WHERE FAPPID = '10681'; INSERT INTO T_BAS_LIGHTAPPS (FID, FAPPID, FAPPSECRET) VALUES (2902, '10681', 's29')");
+        var bill = new JObject { ["BillFormId"] = "T29_BILL", ["BillName"] = "bill", ["FieldEntityInfos"] = new JArray(new JObject { ["FieldName"] = "amount", ["FieldType"] = "x" }) };
+        try
+        {
+            Config(true);
+            Assert.False((bool)Call("IYunZhiJiaService", "InitBillConfigMsg", bill)["Successful"]);
+            bill["FieldEntityInfos"][0]["FieldType"] = "1";
+            var registered = Call("IYunZhiJiaService", "InitBillConfigMsg", bill);
+            Assert.False((bool)registered["Successful"]);
+            Assert.Equal("acctoken is empty", (string)registered["Message"]);
         }
         finally
         {
