@@ -56,4 +56,15 @@ public class NetworkCtrlTests
         Assert.Null(service.GetNetCtrl(ctx, "nc96302"));
         Assert.Empty(service.GetNetCtrlMutexList(ctx, "FNETCTRLID = 'nc96302'"));
     }
+
+    [Fact]
+    public void ReleasingTheUsersLocksKeepsManuallyHeldOnesAndOtherUsersBillLocks()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_NETWORKCTRLRECORDS WHERE FUSERID = " + ctx.UserId + "; DELETE FROM T_BF_NETWORKCTRL WHERE FID LIKE 'bf979%';"
+            + " INSERT INTO T_BAS_NETWORKCTRLRECORDS (FID, FNETCTRLID, FNETCTRLTYPE, FUSERID, FMANUALCLEAR) VALUES ('r97901', 'nc', 6, " + ctx.UserId + ", '0'), ('r97902', 'nc', 6, " + ctx.UserId + ", '1');"
+            + " INSERT INTO T_BF_NETWORKCTRL (FID, FBILLID, FUSERID) VALUES ('bf97901', '1', " + ctx.UserId + "), ('bf97902', '1', 97901)");
+        Program.Call("INetworkCtrlService", "CommitNetCtrByUserID", new JArray());
+        Assert.Equal("r97902", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BAS_NETWORKCTRLRECORDS WHERE FUSERID = " + ctx.UserId, ""));
+        Assert.Equal("bf97902", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BF_NETWORKCTRL WHERE FID LIKE 'bf979%'", ""));
+    }
 }
