@@ -98,7 +98,8 @@ namespace Kingdee.BOS.App.Host
                 string exe = new Uri(typeof(Program).Assembly.CodeBase).LocalPath;
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
-                    new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                    new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.App.CloudHealthService",
+                        "Kingdee.BOS.Business.DynamicForm" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");
@@ -201,7 +202,7 @@ namespace Kingdee.BOS.App.Host
                             continue;
                         }
                         values[i] = arg.ToObject(type);
-                        if (type == typeof(string) && ps[i].Name.IndexOf("formid", StringComparison.OrdinalIgnoreCase) >= 0 && formId == null)
+                        if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
                         }

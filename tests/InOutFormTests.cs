@@ -6,6 +6,9 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.Core.NotePrint;
+using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -46,11 +49,30 @@ public class InOutFormTests
         Assert.Contains("T23-2", rows.Select(r => (string)r["FBillNo"]));
         Assert.DoesNotContain("T23-1", rows.Select(r => (string)r["FBillNo"]));
         Assert.True((long)Program.Call("ConvertCountQueryService", "GetDataRowCount", JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, null]")) >= 2);
+        var byIds = new Kingdee.BOS.App.Core.Query.QueryService().GetDynamicObjectCollection(ctx, new Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter
+        {
+            FormId = "BOS_TestBill",
+            SelectItems = Kingdee.BOS.Core.Metadata.SelectorItemInfo.CreateItems("FBillNo"),
+            FilterClauseWihtKey = "exists (" + Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(2, "@FID", 1, false) + " where b.FID = t0.FID)"
+        }, new List<SqlParam> { new SqlParam("@FID", KDDbType.udt_inttable, new[] { 2392L, 1L }) });
+        Assert.Equal("T23-2", Assert.Single(byIds)["FBillNo"]);
         var missing = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IQueryService", "GetDynamicObjectCollection", JArray.Parse("[{'FormId':'BOS_TestBill'}, null]")));
         Assert.IsType<ArgumentNullException>(missing.InnerException);
 
         var schema = (Tuple<DataSet, Dictionary<string, string>>)Program.Call("IDevReportService", "GetSchemaData", new JArray("BOS_TestBill"));
         Assert.Equal(new[] { "T_TEST_BILL", "T_TEST_BILLENTRY" }, schema.Item1.Tables.Cast<DataTable>().Select(t => t.TableName));
         Assert.Equal("单据编号", schema.Item2["T_TEST_BILL.FBillNo"]);
+    }
+
+    [Fact]
+    public void BillsWithoutAUsableNoteTemplateAreNotPrinted()
+    {
+        var plan = (PrintOperationResult)Program.Call("IPrintService", "GetPrintOperationResult", JArray.Parse("[{'FormId':'BOS_TestBill','BillIds':['2391','2392']}]"));
+        Assert.False(plan.Success);
+        Assert.Contains("T23-1(2391)", plan.ErrMessage);
+        Assert.Null(Program.Call("IPrintService", "GetPrintOperationResult", JArray.Parse("[{'FormId':'BOS_TestBill'}]")));
+        Assert.False(((PrintTemplateSetting)Program.Call("IPrintService", "GetPrintTemplateSetting", new JArray("BOS_TestBill", 1L))).ValidateNotePermission);
+        var pages = (ResultInfo<List<JSONObject>>)Program.Call("IPrintService", "GenerateNotePrintPage", JArray.Parse("[{'FormId':'BOS_TestBill','ItemList':[{'TemplateId':'T1','BillId':'2391'}]}]"));
+        Assert.Equal("UsableTemplates is null Or Empty (formId is BOS_TestBill)", pages.Message);
     }
 }
