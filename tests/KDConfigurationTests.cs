@@ -1,6 +1,7 @@
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,10 +13,14 @@ public class KDConfigurationTests
     [Fact]
     public void TheStoredWhitelistEndsWithPackagesAndTheBatchFlexSwitchIsReadFromItsThreeStates()
     {
+        // Parameters are cached per process: a read before the row was stored must not hide it.
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig';"
             + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BOS_PlatformConfig', 0, 0, 0,"
             + " '<BOS_PlatformConfig><UploadWhiteList>pdf,zip,</UploadWhiteList><IsEnableBatchControlFlex>2</IsEnableBatchControlFlex></BOS_PlatformConfig>')");
         Assert.Equal("pdf,zip,package", (string)Program.Call("IKDConfigurationService", "GetUploadWhiteList", new JArray()));
         Assert.True((bool)Program.Call("IKDConfigurationService", "GetIsEnableBatchControlFlex", new JArray()));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'");
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
     }
 }
