@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// ISystemParameterService reading stored parameters through their form, and copying them behind the licence check, as the host resolves and calls it.
+public class SystemParameterTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void AnOrgWithoutItsOwnRowReadsTheGlobalOneAndCopiesAreRefusedByTheLicence()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES"
+            + " ('BOS_PlatformConfig', 0, 0, 0, '<BOS_PlatformConfig><UploadWhiteList>all</UploadWhiteList></BOS_PlatformConfig>'),"
+            + " ('BOS_PlatformConfig', 9101, 0, 0, '<BOS_PlatformConfig><UploadWhiteList>mine</UploadWhiteList></BOS_PlatformConfig>')");
+        try
+        {
+            Assert.Equal("mine", Program.Call("ISystemParameterService", "GetParamter", new JArray(9101, 0, "BOS_PlatformConfig", "UploadWhiteList", 0)));
+            var fallback = (DynamicObject)Program.Call("ISystemParameterService", "Load", new JArray(9102, 0, "BOS_PlatformConfig", 0, true));
+            Assert.Equal("all", fallback["UploadWhiteList"]);
+            Assert.Null(Program.Call("ISystemParameterService", "GetParamter", new JArray(9101, 0, "BOS_PlatformConfig", "NoSuchParameter", 0)));
+            Assert.True((bool)Program.Call("ISystemParameterService", "IsParamterXMLExist", new JArray(9101, 0, "BOS_PlatformConfig", 0)));
+            Assert.False((bool)Program.Call("ISystemParameterService", "IsParamterXMLExist", new JArray(9102, 0, "BOS_PlatformConfig", 0)));
+            // The global row (org 0) is not an organisation's own.
+            Assert.Equal(new List<string> { "9101" }, (List<string>)Program.Call("ISystemParameterService", "GetExistOrgIds", new JArray("BOS_PlatformConfig")));
+            var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ISystemParameterService", "CopyTo", new JArray { 9101, new JArray(9102) }));
+            Assert.Contains("licence", refused.InnerException.Message);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'");
+            cache.ClearRegion();
+        }
+    }
+}
