@@ -41,36 +41,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FuncInterface', 2052, '功能接口') ON CONFLICT DO NOTHING;
 
 
--- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), so their entities have no table.
-INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName></TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
-<IntegerField><Id>MinLength</Id><Key>MinLength</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMINLENGTH</FieldName><PropertyName>MinLength</PropertyName></IntegerField>
-<TextField><Id>CharTypes</Id><Key>CharTypes</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCHARTYPES</FieldName><PropertyName>CharTypes</PropertyName></TextField>
-<TextField><Id>DefaultPWD</Id><Key>DefaultPWD</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEFAULTPWD</FieldName><PropertyName>DefaultPWD</PropertyName></TextField>
-<CheckBoxField><Id>EnableValid</Id><Key>EnableValid</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEVALID</FieldName><PropertyName>EnableValid</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableAlert</Id><Key>EnableAlert</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEALERT</FieldName><PropertyName>EnableAlert</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableModify</Id><Key>EnableModify</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEMODIFY</FieldName><PropertyName>EnableModify</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableModifyAlert</Id><Key>EnableModifyAlert</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEMODIFYALERT</FieldName><PropertyName>EnableModifyAlert</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableNotRepeat</Id><Key>EnableNotRepeat</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLENOTREPEAT</FieldName><PropertyName>EnableNotRepeat</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableErrorLock</Id><Key>EnableErrorLock</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEERRORLOCK</FieldName><PropertyName>EnableErrorLock</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableAutoUnlock</Id><Key>EnableAutoUnlock</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLEAUTOUNLOCK</FieldName><PropertyName>EnableAutoUnlock</PropertyName></CheckBoxField>
-<CheckBoxField><Id>EnableSysPWD</Id><Key>EnableSysPWD</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLESYSPWD</FieldName><PropertyName>EnableSysPWD</PropertyName></CheckBoxField>
-<CheckBoxField><Id>DisableSysPWD</Id><Key>DisableSysPWD</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDISABLESYSPWD</FieldName><PropertyName>DisableSysPWD</PropertyName></CheckBoxField>
-<CheckBoxField><Id>IsMandatory</Id><Key>IsMandatory</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISMANDATORY</FieldName><PropertyName>IsMandatory</PropertyName></CheckBoxField>
-<IntegerField><Id>ValidDays</Id><Key>ValidDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FVALIDDAYS</FieldName><PropertyName>ValidDays</PropertyName></IntegerField>
-<IntegerField><Id>AlertDays</Id><Key>AlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FALERTDAYS</FieldName><PropertyName>AlertDays</PropertyName></IntegerField>
-<IntegerField><Id>ModifyDays</Id><Key>ModifyDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFYDAYS</FieldName><PropertyName>ModifyDays</PropertyName></IntegerField>
-<IntegerField><Id>ModifyAlertDays</Id><Key>ModifyAlertDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFYALERTDAYS</FieldName><PropertyName>ModifyAlertDays</PropertyName></IntegerField>
-<IntegerField><Id>NotRepeatDays</Id><Key>NotRepeatDays</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTREPEATDAYS</FieldName><PropertyName>NotRepeatDays</PropertyName></IntegerField>
-<IntegerField><Id>ErrorLockCount</Id><Key>ErrorLockCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FERRORLOCKCOUNT</FieldName><PropertyName>ErrorLockCount</PropertyName></IntegerField>
-<IntegerField><Id>HowLongUnlock</Id><Key>HowLongUnlock</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FHOWLONGUNLOCK</FieldName><PropertyName>HowLongUnlock</PropertyName></IntegerField>
-<IntegerField><Id>TimeUnit</Id><Key>TimeUnit</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTIMEUNIT</FieldName><PropertyName>TimeUnit</PropertyName></IntegerField>
-<IntegerField><Id>SysPWDCount</Id><Key>SysPWDCount</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSYSPWDCOUNT</FieldName><PropertyName>SysPWDCount</PropertyName></IntegerField>
-</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
-INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPolicy', 2052, '密码策略') ON CONFLICT DO NOTHING;
+-- The globalization settings (TimeService reads the system time zone): a system parameter form, its values stored as XML in T_BAS_SYSPARAMETER.
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_GlobalizationSettings', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BD_GlobalizationSettings</Id><Name>全球化设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
@@ -83,24 +54,6 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_GlobalizationSettings', 2052, '全球化设置') ON CONFLICT DO NOTHING;
 
-INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PlatformConfig', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><Name>平台参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName></TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
-<CheckBoxField><Id>IsEnableSqlKeyCheck</Id><Key>IsEnableSqlKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLESQLKEYCHECK</FieldName><PropertyName>IsEnableSqlKeyCheck</PropertyName></CheckBoxField>
-<CheckBoxField><Id>IsEnableScriptKeyCheck</Id><Key>IsEnableScriptKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLESCRIPTKEYCHECK</FieldName><PropertyName>IsEnableScriptKeyCheck</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FUseVirtualMail</Id><Key>FUseVirtualMail</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFUSEVIRTUALMAIL</FieldName><PropertyName>FUseVirtualMail</PropertyName></CheckBoxField>
-<CheckBoxField><Id>SyncAllocateDelay</Id><Key>SyncAllocateDelay</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSYNCALLOCATEDELAY</FieldName><PropertyName>SyncAllocateDelay</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FSpecialCharQueryEnabled</Id><Key>FSpecialCharQueryEnabled</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFSPECIALCHARQUERYENABLED</FieldName><PropertyName>FSpecialCharQueryEnabled</PropertyName></CheckBoxField>
-<TextField><Id>UploadWhiteList</Id><Key>UploadWhiteList</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUPLOADWHITELIST</FieldName><PropertyName>UploadWhiteList</PropertyName></TextField>
-<TextField><Id>FVirtualAccountSet</Id><Key>FVirtualAccountSet</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FVIRTUALACCOUNTSET</FieldName><PropertyName>FVirtualAccountSet</PropertyName></TextField>
-<TextField><Id>FComboAuxDimFormat</Id><Key>FComboAuxDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCOMBOAUXDIMFORMAT</FieldName><PropertyName>FComboAuxDimFormat</PropertyName></TextField>
-<TextField><Id>FComboStockDimFormat</Id><Key>FComboStockDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCOMBOSTOCKDIMFORMAT</FieldName><PropertyName>FComboStockDimFormat</PropertyName></TextField>
-<TextField><Id>FComboCheckDimFormat</Id><Key>FComboCheckDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCOMBOCHECKDIMFORMAT</FieldName><PropertyName>FComboCheckDimFormat</PropertyName></TextField>
-<DateTimeField><Id>AllocateDelayCleanTime</Id><Key>AllocateDelayCleanTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FALLOCATEDELAYCLEANTIME</FieldName><PropertyName>AllocateDelayCleanTime</PropertyName></DateTimeField>
-</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
-INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PlatformConfig', 2052, '平台参数') ON CONFLICT DO NOTHING;
 
 
 -- Users and organisations, on the tables their services read.

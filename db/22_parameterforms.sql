@@ -1,5 +1,6 @@
 -- The platform's system-parameter form, in its plainest working form: the parameters the code reads from it
--- (KDConfigurationService upload whitelist and batch flex control, BaseDataSavePlugIn delayed allocation sync).
+-- (KDConfigurationService upload whitelist and batch flex control, BaseDataSavePlugIn delayed allocation sync, TextLegalityValidator's keyword checks,
+-- SendMailService's virtual mail account, flex dimension formats, the allocation clean-up time).
 -- Its values are stored as XML in T_BAS_SYSPARAMETER; the form has no table of its own.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PlatformConfig', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
@@ -8,6 +9,15 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FUploadWhiteList</Id><Key>FUploadWhiteList</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>UploadWhiteList</PropertyName></TextField>
 <IntegerField><Id>FIsEnableBatchControlFlex</Id><Key>FIsEnableBatchControlFlex</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsEnableBatchControlFlex</PropertyName></IntegerField>
 <CheckBoxField><Id>FSyncAllocateDelay</Id><Key>FSyncAllocateDelay</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>SyncAllocateDelay</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FIsEnableSqlKeyCheck</Id><Key>FIsEnableSqlKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsEnableSqlKeyCheck</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FIsEnableScriptKeyCheck</Id><Key>FIsEnableScriptKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>IsEnableScriptKeyCheck</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FUseVirtualMail</Id><Key>FUseVirtualMail</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUseVirtualMail</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FSpecialCharQueryEnabled</Id><Key>FSpecialCharQueryEnabled</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FSpecialCharQueryEnabled</PropertyName></CheckBoxField>
+<TextField><Id>FVirtualAccountSet</Id><Key>FVirtualAccountSet</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FVirtualAccountSet</PropertyName></TextField>
+<TextField><Id>FComboAuxDimFormat</Id><Key>FComboAuxDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FComboAuxDimFormat</PropertyName></TextField>
+<TextField><Id>FComboStockDimFormat</Id><Key>FComboStockDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FComboStockDimFormat</PropertyName></TextField>
+<TextField><Id>FComboCheckDimFormat</Id><Key>FComboCheckDimFormat</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FComboCheckDimFormat</PropertyName></TextField>
+<DateTimeField><Id>FAllocateDelayCleanTime</Id><Key>FAllocateDelayCleanTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>AllocateDelayCleanTime</PropertyName></DateTimeField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
