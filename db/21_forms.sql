@@ -125,3 +125,10 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillType', 2052, '单据类型') ON CONFLICT DO NOTHING;
 
+
+-- The user form's extension plug-ins (read by MetadtaServicePlugInProxy): its app-group trimming and the phone field's encryption.
+INSERT INTO T_META_FORMMETASERVICEPLUGIN (FOBJECTID, FCLASSNAME, FSEQ)
+SELECT v.* FROM (VALUES ('SEC_User', 'Kingdee.BOS.App.Core.MetaServicePlugIn.UserMetaDataServicePlugIn,Kingdee.BOS.App.Core', 1),
+ ('SEC_User', 'Kingdee.BOS.App.Core.FieldEncry.UserPhoneMetaDataPlugIn,Kingdee.BOS.App.Core', 2),
+ ('SEC_User', 'Kingdee.BOS.App.Core.FieldEncry.UserXTPhoneMetaDataPlugin,Kingdee.BOS.App.Core', 3)) AS v(FOBJECTID, FCLASSNAME, FSEQ)
+WHERE NOT EXISTS (SELECT 1 FROM T_META_FORMMETASERVICEPLUGIN p WHERE p.FOBJECTID = v.FOBJECTID AND p.FCLASSNAME = v.FCLASSNAME);
