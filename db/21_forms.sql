@@ -41,11 +41,11 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FuncInterface', 2052, '功能接口') ON CONFLICT DO NOTHING;
 
 
--- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), so their entities have no table.
+-- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), the table their head entity names (its keys come from that table's sequence).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName></TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>MinLength</Id><Key>MinLength</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMINLENGTH</FieldName><PropertyName>MinLength</PropertyName></IntegerField>
 <TextField><Id>CharTypes</Id><Key>CharTypes</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCHARTYPES</FieldName><PropertyName>CharTypes</PropertyName></TextField>
 <TextField><Id>DefaultPWD</Id><Key>DefaultPWD</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEFAULTPWD</FieldName><PropertyName>DefaultPWD</PropertyName></TextField>
@@ -75,7 +75,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPol
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_GlobalizationSettings', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BD_GlobalizationSettings</Id><Name>全球化设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BD_GlobalizationSettings</Id><Key>BD_GlobalizationSettings</Key><Name>全球化设置</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName></TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FSysTimeZone</Id><Key>FSysTimeZone</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSYSTIMEZONE</FieldName><PropertyName>SysTimeZone_Id</PropertyName></IntegerField>
 <CheckBoxField><Id>FCheckBox</Id><Key>FCheckBox</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCHECKBOX</FieldName><PropertyName>FCheckBox</PropertyName></CheckBoxField>
 <CheckBoxField><Id>EnableCHS2CHT</Id><Key>EnableCHS2CHT</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENABLECHS2CHT</FieldName><PropertyName>EnableCHS2CHT</PropertyName></CheckBoxField>
@@ -86,7 +86,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_Globalizatio
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PlatformConfig', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><Name>平台参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName></TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <CheckBoxField><Id>IsEnableSqlKeyCheck</Id><Key>IsEnableSqlKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLESQLKEYCHECK</FieldName><PropertyName>IsEnableSqlKeyCheck</PropertyName></CheckBoxField>
 <CheckBoxField><Id>IsEnableScriptKeyCheck</Id><Key>IsEnableScriptKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLESCRIPTKEYCHECK</FieldName><PropertyName>IsEnableScriptKeyCheck</PropertyName></CheckBoxField>
 <CheckBoxField><Id>FUseVirtualMail</Id><Key>FUseVirtualMail</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFUSEVIRTUALMAIL</FieldName><PropertyName>FUseVirtualMail</PropertyName></CheckBoxField>

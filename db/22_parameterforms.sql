@@ -4,7 +4,7 @@
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_IntelligenceDataSystemParam', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_IntelligenceDataSystemParam</Id><Name>智能数据参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BAS_IntelligenceDataSystemParam</Id><Key>BAS_IntelligenceDataSystemParam</Key><Name>智能数据参数</Name><ElementType>200</ElementType></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FIntelligenceUrl</Id><Key>FIntelligenceUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FIntelligenceUrl</PropertyName></TextField>
 <TextField><Id>FIntelligenceCloud</Id><Key>FIntelligenceCloud</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FIntelligenceCloud</PropertyName></TextField>
 <TextField><Id>FVisualIdentityUrl</Id><Key>FVisualIdentityUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FVisualIdentityUrl</PropertyName></TextField>
