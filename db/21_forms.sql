@@ -41,7 +41,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FuncInterface', 2052, '功能接口') ON CONFLICT DO NOTHING;
 
 
--- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), so their entities have no table.
+-- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), the table their head entity names (its keys come from that table's sequence).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
@@ -173,3 +173,9 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillType', 2052, '单据类型') ON CONFLICT DO NOTHING;
 
+-- The user form's extension plug-ins (read by MetadtaServicePlugInProxy): its app-group trimming and the phone field's encryption.
+INSERT INTO T_META_FORMMETASERVICEPLUGIN (FOBJECTID, FCLASSNAME, FSEQ)
+SELECT v.* FROM (VALUES ('SEC_User', 'Kingdee.BOS.App.Core.MetaServicePlugIn.UserMetaDataServicePlugIn,Kingdee.BOS.App.Core', 1),
+ ('SEC_User', 'Kingdee.BOS.App.Core.FieldEncry.UserPhoneMetaDataPlugIn,Kingdee.BOS.App.Core', 2),
+ ('SEC_User', 'Kingdee.BOS.App.Core.FieldEncry.UserXTPhoneMetaDataPlugin,Kingdee.BOS.App.Core', 3)) AS v(FOBJECTID, FCLASSNAME, FSEQ)
+WHERE NOT EXISTS (SELECT 1 FROM T_META_FORMMETASERVICEPLUGIN p WHERE p.FOBJECTID = v.FOBJECTID AND p.FCLASSNAME = v.FCLASSNAME);
