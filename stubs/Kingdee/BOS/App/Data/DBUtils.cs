@@ -731,13 +731,19 @@ namespace Kingdee.BOS.App.Data
                 {
                     return cases == 0;
                 }
-                string before = sql.Substring(0, i).TrimEnd(' ', '\t');
-                if (string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase))
+                bool isIf = string.Equals(word, "IF", StringComparison.OrdinalIgnoreCase);
+                if (!isIf && !StatementStartRegex.IsMatch(word))
                 {
-                    // A new IF follows the end of a line or of a value; IF in DROP TABLE IF EXISTS and the like belongs to the statement.
-                    return Regex.IsMatch(before, @"[\n)'\d]$") && !IfOfDdlRegex.IsMatch(before);
+                    return false;
                 }
-                return StatementStartRegex.IsMatch(word) && before.EndsWith("\n", StringComparison.Ordinal);
+                int end = i;
+                while (end > 0 && (sql[end - 1] == ' ' || sql[end - 1] == '\t'))
+                {
+                    end--;
+                }
+                string before = sql.Substring(Math.Max(0, end - 40), Math.Min(end, 40));
+                // A new IF follows the end of a line or of a value; IF in DROP TABLE IF EXISTS and the like belongs to the statement.
+                return isIf ? Regex.IsMatch(before, @"[\n)'\d]$") && !IfOfDdlRegex.IsMatch(before) : before.EndsWith("\n", StringComparison.Ordinal);
             });
             node.Sql = sql.Substring(start, pos - start);
             return node;
