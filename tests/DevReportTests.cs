@@ -43,6 +43,7 @@ public class DevReportTests
         DynamicObject template = Assert.Single((DynamicObjectCollection)Program.Call("IDevReportRuntimeService", "GetBillReportTemplate", new JArray("T23_BILL")));
         Assert.Equal("bill report", template["FName"]);
         Assert.Null(Call("GetReportIdByBillFormId", "T23_NONE"));
+        Assert.Equal(2, ((DataSet)Call("GetReportsWithDataRule", new JArray("T23SYS"), 0)).Tables[0].Rows.Count);
     }
 
     [Fact]

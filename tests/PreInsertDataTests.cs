@@ -53,4 +53,13 @@ public class PreInsertDataTests
         Assert.Equal("16394/BOS,7/", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FCREATORID || '/' || COALESCE(FSUBSYSTEMID, ''), ',' ORDER BY FBASEDATATYPEID)"
             + " FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID IN ('BOS_ExportRecord', 'T23_NOFORM') AND FCREATEDATE IS NOT NULL"));
     }
+
+    [Fact]
+    public void ALookupClassIsGeneratedForBaseDataOnly()
+    {
+        var lookup = Assert.Single((System.Collections.IEnumerable)Program.Call("LookUpObjectPIDService", "Generate", new JArray("SEC_User", 0)));
+        Assert.Equal("T_SEC_USER/FUSERID", Newtonsoft.Json.Linq.JObject.FromObject(lookup)["TableName"] + "/" + Newtonsoft.Json.Linq.JObject.FromObject(lookup)["PkFieldName"]);
+        Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("BOS_ExportRecord", 0)));
+        Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("SEC_User", 2052)));
+    }
 }
