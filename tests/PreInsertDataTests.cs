@@ -62,4 +62,22 @@ public class PreInsertDataTests
         Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("BOS_ExportRecord", 0)));
         Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("SEC_User", 2052)));
     }
+
+    [Fact]
+    public void AReportFormsDefinitionIsGeneratedAndWrittenBackOverWhatIsStored()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'; DELETE FROM T_BOS_DEVREPORT_L WHERE FREPORTID = 'BOS_ExportRecord';"
+            + " INSERT INTO T_BOS_DEVREPORT (FREPORTID, FBILLFORMID, FSUBSYSTEMID, FREPORTTYPE) VALUES ('BOS_ExportRecord', 'T23_BILL', 'BOS', 2)");
+        var form = (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_ExportRecord", true);
+        var service = new ReportPIDService();
+        var report = (Kingdee.BOS.Core.Metadata.PreInsertData.ReportData)Assert.Single(service.Generate(ctx, form, 0));
+        Assert.Equal("T23_BILL", report.BillFormId);
+
+        DBUtils.Execute(ctx, "UPDATE T_BOS_DEVREPORT SET FBILLFORMID = 'changed' WHERE FREPORTID = 'BOS_ExportRecord'");
+        service.ExecuteUpdate(ctx, report, true);
+        Assert.Equal("T23_BILL", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'"));
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'");
+        service.ExecuteUpdate(ctx, report, true);
+        Assert.Equal("T23_BILL/2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID || '/' || FREPORTTYPE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'"));
+    }
 }
