@@ -80,4 +80,20 @@ public class PreInsertDataTests
         service.ExecuteUpdate(ctx, report, true);
         Assert.Equal("T23_BILL/2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID || '/' || FREPORTTYPE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'"));
     }
+
+    [Fact]
+    public void PermissionItemsOfDerivedFormsAreSynchronisedOnce()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'");
+        var sync = new Kingdee.BOS.Core.Metadata.PreInsertData.Permission.PermissionItemSync { BaseObjectTypeId = "T23_BASE" };
+        Kingdee.BOS.Core.Metadata.PreInsertData.PermissionObject permissionObject = null;
+        sync.TryGetPermissionObject("T23_PO", ref permissionObject);
+        permissionObject.items.Add(new Kingdee.BOS.Core.Metadata.PreInsertData.PermissionItem { Id = "p1" });
+        var service = new SyncPermissionItemService();
+        service.ExecuteUpdate(ctx, sync, true);
+        permissionObject.items.Add(new Kingdee.BOS.Core.Metadata.PreInsertData.PermissionItem { Id = "p2" });
+        service.ExecuteUpdate(ctx, sync, true);
+        Assert.Equal("T23_PO/p1,T23_PO/p2", DBUtils.ExecuteScalar<string>(ctx,
+            "SELECT string_agg(FPERMISSIONOBJECTID || '/' || FPERMISSIONITEMID, ',' ORDER BY FPERMISSIONITEMID) FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'"));
+    }
 }
