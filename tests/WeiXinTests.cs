@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.Objects.WeiXin;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IUserWeiXinService: WeChat accounts folded from their rows, and menus, which WeChat (unreachable here) answers.
+// IUserWeiXinService: WeChat accounts folded from their rows, user bindings read through their form, and menus, which WeChat (unreachable here) answers.
 public class WeiXinTests
 {
     private readonly Context ctx = Program.Start();
@@ -57,5 +57,17 @@ public class WeiXinTests
         Assert.Equal(-1, unreachable.Resultcode);
         Assert.Equal(-1, service.DeleteAllMenus(ctx, service.GetWXOfficialAccountSingle(ctx, "T3IN"), 0).Resultcode);
         Assert.Contains("不存在任何应用", service.DeleteAllMenus(ctx, new WeiXinOfficialAccount { Name = "empty", OfficialAccType = WeiXinOfficialAccountType.OA_QyWeiXin }, 5).Message);
+    }
+
+    [Fact]
+    public void BindingsAreFoundEitherWayAndChangingThemStopsAtTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WXUSERMAP WHERE FID = 4401; INSERT INTO T_BAS_WXUSERMAP (FID, FACCID, FBUSSID, FOPENID, FUSERID) VALUES (4401, 'T44', '5', 'o44', 44)");
+        JArray Binding(string openId, string userId) => new JArray(new JObject { ["AppID"] = "T44", ["OpenID"] = openId, ["UserID"] = userId, ["AgentID"] = "5" });
+        Assert.Equal("44", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o44", null)));
+        Assert.Equal("o44", Program.Call("IUserWeiXinService", "GetWXUserMapByUserId", Binding(null, "44")));
+        Assert.Equal("", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("", null)));
+        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserWeiXinService", "SaveWXUserMapping", Binding("o45", "45")));
+        Assert.Contains("licence", (refused.InnerException ?? refused).Message);
     }
 }
