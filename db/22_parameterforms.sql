@@ -66,3 +66,21 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('META_BaseDataType', 2052, '基础资料类型') ON CONFLICT DO NOTHING;
+-- The global parameters of bills, one row a form (ISystemParameterService.LoadBillGlobalParameterWithCache, GetBillParameter;
+-- UserParameterService reads FSHOWFILTERGRID).
+CREATE TABLE IF NOT EXISTS T_BAS_BILLGLOBALPARAMETER (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FFORMID varchar(100);
+ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FSHOWFILTERGRID char(1) NOT NULL DEFAULT '0';
+ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FMAXPRINTS int NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FBATDISTRIBUTETIMES int NOT NULL DEFAULT 0;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillGlobalParameter', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_BillGlobalParameter</Id><Name>单据全局参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><Name>单据全局参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLGLOBALPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FFormId</Id><Key>FFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORMID</FieldName><PropertyName>FORMID</PropertyName></TextField>
+<IntegerField><Id>FMaxPrints</Id><Key>FMaxPrints</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAXPRINTS</FieldName><PropertyName>MaxPrints</PropertyName></IntegerField>
+<IntegerField><Id>FBatDistributeTimes</Id><Key>FBatDistributeTimes</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBATDISTRIBUTETIMES</FieldName><PropertyName>BatDistributeTimes</PropertyName></IntegerField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillGlobalParameter', 2052, '单据全局参数') ON CONFLICT DO NOTHING;
