@@ -84,3 +84,20 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillGlobalParameter', 2052, '单据全局参数') ON CONFLICT DO NOTHING;
+-- The light-analysis settings: the analysis server's addresses, logging and data access (LightAnalysisService).
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_LightAnalyzeTest', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_LightAnalyzeTest</Id><Name>轻分析参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_LightAnalyzeTest</Id><Key>BAS_LightAnalyzeTest</Key><Name>轻分析参数</Name><ElementType>200</ElementType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
+<TextField><Id>FUrl</Id><Key>FUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUrl</PropertyName></TextField>
+<TextField><Id>FUrlHttps</Id><Key>FUrlHttps</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUrlHttps</PropertyName></TextField>
+<TextField><Id>FMailK3CloudUrl</Id><Key>FMailK3CloudUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FMailK3CloudUrl</PropertyName></TextField>
+<TextField><Id>FDataK3CloudUrl</Id><Key>FDataK3CloudUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataK3CloudUrl</PropertyName></TextField>
+<TextField><Id>FDataQingUrl</Id><Key>FDataQingUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataQingUrl</PropertyName></TextField>
+<TextField><Id>FDataAccessModel</Id><Key>FDataAccessModel</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataAccessModel</PropertyName></TextField>
+<CheckBoxField><Id>FWriteLog</Id><Key>FWriteLog</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FWriteLog</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FLoadJs</Id><Key>FLoadJs</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FLoadJs</PropertyName></CheckBoxField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_LightAnalyzeTest</Id><Key>BAS_LightAnalyzeTest</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_LightAnalyzeTest', 2052, '轻分析参数') ON CONFLICT DO NOTHING;

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
+using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -26,5 +28,28 @@ public class LightAnalysisTests
         Assert.False((bool)Program.Call("ILightAnalysisService", "QingBoardVerVaild", new JArray("1", "8111")));
         Assert.True((bool)Program.Call("ILightAnalysisService", "QingBoardVerVaild", new JArray(null, "8112")));
         Assert.True((bool)Program.Call("ILightAnalysisService", "QingBoardVerVaild", new JArray("1", "8119")));
+    }
+
+    [Fact]
+    public void TheStoredSettingsMakeTheConfigAndSavingIsRefusedByTheLicence()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BAS_LightAnalyzeTest';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BAS_LightAnalyzeTest', 0, 0, 0,"
+            + " '<BAS_LightAnalyzeTest><FUrl>http://127.0.0.1:9/qing</FUrl><FDataQingUrl>http://127.0.0.1:9/data</FDataQingUrl></BAS_LightAnalyzeTest>')");
+        try
+        {
+            var config = (DynamicObject)Program.Call("ILightAnalysisService", "GetQingConfig", new JArray());
+            Assert.Equal("http://127.0.0.1:9/qing", config["FUrl"]);
+            Assert.Equal("http://127.0.0.1:9/data", (string)Program.Call("ILightAnalysisService", "GetQingDataUrl", new JArray()));
+            var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ILightAnalysisService", "SaveQingHostUrl", new JArray("http://127.0.0.1:8/q", "https://127.0.0.1:8/q")));
+            Assert.Contains("licence", refused.InnerException.Message);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BAS_LightAnalyzeTest'");
+            cache.ClearRegion();
+        }
     }
 }
