@@ -18,6 +18,8 @@ public class KDConfigurationTests
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig';"
             + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BOS_PlatformConfig', 0, 0, 0,"
             + " '<BOS_PlatformConfig><UploadWhiteList>pdf,zip,</UploadWhiteList><IsEnableBatchControlFlex>2</IsEnableBatchControlFlex></BOS_PlatformConfig>')");
+        // Parameters are read through the system-parameter cache, which an earlier run may have filled.
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
         Assert.Equal("pdf,zip,package", (string)Program.Call("IKDConfigurationService", "GetUploadWhiteList", new JArray()));
         Assert.True((bool)Program.Call("IKDConfigurationService", "GetIsEnableBatchControlFlex", new JArray()));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'");

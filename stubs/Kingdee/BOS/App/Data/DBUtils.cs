@@ -35,9 +35,19 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex BracketRegex = new Regex(@"\[([A-Za-z_][^\[\]]*)\]");
 
+        // INFORMATION_SCHEMA.TABLES: the view of db/00_functions.sql that compares names as SQL Server does.
+        private static readonly Regex InformationTablesRegex = new Regex(@"\bINFORMATION_SCHEMA\.TABLES\b", RegexOptions.IgnoreCase);
+
         private static readonly Regex MinusRegex = new Regex(@"\bMINUS\b", RegexOptions.IgnoreCase);
 
         private static readonly Regex SysdateRegex = new Regex(@"\bSYSDATE\b(?!\s*\()", RegexOptions.IgnoreCase);
+
+        // An Oracle anonymous block DECLARE ... BEGIN ... END; runs as a PL/pgSQL DO block.
+        private static readonly Regex AnonymousBlockRegex = new Regex(@"^\s*(?:/\*dialect\*/)?\s*(DECLARE\b.*\bBEGIN\b.*\bEND\s*;)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        private static readonly Regex ExecuteImmediateRegex = new Regex(@"\bEXECUTE\s+IMMEDIATE\b", RegexOptions.IgnoreCase);
+
+        private static readonly Regex PlsIntegerRegex = new Regex(@"\bPLS_INTEGER\b", RegexOptions.IgnoreCase);
 
         private static readonly Regex PurgeRegex = new Regex(@"(\bDROP\s+TABLE\s+[\w.]+)\s+PURGE\b", RegexOptions.IgnoreCase);
 
@@ -46,12 +56,14 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex RowNumRegex = new Regex(@"\s*\b(?<where>WHERE|AND)\s+ROWNUM\s*(?<op><=|<|=)\s*(?<n>\d+)(?<and>\s+AND\b)?", RegexOptions.IgnoreCase);
 
+        private static readonly Regex SubstrRegex = new Regex(@"\bSUBSTR\s*\(", RegexOptions.IgnoreCase);
+
         private static readonly Regex FromSubqueryRegex = new Regex(@"\bFROM\s*\((?=\s*SELECT\b)", RegexOptions.IgnoreCase);
 
         // The SQL Server and KSQL column types PostgreSQL names otherwise.
         private static readonly Regex TypeNameRegex = new Regex(@"\b(N?VARCHAR\s*\(\s*MAX\s*\)|NVARCHAR|NCHAR|NTEXT|N?CLOB|DATETIME|IMAGE|BLOB)\b", RegexOptions.IgnoreCase);
 
-        private static readonly Dictionary<string, string> TypeNames2 = new Dictionary<string, string>
+        private static readonly Dictionary<string, string> SqlServerTypes = new Dictionary<string, string>
         {
             { "VARCHAR(MAX)", "TEXT" }, { "NVARCHAR(MAX)", "TEXT" }, { "NVARCHAR", "VARCHAR" }, { "NCHAR", "CHAR" }, { "NTEXT", "TEXT" }, { "CLOB", "TEXT" }, { "NCLOB", "TEXT" },
             { "DATETIME", "TIMESTAMP" }, { "IMAGE", "BYTEA" }, { "BLOB", "BYTEA" }
@@ -478,7 +490,7 @@ namespace Kingdee.BOS.App.Data
         {
             { "character varying", DbType.AnsiString }, { "character", DbType.AnsiStringFixedLength }, { "text", DbType.String }, { "smallint", DbType.Int16 },
             { "integer", DbType.Int32 }, { "bigint", DbType.Int64 }, { "numeric", DbType.Decimal }, { "double precision", DbType.Double }, { "real", DbType.Double },
-            { "timestamp without time zone", DbType.DateTime }, { "timestamp with time zone", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
+            { "timestamp", DbType.DateTime }, { "timestamptz", DbType.DateTime }, { "date", DbType.DateTime }, { "bytea", DbType.Binary },
             { "xml", DbType.Xml }, { "boolean", DbType.Boolean }
         };
 
@@ -570,6 +582,7 @@ namespace Kingdee.BOS.App.Data
             NpgsqlConnection connection = transaction != null ? transaction.Connection : OpenConnection();
             try
             {
+                strSQL = AnonymousBlockRegex.Replace(strSQL, "DO $$$$ $1 $$$$");
                 List<BatchNode> batch = cmdType == CommandType.Text ? ParseBatch(strSQL) : null;
                 if (batch == null)
                 {
@@ -900,19 +913,24 @@ namespace Kingdee.BOS.App.Data
         }
 
         // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part,
-        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names and a WITH that refers to itself; and the Oracle forms of the code's branches
-        // for other databases: MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM and CONNECT BY.
+        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
+        // for other databases: anonymous blocks, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
         internal static string Rewrite(string sql)
         {
+            sql = AnonymousBlockRegex.Replace(sql, "DO $$$$ $1 $$$$");
+            sql = PurgeRegex.Replace(sql, "$1");
+            sql = ExecuteImmediateRegex.Replace(sql, "EXECUTE");
             sql = OutsideStrings(sql, text =>
             {
                 text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
                 text = MinusRegex.Replace(text, "EXCEPT");
+                text = InformationTablesRegex.Replace(text, "KSQL_INFORMATION_TABLES");
                 text = SysdateRegex.Replace(text, "LOCALTIMESTAMP");
-                text = TypeNameRegex.Replace(text, m => TypeNames2[m.Groups[1].Value.ToUpperInvariant().Replace(" ", string.Empty)]);
+                text = PlsIntegerRegex.Replace(text, "INTEGER");
+                text = TypeNameRegex.Replace(text, m => SqlServerTypes[Regex.Replace(m.Groups[1].Value.ToUpperInvariant(), @"\s", string.Empty)]);
                 text = IdentityRegex.Replace(text, "GENERATED BY DEFAULT AS IDENTITY (START WITH $1 INCREMENT BY $2)");
                 text = DropIndexRegex.Replace(text, "DROP INDEX $1");
-                return PurgeRegex.Replace(text, "$1");
+                return text;
             });
             sql = ExecRegex.Replace(sql, "CALL $1($2)");
             // ALTER TABLE t ADD (a type, b type): one ADD a column.
@@ -956,6 +974,16 @@ namespace Kingdee.BOS.App.Data
                 if (close < sql.Length && sql[close] == ')' && Regex.IsMatch(sql.Substring(close + 1), @"^\s*($|[);]|(WHERE|ORDER|GROUP|UNION|LIMIT|EXCEPT)\b)", RegexOptions.IgnoreCase))
                 {
                     sql = sql.Insert(close + 1, " kd_sub");
+                }
+            }
+            // Oracle's SUBSTR(s, 0, n) starts at the first character, as SUBSTR(s, 1, n) does.
+            for (match = SubstrRegex.Match(sql); match.Success; match = SubstrRegex.Match(sql, match.Index + match.Length))
+            {
+                int open = match.Index + match.Length;
+                List<string> args = SplitTopLevel(sql.Substring(open, FindEnd(sql, open) - open)).ToList();
+                if (args.Count == 3 && args[1] == "0")
+                {
+                    sql = sql.Substring(0, open) + args[0] + ", 1, " + args[2] + sql.Substring(FindEnd(sql, open));
                 }
             }
             string tree;
