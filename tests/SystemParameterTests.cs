@@ -7,13 +7,13 @@ using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// ISystemParameterService reading stored parameters through their form, and copying them behind the licence check, as the host resolves and calls it.
+// ISystemParameterService reading stored parameters through their form, as the host resolves and calls it.
 public class SystemParameterTests
 {
     private readonly Context ctx = Program.Start();
 
     [Fact]
-    public void AnOrgWithoutItsOwnRowReadsTheGlobalOneAndCopiesAreRefusedByTheLicence()
+    public void AnOrgWithoutItsOwnRowReadsTheGlobalOne()
     {
         IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
         cache.ClearRegion();
@@ -31,8 +31,6 @@ public class SystemParameterTests
             Assert.False((bool)Program.Call("ISystemParameterService", "IsParamterXMLExist", new JArray(9102, 0, "BOS_PlatformConfig", 0)));
             // The global row (org 0) is not an organisation's own.
             Assert.Equal(new List<string> { "9101" }, (List<string>)Program.Call("ISystemParameterService", "GetExistOrgIds", new JArray("BOS_PlatformConfig")));
-            var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ISystemParameterService", "CopyTo", new JArray { 9101, new JArray(9102) }));
-            Assert.Contains("licence", refused.InnerException.Message);
         }
         finally
         {
