@@ -38,6 +38,10 @@ public class OrganizationPolicyTests
         var zone = (KDTimeZone)Program.Call("IOrganizationService", "GetOrgTimeZone", new JArray(7600));
         Assert.Equal(231, zone.Id);
         Assert.Same(ctx.SystemTimeZone, Program.Call("IOrganizationService", "GetOrgTimeZone", new JArray(7601)));
+        // The organisation's clock is the database clock moved from the system zone to the organisation's.
+        var system = (System.DateTime)Program.Call("ITimeService", "GetSystemDateTime", new JArray());
+        var local = (System.DateTime)Program.Call("ITimeService", "GetOrgDateTime", new JArray(7600));
+        Assert.InRange((system - ctx.SystemTimeZone.UtcOffset + System.TimeSpan.FromHours(-5) - local).TotalSeconds, -60, 60);
     }
 
     [Fact]
