@@ -2,6 +2,7 @@ using System;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core.Messages;
 using Kingdee.BOS.App.Core.ScheduleService;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core.Schedules;
 using Xunit;
@@ -34,7 +35,13 @@ public class MQMessageTests
         Assert.Equal("tt10", RecordingService.Seen);
 
         msg.DataInfo = "fail";
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_EXCEPTIONMQSTORE");
         Assert.True(service.ExcuteMessageService(ctx, msg));
+        // The failed message is kept as a BOS_ExceptionMqStore bill with its type and sender.
+        string stored = null;
+        for (int i = 0; i < 50 && stored == null; i++, System.Threading.Thread.Sleep(100))
+            stored = DBUtils.ExecuteScalar<string>(ctx, "SELECT FMQTYPE || FSENDUSERID || ':' || FSERVICETYPE FROM T_BOS_EXCEPTIONMQSTORE WHERE FMSGDATA LIKE '%fail%'");
+        Assert.Equal("A" + ctx.UserId + ":" + msg.ServiceType, stored);
         msg.ServiceType = "No.Such.Service, Nowhere";
         Assert.True(service.ExcuteMessageService(ctx, msg));
     }

@@ -121,6 +121,7 @@ namespace Kingdee.BOS.App.Core.Messages
                     saveService.Save(ctx, new DynamicObject[] { dyObj });
                     var mqService = ServiceHelper.GetService<IMapStatusMqService>();
                     mqService.UpdateMapStateMqExceptionMsgId(ctx, msg, (int)dyObj["Id"]);
+                    tran.Complete();
                 }
                 return dyObj;
             }

@@ -1,0 +1,44 @@
+-- The forms of the pre-insert data that an import re-saves: a form's default filter schemes (BOS_FilterScheme, FilterSchemePIDService,
+-- on the tables of 30_listsettings.sql) and its network-control objects and their mutual exclusions (BOS_NetworkCtrlObject,
+-- BOS_NetworkCtrlMutex, NetworkCtrlPIDService, on the tables of 30_networkctrl.sql), stored as the metadata service stores a form.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_FilterScheme', 100, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_FilterScheme</Id><Name>过滤方案</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_FilterScheme</Id><Key>BOS_FilterScheme</Key><Name>过滤方案</Name><ElementType>100</ElementType><PkFieldName>FSCHEMEID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_FILTERSCHEME</TableName><EntryPkFieldName>FSCHEMEID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FFormID</Id><Key>FFormID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORMID</FieldName><PropertyName>FormID</PropertyName></TextField>
+<TextField><Id>FSchemeName</Id><Key>FSchemeName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSCHEMENAME</FieldName><PropertyName>SchemeName</PropertyName></TextField>
+<IntegerField><Id>FUserID</Id><Key>FUserID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>UserID</PropertyName></IntegerField>
+<TextField><Id>FIsDefault</Id><Key>FIsDefault</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISDEFAULT</FieldName><PropertyName>IsDefault</PropertyName></TextField>
+<TextField><Id>FIsShare</Id><Key>FIsShare</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISSHARE</FieldName><PropertyName>IsShare</PropertyName></TextField>
+<IntegerField><Id>FSeq</Id><Key>FSeq</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSEQ</FieldName><PropertyName>Seq</PropertyName></IntegerField>
+<MultiLangTextField><Id>FDescription</Id><Key>FDescription</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDESCRIPTION</FieldName><PropertyName>Description</PropertyName></MultiLangTextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_FilterScheme</Id><Key>BOS_FilterScheme</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FilterScheme', 2052, '过滤方案') ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_NetworkCtrlObject', 100, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_NetworkCtrlObject</Id><Name>网络控制对象</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_NetworkCtrlObject</Id><Key>BOS_NetworkCtrlObject</Key><Name>网络控制对象</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_NETWORKCTRLOBJECT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FMetaObjectId</Id><Key>FMetaObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMETAOBJECTID</FieldName><PropertyName>MetaObjectId</PropertyName></TextField>
+<IntegerField><Id>FType</Id><Key>FType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTYPE</FieldName><PropertyName>Type</PropertyName></IntegerField>
+<TextField><Id>FOperationId</Id><Key>FOperationId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOPERATIONID</FieldName><PropertyName>OperationId</PropertyName></TextField>
+<TextField><Id>FIsDefault</Id><Key>FIsDefault</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISDEFAULT</FieldName><PropertyName>IsDefault</PropertyName></TextField>
+<TextField><Id>FStart</Id><Key>FStart</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTART</FieldName><PropertyName>Start</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FDescription</Id><Key>FDescription</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDESCRIPTION</FieldName><PropertyName>Description</PropertyName></MultiLangTextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_NetworkCtrlObject</Id><Key>BOS_NetworkCtrlObject</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_NetworkCtrlObject', 2052, '网络控制对象') ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_NetworkCtrlMutex', 100, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_NetworkCtrlMutex</Id><Name>网络控制互斥</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_NetworkCtrlMutex</Id><Key>BOS_NetworkCtrlMutex</Key><Name>网络控制互斥</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_NETWORKCTRLMUTEX</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNetCtrlID</Id><Key>FNetCtrlID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNETCTRLID</FieldName><PropertyName>NetCtrlID</PropertyName></TextField>
+<TextField><Id>FMutexObjID</Id><Key>FMutexObjID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMUTEXOBJID</FieldName><PropertyName>MutexObjID</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_NetworkCtrlMutex</Id><Key>BOS_NetworkCtrlMutex</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_NetworkCtrlMutex', 2052, '网络控制互斥') ON CONFLICT DO NOTHING;
