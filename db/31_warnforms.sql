@@ -1,0 +1,60 @@
+-- The alert forms the warn service reads through the ORM, on the tables of 30_warn.sql: a plan's message setting (BAS_WarnMessageSet,
+-- IWarnService.GetWarnMessageSetting) and a run's execution record with its sent-message details (BAS_WarnExecuteDetail,
+-- IWarnService.DeleteWarnExecuteResult), stored as the metadata service stores a form.
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FRECEIVERVALUE text;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FMAILADDRECEIVERVALUE text;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FSENDMODES int NOT NULL DEFAULT 1;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FSENDERID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FRESULTMAXNUM int;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FTOTALRESULTMAXNUM int;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FISSENDMOBILEMSG boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FMOBILEMSGNUMBER int NOT NULL DEFAULT 200;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FMAILMESSAGE boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FQYWXDDMESSAGE boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FANYUSERPROCESS boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNMESSAGESET ADD COLUMN IF NOT EXISTS FAUTHSEPARATED boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FTITLE varchar(255);
+ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FCONTENT text;
+ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FMERGETITLE varchar(2000);
+ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FOUTOFFTITLE varchar(2000);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnMessageSet', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnMessageSet</Id><Name>消息设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnMessageSet</Id><Key>BAS_WarnMessageSet</Key><Name>消息设置</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMESSAGESET</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FReceiverValue</Id><Key>FReceiverValue</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRECEIVERVALUE</FieldName><PropertyName>ReceiverValue</PropertyName></TextField>
+<TextField><Id>FMailAddReceiverValue</Id><Key>FMailAddReceiverValue</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAILADDRECEIVERVALUE</FieldName><PropertyName>MailAddReceiverValue</PropertyName></TextField>
+<IntegerField><Id>FSendModes</Id><Key>FSendModes</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSENDMODES</FieldName><PropertyName>FSendModes</PropertyName></IntegerField>
+<UserField><Id>FSender</Id><Key>FSender</Key><ElementType>15</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSENDERID</FieldName><PropertyName>Sender</PropertyName></UserField>
+<MultiLangTextField><Id>FTitle</Id><Key>FTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLE</FieldName><PropertyName>Title</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FContent</Id><Key>FContent</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCONTENT</FieldName><PropertyName>Content</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FMergeTitle</Id><Key>FMergeTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMERGETITLE</FieldName><PropertyName>MergeTitle</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FOutOffTitle</Id><Key>FOutOffTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOUTOFFTITLE</FieldName><PropertyName>OutOffTitle</PropertyName></MultiLangTextField>
+<IntegerField><Id>FResultMaxnum</Id><Key>FResultMaxnum</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRESULTMAXNUM</FieldName><PropertyName>ResultMaxnum</PropertyName></IntegerField>
+<IntegerField><Id>FTotalResultMaxnum</Id><Key>FTotalResultMaxnum</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTOTALRESULTMAXNUM</FieldName><PropertyName>FTotalResultMaxnum</PropertyName></IntegerField>
+<CheckBoxField><Id>FISSendMobileMsg</Id><Key>FISSendMobileMsg</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISSENDMOBILEMSG</FieldName><PropertyName>FISSendMobileMsg</PropertyName></CheckBoxField>
+<IntegerField><Id>FMobileMsgNUmber</Id><Key>FMobileMsgNUmber</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMOBILEMSGNUMBER</FieldName><PropertyName>FMobileMsgNUmber</PropertyName></IntegerField>
+<CheckBoxField><Id>FMailMessage</Id><Key>FMailMessage</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAILMESSAGE</FieldName><PropertyName>FMailMessage</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FQywxDdMessage</Id><Key>FQywxDdMessage</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FQYWXDDMESSAGE</FieldName><PropertyName>FQywxDdMessage</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FCanProcessMsg</Id><Key>FCanProcessMsg</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCANPROCESSMSG</FieldName><PropertyName>FCanProcessMsg</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FAnyUserProcess</Id><Key>FAnyUserProcess</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FANYUSERPROCESS</FieldName><PropertyName>FAnyUserProcess</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FAuthSeparated</Id><Key>FAuthSeparated</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FAUTHSEPARATED</FieldName><PropertyName>AuthSeparated</PropertyName></CheckBoxField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnMessageSet</Id><Key>BAS_WarnMessageSet</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnMessageSet', 2052, '消息设置') ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnExecuteDetail', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnExecuteDetail</Id><Name>监控执行记录</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnExecuteDetail</Id><Key>BAS_WarnExecuteDetail</Key><Name>监控执行记录</Name><ElementType>200</ElementType><PkFieldName>FEXECUTERESULTID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNEXECUTERESULT</TableName><EntryPkFieldName>FEXECUTERESULTID</EntryPkFieldName></HeadEntity>
+<EntryEntity><Id>FEntity</Id><Key>FEntity</Key><ElementType>35</ElementType><TableName>T_BAS_WARNEXECUTEDETAIL</TableName><EntryPkFieldName>FDETAILID</EntryPkFieldName><EntryName>FEntity</EntryName></EntryEntity>
+<TextField><Id>FWarnId</Id><Key>FWarnId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNID</FieldName><PropertyName>WarnId</PropertyName></TextField>
+<TextField><Id>FWarnObject</Id><Key>FWarnObject</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNOBJECT</FieldName><PropertyName>WarnObject</PropertyName></TextField>
+<TextField><Id>FExecuteStatus</Id><Key>FExecuteStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXECUTESTATUS</FieldName><PropertyName>ExecuteStatus</PropertyName></TextField>
+<DateTimeField><Id>FExecuteStartTime</Id><Key>FExecuteStartTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXECUTESTARTTIME</FieldName><PropertyName>ExecuteStartTime</PropertyName></DateTimeField>
+<TextField><Id>FTitle</Id><Key>FTitle</Key><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FTITLE</FieldName><PropertyName>Title</PropertyName></TextField>
+<TextField><Id>FReceiverId</Id><Key>FReceiverId</Key><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FRECEIVERID</FieldName><PropertyName>ReceiverId</PropertyName></TextField>
+<TextField><Id>FSendStatus</Id><Key>FSendStatus</Key><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FSENDSTATUS</FieldName><PropertyName>SendStatus</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnExecuteDetail</Id><Key>BAS_WarnExecuteDetail</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnExecuteDetail', 2052, '监控执行记录') ON CONFLICT DO NOTHING;

@@ -1,0 +1,36 @@
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Warn.Message;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The warn service's reads and deletes through the forms db/31_warnforms.sql ships (warn.md W2's message setting and run records).
+public class WarnFormsTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void APlansMessageSettingIsReadWithItsTextsFlagsAndLimit()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNMESSAGESET WHERE FID = 't31ms'; DELETE FROM T_BAS_WARNMESSAGESET_L WHERE FID = 't31ms';"
+            + " INSERT INTO T_BAS_WARNMESSAGESET (FID, FRECEIVERVALUE, FSENDMODES, FSENDERID, FRESULTMAXNUM, FMAILMESSAGE, FCANPROCESSMSG) VALUES ('t31ms', '', 3, 1, 50, true, '1');"
+            + " INSERT INTO T_BAS_WARNMESSAGESET_L (FPKID, FID, FLOCALEID, FTITLE, FCONTENT) VALUES ('t31ms', 't31ms', 2052, '标题', '内容')");
+        var setting = (WarnMessageSetting)Program.Call("IWarnService", "GetWarnMessageSetting", new JArray("t31ms"));
+        Assert.Equal("标题/内容/3", setting.TitleSetting + "/" + setting.ContentSetting + "/" + (int)setting.SendModes);
+        Assert.True(setting.IsSendEMailMsg && setting.CanProcessMsg && !setting.IsSSendMobileMsg);
+        Assert.Equal("监控记录数超出上限（50），请重新设置合理的监控条件。", setting.SendMessageRule.OutOffTitleSetting);
+        Assert.Null(((WarnMessageSetting)Program.Call("IWarnService", "GetWarnMessageSetting", new JArray("t31none"))).WarnMessageSetDataObject);
+    }
+
+    [Fact]
+    public void DeletingARunsRecordTakesItsDetailsAlong()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNEXECUTEDETAIL WHERE FDETAILID LIKE 't31%'; DELETE FROM T_BAS_WARNEXECUTERESULT WHERE FEXECUTERESULTID LIKE 't31%';"
+            + " INSERT INTO T_BAS_WARNEXECUTERESULT (FEXECUTERESULTID, FWARNID) VALUES ('t31r', 'w'), ('t31k', 'w');"
+            + " INSERT INTO T_BAS_WARNEXECUTEDETAIL (FDETAILID, FEXECUTERESULTID, FTITLE) VALUES ('t31d1', 't31r', 'a'), ('t31d2', 't31r', 'b'), ('t31d3', 't31k', 'c')");
+        Program.Call("IWarnService", "DeleteWarnExecuteResult", new JArray("t31r"));
+        Assert.Equal("t31k/t31d3", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FEXECUTERESULTID, ',') FROM T_BAS_WARNEXECUTERESULT WHERE FEXECUTERESULTID LIKE 't31%'")
+            + "/" + DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FDETAILID, ',') FROM T_BAS_WARNEXECUTEDETAIL WHERE FDETAILID LIKE 't31%'"));
+    }
+}
