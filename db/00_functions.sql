@@ -1,6 +1,11 @@
 -- PostgreSQL functions of the SQL Server names that the code's SQL uses.
-CREATE OR REPLACE FUNCTION isnull(anycompatible, anycompatible) RETURNS anycompatible
-    AS 'SELECT COALESCE($1, $2)' LANGUAGE sql IMMUTABLE;
+-- ISNULL(a, b) takes a's type, b converted to it, as SQL Server does: ISNULL(varchar_col, 0) is the text '0', ISNULL(int_col, 0) a number.
+DROP FUNCTION IF EXISTS isnull(anycompatible, anycompatible);
+CREATE OR REPLACE FUNCTION isnull(anyelement, anycompatible) RETURNS anyelement AS $$
+BEGIN
+    IF $1 IS NULL THEN $0 := $2; ELSE $0 := $1; END IF;
+    RETURN $0;
+END $$ LANGUAGE plpgsql IMMUTABLE;
 
 CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp
     AS 'SELECT LOCALTIMESTAMP' LANGUAGE sql STABLE;
@@ -26,6 +31,10 @@ CREATE OR REPLACE FUNCTION replicate(anyelement, integer) RETURNS text
 -- TABLE(fn_StrSplit(@ids, ',', kind)): the stand-in DBUtils drops the TABLE( ) and binds @ids as an array.
 CREATE OR REPLACE FUNCTION fn_strsplit(anyarray, text, integer) RETURNS TABLE(fid anyelement)
     AS 'SELECT unnest($1)' LANGUAGE sql IMMUTABLE;
+
+-- The two-argument DATEDIFF(a, b) of the code's SQL: the seconds from a to b, which the callers divide by 60 to minutes and hours.
+CREATE OR REPLACE FUNCTION datediff(timestamp, timestamp) RETURNS bigint
+    AS 'SELECT EXTRACT(EPOCH FROM $2 - $1)::bigint' LANGUAGE sql IMMUTABLE;
 
 -- DATEDIFF(part, a, b) as the number of part boundaries crossed from a to b (the DBUtils rewrite quotes the part).
 CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS bigint AS $$

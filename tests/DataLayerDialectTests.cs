@@ -142,4 +142,61 @@ public class DataLayerDialectTests
         }
         Assert.Contains("\"isStarting\":false", flag);
     }
+
+    [Fact]
+    public void TheScheduledBackupNumbersUnnumberedFlowTablesAfterTheHighestThroughAMergeOnItsAlias()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE; INSERT INTO T_BF_TABLEDEFINE (FTABLEID, FFORMID, FENTITYKEY, FTABLENUMBER, FTABLENAME, FSEQ) VALUES"
+            + " (1, 'A', 'FE', 'dl1', 'T_DL1', 5007), (2, 'B', 'FE', 'dl2', 'T_DL2', 0), (3, 'C', 'FE', 'dl3', 'T_DL3', 0)");
+        Program.Call("AutoBackupSchedule", "Run", JArray.Parse("[{'ScheduleId':'dl-bf'}]"));
+        Assert.Equal(new[] { 5007, 5008, 5009 }, DBUtils.ExecuteDynamicObject(ctx, "SELECT FSEQ FROM T_BF_TABLEDEFINE ORDER BY FTABLEID").Select(r => Convert.ToInt32(r["FSEQ"])).ToArray());
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE");
+    }
+
+    [Fact]
+    public void FlowIdsGivenAsAnAnsiStringListAreReadAsATable()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_PROCDEF WHERE FID LIKE 'dl%'; DELETE FROM T_BF_DEFVERSION WHERE FID LIKE 'dl%'; DELETE FROM T_BF_DEFVERSIONLOOKUP WHERE FENTRYID = 'dl1';"
+            + " INSERT INTO T_BF_PROCDEF (FID, FNUMBER) VALUES ('dlp1', 'DL1'), ('dlp2', 'DL2'); INSERT INTO T_BF_DEFVERSION (FID, FPROCDEFID, FNVERSION) VALUES ('dlv1', 'dlp1', '0001'), ('dlv2', 'dlp2', '0001');"
+            + " INSERT INTO T_BF_DEFVERSIONLOOKUP (FENTRYID, FID, FOBJECTTYPEID, FNODETYPE) VALUES ('dl1', 'x', 'dlv1', '1')");
+        var used = (Kingdee.BOS.Orm.DataEntity.DynamicObjectCollection)Program.Call("IBusinessFlowService", "GetUsedFlowIds", JArray.Parse("[['dlp1','dlp2','dlp1']]"));
+        Assert.Equal("dlp1", Assert.Single(used)["FPROCDEFID"]);
+    }
+
+    [Fact]
+    public void SessionTablesWithFixedIndexNamesAreMadeAgainOnEachRead()
+    {
+        var reads = Enumerable.Range(0, 2).Select(i => (Kingdee.BOS.Core.BusinessFlow.ServiceArgs.ReadInstDatasWithHisResult)Program.Call("IBusinessFlowDataService", "LoadInstDatasWithHis",
+            JArray.Parse("[{'TableNumber':'dl1','EntityIds':[11]}]"))).ToList();
+        var tables = reads.SelectMany(r => new[] { r.TmpTableInst, r.TmpTableEntry, r.TmpTableAmount, r.TmpTableMasterIds }).ToList();
+        Assert.All(tables, t => Assert.True(DBUtils.IsExistTable(ctx, t)));
+        tables.ForEach(t => DBUtils.DropSessionTemplateTable(ctx, t));
+    }
+
+    [Fact]
+    public void MonthlyTimeOnlineAddsUpTheSecondsOfEachLoginAsTextMonths()
+    {
+        // convert(varchar, ...) and the two-argument DATEDIFF of the login statistics.
+        DateTime month = DateTime.Parse(DateTime.Now.ToString("yyyy-MM") + "-01").AddMonths(-1);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERLOGINMONTH WHERE FUSERID = @u; DELETE FROM T_BAS_USERLOGINSTATISTICS WHERE FUSERID = @u;"
+            + " INSERT INTO T_BAS_USERLOGINMONTH (FUSERID, FMONTH, FTOTALDURATION) VALUES (@u, @m, 900);"
+            + " INSERT INTO T_BAS_USERLOGINSTATISTICS (FID, FUSERID, FLOGINTIME, FLOGOFFTIME) VALUES (7801, @u, @m + interval '1 day', @m + interval '1 day 2 hours'), (7802, @u, @m + interval '2 days', @m + interval '2 days 30 minutes')",
+            new SqlParam("@u", KDDbType.Int64, ctx.UserId), new SqlParam("@m", KDDbType.DateTime, month));
+        var online = (Dictionary<string, int>)Program.Call("IMainConsoleServer", "GetDurationOnLineCurUser", new JArray(3));
+        Assert.Equal(3, online[month.ToString("yyyyMM")]);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERLOGINMONTH WHERE FUSERID = @u; DELETE FROM T_BAS_USERLOGINSTATISTICS WHERE FUSERID = @u", new SqlParam("@u", KDDbType.Int64, ctx.UserId));
+    }
+
+    [Fact]
+    public void IsNullTakesTheTypeOfItsFirstValue()
+    {
+        // A system parameter of an organisation without accounting policy has the policy number '0'; ISNULL(text, '') and ISNULL(number, 0) keep their types.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'dl_Param'; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7261;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (7261, 'dl261'); INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTPOLICYID, FPARAMETERS) VALUES ('dl_Param', 7261, 99, '<p/>')");
+        string xml = new Kingdee.BOS.App.Core.PreInsertDataInXML.SystemParameterPreData().Generate(ctx, new List<string> { "dl261" });
+        Assert.Contains("dl_Param", xml);
+        Assert.Equal("", DBUtils.ExecuteScalar<string>(ctx, "SELECT ISNULL(MAX(FPARAMETEROBJID), '') FROM T_BAS_SYSPARAMETER WHERE 1 = 0"));
+        Assert.Equal(0L, DBUtils.ExecuteScalar<object>(ctx, "SELECT ISNULL(MAX(FACCTBOOKID), 0) FROM T_BAS_SYSPARAMETER WHERE 1 = 0"));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'dl_Param'; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7261");
+    }
 }

@@ -28,8 +28,11 @@ namespace Kingdee.BOS.App.Data
 
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
-        // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql.
-        private static readonly Regex DateDiffRegex = new Regex(@"\bDATEDIFF\s*\(\s*([A-Za-z]+)\s*,", RegexOptions.IgnoreCase);
+        // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql; DATEDIFF(a, b) names no part.
+        private static readonly Regex DateDiffRegex = new Regex(@"\bDATEDIFF\s*\(\s*(year|yyyy|yy|quarter|qq|q|month|mm|m|dayofyear|dy|y|day|dd|d|week|wk|ww|hour|hh|minute|mi|n|second|ss|s|millisecond|ms)\s*,", RegexOptions.IgnoreCase);
+
+        // CONVERT(type, value[, style]) of SQL Server is CAST(value AS type).
+        private static readonly Regex ConvertRegex = new Regex(@"\bCONVERT\s*\(\s*((?:N?VARCHAR|N?CHAR|DATETIME|DATE|INT|BIGINT|SMALLINT|DECIMAL|NUMERIC|FLOAT)\b(?:\s*\([^()]*\))?)\s*,", RegexOptions.IgnoreCase);
 
         private static readonly Regex InsertRegex = new Regex(@"\bINSERT\s+(?!INTO\b)(?=[\w#""])", RegexOptions.IgnoreCase);
 
@@ -77,6 +80,9 @@ namespace Kingdee.BOS.App.Data
 
         // EXEC procedure 'a', 'b': a procedure of db/ called with its arguments.
         private static readonly Regex ExecRegex = new Regex(@"^\s*EXEC(?:UTE)?\s+(?!IMMEDIATE\b)(\w+)\s+(.*?)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
+        // MERGE INTO table alias ... UPDATE SET alias.column = ...: PostgreSQL names the target's columns in SET without the alias.
+        private static readonly Regex MergeAliasRegex = new Regex(@"\bMERGE\s+INTO\s+[\w.]+\s+(?:AS\s+)?(?!USING\b)(\w+)", RegexOptions.IgnoreCase);
 
         private static readonly Regex ConnectByRegex = new Regex(@"\bCONNECT\s+BY\s+(NOCYCLE\s+)?PRIOR\b", RegexOptions.IgnoreCase);
 
@@ -360,9 +366,11 @@ namespace Kingdee.BOS.App.Data
             return name;
         }
 
+        // A session table's index names need only be unique on their table, as the platform's session tables are each one session's own;
+        // PostgreSQL names indexes once a schema, so the index takes a name of its own table's making.
         public static void CreateSessionTemplateTableIndex(Context ctx, string strSQL)
         {
-            Execute(ctx, strSQL);
+            Execute(ctx, Regex.Replace(strSQL, @"^(\s*CREATE\s+(?:UNIQUE\s+)?(?:NON)?(?:CLUSTERED\s+)?INDEX)\s+\w+(?=\s+ON\b)", "$1", RegexOptions.IgnoreCase));
         }
 
         public static void DropSessionTemplateTable(Context ctx, string tableName)
@@ -926,6 +934,12 @@ namespace Kingdee.BOS.App.Data
             sql = AnonymousBlockRegex.Replace(sql, "DO $$$$ $1 $$$$");
             sql = PurgeRegex.Replace(sql, "$1");
             sql = ExecuteImmediateRegex.Replace(sql, "EXECUTE");
+            for (Match convert = ConvertRegex.Match(sql); convert.Success; convert = ConvertRegex.Match(sql, convert.Index + 1))
+            {
+                int open = convert.Index + convert.Length;
+                int close = FindEnd(sql, open);
+                sql = sql.Substring(0, convert.Index) + "CAST(" + SplitTopLevel(sql.Substring(open, close - open)).First() + " AS " + convert.Groups[1].Value + sql.Substring(close);
+            }
             sql = OutsideStrings(sql, text =>
             {
                 text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
@@ -991,6 +1005,12 @@ namespace Kingdee.BOS.App.Data
                 {
                     sql = sql.Substring(0, open) + args[0] + ", 1, " + args[2] + sql.Substring(FindEnd(sql, open));
                 }
+            }
+            if ((match = MergeAliasRegex.Match(sql)).Success)
+            {
+                string alias = Regex.Escape(match.Groups[1].Value);
+                sql = Regex.Replace(sql, @"\bUPDATE\s+SET\b.*?(?=\bWHEN\b|$)", m => Regex.Replace(m.Value, @"(?<=(\bSET|,)\s*)" + alias + @"\.(?=\w+\s*=)", string.Empty, RegexOptions.IgnoreCase),
+                    RegexOptions.IgnoreCase | RegexOptions.Singleline);
             }
             string tree;
             while ((match = ConnectByRegex.Match(sql)).Success && (tree = ConnectBy(sql, match)) != null)
@@ -1176,6 +1196,11 @@ namespace Kingdee.BOS.App.Data
                     parameter.Value = value;
                     break;
                 default:
+                    // A list of values given under a text type is a table of them, as unnest(@p) and the cardinality forms read it.
+                    if (value is IEnumerable && !(value is string) && !(value is byte[]))
+                    {
+                        goto case KDDbType.DataTable;
+                    }
                     // Texts go untyped, so the server takes the type from where the value is used, as SQL Server converts.
                     parameter.NpgsqlDbType = NpgsqlDbType.Unknown;
                     parameter.Value = value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
