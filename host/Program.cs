@@ -168,7 +168,8 @@ namespace Kingdee.BOS.App.Host
             int busyBefore = BusyThreads();
             Type targetType = target as Type ?? target.GetType();
             foreach (MethodInfo m in targetType.GetMethods().Where(m => m.Name == method)
-                .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1))
+                .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1)
+                .ThenBy(m => m.GetParameters().Any(p => IsDocuments(p.ParameterType)) ? 0 : 1))
             {
                 ParameterInfo[] ps = m.GetParameters();
                 int first = ps.Length > 0 && ps[0].ParameterType == typeof(Context) ? 1 : 0;
