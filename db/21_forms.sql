@@ -148,7 +148,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <Form><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><Name>业务对象</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_OBJECTTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODELTYPEID</FieldName><PropertyName>FModelTypeId</PropertyName></IntegerField>
-<TextField><Id>FSubSysId</Id><Key>FSubSysId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSID</FieldName><PropertyName>FSubSysId</PropertyName></TextField>
+<TextField><Id>FSubSystemId</Id><Key>FSubSystemId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSID</FieldName><PropertyName>FSubSysId</PropertyName></TextField>
 <IntegerField><Id>FDevType</Id><Key>FDevType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEVTYPE</FieldName><PropertyName>FDevType</PropertyName></IntegerField>
 <TextField><Id>FBaseObjectId</Id><Key>FBaseObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBASEOBJECTID</FieldName><PropertyName>FBaseObjectId</PropertyName></TextField>
 <TextField><Id>FInheritPath</Id><Key>FInheritPath</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FINHERITPATH</FieldName><PropertyName>FInheritPath</PropertyName></TextField>
