@@ -53,4 +53,47 @@ public class PreInsertDataTests
         Assert.Equal("16394/BOS,7/", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FCREATORID || '/' || COALESCE(FSUBSYSTEMID, ''), ',' ORDER BY FBASEDATATYPEID)"
             + " FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID IN ('BOS_ExportRecord', 'T23_NOFORM') AND FCREATEDATE IS NOT NULL"));
     }
+
+    [Fact]
+    public void ALookupClassIsGeneratedForBaseDataOnly()
+    {
+        var lookup = Assert.Single((System.Collections.IEnumerable)Program.Call("LookUpObjectPIDService", "Generate", new JArray("SEC_User", 0)));
+        Assert.Equal("T_SEC_USER/FUSERID", Newtonsoft.Json.Linq.JObject.FromObject(lookup)["TableName"] + "/" + Newtonsoft.Json.Linq.JObject.FromObject(lookup)["PkFieldName"]);
+        Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("BOS_ExportRecord", 0)));
+        Assert.Null(Program.Call("LookUpObjectPIDService", "Generate", new JArray("SEC_User", 2052)));
+    }
+
+    [Fact]
+    public void AReportFormsDefinitionIsGeneratedAndWrittenBackOverWhatIsStored()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'; DELETE FROM T_BOS_DEVREPORT_L WHERE FREPORTID = 'BOS_ExportRecord';"
+            + " INSERT INTO T_BOS_DEVREPORT (FREPORTID, FBILLFORMID, FSUBSYSTEMID, FREPORTTYPE) VALUES ('BOS_ExportRecord', 'T23_BILL', 'BOS', 2)");
+        var form = (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_ExportRecord", true);
+        var service = new ReportPIDService();
+        var report = (Kingdee.BOS.Core.Metadata.PreInsertData.ReportData)Assert.Single(service.Generate(ctx, form, 0));
+        Assert.Equal("T23_BILL", report.BillFormId);
+
+        DBUtils.Execute(ctx, "UPDATE T_BOS_DEVREPORT SET FBILLFORMID = 'changed' WHERE FREPORTID = 'BOS_ExportRecord'");
+        service.ExecuteUpdate(ctx, report, true);
+        Assert.Equal("T23_BILL", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'"));
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'");
+        service.ExecuteUpdate(ctx, report, true);
+        Assert.Equal("T23_BILL/2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FBILLFORMID || '/' || FREPORTTYPE FROM T_BOS_DEVREPORT WHERE FREPORTID = 'BOS_ExportRecord'"));
+    }
+
+    [Fact]
+    public void PermissionItemsOfDerivedFormsAreSynchronisedOnce()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'");
+        var sync = new Kingdee.BOS.Core.Metadata.PreInsertData.Permission.PermissionItemSync { BaseObjectTypeId = "T23_BASE" };
+        Kingdee.BOS.Core.Metadata.PreInsertData.PermissionObject permissionObject = null;
+        sync.TryGetPermissionObject("T23_PO", ref permissionObject);
+        permissionObject.items.Add(new Kingdee.BOS.Core.Metadata.PreInsertData.PermissionItem { Id = "p1" });
+        var service = new SyncPermissionItemService();
+        service.ExecuteUpdate(ctx, sync, true);
+        permissionObject.items.Add(new Kingdee.BOS.Core.Metadata.PreInsertData.PermissionItem { Id = "p2" });
+        service.ExecuteUpdate(ctx, sync, true);
+        Assert.Equal("T23_PO/p1,T23_PO/p2", DBUtils.ExecuteScalar<string>(ctx,
+            "SELECT string_agg(FPERMISSIONOBJECTID || '/' || FPERMISSIONITEMID, ',' ORDER BY FPERMISSIONITEMID) FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'"));
+    }
 }
