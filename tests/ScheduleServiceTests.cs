@@ -84,4 +84,19 @@ public class ScheduleServiceTests
         Assert.Contains("服务插件无效", row.Item3);
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FINFOSTATUS FROM T_BAS_SCHEDULEINFOLOG WHERE FSCHEDULETYPEID = 'sv_bad'"));
     }
+
+    [Fact]
+    public void AScheduleIsInsertedClaimedResetAtStartAndDeleted()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'; DELETE FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID = 'sv_w25'; INSERT INTO T_BAS_SCHEDULETYPE (FSCHEDULETYPEID, FSCHEDULECLASS) VALUES ('sv_w25', '" + Plugin + "')");
+        Program.Call("IScheduleBusinessService", "InsertSchedule", new JArray(new JObject { ["ScheduleId"] = "sv_w25", ["ScheduleTypeId"] = "sv_w25", ["ExecuteInterval"] = 30, ["Parameters"] = "p1",
+            ["ExecuteTime"] = DateTime.Now, ["BeginTime"] = new DateTime(2020, 1, 1), ["EndTime"] = new DateTime(2099, 1, 1) }));
+        Assert.Equal("p1", Service().GetSchedule(ctx, "sv_w25").Parameters);
+        Service().UpdateScheduleStatus(ctx, "sv_w25", (ScheduleStatus)2);
+        Assert.Equal("2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
+        Program.Call("IScheduleBusinessService", "Initialize", new JArray());
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
+        Service().DeleteSchedule(ctx, "sv_w25");
+        Assert.Null(Service().GetSchedule(ctx, "sv_w25").ScheduleId);
+    }
 }
