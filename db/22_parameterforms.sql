@@ -44,7 +44,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillGlobalP
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_LightAnalyzeTest', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_LightAnalyzeTest</Id><Name>轻分析参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BAS_LightAnalyzeTest</Id><Key>BAS_LightAnalyzeTest</Key><Name>轻分析参数</Name><ElementType>200</ElementType></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType></HeadEntity>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUrl</Id><Key>FUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUrl</PropertyName></TextField>
 <TextField><Id>FUrlHttps</Id><Key>FUrlHttps</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUrlHttps</PropertyName></TextField>
 <TextField><Id>FMailK3CloudUrl</Id><Key>FMailK3CloudUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FMailK3CloudUrl</PropertyName></TextField>

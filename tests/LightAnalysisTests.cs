@@ -31,7 +31,7 @@ public class LightAnalysisTests
     }
 
     [Fact]
-    public void TheStoredSettingsMakeTheConfigAndGiveTheDataAddress()
+    public void TheStoredSettingsMakeTheConfigAndSavingIsRefusedByTheLicence()
     {
         IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
         cache.ClearRegion();
@@ -43,6 +43,8 @@ public class LightAnalysisTests
             var config = (DynamicObject)Program.Call("ILightAnalysisService", "GetQingConfig", new JArray());
             Assert.Equal("http://127.0.0.1:9/qing", config["FUrl"]);
             Assert.Equal("http://127.0.0.1:9/data", (string)Program.Call("ILightAnalysisService", "GetQingDataUrl", new JArray()));
+            var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ILightAnalysisService", "SaveQingHostUrl", new JArray("http://127.0.0.1:8/q", "https://127.0.0.1:8/q")));
+            Assert.Contains("licence", refused.InnerException.Message);
         }
         finally
         {
