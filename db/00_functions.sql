@@ -137,3 +137,7 @@ DO $$ BEGIN
 EXCEPTION WHEN duplicate_function THEN NULL; END $$;
 CREATE OR REPLACE VIEW KSQL_INFORMATION_TABLES AS
     SELECT table_catalog, table_schema, table_name::citext AS table_name, table_type FROM information_schema.tables;
+
+-- Oracle's EXISTSNODE(xml, xpath), which the code's Oracle branch asks of the kernel XML: 1 when the path finds a node.
+CREATE OR REPLACE FUNCTION EXISTSNODE(doc text, path text) RETURNS int
+    AS 'SELECT CASE WHEN coalesce($1, '''') <> '''' AND xpath_exists($2, $1::xml) THEN 1 ELSE 0 END' LANGUAGE sql IMMUTABLE;

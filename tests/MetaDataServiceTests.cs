@@ -149,4 +149,17 @@ public class MetaDataServiceTests
         Assert.True((bool)Program.Call("IMetaDataService", "SetPublishedDetailFuncVisible", new JArray("BOS_TestBill", 0)));
         Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FVISIBLE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 'tdet9'", null));
     }
+
+    [Fact]
+    public void FormsUsingAnEnumGetANewVersionAndAnExtensionItsRoot()
+    {
+        const string xml = "<FormMetadata><BusinessInfo><Elements><ComboField><Id>F1</Id><EnumType>t16e</EnumType></ComboField></Elements></BusinessInfo></FormMetadata>";
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T16_BILL', 'T16_EXT', 'T16_ROOT');"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FMAINVERSION, FDEVTYPE, FINHERITPATH, FKERNELXML) VALUES"
+            + " ('T16_BILL', 100, '1', 0, NULL, '" + xml + "'), ('T16_EXT', 100, '1', 2, 'T16_ROOT,T16_MID', '" + xml + "'), ('T16_ROOT', 100, '1', 0, NULL, '<FormMetadata/>')");
+        Program.Call("IMetaDataService", "UpdateMetaCacheByEnumTypeId", new JArray("t16e"));
+        Assert.Equal(2L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_META_OBJECTTYPE WHERE FID IN ('T16_BILL', 'T16_ROOT') AND FMAINVERSION <> '1'", 0L));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FMAINVERSION FROM T_META_OBJECTTYPE WHERE FID = 'T16_EXT'", null));
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T16_BILL', 'T16_EXT', 'T16_ROOT')");
+    }
 }
