@@ -926,8 +926,8 @@ namespace Kingdee.BOS.App.Data
             return command;
         }
 
-        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part,
-        // EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
+        // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part, CONVERT(type, v),
+        // the target alias in a MERGE's SET, EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
         // for other databases: anonymous blocks, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
         internal static string Rewrite(string sql)
         {
