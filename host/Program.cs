@@ -29,6 +29,9 @@ namespace Kingdee.BOS.App.Host
 
         private static Context context;
 
+        // How JSON arguments convert to the parameter types.
+        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter() } });
+
         public static int Main(string[] args)
         {
             if (args.Length < 2)
@@ -45,7 +48,7 @@ namespace Kingdee.BOS.App.Host
                 Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings
                 {
                     ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                    Converters = { new DynamicObjectConverter() }
+                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter() }
                 }));
                 return 0;
             }
@@ -147,9 +150,15 @@ namespace Kingdee.BOS.App.Host
                 {
                     return cls;
                 }
-                // A class made with the Context alone gets it.
+                // A class made with the Context alone gets it; so does one that takes it by its Context property.
                 bool takesContext = cls.GetConstructor(Type.EmptyTypes) == null && cls.GetConstructor(new[] { typeof(Context) }) != null;
-                return takesContext ? Activator.CreateInstance(cls, ctx) : Activator.CreateInstance(cls);
+                object service = takesContext ? Activator.CreateInstance(cls, ctx) : Activator.CreateInstance(cls);
+                PropertyInfo contextProperty = cls.GetProperty("Context", typeof(Context));
+                if (!takesContext && contextProperty != null && contextProperty.GetSetMethod() != null)
+                {
+                    contextProperty.SetValue(service, ctx);
+                }
+                return service;
             }
             Type contract = types.SelectMany(t => t.GetInterfaces()).FirstOrDefault(i => i.Name == name || i.FullName == name);
             if (contract == null)
@@ -167,10 +176,12 @@ namespace Kingdee.BOS.App.Host
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
             Type targetType = target as Type ?? target.GetType();
-            foreach (MethodInfo m in targetType.GetMethods().Where(m => m.Name == method)
+            foreach (MethodInfo found in targetType.GetMethods().Where(m => m.Name == method)
                 .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1)
                 .ThenBy(m => m.GetParameters().Any(p => IsDocuments(p.ParameterType)) ? 0 : 1))
             {
+                // A generic method's type arguments are object, as this library's own callers give them (SendToDoMsg<object>).
+                MethodInfo m = found.IsGenericMethodDefinition ? found.MakeGenericMethod(found.GetGenericArguments().Select(t => typeof(object)).ToArray()) : found;
                 ParameterInfo[] ps = m.GetParameters();
                 int first = ps.Length > 0 && ps[0].ParameterType == typeof(Context) ? 1 : 0;
                 if (ps.Length - first != args.Count)
@@ -202,7 +213,9 @@ namespace Kingdee.BOS.App.Host
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
-                        values[i] = arg.ToObject(type);
+                        // A ref or out result starts as the server's caller hands it in: a new OperationResult.
+                        values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
+                            ? new Kingdee.BOS.Core.DynamicForm.OperationResult() : arg.ToObject(type, Json);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
@@ -213,12 +226,13 @@ namespace Kingdee.BOS.App.Host
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
                         if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
                         {
-                            if (form == null && formId == null)
+                            DynamicObjectType own = OwnType(DocumentType(type));
+                            if (own == null && form == null && formId == null)
                             {
                                 throw new ArgumentException("documents need the form the call names");
                             }
-                            form = form ?? ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo;
-                            values[i] = ToDocuments(args[i - first], type, form);
+                            form = form ?? (own != null ? null : ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo);
+                            values[i] = ToDocuments(args[i - first], type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
                     }
                 }
@@ -226,20 +240,33 @@ namespace Kingdee.BOS.App.Host
                 {
                     continue;
                 }
-                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context.
+                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context;
+                // a service that lists none takes it from the schedule services of this library (an alert plan from WarnScheduleService).
                 for (int i = first; i < ps.Length; i++)
                 {
                     Kingdee.BOS.Core.Schedule schedule = values[i] as Kingdee.BOS.Core.Schedule;
                     if (schedule != null)
                     {
-                        IScheduleBusinessService lister = target as IScheduleBusinessService;
-                        Kingdee.BOS.Core.Schedule listed = lister == null ? null : lister.GetAllScheduleList(ctx).FirstOrDefault(s => s.ScheduleId == schedule.ScheduleId);
+                        IEnumerable<IScheduleBusinessService> listers = target is IScheduleBusinessService ? new[] { (IScheduleBusinessService)target }
+                            : Assembly.Load("Kingdee.BOS.App.Core").GetTypes().Where(t => typeof(IScheduleBusinessService).IsAssignableFrom(t) && !t.IsAbstract)
+                                .Select(t => (IScheduleBusinessService)Activator.CreateInstance(t));
+                        Kingdee.BOS.Core.Schedule listed = listers.SelectMany(l => l.GetAllScheduleList(ctx)).FirstOrDefault(s => s.ScheduleId == schedule.ScheduleId);
                         values[i] = listed ?? schedule;
                         ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
                     }
                 }
                 object result = m.Invoke(target is Type ? null : target, values);
                 WaitForBackgroundWork(busyBefore);
+                // A method with ref or out parameters answers with their values too, by name, beside its return value.
+                if (ps.Any(p => p.ParameterType.IsByRef))
+                {
+                    Dictionary<string, object> answer = ps.Where(p => p.ParameterType.IsByRef).ToDictionary(p => p.Name, p => values[p.Position]);
+                    if (m.ReturnType != typeof(void))
+                    {
+                        answer["return"] = result;
+                    }
+                    return answer;
+                }
                 return result;
             }
             throw new MissingMethodException(targetType.FullName, method);
@@ -247,43 +274,66 @@ namespace Kingdee.BOS.App.Host
 
         private static bool IsDocuments(Type type)
         {
-            return typeof(DynamicObject).IsAssignableFrom(type)
-                || (type.IsArray && typeof(DynamicObject).IsAssignableFrom(type.GetElementType()))
-                || (type.IsGenericType && type.GetGenericArguments().Length == 1 && typeof(DynamicObject).IsAssignableFrom(type.GetGenericArguments()[0])
-                    && type.IsAssignableFrom(typeof(List<DynamicObject>)))
-                || type == typeof(DynamicObjectCollection);
+            return DocumentType(type) != null;
+        }
+
+        // The data-object class of a document parameter: the parameter's own, its array's or its list's items'.
+        private static Type DocumentType(Type type)
+        {
+            Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericArguments().Length == 1 ? type.GetGenericArguments()[0] : type;
+            if (type == typeof(DynamicObjectCollection))
+            {
+                return typeof(DynamicObject);
+            }
+            return typeof(DynamicObject).IsAssignableFrom(item) && (item == type || type.IsArray || type.IsAssignableFrom(typeof(List<>).MakeGenericType(item))) ? item : null;
+        }
+
+        // A data-object class that declares its own type (as Message.MessageDynamicObjectType) takes its values in that type, with no form.
+        private static DynamicObjectType OwnType(Type cls)
+        {
+            return cls.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(DynamicObjectType)).Select(f => f.GetValue(null))
+                .Concat(cls.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.PropertyType == typeof(DynamicObjectType)).Select(p => p.GetValue(null)))
+                .Cast<DynamicObjectType>().FirstOrDefault(t => t != null && t.ClrType == cls);
         }
 
         // A JSON object is a document of the form, an array a list of them.
-        private static object ToDocuments(JToken json, Type type, BusinessInfo form)
+        private static object ToDocuments(JToken json, Type type, DynamicObjectType docType, BusinessInfo form)
         {
-            DynamicObjectType docType = form.GetDynamicObjectType();
             if (typeof(DynamicObject).IsAssignableFrom(type))
             {
                 return ToDocument((JObject)json, docType, form);
             }
             List<DynamicObject> docs = ((JArray)json).Select(j => ToDocument((JObject)j, docType, form)).ToList();
-            if (type.IsArray)
-            {
-                return docs.ToArray();
-            }
             if (type == typeof(DynamicObjectCollection))
             {
                 DynamicObjectCollection collection = new DynamicObjectCollection(docType);
                 collection.AddRange(docs);
                 return collection;
             }
-            return docs;
+            System.Collections.IList list = type.IsArray ? Array.CreateInstance(DocumentType(type), docs.Count)
+                : (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(DocumentType(type)));
+            for (int i = 0; i < docs.Count; i++)
+            {
+                if (type.IsArray)
+                {
+                    list[i] = docs[i];
+                }
+                else
+                {
+                    list.Add(docs[i]);
+                }
+            }
+            return list;
         }
 
         // Values are set by field key (or entity key for an entry's rows) or by property name.
         private static DynamicObject ToDocument(JObject json, DynamicObjectType type, BusinessInfo form)
         {
-            DynamicObject doc = new DynamicObject(type);
+            DynamicObject doc = (DynamicObject)type.CreateInstance();
             foreach (JProperty value in json.Properties())
             {
-                Field field = form.GetField(value.Name);
-                Entity entity = form.GetEntity(value.Name);
+                Field field = form == null ? null : form.GetField(value.Name);
+                Entity entity = form == null ? null : form.GetEntity(value.Name);
                 DynamicProperty property = field != null && field.DynamicProperty != null && type.Properties.Contains(field.DynamicProperty) ? field.DynamicProperty
                     : entity != null && entity.DynamicProperty != null && type.Properties.Contains(entity.DynamicProperty) ? entity.DynamicProperty
                     : type.Properties.ContainsKey(value.Name) ? type.Properties[value.Name] : null;
@@ -305,10 +355,43 @@ namespace Kingdee.BOS.App.Host
                 }
                 else
                 {
-                    property.SetValue(doc, value.Value.ToObject(property.PropertyType));
+                    property.SetValue(doc, value.Value.ToObject(property.PropertyType, Json));
                 }
             }
             return doc;
+        }
+
+        // A text in several languages is a JSON object of texts by LCID, {"2052":"text"}; a plain string is the text of the user's locale.
+        public class LocaleValueConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(LocaleValue);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                serializer.Serialize(writer, ((LocaleValue)value).ToDictionary(v => v.Key, v => v.Value));
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken json = JToken.Load(reader);
+                if (json.Type == JTokenType.Null)
+                {
+                    return null;
+                }
+                if (json.Type != JTokenType.Object)
+                {
+                    return new LocaleValue((string)json, Start().UserLocale.LCID);
+                }
+                LocaleValue value = new LocaleValue();
+                foreach (JProperty text in ((JObject)json).Properties())
+                {
+                    value[int.Parse(text.Name)] = (string)text.Value;
+                }
+                return value;
+            }
         }
 
         // Prints a document as its values, property by property, and a document type by its name.

@@ -103,7 +103,7 @@ public class BusinessFlowTests
     }
 }
 
-// A flow chart's design saved through the flow service as the designer hands it over (its name is a LocaleValue, which a request's JSON can't carry).
+// A flow chart's design saved through the flow service as the designer hands it over, its name a text by locale.
 public class BusinessFlowDesignTests
 {
     private readonly Context ctx = Program.Start();
@@ -112,8 +112,8 @@ public class BusinessFlowDesignTests
     public void ASavedFlowChartIsStoredAsAProcessDefinition()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BF_PROCDEF WHERE FID = 'BFT_FLOW1'; DELETE FROM T_BF_PROCDEF_L WHERE FID = 'BFT_FLOW1'");
-        var model = new Kingdee.BOS.Core.BusinessFlow.BusinessflowModel { Id = "BFT_FLOW1", Number = "BF001", Name = new Kingdee.BOS.LocaleValue("测试流程", ctx.UserLocale.LCID), KernelXml = "<FlowElement/>", DesignerXml = "<d/>" };
-        Assert.Equal("BFT_FLOW1", new Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataService().SaveModel(ctx, model));
+        Assert.Equal("BFT_FLOW1", Program.Call("BusinessFlowMetadataService", "SaveModel",
+            JArray.Parse("[{Id:'BFT_FLOW1',Number:'BF001',Name:{'2052':'测试流程'},KernelXml:'<FlowElement/>',DesignerXml:'<d/>'}]")));
         Assert.Equal("BF001", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNUMBER FROM T_BF_PROCDEF WHERE FID = 'BFT_FLOW1'", ""));
         Assert.Equal("测试流程", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_BF_PROCDEF_L WHERE FID = 'BFT_FLOW1'", ""));
     }

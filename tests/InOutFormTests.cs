@@ -95,4 +95,13 @@ public class InOutFormTests
         Assert.False(new Kingdee.BOS.App.Core.InputOutput.InputOutputLib().CheckDynamicObject(set, form, ref result));
         Assert.Contains("FMaterialName", Assert.Single(result.OperateResult).Message);
     }
+
+    [Fact]
+    public void ImportSheetsWithBillNumbersOnlyInSomeRowsAreRefused()
+    {
+        var answer = (IDictionary<string, object>)Program.Call("IInOutDataService", "CheckDataTable",
+            JArray.Parse("[{'Head(FBillHead)':[{FBillNo:'a'},{FBillNo:''}]},'BOS_TestBill',null]"));
+        Assert.False((bool)answer["return"]);
+        Assert.Equal("单据编号字段必须全部填写或者全部不填写！", Assert.Single(((Kingdee.BOS.Core.DynamicForm.IOperationResult)answer["result"]).OperateResult).Message);
+    }
 }
