@@ -4,6 +4,7 @@ using Kingdee.BOS.App.Core.PreInsertData;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.Metadata.PreInsertData.Visible;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -95,5 +96,20 @@ public class PreInsertDataTests
         service.ExecuteUpdate(ctx, sync, true);
         Assert.Equal("T23_PO/p1,T23_PO/p2", DBUtils.ExecuteScalar<string>(ctx,
             "SELECT string_agg(FPERMISSIONOBJECTID || '/' || FPERMISSIONITEMID, ',' ORDER BY FPERMISSIONITEMID) FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'"));
+    }
+
+    [Fact]
+    public void AFormsCodeRulesAreExportedWithTheirSegmentsOrTheirNamesInTheLocale()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLCODERULE WHERE FRULEID = 'tcr1'; DELETE FROM T_BAS_BILLCODERULE_L WHERE FRULEID = 'tcr1'; DELETE FROM T_BAS_BILLCODERULEENTRY WHERE FRULEID = 'tcr1';"
+            + " INSERT INTO T_BAS_BILLCODERULE (FRULEID, FBILLFORMID, FISDEFAULT) VALUES ('tcr1', 'SEC_User', '1');"
+            + " INSERT INTO T_BAS_BILLCODERULE_L VALUES ('tcl1', 'tcr1', 2052, '用户编码', ' ');"
+            + " INSERT INTO T_BAS_BILLCODERULEENTRY (FENTRYID, FRULEID, FSEQ, FPROJECTTYPE, FPROJECTVALUE, FLENGTH) VALUES ('2381', 'tcr1', 1, '1', 'U', 1), ('2382', 'tcr1', 2, '3', '', 4)");
+        var rules = (BillCodeRuleCollection)Assert.Single((System.Collections.IEnumerable)Program.Call("BillCodeRulePIDService", "Generate", JArray.Parse("['SEC_User',0]")));
+        var rule = Assert.Single(rules.BillCodeRules);
+        Assert.True(rule.IsDefault);
+        Assert.Equal(new[] { "2381", "2382" }, rule.RuleEntryList.Select(e => e.Id));
+        var names = (BillCodeRuleObjects_L)Assert.Single((System.Collections.IEnumerable)Program.Call("BillCodeRulePIDService", "Generate", JArray.Parse("['SEC_User',2052]")));
+        Assert.Equal("用户编码", Assert.Single(names.Items).Name);
     }
 }
