@@ -280,11 +280,11 @@ namespace Kingdee.BOS.App.Host
         // The data-object class of a document parameter: the parameter's own, its array's or its list's items'.
         private static Type DocumentType(Type type)
         {
-            Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericArguments().Length == 1 ? type.GetGenericArguments()[0] : type;
             if (type == typeof(DynamicObjectCollection))
             {
                 return typeof(DynamicObject);
             }
+            Type item = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericArguments().Length == 1 ? type.GetGenericArguments()[0] : type;
             return typeof(DynamicObject).IsAssignableFrom(item) && (item == type || type.IsArray || type.IsAssignableFrom(typeof(List<>).MakeGenericType(item))) ? item : null;
         }
 
@@ -310,19 +310,15 @@ namespace Kingdee.BOS.App.Host
                 collection.AddRange(docs);
                 return collection;
             }
-            System.Collections.IList list = type.IsArray ? Array.CreateInstance(DocumentType(type), docs.Count)
-                : (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(DocumentType(type)));
-            for (int i = 0; i < docs.Count; i++)
+            // An array or list of the parameter's own item class (DynamicObject, or one such as Message).
+            if (type.IsArray)
             {
-                if (type.IsArray)
-                {
-                    list[i] = docs[i];
-                }
-                else
-                {
-                    list.Add(docs[i]);
-                }
+                Array array = Array.CreateInstance(DocumentType(type), docs.Count);
+                Array.Copy(docs.ToArray(), array, docs.Count);
+                return array;
             }
+            System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(DocumentType(type)));
+            docs.ForEach(d => list.Add(d));
             return list;
         }
 
