@@ -35,6 +35,22 @@ public class ValidationTests
         new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
     }
 
+    // The test bill made into form `id` with `rules` on operation `op` (and the script changed by `edits`), validated as the operation service
+    // validates `input`: documents on Save, bill ids otherwise.
+    private IOperationResult Run(string id, string op, string rules, string input, params string[] edits)
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(ValidationTests).Assembly.CodeBase).LocalPath);
+        string data = Path.Combine(dir, "data", "BOS_TestBill.sql");
+        string form = File.ReadAllText(File.Exists(data) ? data : Path.Combine(dir, "..", "..", "..", "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", id);
+        form = op == "Save" ? form.Replace("</Validations>", rules + "</Validations>") : form.Replace("<Operation>" + op + "</Operation>", "<Operation>" + op + "</Operation><Validations>" + rules + "</Validations>");
+        for (int i = 0; i < edits.Length; i += 2)
+        {
+            form = form.Replace(edits[i], edits[i + 1]);
+        }
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = '" + id + "'; DELETE FROM T_META_OBJECTTYPE_L WHERE FID = '" + id + "';" + form);
+        return (IOperationResult)Program.Call("OperationService", "Validate", JArray.Parse("['" + id + "'," + input + ",'" + op + "',0,null]"));
+    }
+
     [Fact]
     public void DeletingABillWhoseRowsWerePushedIsRefused()
     {
@@ -52,5 +68,130 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal(0, error.DataEntityIndex);
         Assert.Contains("[FLT001]在当前系统中已经被使用", error.Message);
+    }
+    [Fact]
+    public void TextFieldsNotInMailFormatAreRefused()
+    {
+        var result = Run("FLT_V3", "Save", "<MailFormatValidation><Id>Mail</Id><Key>Mail</Key><Express>FBillHead:FNote</Express></MailFormatValidation>",
+            "[{'FBillNo':'A','FNote':'a.b@c.com','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'a.b@c','FEntity':[{'FMaterialName':'M'}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.DataEntityIndex);
+        Assert.Contains("不符合正确的邮件格式", error.Message);
+    }
+
+    [Fact]
+    public void EntryQuantitiesOutOfTheFieldsRangeAreRefused()
+    {
+        var result = Run("FLT_V5", "Save", "<DecimalScopeValidation><Id>Scope</Id><Key>Scope</Key><EntityKey>FEntity</EntityKey><FieldKey>FQty</FieldKey></DecimalScopeValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M','FQty':5},{'FMaterialName':'M','FQty':12}]}]",
+            "<PropertyName>Qty</PropertyName>", "<PropertyName>Qty</PropertyName><MinDataScope>1</MinDataScope><MaxDataScope>10</MaxDataScope>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.RowIndex);
+        Assert.Contains("第【2】行分录字段数量输入数值超出限定范围[1---10]", error.Message);
+    }
+
+    [Fact]
+    public void EntryRowsDifferingInAFieldAreRefusedOncePerBill()
+    {
+        var result = Run("FLT_V7", "Save", "<FieldBillConsistencyValidation><Id>Same</Id><Key>Same</Key><Express>FEntity:FMaterialName</Express></FieldBillConsistencyValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M'},{'FMaterialName':'M'}]},{'FBillNo':'B','FEntity':[{'FMaterialName':'M'},{'FMaterialName':'N'}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.DataEntityIndex);
+        Assert.Contains("不一致", error.Message);
+    }
+
+    [Fact]
+    public void ChangedFieldsOfAnAuditedBillAreRefused()
+    {
+        var result = Run("FLT_V15", "Save", "<FieldModifyValidation><Id>Lock</Id><Key>Lock</Key><Express>FBillHead:FNote</Express></FieldModifyValidation>",
+            "[{'FBillNo':'A','FDocumentStatus':'C','FNote':'x','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FDocumentStatus':'A','FNote':'x','FEntity':[{'FMaterialName':'M'}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(0, error.DataEntityIndex);
+        Assert.Equal("单据已审核，【备注】字段不允许修改。", error.Message);
+    }
+
+    [Fact]
+    public void PlaceholderRulesAcceptEveryBill()
+    {
+        var result = Run("FLT_V17", "Save", "<DoNothingValidation><Id>N</Id><Key>N</Key><EntityKey>FBillHead</EntityKey></DoNothingValidation><RunningTimeConfigValidation><Id>R</Id><Key>R</Key><EntityKey>FBillHead</EntityKey></RunningTimeConfigValidation><SaveRuleValidation><Id>S</Id><Key>S</Key><EntityKey>FBillHead</EntityKey></SaveRuleValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M'}]}]");
+        Assert.Empty(result.ValidationErrors);
+    }
+    [Fact]
+    public void EntryColumnSumsFailingTheirConditionAreRefused()
+    {
+        var result = Run("FLT_V9", "Save", "<MulRowSumValidation><Id>Sum</Id><Key>Sum</Key><Description>数量合计</Description><Express>FENTRYITEM=FEntity,FOPERATE=8,FSUMCOLUMN=FQty,FCOMPAREVALUE=10</Express></MulRowSumValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M','FQty':5},{'FMaterialName':'M','FQty':4}]},{'FBillNo':'B','FEntity':[{'FMaterialName':'M','FQty':6},{'FMaterialName':'M','FQty':7}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.DataEntityIndex);
+        Assert.Equal("数量合计: 实体明细【数量】列合计不满足条件！", error.Message);
+    }
+
+    [Fact]
+    public void RowsFailingAConditionExpressionGetTheRulesMessage()
+    {
+        var result = Run("FLT_V10", "Save", "<ConditionValidation><Id>Cond</Id><Key>Cond</Key><EntityKey>FEntity</EntityKey><Express>FQty &gt; 0</Express><ErrorMessage>数量须大于零</ErrorMessage></ConditionValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M','FQty':5},{'FMaterialName':'M','FQty':0}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.RowIndex);
+        Assert.Contains("数量须大于零", error.Message);
+    }
+
+    [Fact]
+    public void BillsDeletedSinceTheyWereLoadedAreReported()
+    {
+        Run("FLT_V13", "Delete", "<BillExistValidation><Id>Exist</Id><Key>Exist</Key></BillExistValidation>", "[801]");
+        var info = ((Kingdee.BOS.Core.Metadata.FormMetadata)new Kingdee.BOS.App.Core.MetaDataService().Load(ctx, "FLT_V13")).BusinessInfo;
+        var bills = new Kingdee.BOS.App.Core.BusinessDataReader(ctx).Load(new object[] { 801L, 802L }, info.GetDynamicObjectType());
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID = 802");
+        var result = new Kingdee.BOS.App.Core.OperationService().Validate(ctx, info, bills, "Delete");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal("802", error.BillPKID);
+        Assert.Equal("数据已被删除", error.Message);
+    }
+    [Fact]
+    public void ASecondDefaultRecordClearsTheOthersWithAWarning()
+    {
+        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_FLT_DEF (FID bigint PRIMARY KEY, FBILLNO varchar(80), FISDEFAULT char(1)); DELETE FROM T_FLT_DEF; INSERT INTO T_FLT_DEF VALUES (801, 'D1', '1')");
+        var result = Run("FLT_V8", "Save", "<DefaultDataValidation><Id>Def</Id><Key>Def</Key><LevelId>1</LevelId><Express>FBillHead:FIsDefault</Express></DefaultDataValidation>",
+            "[{'FBillNo':'D2','FIsDefault':true,'FEntity':[{'FMaterialName':'M'}]}]",
+            ">T_TEST_BILL<", ">T_FLT_DEF<", "<QtyField>", "<CheckBoxField><Id>FIsDefault</Id><Key>FIsDefault</Key><Name>默认</Name><EntityKey>FBillHead</EntityKey><FieldName>FISDEFAULT</FieldName><PropertyName>IsDefault</PropertyName></CheckBoxField><QtyField>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal("默认设置数据已被覆盖！", error.Message);
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISDEFAULT FROM T_FLT_DEF WHERE FID = 801"));
+    }
+    [Fact]
+    public void SqlKeywordsInTextAreRefusedOnceThePlatformSwitchIsOn()
+    {
+        var cache = Kingdee.BOS.Cache.KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig';"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES"
+            + " ('BOS_PlatformConfig', 0, 0, 0, '<BOS_PlatformConfig><IsEnableSqlKeyCheck>true</IsEnableSqlKeyCheck></BOS_PlatformConfig>')");
+        try
+        {
+            var result = Run("FLT_V4", "Save", "<TextLegalityValidation><Id>Legal</Id><Key>Legal</Key><EntityKey>FBillHead</EntityKey><FieldKey>FNote</FieldKey></TextLegalityValidation>",
+                "[{'FBillNo':'A','FNote':'drop table t','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'dropped','FEntity':[{'FMaterialName':'M'}]}]");
+            ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+            Assert.Equal(0, error.DataEntityIndex);
+            Assert.Equal("字段“备注”存在非法字符drop", error.Message);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'");
+            cache.ClearRegion();
+        }
+    }
+    [Fact]
+    public void DeletingATreeNodeWithChildrenIsRefused()
+    {
+        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_FLT_TREE (FID bigint PRIMARY KEY, FBILLNO varchar(80), FPARENTID bigint); CREATE TABLE IF NOT EXISTS T_FLT_TREE_L (FPKID serial PRIMARY KEY, FID bigint, FLOCALEID int, FNAME varchar(80));"
+            + " DELETE FROM T_FLT_TREE; DELETE FROM T_FLT_TREE_L; INSERT INTO T_FLT_TREE VALUES (901, 'T1', 0), (902, 'T2', 0), (903, 'T3', 901);"
+            + " INSERT INTO T_FLT_TREE_L (FID, FLOCALEID, FNAME) VALUES (901, 2052, '节点一'), (902, 2052, '节点二')");
+        var result = Run("FLT_V11", "Delete", "<CheckCanDeleteTVRelationValidation><Id>Tree</Id><Key>Tree</Key><EntityKey>FBillHead</EntityKey><DisplayToFieldKey>FParentID</DisplayToFieldKey></CheckCanDeleteTVRelationValidation>", "[901,902]",
+            ">T_TEST_BILL<", ">T_FLT_TREE<", "<QtyField>", "<IntegerField><Id>FParentID</Id><Key>FParentID</Key><Name>上级</Name><EntityKey>FBillHead</EntityKey><FieldName>FPARENTID</FieldName><PropertyName>ParentID</PropertyName></IntegerField><QtyField>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal("901", error.BillPKID);
+        Assert.Equal("'节点一'具有下级节点, 禁止删除;", error.Message);
     }
 }
