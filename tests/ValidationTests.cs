@@ -194,4 +194,22 @@ public class ValidationTests
         Assert.Equal("901", error.BillPKID);
         Assert.Equal("'节点一'具有下级节点, 禁止删除;", error.Message);
     }
+    [Fact]
+    public void BillsOfATypeThatMustBeLinkedAreRefusedWithoutALink()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_BTP'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('FLT_BTP', 200, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>FLT_BTP</Id><Name>单据类型参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements><Form><Id>FLT_BTP</Id><Key>FLT_BTP</Key><Name>单据类型参数</Name><ElementType>200</ElementType><PkFieldName>FBILLTYPEID</PkFieldName></Form>"
+            + "<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLTYPE</TableName><EntryPkFieldName>FBILLTYPEID</EntryPkFieldName></HeadEntity>"
+            + "<CheckBoxField><Id>IsLink</Id><Key>IsLink</Key><EntityKey>FBillHead</EntityKey><FieldName>FISLINK</FieldName><PropertyName>IsLink</PropertyName></CheckBoxField>"
+            + "<TextField><Id>LinkCtrl</Id><Key>LinkCtrl</Key><EntityKey>FBillHead</EntityKey><FieldName>FLINKCTRL</FieldName><PropertyName>LinkCtrl</PropertyName></TextField></Elements></BusinessInfo></FormMetadata>');"
+            + " CREATE TABLE IF NOT EXISTS T_FLT_LINK (FID bigint PRIMARY KEY, FBILLNO varchar(80), FBILLTYPEID varchar(100)); DELETE FROM T_FLT_LINK; INSERT INTO T_FLT_LINK VALUES (801, 'L1', 'fltfree'), (802, 'L2', 'fltlink');"
+            + " DELETE FROM T_BAS_BILLTYPE WHERE FBILLTYPEID LIKE 'flt%'; INSERT INTO T_BAS_BILLTYPE (FBILLTYPEID, FBILLFORMID, FPARASETTINGXML) VALUES"
+            + " ('fltfree', 'FLT_V14', '<FLT_BTP><IsLink>false</IsLink></FLT_BTP>'), ('fltlink', 'FLT_V14', '<FLT_BTP><IsLink>true</IsLink><LinkCtrl>1</LinkCtrl></FLT_BTP>')");
+        var result = Run("FLT_V14", "Save", "<BillLinkValidation><Id>Link</Id><Key>Link</Key><EntityKey>FBillHead</EntityKey><FieldKey>FBillTypeID</FieldKey><DisplayToFieldKey>FBillTypeID</DisplayToFieldKey></BillLinkValidation>", "[801,802]",
+            ">T_TEST_BILL<", ">T_FLT_LINK<", "<FormOperations>", "<BillTypePara>FLT_BTP</BillTypePara><FormOperations>",
+            "<QtyField>", "<BillTypeField><Id>FBillTypeID</Id><Key>FBillTypeID</Key><Name>单据类型</Name><EntityKey>FBillHead</EntityKey><FieldName>FBILLTYPEID</FieldName><PropertyName>BillTypeID</PropertyName></BillTypeField><QtyField>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal("802", error.BillPKID);
+        Assert.Equal("单据的所有分录必须关联生成。且未配置关联关系。", error.Message);
+    }
 }
