@@ -58,3 +58,17 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnExecuteDetail</Id><Key>BAS_WarnExecuteDetail</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnExecuteDetail', 2052, '监控执行记录') ON CONFLICT DO NOTHING;
+-- The alert display records (BAS_WarnDisplayMsg, WarnMsgDisplayChannel): a message row's data for one user, on T_BAS_WARNMSGDISPLAYDATA of 30_warn.sql.
+ALTER TABLE T_BAS_WARNMSGDISPLAYDATA ADD COLUMN IF NOT EXISTS FCREATETIME timestamp;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnDisplayMsg', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnDisplayMsg</Id><Name>监控消息展示</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnDisplayMsg</Id><Key>BAS_WarnDisplayMsg</Key><Name>监控消息展示</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMSGDISPLAYDATA</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FidMsgID</Id><Key>FidMsgID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FIDMSGID</FieldName><PropertyName>FidMsgID</PropertyName></TextField>
+<IntegerField><Id>FUserID</Id><Key>FUserID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserID</PropertyName></IntegerField>
+<LargeTextField><Id>FData</Id><Key>FData</Key><ElementType>24</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATA</FieldName><PropertyName>FData</PropertyName></LargeTextField>
+<DateTimeField><Id>FCreateTime</Id><Key>FCreateTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATETIME</FieldName><PropertyName>FCreateTime</PropertyName></DateTimeField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnDisplayMsg</Id><Key>BAS_WarnDisplayMsg</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnDisplayMsg', 2052, '监控消息展示') ON CONFLICT DO NOTHING;

@@ -33,4 +33,18 @@ public class WarnFormsTests
         Assert.Equal("t31k/t31d3", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FEXECUTERESULTID, ',') FROM T_BAS_WARNEXECUTERESULT WHERE FEXECUTERESULTID LIKE 't31%'")
             + "/" + DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FDETAILID, ',') FROM T_BAS_WARNEXECUTEDETAIL WHERE FDETAILID LIKE 't31%'"));
     }
+
+    [Fact]
+    public void DisplayRecordsAreSavedThroughTheirFormUpToTheLicenceCheck()
+    {
+        var message = new WarnMessage();
+        var info = ((Kingdee.BOS.Core.Metadata.FormMetadata)new Kingdee.BOS.App.Core.MetaDataService().Load(ctx, "BAS_WarnDisplayMsg", true)).BusinessInfo;
+        var record = new SendDisplayWarnMessage(info.GetDynamicObjectType()) { WarnMessageItem = new WarnMessageItem { MessageDetialPKId = "t31msg" } };
+        record["FUserID"] = 1;
+        message.SendDisplayWarnMessageCollection.Add(record);
+        var channel = new Kingdee.BOS.App.Core.Warn.Channel.WarnMsgDisplayChannel(new Kingdee.BOS.App.Core.Warn.ParsingContext(ctx, new Kingdee.BOS.Core.Warn.WarnSoultionData("t31", null, null, null), message, null));
+        var refusal = Record.Exception(() => channel.Send(ctx, message));
+        Assert.Equal("t31msg", record["FidMsgID"]);
+        Assert.Contains("OnlyViewVerifier", refusal?.ToString() ?? "saved");
+    }
 }
