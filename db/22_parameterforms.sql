@@ -51,8 +51,8 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FDataK3CloudUrl</Id><Key>FDataK3CloudUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataK3CloudUrl</PropertyName></TextField>
 <TextField><Id>FDataQingUrl</Id><Key>FDataQingUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataQingUrl</PropertyName></TextField>
 <TextField><Id>FDataAccessModel</Id><Key>FDataAccessModel</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FDataAccessModel</PropertyName></TextField>
-<CheckBoxField><Id>FWriteLog</Id><Key>FWriteLog</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FWriteLog</PropertyName></CheckBoxField>
-<CheckBoxField><Id>FLoadJs</Id><Key>FLoadJs</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FLoadJs</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FWriteLog</Id><Key>FWriteLog</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FWriteLog</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FLoadJs</Id><Key>FLoadJs</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FLoadJs</PropertyName></CheckBoxField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_LightAnalyzeTest</Id><Key>BAS_LightAnalyzeTest</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
