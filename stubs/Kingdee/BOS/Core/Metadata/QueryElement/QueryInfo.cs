@@ -49,6 +49,12 @@ namespace Kingdee.BOS.Core.Metadata.QueryElement
                         EntityTable = table
                     });
                 }
+                // An entry's sequence is a column too, as <entity key>_<sequence key>.
+                EntryEntity entry = entities[table.Seq] as EntryEntity;
+                if (entry != null && !string.IsNullOrEmpty(entry.SeqFieldKey) && businessInfo.GetField(entry.SeqFieldKey) == null)
+                {
+                    this.AddSelectedField(new SelectField { Key = table.Key + "_" + entry.SeqFieldKey, FieldName = table.Key + "_" + entry.SeqFieldKey, FullFieldName = table.TableNameAs + "." + entry.SeqFieldKey, FieldType = SqlStorageType.SqlInt, PropertyType = typeof(int), EntityTable = table });
+                }
             }
             foreach (Field field in businessInfo.GetFieldList().Where(f => !string.IsNullOrEmpty(f.FieldName)))
             {

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Conversion: pushing the test bill's rows into the test target bill by the stored conversion rule.
+public class ConvertPushTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public ConvertPushTests()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertPushTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestPush.sql")));
+    }
+
+    [Fact]
+    public void PushByRuleKeyMakesAnUnsavedTargetBillLinkedToTheSourceRow()
+    {
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        DynamicObject target = result.TargetDataEntities.Single().DataEntity;
+        Assert.Equal("源单", (string)target["Note"]);
+        DynamicObject entry = ((DynamicObjectCollection)target["FEntity"]).Single();
+        Assert.Equal("M1", (string)entry["MaterialName"]);
+        Assert.Equal(5m, Convert.ToDecimal(entry["Qty"]));
+        DynamicObject link = ((DynamicObjectCollection)entry["FEntity_Link"]).Single();
+        Assert.Equal(100011L, Convert.ToInt64(link["SId"]));
+        Assert.Equal("BOS_TestBill-BOS_TestTgtBill", (string)link["RuleId"]);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILL", 0));
+    }
+}

@@ -1,0 +1,37 @@
+-- Test data: a target bill (a header, one entry and the entry's link rows) that takes BOS_TestBill's rows, and the conversion rule between them, stored as the metadata service stores forms and rules.
+CREATE TABLE IF NOT EXISTS T_TEST_TGTBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FNOTE varchar(255));
+CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
+CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
+'<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_TestTgtBill</Id><Key>BOS_TestTgtBill</Key><Name>测试目标单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
+<LinkSet><IsNeedLinkTable>true</IsNeedLinkTable><LinkEntitys><LinkEntity><Id>FEntity_Link</Id><Key>FEntity_Link</Key><Name>关联</Name><TableName>T_TEST_TGTBILLENTRY_LK</TableName><EntryPkFieldName>FLINKID</EntryPkFieldName><ParentEntityKey>FEntity</ParentEntityKey></LinkEntity></LinkEntitys></LinkSet>
+<FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName></FormOperation></FormOperations></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>单据头</Name><ElementType>34</ElementType><TableName>T_TEST_TGTBILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<EntryEntity><Id>FEntity</Id><Key>FEntity</Key><Name>明细</Name><ElementType>35</ElementType><TableName>T_TEST_TGTBILLENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
+<LinkEntity><Id>FEntity_Link</Id><Key>FEntity_Link</Key><Name>关联</Name><TableName>T_TEST_TGTBILLENTRY_LK</TableName><EntryPkFieldName>FLINKID</EntryPkFieldName><ParentEntityKey>FEntity</ParentEntityKey></LinkEntity>
+<BillNoField><Id>FBillNo</Id><Key>FBillNo</Key><Name>单据编号</Name><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></BillNoField>
+<BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><Name>单据状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
+<TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
+<TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName></TextField>
+<QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
+<TextField><Id>FFlowId</Id><Key>FEntity_Link_FFlowId</Key><ElementType>1</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FFLOWID</FieldName><PropertyName>FlowId</PropertyName></TextField>
+<IntegerField><Id>FFlowLineId</Id><Key>FEntity_Link_FFlowLineId</Key><ElementType>6</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FFLOWLINEID</FieldName><PropertyName>FlowLineId</PropertyName></IntegerField>
+<TextField><Id>FRuleId</Id><Key>FEntity_Link_FRuleId</Key><ElementType>1</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FRULEID</FieldName><PropertyName>RuleId</PropertyName></TextField>
+<TextField><Id>FSTableName</Id><Key>FEntity_Link_FSTableName</Key><ElementType>1</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FSTABLENAME</FieldName><PropertyName>STableName</PropertyName></TextField>
+<IntegerField><Id>FSBillId</Id><Key>FEntity_Link_FSBillId</Key><ElementType>6</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FSBILLID</FieldName><PropertyName>SBillId</PropertyName></IntegerField>
+<IntegerField><Id>FSId</Id><Key>FEntity_Link_FSId</Key><ElementType>6</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FSID</FieldName><PropertyName>SId</PropertyName></IntegerField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestTgtBill</Id><Key>BOS_TestTgtBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestTgtBill', 2052, '测试目标单', NULL) ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '1',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill</Id><Key>BOS_TestBill-BOS_TestTgtBill</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><IsDefault>true</IsDefault><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FNote</SourceFieldKey><TargetFieldKey>FNote</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FMaterialName</SourceFieldKey><TargetFieldKey>FMaterialName</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单') ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5) ON CONFLICT DO NOTHING;
