@@ -36,4 +36,28 @@ public class ConvertPushTests
         Assert.Equal("BOS_TestBill-BOS_TestTgtBill", (string)link["RuleId"]);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILL", 0));
     }
+
+    [Fact]
+    public void TheRulesFilterPolicyKeepsOutRowsThatFailItsCondition()
+    {
+        var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-Qty','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]")));
+        Assert.Contains("不符合下推条件，无法下推！", error.InnerException.Message);
+    }
+
+    [Fact]
+    public void TheGroupingPolicyMergesRowsIntoOneBillOrMakesABillPerSourceBillInTheOrderPolicysOrderWithItsPlugIn()
+    {
+        string rows = "'SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]";
+        var merged = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill'," + rows + "}]"));
+        Assert.Equal(2, ((DynamicObjectCollection)merged.TargetDataEntities.Single().DataEntity["FEntity"]).Count);
+        var apart = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-One'," + rows + "}]"));
+        Assert.Equal(new[] { "M1", "M2" }, apart.TargetDataEntities.Select(t => (string)((DynamicObjectCollection)t.DataEntity["FEntity"]).Single()["MaterialName"]).OrderBy(m => m));
+        // The order policy sorts the source rows by quantity, so the bill from the smaller row comes first.
+        Assert.Equal("M2", (string)((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["MaterialName"]);
+        // The rule's Python plug-in, loaded by its plug-in policy, sets each bill's note after the links are made.
+        Assert.All(apart.TargetDataEntities, t => Assert.Equal("脚本", (string)t.DataEntity["Note"]));
+    }
 }

@@ -33,5 +33,25 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
 </FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
-INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单') ON CONFLICT DO NOTHING;
-INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5) ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-One', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-One</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-One</Id><Key>BOS_TestBill-BOS_TestTgtBill-One</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FNote</SourceFieldKey><TargetFieldKey>FNote</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FMaterialName</SourceFieldKey><TargetFieldKey>FMaterialName</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>OneToOne</GroupByMode></ConvertGroupByPolicyElement><ConvertOrderByPolicyElement><Id>OrderByPolicy</Id><Key>OrderByPolicy</Key><OrderByField>FQty</OrderByField></ConvertOrderByPolicyElement><ConvertPlugInPolicyElement><Id>PlugInPolicy</Id><Key>PlugInPolicy</Key><Plugs><PlugIn><Id>NoteByScript</Id><Key>NoteByScript</Key><PlugInType>1</PlugInType><PyScript><Script>
+def OnAfterCreateLink(e):
+    for row in e.TargetExtendedDataEntities.FindByEntityKey("FBillHead"):
+        row.DataEntity["Note"] = "脚本"
+</Script></PyScript></PlugIn></Plugs></ConvertPlugInPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-Qty', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-Qty</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-Qty</Id><Key>BOS_TestBill-BOS_TestTgtBill-Qty</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FNote</SourceFieldKey><TargetFieldKey>FNote</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FMaterialName</SourceFieldKey><TargetFieldKey>FMaterialName</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><ConvertFilterPolicyElement><Id>FilterPolicy</Id><Key>FilterPolicy</Key><CustFilter>FQty &gt; 10</CustFilter></ConvertFilterPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
