@@ -46,7 +46,7 @@ public class ConvertPushTests
     }
 
     [Fact]
-    public void TheGroupingPolicyMergesRowsIntoOneBillOrMakesABillPerSourceBillInTheOrderPolicysOrderWithItsPlugIn()
+    public void TheRulesGroupingOrderPlugInAndBusinessServicePoliciesShapeThePushedBills()
     {
         string rows = "'SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]";
         var merged = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
@@ -59,5 +59,7 @@ public class ConvertPushTests
         Assert.Equal("M2", (string)((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["MaterialName"]);
         // The rule's Python plug-in, loaded by its plug-in policy, sets each bill's note after the links are made.
         Assert.All(apart.TargetDataEntities, t => Assert.Equal("脚本", (string)t.DataEntity["Note"]));
+        // The rule's form business service (a formula) doubles each row's quantity.
+        Assert.Equal(6m, Convert.ToDecimal(((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["Qty"]));
     }
 }

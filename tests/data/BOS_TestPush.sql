@@ -43,7 +43,7 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 def OnAfterCreateLink(e):
     for row in e.TargetExtendedDataEntities.FindByEntityKey("FBillHead"):
         row.DataEntity["Note"] = "脚本"
-</Script></PyScript></PlugIn></Plugs></ConvertPlugInPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+</Script></PyScript></PlugIn></Plugs></ConvertPlugInPolicyElement><ConvertFormBusinessPolicyElement><Id>BusinessPolicy</Id><Key>BusinessPolicy</Key><FormBusinessList><FormBusinessService><Id>DoubleQty</Id><Key>DoubleQty</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.Calculate,Kingdee.BOS.App.Core</PushClassName><Parameters>FQty = FQty * 2</Parameters></FormBusinessService></FormBusinessList></ConvertFormBusinessPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-Qty', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
 '<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-Qty</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-Qty</Id><Key>BOS_TestBill-BOS_TestTgtBill-Qty</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
