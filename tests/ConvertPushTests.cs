@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Conversion: pushing the test bill's rows into the test target bill by the stored conversion rule.
+public class ConvertPushTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public ConvertPushTests()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertPushTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestPush.sql")));
+    }
+
+    [Fact]
+    public void PushByRuleKeyMakesAnUnsavedTargetBillLinkedToTheSourceRow()
+    {
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        DynamicObject target = result.TargetDataEntities.Single().DataEntity;
+        Assert.Equal("源单", (string)target["Note"]);
+        DynamicObject entry = ((DynamicObjectCollection)target["FEntity"]).Single();
+        Assert.Equal("M1", (string)entry["MaterialName"]);
+        Assert.Equal(5m, Convert.ToDecimal(entry["Qty"]));
+        DynamicObject link = ((DynamicObjectCollection)entry["FEntity_Link"]).Single();
+        Assert.Equal(100011L, Convert.ToInt64(link["SId"]));
+        Assert.Equal("BOS_TestBill-BOS_TestTgtBill", (string)link["RuleId"]);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILL", 0));
+    }
+
+    [Fact]
+    public void TheRulesFilterPolicyKeepsOutRowsThatFailItsCondition()
+    {
+        var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-Qty','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]")));
+        Assert.Contains("不符合下推条件，无法下推！", error.InnerException.Message);
+    }
+
+    [Fact]
+    public void TheRulesGroupingOrderPlugInAndBusinessServicePoliciesShapeThePushedBills()
+    {
+        string rows = "'SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]";
+        var merged = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill'," + rows + "}]"));
+        Assert.Equal(2, ((DynamicObjectCollection)merged.TargetDataEntities.Single().DataEntity["FEntity"]).Count);
+        var apart = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-One'," + rows + "}]"));
+        Assert.Equal(new[] { "M1", "M2" }, apart.TargetDataEntities.Select(t => (string)((DynamicObjectCollection)t.DataEntity["FEntity"]).Single()["MaterialName"]).OrderBy(m => m));
+        // The order policy sorts the source rows by quantity, so the bill from the smaller row comes first.
+        Assert.Equal("M2", (string)((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["MaterialName"]);
+        // The rule's Python plug-in, loaded by its plug-in policy, sets each bill's note after the links are made.
+        Assert.All(apart.TargetDataEntities, t => Assert.Equal("脚本", (string)t.DataEntity["Note"]));
+        // The rule's form business service (a formula) doubles each row's quantity.
+        Assert.Equal(6m, Convert.ToDecimal(((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["Qty"]));
+    }
+}
