@@ -1,10 +1,22 @@
--- The parameter forms of the chat platform. The user-option form that its user map reads (UserXunTongService.GetUserOperationConfig: whether phones are
+-- The parameter forms of the chat platform. The user-option form, SEC_User's parameter object, that its user map and UserService read (UserXunTongService.GetUserOperationConfig: whether phones are
 -- encrypted), stored as the metadata service stores a form; its values live in the user parameters (T_BAS_USERPARAMETER).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('Sec_UserOption', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>Sec_UserOption</Id><Name>用户选项</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>Sec_UserOption</Id><Key>Sec_UserOption</Key><Name>用户选项</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_USERPARAMETER</TableName></HeadEntity>
 <CheckBoxField><Id>FUserPhoneEncry</Id><Key>FUserPhoneEncry</Key><Name>用户手机号加密</Name><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUserPhoneEncry</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FAddStaffToAddUser</Id><Key>FAddStaffToAddUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FAddStaffToAddUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FForbidStaffToForbidUser</Id><Key>FForbidStaffToForbidUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FForbidStaffToForbidUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FUpdateStaffToUpdateUser</Id><Key>FUpdateStaffToUpdateUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUpdateStaffToUpdateUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FUnForbidStaffToUnForbidUser</Id><Key>FUnForbidStaffToUnForbidUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUnForbidStaffToUnForbidUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FNoSyncUserAmount</Id><Key>FNoSyncUserAmount</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FNoSyncUserAmount</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FNoAddNewRegUser</Id><Key>FNoAddNewRegUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FNoAddNewRegUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FRegForbiddenUser</Id><Key>FRegForbiddenUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FRegForbiddenUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FAutoRegUser</Id><Key>FAutoRegUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FAutoRegUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>fAutoSyncRegUser</Id><Key>fAutoSyncRegUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>fAutoSyncRegUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>fAutoSyncYZJUser</Id><Key>fAutoSyncYZJUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>fAutoSyncYZJUser</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FNoAddUserToYZJ</Id><Key>FNoAddUserToYZJ</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FNoAddUserToYZJ</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FAllowForbiddenUser</Id><Key>FAllowForbiddenUser</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FAllowForbiddenUser</PropertyName></CheckBoxField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>Sec_UserOption</Id><Key>Sec_UserOption</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;

@@ -21,4 +21,12 @@ public class BasePlatTests
         new UserParameterService().Save(ctx, "CommunityPersonalIntro", ctx.UserId, "true", "CommunityPersonalIntro", false);
         Assert.False((bool)Program.Call("IBasePlatService", "IsGetIndividuation", new JArray()));
     }
+
+    [Fact]
+    public void TheAdminOnlySwitchIsSavedThroughItsFormAndStopsAtTheLicence()
+    {
+        var result = (ResultInfo)Program.Call("IBasePlatService", "SetOnlyAdminLogin", new JArray(true));
+        Assert.False(result.Successful);
+        Assert.Contains("licence", result.Message);
+    }
 }

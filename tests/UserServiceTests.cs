@@ -120,4 +120,37 @@ public class UserServiceTests
         Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_USERLOGINSTATISTICS WHERE FLOGOFFTIME IS NOT NULL AND FUSERID = " + ctx.UserId, 0L));
         Assert.Equal(97712L, DBUtils.ExecuteScalar<long>(ctx, "SELECT FID FROM T_BAS_USERLOGINSTATISTICS WHERE FLOGOFFTIME IS NOT NULL AND FUSERID = " + ctx.UserId, 0L));
     }
+
+    [Fact]
+    public void APhoneFindsItsUserAndAResetWritesANewSaltedHash()
+    {
+        User(96101, "acc96101", "old", "salt-96101");
+        DBUtils.Execute(ctx, "UPDATE T_SEC_USER SET FPHONE = '13996101000' WHERE FUSERID = 96101");
+        Assert.Equal(96101L, Program.Call("UserService", "GetUserIdByPhone", new JArray("13996101000")));
+        Assert.True(((ResultInfo)Program.Call("UserService", "ResetUserPassword", new JArray(96101, "Abc#12345x"))).Successful);
+        Assert.Equal(ConfidentialDataSecurityUtil.GenVSecurityPW("Abc#12345x", "salt-96101"),
+            DBUtils.ExecuteScalar<string>(ctx, "SELECT FPASSWORD FROM T_SEC_USER WHERE FUSERID = 96101", null));
+    }
+
+    [Fact]
+    public void StaffLinkSettingsComeFromTheUserFormsParameterObject()
+    {
+        var meta = Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx);
+        var info = ((Kingdee.BOS.Core.Metadata.FormMetadata)meta.Load(ctx, "Sec_UserOption")).BusinessInfo;
+        var option = new Kingdee.BOS.Orm.DataEntity.DynamicObject(info.GetDynamicObjectType());
+        option["FAddStaffToAddUser"] = true;
+        string xml = new Kingdee.BOS.Serialization.DcxmlSerializer(new Kingdee.BOS.Serialization.DynamicObjectDcxmlBinder(info)).SerializeToString(option);
+        new Kingdee.BOS.App.Core.UserParameterService().Save(ctx, "SEC_User", Kingdee.BOS.Core.FormConst.AdministratorID, xml, "UserParameter", false);
+        var config = (StaffUserConfig)Program.Call("UserService", "GetStaffUserConfig", new JArray());
+        Assert.True(config.addUser);
+        Assert.False(config.forbiddenUser);
+    }
+
+    [Fact]
+    public void TheWatermarkFieldsOfAFormLeaveOutTheHiddenOnes()
+    {
+        var fields = (IDictionary<string, string>)Program.Call("UserService", "GetGlobalWatermarkFieldConfig", new JArray("SEC_User", new JArray("FName")));
+        Assert.True(fields.ContainsKey("FUserAccount"));
+        Assert.False(fields.ContainsKey("FName"));
+    }
 }
