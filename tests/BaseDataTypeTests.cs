@@ -20,4 +20,15 @@ public class BaseDataTypeTests
         Assert.Equal("部门", (string)Program.Call("IBaseDataService", "GetBaseDataTypeName", new JArray("T89_BD")));
         Assert.Equal("", (string)Program.Call("IBaseDataService", "GetBaseDataTypeName", new JArray("T89_NONE")));
     }
+
+    [Fact]
+    public void ADepartmentIsFoundByItsNumberAndItsDeleteStopsAtTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID IN (89101, 89102); INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FUSEORGID) VALUES (89101, 'T89D1', 89101, 1)");
+        Assert.Equal(89101L, Program.Call("IBaseDataService", "GetBaseDataPkIdByNumber", new JArray("BD_Department", "T89D1", 1)));
+        Assert.Null(Program.Call("IBaseDataService", "GetBaseDataPkIdByNumber", new JArray("BD_Department", "T89D9", 1)));
+        var e = Assert.ThrowsAny<System.Exception>(() => Program.Call("IDeleteService", "Delete", new JArray("BD_Department", new JArray(89101), null, "Delete")));
+        Assert.Contains("licence", (e.InnerException ?? e).Message);
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 89101");
+    }
 }

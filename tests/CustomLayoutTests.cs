@@ -23,4 +23,16 @@ public class CustomLayoutTests
         Assert.Empty((List<string>)Program.Call("ICustomLayoutService", "GetUserDefaultCustomLayouts", new JArray("t9_form3")));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERPARAMETER WHERE FID IN ('t9cl1', 't9cl2')");
     }
+
+    [Fact]
+    public void APresetLayoutOrAnotherUsersOneIsNotDeleted()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLFORMPARAMETER WHERE FID IN ('t9l1', 't9l2');"
+            + " INSERT INTO T_BAS_BILLFORMPARAMETER (FID, FFORMID, FUSERID) VALUES ('t9l1', 't9_form1', -1), ('t9l2', 't9_form1', 77)");
+        var preset = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICustomLayoutService", "Delete", new JArray("t9l1", "BOS_BillFormParameter")));
+        Assert.Contains("系统预置", (preset.InnerException ?? preset).Message);
+        var shared = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICustomLayoutService", "Delete", new JArray("t9l2", "BOS_BillFormParameter")));
+        Assert.Contains("其他人共享", (shared.InnerException ?? shared).Message);
+        Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_BILLFORMPARAMETER WHERE FID IN ('t9l1', 't9l2')", 0));
+    }
 }

@@ -53,4 +53,16 @@ public class PasswordPolicyTests
             cache.ClearRegion();
         }
     }
+
+    [Fact]
+    public void ANewPasswordIsStoredWithANewSaltAndKeptInTheHistory()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8641; DELETE FROM T_SEC_PASSWORDHISTORY WHERE FUSERID = 8641;"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (8641, 'p41')");
+        Program.Call("IPasswordPolicyService", "SetUserValidDate", new JArray(8641, "Abc12345!", "0", ""));
+        string salt = DBUtils.ExecuteScalar<string>(ctx, "SELECT FMEMO FROM T_SEC_USER WHERE FUSERID = 8641", null);
+        Assert.False(string.IsNullOrEmpty(salt));
+        string hash = DBUtils.ExecuteScalar<string>(ctx, "SELECT FPASSWORD FROM T_SEC_USER WHERE FUSERID = 8641", null);
+        Assert.Equal(hash, DBUtils.ExecuteScalar<string>(ctx, "SELECT FPASSWORD FROM T_SEC_PASSWORDHISTORY WHERE FUSERID = 8641", null));
+    }
 }

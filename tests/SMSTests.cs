@@ -60,4 +60,14 @@ public class SMSTests
         Program.Call("SmsPullMCSmsInfo", "Execute", new JArray("http://127.0.0.1:9/k3cloud/"));
         Assert.Equal("v", DBUtils.ExecuteScalar<string>(ctx, "SELECT FINITVALUE FROM T_BAS_INTERPOSEMESINFO WHERE FID = 97301", ""));
     }
+
+    [Fact]
+    public void ReceiversGetThePhonesOfTheirActiveUsers()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID IN (8261, 8262);"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FPHONE, FFORBIDSTATUS, FUSERTYPE) VALUES (8261, 's1', '13900008261', 'A', '1'), (8262, 's2', '13900008262', 'B', '1')");
+        var receivers = (List<Kingdee.BOS.Msg.PhoneInfo>)Program.Call("ISMSService", "GetUserMemberReceiverCollection",
+            JArray.Parse("[[{\"ReceiverUser\":8261},{\"ReceiverUser\":8262}]]"));
+        Assert.Equal("13900008261", Assert.Single(receivers).Phone);
+    }
 }

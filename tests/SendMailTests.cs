@@ -1,3 +1,4 @@
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.BusinessEntity;
@@ -31,5 +32,14 @@ public class SendMailTests
         Assert.Equal("电子邮件地址不合法！not-a-mail", Send("title", "127.0.0.1", "a@example.com", "not-a-mail").Message);
         // Blank receivers are skipped, so a list of only blanks has no receiver.
         Assert.Equal("请添加收件人邮箱地址!", Send("title", "127.0.0.1", " ").Message);
+    }
+
+    [Fact]
+    public void ContactsOfUsersComeWithTheirPhonesAndMails()
+    {
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8269; INSERT INTO T_SEC_USER (FUSERID, FNAME, FPHONE, FEMAIL) VALUES (8269, 'm69', '13900008269', 'm69@example.com')");
+        var contacts = JArray.FromObject(Program.Call("ISendMailService", "GetUserContacts", JArray.Parse("[[8269]]")));
+        Assert.Equal("m69@example.com", (string)contacts.Single()["Email"]);
+        Assert.Empty(JArray.FromObject(Program.Call("ISendMailService", "GetUserContacts", JArray.Parse("[[]]"))));
     }
 }

@@ -143,4 +143,28 @@ public class XunTongTests
             Config(false);
         }
     }
+
+    [Fact]
+    public void AMappedUserHasItsOpenIdByIdAndByPhone()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8251; DELETE FROM T_SEC_XTUSERMAP WHERE FUSERID = 8251;"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (8251, 'x51'); INSERT INTO T_SEC_XTUSERMAP (FID, FUSERID, FOPENID, FPHONE) VALUES (8251, 8251, 'open8251', '13900008251')");
+        var maps = Call("IUserXunTongService", "GetUserMapByUserId", new List<long> { 8251, 8252 });
+        Assert.Equal("open8251", (string)maps.Single()["OpenId"]);
+        Assert.Equal("open8251", (string)Call("IUserXunTongService", "GetOpenId", "13900008251"));
+    }
+
+    [Fact]
+    public void TheAdministratorsUserOptionsDecideWhetherUserCountsAreSynced()
+    {
+        var info = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "Sec_UserOption")).BusinessInfo;
+        foreach (bool noSync in new[] { true, false })
+        {
+            var option = new DynamicObject(info.GetDynamicObjectType());
+            option["FNoSyncUserAmount"] = noSync;
+            new Kingdee.BOS.App.Core.UserParameterService().Save(ctx, "SEC_User", Kingdee.BOS.Core.FormConst.AdministratorID,
+                new DcxmlSerializer(new DynamicObjectDcxmlBinder(info)).SerializeToString(option), "UserParameter", false);
+            Assert.Equal(!noSync, (bool)Call("IUserXunTongService", "IsSyncUserAmount"));
+        }
+    }
 }
