@@ -28,4 +28,16 @@ public class CvpMkTests
         Assert.Null(none.MkType);
         Assert.Empty(none.MkRules);
     }
+
+    [Fact]
+    public void AFieldsSchemeIsSavedThroughItsFormAndItsMaskTypeStopsAtTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMKFIELDS WHERE FID = 'mf22'; DELETE FROM T_BOS_CVPMKSCHEME WHERE FID = 'mf22';"
+            + " INSERT INTO T_BOS_CVPMKFIELDS (FID, FMKTYPE, FOBJECTID, FFIELDKEY) VALUES ('mf22', 'mt0', 'T22_FORM', 'FPHONE'); INSERT INTO T_BOS_CVPMKSCHEME (FENTRYID, FID) VALUES (2201, 'mf22')");
+        Assert.True((bool)Program.Call("ICvpMkService", "SaveMkScheme", JArray.Parse("[[{\"Id\":\"mf22\",\"FormId\":\"T22_FORM\",\"MkForm\":\"1\",\"MkExport\":\"0\",\"MkPrint\":\"1\",\"MkWebAPI\":\"0\"}]]")));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FMKFORM FROM T_BOS_CVPMKSCHEME WHERE FID = 'mf22'", null));
+        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpMkService", "SaveFieldMkType", JArray.Parse("[{\"mf22\":\"mt22\"}]")));
+        Assert.Contains("licence", refused.GetBaseException().Message);
+        Assert.Equal("mt0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FMKTYPE FROM T_BOS_CVPMKFIELDS WHERE FID = 'mf22'", null));
+    }
 }

@@ -23,4 +23,13 @@ public class CvpTests
         Assert.Contains("FPHONE", again.Message);
         Assert.Equal(2L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BOS_CVPWHITELIST WHERE FOBJECTTYPEID = 'F97101' AND FISENABLE = 0", 0L));
     }
+
+    [Fact]
+    public void AnExistingKeyIsNotCreatedAgainAndAnUnknownOneIsNotRefreshed()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMJKI WHERE FID = 'k18'; INSERT INTO T_BOS_CVPMJKI (FID, FNAME) VALUES ('k18', 'key 18')");
+        Assert.False((bool)Program.Call("ICvpService", "CreateCvpSetting", JArray.Parse("[{\"Id\":\"k18\",\"Name\":\"again\"}]")));
+        var e = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpService", "RefreshRoot", new JArray("k18-none")));
+        Assert.Contains("数据不存在", (e.InnerException ?? e).Message);
+    }
 }

@@ -141,6 +141,7 @@ public class UserServiceTests
         option["FAddStaffToAddUser"] = true;
         string xml = new Kingdee.BOS.Serialization.DcxmlSerializer(new Kingdee.BOS.Serialization.DynamicObjectDcxmlBinder(info)).SerializeToString(option);
         new Kingdee.BOS.App.Core.UserParameterService().Save(ctx, "SEC_User", Kingdee.BOS.Core.FormConst.AdministratorID, xml, "UserParameter", false);
+        new Kingdee.BOS.App.Core.UserParameterService().ClearCache(ctx, info, Kingdee.BOS.Core.FormConst.AdministratorID, "SEC_User");
         var config = (StaffUserConfig)Program.Call("UserService", "GetStaffUserConfig", new JArray());
         Assert.True(config.addUser);
         Assert.False(config.forbiddenUser);

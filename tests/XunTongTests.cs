@@ -164,6 +164,7 @@ public class XunTongTests
             option["FNoSyncUserAmount"] = noSync;
             new Kingdee.BOS.App.Core.UserParameterService().Save(ctx, "SEC_User", Kingdee.BOS.Core.FormConst.AdministratorID,
                 new DcxmlSerializer(new DynamicObjectDcxmlBinder(info)).SerializeToString(option), "UserParameter", false);
+            new Kingdee.BOS.App.Core.UserParameterService().ClearCache(ctx, info, Kingdee.BOS.Core.FormConst.AdministratorID, "SEC_User");
             Assert.Equal(!noSync, (bool)Call("IUserXunTongService", "IsSyncUserAmount"));
         }
     }
