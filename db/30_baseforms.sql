@@ -84,3 +84,15 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_CVPMkFieldModel</Id><Key>BOS_CVPMkFieldModel</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_CVPMkFieldModel', 2052, '掩码字段') ON CONFLICT DO NOTHING;
+
+-- The network-control monitor: the lock records that the scheduled clean-up force-releases (NetworkCtrlService), on T_BAS_NETWORKCTRLRECORDS.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_NetWorkCtrlMonitor', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_NetWorkCtrlMonitor</Id><Name>网控监控</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_NetWorkCtrlMonitor</Id><Key>BOS_NetWorkCtrlMonitor</Key><Name>网控监控</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_NETWORKCTRLRECORDS</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FOperationDesc</Id><Key>FOperationDesc</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOPERATIONDESC</FieldName><PropertyName>OperationDesc</PropertyName></TextField>
+<DateTimeField><Id>FTime</Id><Key>FTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTIME</FieldName><PropertyName>Time</PropertyName></DateTimeField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_NetWorkCtrlMonitor</Id><Key>BOS_NetWorkCtrlMonitor</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_NetWorkCtrlMonitor', 2052, '网控监控') ON CONFLICT DO NOTHING;

@@ -67,4 +67,15 @@ public class NetworkCtrlTests
         Assert.Equal("r97902", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BAS_NETWORKCTRLRECORDS WHERE FUSERID = " + ctx.UserId, ""));
         Assert.Equal("bf97902", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BF_NETWORKCTRL WHERE FID LIKE 'bf979%'", ""));
     }
+
+    [Fact]
+    public void TheScheduledCleanUpReleasesAStaleLockAndKeepsAFreshOne()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_NETWORKCTRLRECORDS WHERE FID IN ('nr38a', 'nr38b');"
+            + " INSERT INTO T_BAS_NETWORKCTRLRECORDS (FID, FNETCTRLTYPE, FUSERID, FTIME, FOPERATIONDESC) VALUES"
+            + " ('nr38a', 6, 8238, now() - interval '30 hours', 'edit'), ('nr38b', 6, 8238, now(), 'edit')");
+        Program.Call("ClearNetworkCtrlShedule", "Run", new JArray(JValue.CreateNull()));
+        Assert.Equal("nr38b", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BAS_NETWORKCTRLRECORDS WHERE FID IN ('nr38a', 'nr38b')", null));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_NETWORKCTRLRECORDS WHERE FID = 'nr38b'");
+    }
 }
