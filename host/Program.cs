@@ -215,7 +215,8 @@ namespace Kingdee.BOS.App.Host
                         }
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
                         values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
-                            ? new Kingdee.BOS.Core.DynamicForm.OperationResult() : arg.ToObject(type, Json);
+                            ? new Kingdee.BOS.Core.DynamicForm.OperationResult()
+                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : arg.ToObject(type, Json);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];

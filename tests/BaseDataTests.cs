@@ -3,6 +3,7 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
@@ -34,6 +35,32 @@ public class BaseDataTests
         entry["Fid_id"] = "t2-other";
         entry["Id"] = "t2-e2";
         Assert.False(service.IsExistSameCode(ctx, entry));
+    }
+
+    [Fact]
+    public void AssistantDataTypeWithoutIdIsInsertedWithItsEntries()
+    {
+        var json = new JSONObject();
+        json.Put("FNumber", "t19-type");
+        json.Put("FName", new LocaleValue("t19 colour", 2052));
+        json.Put("FSubSystemId", "BOS");
+        var values = new JSONArray();
+        foreach (string id in new[] { "t19-e1", "t19-e2" })
+        {
+            var entry = new JSONObject();
+            entry.Put("FAssistEntryID", id);
+            entry.Put("FNumber", id);
+            entry.Put("FName", new LocaleValue(id + " value", 2052));
+            entry.Put("FForbidStatus", "A");
+            entry.Put("FOrgId", 1);
+            values.Add(entry);
+        }
+        json.Put("FValue", values);
+        ((BusinessDataService)Program.GetService("BusinessDataService", ctx)).AddAssistData(ctx, json);
+        string fid = DBUtils.ExecuteScalar<string>(ctx, "SELECT FID FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'", null);
+        Assert.False(string.IsNullOrEmpty(fid));
+        Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = '" + fid + "'", 0));
+        Assert.Equal("t19-e2 value", DBUtils.ExecuteScalar<string>(ctx, "SELECT FDATAVALUE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID = 't19-e2'", null));
     }
 
     [Fact]
