@@ -40,6 +40,8 @@ public class BaseDataTests
     [Fact]
     public void AssistantDataTypeWithoutIdIsInsertedWithItsEntries()
     {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID IN ('t19-e1', 't19-e2'); DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FENTRYID IN ('t19-e1', 't19-e2');"
+            + " DELETE FROM T_BAS_ASSISTANTDATA_L WHERE FID IN (SELECT FID FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'); DELETE FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'");
         var json = new JSONObject();
         json.Put("FNumber", "t19-type");
         json.Put("FName", new LocaleValue("t19 colour", 2052));
