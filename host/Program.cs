@@ -302,9 +302,12 @@ namespace Kingdee.BOS.App.Host
         {
             if (typeof(DynamicObject).IsAssignableFrom(type))
             {
-                return ToDocument((JObject)json, docType, form);
+                DynamicObject doc = ToDocument((JObject)json, docType, form);
+                new Kingdee.BOS.Orm.LoadReferenceObjectManager(docType, new OLEDbDriver(Start()), false).Load(doc);
+                return doc;
             }
             List<DynamicObject> docs = ((JArray)json).Select(j => ToDocument((JObject)j, docType, form)).ToList();
+            new Kingdee.BOS.Orm.LoadReferenceObjectManager(docType, new OLEDbDriver(Start()), false).Load(docs.ToArray());
             if (type == typeof(DynamicObjectCollection))
             {
                 DynamicObjectCollection collection = new DynamicObjectCollection(docType);
@@ -323,7 +326,7 @@ namespace Kingdee.BOS.App.Host
             return list;
         }
 
-        // Values are set by field key (or entity key for an entry's rows) or by property name.
+        // Values are set by field key (or entity key for an entry's rows) or by property name; a base-data field takes the referenced object or its id.
         private static DynamicObject ToDocument(JObject json, DynamicObjectType type, BusinessInfo form)
         {
             DynamicObject doc = (DynamicObject)type.CreateInstance();
@@ -345,6 +348,11 @@ namespace Kingdee.BOS.App.Host
                     {
                         rows.Add(ToDocument(row, ((DynamicCollectionProperty)property).CollectionItemPropertyType, form));
                     }
+                }
+                else if (property is DynamicComplexProperty && value.Value.Type != JTokenType.Object && field is BaseDataField)
+                {
+                    // A base-data field given by its id: the referenced object is loaded with the document.
+                    ((BaseDataField)field).RefIDDynamicProperty.SetValue(doc, value.Value.ToObject<object>());
                 }
                 else if (property is DynamicComplexProperty)
                 {

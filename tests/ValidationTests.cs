@@ -111,6 +111,19 @@ public class ValidationTests
     }
 
     [Fact]
+    public void BillsOfAnOrganizationTheUserMayNotAddInGetAWarning()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8161; DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 8161;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (8161, 'V16'); INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (8161, 2052, 'V16组织')");
+        var result = Run("FLT_V16", "Save", "<OrgValidation><Id>Org</Id><Key>Org</Key><EntityKey>FBillHead</EntityKey></OrgValidation>",
+            "[{'FBillNo':'A','FOrgId':8161,'FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FEntity':[{'FMaterialName':'M'}]}]", "<TextField><Id>FNote</Id>",
+            "<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID><IsMainOrg>true</IsMainOrg></OrgField><TextField><Id>FNote</Id>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(0, error.DataEntityIndex);
+        Assert.Equal("当前用户在组织：V16组织，下无新增权限，不能保存！", error.Message);
+    }
+
+    [Fact]
     public void PlaceholderRulesAcceptEveryBill()
     {
         var result = Run("FLT_V17", "Save", "<DoNothingValidation><Id>N</Id><Key>N</Key><EntityKey>FBillHead</EntityKey></DoNothingValidation><RunningTimeConfigValidation><Id>R</Id><Key>R</Key><EntityKey>FBillHead</EntityKey></RunningTimeConfigValidation><SaveRuleValidation><Id>S</Id><Key>S</Key><EntityKey>FBillHead</EntityKey></SaveRuleValidation>",

@@ -65,9 +65,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public DynamicObjectType RefFormDynamicObjectType { get; set; }
 
+        // The id property refers to the object property; when the referenced type (built by the metadata load from the referenced
+        // form) names its table, the reference loader reads the object from there.
         internal override void RegisterDynamicProperty(DynamicObjectType entityType)
         {
-            this.RefIDDynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName + "_Id", typeof(object), null, false, new SimplePropertyAttribute { Alias = this.FieldName });
+            this.RefIDDynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName + "_Id", typeof(object), null, false, new SimplePropertyAttribute { Alias = this.FieldName },
+                this.RefFormDynamicObjectType != null && this.RefFormDynamicObjectType.IsDefined(typeof(DataEntityTypeAttribute), true) ? new ReferenceAttribute(this.PropertyName) : null);
             DynamicObjectType refType = this.RefFormDynamicObjectType;
             if (refType == null)
             {
@@ -110,9 +113,11 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         {
         }
 
+        // The number, the name and the other referenced properties the object is loaded with.
         public List<string> GetRefPropertyKeys()
         {
-            return this.RefPropertyKeys.Select(r => r.Key).ToList();
+            return new[] { this.NumberProperty, this.NameProperty }.Concat(this.RefProperties).Where(p => p != null).Select(p => p.Key)
+                .Concat(this.RefPropertyKeys.Select(r => r.Key)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         }
 
         // The property name, on the referenced object, of the referenced form's field with the given key.
