@@ -169,9 +169,10 @@ INSERT INTO T_MDL_ELEMENTTYPE (FID, FTYPEID, FELEMENTCLASS, FAPPEARANCECLASS) VA
  (100, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
  (200, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
  (400, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
- (1300, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
+ (1300, 1, 'Kingdee.BOS.Core.Warn.WarnForm,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),
  (34, 2, 'Kingdee.BOS.Core.Metadata.EntityElement.HeadEntity,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.EntityElement.HeadEntityAppearance,Kingdee.BOS.Stubs'),
  (35, 2, 'Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.EntityElement.EntryEntityAppearance,Kingdee.BOS.Stubs'),
+ (60502, 2, 'Kingdee.BOS.Core.Metadata.EntityElement.SubEntryEntity,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.EntityElement.SubEntryEntityAppearance,Kingdee.BOS.Stubs'),
  (1, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.TextField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.TextFieldAppearance,Kingdee.BOS.Stubs'),
  (2, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.IntegerField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.IntegerFieldAppearance,Kingdee.BOS.Stubs'),
  (3, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.DecimalField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.FieldAppearance,Kingdee.BOS.Stubs'),
@@ -195,14 +196,14 @@ INSERT INTO T_MDL_ELEMENTTYPE (FID, FTYPEID, FELEMENTCLASS, FAPPEARANCECLASS) VA
  (24, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.LargeTextField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.TextFieldAppearance,Kingdee.BOS.Stubs')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_ELEMENTTYPE_L (FID, FLOCALEID, FNAME) VALUES (100, 2052, '单据'), (200, 2052, '动态表单'), (400, 2052, '基础资料'), (1300, 2052, '业务监控'),
- (34, 2052, '单据头'), (35, 2052, '单据体'), (1, 2052, '文本'), (2, 2052, '整数'), (3, 2052, '小数'), (4, 2052, '日期时间'), (5, 2052, '复选框'), (6, 2052, '下拉列表'),
+ (34, 2052, '单据头'), (35, 2052, '单据体'), (60502, 2052, '子单据体'), (1, 2052, '文本'), (2, 2052, '整数'), (3, 2052, '小数'), (4, 2052, '日期时间'), (5, 2052, '复选框'), (6, 2052, '下拉列表'),
  (7, 2052, '多语言文本'), (8, 2052, '单据编号'), (10, 2052, '单据状态'), (13, 2052, '基础资料'), (14, 2052, '组织'), (15, 2052, '用户'), (16, 2052, '创建人'),
  (17, 2052, '创建日期'), (18, 2052, '修改人'), (19, 2052, '修改日期'), (20, 2052, '数量'), (21, 2052, '金额'), (22, 2052, '日期'), (23, 2052, '单据类型'), (24, 2052, '长文本')
 ON CONFLICT DO NOTHING;
--- Every model offers its own form type, the two entities and the field types (FENTRYID = model * 1000 + element type).
+-- Every model offers its own form type (a business-monitoring object's is the warn form), the entities and the field types (FENTRYID = model * 1000 + element type).
 INSERT INTO T_MDL_DOMAINMODELELEMENTMAP (FENTRYID, FID, FELEMENTTYPEID, FSEQ)
 SELECT m.FID * 1000 + e.FID, m.FID, e.FID, e.FID FROM T_MDL_DOMAINMODETYPE m CROSS JOIN T_MDL_ELEMENTTYPE e
-WHERE e.FID < 100 OR e.FID = m.FID
+WHERE e.FID < 100 OR e.FID = m.FID OR e.FTYPEID = 2
 ON CONFLICT DO NOTHING;
 -- The properties the designer shows and a new form's template takes its defaults from: the layout key of a form and the primary key columns of forms and entities.
 INSERT INTO T_MDL_ELEMENTPROPERTY (FID, FFIELDNAME, FPROPERTYNAME, FVALUETYPE, FMULLANGUAGE) VALUES

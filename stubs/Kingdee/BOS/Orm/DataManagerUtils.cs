@@ -477,12 +477,10 @@ namespace Kingdee.BOS.Orm
 
             private static SqlParam Param(string name, ISimpleProperty property, object value)
             {
-                SimplePropertyAttribute attribute = property is ICustomAttributeProvider
-                    ? ((ICustomAttributeProvider)property).GetCustomAttributes(typeof(SimplePropertyAttribute), true).OfType<SimplePropertyAttribute>().FirstOrDefault()
-                    : null;
-                if (value is bool && attribute != null && (attribute.DbType == DbType.StringFixedLength || attribute.DbType == DbType.String || attribute.DbType == DbType.AnsiStringFixedLength))
+                // A check box is stored as '1'/'0', untyped, so that a char(1), integer or boolean column takes it.
+                if (value is bool)
                 {
-                    return new SqlParam(name, attribute.DbType, (bool)value ? "1" : "0");
+                    return new SqlParam(name, DbType.String, (bool)value ? "1" : "0");
                 }
                 Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                 if (type == typeof(object))

@@ -216,7 +216,7 @@ namespace Kingdee.BOS.Serialization
         {
             Type t = Nullable.GetUnderlyingType(type) ?? type;
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid)
-                || t == typeof(TimeSpan) || t == typeof(LocaleValue);
+                || t == typeof(TimeSpan) || t == typeof(LocaleValue) || t == typeof(Type);
         }
 
         // A reference to another element (a field's entity, an entity's fields) is not stored: the element stands in its own list.
@@ -530,6 +530,11 @@ namespace Kingdee.BOS.Serialization
             if (target == typeof(LocaleValue))
             {
                 return new LocaleValue(text);
+            }
+            // A type by its name, such as an entry's key type (System.String).
+            if (target == typeof(Type))
+            {
+                return Type.GetType(text, true);
             }
             return Convert.ChangeType(text, target, culture);
         }

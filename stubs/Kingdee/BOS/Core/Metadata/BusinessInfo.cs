@@ -320,9 +320,10 @@ namespace Kingdee.BOS.Core.Metadata
             {
                 Form form = this.GetForm();
                 Type headPkType = form == null || form.PkFieldType == EnumPkFieldType.Int64 ? typeof(long) : form.PkFieldType == EnumPkFieldType.Int32 ? typeof(int) : typeof(string);
+                head.PkFieldType = headPkType;
                 foreach (Entity entity in this.Entrys)
                 {
-                    entity.BuildDynamicObjectType(ReferenceEquals(entity, head) ? headPkType : typeof(long));
+                    entity.BuildDynamicObjectType(entity.PkFieldType);
                 }
                 foreach (Entity entity in this.Entrys.Where(e => !ReferenceEquals(e, head)))
                 {

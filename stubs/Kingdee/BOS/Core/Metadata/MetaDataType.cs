@@ -1,5 +1,5 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Metadata.MetaDataType: the type numbers of metadata elements (an element's ElementType) and of stored models (a metadata's ModelTypeId);
-// the head and entry entities as the code's own constants and the domain model's element types number them (34, 35), the rest the stand-in's own numbering.
+// the head, entry and sub-entry entities as the code's own constants and the domain model's element types number them (34, 35, 60502), the rest the stand-in's own numbering.
 namespace Kingdee.BOS.Core.Metadata
 {
     public static class MetaDataType
@@ -8,7 +8,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public const int EntryEntity = 35;
 
-        public const int SubEntryEntity = 3;
+        public const int SubEntryEntity = 60502;
 
         public const int TreeEntryEntity = 4;
 
