@@ -203,7 +203,7 @@ namespace Kingdee.BOS.Orm
                 {
                     return;
                 }
-                foreach (ICollectionProperty property in dt.Properties.OfType<ICollectionProperty>())
+                foreach (ICollectionProperty property in Children(dt))
                 {
                     IDataEntityType itemType = property.CollectionItemPropertyType;
                     if (itemType == null || itemType.PrimaryKey == null)
@@ -277,7 +277,7 @@ namespace Kingdee.BOS.Orm
                     }
                 }
                 SaveLocaleValues(dt, items);
-                foreach (ICollectionProperty property in dt.Properties.OfType<ICollectionProperty>())
+                foreach (ICollectionProperty property in Children(dt))
                 {
                     IDataEntityType itemType = property.CollectionItemPropertyType;
                     if (itemType == null)
@@ -328,7 +328,7 @@ namespace Kingdee.BOS.Orm
                     return;
                 }
                 ISimpleProperty pk = PrimaryKey(dt);
-                foreach (ICollectionProperty property in dt.Properties.OfType<ICollectionProperty>())
+                foreach (ICollectionProperty property in Children(dt))
                 {
                     IDataEntityType itemType = property.CollectionItemPropertyType;
                     if (itemType == null || itemType.PrimaryKey == null)
@@ -377,7 +377,26 @@ namespace Kingdee.BOS.Orm
                             value[Convert.ToInt32(row[1])] = row[i + 2] is DBNull ? null : Convert.ToString(row[i + 2]);
                         }
                     }
+                    // The language rows show the texts of each locale.
+                    DynamicObjectCollection textRows = LanguageRows(item);
+                    foreach (int lcid in textRows == null ? new List<int>() : texts.Select(t => t.GetValue(item) as LocaleValue).Where(v => v != null).SelectMany(v => v.Keys).Distinct().ToList())
+                    {
+                        DynamicObject textRow = new DynamicObject(textRows.DynamicCollectionItemPropertyType);
+                        textRow["LocaleId"] = lcid;
+                        foreach (ISimpleProperty text in texts.Where(t => textRow.DynamicObjectType.Properties.ContainsKey(t.Name) && t.GetValue(item) != null))
+                        {
+                            textRow[text.Name] = ((LocaleValue)text.GetValue(item))[lcid];
+                        }
+                        textRows.Add(textRow);
+                    }
                 }
+            }
+
+            // The reserved MultiLanguageText rows of an object, when its type has them.
+            private static DynamicObjectCollection LanguageRows(object item)
+            {
+                DynamicObject obj = item as DynamicObject;
+                return obj != null && obj.DynamicObjectType.Properties.ContainsKey("MultiLanguageText") ? obj["MultiLanguageText"] as DynamicObjectCollection : null;
             }
 
             private void SaveLocaleValues(IDataEntityType dt, List<object> items)
@@ -392,6 +411,16 @@ namespace Kingdee.BOS.Orm
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
+                    // Texts given as language rows are the texts of their locales.
+                    foreach (DynamicObject textRow in LanguageRows(item) ?? new DynamicObjectCollection(null))
+                    {
+                        foreach (ISimpleProperty text in texts.Where(t => textRow.DynamicObjectType.Properties.ContainsKey(t.Name)))
+                        {
+                            LocaleValue value = text.GetValue(item) as LocaleValue ?? new LocaleValue();
+                            value[Convert.ToInt32(textRow["LocaleId"])] = textRow[text.Name] as string;
+                            text.SetValue(item, value);
+                        }
+                    }
                     DBUtils.Execute(this.Context, "DELETE FROM " + table + " WHERE " + pk.Alias + " = @PK", Param("@PK", pk, key));
                     List<LocaleValue> values = texts.Select(t => t.GetValue(item) as LocaleValue).ToList();
                     foreach (int lcid in values.Where(v => v != null).SelectMany(v => v.Keys).Distinct().ToList())
@@ -420,6 +449,13 @@ namespace Kingdee.BOS.Orm
                     .Where(p => p.PropertyType == typeof(LocaleValue))
                     .Where(p => !(p is ICustomAttributeProvider) || !((ICustomAttributeProvider)p).IsDefined(typeof(DbIgnoreAttribute), true))
                     .ToList();
+            }
+
+            // The collection properties whose rows are rows of a child table.
+            private static List<ICollectionProperty> Children(IDataEntityType dt)
+            {
+                return dt.Properties.OfType<ICollectionProperty>()
+                    .Where(p => !(p is ICustomAttributeProvider) || !((ICustomAttributeProvider)p).IsDefined(typeof(DbIgnoreAttribute), true)).ToList();
             }
 
             private static string TableName(IDataEntityType dt)
@@ -506,6 +542,7 @@ namespace Kingdee.BOS.Orm
                     case TypeCode.Decimal: return DbType.Decimal;
                     case TypeCode.Double: return DbType.Double;
                     case TypeCode.DateTime: return DbType.DateTime;
+                    case TypeCode.Object: return type == typeof(byte[]) ? DbType.Binary : DbType.String;
                     default: return DbType.String;
                 }
             }

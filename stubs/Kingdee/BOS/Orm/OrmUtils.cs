@@ -81,6 +81,14 @@ namespace Kingdee.BOS.Orm
             {
                 return null;
             }
+            // The rows of an entry are copied into a new collection of the same kind.
+            DynamicObjectCollection rows = dataEntity as DynamicObjectCollection;
+            if (rows != null)
+            {
+                DynamicObjectCollection rowsCopy = (DynamicObjectCollection)Activator.CreateInstance(rows.GetType(), rows.DynamicCollectionItemPropertyType, null);
+                rowsCopy.AddRange(rows.Select(r => (DynamicObject)Clone(r, r.DynamicObjectType, onlyDbProperty, clearPrimaryKeyValue)));
+                return rowsCopy;
+            }
             object copy = dt.CreateInstance();
             ISimpleProperty primaryKey = dt.PrimaryKey;
             foreach (IDataEntityProperty property in dt.Properties)

@@ -159,6 +159,16 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
             {
                 field.RegisterDynamicProperty(type);
             }
+            // The texts of the multi-language fields, one row a locale of the entity's <table>_L (read and written with the texts by the ORM).
+            List<Field> texts = this.Fields.FindAll(f => f is MultiLangTextField);
+            if (texts.Count > 0)
+            {
+                DynamicObjectType textType = new DynamicObjectType(this.Key + "_L");
+                textType.RegisterSimpleProperty("PkId", typeof(object), null, false, new SimplePropertyAttribute { Alias = "FPKID" });
+                textType.RegisterSimpleProperty("LocaleId", typeof(int), null, false, new SimplePropertyAttribute { Alias = "FLOCALEID" });
+                texts.ForEach(f => textType.RegisterSimpleProperty(f.PropertyName, typeof(string), null, false, new SimplePropertyAttribute { Alias = f.FieldName }));
+                type.RegisterCollectionProperty("MultiLanguageText", textType, new DbIgnoreAttribute());
+            }
             this.DynamicObjectType = type;
         }
     }

@@ -3,5 +3,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 {
     public class ImageField : Field
     {
+        // The image's bytes.
+        internal override System.Type ValueType
+        {
+            get { return typeof(byte[]); }
+        }
     }
 }

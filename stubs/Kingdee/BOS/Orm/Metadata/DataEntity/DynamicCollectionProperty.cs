@@ -3,7 +3,7 @@ using Kingdee.BOS.Orm.DataEntity;
 
 namespace Kingdee.BOS.Orm.Metadata.DataEntity
 {
-    public class DynamicCollectionProperty : DynamicProperty, ICollectionProperty
+    public class DynamicCollectionProperty : DynamicProperty, ICollectionProperty, IComplexProperty
     {
         public DynamicCollectionProperty(DynamicObjectType reflectedType, string name, int ordinal, DynamicObjectType itemType, object[] attributes)
             : base(reflectedType, name, ordinal, typeof(DynamicObjectCollection), false, attributes)
@@ -18,9 +18,16 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
             get { return this.CollectionItemPropertyType; }
         }
 
+        // An entry is a complex property too (the code copies and walks them alike), its type that of its rows.
+        IDataEntityType IComplexProperty.ComplexPropertyType
+        {
+            get { return this.CollectionItemPropertyType; }
+        }
+
         internal override object CreateValue(DynamicObject owner)
         {
-            return new DynamicObjectCollection(this.CollectionItemPropertyType, owner);
+            // The reserved MultiLanguageText property holds the object's texts, one row a locale.
+            return this.Name == "MultiLanguageText" ? new LocalDynamicObjectCollection(this.CollectionItemPropertyType, owner) : new DynamicObjectCollection(this.CollectionItemPropertyType, owner);
         }
 
         internal override object PrepareValue(DynamicObject owner, object value)
