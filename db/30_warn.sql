@@ -208,7 +208,10 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PublicAccount', 2052, '公共号') ON CONFLICT DO NOTHING;
 
--- The alert plan form (BAS_WarnSolution) in its plainest form: the plan row's number, warn object, level and run flag.
+-- The alert plan form (BAS_WarnSolution) in its plainest form: the plan row's number, warn object, level, run flag, name, history flag, creator and modifier.
+ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FISHISTORYSOLUTION boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FCREATORID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FMODIFIERID bigint NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnSolution', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_WarnSolution</Id><Name>监控方案</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnSolution</Id><Key>BAS_WarnSolution</Key><Name>监控方案</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
@@ -217,6 +220,41 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FWarnObject</Id><Key>FWarnObject</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNOBJECT</FieldName><PropertyName>WarnObject</PropertyName></TextField>
 <TextField><Id>FWarnLevel</Id><Key>FWarnLevel</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNLEVEL</FieldName><PropertyName>WarnLevel</PropertyName></TextField>
 <TextField><Id>FRun</Id><Key>FRun</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRUN</FieldName><PropertyName>Run</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
+<CreaterField><Id>FCreatorId</Id><Key>FCreatorId</Key><ElementType>16</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATORID</FieldName><PropertyName>FCreatorId</PropertyName></CreaterField>
+<ModifyerField><Id>FModifierId</Id><Key>FModifierId</Key><ElementType>18</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFIERID</FieldName><PropertyName>FModifierId</PropertyName></ModifyerField>
+<CheckBoxField><Id>FIsHistorySolution</Id><Key>FIsHistorySolution</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISHISTORYSOLUTION</FieldName><PropertyName>FIsHistorySolution</PropertyName></CheckBoxField>
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnSolution</Id><Key>BAS_WarnSolution</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnSolution', 2052, '监控方案') ON CONFLICT DO NOTHING;
+
+-- A plan's detail display settings (fields, totals, widths, order) and its home-page card settings (IWarnService display and card fields).
+CREATE TABLE IF NOT EXISTS T_BAS_WARNDISPLAYMAIN (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNDISPLAYMAIN ADD COLUMN IF NOT EXISTS FWARNID varchar(36);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNDISPLAYENTRY (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNDISPLAYENTRY ADD COLUMN IF NOT EXISTS FID bigint;
+ALTER TABLE T_BAS_WARNDISPLAYENTRY ADD COLUMN IF NOT EXISTS FSEQ integer;
+ALTER TABLE T_BAS_WARNDISPLAYENTRY ADD COLUMN IF NOT EXISTS FFIELDKEY varchar(255);
+ALTER TABLE T_BAS_WARNDISPLAYENTRY ADD COLUMN IF NOT EXISTS FLISTVIEWTOTALSET varchar(20);
+ALTER TABLE T_BAS_WARNDISPLAYENTRY ADD COLUMN IF NOT EXISTS FIELDWIDTH varchar(20);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNDISORDERENTRY (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNDISORDERENTRY ADD COLUMN IF NOT EXISTS FID bigint;
+ALTER TABLE T_BAS_WARNDISORDERENTRY ADD COLUMN IF NOT EXISTS FSEQ integer;
+ALTER TABLE T_BAS_WARNDISORDERENTRY ADD COLUMN IF NOT EXISTS FFIELDKEY varchar(255);
+ALTER TABLE T_BAS_WARNDISORDERENTRY ADD COLUMN IF NOT EXISTS FDISPLAYORDER varchar(20);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCARDSETMAIN (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNCARDSETMAIN ADD COLUMN IF NOT EXISTS FWARNID varchar(36);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCARDSETMAIN_L (FPKID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNCARDSETMAIN_L ADD COLUMN IF NOT EXISTS FID bigint;
+ALTER TABLE T_BAS_WARNCARDSETMAIN_L ADD COLUMN IF NOT EXISTS FLOCALEID integer;
+ALTER TABLE T_BAS_WARNCARDSETMAIN_L ADD COLUMN IF NOT EXISTS FCARDTITLE varchar(255);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCARDSETENTRY (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNCARDSETENTRY ADD COLUMN IF NOT EXISTS FID bigint;
+ALTER TABLE T_BAS_WARNCARDSETENTRY ADD COLUMN IF NOT EXISTS FSEQ integer;
+ALTER TABLE T_BAS_WARNCARDSETENTRY ADD COLUMN IF NOT EXISTS FFIELDKEY varchar(255);
+ALTER TABLE T_BAS_WARNCARDSETENTRY ADD COLUMN IF NOT EXISTS FLISTVIEWTOTALSET varchar(20);
+ALTER TABLE T_BAS_WARNCARDSETENTRY ADD COLUMN IF NOT EXISTS FISHIGHLIGHTFIELD char(1);
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCARDSETENTRY_L (FPKID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNCARDSETENTRY_L ADD COLUMN IF NOT EXISTS FENTRYID bigint;
+ALTER TABLE T_BAS_WARNCARDSETENTRY_L ADD COLUMN IF NOT EXISTS FLOCALEID integer;
+ALTER TABLE T_BAS_WARNCARDSETENTRY_L ADD COLUMN IF NOT EXISTS FNAME varchar(255);

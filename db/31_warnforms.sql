@@ -72,3 +72,95 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnDisplayMsg</Id><Key>BAS_WarnDisplayMsg</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnDisplayMsg', 2052, '监控消息展示') ON CONFLICT DO NOTHING;
+-- The alert condition form (BAS_WarnCondition): the data-rule form a plan's condition is stored under when its warn object names none
+-- (WarnParserV2/V3.CreateWarnCondition read its table and key).
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCONDITION (FID varchar(36) PRIMARY KEY);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnCondition', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnCondition</Id><Name>监控条件</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnCondition</Id><Key>BAS_WarnCondition</Key><Name>监控条件</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNCONDITION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnCondition</Id><Key>BAS_WarnCondition</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnCondition', 2052, '监控条件') ON CONFLICT DO NOTHING;
+-- The alert messages a run saves (NomalWarnMessageChannel, the send handlers, WarnWriter): one merged message for each receiver
+-- (BAS_WARNMERGEMESSAGE, its title in every language) and its detail messages (BAS_WARNINSIDEMESSAGE), on the tables of 30_warn.sql.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WARNMERGEMESSAGE', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WARNMERGEMESSAGE</Id><Name>监控合并消息</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WARNMERGEMESSAGE</Id><Key>BAS_WARNMERGEMESSAGE</Key><Name>监控合并消息</Name><ElementType>200</ElementType><PkFieldName>FMESSAGEID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMERGEMESSAGE</TableName><EntryPkFieldName>FMESSAGEID</EntryPkFieldName></HeadEntity>
+<MultiLangTextField><Id>FMergeTitle</Id><Key>FMergeTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMERGETITLE</FieldName><PropertyName>FMergeTitle</PropertyName></MultiLangTextField>
+<TextField><Id>FWARNID</Id><Key>FWARNID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNID</FieldName><PropertyName>FWARNID</PropertyName></TextField>
+<IntegerField><Id>FRECEIVERID</Id><Key>FRECEIVERID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRECEIVERID</FieldName><PropertyName>FRECEIVERID</PropertyName></IntegerField>
+<UserField><Id>FSENDERID</Id><Key>FSENDERID</Key><ElementType>15</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSENDERID</FieldName><PropertyName>FSENDERID</PropertyName></UserField>
+<DateTimeField><Id>FCREATETIME</Id><Key>FCREATETIME</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATETIME</FieldName><PropertyName>FCREATETIME</PropertyName></DateTimeField>
+<TextField><Id>FWARNLEVEL</Id><Key>FWARNLEVEL</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNLEVEL</FieldName><PropertyName>FWARNLEVEL</PropertyName></TextField>
+<TextField><Id>FSTATUS</Id><Key>FSTATUS</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTATUS</FieldName><PropertyName>FSTATUS</PropertyName></TextField>
+<TextField><Id>FProcessStatus</Id><Key>FProcessStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPROCESSSTATUS</FieldName><PropertyName>FProcessStatus</PropertyName></TextField>
+<TextField><Id>FUserMsgGroupID</Id><Key>FUserMsgGroupID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERMSGGROUPID</FieldName><PropertyName>FUserMsgGroupID</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WARNMERGEMESSAGE</Id><Key>BAS_WARNMERGEMESSAGE</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WARNMERGEMESSAGE', 2052, '监控合并消息') ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WARNINSIDEMESSAGE', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WARNINSIDEMESSAGE</Id><Name>监控消息明细</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WARNINSIDEMESSAGE</Id><Key>BAS_WARNINSIDEMESSAGE</Key><Name>监控消息明细</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNINSIDEMESSAGE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<MultiLangTextField><Id>FTitle</Id><Key>FTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLE</FieldName><PropertyName>FTitle</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FContent</Id><Key>FContent</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCONTENT</FieldName><PropertyName>FContent</PropertyName></MultiLangTextField>
+<TextField><Id>FMESSAGEID</Id><Key>FMESSAGEID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMESSAGEID</FieldName><PropertyName>FMESSAGEID</PropertyName></TextField>
+<LargeTextField><Id>FKEYVALUE</Id><Key>FKEYVALUE</Key><ElementType>24</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FKEYVALUE</FieldName><PropertyName>FKEYVALUE</PropertyName></LargeTextField>
+<TextField><Id>FWARNLEVEL</Id><Key>FWARNLEVEL</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNLEVEL</FieldName><PropertyName>FWARNLEVEL</PropertyName></TextField>
+<TextField><Id>FProcessStatus</Id><Key>FProcessStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPROCESSSTATUS</FieldName><PropertyName>FProcessStatus</PropertyName></TextField>
+<IntegerField><Id>FProcessPersonId</Id><Key>FProcessPersonId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPROCESSPERSONID</FieldName><PropertyName>FProcessPersonId</PropertyName></IntegerField>
+<TextField><Id>FDetailMsgGroupID</Id><Key>FDetailMsgGroupID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDETAILMSGGROUPID</FieldName><PropertyName>FDetailMsgGroupID</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WARNINSIDEMESSAGE</Id><Key>BAS_WARNINSIDEMESSAGE</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WARNINSIDEMESSAGE', 2052, '监控消息明细') ON CONFLICT DO NOTHING;
+-- The reminder a run leaves when it goes over a message limit (BAS_WarnExecRemind, WarnParserV3.SaveExecuteRemind; IWarnService.UpdateReadedWarnExecRemind).
+CREATE TABLE IF NOT EXISTS T_BAS_WARNEXECREMIND (FID varchar(36) PRIMARY KEY);
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FWARNBILLNO varchar(100);
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FWARNNAME varchar(255);
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FEXECUTETIME timestamp;
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FUSERID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FNOTE varchar(2000);
+ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FISREAD char(1) NOT NULL DEFAULT '0';
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnExecRemind', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnExecRemind</Id><Name>监控执行提醒</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnExecRemind</Id><Key>BAS_WarnExecRemind</Key><Name>监控执行提醒</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNEXECREMIND</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FWarnBillNo</Id><Key>FWarnBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNBILLNO</FieldName><PropertyName>FWarnBillNo</PropertyName></TextField>
+<TextField><Id>FWarnName</Id><Key>FWarnName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNNAME</FieldName><PropertyName>FWarnName</PropertyName></TextField>
+<DateTimeField><Id>FExecuteTime</Id><Key>FExecuteTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXECUTETIME</FieldName><PropertyName>FExecuteTime</PropertyName></DateTimeField>
+<UserField><Id>FUserId</Id><Key>FUserId</Key><ElementType>15</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId</PropertyName></UserField>
+<TextField><Id>FNote</Id><Key>FNote</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>FNote</PropertyName></TextField>
+<TextField><Id>FIsRead</Id><Key>FIsRead</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISREAD</FieldName><PropertyName>FIsRead</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnExecRemind</Id><Key>BAS_WarnExecRemind</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnExecRemind', 2052, '监控执行提醒') ON CONFLICT DO NOTHING;
+-- The home-page alert cards (BAS_WarnCardMsg, WarnCardMessageChannel): a message row's card data for one user and plan, and the cards users keep.
+CREATE TABLE IF NOT EXISTS T_BAS_WARNCARDDISPLAYDATA (FID varchar(36) PRIMARY KEY);
+ALTER TABLE T_BAS_WARNCARDDISPLAYDATA ADD COLUMN IF NOT EXISTS FIDMSGID varchar(36);
+ALTER TABLE T_BAS_WARNCARDDISPLAYDATA ADD COLUMN IF NOT EXISTS FUSERID bigint;
+ALTER TABLE T_BAS_WARNCARDDISPLAYDATA ADD COLUMN IF NOT EXISTS FWARNID varchar(36);
+ALTER TABLE T_BAS_WARNCARDDISPLAYDATA ADD COLUMN IF NOT EXISTS FDATA text;
+ALTER TABLE T_BAS_WARNCARDDISPLAYDATA ADD COLUMN IF NOT EXISTS FCREATETIME timestamp;
+CREATE TABLE IF NOT EXISTS T_BAS_WARNUSERCARD (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FWARNID varchar(36);
+ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FUSERID bigint;
+ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FISSHOW char(1);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnCardMsg', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnCardMsg</Id><Name>监控消息卡片</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnCardMsg</Id><Key>BAS_WarnCardMsg</Key><Name>监控消息卡片</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNCARDDISPLAYDATA</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FidMsgID</Id><Key>FidMsgID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FIDMSGID</FieldName><PropertyName>FidMsgID</PropertyName></TextField>
+<IntegerField><Id>FUserID</Id><Key>FUserID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserID</PropertyName></IntegerField>
+<TextField><Id>FWarnId</Id><Key>FWarnId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNID</FieldName><PropertyName>FWarnId</PropertyName></TextField>
+<LargeTextField><Id>FData</Id><Key>FData</Key><ElementType>24</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATA</FieldName><PropertyName>FData</PropertyName></LargeTextField>
+<DateTimeField><Id>FCreateTime</Id><Key>FCreateTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATETIME</FieldName><PropertyName>FCreateTime</PropertyName></DateTimeField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnCardMsg</Id><Key>BAS_WarnCardMsg</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnCardMsg', 2052, '监控消息卡片') ON CONFLICT DO NOTHING;

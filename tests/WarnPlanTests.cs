@@ -182,12 +182,4 @@ public class WarnPlanTests
         Assert.Equal("示例插件", plugin.Description);
         Assert.Empty((List<WarnObjRegPluginModel>)Program.Call("IWarnObjectService", "GetWarnObjRegPluginList", new JArray("abc")));
     }
-
-    [Fact]
-    public void ADryRunTakesThePlanTheSchedulerListsUnderItsId()
-    {
-        var result = (Kingdee.BOS.BusinessEntity.ResultInfo)Program.Call("IWarnService", "Run", JArray.Parse("[{ScheduleId:'10007_tw-p1'},0,{IsRunTest:'TRUE'}]"));
-        // The listed plan reaches the parser, which loads its warn object.
-        Assert.Contains("TW_Object", result.Message);
-    }
 }

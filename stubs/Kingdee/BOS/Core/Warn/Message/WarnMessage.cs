@@ -51,7 +51,11 @@ namespace Kingdee.BOS.Core.Warn.Message
 
         public LocaleValue FormatMergeTitle { get; set; }
 
-        public int WarnResulCount { get; set; }
+        // The number of rows the plan's data source gave.
+        public int WarnResulCount
+        {
+            get { return this.WarnObjectDataCollection == null ? 0 : this.WarnObjectDataCollection.Count; }
+        }
 
         public int WarnResulBillCount { get; set; }
 

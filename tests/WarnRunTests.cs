@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Warn;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Alert plan runs (IWarnService.TestRun/Run, WarnParserV2/V3) on a plan whose warn object watches the test bill (tests/data).
+public class WarnRunTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public WarnRunTests()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(WarnRunTests).Assembly.CodeBase).LocalPath);
+        while (!System.IO.File.Exists(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")))
+        {
+            dir = System.IO.Path.GetDirectoryName(dir);
+        }
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNSOLUTION WHERE FID = 'tr-p1'; DELETE FROM T_BAS_WARNSOLUTION_L WHERE FID = 'tr-p1';"
+            + " DELETE FROM T_BAS_WARNCYCLE WHERE FWARNCYCLEID = 'tr-c1'; DELETE FROM T_BAS_WARNCYCLEDAILYENTRY WHERE FWARNCYCLEID = 'tr-c1';"
+            + " DELETE FROM T_BAS_WARNMESSAGESET WHERE FID = 'tr-m1'; DELETE FROM T_BAS_WARNMESSAGESET_L WHERE FID = 'tr-m1';"
+            + " DELETE FROM T_BAS_WARNEXECUTERESULT WHERE FWARNID = 'tr-p1'; DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '10007'; DELETE FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID = '10007'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'TR_Object';"
+            + " DELETE FROM T_SEC_USER WHERE FUSERID IN (99501, 99502); DELETE FROM T_TEST_BILL WHERE FID BETWEEN 99500 AND 99599;"
+            + " INSERT INTO T_BAS_SCHEDULETYPE (FSCHEDULETYPEID, FSCHEDULECLASS) VALUES ('10007', 'Kingdee.BOS.App.Core.WarnService,Kingdee.BOS.App.Core');"
+            + " INSERT INTO T_BAS_SCHEDULEINFO (FSCHEDULEID, FSCHEDULETYPEID, FEXECUTEINTERVAL, FEXECUTEINTERVALUNIT, FEXECUTETIME, FBEGINTIME, FENDTIME, FSTATUS, FISAUTOEXECUTE, FCRON, FNOTES)"
+            + " VALUES ('10007', '10007', 1, '1', LOCALTIMESTAMP, TIMESTAMP '2020-01-01', TIMESTAMP '2099-01-01', '0', '1', '', '');"
+            + " INSERT INTO T_BAS_WARNCYCLE VALUES ('tr-c1', 1, TIMESTAMP '2020-01-01', TIMESTAMP '2099-01-01', TIMESTAMP '2026-01-01 08:00');"
+            + " INSERT INTO T_BAS_WARNCYCLEDAILYENTRY (FENTRYID, FWARNCYCLEID, FREPEATINTERVAL, FISEXECUTEONETIME) VALUES ('tr-d1', 'tr-c1', 1, '1');"
+            + " INSERT INTO T_BAS_WARNSOLUTION (FID, FBILLNO, FRUN, FSTATUS, FWARNLEVEL, FWARNCYCLEID, FWARNMSGID, FWARNOBJECT, FEXECUTETIME) VALUES"
+            + " ('tr-p1', 'TRP1', '1', 0, '1', 'tr-c1', 'tr-m1', 'TR_Object', LOCALTIMESTAMP - interval '1 hour');"
+            + " INSERT INTO T_BAS_WARNSOLUTION_L VALUES ('tr-l1', 'tr-p1', 2052, '草稿单据');"
+            + " INSERT INTO T_BAS_WARNMESSAGESET (FID, FRECEIVERVALUE, FSENDERID, FRESULTMAXNUM, FTOTALRESULTMAXNUM) VALUES ('tr-m1', '', 1, 1000, 10000);"
+            + " INSERT INTO T_BAS_WARNMESSAGESET_L (FPKID, FID, FLOCALEID, FTITLE, FCONTENT, FMERGETITLE) VALUES ('tr-m1', 'tr-m1', 2052, '单据待审', '单据 {FBillNo} 待审', '共{WarnResult.Count}张单据待审');"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('TR_Object', 1300, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>TR_Object</Id><ModelTypeId>1300</ModelTypeId><BusinessInfo><Elements><WarnForm><Id>TR_Object</Id><Key>TR_Object</Key><ElementType>1300</ElementType>"
+            + "<DataSourceId>BOS_TestBill</DataSourceId></WarnForm></Elements></BusinessInfo></FormMetadata>');"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FFORBIDSTATUS, FUSERACCOUNT) VALUES (99501, 'tr one', 'A', 'trone'), (99502, 'tr two', 'A', 'trtwo');"
+            + " INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (99501, 'TR501', 'A')");
+    }
+
+    private Kingdee.BOS.App.Core.Warn.WarnParseRunResult DryRun(int resultMaxNum)
+    {
+        DBUtils.Execute(ctx, "UPDATE T_BAS_WARNMESSAGESET SET FRESULTMAXNUM = " + resultMaxNum + " WHERE FID = 'tr-m1'");
+        WarnSchedule plan = new Kingdee.BOS.App.Core.WarnService().GetWarnScheduleById(ctx, "tr-p1");
+        var parser = new Kingdee.BOS.App.Core.Warn.WarnParserV3(ctx);
+        parser.SetTestUserIds(new List<long> { 99501, 99502 });
+        return parser.ParseExecuteTest(plan);
+    }
+
+    [Fact]
+    public void ADryRunCountsTheMessagesForEachReceiverAgainstTheLimits()
+    {
+        // From the host the plan's receivers come from the workflow engine's member service, which is not here.
+        var hosted = (Kingdee.BOS.BusinessEntity.ResultInfo)Program.Call("IWarnService", "Run", JArray.Parse("[{ScheduleId:'10007_tr-p1'},0,{IsRunTest:'TRUE'}]"));
+        Assert.Equal("缺失接收人设置;", hosted.Message);
+        int bills = DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_TEST_BILL", 0);
+        var result = DryRun(1000);
+        Assert.True(result.IsSuccessful);
+        Assert.StartsWith("【检测正常】\n接收人：2个 （建议值：不超过100人），\n每个用户消息" + bills + "条", result.Message);
+        // Over the cap a reminder is saved first: its form's save stops at the licence check.
+        var over = DryRun(bills - 1);
+        Assert.False(over.IsSuccessful);
+        Assert.Contains("Save of BAS_WarnExecRemind", over.Message);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNEXECREMIND WHERE FWARNBILLNO = 'TRP1'", -1));
+    }
+
+    [Fact]
+    public void ATestRunBuildsTheMessagesAndIsRecordedWhenTheirSaveIsRefused()
+    {
+        Program.Call("IWarnService", "TestRun", JArray.Parse("['tr-p1',[99501]]"));
+        string info = DBUtils.ExecuteScalar<string>(ctx, "SELECT FEXECUTEINFO FROM T_BAS_WARNEXECUTERESULT WHERE FWARNID = 'tr-p1'", "");
+        Assert.Contains("Save of BAS_WARNINSIDEMESSAGE", info);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNMERGEMESSAGE WHERE FWARNID = 'tr-p1'", -1));
+    }
+}
