@@ -149,10 +149,11 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_OBJECTTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODELTYPEID</FieldName><PropertyName>FModelTypeId</PropertyName></IntegerField>
 <TextField><Id>FSubSystemId</Id><Key>FSubSystemId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSID</FieldName><PropertyName>FSubSysId</PropertyName></TextField>
-<IntegerField><Id>FDevType</Id><Key>FDevType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEVTYPE</FieldName><PropertyName>FDevType</PropertyName></IntegerField>
+<IntegerField><Id>FDevType</Id><Key>FDevType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEVTYPE</FieldName><PropertyName>DevType</PropertyName></IntegerField>
 <TextField><Id>FBaseObjectId</Id><Key>FBaseObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBASEOBJECTID</FieldName><PropertyName>FBaseObjectId</PropertyName></TextField>
 <TextField><Id>FInheritPath</Id><Key>FInheritPath</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FINHERITPATH</FieldName><PropertyName>FInheritPath</PropertyName></TextField>
 <TextField><Id>FMainVersion</Id><Key>FMainVersion</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAINVERSION</FieldName><PropertyName>FMainVersion</PropertyName></TextField>
+<TextField><Id>FPackageId</Id><Key>FPackageId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPACKAGEID</FieldName><PropertyName>PackageId</PropertyName></TextField>
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ObjectType', 2052, '业务对象') ON CONFLICT DO NOTHING;

@@ -151,6 +151,7 @@ CREATE TABLE IF NOT EXISTS T_BAS_WARNUSERCARD (FID bigint PRIMARY KEY);
 ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FWARNID varchar(36);
 ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FUSERID bigint;
 ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FISSHOW char(1);
+ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FSTATUS char(1);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnCardMsg', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_WarnCardMsg</Id><Name>监控消息卡片</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnCardMsg</Id><Key>BAS_WarnCardMsg</Key><Name>监控消息卡片</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
@@ -164,3 +165,63 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnCardMsg</Id><Key>BAS_WarnCardMsg</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnCardMsg', 2052, '监控消息卡片') ON CONFLICT DO NOTHING;
+-- The warn-object registry (BAS_WarnObject) and its plug-in registrations (BAS_WarnObjRegPlugin), which WarnObjectSyncTask builds
+-- from each warn form's metadata, on T_BAS_WARNOBJECT(_L) and T_BAS_WARNOBJPLUGIN(_L) of 30_warn.sql.
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FDATASOURCEID varchar(100);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FSUBSYSID varchar(100);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FMODELTYPEID varchar(20);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FCONDITIONFORM varchar(100);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FCREATEDATE timestamp;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FMODIFYDATE timestamp;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FSUPPLIERNAME varchar(255);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FISSYSPRESET boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FISEXPAND boolean NOT NULL DEFAULT false;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FAPPPLUGINID varchar(2000);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FMSGPLUGINID varchar(2000);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FCONTROLPLUGINID varchar(2000);
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FCREATORID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FMODIFIERID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FAUDITORID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FAUDITDATE timestamp;
+ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'A';
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnObject', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnObject</Id><Name>监控对象</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnObject</Id><Key>BAS_WarnObject</Key><Name>监控对象</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNOBJECT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>FNumber</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>FName</PropertyName></MultiLangTextField>
+<TextField><Id>FDataSourceid</Id><Key>FDataSourceid</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATASOURCEID</FieldName><PropertyName>FDataSourceid</PropertyName></TextField>
+<TextField><Id>FSubSysid</Id><Key>FSubSysid</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSID</FieldName><PropertyName>FSubSysid</PropertyName></TextField>
+<TextField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODELTYPEID</FieldName><PropertyName>FModelTypeId</PropertyName></TextField>
+<TextField><Id>FConditionForm</Id><Key>FConditionForm</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCONDITIONFORM</FieldName><PropertyName>FConditionForm</PropertyName></TextField>
+<DateTimeField><Id>FCreateDate</Id><Key>FCreateDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEDATE</FieldName><PropertyName>FCreateDate</PropertyName></DateTimeField>
+<DateTimeField><Id>FModifyDate</Id><Key>FModifyDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFYDATE</FieldName><PropertyName>FModifyDate</PropertyName></DateTimeField>
+<TextField><Id>FSupplierName</Id><Key>FSupplierName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUPPLIERNAME</FieldName><PropertyName>FSupplierName</PropertyName></TextField>
+<CheckBoxField><Id>FIsSysPreset</Id><Key>FIsSysPreset</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISSYSPRESET</FieldName><PropertyName>FIsSysPreset</PropertyName></CheckBoxField>
+<CheckBoxField><Id>FIsExpand</Id><Key>FIsExpand</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISEXPAND</FieldName><PropertyName>FIsExpand</PropertyName></CheckBoxField>
+<TextField><Id>FAppPluginid</Id><Key>FAppPluginid</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FAPPPLUGINID</FieldName><PropertyName>FAppPluginid</PropertyName></TextField>
+<TextField><Id>FMsgPluginid</Id><Key>FMsgPluginid</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMSGPLUGINID</FieldName><PropertyName>FMsgPluginid</PropertyName></TextField>
+<TextField><Id>FControlPluginid</Id><Key>FControlPluginid</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCONTROLPLUGINID</FieldName><PropertyName>FControlPluginid</PropertyName></TextField>
+<IntegerField><Id>FCreatorId</Id><Key>FCreatorId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATORID</FieldName><PropertyName>FCreatorId</PropertyName></IntegerField>
+<IntegerField><Id>FModifierId</Id><Key>FModifierId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFIERID</FieldName><PropertyName>FModifierId</PropertyName></IntegerField>
+<IntegerField><Id>FAuditorID</Id><Key>FAuditorID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FAUDITORID</FieldName><PropertyName>FAuditorID</PropertyName></IntegerField>
+<DateTimeField><Id>FAuditDate</Id><Key>FAuditDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FAUDITDATE</FieldName><PropertyName>FAuditDate</PropertyName></DateTimeField>
+<BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>FDocumentStatus</PropertyName></BillStatusField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnObject</Id><Key>BAS_WarnObject</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnObject', 2052, '监控对象') ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnObjRegPlugin', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_WarnObjRegPlugin</Id><Name>监控对象插件注册</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BAS_WarnObjRegPlugin</Id><Key>BAS_WarnObjRegPlugin</Key><Name>监控对象插件注册</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>Int32</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNOBJPLUGIN</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FPluginName</Id><Key>FPluginName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPLUGINNAME</FieldName><PropertyName>FPluginName</PropertyName></TextField>
+<IntegerField><Id>FSeq</Id><Key>FSeq</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSEQ</FieldName><PropertyName>FSeq</PropertyName></IntegerField>
+<TextField><Id>FIsEnable</Id><Key>FIsEnable</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLE</FieldName><PropertyName>FIsEnable</PropertyName></TextField>
+<TextField><Id>FWarnObject</Id><Key>FWarnObject</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNOBJECT</FieldName><PropertyName>FWarnObject</PropertyName></TextField>
+<TextField><Id>FType</Id><Key>FType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTYPE</FieldName><PropertyName>FType</PropertyName></TextField>
+<MultiLangTextField><Id>FDescription</Id><Key>FDescription</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDESCRIPTION</FieldName><PropertyName>FDescription</PropertyName></MultiLangTextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnObjRegPlugin</Id><Key>BAS_WarnObjRegPlugin</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnObjRegPlugin', 2052, '监控对象插件注册') ON CONFLICT DO NOTHING;

@@ -47,4 +47,22 @@ public class WarnFormsTests
         Assert.Equal("t31msg", record["FidMsgID"]);
         Assert.Contains("OnlyViewVerifier", refusal?.ToString() ?? "saved");
     }
+
+    [Fact]
+    public void ACardReplacesTheUsersCardOfThePlanAndIsSavedUpToTheLicenceCheck()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNCARDDISPLAYDATA WHERE FWARNID = 't31w'; DELETE FROM T_BAS_WARNUSERCARD WHERE FWARNID = 't31w';"
+            + " INSERT INTO T_BAS_WARNCARDDISPLAYDATA (FID, FWARNID, FUSERID) VALUES ('t31c1', 't31w', 7), ('t31c2', 't31w', 8)");
+        var message = new WarnMessage();
+        var info = ((Kingdee.BOS.Core.Metadata.FormMetadata)new Kingdee.BOS.App.Core.MetaDataService().Load(ctx, "BAS_WarnCardMsg", true)).BusinessInfo;
+        var card = new SendWarnCardMessage(info.GetDynamicObjectType()) { WarnMessageItem = new WarnMessageItem { MessageDetialPKId = "t31msg" } };
+        card["FUserID"] = 7;
+        card["FWarnId"] = "t31w";
+        message.SendWarnCardMessageCollection.Add(card);
+        var channel = new Kingdee.BOS.App.Core.Warn.Channel.WarnCardMessageChannel(new Kingdee.BOS.App.Core.Warn.ParsingContext(ctx, new Kingdee.BOS.Core.Warn.WarnSoultionData("t31", null, null, null), message, null));
+        var refusal = Record.Exception(() => channel.Send(ctx, message));
+        Assert.Contains("OnlyViewVerifier", refusal?.ToString() ?? "saved");
+        Assert.Equal("t31c2", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BAS_WARNCARDDISPLAYDATA WHERE FWARNID = 't31w'"));
+        Assert.Equal("7:1:1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FUSERID || ':' || FISSHOW || ':' || FSTATUS FROM T_BAS_WARNUSERCARD WHERE FWARNID = 't31w'"));
+    }
 }

@@ -186,4 +186,27 @@ public class WarnLightAppTests
         DataTable rows = DBUtils.ExecuteDataSet(ctx, "SELECT FFIELD FROM T_BAS_WRAPPSETDETIALSTYLE WHERE FLAPPSETID = " + lappsetId + " ORDER BY FNUMBERDISPLAY, FDETIALENTRYID").Tables[0];
         return string.Join(",", rows.Rows.Cast<DataRow>().Select(r => (string)r["FFIELD"]));
     }
+
+    [Fact]
+    public void TheLightAppChannelWritesOneSummaryForEachUserWithTheirMessages()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNUSERSUMMARY WHERE FLAPPSETID = 7702; DELETE FROM T_BAS_WARNLIGHTAPPSUMMARY WHERE FLAPPSETID = 7702;"
+            + " DELETE FROM T_BAS_WARNLIGHTAPPMSG WHERE FLAPPSETID = 7702; DELETE FROM T_BAS_WARNUSERMESSAGE WHERE FWARNMSGID = 'tl-c4'");
+        var message = new Kingdee.BOS.Core.Warn.Message.WarnMessage();
+        var item = new Kingdee.BOS.Core.Warn.Message.WarnMessageItem();
+        message.UserWarnMessageCollection.Add(ctx.UserId, item);
+        var sent = new Kingdee.BOS.Core.Warn.Message.WarnSendMessageCollection();
+        sent.AddWarnMessage(item, ctx.UserId, "tl-c4");
+        var parsing = new Kingdee.BOS.App.Core.Warn.ParsingContext(ctx, new Kingdee.BOS.Core.Warn.WarnSoultionData("tl-p2", null, null, null), message, null) { WarnSendMessageCollection = sent };
+        var channel = new Kingdee.BOS.App.Core.Warn.Channel.LightAppWarnMessageChannel(parsing);
+        Assert.True(channel.Send(ctx, message).Successful);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNLIGHTAPPSUMMARY WHERE FLAPPSETID = 7702", -1));
+
+        parsing.WarnLightAppSetting = new WarnLightAppSetting { Id = 7702, WarnSoluctionId = "tl-p2", ContentFormat = "有{0}张单据逾期", WarnLightAppDetialSetting = new WarnLightAppDetialSetting() };
+        Assert.True(channel.Send(ctx, message).Successful);
+        Assert.Equal(ctx.UserId + ":" + ctx.UserId + ":tl-c4", DBUtils.ExecuteScalar<string>(ctx, "SELECT U.FUSERID || ':' || M.FUSERID || ':' || M.FWARNMSGID FROM T_BAS_WARNLIGHTAPPSUMMARY S"
+            + " INNER JOIN T_BAS_WARNUSERSUMMARY U ON U.FSUMMARYID = S.FID INNER JOIN T_BAS_WARNLIGHTAPPMSG A ON A.FSUMMARYID = S.FID"
+            + " INNER JOIN T_BAS_WARNUSERMESSAGE M ON M.FLAPPMSGID = A.FMSGID WHERE S.FLAPPSETID = 7702"));
+        Assert.Equal(ctx.UserId, Assert.Single(message.SendLightAppMessageCollection).Value.UserId);
+    }
 }

@@ -77,4 +77,18 @@ public class WarnRunTests
         Assert.Contains("Save of BAS_WARNINSIDEMESSAGE", info);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNMERGEMESSAGE WHERE FWARNID = 'tr-p1'", -1));
     }
+
+    [Fact]
+    public void TheSyncRebuildsOnlyRegistryEntriesOlderThanTheirWarnForm()
+    {
+        DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPE SET FMODIFYDATE = LOCALTIMESTAMP WHERE FMODELTYPEID = 1300 AND FMODIFYDATE IS NULL;"
+            + " DELETE FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%' OR FNUMBER IN (SELECT FID FROM T_META_OBJECTTYPE WHERE FMODELTYPEID = 1300);"
+            + " INSERT INTO T_BAS_WARNOBJECT (FID, FNUMBER, FMODIFYDATE) SELECT 'tr-' || FID, FID, TIMESTAMP '2999-01-01' FROM T_META_OBJECTTYPE WHERE FMODELTYPEID = 1300;"
+            + " UPDATE T_BAS_WARNOBJECT SET FMODIFYDATE = TIMESTAMP '2000-01-01' WHERE FNUMBER = 'TR_Object'");
+        int kept = DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%'", -1) - 1;
+        Assert.True(((Kingdee.BOS.BusinessEntity.ResultInfo)Program.Call("IWarnService", "ExecuteWarnObjectSyncTask", new JArray())).Successful);
+        // The stale entry is deleted; the save of its rebuilt entry stops at the licence check, which is only logged.
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FNUMBER = 'TR_Object'", -1));
+        Assert.Equal(kept, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%'", -1));
+    }
 }
