@@ -70,6 +70,16 @@ public class ValidationTests
         Assert.Contains("[FLT001]在当前系统中已经被使用", error.Message);
     }
     [Fact]
+    public void EntryRowsWithoutARequiredFieldAreRefused()
+    {
+        var result = Run("FLT_V2", "Save", "", "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M'},{'FQty':1}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.RowIndex);
+        Assert.Equal("E1", error.Id);
+        Assert.Contains("字段“物料名称”是必填项", error.Message);
+    }
+
+    [Fact]
     public void TextFieldsNotInMailFormatAreRefused()
     {
         var result = Run("FLT_V3", "Save", "<MailFormatValidation><Id>Mail</Id><Key>Mail</Key><Express>FBillHead:FNote</Express></MailFormatValidation>",

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Objects.Metadata;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Extensions of a form compared with their base (IMetaDataService.GetMetaChangeList): the test bill as T22_Base with two extensions
+// and a form derived from it.
+public class MetaChangeTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public MetaChangeTests()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(MetaChangeTests).Assembly.CodeBase).LocalPath);
+        string form = File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", "T22_Base");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_Base', 'T22_E1', 'T22_E2', 'T22_D'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'T22_Base';" + form
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FBASEOBJECTID, FKERNELXML) VALUES"
+            + " ('T22_E1', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E1</Id></FormMetadata>'),"
+            + " ('T22_E2', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E2</Id></FormMetadata>'),"
+            + " ('T22_D', 100, 'BOS', '1', '1', 1, 'T22_Base', '<FormMetadata><Id>T22_D</Id></FormMetadata>')");
+    }
+
+    [Fact]
+    public void EachExtensionIsComparedWithTheBaseOnceThereAreTwo()
+    {
+        var models = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_Base',{IsBaseObjectModel:false}]"));
+        Assert.Equal(new[] { "T22_E1", "T22_E2" }, models.Select(m => m.UniqueKey).OrderBy(k => k));
+        var own = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_D',{IsBaseObjectModel:true}]"));
+        Assert.Equal("T22_D", own.Single().UniqueKey);
+
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T22_E2'");
+        Assert.Null(Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_Base',{IsBaseObjectModel:false}]")));
+    }
+}
