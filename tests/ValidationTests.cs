@@ -89,6 +89,16 @@ public class ValidationTests
         Assert.Contains("不符合正确的邮件格式", error.Message);
     }
 
+    // The precondition is evaluated per row by the server-side form model (DynamicFormModelProxy).
+    [Fact]
+    public void ARuleChecksOnlyTheRowsMeetingItsPrecondition()
+    {
+        var result = Run("FLT_P6", "Save", "<MailFormatValidation><Id>Mail</Id><Key>Mail</Key><EntityKey>FBillHead</EntityKey><PreCondition>FBillNo = ''B''</PreCondition><Express>FBillHead:FNote</Express></MailFormatValidation>",
+            "[{'FBillNo':'A','FNote':'x','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'y','FEntity':[{'FMaterialName':'M'}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.DataEntityIndex);
+    }
+
     [Fact]
     public void EntryQuantitiesOutOfTheFieldsRangeAreRefused()
     {
