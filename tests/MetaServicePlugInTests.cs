@@ -25,6 +25,14 @@ public class MetaServicePlugInTests
     }
 
     [Fact]
+    public void TheBillNumberIsNotRequiredOnceTheFormHasADefaultCodeRule()
+    {
+        Form("T22_M1", "T_TEST_BILL", "<PropertyName>BillNo</PropertyName>", "<PropertyName>BillNo</PropertyName><MustInput>1</MustInput>");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLCODERULE WHERE FBILLFORMID = 'T22_M1'; INSERT INTO T_BAS_BILLCODERULE (FRULEID, FBILLFORMID, FISDEFAULT) VALUES ('t22m1', 'T22_M1', '1')");
+        Assert.Equal(0, ((FormMetadata)new MetaDataService().Load(ctx, "T22_M1", true)).BusinessInfo.GetBillNoField().MustInput);
+    }
+
+    [Fact]
     public void ADeletedFormTakesItsBillTypesAndCodeRulesAlong()
     {
         Form("T22_Del", "T_TEST_BILL");
