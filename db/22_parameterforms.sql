@@ -29,6 +29,7 @@ ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FFORMID varchar(1
 ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FSHOWFILTERGRID char(1) NOT NULL DEFAULT '0';
 ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FMAXPRINTS int NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FBATDISTRIBUTETIMES int NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FPRINTCONTROL char(1) NOT NULL DEFAULT '0';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillGlobalParameter', 200, 'BOS', '1', '1',
 '<FormMetadata><Id>BOS_BillGlobalParameter</Id><Name>单据全局参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><Name>单据全局参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
@@ -36,6 +37,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FFormId</Id><Key>FFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORMID</FieldName><PropertyName>FORMID</PropertyName></TextField>
 <IntegerField><Id>FMaxPrints</Id><Key>FMaxPrints</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAXPRINTS</FieldName><PropertyName>MaxPrints</PropertyName></IntegerField>
 <IntegerField><Id>FBatDistributeTimes</Id><Key>FBatDistributeTimes</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBATDISTRIBUTETIMES</FieldName><PropertyName>BatDistributeTimes</PropertyName></IntegerField>
+<CheckBoxField><Id>FPrintControl</Id><Key>FPrintControl</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPRINTCONTROL</FieldName><PropertyName>PrintControl</PropertyName></CheckBoxField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;

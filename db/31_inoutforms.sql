@@ -42,3 +42,23 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_NetworkCtrlMutex</Id><Key>BOS_NetworkCtrlMutex</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_NetworkCtrlMutex', 2052, '网络控制互斥') ON CONFLICT DO NOTHING;
+-- A form's alternative views (BOS_BillMultiView, BillMultiViewPIDService), on T_META_OBJECTTYPEVIEW.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillMultiView', 100, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_BillMultiView</Id><Name>单据多视图</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_BillMultiView</Id><Key>BOS_BillMultiView</Key><Name>单据多视图</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_OBJECTTYPEVIEW</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<IntegerField><Id>FDevType</Id><Key>FDevType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEVTYPE</FieldName><PropertyName>DevType</PropertyName></IntegerField>
+<TextField><Id>FVersion</Id><Key>FVersion</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FVERSION</FieldName><PropertyName>Version</PropertyName></TextField>
+<TextField><Id>FMainVersion</Id><Key>FMainVersion</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAINVERSION</FieldName><PropertyName>MainVersion</PropertyName></TextField>
+<IntegerField><Id>FModifierId</Id><Key>FModifierId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFIERID</FieldName><PropertyName>ModifierId</PropertyName></IntegerField>
+<TextField><Id>FComputerInfo</Id><Key>FComputerInfo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCOMPUTERINFO</FieldName><PropertyName>ComputerInfo</PropertyName></TextField>
+<TextField><Id>FBaseObjectId</Id><Key>FBaseObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBASEOBJECTID</FieldName><PropertyName>BaseObjectId</PropertyName></TextField>
+<DateTimeField><Id>FModifyDate</Id><Key>FModifyDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFYDATE</FieldName><PropertyName>ModifyDate</PropertyName></DateTimeField>
+<TextField><Id>FSupplierName</Id><Key>FSupplierName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUPPLIERNAME</FieldName><PropertyName>SupplierName</PropertyName></TextField>
+<LargeTextField><Id>FKernelXml</Id><Key>FKernelXml</Key><ElementType>24</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FKERNELXML</FieldName><PropertyName>KernelXml</PropertyName></LargeTextField>
+<TextField><Id>FDependencyObjectId</Id><Key>FDependencyObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEPENDENCYOBJECTID</FieldName><PropertyName>DependencyObjectId</PropertyName></TextField>
+<TextField><Id>FInheritPath</Id><Key>FInheritPath</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FINHERITPATH</FieldName><PropertyName>InheritPath</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillMultiView</Id><Key>BOS_BillMultiView</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillMultiView', 2052, '单据多视图') ON CONFLICT DO NOTHING;

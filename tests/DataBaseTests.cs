@@ -43,4 +43,22 @@ public class DataBaseTests
         var dynamic = Assert.Throws<TargetInvocationException>(() => Program.Call("ISafeDoService", "SafeDoDataSetDynamic", new JArray("not-cached")));
         Assert.Equal("SQL编码“not-cached”查无指定SQL脚本，请检查参数传递是否有误。", dynamic.InnerException.Message);
     }
+
+    [Fact]
+    public void ContentTheClientEncodedIsRefusedWithThePlatformsEncoding()
+    {
+        var refused = Assert.Throws<TargetInvocationException>(() => Program.Call("ISafeDoService", "AddDynamicContent", new JArray("U0VMRUNUIDE=")));
+        Assert.Equal("stand-in: EncryptDecryptUtil.Decode", refused.InnerException.Message);
+    }
+
+    [Fact]
+    public void IndexesAndStatisticsAreLeftAloneOnThisDatabase()
+    {
+        Assert.Null(Program.Call("IDBService", "Reindex", new JArray { new JArray("T_SEC_DYNAMICPASSWORD") }));
+        var scripts = (DbOptimization)Program.Call("IDBService", "GetTableOptimizationSql", new JArray(new JArray("T_SEC_DYNAMICPASSWORD"), true, false, true));
+        Assert.Empty(scripts.ReindexSql);
+        Assert.Null(scripts.StatisticsSql);
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS T_BAS_TEMPORARYTABLETOP");
+        Assert.Equal("", Program.Call("SqlServerTempTblTopSizeProvider", "GetTopSizeRecordTableName", new JArray()));
+    }
 }

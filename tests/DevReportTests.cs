@@ -79,4 +79,11 @@ public class DevReportTests
         Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_SEC_PERMISSIONOBJECTENTRY WHERE FITEMID = 'T23R2'", 0));
         Assert.Equal("T23R3", Assert.Single(((DataSet)Call("GetReports", new JArray("T23SYS", "T23OTHER"), 0)).Tables[0].Rows.Cast<DataRow>())["FREPORTID"]);
     }
+
+    [Fact]
+    public void KsqlIsTranslatedOncePerTargetDatabase()
+    {
+        string sql = (string)Program.Call("IDevReportService", "TranslateKSQL", JArray.Parse("[\"SELECT TOP 5 FID FROM T_X\", [0, 2]]"));
+        Assert.Equal("--TO SQL SERVER:\nSELECT FID FROM T_X LIMIT 5\n--TO ORACLE:\nSELECT FID FROM T_X LIMIT 5\n", sql);
+    }
 }

@@ -65,4 +65,30 @@ public class InOutDataTests
         long id = (long)Call("JoinToExportQueue", 7);
         Assert.Equal("A/7/" + ctx.UserId, DBUtils.ExecuteScalar<string>(ctx, "SELECT FOPERATIONSTATUS || '/' || FTOTALROWCOUNT || '/' || FUSERID FROM T_BAS_EXPORTRECORD WHERE FID = " + id));
     }
+
+    [Fact]
+    public void DataMigrationTablesAreDroppedAndForgottenAndAnUnknownUpgradePlugInIsReported()
+    {
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS D_T23MIG; DROP TABLE IF EXISTS Z_D_T23MIG; CREATE TABLE D_T23MIG (FID int); CREATE TABLE Z_D_T23MIG (FID int);"
+            + " DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME LIKE '%T23%';"
+            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME) VALUES ('D_T23MIG'), ('Z_D_T23MIG'), ('D_T23GONE'), ('T23_KEPT')");
+        Call("ClearDataMigrationTempTable");
+        Assert.Equal("T23_KEPT", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FTABLENAME, ',') FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME LIKE '%T23%'"));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM pg_tables WHERE tablename IN ('d_t23mig', 'z_d_t23mig')", -1));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = 'T23_KEPT'");
+
+        var result = (Kingdee.BOS.Core.DynamicForm.IOperationResult)Call("CustomUpgradeData", new JObject(), "No.Such.UpgradePlugIn", new JObject());
+        Assert.False(result.IsSuccess);
+        Assert.Equal("无效插件自定义数据升级插件:No.Such.UpgradePlugIn", Assert.Single(result.OperateResult).Message);
+    }
+
+    [Fact]
+    public void ACallersSqlRunsWithItsNamedValuesOrWithoutAny()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_IMPORTTEMPLATESETS WHERE FFORMID = 'T23_SQL'; INSERT INTO T_BAS_IMPORTTEMPLATESETS (FID, FFORMID, FVERSION) VALUES ('t23q1', 'T23_SQL', '1'), ('t23q2', 'T23_SQL', '2')");
+        var named = (System.Data.DataSet)Call("LoadDataSet", "SELECT FID FROM T_BAS_IMPORTTEMPLATESETS WHERE FFORMID = @f AND FVERSION = @v", new JObject { ["@f"] = "T23_SQL", ["@v"] = "2" });
+        Assert.Equal("t23q2", Assert.Single(named.Tables[0].Rows.Cast<System.Data.DataRow>())["FID"]);
+        var plain = (System.Data.DataSet)Call("LoadDataSet", "SELECT FID FROM T_BAS_IMPORTTEMPLATESETS WHERE FFORMID = 'T23_SQL'", null);
+        Assert.Equal(2, plain.Tables[0].Rows.Count);
+    }
 }

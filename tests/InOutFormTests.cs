@@ -7,6 +7,9 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.App.Core.PreInsertData;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.PreInsertData;
 using Kingdee.BOS.Core.NotePrint;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
@@ -24,7 +27,13 @@ public class InOutFormTests
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
         DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (2391, 2392); DELETE FROM T_TEST_BILLENTRY WHERE FID IN (2391, 2392);"
             + " INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (2391, 'T23-1', 'A', 'n1'), (2392, 'T23-2', 'C', 'n2');"
-            + " INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (23911, 2391, 1, 'm1', 2), (23921, 2392, 1, 'm2', 3)");
+            + " INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (23911, 2391, 1, 'm1', 2), (23921, 2392, 1, 'm2', 3);"
+            + " DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T23_NOTE'; DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'T23_NOTE'");
+    }
+
+    private FormMetadata Form(string formId)
+    {
+        return (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, formId, true);
     }
 
     [Fact]
@@ -103,5 +112,99 @@ public class InOutFormTests
             JArray.Parse("[{'Head(FBillHead)':[{FBillNo:'a'},{FBillNo:''}]},'BOS_TestBill',null]"));
         Assert.False((bool)answer["return"]);
         Assert.Equal("单据编号字段必须全部填写或者全部不填写！", Assert.Single(((Kingdee.BOS.Core.DynamicForm.IOperationResult)answer["result"]).OperateResult).Message);
+    }
+
+    [Fact]
+    public void NoteTemplatesOfTheBillAreListedAndItsPagesAreRefusedByTheWebLayerOrForAnUnknownTemplate()
+    {
+        DBUtils.Execute(ctx, "INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FBASEOBJECTID, FVERSION, FMAINVERSION) VALUES ('T23_NOTE', 600, 'BOS_TestBill', '1', '1');"
+            + " INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('T23_NOTE', 2052, '测试套打')");
+        Assert.Equal("测试套打", ((Dictionary<string, string>)Program.Call("IPrintService", "GetTemplatesByFormId", new JArray("BOS_TestBill")))["T23_NOTE"]);
+        Assert.Equal(new[] { "T23_NOTE" }, ((Dictionary<string, string>)Program.Call("IPrintService", "GetTemplateNames", JArray.Parse("[['T23_NOTE','T23_NONE']]"))).Keys);
+        var pages = new Kingdee.BOS.App.Core.Printing.PrintService().GenerateNotePrintPage(ctx, new PageGenerateParam
+        {
+            FormId = "BOS_TestBill",
+            ItemList = new List<PageItem> { new BillPageItem { TemplateId = "T23_NOTE", BillId = "2391" }, new BillPageItem { TemplateId = "T1", BillId = "2391" } }
+        });
+        Assert.False(pages.Successful);
+        Assert.Equal(new JSONObject[] { null, null }, pages.Result);
+        Assert.Contains("RunIdx:1; ErrMsg: The NoteTemplate whose Id is T1, is not exist", pages.Message);
+        Assert.Contains("RunIdx:0; ErrMsg: ", pages.Message);
+    }
+
+    [Fact]
+    public void PrintDataIsReadForTheGivenIdsAndDynamicTextsTakeTheBillsValues()
+    {
+        var rows = (DynamicObjectCollection)Program.Call("IPrintService", "GetPrintDataByTemporaryTable",
+            JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, '2392, ,2391', 'FID', 1]"));
+        Assert.Equal(new[] { "T23-1", "T23-2" }, rows.Select(r => (string)r["FBillNo"]).OrderBy(n => n));
+        Assert.Null(Program.Call("IPrintService", "GetPrintDataByTemporaryTable", JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, ' , ', 'FID', 1]")));
+
+        var form = Form("BOS_TestBill").BusinessInfo;
+        var bill = new DynamicObject(form.GetDynamicObjectType());
+        bill["BillNo"] = "T23-9";
+        var item = new PrintDynamicItem { BusinessInfo = form, DataEntity = bill, DynamicText = "No. {FBillNo}" };
+        new Kingdee.BOS.App.Core.Printing.PrintService().RunDynamicItem(ctx, new List<PrintDynamicItem> { item });
+        Assert.Equal("No. T23-9", item.DynamicResult);
+    }
+
+    [Fact]
+    public void ListReportsReadTheFirstRowOfTheColumnsTheFormKnows()
+    {
+        var data = (DataSet)Program.Call("IDevReportService", "GetListReportData", JArray.Parse("['BOS_TestBill',[{'Key':'FBillNo'}],'FBillNo',\"FBillNo LIKE 'T23-%'\"]"));
+        Assert.Equal("T23-1", Assert.Single(data.Tables[0].Rows.Cast<DataRow>())[0]);
+        Assert.Empty(((DataSet)Program.Call("IDevReportService", "GetListReportData", JArray.Parse("['BOS_TestBill',[{'Key':'FNoSuch'}],'','']"))).Tables);
+    }
+
+    [Fact]
+    public void QuickLookupMatchesTheNumberPrefixUpToItsLimitAndRecentPicksKeepOneRowEach()
+    {
+        var found = (DynamicObjectCollection)Program.Call("IQueryService", "GetQuickLookupList", JArray.Parse("[{'FormId':'BOS_TestBill','KeyWord':'T23-%','start':1,'limit':1,'SqlParams':[]}, null]"));
+        Assert.Equal("T23-1", Assert.Single(found)["FBillNo"]);
+        Assert.Empty((DynamicObjectCollection)Program.Call("IQueryService", "GetQuickLookupList", JArray.Parse("[{'FormId':'BOS_TestBill','KeyWord':\"T23'%\",'start':1,'SqlParams':[]}, null]")));
+
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_RECENTSELECTBASEDATA WHERE FBASEFORMID = 'T23_BD'");
+        foreach (string time in new[] { "2026-01-01T10:00:00", "2026-01-01T11:00:00" })
+        {
+            Program.Call("IQueryService", "AddRecentSearchSelectData", JArray.Parse("[{'FID':'2301','MsterId':'2301','BaseFormId':'T23_BD','FormId':'','UserId':1,'UpdateTime':'" + time + "'}]"));
+        }
+        Assert.Equal("2301/ /11", DBUtils.ExecuteScalar<string>(ctx, "SELECT FID || '/' || FFORMID || '/' || EXTRACT(HOUR FROM FUPDATETIME) FROM T_BOS_RECENTSELECTBASEDATA WHERE FBASEFORMID = 'T23_BD'"));
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BOS_RECENTSELECTBASEDATA WHERE FBASEFORMID = 'T23_BD'", 0));
+    }
+
+    [Fact]
+    public void ViewsPermissionRowsAndReferencesOfTheBillAreGeneratedAndWrittenBack()
+    {
+        FormMetadata form = Form("BOS_TestBill");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'; DELETE FROM T_META_OBJECTTYPEVIEW_L WHERE FID = 'T23_VIEW';"
+            + " INSERT INTO T_META_OBJECTTYPEVIEW (FID, FDEPENDENCYOBJECTID, FBASEOBJECTID, FKERNELXML, FMODIFYDATE, FCOMPUTERINFO, FSUPPLIERNAME, FINHERITPATH) VALUES ('T23_VIEW', 'BOS_TestBill', 'BOS_TestBill', '<FormMetadata/>', '2026-01-01', 'pc', 's', '');"
+            + " INSERT INTO T_META_OBJECTTYPEVIEW_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('t23v', 'T23_VIEW', 2052, '视图')");
+        var views = new BillMultiViewPIDService();
+        var view = (BillMultiViews)Assert.Single(views.Generate(ctx, form, 0));
+        Assert.Equal("pc", Assert.Single(view.Items).ComputerInfo);
+        var names = (BillMultiViews_L)Assert.Single(views.Generate(ctx, form, 2052));
+        Assert.Equal("t23v", Assert.Single(names.Items).PkId);
+        DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPEVIEW SET FCOMPUTERINFO = 'changed' WHERE FID = 'T23_VIEW'");
+        views.ExecuteUpdate(ctx, view, true);
+        Assert.Equal("pc", DBUtils.ExecuteScalar<string>(ctx, "SELECT FCOMPUTERINFO FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'"));
+
+        var permissions = new ObjectTypePermissionPIDService();
+        permissions.ExecuteUpdate(ctx, Assert.Single(permissions.Generate(ctx, form, 0)), true);
+        Assert.Equal(" /1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPERMISSIONOBJECTID || '/' || FVISIBLE FROM T_SEC_OBJECTTYPEPERMISSION WHERE FOBJECTTYPEID = 'BOS_TestBill'"));
+
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEREF WHERE FOBJECTTYPEID = 'BOS_TestBill'; INSERT INTO T_META_OBJECTTYPEREF (FOBJECTTYPEID, FREFOBJECTTYPEID) VALUES ('BOS_TestBill', 'T23_OLD')");
+        var references = new ObjectTypeRefTablePIDService();
+        var noReferences = (ObjectTypeRefTable)Assert.Single(references.Generate(ctx, form, 0));
+        references.ExecuteUpdate(ctx, noReferences, true);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_META_OBJECTTYPEREF WHERE FOBJECTTYPEID = 'BOS_TestBill'", -1));
+    }
+
+    [Fact]
+    public void ABillWithoutAssistantComboOrBillTypeFieldsSeedsNoAssistantDataEnumsOrBillTypeNeeds()
+    {
+        FormMetadata form = Form("BOS_TestBill");
+        Assert.Null(new AssistantDataPIDService().Generate(ctx, form, 0));
+        Assert.Null(new EnumTypePIDService().Generate(ctx, form, 0));
+        Assert.Null(new NeedTypeBillPIDService().Generate(ctx, form, 0));
     }
 }

@@ -129,4 +129,38 @@ public class PrintTests
         Assert.Equal("3", Scalar("SELECT FSTATUS FROM T_BOS_PRINTTASK WHERE FID = 'T23-B1'"));
         Assert.StartsWith("重建视图异常:", Scalar("SELECT FERRORMSG FROM T_BOS_PRINTTASK WHERE FID = 'T23-B1'"));
     }
+
+    [Fact]
+    public void PrintsAreCountedOnTheBillAndRefusedAtTheLimitOfItsBillParameters()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(PrintTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestPrintBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_PRINTBILL WHERE FID IN (2381, 2382); INSERT INTO T_TEST_PRINTBILL (FID, FBILLNO, FPRINTCOUNT) VALUES (2381, 'P1', 0), (2382, 'P2', 0);"
+            + " DELETE FROM T_BAS_BILLGLOBALPARAMETER WHERE FFORMID = 'BOS_TestPrintBill'; INSERT INTO T_BAS_BILLGLOBALPARAMETER (FID, FFORMID, FMAXPRINTS, FPRINTCONTROL) VALUES (2380, 'BOS_TestPrintBill', 1, '1')");
+        Program.Call("ISystemParameterService", "ClearCacheOfBillGlobalParameter", new JArray { new JArray("BOS_TestPrintBill") });
+        Print("UpdatePrintCount", "BOS_TestPrintBill", new[] { "2382 " });
+        Assert.Equal("0,1", Scalar("SELECT STRING_AGG(FPRINTCOUNT::text, ',' ORDER BY FID) FROM T_TEST_PRINTBILL WHERE FID IN (2381, 2382)"));
+        var checks = (List<ValidationResult>)Print("BatchValidatePrintCount", "BOS_TestPrintBill", new[] { "2381", "2382", " " });
+        Assert.Equal(new[] { true, false, true }, checks.Select(c => c.IsSuccess));
+        Assert.Equal(new[] { 0, 1 }, checks.Take(2).Select(c => c.PrintedCount));
+        Assert.Contains("已经达到最大打印次数", checks[1].Message);
+        Assert.False(checks[2].IsControlPrintCount);
+    }
+
+    [Fact]
+    public void NotePrintSettingsFallBackFromTheUserToEveryUser()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERPARAMETER WHERE FPARAMETEROBJID = 'T23_PRINTFORM'");
+        Assert.True((bool)Print("SaveNotePrintParaForAllUser", "t23_printform", "[\"all\"]"));
+        Assert.True((bool)Print("SaveNotePrintPara", "T23_PRINTFORM", 2301L, "[\"own\"]"));
+        Assert.Equal("[\"own\"]", Print("LoadNotePrintPara", "T23_PRINTFORM", 2301L));
+        Assert.Equal("[\"all\"]", Print("LoadNotePrintPara", "T23_PRINTFORM", 2302L));
+        Assert.False((bool)Print("SaveNotePrintPara", " ", 2301L, "[]"));
+    }
+
+    [Fact]
+    public void ThePrintLicenceIsNeitherCloudNorALicensedEdition()
+    {
+        Assert.Equal(PrintLicType.NonHighEndNonSubscription, ((PrintLic)Print("GetPrintLicense")).LicType);
+    }
 }

@@ -51,4 +51,15 @@ public class SQLScriptTests
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE (FDETAILFUNCID='T23D')", script);
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE 1=2", (((Dictionary<string, string>)Call("CreateMenuScriptByBO", new JArray("T23_NONE")))["SQLScript"]));
     }
+
+    [Fact]
+    public void AFormsMetadataRowsAreWrittenAsXmlWithTheirKeysForEachLocale()
+    {
+        var xml = (Dictionary<string, string>)Call("GetBusinessObjectMetaData", "BOS_BillMultiView", new JArray());
+        Assert.Equal(new[] { "metaData", "metaData2052" }, xml.Keys);
+        Assert.Contains("<Column Name=\"FID\" Value=\"BOS_BillMultiView\" Type=\"VARCHAR\" />", xml["metaData"]);
+        Assert.Contains("<FormMetadata>", xml["metaData"]);
+        Assert.Contains("<Column Name=\"FLOCALEID\" Value=\"2052\" Type=\"INT\" />", xml["metaData2052"]);
+        Assert.Equal("", Call("GetBusinessDataXMLScript", "NoSuchType", null));
+    }
 }

@@ -46,7 +46,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         string name = c["DataTypeName"].ToString();
                         int size = (int)c["ColumnSize"];
                         int scale = (int)c["NumbericScale"];
-                        int nul = (int)c["AllowDBNull"];
+                        int nul = (bool)c["AllowDBNull"] ? 0 : 1;
                         string defValue = c["DefaultValue"].ToString();
 
                         sbCreateTable.Append(type).Append(" ");

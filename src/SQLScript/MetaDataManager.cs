@@ -220,9 +220,9 @@ namespace Kingdee.BOS.App.Core.SQLScript
                     }
                     else if (base.Context.DatabaseType == DatabaseType.PostgreSQL)
                     {
-                        // PostgreSQL reports ProviderType as a type name string rather than an
-                        // int, so this cast would throw on the other branches.
-                        dataType = GetPostgreSQLColumnType((string)row["ProviderType"]);
+                        // The reader's ProviderType is the platform's integer type code here too,
+                        // named as the other script builders name it.
+                        dataType = DBUtils.GetColumnType((int)row["ProviderType"], base.Context.DatabaseType);
                     }
                     else
                     {

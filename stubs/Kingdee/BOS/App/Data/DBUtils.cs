@@ -503,7 +503,7 @@ namespace Kingdee.BOS.App.Data
         };
 
         // The schema table of the platform's reader: ColumnName, ColumnSize, NumbericScale, DataTypeName and an integer ProviderType in the platform's type names,
-        // AllowDBNull as 1 or 0, IsKey and DefaultValue, read from PostgreSQL's description of the statement.
+        // AllowDBNull and IsKey as booleans, and DefaultValue, read from PostgreSQL's description of the statement.
         private static DataTable GetSchemaTable(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
             DataTable schema = new DataTable("SchemaTable");
@@ -514,7 +514,7 @@ namespace Kingdee.BOS.App.Data
             schema.Columns.Add("DataType", typeof(Type));
             schema.Columns.Add("DataTypeName", typeof(string));
             schema.Columns.Add("ProviderType", typeof(int));
-            schema.Columns.Add("AllowDBNull", typeof(int));
+            schema.Columns.Add("AllowDBNull", typeof(bool));
             schema.Columns.Add("IsKey", typeof(bool));
             schema.Columns.Add("DefaultValue", typeof(string));
             return Run(command =>
@@ -530,7 +530,7 @@ namespace Kingdee.BOS.App.Data
                         }
                         int size = column.ColumnSize > 0 ? column.ColumnSize.Value : type == DbType.Decimal ? column.NumericPrecision ?? 0 : 0;
                         schema.Rows.Add(SourceName(command.CommandText, column.ColumnName), column.ColumnOrdinal ?? 0, size, column.NumericScale ?? 0, column.DataType, TypeNames[type], (int)type,
-                            column.AllowDBNull == false ? 0 : 1, column.IsKey == true, Regex.Replace(column.DefaultValue ?? string.Empty, @"::[\w ]+$", string.Empty));
+                            column.AllowDBNull != false, column.IsKey == true, Regex.Replace(column.DefaultValue ?? string.Empty, @"::[\w ]+$", string.Empty));
                     }
                 }
                 return schema;
