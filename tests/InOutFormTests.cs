@@ -207,4 +207,36 @@ public class InOutFormTests
         Assert.Null(new EnumTypePIDService().Generate(ctx, form, 0));
         Assert.Null(new NeedTypeBillPIDService().Generate(ctx, form, 0));
     }
+
+    [Fact]
+    public void ImportedBillNumbersRaiseTheSerialOfTheFormsCodingRule()
+    {
+        const string clear = "DELETE FROM T_BAS_BILLCODES WHERE FRULEID = 'T23R'; DELETE FROM T_BAS_BILLCODERULEENTRY WHERE FRULEID = 'T23R'; DELETE FROM T_BAS_BILLCODERULE WHERE FRULEID = 'T23R';";
+        DBUtils.Execute(ctx, clear + " INSERT INTO T_BAS_BILLCODERULE (FRULEID, FBILLFORMID, FISDEFAULT, FISAUTOBILLNO, FVERSION) VALUES ('T23R', 'BOS_TestBill', '1', '1', '1');"
+            + " INSERT INTO T_BAS_BILLCODERULEENTRY (FENTRYID, FRULEID, FSEQ, FPROJECTTYPE, FLENGTH, FADDCHAR, FADDSTYLE, FCUTSTYLE, FPROJECTVALUE, FSEED, FINCREMENT, FSEPERATOR) VALUES"
+            + " ('T23RA', 'T23R', 1, '4', 2, '', '0', '1', 'TB', 1, 1, ''), ('T23RB', 'T23R', 2, '10', 4, '0', '0', '1', '', 1, 1, '')");
+        Program.Call("IInOutDataService", "UpdateMaxSerialNo", JArray.Parse("['BOS_TestBill',[{FBillNo:'TB0007'},{FBillNo:'TB0003'},{FBillNo:'XX0099'}]]"));
+        Assert.Equal(7m, DBUtils.ExecuteScalar<decimal>(ctx, "SELECT FNUMMAX FROM T_BAS_BILLCODES WHERE FRULEID = 'T23R'", 0m));
+        DBUtils.Execute(ctx, clear);
+    }
+
+    [Fact]
+    public void ImportSheetsBecomeBillsWithTheirEntryRows()
+    {
+        var head = new DataTable("单据头(FBillHead)");
+        head.Columns.Add("FRowNo"); head.Columns.Add("FBillNo"); head.Columns.Add("FNote");
+        head.Rows.Add("1", "T23-IM", "imported");
+        var entry = new DataTable("明细(FEntity)");
+        entry.Columns.Add("FRowNo"); entry.Columns.Add("FParentRowNo"); entry.Columns.Add("FMaterialName"); entry.Columns.Add("FQty");
+        entry.Rows.Add("1", "1", "m9", "4");
+        var sheets = new DataSet();
+        sheets.Tables.Add(head); sheets.Tables.Add(entry);
+        Kingdee.BOS.Core.DynamicForm.IOperationResult result = new Kingdee.BOS.Core.DynamicForm.OperationResult();
+        var set = new Kingdee.BOS.App.Core.InputOutput.InputOutputLib().BuildDynamicFromDataSet(ctx,
+            new Kingdee.BOS.Core.InputOutput.InputOutputParameter { Info = Form("BOS_TestBill").BusinessInfo, Source = sheets }, ref result);
+        Assert.Empty(result.OperateResult);
+        DynamicObject bill = Assert.Single(set.FindByEntityKey("FBillHead")).DataEntity;
+        Assert.Equal("T23-IM", bill["BillNo"]);
+        Assert.Equal("m9", ((DynamicObjectCollection)bill["FEntity"])[0]["MaterialName"]);
+    }
 }
