@@ -88,6 +88,7 @@ public class XunTongTests
             config["FEnabled"] = true;
             config["FDBID"] = ctx.DBId;
             config["FCloudServiceHost"] = "http://127.0.0.1:9/k3cloud";
+            config["FMsgStatusServerUrl"] = "http://127.0.0.1:9/msgstatus";
             config["StartYZJUnifiedProc"] = true;
             string xml = new DcxmlSerializer(new DynamicObjectDcxmlBinder(form.BusinessInfo)) { NeedDBIgnore = false }.SerializeToString(config);
             DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FPARAMETERS) VALUES ('t24', 'BOS_XunTongConfig', @X)",
@@ -167,5 +168,68 @@ public class XunTongTests
             new Kingdee.BOS.App.Core.UserParameterService().ClearCache(ctx, info, Kingdee.BOS.Core.FormConst.AdministratorID, "SEC_User");
             Assert.Equal(!noSync, (bool)Call("IUserXunTongService", "IsSyncUserAmount"));
         }
+    }
+
+    private void Configured(System.Action action)
+    {
+        try
+        {
+            Config(true);
+            action();
+        }
+        finally
+        {
+            Config(false);
+        }
+    }
+
+    [Fact]
+    public void AToDoIsPushedOnlyOnceSendingIsOnAndThenStopsAtThePushServer()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2201; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2201, 'x22a', 2201)");
+        var todo = new JObject { ["Users"] = new JArray("2201"), ["Title"] = "t", ["Text"] = "do it", ["Todo"] = 1, ["PubAcctCode"] = "XT-22", ["PubAcctKey"] = "k22" };
+        Assert.Contains("未启用云之家发送消息", (string)Call("IXunTongService", "AnsyPushToDoMessage", todo)["Msg"]);
+        Configured(() => Assert.Contains("unreachable", (string)Call("IXunTongService", "AnsyPushToDoMessage", todo)["Msg"]));
+    }
+
+    [Fact]
+    public void AToDosStatusChangeStopsAtTheStatusServer()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2301; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2301, 'x23a', 2301);"
+            + " DELETE FROM T_BAS_LIGHTAPPS WHERE FAPPID = '2331'; INSERT INTO T_BAS_LIGHTAPPS (FID, FAPPID, FAPPSECRET) VALUES (2331, '2331', 's23')");
+        var status = new JObject { ["MsgIds"] = "m1,m2", ["Status"] = "1", ["Users"] = new JArray("2301"), ["AppId"] = "2331", ["PubAcctCode"] = "XT-23", ["PubAcctKey"] = "k23" };
+        Configured(() =>
+        {
+            var changed = Call("IXunTongService", "AnsyChangeMsgStatus", status);
+            Assert.False((bool)changed["IsSuccess"]);
+            Assert.Contains("unreachable", (string)changed["Msg"]);
+        });
+    }
+
+    [Fact]
+    public void AToDosStateIsAskedOfTheMessageServerOnlyWithAConfig()
+    {
+        Assert.Equal("移动平台讯通集成参数没有配置", (string)Call("IXunTongService", "CheckMsgStatus", "tok", "1", "item1", "open1")["error"]);
+        Configured(() => Assert.Contains("unreachable", (string)Call("IXunTongService", "CheckMsgStatus", "tok", "1", "item1", "open1")["error"]));
+    }
+
+    [Fact]
+    public void ALoggedMessageIsResentThroughItsTypesPathAndAnUnknownTypeIsRefused()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2801; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2801, 'x28a', 2801)");
+        Assert.Contains("无法序列化此消息体", (string)Call("IXunTongService", "XuntongRepeatSendMessage", new JObject { ["id"] = 2801, ["msgType"] = 99 })["Msg"]);
+        var logged = new JObject { ["id"] = 2802, ["msgType"] = "SimpleText", ["msgBody"] = "{\"Users\":[\"2801\"],\"Text\":\"hi\",\"PubAcctCode\":\"XT-28\",\"PubAcctKey\":\"k28\"}" };
+        Configured(() => Assert.Contains("unreachable", (string)Call("IXunTongService", "XuntongRepeatSendMessage", logged)["Msg"]));
+    }
+
+    [Fact]
+    public void TheResendScheduleStopsItselfWhileSendingIsOffAndRunsWhileItIsOn()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '5960ab56a84b83'; INSERT INTO T_BAS_SCHEDULEINFO (FSCHEDULEID, FSTATUS) VALUES ('5960ab56a84b83', '0')");
+        Program.Call("XunTongErrorLog", "Run", JArray.Parse("[{Id:'5960ab56a84b83'}]"));
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '5960ab56a84b83'", null));
+        DBUtils.Execute(ctx, "UPDATE T_BAS_SCHEDULEINFO SET FSTATUS = '0' WHERE FSCHEDULEID = '5960ab56a84b83'");
+        Configured(() => Program.Call("XunTongErrorLog", "Run", JArray.Parse("[{Id:'5960ab56a84b83'}]")));
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '5960ab56a84b83'", null));
     }
 }
