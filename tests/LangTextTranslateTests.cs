@@ -5,9 +5,10 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.App.Core.Language;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
-// LangTextTranslateService.GetMulLangVersion, called on the class as the host resolves it (it takes two contexts).
+// LangTextTranslateService.GetMulLangVersion, called on the class as the host resolves it (it takes two contexts), and its Save (base.md 60, 61).
 public class LangTextTranslateTests
 {
     private readonly Context ctx = Program.Start();
@@ -45,5 +46,15 @@ public class LangTextTranslateTests
         Assert.Equal("7.5.1", Version(1041, installed));
         // A locale without an installed language package gets no version.
         Assert.Null(Version(1041, new Dictionary<string, Version> { ["T8LP_KO"] = new Version(7, 6) }));
+    }
+
+    [Fact]
+    public void TranslatedTextsOfAFormWithoutTranslationPlugInsGoStraightToTheSaveService()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(LangTextTranslateTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FBILLNO = 'L60'");
+        Program.Call("ILangTextTranslateService", "Save", JArray.Parse("['BOS_TestBill',[{FBillNo:'L60',FNote:'n60'}],null]"));
+        Assert.Equal("n60", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNOTE FROM T_TEST_BILL WHERE FBILLNO = 'L60'", null));
     }
 }

@@ -1,0 +1,85 @@
+using System.Linq;
+using System.Reflection;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Cvp;
+using Kingdee.BOS.Core.DynamicForm;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Base services as the host resolves and calls them (base.md 13, 14, 20, 21, 41, 55, 57, 70): the user licence sync,
+// phone encryption, field-encryption views and keys, the tail-difference service, warm-up, the cloud's industry lists and paths.
+public class BaseServicesTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void RegisteredUsersFindNoneInTheUnlicensedProductAndTheLicenceSiteIsUnreachable()
+    {
+        var synced = JObject.FromObject(Program.Call("UserService", "RegUserSyncByUserIds", JArray.Parse("[[1]]")));
+        Assert.Equal(1, (int)synced["ErrorCode"]);
+        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("UserService", "ResetUserLicInfo", new JArray("pi-13")));
+        Assert.IsType<System.Net.WebException>(e.InnerException);
+    }
+
+    [Fact]
+    public void StoredPhonesAreEncryptedAndHashedFromTheirPlainValue()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 1401; INSERT INTO T_SEC_USER (FUSERID, FNAME, FPHONE) VALUES (1401, 'u14', '13900001401')");
+        Assert.True((bool)JObject.FromObject(Program.Call("UserService", "SetPhoneEntry", new JArray()))["Successful"]);
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_SEC_USER WHERE FUSERID = 1401 AND FPHONE <> '13900001401'"
+            + " AND FPHONE_SHA = encode(sha256('13900001401'::bytea), 'hex')", 0L));
+    }
+
+    [Fact]
+    public void TheActivationViewListsVisibleKeysAndTheWhitelistedFieldsInUse()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMJKI WHERE FID = 'k20'; DELETE FROM T_BOS_CVPWHITELIST; DELETE FROM T_BOS_CVPMJFORMSET WHERE FID = 'fs20';"
+            + " INSERT INTO T_BOS_CVPMJKI (FID, FNAME, FISVISIBLE) VALUES ('k20', 'key 20', 1);"
+            + " INSERT INTO T_BOS_CVPWHITELIST (FID, FOBJECTTYPEID, FFIELDKEY, FISENABLE) VALUES ('w20', 'SEC_User', 'FPhone', 1);"
+            + " INSERT INTO T_BOS_CVPMJFORMSET (FID, FOBJECTTYPEID, FFIELDKEY, CVPKEYID, FISENABLE) VALUES ('fs20', 'SEC_User', 'FPhone', 'k20', 1)");
+        var view = (CvpActivateView)Program.Call("ICvpService", "GetCvpActivateView", JArray.Parse("[{IsShowOnlyUsed:true}]"));
+        Assert.Contains(view.CvpInfos, k => k.ID == "k20");
+        var item = view.Forms.Single(f => f.FormId == "SEC_User").Items.Single();
+        Assert.Equal("T_SEC_USER", item.TableName);
+        Assert.True(item.IsActivate);
+    }
+
+    [Fact]
+    public void AFieldsValueIsNotEncryptedWithoutTheDataProtectionProvider()
+    {
+        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("ICvpService", "EnCvp", new JArray("k21", "hello")));
+        Assert.Equal("No data protection provider is registered for this setting.", e.InnerException.Message);
+    }
+
+    [Fact]
+    public void TailDifferencesAreNotCorrectedUnlessTheParameterSwitchesTheServiceOn()
+    {
+        var result = (IOperationResult)Program.Call("TailDiffService", "CorrectTailDiff", JArray.Parse("[0,[],'SEC_User']"));
+        Assert.False(result.IsSuccess);
+        Assert.StartsWith("需要在参数设置中启用尾差服务", result.OperateResult.Single().Message);
+    }
+
+    [Fact]
+    public void WarmUpEndsQuietlyWhenItsCardFormsOrItsManagementCentreAreMissing()
+    {
+        Program.Call("IApplicationInitializationService", "InitializeHtml5MainConsole", new JArray(ctx.DBId));
+        Program.Call("IApplicationInitializationService", "Initialize", new JArray(ctx.DBId, "http://127.0.0.1:9/k3cloud/"));
+    }
+
+    [Fact]
+    public void IndustryAndDomainListsAreLeftAsTheyAreWhenTheCloudIsUnreachable()
+    {
+        Program.Call("IDomainIndustryDateService", "GetIndustryInfo", new JArray());
+        Program.Call("IDomainIndustryDateService", "GetDomainInfo", new JArray());
+    }
+
+    [Fact]
+    public void TheHostNameIsTheMachinesAndTheBinPathNeedsAWebRequest()
+    {
+        Assert.Equal(System.Environment.MachineName, Program.Call("IPathService", "GetAppServerHostName", new JArray()));
+        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("IPathService", "GetAppServerAssemblyPath", new JArray()));
+        Assert.IsType<System.NullReferenceException>(e.InnerException);
+    }
+}

@@ -1,0 +1,25 @@
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The invoice-cloud sync schedule (TaxSyncService.Run, base.md 52) as the host runs it, on the plans, cycles and log of db/31_taxforms.sql.
+public class TaxSyncTests
+{
+    private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void ADuePlanLogsThatNoInvoiceCloudIsSetUpAndMovesToItsNextTime()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_INVOICECLOUDCONFIG; DELETE FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO LIKE 'TX52%';"
+            + " DELETE FROM T_BAS_EXCUTECYCLE4TAX WHERE FID = 5201; DELETE FROM T_BAS_TAXADMINISTRATION WHERE FID IN (5201, 5202);"
+            + " INSERT INTO T_BAS_EXCUTECYCLE4TAX (FID, FUNIT, FEXECUTETIME, FREPEATINTERVALDAY) VALUES (5201, '1', now() - interval '1 day', 1);"
+            + " INSERT INTO T_BAS_TAXADMINISTRATION (FID, FBILLNO, FNAME, FTAXTYPE, FSYNCCYCLE, FTIME) VALUES (5201, 'TX52A', 'due', '1', 5201, NULL),"
+            + " (5202, 'TX52B', 'later', '1', 5201, now() + interval '1 hour')");
+        Program.Call("TaxSyncService", "Run", JArray.Parse("[{Id:'s52'}]"));
+        Assert.Equal("未配置发票云集成信息！", DBUtils.ExecuteScalar<string>(ctx, "SELECT FEXCUTEREMARKS FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO = 'TX52A' AND FEXCUTESTATUS = '1'", null));
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO = 'TX52B'", 0L));
+        Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_TAXADMINISTRATION WHERE FID = 5201 AND FTIME > now()", 0L));
+    }
+}
