@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.DynamicForm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Base services as the host resolves and calls them (base.md 13, 14, 20, 21, 41, 55, 57, 70): the user licence sync,
+// Base services as the host resolves and calls them (base.md 5, 13, 14, 20, 21, 41, 55, 57, 70): the user licence sync,
 // phone encryption, field-encryption views and keys, the tail-difference service, warm-up, the cloud's industry lists and paths.
 public class BaseServicesTests
 {
@@ -17,10 +17,22 @@ public class BaseServicesTests
     [Fact]
     public void RegisteredUsersFindNoneInTheUnlicensedProductAndTheLicenceSiteIsUnreachable()
     {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_REGUSERSYNCLOG");
         var synced = JObject.FromObject(Program.Call("UserService", "RegUserSyncByUserIds", JArray.Parse("[[1]]")));
         Assert.Equal(1, (int)synced["ErrorCode"]);
+        var log = DBUtils.ExecuteDynamicObject(ctx, "SELECT FDESCRIPTION FROM T_SEC_REGUSERSYNCLOG WHERE FOPERATERESULT = '失败' ORDER BY FID");
+        Assert.Equal(2, log.Count);
+        Assert.Equal("The licence cloud is not reachable.", (string)log[0]["FDESCRIPTION"]);
         var e = Assert.Throws<TargetInvocationException>(() => Program.Call("UserService", "ResetUserLicInfo", new JArray("pi-13")));
         Assert.IsType<System.Net.WebException>(e.InnerException);
+    }
+
+    [Fact]
+    public void AllocationSyncLeavesAFormWithoutAnOrganisationStrategyAlone()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCLOGINFO WHERE FOBJECTTYPEID = 'BD_UNIT'");
+        new Kingdee.BOS.App.Core.BaseService.SyncAllocateInfo().UpdateAllocateTable(new object[] { 1L }, "BD_UNIT", ctx, System.DateTime.Now);
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_ORG_AUTOALLOCLOGINFO WHERE FOBJECTTYPEID = 'BD_UNIT'", 0L));
     }
 
     [Fact]
