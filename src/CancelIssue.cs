@@ -103,7 +103,6 @@ namespace Kingdee.BOS.App.Core
                     // the next update lowers it to 0 where a publish row exists.
                     sb.AppendLine("1 FStatus,t3.fname as FOrgName ");
                     #endregion
-                    sb.AppendLine("INTO " + issueTmpTable);
                     sb.AppendLine("FROM " + tableName + " t1");
                     if (bIsi18n)
                     {

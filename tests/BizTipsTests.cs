@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Kingdee.BOS.BizTipsInfo;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
@@ -32,5 +34,17 @@ public class BizTipsTests
         param["PropertyName"] = "FISUNHIT='0' --";
         Assert.False((bool)Program.Call("IBizTipsInfosService", "UpdateBizTipsInfosField", new JArray("", param)));
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID = 't9b3'");
+    }
+
+    [Fact]
+    public void TipsAreReadThroughTheTipsFormWithoutTheUnhitOnes()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID LIKE 't9b%'; DELETE FROM T_BOS_BIZTIPS_L WHERE FID LIKE 't9b%';"
+            + " INSERT INTO T_BOS_BIZTIPS (FID, FNUMBER, FISUNHIT, FMODIFYDATE) VALUES ('t9b4', 'T9B4', '0', '2088-01-01'), ('t9b5', 'T9B5', '1', '2088-01-01');"
+            + " INSERT INTO T_BOS_BIZTIPS_L (FPKID, FID, FLOCALEID, FDESCRIPTION) VALUES ('t9b4l', 't9b4', 2052, '提示')");
+        var tips = (IDictionary<string, IBizTipsInfos>)Program.Call("IBizTipsInfosService", "GetBizTipsInfos", new JArray("", null));
+        Assert.Equal("提示", ((KDBizTipsInfos)tips["T9B4"]).Description);
+        Assert.False(tips.ContainsKey("T9B5"));
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID LIKE 't9b%'; DELETE FROM T_BOS_BIZTIPS_L WHERE FID LIKE 't9b%'");
     }
 }

@@ -25,6 +25,8 @@ namespace Kingdee.BOS.App.Data
         private static readonly Regex ExistsCardinalityRegex = new Regex(@"\bEXISTS\s*\(\s*\((SELECT b\.FID FROM unnest\(@\w+\) b\(FID\))\)", RegexOptions.IgnoreCase);
 
         private static readonly Regex DeleteRegex = new Regex(@"\bDELETE\s+(?!FROM\b)(?=[\w.]+\s+WHERE\b)", RegexOptions.IgnoreCase);
+        // DELETE T FROM T t1 JOIN U t2 ON c WHERE w: PostgreSQL joins the other table with USING, its condition joined to the WHERE.
+        private static readonly Regex DeleteJoinRegex = new Regex(@"\bDELETE\s+([\w.]+)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+(.*?)\s+WHERE\s+", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
@@ -955,6 +957,7 @@ namespace Kingdee.BOS.App.Data
             sql = ExecRegex.Replace(sql, "CALL $1($2)");
             // ALTER TABLE t ADD (a type, b type): one ADD a column.
             sql = AlterAddRegex.Replace(sql, m => m.Groups[1].Value + " ADD " + string.Join(", ADD ", SplitTopLevel(m.Groups[2].Value)));
+            sql = DeleteJoinRegex.Replace(sql, "DELETE FROM $1 $2 USING $3 $4 WHERE ($5) AND ");
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");

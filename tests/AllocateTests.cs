@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Cache;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.Base.Object;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.Enums;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.Operation;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Allocation, issue and references of base data, on the department form (BD_Department): the allocate service and the save and delete
+// plug-ins that keep the allocation links, called as the platform calls them inside an operation (behind the licence check).
+public class AllocateTests
+{
+    private readonly Context ctx = Program.Start();
+    private readonly BusinessInfo dept;
+
+    public AllocateTests()
+    {
+        dept = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BD_Department", true)).BusinessInfo;
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID IN (9901, 9902); DELETE FROM T_BD_DEPARTMENT_L WHERE FDEPTID IN (9901, 9902);"
+            + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FCREATEORGID, FUSEORGID) VALUES (9901, 'T99D1', 9901, 1, 1), (9902, 'T99D2', 9902, 1, 1);"
+            + " INSERT INTO T_BD_DEPARTMENT_L (FDEPTID, FLOCALEID, FNAME) VALUES (9901, 2052, '部门一'), (9902, 2052, '部门二');"
+            + " DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 9910; DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 9910;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (9910, 'T99O'); INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (9910, 2052, '组织');"
+            + " DELETE FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FENTRYID LIKE 't99%'; DELETE FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID IN (9901, 9902)");
+    }
+
+    [Fact]
+    public void AllocationToTheCreatingOrgIsRefusedAndTheFormMustHaveTheOperation()
+    {
+        var same = new AllocateParameter(dept, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.Allocate, "Allocate") { DestOrgId = 1, PkId = new List<object> { 9901 } };
+        IOperationResult result = new AllocateService().Allocate(ctx, same);
+        Assert.False(result.IsSuccess);
+        Assert.Equal("分配组织与创建组织相同，不能进行分配！", Assert.Single(result.ValidationErrors).Message);
+        var other = new AllocateParameter(dept, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.Allocate, "Allocate") { DestOrgId = 9910, PkId = new List<object> { 9901 } };
+        Assert.Equal("表单未定义操作中未指定操作代码，不能进行分配。", Assert.Throws<System.ApplicationException>(() => new AllocateService().Allocate(ctx, other)).Message);
+    }
+
+    [Fact]
+    public void NoFieldsToCheckMeansNothingUnallocated()
+    {
+        var para = new AllocateCheckParameter { CurBusinessInfo = dept, CheckFields = " ", DestOrgIds = new List<long> { 9910 }, SourceIds = new List<object> { 9901 } };
+        Assert.Empty(new AllocateService().CheckDistriBDFields(ctx, para));
+    }
+
+    [Fact]
+    public void IssuingMarksPairsIssuedBeforeAndInsertsTheNewOnes()
+    {
+        JSONObject Json() => new JSONObject { ["BUSINESSINFO"] = dept, ["DESTORGIDS"] = new List<string> { "9910" }, ["PKIDS"] = new object[] { 9901 } };
+        DataTable first = new AllocateService().Issue(ctx, Json(), "Issue");
+        DataRow row = Assert.Single(first.Rows.Cast<DataRow>());
+        Assert.Equal("部门一", row["FName"]);
+        Assert.Equal("1", row["FStatus"].ToString().Trim());
+        Assert.Equal("0", new AllocateService().Issue(ctx, Json(), "Issue").Rows[0]["FStatus"].ToString().Trim());
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID = 9901 AND FISSUEORGID = 9910", 0));
+        new AllocateService().CancelIssue(ctx, Json(), "CancelIssue");
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID = 9901", 0));
+    }
+
+    [Fact]
+    public void DeletingBaseDataClearsTheLinksToItsAllocatedCopiesOfThatForm()
+    {
+        DBUtils.Execute(ctx, "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID) VALUES ('t99a', 'BD_Department', '9902', '9901'), ('t99b', 'BD_OTHER', '9902', '9901')");
+        var plugIn = new BaseDataDeletePlugIn();
+        plugIn.SetContext(ctx, dept, dept.GetForm().GetOperation("Delete"), OperateOption.Create());
+        DynamicObject deleted = new DynamicObject(dept.GetDynamicObjectType());
+        deleted["Id"] = 9901L;
+        plugIn.EndOperationTransaction(new EndOperationTransactionArgs(new[] { deleted }));
+        Assert.Equal(new[] { "t99b" }, DBUtils.ExecuteDynamicObject(ctx, "SELECT FENTRYID FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FENTRYID LIKE 't99%'").Select(r => (string)r["FENTRYID"]).ToArray());
+    }
+
+    [Fact]
+    public void SavingBaseDataOfItsCreatingOrgQueuesItsSyncWhenSyncIsDelayed()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_SYNCALLOCATEDELAY WHERE FFORMID = 'BD_Department' AND FBASEDATAID = '9901'; DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 0;"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BOS_PlatformConfig', 0, 0, 0, '<BOS_PlatformConfig><SyncAllocateDelay>true</SyncAllocateDelay></BOS_PlatformConfig>')");
+        cache.ClearRegion();
+        try
+        {
+            var plugIn = new BaseDataSavePlugIn();
+            plugIn.SetContext(ctx, dept, dept.GetForm().GetOperation("Save"), OperateOption.Create());
+            DynamicObject saved = new DynamicObject(dept.GetDynamicObjectType());
+            saved["Id"] = 9901L;
+            saved["CreateOrgId_Id"] = 1L;
+            saved["UseOrgId_Id"] = 1L;
+            plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(new[] { new ExtendedDataEntity(saved, 0, 0) }) { DataEntitys = new[] { saved } });
+            Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_ORG_SYNCALLOCATEDELAY WHERE FFORMID = 'BD_Department' AND FBASEDATAID = '9901'", 0));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 0; DELETE FROM T_ORG_SYNCALLOCATEDELAY WHERE FFORMID = 'BD_Department'");
+            cache.ClearRegion();
+        }
+    }
+
+    [Fact]
+    public void BaseDataIsFoundWhereAFormsTableRefersToIt()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEREF WHERE FOBJECTTYPEID = 'BOS_ObjectType' AND FREFOBJECTTYPEID = 'BD_Department';"
+            + " INSERT INTO T_META_OBJECTTYPEREF (FOBJECTTYPEID, FREFOBJECTTYPEID, FTABLENAME, FFIELDNAME) VALUES ('BOS_ObjectType', 'BD_Department', 'T_BD_DEPARTMENT', 'FMASTERID')");
+        var refs = (List<BaseDataRefResult>)Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902,9999],'System.Int64',null,-1]"));
+        Assert.Equal("9902", Assert.Single(refs).Id.ToString());
+        Assert.Contains("resultCount=0", Assert.ThrowsAny<System.Exception>(() => Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902],'System.Int64',null,0]"))).InnerException.Message);
+    }
+}
