@@ -102,7 +102,7 @@ namespace Kingdee.BOS.App.Host
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
                     new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.App.CloudHealthService",
-                        "Kingdee.BOS.Business.DynamicForm" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");

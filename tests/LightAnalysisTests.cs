@@ -52,4 +52,12 @@ public class LightAnalysisTests
             cache.ClearRegion();
         }
     }
+
+    [Fact]
+    public void TheUsersTokenIsHeldInTheServersCacheUnderTheGuidReturned()
+    {
+        string key = (string)Program.Call("ILightAnalysisService", "GetUserTokenMap", new JArray());
+        System.Guid.Parse(key);
+        Assert.False(new Kingdee.BOS.ServiceFacade.KDServiceFx.GlobalCacheManager().TryAdd(key, "other"));
+    }
 }

@@ -8,9 +8,12 @@ namespace Kingdee.BOS.Core.Metadata
     {
         private string _propertyName;
 
+        // "key as name" selects the key into that name.
         public SelectorItemInfo(string key)
         {
-            this.Key = key;
+            int alias = key == null ? -1 : key.IndexOf(" as ", System.StringComparison.OrdinalIgnoreCase);
+            this.Key = alias < 0 ? key : key.Substring(0, alias).Trim();
+            this._propertyName = alias < 0 ? null : key.Substring(alias + 4).Trim();
         }
 
         public string Key { get; set; }
