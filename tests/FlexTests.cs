@@ -63,4 +63,27 @@ public class FlexTests
         Assert.Equal("BIN", locations[90421]);
         Assert.False(locations.ContainsKey(90422) || locations.ContainsKey(90423));
     }
+
+    [Fact]
+    public void BaseDataThatIsNoFlexSourceIsDeletedWithoutAFlexCheck()
+    {
+        // The departments' form is no flex value source here (no T_BD_FLEXITEMPROPERTY row takes its values), so its delete is not held.
+        var dept = ((Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BD_Department", true)).BusinessInfo;
+        var validateContext = new Kingdee.BOS.Core.Validation.ValidateContext(default(Kingdee.BOS.Core.DynamicForm.Enum_TimingPoint), dept, null, "Delete", false);
+        var row = new DynamicObject(dept.GetDynamicObjectType());
+        new Kingdee.BOS.App.Core.FlexDeleteValidator().Validate(new[] { new Kingdee.BOS.Core.ExtendedDataEntity(row, 0, 0) }, validateContext, ctx);
+        Assert.Empty(validateContext.Error());
+    }
+
+    [Fact]
+    public void ABillWithoutFlexFieldsSavesNoFlexValues()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(FlexTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        var bill = ((Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_TestBill", true)).BusinessInfo;
+        var doc = new DynamicObject(bill.GetDynamicObjectType());
+        doc["Note"] = "t51";
+        new Kingdee.BOS.App.Core.FlexSaveService(ctx, "Save").SaveFlexFixedColumn(bill, new[] { doc });
+        Assert.Equal("t51", doc["Note"]);
+    }
 }

@@ -38,4 +38,19 @@ public class SystemParameterTests
             cache.ClearRegion();
         }
     }
+
+    [Fact]
+    public void AUserSetsParametersForItsOwnOrgsAndForBooksOnlyInAccountingOnes()
+    {
+        // A form not under permission control: the user's organisations are its permitted ones.
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_OBJECTTYPEPERMISSION WHERE FOBJECTTYPEID = 'T67_Para'; INSERT INTO T_SEC_OBJECTTYPEPERMISSION (FOBJECTTYPEID, FPERMISSIONCONTROL) VALUES ('T67_Para', 0);"
+            + " DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID IN (6701, 6702); INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER, FISACCOUNTORG) VALUES (6701, 'T67A', '1'), (6702, 'T67B', '0');"
+            + " DELETE FROM T_SEC_USERORG WHERE FENTITYID IN (6711, 6712); INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (6711, " + ctx.UserId + ", 6701), (6712, " + ctx.UserId + ", 6702)");
+        var all = (List<Kingdee.BOS.BusinessEntity.Organizations.Organization>)Program.Call("ISystemParameterService", "GetAllowUseOrgList", new JArray("T67_Para", false, null));
+        Assert.Contains(all, o => o.Id == 6702);
+        var books = (List<Kingdee.BOS.BusinessEntity.Organizations.Organization>)Program.Call("ISystemParameterService", "GetAllowUseOrgList", new JArray("T67_Para", true, null));
+        Assert.Contains(books, o => o.Id == 6701);
+        Assert.DoesNotContain(books, o => o.Id == 6702);
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERORG WHERE FENTITYID IN (6711, 6712)");
+    }
 }

@@ -29,4 +29,15 @@ public class UserParameterTests
         Assert.Equal("<B>2</B>", service.Load(ctx, "t4_Param", 9406, "k2"));
         service.Delete(ctx, "t4_Param", 9406, "k2");
     }
+
+    [Fact]
+    public void SavingAParameterObjectGoesThroughTheSaveOperationWhichStopsAtTheLicence()
+    {
+        // The test bill (tests/data/BOS_TestBill.sql) stands as the parameter form; by key the refusal comes back, by id an empty id.
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(UserParameterTests).Assembly.CodeBase).LocalPath);
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserParameterService", "Save", Newtonsoft.Json.Linq.JArray.Parse("['BOS_TestBill',{'FNote':'p'},'t63_Param',9406,'k1']")));
+        Assert.Contains("operation Save of BOS_TestBill", refused.InnerException.Message);
+        Assert.Equal("", Program.Call("IUserParameterService", "Save", Newtonsoft.Json.Linq.JArray.Parse("['BOS_TestBill',{'FNote':'p'},'t63_Param','',9406]")));
+    }
 }

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.InputOutput;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// InOutDataService's jobs on the test bill (tests/data/BOS_TestBill.sql): bills imported through an operation (which stops at the licence),
+// data-migration tables cleared, custom upgrade plug-ins run by type name, and the tree numbering plug-in that save and import register.
+public class InOutOperationTests
+{
+    private readonly Context ctx = Program.Start();
+    private readonly BusinessInfo bill;
+
+    public InOutOperationTests()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(InOutOperationTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        bill = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_TestBill", true)).BusinessInfo;
+    }
+
+    [Fact]
+    public void ImportedBillsAreSavedThroughTheOperationWhichStopsAtTheLicence()
+    {
+        var set = new ExtendedDataEntitySet();
+        DynamicObject row = new DynamicObject(bill.GetDynamicObjectType());
+        row["BillNo"] = "T55-1";
+        set.Parse(new[] { row }, bill);
+        Exception e = Assert.ThrowsAny<Exception>(() => new InOutDataService().ImportData(set, bill, ctx, "", null));
+        Assert.Contains("operation Save of BOS_TestBill", e.Message);
+        Assert.Equal("业务对象元数据不能为空！", Assert.ThrowsAny<Exception>(() => new InOutDataService().ImportData(set, null, ctx, "Save", null)).Message);
+    }
+
+    [Fact]
+    public void MigrationTablesAreDroppedAndUnregistered()
+    {
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS D_T56_BILL; CREATE TABLE D_T56_BILL (FID int);"
+            + " DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN ('D_T56_BILL', 'Z_D_T56_GONE');"
+            + " INSERT INTO T_BAS_TEMPORARYTABLENAME (FTABLENAME) VALUES ('D_T56_BILL'), ('Z_D_T56_GONE')");
+        Program.Call("InOutDataService", "ClearDataMigrationTempTable", new JArray());
+        Assert.False((bool)Program.Call("IDBService", "IsExistTable", new JArray("D_T56_BILL")));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN ('D_T56_BILL', 'Z_D_T56_GONE')", -1));
+    }
+
+    public class UpgradePlugIn : ICustomUpgradeServicePlugIn
+    {
+        public void Upgrade(Context ctx, Context source, Dictionary<string, object> globalVariable, ref IOperationResult result)
+        {
+            result.OperateResult.Add(new OperateResult { Name = "t57", Message = "upgraded " + source.DBId });
+        }
+    }
+
+    [Fact]
+    public void UpgradePlugInsAreFoundByTypeNameAndShareOneResult()
+    {
+        var shared = new Dictionary<string, object>();
+        IOperationResult result = new InOutDataService().CustomUpgradeData(ctx, ctx, typeof(UpgradePlugIn).AssemblyQualifiedName, shared);
+        Assert.Equal("upgraded " + ctx.DBId, Assert.Single(result.OperateResult).Message);
+        shared["OperationResult"] = result;
+        Assert.Same(result, new InOutDataService().CustomUpgradeData(ctx, ctx, "Acme.NoSuchPlugIn, Acme", shared));
+        Assert.False(result.IsSuccess);
+        Assert.Equal("无效插件自定义数据升级插件:Acme.NoSuchPlugIn, Acme", result.OperateResult.Last().Message);
+    }
+
+    [Fact]
+    public void NewNodesOfATreeFormAreNumberedAfterTheLastRoot()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T62_Tree';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) SELECT 'T62_Tree', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE,"
+            + " REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'T62_Tree'), '<PkFieldName>', '<UseTreeModel>true</UseTreeModel><PkFieldName>'), '</Elements>',"
+            + " '<BaseDataField><Id>FParentID</Id><Key>FParentID</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPARENTID</FieldName><PropertyName>ParentId</PropertyName></BaseDataField></Elements>')"
+            + " FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill';"
+            + " DROP TABLE IF EXISTS T_TEST_BILL_TVRelation; CREATE TABLE T_TEST_BILL_TVRelation (FID varchar(36), FLEFT int, FRIGHT int); INSERT INTO T_TEST_BILL_TVRelation VALUES ('1', 1, 2)");
+        BusinessInfo tree = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "T62_Tree", true)).BusinessInfo;
+        var plugIn = (AbstractOperationServicePlugIn)Activator.CreateInstance(typeof(InOutDataService).Assembly.GetType("Kingdee.BOS.App.Core.TreeModelSavePlugIn"), true);
+        plugIn.SetContext(ctx, tree, tree.GetForm().GetOperation("Save"), OperateOption.Create());
+        DynamicObject node = new DynamicObject(tree.GetDynamicObjectType());
+        node["Id"] = 6201L;
+        plugIn.EndOperationTransaction(new EndOperationTransactionArgs(new[] { node }));
+        Assert.Equal(3, DBUtils.ExecuteScalar<int>(ctx, "SELECT FLEFT FROM T_TEST_BILL_TVRelation WHERE FID = '6201'", 0));
+        Assert.Equal(4, DBUtils.ExecuteScalar<int>(ctx, "SELECT FRIGHT FROM T_TEST_BILL_TVRelation WHERE FID = '6201'", 0));
+        DBUtils.Execute(ctx, "DROP TABLE T_TEST_BILL_TVRelation");
+    }
+}
