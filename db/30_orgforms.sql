@@ -18,11 +18,12 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
 <MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
 <IntegerField><Id>FParentId</Id><Key>FParentId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPARENTID</FieldName><PropertyName>ParentID_Id</PropertyName></IntegerField>
-<IntegerField><Id>FCreateOrgId</Id><Key>FCreateOrgId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEORGID</FieldName><PropertyName>CreateOrgId_Id</PropertyName></IntegerField>
-<IntegerField><Id>FUseOrgId</Id><Key>FUseOrgId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSEORGID</FieldName><PropertyName>UseOrgId_Id</PropertyName></IntegerField>
+<OrgField><Id>FCreateOrgId</Id><Key>FCreateOrgId</Key><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEORGID</FieldName><PropertyName>CreateOrgId</PropertyName></OrgField>
+<OrgField><Id>FUseOrgId</Id><Key>FUseOrgId</Key><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSEORGID</FieldName><PropertyName>UseOrgId</PropertyName></OrgField>
 <TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>ForbidStatus</PropertyName></TextField>
 <BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
-</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_Department</Id><Key>BD_Department</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_Department</Id><Key>BD_Department</Key><ElementType>400</ElementType></FormAppearance>
+<TextFieldAppearance><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType></TextFieldAppearance><TextFieldAppearance><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType></TextFieldAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_Department', 2052, '部门') ON CONFLICT DO NOTHING;
 
