@@ -152,6 +152,26 @@ public class XunTongTests
         var maps = Call("IUserXunTongService", "GetUserMapByUserId", new List<long> { 8251, 8252 });
         Assert.Equal("open8251", (string)maps.Single()["OpenId"]);
         Assert.Equal("open8251", (string)Call("IUserXunTongService", "GetOpenId", "13900008251"));
+        Assert.Equal(new[] { 8251 }, Call("IUserXunTongService", "GetXunTongUser", new List<string> { "open8251", "open8252" }).ToObject<int[]>());
+        Assert.Equal(8251, (int)Call("IUserXunTongService", "GetXunTongUser", "open8251"));
+    }
+
+    [Fact]
+    public void UsersAreImportedOnlyWithALicenceAndMeetingsGoToTheUnreachableMessageService()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8253; DELETE FROM T_SEC_XTUSERMAP WHERE FUSERID = 8253;"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (8253, 'x53'); INSERT INTO T_SEC_XTUSERMAP (FID, FUSERID, FOPENID) VALUES (8253, 8253, 'open8253')");
+        try
+        {
+            Config(false);
+            Assert.Contains("许可文件", (string)Call("IUserXunTongService", "ImportUsers", new[] { 8253L }, false)["ErrorMsg"]);
+            Config(true);
+            Assert.False((bool)Call("IUserXunTongService", "SendMeetingToXTUser", "", "8253", "x53", "10:00,room 1,budget,review"));
+        }
+        finally
+        {
+            Config(false);
+        }
     }
 
     [Fact]

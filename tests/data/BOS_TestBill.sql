@@ -6,8 +6,8 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <Form><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><Name>测试单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <FormOperations>
 <FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName><Validations><RequiredValidation><Id>RequireMaterial</Id><Key>RequireMaterial</Key><EntityKey>FEntity</EntityKey><FieldKey>FMaterialName</FieldKey><DisplayToFieldKey>FMaterialName</DisplayToFieldKey></RequiredValidation></Validations></FormOperation>
-<FormOperation><Id>Submit</Id><Key>Submit</Key><Name>提交</Name><Operation>Submit</Operation><OperationId>9</OperationId><OperationName>提交</OperationName></FormOperation>
-<FormOperation><Id>Audit</Id><Key>Audit</Key><Name>审核</Name><Operation>Audit</Operation><OperationId>10</OperationId><OperationName>审核</OperationName></FormOperation>
+<FormOperation><Id>Submit</Id><Key>Submit</Key><Name>提交</Name><Operation>Submit</Operation><OperationId>9</OperationId><OperationName>提交</OperationName><Parmeter type="StatusConvertItem"><ConvertStatusKey>FDocumentStatus</ConvertStatusKey><ConvertStatusValue>B</ConvertStatusValue><IsHeadOperation>true</IsHeadOperation></Parmeter></FormOperation>
+<FormOperation><Id>Audit</Id><Key>Audit</Key><Name>审核</Name><Operation>Audit</Operation><OperationId>10</OperationId><OperationName>审核</OperationName><Parmeter type="StatusConvertItem"><ConvertStatusKey>FDocumentStatus</ConvertStatusKey><ConvertStatusValue>C</ConvertStatusValue><IsHeadOperation>true</IsHeadOperation></Parmeter></FormOperation>
 <FormOperation><Id>Delete</Id><Key>Delete</Key><Name>删除</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>删除</OperationName></FormOperation>
 </FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>单据头</Name><ElementType>34</ElementType><TableName>T_TEST_BILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
