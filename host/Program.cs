@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Host
         private static Context context;
 
         // How JSON arguments convert to the parameter types.
-        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter() } });
+        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter() } });
 
         public static int Main(string[] args)
         {
@@ -211,6 +211,12 @@ namespace Kingdee.BOS.App.Host
                             AbstractBusinessMetadata metadata = ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)arg, true);
                             form = ((FormMetadata)metadata).BusinessInfo;
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
+                            continue;
+                        }
+                        // A Context that is not the first parameter (InOutDataService.ImportData) is the request's too.
+                        if (type == typeof(Context) && arg.Type == JTokenType.Null)
+                        {
+                            values[i] = ctx;
                             continue;
                         }
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
@@ -396,6 +402,36 @@ namespace Kingdee.BOS.App.Host
                     value[int.Parse(text.Name)] = (string)text.Value;
                 }
                 return value;
+            }
+        }
+
+        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService.
+        public class FormConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata);
+            }
+
+            public override bool CanWrite
+            {
+                get { return false; }
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken json = JToken.Load(reader);
+                if (json.Type != JTokenType.String)
+                {
+                    return json.ToObject(objectType);
+                }
+                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
+                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
             }
         }
 

@@ -50,10 +50,26 @@ public class AllocateTests
     }
 
     [Fact]
-    public void NoFieldsToCheckMeansNothingUnallocated()
+    public void ADepartmentABillRefersToIsFoundNotYetAllocatedToTheTargetOrg()
     {
-        var para = new AllocateCheckParameter { CurBusinessInfo = dept, CheckFields = " ", DestOrgIds = new List<long> { 9910 }, SourceIds = new List<object> { 9901 } };
+        // The test bill (tests/data/BOS_TestBill.sql) as T10_Bill with a department field; bill 1001 refers to department 9901 of org 1.
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(AllocateTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "ALTER TABLE T_TEST_BILL ADD COLUMN IF NOT EXISTS FDEPTID bigint NOT NULL DEFAULT 0; DELETE FROM T_TEST_BILL WHERE FID = 1001; INSERT INTO T_TEST_BILL (FID, FBILLNO, FDEPTID) VALUES (1001, 'T10', 9901);"
+            + " DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T10_Bill'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML)"
+            + " SELECT 'T10_Bill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'T10_Bill'), '</Elements>', '<BaseDataField><Id>FDeptId</Id><Key>FDeptId</Key>"
+            + "<ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEPTID</FieldName><PropertyName>DeptId</PropertyName><LookUpObject><FormId>BD_Department</FormId><TableName>T_BD_DEPARTMENT</TableName>"
+            + "<PkFieldName>FDEPTID</PkFieldName><MasterIdFieldName>FMASTERID</MasterIdFieldName><OrgFieldName>FUSEORGID</OrgFieldName><StrategyType>Allocate</StrategyType><PkFieldType>Long</PkFieldType></LookUpObject></BaseDataField></Elements>')"
+            + " FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'; DROP TABLE IF EXISTS TMP_T10I; DROP TABLE IF EXISTS TMP_T10S");
+        BusinessInfo bill = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "T10_Bill", true)).BusinessInfo;
+        var para = new AllocateCheckParameter { CurBusinessInfo = bill, CheckFields = "FDeptId", CreateOrgId = 1, DestOrgIds = new List<long> { 9910 }, SourceIds = new List<object> { 1001L }, TempIntTable = "TMP_T10I", TempStrTable = "TMP_T10S" };
+        AllocateCheckResult missing = Assert.Single(new AllocateService().CheckDistriBDFields(ctx, para));
+        Assert.Equal("BD_Department", missing.FormId);
+        Assert.Equal(9910L, missing.FOrgId);
+        Assert.Equal(1, missing.FCount);
+        para.CheckFields = " ";
         Assert.Empty(new AllocateService().CheckDistriBDFields(ctx, para));
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMP_T10I; DROP TABLE IF EXISTS TMP_T10S");
     }
 
     [Fact]
@@ -95,8 +111,11 @@ public class AllocateTests
             plugIn.SetContext(ctx, dept, dept.GetForm().GetOperation("Save"), OperateOption.Create());
             DynamicObject saved = new DynamicObject(dept.GetDynamicObjectType());
             saved["Id"] = 9901L;
-            saved["CreateOrgId_Id"] = 1L;
-            saved["UseOrgId_Id"] = 1L;
+            // Created and used by one organisation (the same org object, as the reference loader hands it to both).
+            DynamicObject org = new DynamicObject(((Kingdee.BOS.Orm.Metadata.DataEntity.DynamicComplexProperty)dept.GetDynamicObjectType().Properties["UseOrgId"]).ComplexPropertyType);
+            org["Id"] = 1L;
+            saved["CreateOrgId"] = org;
+            saved["UseOrgId"] = org;
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(new[] { new ExtendedDataEntity(saved, 0, 0) }) { DataEntitys = new[] { saved } });
             Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_ORG_SYNCALLOCATEDELAY WHERE FFORMID = 'BD_Department' AND FBASEDATAID = '9901'", 0));
         }

@@ -50,11 +50,10 @@ public class BillOperationTests
     }
 
     [Fact]
-    public void AuditNeedsTheAuditOperationWithItsStatusItemAndThenStopsAtTheLicence()
+    public void AuditNeedsTheAuditOperationAndThenStopsAtTheLicence()
     {
         Assert.Contains("未定义操作", Refusal(() => Program.Call("IAuditService", "Audit", JArray.Parse("['BOS_TestBill',[100001],null]"))));
-        DBUtils.Execute(ctx, TestBill("BOP_Audit", "<OperationId>10</OperationId><OperationName>审核</OperationName>",
-            "<OperationId>1</OperationId><OperationName>审核</OperationName><Parmeter type=\"StatusConvertItem\"><ConvertStatusKey>FDocumentStatus</ConvertStatusKey><ConvertStatusValue>C</ConvertStatusValue></Parmeter>"));
+        DBUtils.Execute(ctx, TestBill("BOP_Audit", "<OperationId>10</OperationId>", "<OperationId>1</OperationId>"));
         Assert.Contains("licence does not allow the operation Audit of BOP_Audit", Refusal(() => Program.Call("IAuditService", "Audit", JArray.Parse("['BOP_Audit',[100001],null]"))));
     }
 
