@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
@@ -11,7 +12,8 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Orm;
 using Xunit;
 
-// The operation service plug-ins a form's operation names, handed the operation's events by its plug-in proxy (OperationServicePlugInProxy).
+// The plug-ins a form names, handed their events by the plug-in proxies: an operation's service plug-ins (OperationServicePlugInProxy) and a
+// report's data-source plug-ins (SysReportServicePlugInProxy).
 public class PlugInProxyTests
 {
     private readonly Context ctx = Program.Start();
@@ -42,5 +44,29 @@ public class PlugInProxyTests
             new Submit(ctx).Initialize(info, "Submit", option);
             Assert.Equal(!ignore, TransactionPlugIn.Offered);
         }
+    }
+
+    public class RowsPlugIn : Kingdee.BOS.Core.Report.PlugIn.AbstractSysReportServicePlugIn
+    {
+        public override System.Data.DataTable GetData(Kingdee.BOS.Core.Report.IRptParams filter)
+        {
+            var table = new System.Data.DataTable();
+            table.Columns.Add("FNAME");
+            table.Rows.Add(this.BusinessInfo.GetForm().Id);
+            return table;
+        }
+    }
+
+    [Fact]
+    public void AReportsRowsComeFromItsFirstDataSourcePlugIn()
+    {
+        string plugIns = "<PlugIn><Id>Off</Id><ClassName>No.Such.PlugIn,Tests</ClassName><IsEnabled>false</IsEnabled></PlugIn><PlugIn><Id>Rows</Id><ClassName>"
+            + typeof(RowsPlugIn).AssemblyQualifiedName + "</ClassName></PlugIn><PlugIn><Id>Next</Id><ClassName>No.Such.PlugIn,Tests</ClassName></PlugIn>";
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T22_Rpt'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('T22_Rpt', 500, 'BOS', '1', '1', 0,"
+            + " @X)", new SqlParam("@X", KDDbType.String, "<FormMetadata><Id>T22_Rpt</Id><ModelTypeId>500</ModelTypeId><BusinessInfo><Elements><SysReportForm><Id>T22_Rpt</Id><Key>T22_Rpt</Key><ElementType>500</ElementType>"
+            + "<SysReportServicePlugins>" + plugIns + "</SysReportServicePlugins></SysReportForm></Elements></BusinessInfo></FormMetadata>"));
+        var info = ((FormMetadata)new MetaDataService().Load(ctx, "T22_Rpt", true)).BusinessInfo;
+        var rows = new SysReportService().GetData(ctx, info, new Kingdee.BOS.Core.Report.RptParams(), false);
+        Assert.Equal("T22_Rpt", rows.Rows.Cast<System.Data.DataRow>().Single()["FNAME"]);
     }
 }
