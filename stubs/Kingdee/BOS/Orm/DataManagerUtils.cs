@@ -411,13 +411,18 @@ namespace Kingdee.BOS.Orm
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
-                    // Texts given as language rows are the texts of their locales.
+                    // Texts given as language rows are the texts of the locales that the text itself has no value for.
                     foreach (DynamicObject textRow in LanguageRows(item) ?? new DynamicObjectCollection(null))
                     {
                         foreach (ISimpleProperty text in texts.Where(t => textRow.DynamicObjectType.Properties.ContainsKey(t.Name)))
                         {
                             LocaleValue value = text.GetValue(item) as LocaleValue ?? new LocaleValue();
-                            value[Convert.ToInt32(textRow["LocaleId"])] = textRow[text.Name] as string;
+                            int lcid = Convert.ToInt32(textRow["LocaleId"]);
+                            if (!string.IsNullOrEmpty(value[lcid]))
+                            {
+                                continue;
+                            }
+                            value[lcid] = textRow[text.Name] as string;
                             text.SetValue(item, value);
                         }
                     }
