@@ -70,6 +70,16 @@ public class ValidationTests
         Assert.Contains("[FLT001]在当前系统中已经被使用", error.Message);
     }
     [Fact]
+    public void EntryRowsWithoutARequiredFieldAreRefused()
+    {
+        var result = Run("FLT_V2", "Save", "", "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M'},{'FQty':1}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.RowIndex);
+        Assert.Equal("E1", error.Id);
+        Assert.Contains("字段“物料名称”是必填项", error.Message);
+    }
+
+    [Fact]
     public void TextFieldsNotInMailFormatAreRefused()
     {
         var result = Run("FLT_V3", "Save", "<MailFormatValidation><Id>Mail</Id><Key>Mail</Key><Express>FBillHead:FNote</Express></MailFormatValidation>",
@@ -77,6 +87,16 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal(1, error.DataEntityIndex);
         Assert.Contains("不符合正确的邮件格式", error.Message);
+    }
+
+    // The precondition is evaluated per row by the server-side form model (DynamicFormModelProxy).
+    [Fact]
+    public void ARuleChecksOnlyTheRowsMeetingItsPrecondition()
+    {
+        var result = Run("FLT_P6", "Save", "<MailFormatValidation><Id>Mail</Id><Key>Mail</Key><EntityKey>FBillHead</EntityKey><PreCondition>FBillNo = ''B''</PreCondition><Express>FBillHead:FNote</Express></MailFormatValidation>",
+            "[{'FBillNo':'A','FNote':'x','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'y','FEntity':[{'FMaterialName':'M'}]}]");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(1, error.DataEntityIndex);
     }
 
     [Fact]
@@ -108,6 +128,19 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal(0, error.DataEntityIndex);
         Assert.Equal("单据已审核，【备注】字段不允许修改。", error.Message);
+    }
+
+    [Fact]
+    public void BillsOfAnOrganizationTheUserMayNotAddInGetAWarning()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8161; DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 8161;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (8161, 'V16'); INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (8161, 2052, 'V16组织')");
+        var result = Run("FLT_V16", "Save", "<OrgValidation><Id>Org</Id><Key>Org</Key><EntityKey>FBillHead</EntityKey></OrgValidation>",
+            "[{'FBillNo':'A','FOrgId':8161,'FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FEntity':[{'FMaterialName':'M'}]}]", "<TextField><Id>FNote</Id>",
+            "<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID><IsMainOrg>true</IsMainOrg></OrgField><TextField><Id>FNote</Id>");
+        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
+        Assert.Equal(0, error.DataEntityIndex);
+        Assert.Equal("当前用户在组织：V16组织，下无新增权限，不能保存！", error.Message);
     }
 
     [Fact]
