@@ -112,4 +112,26 @@ public class PreInsertDataTests
         var names = (BillCodeRuleObjects_L)Assert.Single((System.Collections.IEnumerable)Program.Call("BillCodeRulePIDService", "Generate", JArray.Parse("['SEC_User',2052]")));
         Assert.Equal("用户编码", Assert.Single(names.Items).Name);
     }
+
+    [Fact]
+    public void SystemParametersOfAnOrganisationGoOutAsXmlAndComeBackOnlyWhereAbsentBehindTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 7262; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7262;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (7262, 'io262')");
+        BusinessInfo info = Kingdee.BOS.App.Core.Utils.OrmUtil.GetBusinessInfo(ctx, "BOS_PlatformConfig");
+        var entry = new Kingdee.BOS.Core.Metadata.PreInsertDataInXML.SystemParameterPreDataInXML
+        {
+            OrgNumber = "io262",
+            ParameterObjID = "BOS_PlatformConfig",
+            Parameters = new Kingdee.BOS.Serialization.DcxmlSerializer(new Kingdee.BOS.Serialization.DynamicObjectDcxmlBinder(info)).SerializeToString(new Kingdee.BOS.Orm.DataEntity.DynamicObject(info.GetDynamicObjectType()))
+        };
+        var service = new Kingdee.BOS.App.Core.PreInsertDataInXML.SystemParameterPreData();
+        var entries = new System.Collections.Generic.List<Kingdee.BOS.Core.Metadata.PreInsertDataInXML.SystemParameterPreDataInXML> { entry };
+        Assert.Contains("licence", Assert.Throws<KDException>(() => service.Execute(ctx, entries)).Message);
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BOS_PlatformConfig', 7262, 0, 0, '<p/>')");
+        Assert.StartsWith("已经存在:", Assert.Single(service.Execute(ctx, entries)).Message);
+        string xml = new Kingdee.BOS.App.Core.SQLScript.MetaDataManager(ctx).GetBusinessDataXMLScript("SystemParameter", new System.Collections.Generic.List<string> { "io262" });
+        Assert.Contains("<OrgNumber>io262</OrgNumber>", xml);
+        Assert.Contains("BOS_PlatformConfig", xml);
+    }
 }
