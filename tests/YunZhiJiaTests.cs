@@ -5,7 +5,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The chat platform's cloud-facing jobs (messages.md 19-34, 38, 39, 49-51, 61) as the host resolves and calls them,
+// The chat platform's cloud-facing jobs (messages.md 16, 19-34, 37-39, 49-51, 61) as the host resolves and calls them,
 // with no team configured: each ends at its outside host's unreachable answer, the licence's refusal or its own check.
 public class YunZhiJiaTests
 {
@@ -43,6 +43,7 @@ public class YunZhiJiaTests
     [InlineData("IYunZhiJiaAccessService", "GetGroupAccessToken", "[0]", "error", "无法获取到通讯录只读密钥信息")]
     [InlineData("IYunZhiJiaAccessService", "GetAccessToken", "['10681',0]", "error", "移动平台讯通集成参数没有配置")]
     [InlineData("IYZJUnifiedProcessService", "CheckPurchase", "[{AppId:'10681'}]", "Error", "acctoken is empty")]
+    [InlineData("IYZJUnifiedProcessService", "DelTodoMsg", "[{AppId:'10681'}]", "Error", "acctoken is empty")]
     [InlineData("IIMSdkInfoService", "GetIMSdkTicket", "['pv','flag','biz',1700000000]", "error", "无法查找到云之家团队id信息")]
     public void WithoutATeamOrLicenceTheCallsRefuseBeforeTheCloud(string service, string method, string args, string key, string message)
     {
