@@ -1,42 +1,77 @@
-using System.Collections.Generic;
+using System;
+using System.IO;
 using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core.Metadata;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
-// A form's extension plug-ins (T_META_FORMMETASERVICEPLUGIN) as the metadata load runs them through its plug-in proxy (base.md 42: SamplePlugIn).
+// The metadata service plug-ins of the model types (T_MDL_DOMAINMODETYPE) as forms, print templates and conversion rules load, save and delete,
+// on copies of the test bill.
 public class MetaServicePlugInTests
 {
     private readonly Context ctx = Program.Start();
 
-    [Fact]
-    public void TheSamplePlugInMarksItsFieldEncryptedWhenTheFormIsLoadedToRun()
+    private void Form(string id, string table, params string[] edits)
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_META_FORMMETASERVICEPLUGIN WHERE FOBJECTID = 'T42_Form'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T42_Form';"
-            + " INSERT INTO T_META_FORMMETASERVICEPLUGIN (FOBJECTID, FCLASSNAME, FSEQ) VALUES ('T42_Form', 'Kingdee.BOS.App.Core.Utils.SamplePlugIn,Kingdee.BOS.App.Core', 1);"
-            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('T42_Form', 400, 'BOS', '1', '1', @X)",
-            new List<SqlParam> { new SqlParam("@X", KDDbType.String, "<FormMetadata><Id>T42_Form</Id><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>"
-                + "<Form><Id>T42_Form</Id><Key>T42_Form</Key><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>"
-                + "<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_T42</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>"
-                + "<TextField><Id>F_MOB_Text</Id><Key>F_MOB_Text</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>F_MOB_TEXT</FieldName><PropertyName>F_MOB_Text</PropertyName></TextField>"
-                + "<TextField><Id>FNote</Id><Key>FNote</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>FNote</PropertyName></TextField>"
-                + "</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>T42_Form</Id><Key>T42_Form</Key>"
-                + "<ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>") });
-        // The proxy reads the registered plug-ins once per database and process: this test's row is read afresh.
-        typeof(Kingdee.BOS.App.Core.MetaDataService).Assembly.GetType("Kingdee.BOS.App.Core.PlugInProxy.MetadtaServicePlugInProxy").GetField("dicAllMetaPlugin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        string dir = Path.GetDirectoryName(new Uri(typeof(MetaServicePlugInTests).Assembly.CodeBase).LocalPath);
+        string form = File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", id).Replace(">T_TEST_BILL<", ">" + table + "<");
+        for (int i = 0; i < edits.Length; i += 2)
+        {
+            form = form.Replace(edits[i], edits[i + 1]);
+        }
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = '" + id + "'; DELETE FROM T_META_OBJECTTYPE_L WHERE FID = '" + id + "';" + form);
+    }
 
-        try
-        {
-            var info = ((FormMetadata)Program.Call("IMetaDataService", "Load", new JArray("T42_Form", true))).BusinessInfo;
-            Assert.True(info.GetField("F_MOB_Text").FieldEncrty);
-            Assert.True(info.GetField("F_MOB_Text").EnableSha);
-            Assert.False(info.GetField("FNote").FieldEncrty);
-        }
-        finally
-        {
-            DBUtils.Execute(ctx, "DELETE FROM T_META_FORMMETASERVICEPLUGIN WHERE FOBJECTID = 'T42_Form'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T42_Form'");
-        }
+    [Fact]
+    public void TheBillNumberIsNotRequiredOnceTheFormHasADefaultCodeRule()
+    {
+        Form("T22_M1", "T_TEST_BILL", "<PropertyName>BillNo</PropertyName>", "<PropertyName>BillNo</PropertyName><MustInput>1</MustInput>");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLCODERULE WHERE FBILLFORMID = 'T22_M1'; INSERT INTO T_BAS_BILLCODERULE (FRULEID, FBILLFORMID, FISDEFAULT) VALUES ('t22m1', 'T22_M1', '1')");
+        Assert.Equal(0, ((FormMetadata)new MetaDataService().Load(ctx, "T22_M1", true)).BusinessInfo.GetBillNoField().MustInput);
+    }
+
+    [Fact]
+    public void ADeletedFormTakesItsBillTypesAndCodeRulesAlong()
+    {
+        Form("T22_Del", "T_TEST_BILL");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLTYPE WHERE FBILLTYPEID = 't22bt'; DELETE FROM T_BAS_BILLCODERULE WHERE FRULEID = 't22r';"
+            + " INSERT INTO T_BAS_BILLTYPE (FBILLTYPEID, FBILLFORMID) VALUES ('t22bt', 'T22_Del'); INSERT INTO T_BAS_BILLCODERULE (FRULEID, FBILLFORMID) VALUES ('t22r', 'T22_Del')");
+        new MetaDataService().Delete(ctx, "T22_Del", null);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_BILLTYPE WHERE FBILLTYPEID = 't22bt'", 0)
+            + DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_BILLCODERULE WHERE FRULEID = 't22r'", 0));
+    }
+
+    [Fact]
+    public void ABaseDataFormTakesTheStrategyTypeOfItsBaseDataType()
+    {
+        Form("T22_B4", "T_TEST_BILL", "'T22_B4', 100,", "'T22_B4', 400,", "<ModelTypeId>100</ModelTypeId>", "<ModelTypeId>400</ModelTypeId>",
+            "<ElementType>100</ElementType><PkFieldName>FID</PkFieldName>", "<ElementType>400</ElementType><PkFieldName>FID</PkFieldName><IsBaseDataTypeControl>true</IsBaseDataTypeControl>");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID = 't22b4'; INSERT INTO T_META_BASEDATATYPE (FBASEDATATYPEID, FNUMBER, FSTRATEGYTYPE) VALUES ('t22b4', 'T22_B4', '2')");
+        Assert.Equal(2, ((FormMetadata)new MetaDataService().Load(ctx, "T22_B4", true)).BusinessInfo.GetForm().StrategyType);
+    }
+
+    [Fact]
+    public void APrintTemplateNamedAsAnotherOfTheSameFormIsNotSaved()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_NoteA', 'T22_NoteB'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID IN ('T22_NoteA', 'T22_NoteB');"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FBASEOBJECTID, FKERNELXML) VALUES ('T22_NoteA', 600, 'BOS', '1', '1', 0, 'T22_Bill', '<NotePrintMetadata/>');"
+            + " INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('T22_NoteA', 2052, '发货单模板')");
+        var note = new Kingdee.BOS.Core.NotePrint.NotePrintMetadata { Id = "T22_NoteB", ModelTypeId = 600, BaseObjectId = "T22_Bill" };
+        note.Name[2052] = "发货单模板";
+        var refused = Assert.ThrowsAny<Exception>(() => new MetaDataService().Save(ctx, note));
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T22_NoteA'");
+        Assert.Contains("当前套打模板名称[发货单模板]与套打模板[发货单模板](T22_NoteA)名称重复(2052)", refused.Message);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTTYPE WHERE FID = 'T22_NoteB'", 0));
+    }
+
+    [Fact]
+    public void AConversionRuleWithoutItsTargetIsNotSaved()
+    {
+        var refused = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("ConvertService", "SaveRules",
+            Newtonsoft.Json.Linq.JArray.Parse("[[{Id:'t22rule',ModelTypeId:790,Rule:{Id:'t22rule',Key:'t22rule',SourceFormId:'BOS_TestBill',TargetFormId:''}}],[],null]")));
+        Assert.Equal("源单和目标单都不能为空。", refused.InnerException.Message);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_CONVERTRULE WHERE FID = 't22rule'", 0));
     }
 }
