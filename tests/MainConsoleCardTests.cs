@@ -5,7 +5,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 79).
+// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 79; the user layout form of db/31_consoleforms.sql).
 public class MainConsoleCardTests
 {
     private readonly Context ctx = Program.Start();
@@ -30,6 +30,28 @@ public class MainConsoleCardTests
         Assert.Equal(0L, (long)Call("GetHtml5CardLayoutDataID", "[]"));
         Assert.Equal(4, (int)Call("GetH5CardLayoutAllowDisplayCols", "[]"));
         Assert.Empty(Call("GetHtml5BaseCardList", "[]"));
+    }
+
+    [Fact]
+    public void TheDefaultLayoutIsCopiedToAPersonalOneAtItsFirstEditWhichLaterEditsChangeInPlace()
+    {
+        string personal = "SELECT FID FROM T_BAS_H5USERLAYOUT WHERE FID = 0 OR (FUSERID = " + ctx.UserId + " AND FLAYOUTTYPE = 0)";
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_CARDDETAIL WHERE FENTRYID IN (SELECT FENTRYID FROM T_BAS_BUSINESSGROUP WHERE FID IN (" + personal + "));"
+            + " DELETE FROM T_BAS_BUSINESSGROUP WHERE FID IN (" + personal + "); DELETE FROM T_BAS_H5USERLAYOUT WHERE FID IN (" + personal + ");"
+            + " INSERT INTO T_BAS_H5USERLAYOUT (FID, FUSERID, FLAYOUTTYPE, FLAYOUTNO) VALUES (0, 0, 1, 'default');"
+            + " INSERT INTO T_BAS_BUSINESSGROUP (FENTRYID, FID, FSEQ) VALUES (7101, 0, 1);"
+            + " INSERT INTO T_BAS_CARDDETAIL (FDETAILID, FENTRYID, FSEQ, FCARDTYPE, FPARAMETER) VALUES (7111, 7101, 1, 'BOS_H5ComFunsCard', 'p1'), (7112, 7101, 2, 'BOS_H5InfoCard', 'p2')");
+        var copied = Call("UpdateH5CardSetting", "[7111,'p71',0]");
+        Assert.True((bool)copied["return"]);
+        int newId = (int)copied["newCardId"];
+        Assert.NotEqual(7111, newId);
+        var cards = Call("GetUserHtml5LayoutCardList", "[" + ctx.UserId + "]");
+        Assert.Equal(new[] { "p2", "p71" }, cards.Select(c => (string)c["StrParameter"]).OrderBy(p => p));
+        Assert.Equal("0", (string)cards.Single(c => (int)c["Carid"] == newId)["LayoutType"]);
+
+        Assert.True((bool)Call("UpdateH5CardSetting", "[" + newId + ",'p71b',0]")["return"]);
+        Assert.False((bool)Call("UpdateH5CardSetting", "[7112,'x',0]")["return"]);
+        Assert.Equal("p71b", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPARAMETER FROM T_BAS_CARDDETAIL WHERE FDETAILID = " + newId, null));
     }
 
     [Fact]

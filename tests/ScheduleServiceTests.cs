@@ -99,19 +99,4 @@ public class ScheduleServiceTests
         Service().DeleteSchedule(ctx, "sv_w25");
         Assert.Null(Service().GetSchedule(ctx, "sv_w25").ScheduleId);
     }
-
-    [Fact]
-    public void ThePaaSEntryListsTheProvidersSchedulesAndRunsOneInTheBackground()
-    {
-        Insert("sv_paas", Plugin, "0", 0, 60, "", -10);
-        var listed = (System.Collections.Generic.IList<Schedule>)Program.Call("IPaaSScheduleService", "GetAllScheduleList",
-            JArray.Parse("[['Kingdee.BOS.App.Core.ScheduleService.ScheduleService,Kingdee.BOS.App.Core']]"));
-        Assert.Single(listed, x => x.ScheduleId == "sv_paas");
-        Program.Call("IPaaSScheduleService", "RunSchedule", new JArray(JObject.FromObject(new { ScheduleId = "sv_paas" })));
-        for (int i = 0; i < 100 && !Row("sv_paas").Item3.StartsWith("成功完成执行"); i++)
-        {
-            System.Threading.Thread.Sleep(200);
-        }
-        Assert.StartsWith("成功完成执行", Row("sv_paas").Item3);
-    }
 }

@@ -41,7 +41,7 @@ public class YunZhiJiaTests
     [InlineData("IYunZhiJiaAccessService", "GetPerson", "[[1,2]]", "Message", "没有配置云之家团队")]
     [InlineData("IYunZhiJiaAccessService", "GetNewkey", "[['a','b']]", "description", "无法获取到产品序列号")]
     [InlineData("IYunZhiJiaAccessService", "GetGroupAccessToken", "[0]", "error", "无法获取到通讯录只读密钥信息")]
-    [InlineData("IYunZhiJiaAccessService", "GetAccessToken", "['10681',0]", "error", "移动平台讯通集成参数没有配置")]
+    [InlineData("IYunZhiJiaAccessService", "GetAccessToken", "['31999',0]", "error", "appId:31999 not exist")]
     [InlineData("IYZJUnifiedProcessService", "CheckPurchase", "[{AppId:'10681'}]", "Error", "acctoken is empty")]
     [InlineData("IYZJUnifiedProcessService", "DelTodoMsg", "[{AppId:'10681'}]", "Error", "acctoken is empty")]
     [InlineData("IIMSdkInfoService", "GetIMSdkTicket", "['pv','flag','biz',1700000000]", "error", "无法查找到云之家团队id信息")]
