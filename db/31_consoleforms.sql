@@ -17,3 +17,45 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_H5UserLayout</Id><Key>BOS_H5UserLayout</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_H5UserLayout', 2052, 'H5用户布局') ON CONFLICT DO NOTHING;
+-- The cached data of custom layout cards (BOS_H5CardLayoutDataCache) that the layout-card cache schedule refreshes or deletes
+-- (LayoutCardDataCacheService); its table name is chosen, the code names none.
+CREATE TABLE IF NOT EXISTS T_BAS_H5CARDLAYOUTDATACACHE (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FFORBITSTATUS char(1) NOT NULL DEFAULT '0';
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FCREATORID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FCREATEDATE timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FUPDATETIME timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FEXCTIME timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FEXCTIMEEND timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FEXCRESULT char(1);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FREMARKS varchar(2000);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FOBJECTTYPE varchar(100);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FEXTANDPARAMETER varchar(2000);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FCACHETYPE varchar(20);
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FSETCONDITION bytea;
+ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FLOADDATA bytea;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_H5CardLayoutDataCache', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_H5CardLayoutDataCache</Id><Name>自定义界面缓存数据</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_H5CardLayoutDataCache</Id><Key>BOS_H5CardLayoutDataCache</Key><Name>自定义界面缓存数据</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_H5CARDLAYOUTDATACACHE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FForbitStatus</Id><Key>FForbitStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBITSTATUS</FieldName><PropertyName>FForbitStatus</PropertyName></TextField>
+<BaseDataField><Id>FCreatorId</Id><Key>FCreatorId</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATORID</FieldName><PropertyName>FCreatorId</PropertyName><LookUpObjectID>SEC_User</LookUpObjectID></BaseDataField>
+<DateTimeField><Id>FCreateDate</Id><Key>FCreateDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEDATE</FieldName><PropertyName>FCreateDate</PropertyName></DateTimeField>
+<DateTimeField><Id>FUpdateTime</Id><Key>FUpdateTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUPDATETIME</FieldName><PropertyName>FUpdateTime</PropertyName></DateTimeField>
+<DateTimeField><Id>FExcTime</Id><Key>FExcTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCTIME</FieldName><PropertyName>FExcTime</PropertyName></DateTimeField>
+<DateTimeField><Id>FExcTimeEnd</Id><Key>FExcTimeEnd</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCTIMEEND</FieldName><PropertyName>FExcTimeEnd</PropertyName></DateTimeField>
+<TextField><Id>FExcResult</Id><Key>FExcResult</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCRESULT</FieldName><PropertyName>FExcResult</PropertyName></TextField>
+<TextField><Id>FRemarks</Id><Key>FRemarks</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FREMARKS</FieldName><PropertyName>FRemarks</PropertyName></TextField>
+<BaseDataField><Id>FObjectType</Id><Key>FObjectType</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOBJECTTYPE</FieldName><PropertyName>FObjectType</PropertyName></BaseDataField>
+<TextField><Id>FExtandParameter</Id><Key>FExtandParameter</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXTANDPARAMETER</FieldName><PropertyName>FExtandParameter</PropertyName></TextField>
+<TextField><Id>FCacheType</Id><Key>FCacheType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCACHETYPE</FieldName><PropertyName>FCacheType</PropertyName></TextField>
+<ImageField><Id>FSetCondition</Id><Key>FSetCondition</Key><EntityKey>FBillHead</EntityKey><FieldName>FSETCONDITION</FieldName><PropertyName>FSetCondition</PropertyName></ImageField>
+<ImageField><Id>FLoadData</Id><Key>FLoadData</Key><EntityKey>FBillHead</EntityKey><FieldName>FLOADDATA</FieldName><PropertyName>FLoadData</PropertyName></ImageField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_H5CardLayoutDataCache</Id><Key>BOS_H5CardLayoutDataCache</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_H5CardLayoutDataCache', 2052, '自定义界面缓存数据') ON CONFLICT DO NOTHING;
+-- The users' logins by client type, by which the schedule finds a card's creator online.
+CREATE TABLE IF NOT EXISTS T_BAS_USERLOGINRECORD (FID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FUSERID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FDATETIME timestamp;
+ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FCLIENTTYPE varchar(10);

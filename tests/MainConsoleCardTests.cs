@@ -5,7 +5,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 79; the user layout form of db/31_consoleforms.sql).
+// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 77, 79; the layout forms of db/31_consoleforms.sql).
 public class MainConsoleCardTests
 {
     private readonly Context ctx = Program.Start();
@@ -73,6 +73,20 @@ public class MainConsoleCardTests
             + " INSERT INTO T_BAS_CARDCACHEDATA (FID, FCARDID, FLASTUPDATETIME) VALUES (7601, 76, now() - interval '2 day'), (7602, 76, now())");
         Program.Call("AutoCardCacheData", "Run", JArray.Parse("[{Id:'s76'}]"));
         Assert.Equal(7602, DBUtils.ExecuteScalar<int>(ctx, "SELECT FID FROM T_BAS_CARDCACHEDATA WHERE FCARDID = 76", 0));
+    }
+
+    [Fact]
+    public void LayoutCardCachesOfActiveCreatorsAskTheUnreachableManagementSiteWhoIsOnline()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTDATACACHE; DELETE FROM T_SEC_USER WHERE FUSERID IN (7701, 7702);"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FFORBIDSTATUS) VALUES (7701, 'u77a', 'A'), (7702, 'u77b', 'B');"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTDATACACHE (FID, FCREATORID, FCREATEDATE, FUPDATETIME, FOBJECTTYPE) VALUES"
+            + " (7701, 7701, now(), now(), 'BOS_H5X'), (7702, 7702, now() - interval '1 day', now() - interval '1 day', 'BOS_H5X')");
+        Program.Call("LayoutCardDataCacheService", "Run", JArray.Parse("[{Id:'s77'}]"));
+        DBUtils.Execute(ctx, "UPDATE T_BAS_H5CARDLAYOUTDATACACHE SET FCREATEDATE = now() - interval '1 day', FUPDATETIME = now() - interval '1 day' WHERE FID = 7701");
+        var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("LayoutCardDataCacheService", "Run", JArray.Parse("[{Id:'s77'}]")));
+        Assert.IsType<System.Net.WebException>(e.InnerException);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTDATACACHE");
     }
 
     [Fact]

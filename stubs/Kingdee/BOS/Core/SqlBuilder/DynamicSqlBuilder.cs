@@ -310,6 +310,19 @@ namespace Kingdee.BOS.Core.SqlBuilder
                 this.AddSelectTable(table);
                 return table.PkFullFieldName;
             }
+            // A column of the object a base-data field refers to ("FCreatorId.FForbidStatus"): its look-up table joins on the field's column.
+            int dot = key.IndexOf('.');
+            SelectField refField = dot > 0 ? this.QueryInfo.GetSelectField(key.Substring(0, dot)) : null;
+            LookUpObject lookUp = refField == null ? null : (refField.Field as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField)?.LookUpObject;
+            if (lookUp != null && !string.IsNullOrEmpty(lookUp.TableName))
+            {
+                string alias = "r_" + refField.Key;
+                if (!this.ExtJoinTables.Any(e => e.TableNameAs == alias))
+                {
+                    this.ExtJoinTables.Add(new ExtJoinTableDescription { TableName = lookUp.TableName, TableNameAs = alias, FieldName = lookUp.PkFieldName, ScourceKey = refField.Key });
+                }
+                return alias + "." + key.Substring(dot + 1);
+            }
             return key;
         }
     }
