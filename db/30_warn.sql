@@ -204,6 +204,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
 <TextField><Id>FAccountID</Id><Key>FAccountID</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FACCOUNTID</FieldName><PropertyName>AccountID</PropertyName></TextField>
 <TextField><Id>FAccountKey</Id><Key>FAccountKey</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FACCOUNTKEY</FieldName><PropertyName>AccountKey</PropertyName></TextField>
+<TextField><Id>FAccountKeyEncrp</Id><Key>FAccountKeyEncrp</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FACCOUNTKEYENCRP</FieldName><PropertyName>AccountKeyEncrp</PropertyName></TextField>
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_PublicAccount</Id><Key>BOS_PublicAccount</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PublicAccount', 2052, '公共号') ON CONFLICT DO NOTHING;

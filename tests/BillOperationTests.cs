@@ -39,6 +39,12 @@ public class BillOperationTests
     }
 
     [Fact]
+    public void StoringASystemParameterStopsAtTheLicenceCheck()
+    {
+        Assert.Contains("licence does not allow the operation Save of BOS_PlatformConfig", Refusal("ISystemParameterService", "Save", "['BOS_PlatformConfig',{},0,0,false]"));
+    }
+
+    [Fact]
     public void AuditingABillsStatusStopsAtTheLicenceCheck()
     {
         Assert.Contains("licence does not allow the operation Audit", Refusal("SetStatusService", "SetBillStatus", "['BOS_TestBill',[{'Key':100001,'Value':0}],[],'Audit',null]"));

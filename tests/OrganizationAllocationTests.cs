@@ -84,4 +84,16 @@ public class OrganizationAllocationTests
         var orgs = (DynamicObject[])Program.Call("IOrganizationService", "GetCreateOrg", new JArray("BD_Department", ""));
         Assert.Contains(orgs, o => (string)o["Number"] == "T87-ORG");
     }
+
+    [Fact]
+    public void PastedMaterialsAreCheckedForPolicyAndStatusInTheMainOrg()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_MATERIAL WHERE FMATERIALID IN (8801, 8802);"
+            + " INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATEORGID, FUSEORGID) VALUES (8801, 8801, 'M87-1', 'C', 'A', 1, 1), (8802, 8802, 'M87-2', 'A', 'A', 1, 1)");
+        var own = JObject.FromObject(Program.Call("IOrganizationService", "NeedAllocateMaterial", JArray.Parse("[{'a':'M87-1','b':'M87-2'},1]")));
+        Assert.Equal(new[] { "b" }, ((JObject)own["dicErrorMessages"]).Properties().Select(p => p.Name).ToArray());
+        Assert.Contains("不是【已审核】", (string)own["dicErrorMessages"]["b"]);
+        var other = JObject.FromObject(Program.Call("IOrganizationService", "NeedAllocateMaterial", JArray.Parse("[{'a':'M87-1'},8790]")));
+        Assert.Contains("缺少分配到当前组织的基础资料控制策略", (string)other["dicErrorMessages"]["a"]);
+    }
 }

@@ -40,4 +40,17 @@ public class PublicAccountTests
         Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT count(1) FROM T_BAS_PUBLICACCOUNT WHERE FACCOUNTKEY <> '' OR FACCOUNTID <> '' OR FSTATUS <> 0"));
         Assert.Equal("cipher", DBUtils.ExecuteScalar<string>(ctx, "SELECT FACCOUNTKEYENCRP FROM T_BAS_PUBLICACCOUNT WHERE FID = 90235"));
     }
+
+    [Fact]
+    public void AnAccountLoadsByIdWithItsPlainKeyAndItsKeyIsNotEncryptedWithoutTheKeyScheme()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_PUBLICACCOUNT WHERE FID = 90235;"
+            + " INSERT INTO T_BAS_PUBLICACCOUNT (FID, FACCOUNTID, FACCOUNTKEY, FACCOUNTKEYENCRP) VALUES (90235, 't2-byid', 'k-235', ' ')");
+        var account = (Kingdee.BOS.Orm.DataEntity.DynamicObject)Program.Call("IPublicAccountService", "GetPublicAccountByID", new JArray(90235));
+        Assert.Equal("k-235", account["AccountKey"]);
+        Assert.Null(Program.Call("IPublicAccountService", "GetPublicAccountByID", new JArray(90239)));
+
+        Assert.ThrowsAny<System.Exception>(() => Program.Call("IPublicAccountService", "EncryptAccountKey", new JArray()));
+        Assert.Equal(" ", DBUtils.ExecuteScalar<string>(ctx, "SELECT FACCOUNTKEYENCRP FROM T_BAS_PUBLICACCOUNT WHERE FID = 90235", null));
+    }
 }

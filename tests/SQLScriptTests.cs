@@ -51,4 +51,12 @@ public class SQLScriptTests
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE (FDETAILFUNCID='T23D')", script);
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE 1=2", (((Dictionary<string, string>)Call("CreateMenuScriptByBO", new JArray("T23_NONE")))["SQLScript"]));
     }
+
+    [Fact]
+    public void AStatementsRowsComeBackAsATable()
+    {
+        var rows = (DataTable)Call("GetTableBySQL", "SELECT FID, FNAME FROM T_BOS_EXCELPRINT WHERE FBILLFORMID = 'T23_NONE' UNION ALL SELECT 't78', 'x'");
+        Assert.Equal("t78", rows.Rows[0]["fid"]);
+        Assert.Equal(1, rows.Rows.Count);
+    }
 }

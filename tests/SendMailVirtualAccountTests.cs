@@ -24,7 +24,7 @@ public class SendMailVirtualAccountTests
         Assert.Equal("获取邮箱虚拟账户失败。", none.Message);
 
         DBUtils.Execute(ctx, "INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT) VALUES ('t84s', '127.0.0.1', '25');"
-            + " INSERT INTO T_BAS_MAILVIRTUALACCOUNT (FID, FACCOUNT, FEMAILADDRESS, FUSERNAME, FPASSWORD, FMAILSERVER) VALUES ('t84v', 'sys', 'sys@example.com', 'sys', 'p', 't84s')");
+            + " INSERT INTO T_BAS_MAILVIRTUALACCOUNT (FID, FACCOUNT, FEMAILADDRESS, FUSERNAME, FPASSWORD, FMAILSERVER) VALUES (8401, 'sys', 'sys@example.com', 'sys', 'p', 't84s')");
         ResultInfo sent = Send();
         Assert.False(sent.Successful);
         Assert.Contains("127.0.0.1 is not reachable", sent.Message);
