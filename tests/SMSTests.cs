@@ -70,4 +70,15 @@ public class SMSTests
             JArray.Parse("[[{\"ReceiverUser\":8261},{\"ReceiverUser\":8262}]]"));
         Assert.Equal("13900008261", Assert.Single(receivers).Phone);
     }
+
+    [Fact]
+    public void CloudSignaturesAndTheKingdeeGatewayNeedTheUnreachableManagementCentre()
+    {
+        var refused = Assert.Throws<TargetInvocationException>(() => Program.Call("ISMSService", "GetSMSSignatureList", JArray.Parse("[{}]")));
+        Assert.IsType<System.Net.WebException>(refused.InnerException);
+        refused = Assert.Throws<TargetInvocationException>(() => Program.Call("ISMSService", "CheckKingdeeSMSServer", new JArray()));
+        Assert.IsType<System.Net.WebException>(refused.InnerException);
+        var check = (Kingdee.BOS.BusinessEntity.SMSConfig.SMSCheckResultInfo)Program.Call("SMSService", "CheckSMSServer", new JArray("127.0.0.1:9", "u", "p"));
+        Assert.Equal(0, check.SendResultId);
+    }
 }
