@@ -97,6 +97,11 @@ public class AllocateTests
             saved["Id"] = 9901L;
             saved["CreateOrgId_Id"] = 1L;
             saved["UseOrgId_Id"] = 1L;
+            // Both organisation fields refer to the same organisation object.
+            var org = new DynamicObject(((Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField)dept.GetField("FCreateOrgId")).RefFormDynamicObjectType);
+            org["Id"] = 1L;
+            saved["CreateOrgId"] = org;
+            saved["UseOrgId"] = org;
             plugIn.AfterExecuteOperationTransaction(new AfterExecuteOperationTransaction(new[] { new ExtendedDataEntity(saved, 0, 0) }) { DataEntitys = new[] { saved } });
             Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_ORG_SYNCALLOCATEDELAY WHERE FFORMID = 'BD_Department' AND FBASEDATAID = '9901'", 0));
         }

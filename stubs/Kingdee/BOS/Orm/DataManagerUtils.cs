@@ -411,13 +411,17 @@ namespace Kingdee.BOS.Orm
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
-                    // Texts given as language rows are the texts of their locales.
+                    // Texts given as language rows are the texts of the locales the text itself does not hold (a text set on
+                    // the object after its load wins over the row read with it).
                     foreach (DynamicObject textRow in LanguageRows(item) ?? new DynamicObjectCollection(null))
                     {
                         foreach (ISimpleProperty text in texts.Where(t => textRow.DynamicObjectType.Properties.ContainsKey(t.Name)))
                         {
                             LocaleValue value = text.GetValue(item) as LocaleValue ?? new LocaleValue();
-                            value[Convert.ToInt32(textRow["LocaleId"])] = textRow[text.Name] as string;
+                            if (!value.ContainsKey(Convert.ToInt32(textRow["LocaleId"])))
+                            {
+                                value[Convert.ToInt32(textRow["LocaleId"])] = textRow[text.Name] as string;
+                            }
                             text.SetValue(item, value);
                         }
                     }
