@@ -95,10 +95,8 @@ public class AllocateTests
             plugIn.SetContext(ctx, dept, dept.GetForm().GetOperation("Save"), OperateOption.Create());
             DynamicObject saved = new DynamicObject(dept.GetDynamicObjectType());
             saved["Id"] = 9901L;
-            saved["CreateOrgId_Id"] = 1L;
-            saved["UseOrgId_Id"] = 1L;
-            // Both organisation fields refer to the same organisation object.
-            var org = new DynamicObject(((Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField)dept.GetField("FCreateOrgId")).RefFormDynamicObjectType);
+            // The creating and using organisation are the same organisation object, as the save loads them.
+            DynamicObject org = new DynamicObject(((Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField)dept.GetField("FCreateOrgId")).RefFormDynamicObjectType);
             org["Id"] = 1L;
             saved["CreateOrgId"] = org;
             saved["UseOrgId"] = org;
