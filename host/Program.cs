@@ -216,7 +216,7 @@ namespace Kingdee.BOS.App.Host
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
                         values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
                             ? new Kingdee.BOS.Core.DynamicForm.OperationResult()
-                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : arg.ToObject(type, Json);
+                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : ToValue(arg, type);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
@@ -271,6 +271,30 @@ namespace Kingdee.BOS.App.Host
                 return result;
             }
             throw new MissingMethodException(targetType.FullName, method);
+        }
+
+        // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
+        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given.
+        private static object ToValue(JToken arg, Type type)
+        {
+            if (type == typeof(object) && arg.Type == JTokenType.Array)
+            {
+                return arg.All(t => t.Type == JTokenType.String) ? (object)arg.ToObject<List<string>>() : arg.Select(t => ToValue(t, type)).ToList();
+            }
+            if (type == typeof(object) && arg.Type == JTokenType.Object)
+            {
+                return ((JObject)arg).Properties().ToDictionary(p => p.Name, p => ToValue(p.Value, type));
+            }
+            if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
+            {
+                List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())
+                    .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && ((JObject)arg).Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
+                if (classes.Count == 1)
+                {
+                    return arg.ToObject(classes[0], Json);
+                }
+            }
+            return arg.ToObject(type, Json);
         }
 
         private static bool IsDocuments(Type type)

@@ -19,4 +19,12 @@ public class HostRequestTests
         var result = Assert.IsType<UnifiedProcessResult<object>>(Program.Call("IYZJUnifiedProcessService", "SendToDoMsg", JArray.Parse("[{AppId:'10681'}]")));
         Assert.False(result.Success);
     }
+
+    // Base 68: an abstract data-centre argument is built as the one class that has every member given (a Windows user: SQL Server's).
+    [Fact]
+    public void AnAbstractArgumentIsBuiltAsTheOneClassHoldingItsMembers()
+    {
+        var info = Assert.IsType<Kingdee.BOS.App.EnvironmentDetect.SqlServerDataBaseInfo>(Program.Call("EnvironmentDetectHelper", "ConvertDataBase", JArray.Parse("[{DatabaseType:0,ServerInstance:'db1',IsWindiwsUser:true},false]")));
+        Assert.Equal("db1", info.ServerInstance);
+    }
 }

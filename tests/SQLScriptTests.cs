@@ -51,4 +51,15 @@ public class SQLScriptTests
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE (FDETAILFUNCID='T23D')", script);
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE 1=2", (((Dictionary<string, string>)Call("CreateMenuScriptByBO", new JArray("T23_NONE")))["SQLScript"]));
     }
+    // Inout 26: the organisation numbers arrive as the list of strings the generator takes; an organisation's parameters come out as pre-insert XML.
+    [Fact]
+    public void SystemParametersOfTheListedOrganisationsAreWrittenAsPreInsertXml()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8262; DELETE FROM T_BAS_SYSPARAMETER WHERE FORGID = 8262;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (8262, 'O8262');"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FORGID, FPARAMETERS) VALUES ('p8262', 'P8262', 8262, '<P8262/>')");
+        string xml = (string)Call("GetBusinessDataXMLScript", "SystemParameter", new JArray("O8262", "O8263"));
+        Assert.Contains("P8262", xml);
+        Assert.Contains("O8262", xml);
+    }
 }

@@ -99,4 +99,12 @@ public class ScheduleServiceTests
         Service().DeleteSchedule(ctx, "sv_w25");
         Assert.Null(Service().GetSchedule(ctx, "sv_w25").ScheduleId);
     }
+    // Base 27: the PaaS entry runs the schedule on a background task, which ends before the call returns.
+    [Fact]
+    public void ThePaaSEntryRunsTheScheduleInTheBackground()
+    {
+        Insert("sv_paas", Plugin, "0", 0, 60, "", -150);
+        Program.Call("IPaaSScheduleService", "RunSchedule", JArray.Parse("[{'ScheduleId':'sv_paas'}]"));
+        Assert.StartsWith("成功完成执行", Row("sv_paas").Item3);
+    }
 }
