@@ -25,6 +25,8 @@ namespace Kingdee.BOS.App.Data
         private static readonly Regex ExistsCardinalityRegex = new Regex(@"\bEXISTS\s*\(\s*\((SELECT b\.FID FROM unnest\(@\w+\) b\(FID\))\)", RegexOptions.IgnoreCase);
 
         private static readonly Regex DeleteRegex = new Regex(@"\bDELETE\s+(?!FROM\b)(?=[\w.]+\s+WHERE\b)", RegexOptions.IgnoreCase);
+        // DELETE T FROM T t1 JOIN U t2 ON c WHERE w: PostgreSQL joins the other table with USING, its condition joined to the WHERE.
+        private static readonly Regex DeleteJoinRegex = new Regex(@"\bDELETE\s+([\w.]+)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+(.*?)\s+WHERE\s+", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
@@ -503,7 +505,7 @@ namespace Kingdee.BOS.App.Data
         };
 
         // The schema table of the platform's reader: ColumnName, ColumnSize, NumbericScale, DataTypeName and an integer ProviderType in the platform's type names,
-        // AllowDBNull as 1 or 0, IsKey and DefaultValue, read from PostgreSQL's description of the statement.
+        // AllowDBNull and IsKey as booleans, and DefaultValue, read from PostgreSQL's description of the statement.
         private static DataTable GetSchemaTable(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
             DataTable schema = new DataTable("SchemaTable");
@@ -514,7 +516,7 @@ namespace Kingdee.BOS.App.Data
             schema.Columns.Add("DataType", typeof(Type));
             schema.Columns.Add("DataTypeName", typeof(string));
             schema.Columns.Add("ProviderType", typeof(int));
-            schema.Columns.Add("AllowDBNull", typeof(int));
+            schema.Columns.Add("AllowDBNull", typeof(bool));
             schema.Columns.Add("IsKey", typeof(bool));
             schema.Columns.Add("DefaultValue", typeof(string));
             return Run(command =>
@@ -530,7 +532,7 @@ namespace Kingdee.BOS.App.Data
                         }
                         int size = column.ColumnSize > 0 ? column.ColumnSize.Value : type == DbType.Decimal ? column.NumericPrecision ?? 0 : 0;
                         schema.Rows.Add(SourceName(command.CommandText, column.ColumnName), column.ColumnOrdinal ?? 0, size, column.NumericScale ?? 0, column.DataType, TypeNames[type], (int)type,
-                            column.AllowDBNull == false ? 0 : 1, column.IsKey == true, Regex.Replace(column.DefaultValue ?? string.Empty, @"::[\w ]+$", string.Empty));
+                            column.AllowDBNull != false, column.IsKey == true, Regex.Replace(column.DefaultValue ?? string.Empty, @"::[\w ]+$", string.Empty));
                     }
                 }
                 return schema;
@@ -955,6 +957,7 @@ namespace Kingdee.BOS.App.Data
             sql = ExecRegex.Replace(sql, "CALL $1($2)");
             // ALTER TABLE t ADD (a type, b type): one ADD a column.
             sql = AlterAddRegex.Replace(sql, m => m.Groups[1].Value + " ADD " + string.Join(", ADD ", SplitTopLevel(m.Groups[2].Value)));
+            sql = DeleteJoinRegex.Replace(sql, "DELETE FROM $1 $2 USING $3 $4 WHERE ($5) AND ");
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
