@@ -42,4 +42,19 @@ public class SendMailTests
         Assert.Equal("m69@example.com", (string)contacts.Single()["Email"]);
         Assert.Empty(JArray.FromObject(Program.Call("ISendMailService", "GetUserContacts", JArray.Parse("[[]]"))));
     }
+
+    // Root-mz 69: a user's mail account is loaded with its sending server (a base-data reference); an account with no server gives only the sender.
+    [Fact]
+    public void AMailAccountIsLoadedWithTheSettingsOfItsServer()
+    {
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, "DELETE FROM T_BAS_MAILACCOUNT WHERE FUSERID IN (8271, 8272); DELETE FROM T_BAS_MAILSERVER WHERE FID = 's8271';"
+            + " INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT, FSSL) VALUES ('s8271', 'smtp.local', '2525', '1');"
+            + " INSERT INTO T_BAS_MAILACCOUNT (FID, FUSERID, FACCOUNT, FEMAILADDRESS, FUSERNAME, FPASSWORD, FSENDMAILSERVER) VALUES"
+            + " ('a8271', 8271, 'u71', 'u71@example.com', 'u71', ' pw ', 's8271'), ('a8272', 8272, 'u72', 'u72@example.com', 'u72', 'x', NULL)");
+        var info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", JArray.Parse("[8271]"));
+        Assert.Equal("smtp.local|2525|True|pw|u71@example.com", string.Join("|", info.SmtpHost, info.SmtpPort, info.EnableSSL, info.Password, info.From));
+        info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", JArray.Parse("[8272]"));
+        Assert.Equal("|u72@example.com", info.SmtpHost + "|" + info.From);
+        Assert.False((bool)Program.Call("ISendMailService", "CheckMailServerSet", JArray.Parse("[8273]")));
+    }
 }
