@@ -153,6 +153,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FBaseObjectId</Id><Key>FBaseObjectId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBASEOBJECTID</FieldName><PropertyName>FBaseObjectId</PropertyName></TextField>
 <TextField><Id>FInheritPath</Id><Key>FInheritPath</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FINHERITPATH</FieldName><PropertyName>FInheritPath</PropertyName></TextField>
 <TextField><Id>FMainVersion</Id><Key>FMainVersion</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAINVERSION</FieldName><PropertyName>FMainVersion</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ObjectType', 2052, '业务对象') ON CONFLICT DO NOTHING;

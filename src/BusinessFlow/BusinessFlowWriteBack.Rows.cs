@@ -145,6 +145,11 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 {
                     rule.TargetDataEntity = row.DataEntity;
                 }
+                // A snapshot stores the link row's own source row without its id.
+                foreach (WSRow<Id> source in rule.SRs.Where(s => s.SId == null))
+                {
+                    source.SId = row.SId;
+                }
                 yield return rule;
             }
         }

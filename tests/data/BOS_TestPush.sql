@@ -53,5 +53,18 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
 </FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><ConvertFilterPolicyElement><Id>FilterPolicy</Id><Key>FilterPolicy</Key><CustFilter>FQty &gt; 10</CustFilter></ConvertFilterPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-BT', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-BT</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-BT</Id><Key>BOS_TestBill-BOS_TestTgtBill-BT</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><BillTypeMapPolicyElement><Id>BillTypePolicy</Id><Key>BillTypePolicy</Key><BillTypeMaps><BillTypeMapElement><SourceBillTypeId></SourceBillTypeId><TargetBillTypeId>TBT_CLOSED</TargetBillTypeId></BillTypeMapElement></BillTypeMaps></BillTypeMapPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
+-- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity.
+INSERT INTO T_BF_WRITEBACKRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FRULEID, FSOURCEFORMID, FTARGETFORMID, FKERNELXML) VALUES ('BOS_TestTgtBill-WB', 780, 'BOS', '1', '1', 0, 'BOS_TestTgtBill-WB', 'BOS_TestBill', 'BOS_TestTgtBill',
+'<WriteBackRuleMetadata><Id>BOS_TestTgtBill-WB</Id><Name>测试反写</Name><ModelTypeId>780</ModelTypeId><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rule><Id>BOS_TestTgtBill-WB</Id><Key>BOS_TestTgtBill-WB</Key><Name>测试反写</Name>
+<SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><SourceCommitFieldKey>FJoinQty</SourceCommitFieldKey><Formula>FQty</Formula><ForbidStatus>A</ForbidStatus><SysStatus>0</SysStatus>
+<AutoFitFreeFlow>true</AutoFitFreeFlow><AutoFitAllFlows>true</AutoFitAllFlows><ExcessCheckType>AllowExceed</ExcessCheckType></Rule></WriteBackRuleMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_BF_WRITEBACKRULECUST (FID, FFORBIDSTATUS) VALUES ('BOS_TestTgtBill-WB', 'A') ON CONFLICT DO NOTHING;

@@ -240,6 +240,8 @@ namespace Kingdee.BOS.Orm
                 ISimpleProperty pk = PrimaryKey(dt);
                 List<ISimpleProperty> columns = Columns(dt);
                 bool extraKey = parentKeyColumn != null && !columns.Any(c => c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
+                // A row that declares its parent's key column and holds no value there takes its parent's key.
+                ISimpleProperty keyColumn = parentKeyColumn == null ? null : columns.FirstOrDefault(c => c != pk && c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
@@ -252,6 +254,10 @@ namespace Kingdee.BOS.Orm
                     SqlParam keyParam = Param("@PK", pk, key);
                     bool exists = (entity != null && entity.DataEntityState.FromDatabase)
                         || Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, "SELECT COUNT(1) FROM " + TableName(dt) + " WHERE " + pk.Alias + " = @PK", new SqlParam[] { keyParam })) > 0;
+                    if (keyColumn != null && IsEmpty(keyColumn.GetValue(item)))
+                    {
+                        keyColumn.SetValue(item, parentKey(item));
+                    }
                     List<string> names = columns.Select(c => c.Alias).ToList();
                     List<SqlParam> parameters = columns.Select((c, i) => Param("@P" + i, c, c.GetValue(item))).ToList();
                     if (extraKey)

@@ -170,7 +170,9 @@ namespace Kingdee.BOS.Serialization
                         IDataEntityType actualType;
                         if (!this.Binder.TryBindToType(XmlConvert.DecodeName(itemElement.LocalName), new Dictionary<string, string>(), out actualType))
                         {
-                            actualType = itemType;
+                            // An item of a derived type the binder does not know is read in the type of its name.
+                            Type named = this.ResolvePlainType(XmlConvert.DecodeName(itemElement.LocalName), typeof(object));
+                            actualType = named != null && !IsPlain(named) ? OrmUtils.GetDataEntityType(named) : itemType;
                         }
                         object item = actualType.CreateInstance();
                         this.ReadProperties(itemElement, actualType, item);
@@ -360,6 +362,13 @@ namespace Kingdee.BOS.Serialization
                     this.WritePlain(writer, value, path);
                     writer.WriteEndElement();
                 }
+                else if (OrmUtils.GetDataEntityType(value).Properties.Count > 0)
+                {
+                    // An element of its own data entity type (a flow's chart) is written by its properties.
+                    writer.WriteStartElement(XmlConvert.EncodeLocalName(p.Name));
+                    this.WriteProperties(writer, OrmUtils.GetDataEntityType(value), value, false);
+                    writer.WriteEndElement();
+                }
             }
             path.RemoveAt(path.Count - 1);
         }
@@ -406,6 +415,17 @@ namespace Kingdee.BOS.Serialization
                 else
                 {
                     Type type = child.HasAttribute("type") ? this.ResolvePlainType(child.GetAttribute("type"), p.PropertyType) : p.PropertyType;
+                    if (type != null && !IsPlain(type) && !IsSimple(type) && !type.IsAbstract && OrmUtils.GetDataEntityType(type).Properties.Count > 0)
+                    {
+                        IDataEntityType dt = OrmUtils.GetDataEntityType(type);
+                        object entity = dt.CreateInstance();
+                        this.ReadProperties(child, dt, entity);
+                        if (settable)
+                        {
+                            p.SetValue(target, entity, null);
+                        }
+                        continue;
+                    }
                     if (type == null || !IsPlain(type))
                     {
                         continue;

@@ -66,7 +66,7 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
 
         public DynamicObjectCollection AmountEntity
         {
-            get { return (DynamicObjectCollection)this.DataEntity["AmountEntity"]; }
+            get { return (DynamicObjectCollection)this.DataEntity["Amount"]; }
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
             BusinessFlowInstanceType.Register(instanceType);
             this.RegisterComplexProperty("Instance", instanceType, false, new DbIgnoreAttribute());
             this.AmountEntityType = new BusinessFlowTrackerAmountType(amountTableName);
-            this.RegisterCollectionProperty("AmountEntity", this.AmountEntityType);
+            this.RegisterCollectionProperty("Amount", this.AmountEntityType);
         }
 
         public BusinessFlowTrackerAmountType AmountEntityType { get; private set; }

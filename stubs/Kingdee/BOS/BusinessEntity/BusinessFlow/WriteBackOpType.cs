@@ -3,7 +3,8 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
 {
     public enum WriteBackOpType
     {
-        Draft,
+        // Numbered from 1: a tracker whose operation is not yet set (0) is in none of them.
+        Draft = 1,
         Save,
         Delete,
         Audit,

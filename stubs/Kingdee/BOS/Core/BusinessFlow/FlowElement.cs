@@ -14,6 +14,14 @@ namespace Kingdee.BOS.Core.BusinessFlow
     [DataEntityType]
     public class FlowElement : Element
     {
+        // The flow's id (its version's id) is stored with the chart.
+        [SimpleProperty]
+        public new string Id
+        {
+            get { return base.Id; }
+            set { base.Id = value; }
+        }
+
         [SimpleProperty]
         public string ObjectTypeId { get; set; }
 

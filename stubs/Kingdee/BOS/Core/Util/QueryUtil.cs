@@ -8,11 +8,11 @@ namespace Kingdee.BOS.Core.Util
 {
     public static class QueryUtil
     {
-        // A table of the keys (one column FID) to join on.
+        // A table of the keys (one column FID) to join on, or a condition on the key.
         public static Tuple<string, SqlParam> GetFilterByPkName(string pkName, IEnumerable ids, bool isTable)
         {
             SqlParam param = KeysParam(pkName, ids);
-            return Tuple.Create("(SELECT UNNEST(" + param.Name + ") AS FID)", param);
+            return Tuple.Create(isTable ? "(SELECT UNNEST(" + param.Name + ") AS FID)" : pkName + " = ANY(" + param.Name + ")", param);
         }
 
         // A condition that the key is none of the keys.
