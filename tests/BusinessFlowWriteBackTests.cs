@@ -60,8 +60,8 @@ public class BusinessFlowWriteBackTests
         Assert.Contains("在表定义(T_BF_TableDefine)中不存在", (error.InnerException ?? error).Message);
     }
 
-    [Fact]
-    public void BreakingALinkMarksTheRouteAndDropsTheLinkRow()
+    // The target bill as the save operation stores it before it tracks the links.
+    private void StoreBill(Action check)
     {
         DBUtils.Execute(ctx, "DELETE FROM T_TEST_TGTBILL WHERE FID = 93301; DELETE FROM T_TEST_TGTBILLENTRY WHERE FID = 93301; DELETE FROM T_TEST_TGTBILLENTRY_LK WHERE FENTRYID = 93311;"
             + " INSERT INTO T_TEST_TGTBILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93301, 'T93301', 'A'); INSERT INTO T_TEST_TGTBILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (93311, 93301, 1, 'M1', 2);"
@@ -69,15 +69,41 @@ public class BusinessFlowWriteBackTests
         try
         {
             Program.Call("IBusinessFlowTrackerService", "Save", Bill(2));
-            var result = (BreakFlowResult)Program.Call("IBusinessFlowTrackerService", "BreakBusinessFlow", JArray.Parse(
-                "[{SourceFormId:'BOS_TestBill',SourceEntityKey:'FEntity',TargetFormId:'BOS_TestTgtBill',TargetEntityKey:'FEntity',Rows:[{SId:100011,SBillId:100001,TId:93311,TBillId:93301}]}]"));
-            Assert.True(result.IsSuccess, result.Message);
-            Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT FISBREAK FROM T_BF_INSTANCEENTRY WHERE FSID = 100011 AND FTID = 93311", -1));
-            Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILLENTRY_LK WHERE FENTRYID = 93311", -1));
+            check();
         }
         finally
         {
             DBUtils.Execute(ctx, "DELETE FROM T_TEST_TGTBILL WHERE FID = 93301; DELETE FROM T_TEST_TGTBILLENTRY WHERE FID = 93301; DELETE FROM T_TEST_TGTBILLENTRY_LK WHERE FENTRYID = 93311");
         }
+    }
+
+    [Fact]
+    public void TheLinkedRowsAreTracedAStepUpSideBySideAndAsTheWholeFlow()
+    {
+        StoreBill(() =>
+        {
+            var target = (TableDefine)Program.Call("IBusinessFlowService", "LoadTableDefine", JArray.Parse("['T_TEST_TGTBILLENTRY']"));
+            var up = new Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowDataService().GetTrackNodes(ctx, new Dictionary<TableDefine, List<long>> { { target, new List<long> { 93311 } } }, false);
+            Assert.Equal(new[] { 100011L }, up["T_TEST_BILLENTRY"]);
+            var table = (Kingdee.BOS.Core.BusinessFlow.ServiceArgs.BuildBFTrackerTempTableResult)Program.Call("IBusinessFlowDataService", "BuildBFTrackerTempTable",
+                JArray.Parse("[{FormId:'BOS_TestTgtBill',EntityKey:'FEntity',EntityIds:[93311],IsNewTracker:true}]"));
+            Assert.Equal(100011L, DBUtils.ExecuteScalar<long>(ctx, "SELECT T_TEST_BILLENTRY FROM " + table.TempTableName + " WHERE T_TEST_TGTBILLENTRY = 93311", 0L));
+            var args = (System.Collections.IList)Program.Call("ITrackAllFlowService", "LoadInstancesByCrossEntityIdArgsById", JArray.Parse("['BOS_TestTgtBill','93301']"));
+            var flows = (List<BusinessFlowInstance>)Program.Call("ITrackAllFlowService", "GetInstanceByCrossEntity", new JArray(JObject.FromObject(args[0])));
+            Assert.Equal("BOS_TestBill", Assert.Single(flows).FirstFormId);
+        });
+    }
+
+    [Fact]
+    public void BreakingALinkMarksTheRouteAndDropsTheLinkRow()
+    {
+        StoreBill(() =>
+        {
+            var result = (BreakFlowResult)Program.Call("IBusinessFlowTrackerService", "BreakBusinessFlow", JArray.Parse(
+                "[{SourceFormId:'BOS_TestBill',SourceEntityKey:'FEntity',TargetFormId:'BOS_TestTgtBill',TargetEntityKey:'FEntity',Rows:[{SId:100011,SBillId:100001,TId:93311,TBillId:93301}]}]"));
+            Assert.True(result.IsSuccess, result.Message);
+            Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT FISBREAK FROM T_BF_INSTANCEENTRY WHERE FSID = 100011 AND FTID = 93311", -1));
+            Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILLENTRY_LK WHERE FENTRYID = 93311", -1));
+        });
     }
 }

@@ -46,6 +46,28 @@ public class ConvertPushTests
     }
 
     [Fact]
+    public void TheBillTypeMapStopsAPushToATargetTypeNoSourceTypeMayReach()
+    {
+        string args = "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-BT','TargetBillTypeId':'{0}','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]";
+        var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(args.Replace("{0}", "TBT_CLOSED"))));
+        Assert.Contains("所选目标单据类型，不允许由本源单下推", error.InnerException.Message);
+        var open = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(args.Replace("{0}", "TBT_OPEN")));
+        Assert.Single(open.TargetDataEntities);
+    }
+
+    [Fact]
+    public void TheDateServiceSetsTheDueDateWhileTheTaxPriceAttachmentAndTailPoliciesLeaveThisBillAsItIs()
+    {
+        DBUtils.Execute(ctx, "UPDATE T_TEST_BILL SET FDATE = '2026-01-10' WHERE FID = 100001");
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-Svc','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        DynamicObject entry = ((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).Single();
+        // The unit M1 stands for days in the service's custom units, and the row's term is its quantity.
+        Assert.Equal(new DateTime(2026, 1, 15), entry["DueDate"]);
+        Assert.Equal(5m, Convert.ToDecimal(entry["Qty"]));
+    }
+
+    [Fact]
     public void TheRulesGroupingOrderPlugInAndBusinessServicePoliciesShapeThePushedBills()
     {
         string rows = "'SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]";

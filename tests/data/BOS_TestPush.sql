@@ -1,6 +1,8 @@
 -- Test data: a target bill (a header, one entry and the entry's link rows) that takes BOS_TestBill's rows, and the conversion rule between them, stored as the metadata service stores forms and rules.
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FNOTE varchar(255));
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
+ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
+ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -15,6 +17,10 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
 <TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName></TextField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
+<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName></DateField>
+<TextField><Id>FDateUnit</Id><Key>FDateUnit</Key><Name>期限单位</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDATEUNIT</FieldName><PropertyName>DateUnit</PropertyName></TextField>
+<IntegerField><Id>FDays</Id><Key>FDays</Key><Name>期限</Name><ElementType>6</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDAYS</FieldName><PropertyName>Days</PropertyName></IntegerField>
+<DateField><Id>FDueDate</Id><Key>FDueDate</Key><Name>到期日</Name><ElementType>22</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDUEDATE</FieldName><PropertyName>DueDate</PropertyName></DateField>
 <TextField><Id>FFlowId</Id><Key>FEntity_Link_FFlowId</Key><ElementType>1</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FFLOWID</FieldName><PropertyName>FlowId</PropertyName></TextField>
 <IntegerField><Id>FFlowLineId</Id><Key>FEntity_Link_FFlowLineId</Key><ElementType>6</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FFLOWLINEID</FieldName><PropertyName>FlowLineId</PropertyName></IntegerField>
 <TextField><Id>FRuleId</Id><Key>FEntity_Link_FRuleId</Key><ElementType>1</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FRULEID</FieldName><PropertyName>RuleId</PropertyName></TextField>
@@ -23,7 +29,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <IntegerField><Id>FSId</Id><Key>FEntity_Link_FSId</Key><ElementType>6</ElementType><EntityKey>FEntity_Link</EntityKey><FieldName>FSID</FieldName><PropertyName>SId</PropertyName></IntegerField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestTgtBill</Id><Key>BOS_TestTgtBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestTgtBill', 2052, '测试目标单', NULL) ON CONFLICT DO NOTHING;
 INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '1',
 '<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill</Id><Key>BOS_TestBill-BOS_TestTgtBill</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><IsDefault>true</IsDefault><ConvertType>OrderPush</ConvertType>
@@ -57,7 +63,23 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 '<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-BT</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-BT</Id><Key>BOS_TestBill-BOS_TestTgtBill-BT</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
 <Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
 <FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
-</FieldMaps></DefaultConvertPolicyElement><BillTypeMapPolicyElement><Id>BillTypePolicy</Id><Key>BillTypePolicy</Key><BillTypeMaps><BillTypeMapElement><SourceBillTypeId></SourceBillTypeId><TargetBillTypeId>TBT_CLOSED</TargetBillTypeId></BillTypeMapElement></BillTypeMaps></BillTypeMapPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><BillTypeMapPolicyElement><Id>BillTypePolicy</Id><Key>BillTypePolicy</Key><BillTypeMaps><BillTypeMapElement><SourceBillTypeId></SourceBillTypeId><TargetBillTypeId>TBT_CLOSED</TargetBillTypeId></BillTypeMapElement></BillTypeMaps></BillTypeMapPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-Svc', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-Svc</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-Svc</Id><Key>BOS_TestBill-BOS_TestTgtBill-Svc</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FDate</SourceFieldKey><TargetFieldKey>FDate</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FMaterialName</SourceFieldKey><TargetFieldKey>FDateUnit</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FDays</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><ConvertFormBusinessPolicyElement><Id>BusinessPolicy</Id><Key>BusinessPolicy</Key><FormBusinessList>
+<FormBusinessService><Id>DueDate</Id><Key>DueDate</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.CalDateTime,Kingdee.BOS.App.Core</PushClassName><Parameters>FSourceDate=FDate,FDateUnitId=FDateUnit,FDateValue=FDays,FTargetDate=FDueDate,FCustomData=C:M1:D:1</Parameters></FormBusinessService>
+<FormBusinessService><Id>Tax</Id><Key>Tax</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.TaxRuleService,Kingdee.BOS.App.Core</PushClassName></FormBusinessService>
+<FormBusinessService><Id>Price</Id><Key>Price</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.GetPurPrice,Kingdee.BOS.App.Core</PushClassName><Parameters>FQty,FQty</Parameters></FormBusinessService>
+<FormBusinessService><Id>Discount</Id><Key>Discount</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.GetPurDiscount,Kingdee.BOS.App.Core</PushClassName><Parameters>FQty,FQty</Parameters></FormBusinessService>
+<FormBusinessService><Id>OrgDefault</Id><Key>OrgDefault</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.SetOrgDefaultValue,Kingdee.BOS.App.Core</PushClassName><Parameters>FQty,FQty</Parameters></FormBusinessService>
+</FormBusinessList></ConvertFormBusinessPolicyElement>
+<ConvertAttachmentPolicyElement><Id>AttachPolicy</Id><Key>AttachPolicy</Key><EnabledHeader>true</EnabledHeader><EnabledEntry>true</EnabledEntry></ConvertAttachmentPolicyElement><ConvertTailDiffPolicyElement><Id>TailPolicy</Id><Key>TailPolicy</Key><IsEnabled>true</IsEnabled></ConvertTailDiffPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;

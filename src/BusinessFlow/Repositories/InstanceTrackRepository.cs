@@ -378,7 +378,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                 strSql.AppendLine("       ROW_NUMBER() OVER(ORDER BY t1.FTTableName) fidentityid");
             }
             strSql.Append(selectColumn.ToString());
-            if (this.Context.DatabaseType == DatabaseType.MsSql || this.Context.DatabaseType == DatabaseType.PostgreSql)
+            if (this.Context.DatabaseType == DatabaseType.MsSql)
             {
                 strSql.Append(" INTO ");
                 strSql.AppendLine(tmpTableOut);

@@ -48,6 +48,9 @@ namespace Kingdee.BOS.App.Data
         // An Oracle anonymous block DECLARE ... BEGIN ... END; runs as a PL/pgSQL DO block.
         private static readonly Regex AnonymousBlockRegex = new Regex(@"^\s*(?:/\*dialect\*/)?\s*(DECLARE\b.*\bBEGIN\b.*\bEND\s*;)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
+        // Oracle's statistics call on a table, BEGIN dbms_stats.gather_table_stats(owner, 'T', ...); END;, is PostgreSQL's ANALYZE T.
+        private static readonly Regex GatherStatsRegex = new Regex(@"^\s*(?:/\*dialect\*/)?\s*BEGIN\s+dbms_stats\.gather_table_stats\s*\(\s*\w+\s*,\s*'(\w+)'.*\bEND\s*;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
         private static readonly Regex ExecuteImmediateRegex = new Regex(@"\bEXECUTE\s+IMMEDIATE\b", RegexOptions.IgnoreCase);
 
         private static readonly Regex PlsIntegerRegex = new Regex(@"\bPLS_INTEGER\b", RegexOptions.IgnoreCase);
@@ -928,10 +931,11 @@ namespace Kingdee.BOS.App.Data
 
         // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part, CONVERT(type, v),
         // the target alias in a MERGE's SET, EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
-        // for other databases: anonymous blocks, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
+        // for other databases: anonymous blocks, table statistics, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
         internal static string Rewrite(string sql)
         {
             sql = AnonymousBlockRegex.Replace(sql, "DO $$$$ $1 $$$$");
+            sql = GatherStatsRegex.Replace(sql, "ANALYZE $1");
             sql = PurgeRegex.Replace(sql, "$1");
             sql = ExecuteImmediateRegex.Replace(sql, "EXECUTE");
             for (Match convert = ConvertRegex.Match(sql); convert.Success; convert = ConvertRegex.Match(sql, convert.Index + 1))

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Kingdee.BOS.Core.Metadata.ConvertElement;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The conversion rule catalogue, deleting rules and splitting flows into rule rows, as IConvertService runs them on the stored rules of
+// tests/data/BOS_TestPush.sql.
+public class ConvertRuleTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public ConvertRuleTests()
+    {
+        string dir = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ConvertRuleTests).Assembly.CodeBase).LocalPath), "data");
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "BOS_TestPush.sql")));
+    }
+
+    [Fact]
+    public void TheRulesAndTargetFormsOfABillAreFound()
+    {
+        var targets = (List<ConvertBillElement>)Program.Call("IConvertService", "GetTargetForms", JArray.Parse("['BOS_TestBill',true]"));
+        Assert.Equal("BOS_TestTgtBill", Assert.Single(targets).FormID);
+        Assert.True((bool)Program.Call("IConvertService", "IsConvertRuleExist", JArray.Parse("['BOS_TestBill-BOS_TestTgtBill-BT']")));
+        Assert.False((bool)Program.Call("IConvertService", "IsConvertRuleExist", JArray.Parse("['T88_NONE']")));
+        var rule = (ConvertRuleMetaData)Program.Call("IConvertService", "GetConvertRule", JArray.Parse("['BOS_TestBill-BOS_TestTgtBill-BT']"));
+        Assert.Equal("TBT_CLOSED", rule.Rule.Policies.OfType<BillTypeMapPolicyElement>().Single().BillTypeMaps.Single().TargetBillTypeId);
+    }
+
+    [Fact]
+    public void APairWithAPresetRuleKeepsAllItsRulesAndOtherwiseLosesThem()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'; DELETE FROM T_BOS_INSTALLEDPACKAGE WHERE FPKGID IN ('T88_KD', 'T88_ACME');"
+            + " INSERT INTO T_BOS_INSTALLEDPACKAGE (FPKGID, FISVID, FDEVCODE) VALUES ('T88_KD', 'kingdee', 'KD'), ('T88_ACME', 'ACME', 'acme01');"
+            + " INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSOURCEFORMID, FTARGETFORMID, FPACKAGEID) VALUES ('T88_R1', 790, 'BOS_TestTgtBill', 'BOS_TestBill', 'T88_ACME'), ('T88_R2', 790, 'BOS_TestTgtBill', 'BOS_TestBill', 'T88_KD')");
+        try
+        {
+            var error = Assert.ThrowsAny<Exception>(() => Program.Call("IConvertService", "DeleteRules", JArray.Parse("['BOS_TestTgtBill','BOS_TestBill']")));
+            Assert.Contains("存在预置的转换规则，不允许删除", (error.InnerException ?? error).Message);
+            Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'", -1));
+            DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE WHERE FID = 'T88_R2'");
+            Program.Call("IConvertService", "DeleteRules", JArray.Parse("['BOS_TestTgtBill','BOS_TestBill']"));
+            Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'", -1));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'; DELETE FROM T_BOS_INSTALLEDPACKAGE WHERE FPKGID IN ('T88_KD', 'T88_ACME')");
+        }
+    }
+
+    [Fact]
+    public void AFlowThatCannotBeReadIsReportedAfterTheOthersAreSplit()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FKERNELXML) VALUES ('T88_FLOW', 700, '<broken')");
+        try
+        {
+            var error = Assert.ThrowsAny<Exception>(() => Program.Call("IConvertService", "SplitConvertRule", JArray.Parse("[null]")));
+            Assert.Contains("流程（T88_FLOW）为转换成功", (error.InnerException ?? error).Message);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW'");
+        }
+    }
+}
