@@ -102,7 +102,7 @@ namespace Kingdee.BOS.App.Host
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
                     new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.App.CloudHealthService",
-                        "Kingdee.BOS.Business.DynamicForm" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");
@@ -302,9 +302,12 @@ namespace Kingdee.BOS.App.Host
         {
             if (typeof(DynamicObject).IsAssignableFrom(type))
             {
-                return ToDocument((JObject)json, docType, form);
+                DynamicObject doc = ToDocument((JObject)json, docType, form);
+                new Kingdee.BOS.Orm.LoadReferenceObjectManager(docType, new OLEDbDriver(Start()), false).Load(doc);
+                return doc;
             }
             List<DynamicObject> docs = ((JArray)json).Select(j => ToDocument((JObject)j, docType, form)).ToList();
+            new Kingdee.BOS.Orm.LoadReferenceObjectManager(docType, new OLEDbDriver(Start()), false).Load(docs.ToArray());
             if (type == typeof(DynamicObjectCollection))
             {
                 DynamicObjectCollection collection = new DynamicObjectCollection(docType);
@@ -323,7 +326,7 @@ namespace Kingdee.BOS.App.Host
             return list;
         }
 
-        // Values are set by field key (or entity key for an entry's rows) or by property name.
+        // Values are set by field key (or entity key for an entry's rows) or by property name; a base-data field takes the referenced object or its id.
         private static DynamicObject ToDocument(JObject json, DynamicObjectType type, BusinessInfo form)
         {
             DynamicObject doc = (DynamicObject)type.CreateInstance();
@@ -345,6 +348,11 @@ namespace Kingdee.BOS.App.Host
                     {
                         rows.Add(ToDocument(row, ((DynamicCollectionProperty)property).CollectionItemPropertyType, form));
                     }
+                }
+                else if (property is DynamicComplexProperty && value.Value.Type != JTokenType.Object && field is BaseDataField)
+                {
+                    // A base-data field given by its id: the referenced object is loaded with the document.
+                    ((BaseDataField)field).RefIDDynamicProperty.SetValue(doc, value.Value.ToObject<object>());
                 }
                 else if (property is DynamicComplexProperty)
                 {
