@@ -5,7 +5,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 79).
+// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 77, 79; the layout forms of db/31_consoleforms.sql).
 public class MainConsoleCardTests
 {
     private readonly Context ctx = Program.Start();
@@ -33,6 +33,28 @@ public class MainConsoleCardTests
     }
 
     [Fact]
+    public void TheDefaultLayoutIsCopiedToAPersonalOneAtItsFirstEditWhichLaterEditsChangeInPlace()
+    {
+        string personal = "SELECT FID FROM T_BAS_H5USERLAYOUT WHERE FID = 0 OR (FUSERID = " + ctx.UserId + " AND FLAYOUTTYPE = 0)";
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_CARDDETAIL WHERE FENTRYID IN (SELECT FENTRYID FROM T_BAS_BUSINESSGROUP WHERE FID IN (" + personal + "));"
+            + " DELETE FROM T_BAS_BUSINESSGROUP WHERE FID IN (" + personal + "); DELETE FROM T_BAS_H5USERLAYOUT WHERE FID IN (" + personal + ");"
+            + " INSERT INTO T_BAS_H5USERLAYOUT (FID, FUSERID, FLAYOUTTYPE, FLAYOUTNO) VALUES (0, 0, 1, 'default');"
+            + " INSERT INTO T_BAS_BUSINESSGROUP (FENTRYID, FID, FSEQ) VALUES (7101, 0, 1);"
+            + " INSERT INTO T_BAS_CARDDETAIL (FDETAILID, FENTRYID, FSEQ, FCARDTYPE, FPARAMETER) VALUES (7111, 7101, 1, 'BOS_H5ComFunsCard', 'p1'), (7112, 7101, 2, 'BOS_H5InfoCard', 'p2')");
+        var copied = Call("UpdateH5CardSetting", "[7111,'p71',0]");
+        Assert.True((bool)copied["return"]);
+        int newId = (int)copied["newCardId"];
+        Assert.NotEqual(7111, newId);
+        var cards = Call("GetUserHtml5LayoutCardList", "[" + ctx.UserId + "]");
+        Assert.Equal(new[] { "p2", "p71" }, cards.Select(c => (string)c["StrParameter"]).OrderBy(p => p));
+        Assert.Equal("0", (string)cards.Single(c => (int)c["Carid"] == newId)["LayoutType"]);
+
+        Assert.True((bool)Call("UpdateH5CardSetting", "[" + newId + ",'p71b',0]")["return"]);
+        Assert.False((bool)Call("UpdateH5CardSetting", "[7112,'x',0]")["return"]);
+        Assert.Equal("p71b", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPARAMETER FROM T_BAS_CARDDETAIL WHERE FDETAILID = " + newId, null));
+    }
+
+    [Fact]
     public void ASmartCardsCacheIsOnlyRefreshedWhileAnEnabledCardUsesItsParameter()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5LAYOUTCARDINFO WHERE FID = 7301; DELETE FROM T_BAS_H5LAYOUTCARDTYPE WHERE FID = 't73';"
@@ -51,6 +73,20 @@ public class MainConsoleCardTests
             + " INSERT INTO T_BAS_CARDCACHEDATA (FID, FCARDID, FLASTUPDATETIME) VALUES (7601, 76, now() - interval '2 day'), (7602, 76, now())");
         Program.Call("AutoCardCacheData", "Run", JArray.Parse("[{Id:'s76'}]"));
         Assert.Equal(7602, DBUtils.ExecuteScalar<int>(ctx, "SELECT FID FROM T_BAS_CARDCACHEDATA WHERE FCARDID = 76", 0));
+    }
+
+    [Fact]
+    public void LayoutCardCachesOfActiveCreatorsAskTheUnreachableManagementSiteWhoIsOnline()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTDATACACHE; DELETE FROM T_SEC_USER WHERE FUSERID IN (7701, 7702);"
+            + " INSERT INTO T_SEC_USER (FUSERID, FNAME, FFORBIDSTATUS) VALUES (7701, 'u77a', 'A'), (7702, 'u77b', 'B');"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTDATACACHE (FID, FCREATORID, FCREATEDATE, FUPDATETIME, FOBJECTTYPE) VALUES"
+            + " (7701, 7701, now(), now(), 'BOS_H5X'), (7702, 7702, now() - interval '1 day', now() - interval '1 day', 'BOS_H5X')");
+        Program.Call("LayoutCardDataCacheService", "Run", JArray.Parse("[{Id:'s77'}]"));
+        DBUtils.Execute(ctx, "UPDATE T_BAS_H5CARDLAYOUTDATACACHE SET FCREATEDATE = now() - interval '1 day', FUPDATETIME = now() - interval '1 day' WHERE FID = 7701");
+        var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("LayoutCardDataCacheService", "Run", JArray.Parse("[{Id:'s77'}]")));
+        Assert.IsType<System.Net.WebException>(e.InnerException);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTDATACACHE");
     }
 
     [Fact]

@@ -52,6 +52,26 @@ public class SQLScriptTests
         Assert.Contains("DELETE FROM T_META_CONSOLEDETAIL  WHERE 1=2", (((Dictionary<string, string>)Call("CreateMenuScriptByBO", new JArray("T23_NONE")))["SQLScript"]));
     }
 
+    // Inout 26: the organisation numbers arrive as the list of strings the generator takes; an organisation's parameters come out as pre-insert XML.
+    [Fact]
+    public void SystemParametersOfTheListedOrganisationsAreWrittenAsPreInsertXml()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8262; DELETE FROM T_BAS_SYSPARAMETER WHERE FORGID = 8262;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (8262, 'O8262');"
+            + " INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FORGID, FPARAMETERS) VALUES ('p8262', 'P8262', 8262, '<P8262/>')");
+        string xml = (string)Call("GetBusinessDataXMLScript", "SystemParameter", new JArray("O8262", "O8263"));
+        Assert.Contains("P8262", xml);
+        Assert.Contains("O8262", xml);
+    }
+
+    [Fact]
+    public void AStatementsRowsComeBackAsATable()
+    {
+        var rows = (DataTable)Call("GetTableBySQL", "SELECT FID, FNAME FROM T_BOS_EXCELPRINT WHERE FBILLFORMID = 'T23_NONE' UNION ALL SELECT 't78', 'x'");
+        Assert.Equal("t78", rows.Rows[0]["fid"]);
+        Assert.Equal(1, rows.Rows.Count);
+    }
+
     [Fact]
     public void AFormsMetadataRowsAreWrittenAsXmlWithTheirKeysForEachLocale()
     {

@@ -240,6 +240,8 @@ namespace Kingdee.BOS.Orm
                 ISimpleProperty pk = PrimaryKey(dt);
                 List<ISimpleProperty> columns = Columns(dt);
                 bool extraKey = parentKeyColumn != null && !columns.Any(c => c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
+                // A row that declares its parent's key column and holds no value there takes its parent's key.
+                ISimpleProperty keyColumn = parentKeyColumn == null ? null : columns.FirstOrDefault(c => c != pk && c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
@@ -252,6 +254,10 @@ namespace Kingdee.BOS.Orm
                     SqlParam keyParam = Param("@PK", pk, key);
                     bool exists = (entity != null && entity.DataEntityState.FromDatabase)
                         || Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, "SELECT COUNT(1) FROM " + TableName(dt) + " WHERE " + pk.Alias + " = @PK", new SqlParam[] { keyParam })) > 0;
+                    if (keyColumn != null && IsEmpty(keyColumn.GetValue(item)))
+                    {
+                        keyColumn.SetValue(item, parentKey(item));
+                    }
                     List<string> names = columns.Select(c => c.Alias).ToList();
                     List<SqlParam> parameters = columns.Select((c, i) => Param("@P" + i, c, c.GetValue(item))).ToList();
                     if (extraKey)
@@ -411,13 +417,18 @@ namespace Kingdee.BOS.Orm
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
-                    // Texts given as language rows are the texts of their locales.
+                    // Texts given as language rows are the texts of the locales that the text itself has no value for.
                     foreach (DynamicObject textRow in LanguageRows(item) ?? new DynamicObjectCollection(null))
                     {
                         foreach (ISimpleProperty text in texts.Where(t => textRow.DynamicObjectType.Properties.ContainsKey(t.Name)))
                         {
                             LocaleValue value = text.GetValue(item) as LocaleValue ?? new LocaleValue();
-                            value[Convert.ToInt32(textRow["LocaleId"])] = textRow[text.Name] as string;
+                            int lcid = Convert.ToInt32(textRow["LocaleId"]);
+                            if (!string.IsNullOrEmpty(value[lcid]))
+                            {
+                                continue;
+                            }
+                            value[lcid] = textRow[text.Name] as string;
                             text.SetValue(item, value);
                         }
                     }
