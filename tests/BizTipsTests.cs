@@ -37,7 +37,7 @@ public class BizTipsTests
     }
 
     [Fact]
-    public void TipsAreReadThroughTheTipsFormWithoutTheUnhitOnes()
+    public void TipsAreReadWithoutTheUnhitOnesAndSavedThroughTheTipsForm()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID LIKE 't9b%'; DELETE FROM T_BOS_BIZTIPS_L WHERE FID LIKE 't9b%';"
             + " INSERT INTO T_BOS_BIZTIPS (FID, FNUMBER, FISUNHIT, FMODIFYDATE) VALUES ('t9b4', 'T9B4', '0', '2088-01-01'), ('t9b5', 'T9B5', '1', '2088-01-01');"
@@ -45,6 +45,10 @@ public class BizTipsTests
         var tips = (IDictionary<string, IBizTipsInfos>)Program.Call("IBizTipsInfosService", "GetBizTipsInfos", new JArray("", null));
         Assert.Equal("提示", ((KDBizTipsInfos)tips["T9B4"]).Description);
         Assert.False(tips.ContainsKey("T9B5"));
+
+        var saved = new Kingdee.BOS.App.Core.BizTipsInfosService().SaveBizTipsInfos(ctx, "", new List<IBizTipsInfos> { new KDBizTipsInfos { Id = "t9b6", Number = "T9B6", IsUnhit = true } });
+        Assert.True(saved["t9b6"]);
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISUNHIT FROM T_BOS_BIZTIPS WHERE FID = 't9b6'", null));
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID LIKE 't9b%'; DELETE FROM T_BOS_BIZTIPS_L WHERE FID LIKE 't9b%'");
     }
 }

@@ -56,5 +56,7 @@ public class LangTextTranslateTests
         DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FBILLNO = 'L60'");
         Program.Call("ILangTextTranslateService", "Save", JArray.Parse("['BOS_TestBill',[{FBillNo:'L60',FNote:'n60'}],null]"));
         Assert.Equal("n60", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNOTE FROM T_TEST_BILL WHERE FBILLNO = 'L60'", null));
+        // The saved bill took the first id of the bill's sequence, which the push tests' source bill uses too.
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FBILLNO = 'L60'");
     }
 }
