@@ -79,6 +79,13 @@ public class BusinessDataServiceTests
     }
 
     [Fact]
+    public void DeletingGroupsOfAFormWithoutThatGroupingFailsForEachNode()
+    {
+        var results = (Kingdee.BOS.Core.DynamicForm.OperateResultCollection)Program.Call("IDeleteService", "DeleteFormGroup", JArray.Parse("['BOS_TestBill','t26',[1]]"));
+        Assert.Equal("分组纬度不存在，无法进行删除操作", Assert.Single(results).Message);
+    }
+
+    [Fact]
     public void ASingleTypeSequenceIsNotMadeOnThisDatabase()
     {
         // The code asks the kernel XML in SQL Server's and Oracle's ways only; on other databases the form is not applicable.
