@@ -274,7 +274,8 @@ namespace Kingdee.BOS.App.Host
         }
 
         // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
-        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given.
+        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given
+        // (of classes derived from one another, the base).
         private static object ToValue(JToken arg, Type type)
         {
             if (type == typeof(object) && arg.Type == JTokenType.Array)
@@ -289,6 +290,7 @@ namespace Kingdee.BOS.App.Host
             {
                 List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())
                     .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && ((JObject)arg).Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
+                classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
                 if (classes.Count == 1)
                 {
                     return arg.ToObject(classes[0], Json);
