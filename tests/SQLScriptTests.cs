@@ -65,6 +65,14 @@ public class SQLScriptTests
     }
 
     [Fact]
+    public void AStatementsRowsComeBackAsATable()
+    {
+        var rows = (DataTable)Call("GetTableBySQL", "SELECT FID, FNAME FROM T_BOS_EXCELPRINT WHERE FBILLFORMID = 'T23_NONE' UNION ALL SELECT 't78', 'x'");
+        Assert.Equal("t78", rows.Rows[0]["fid"]);
+        Assert.Equal(1, rows.Rows.Count);
+    }
+
+    [Fact]
     public void AFormsMetadataRowsAreWrittenAsXmlWithTheirKeysForEachLocale()
     {
         var xml = (Dictionary<string, string>)Call("GetBusinessObjectMetaData", "BOS_BillMultiView", new JArray());
