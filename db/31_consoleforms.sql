@@ -59,3 +59,44 @@ CREATE TABLE IF NOT EXISTS T_BAS_USERLOGINRECORD (FID bigint PRIMARY KEY);
 ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FUSERID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FDATETIME timestamp;
 ALTER TABLE T_BAS_USERLOGINRECORD ADD COLUMN IF NOT EXISTS FCLIENTTYPE varchar(10);
+-- A home-page layout solution (BOS_H5CardLayoutSolution): its name by locale, its flags, and the users and roles it is shared
+-- with as two entries (their table names are chosen, the code names none).
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FISONLYSELF char(1) NOT NULL DEFAULT '0';
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FPERMISSIONID varchar(100);
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FCREATEDATE timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FMODIFYDATE timestamp;
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'C';
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FFORBIDSTATUS char(1) NOT NULL DEFAULT 'A';
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTION ADD COLUMN IF NOT EXISTS FISDEFAULTLAYOUT char(1) NOT NULL DEFAULT '0';
+CREATE TABLE IF NOT EXISTS T_BAS_H5CARDLAYOUTSOLUTIONUSER (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONUSER ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONUSER ADD COLUMN IF NOT EXISTS FUSERID bigint NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS T_BAS_H5CARDLAYOUTSOLUTIONROLE (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONROLE ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONROLE ADD COLUMN IF NOT EXISTS FROLEID bigint NOT NULL DEFAULT 0;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_H5CardLayoutSolution', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_H5CardLayoutSolution</Id><Name>H5卡片布局方案</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_H5CardLayoutSolution</Id><Key>BOS_H5CardLayoutSolution</Key><Name>H5卡片布局方案</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_H5CARDLAYOUTSOLUTION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<IntegerField><Id>FCreateUserId</Id><Key>FCreateUserId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEUSERID</FieldName><PropertyName>FCreateUserId</PropertyName></IntegerField>
+<TextField><Id>FIsAllowEdit</Id><Key>FIsAllowEdit</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISALLOWEDIT</FieldName><PropertyName>FIsAllowEdit</PropertyName></TextField>
+<TextField><Id>FIsStdConsole</Id><Key>FIsStdConsole</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISSTDCONSOLE</FieldName><PropertyName>FIsStdConsole</PropertyName></TextField>
+<TextField><Id>FStdOdeId</Id><Key>FStdOdeId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTDODEID</FieldName><PropertyName>FSTDODEID</PropertyName></TextField>
+<TextField><Id>FStdConsoleFormId</Id><Key>FStdConsoleFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTDCONSOLEFORMID</FieldName><PropertyName>FSTDCONSOLEFORMID</PropertyName></TextField>
+<TextField><Id>FIsSysPreset</Id><Key>FIsSysPreset</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISSYSPRESET</FieldName><PropertyName>FIsSysPreset</PropertyName></TextField>
+<TextField><Id>FIsOnlySelf</Id><Key>FIsOnlySelf</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISONLYSELF</FieldName><PropertyName>FIsOnlySelf</PropertyName></TextField>
+<TextField><Id>FPermissionId</Id><Key>FPermissionId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPERMISSIONID</FieldName><PropertyName>FPERMISSIONID</PropertyName></TextField>
+<DateTimeField><Id>FCreateDate</Id><Key>FCreateDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEDATE</FieldName><PropertyName>FCreateDate</PropertyName></DateTimeField>
+<DateTimeField><Id>FModifyDate</Id><Key>FModifyDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODIFYDATE</FieldName><PropertyName>FModifyDate</PropertyName></DateTimeField>
+<TextField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></TextField>
+<TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>FForbidStatus</PropertyName></TextField>
+<TextField><Id>FIsDefaultLayout</Id><Key>FIsDefaultLayout</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISDEFAULTLAYOUT</FieldName><PropertyName>FIsDefaultLayout</PropertyName></TextField>
+<MultiLangTextField><Id>FLayoutName</Id><Key>FLayoutName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FLAYOUTNAME</FieldName><PropertyName>FLayoutName</PropertyName></MultiLangTextField>
+<EntryEntity><Id>FEntityUser</Id><Key>FEntityUser</Key><ElementType>35</ElementType><TableName>T_BAS_H5CARDLAYOUTSOLUTIONUSER</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></EntryEntity>
+<IntegerField><Id>FUserIdList</Id><Key>FUserIdList</Key><ElementType>2</ElementType><EntityKey>FEntityUser</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserIdList</PropertyName></IntegerField>
+<EntryEntity><Id>FEntryRole</Id><Key>FEntryRole</Key><ElementType>35</ElementType><TableName>T_BAS_H5CARDLAYOUTSOLUTIONROLE</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></EntryEntity>
+<IntegerField><Id>FUserRoleId</Id><Key>FUserRoleId</Key><ElementType>2</ElementType><EntityKey>FEntryRole</EntityKey><FieldName>FROLEID</FieldName><PropertyName>FUserRoleId</PropertyName></IntegerField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_H5CardLayoutSolution</Id><Key>BOS_H5CardLayoutSolution</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_H5CardLayoutSolution', 2052, 'H5卡片布局方案') ON CONFLICT DO NOTHING;

@@ -2,10 +2,11 @@ using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.DataEntity.KDH5Card;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71, 73, 76, 77, 79; the layout forms of db/31_consoleforms.sql).
+// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71-73, 76, 77, 79; the layout forms of db/31_consoleforms.sql).
 public class MainConsoleCardTests
 {
     private readonly Context ctx = Program.Start();
@@ -52,6 +53,21 @@ public class MainConsoleCardTests
         Assert.True((bool)Call("UpdateH5CardSetting", "[" + newId + ",'p71b',0]")["return"]);
         Assert.False((bool)Call("UpdateH5CardSetting", "[7112,'x',0]")["return"]);
         Assert.Equal("p71b", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPARAMETER FROM T_BAS_CARDDETAIL WHERE FDETAILID = " + newId, null));
+    }
+
+    [Fact]
+    public void TheUsersLayoutSolutionsAreItsOwnAndThoseSharedWithItTheNewestFirst()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTSOLUTION_L WHERE FID BETWEEN 7201 AND 7204; DELETE FROM T_BAS_H5CARDLAYOUTSOLUTIONUSER WHERE FID BETWEEN 7201 AND 7204;"
+            + " DELETE FROM T_BAS_H5CARDLAYOUTSOLUTION WHERE FID BETWEEN 7201 AND 7204;"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTSOLUTION (FID, FCREATEUSERID, FISSTDCONSOLE, FFORBIDSTATUS, FCREATEDATE, FMODIFYDATE) VALUES"
+            + " (7201, " + ctx.UserId + ", '0', 'A', now() - interval '2 day', now() - interval '1 day'), (7202, 99, '0', 'A', now() - interval '2 day', now()),"
+            + " (7203, 99, '0', 'A', now(), now()), (7204, " + ctx.UserId + ", '0', 'B', now(), now());"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTSOLUTION_L (FPKID, FID, FLOCALEID, FLAYOUTNAME) VALUES (7201, 7201, 2052, 's1'), (7202, 7202, 2052, 's2'), (7203, 7203, 2052, 's3'), (7204, 7204, 2052, 's4');"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTSOLUTIONUSER (FENTRYID, FID, FUSERID) VALUES (7202, 7202, " + ctx.UserId + ")");
+        var solutions = (System.Collections.IDictionary)Program.Call("IMainConsoleServer", "GetCurrentUserLayoutSolution", JArray.Parse("[null]"));
+        Assert.Equal(new[] { 7202L, 7201L }, ((System.Collections.Generic.List<H5LayoutSolution>)solutions["return"]).Select(x => x.SoultionID));
+        Assert.Equal("s2", ((H5LayoutSolution)solutions["defalutlayout"]).WorkName);
     }
 
     [Fact]
