@@ -67,7 +67,7 @@ public class MainConsoleCardTests
             + " INSERT INTO T_BAS_H5CARDLAYOUTSOLUTIONUSER (FENTRYID, FID, FUSERID) VALUES (7202, 7202, " + ctx.UserId + ")");
         var solutions = (System.Collections.IDictionary)Program.Call("IMainConsoleServer", "GetCurrentUserLayoutSolution", JArray.Parse("[null]"));
         Assert.Equal(new[] { 7202L, 7201L }, ((System.Collections.Generic.List<H5LayoutSolution>)solutions["return"]).Select(x => x.SoultionID));
-        Assert.Equal("s2", ((H5LayoutSolution)solutions["defalutlayout"]).WorkName);
+        Assert.Equal(new[] { "s2", "s1" }, ((System.Collections.Generic.List<H5LayoutSolution>)solutions["return"]).Select(x => x.WorkName));
     }
 
     [Fact]
