@@ -6,7 +6,7 @@ using Kingdee.BOS.Core.Deploy;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IDeployMetaService loading deployed write-back and conversion rules from their tables, as the host calls it.
+// IDeployMetaService loading and saving deployed write-back and conversion rules in their tables, as the host calls it (base.md 49).
 public class DeployMetaTests
 {
     private readonly Context ctx = Program.Start();
@@ -26,5 +26,18 @@ public class DeployMetaTests
         Assert.Equal("<en/>", rule.MetaXml[1033]);
         Assert.Equal("stock write-back", rule.Name[1033]);
         Assert.Throws<NotImplementedException>(() => new Kingdee.BOS.App.Core.Deploy.DeployMetaService().Load(ctx, 500, "wb96501"));
+    }
+
+    [Fact]
+    public void AConversionRuleSavedFromTheHostLoadsBackWithItsFormsAndName()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE_L WHERE FID = 'cr96502'; DELETE FROM T_META_CONVERTRULE WHERE FID = 'cr96502'");
+        Program.Call("IDeployMetaService", "Save", JArray.Parse("[{Id:'cr96502',ModelTypeId:790,SourceFormId:'S49',TargetFormId:'T49',Status:'1',IsDefault:true,Invisible:false,"
+            + "MetaXml:{'2052':'<x49/>'},Name:{'2052':'规则49'}}]"));
+        var rule = (DeployConvertRuleMetaInfo)Program.Call("IDeployMetaService", "Load", new JArray(790, "cr96502"));
+        Assert.Equal("T49", rule.TargetFormId);
+        Assert.True(rule.IsDefault);
+        Assert.Equal("<x49/>", rule.MetaXml[2052]);
+        Assert.Equal("规则49", rule.Name[2052]);
     }
 }
