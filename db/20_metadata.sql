@@ -193,12 +193,13 @@ INSERT INTO T_MDL_ELEMENTTYPE (FID, FTYPEID, FELEMENTCLASS, FAPPEARANCECLASS) VA
  (21, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.AmountField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.FieldAppearance,Kingdee.BOS.Stubs'),
  (22, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.DateField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.DateTimeFieldAppearance,Kingdee.BOS.Stubs'),
  (23, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.BillTypeField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.BaseDataFieldAppearance,Kingdee.BOS.Stubs'),
- (24, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.LargeTextField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.TextFieldAppearance,Kingdee.BOS.Stubs')
+ (24, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.LargeTextField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.TextFieldAppearance,Kingdee.BOS.Stubs'),
+ (25, 3, 'Kingdee.BOS.Core.Metadata.FieldElement.GroupField,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FieldElement.BaseDataFieldAppearance,Kingdee.BOS.Stubs')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_ELEMENTTYPE_L (FID, FLOCALEID, FNAME) VALUES (100, 2052, '单据'), (200, 2052, '动态表单'), (400, 2052, '基础资料'), (1300, 2052, '业务监控'),
  (34, 2052, '单据头'), (35, 2052, '单据体'), (60502, 2052, '子单据体'), (1, 2052, '文本'), (2, 2052, '整数'), (3, 2052, '小数'), (4, 2052, '日期时间'), (5, 2052, '复选框'), (6, 2052, '下拉列表'),
  (7, 2052, '多语言文本'), (8, 2052, '单据编号'), (10, 2052, '单据状态'), (13, 2052, '基础资料'), (14, 2052, '组织'), (15, 2052, '用户'), (16, 2052, '创建人'),
- (17, 2052, '创建日期'), (18, 2052, '修改人'), (19, 2052, '修改日期'), (20, 2052, '数量'), (21, 2052, '金额'), (22, 2052, '日期'), (23, 2052, '单据类型'), (24, 2052, '长文本')
+ (17, 2052, '创建日期'), (18, 2052, '修改人'), (19, 2052, '修改日期'), (20, 2052, '数量'), (21, 2052, '金额'), (22, 2052, '日期'), (23, 2052, '单据类型'), (24, 2052, '长文本'), (25, 2052, '分组')
 ON CONFLICT DO NOTHING;
 -- Every model offers its own form type (a business-monitoring object's is the warn form), the entities and the field types (FENTRYID = model * 1000 + element type).
 INSERT INTO T_MDL_DOMAINMODELELEMENTMAP (FENTRYID, FID, FELEMENTTYPEID, FSEQ)

@@ -3,6 +3,7 @@ using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
 using Newtonsoft.Json.Linq;
+using System.Linq;
 using Xunit;
 
 // IGroupService: the base-data groups a user may see; without a group field (or any permitted group) there are none to read.
@@ -17,5 +18,18 @@ public class GroupServiceTests
         var meta = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BD_Department", true);
         var query = new Kingdee.BOS.Core.Metadata.QueryGroupParameter { MetaData = meta, StartRow = 1, EndRow = 20, Top = 20 };
         Assert.Null(new Kingdee.BOS.App.Core.GroupService().GetGroupInfo(ctx, query));
+    }
+
+    [Fact]
+    public void TheGroupsOfTheFieldAreReadWithTheirNames()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(GroupServiceTests).Assembly.CodeBase).LocalPath);
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestGroupBase.sql")));
+        var meta = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_TestGroupBase", true);
+        var query = new QueryGroupParameter { MetaData = meta, GroupField = (Kingdee.BOS.Core.Metadata.FieldElement.GroupField)meta.BusinessInfo.GetField("FGroup"), StartRow = 1, EndRow = 20, Top = 20 };
+        var rows = new Kingdee.BOS.App.Core.GroupService().GetGroupInfo(ctx, query);
+        Assert.Equal(new[] { "G1", "G2" }, rows.Select(r => (string)r["FNUMBER"]));
+        Assert.Equal("二组", rows[1]["FNAME"]);
+        Assert.Equal(1L, System.Convert.ToInt64(rows[1]["FPARENTID"]));
     }
 }

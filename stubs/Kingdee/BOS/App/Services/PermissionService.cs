@@ -1,6 +1,7 @@
 // Stand-in for the platform's permission engine (Kingdee.BOS.Contracts.IPermissionService): users, organisations and roles from
 // T_SEC_USERORG/T_SEC_USERROLEMAP/T_SEC_ROLE; the grant tables are not known here, so a controlled object is refused as for a
-// user with no grant, and what depends on grants (admin orgs, group trees, joined permissions, data and field rules) is empty.
+// user with no grant, and what depends on grants (admin orgs, joined permissions, data and field rules) is empty. A group tree is the
+// group field's table, as no group data rule narrows it.
 namespace Kingdee.BOS.App.Services
 {
     using System;
@@ -15,9 +16,22 @@ namespace Kingdee.BOS.App.Services
 
     public class PermissionService : IPermissionService
     {
+        // The groups of the group field's table (only those of the field's own group id when asked), named in the user's locale.
         public List<GroupTreeNodeInfo> GetGroupTreeNodes(Context ctx, GroupTreeQueryParameter parameter)
         {
-            return new List<GroupTreeNodeInfo>();
+            string table = parameter.GroupField.TableName;
+            string sql = string.Format("SELECT G.FID, G.FPARENTID, G.FNUMBER, L.FNAME FROM {0} G LEFT JOIN {0}_L L ON L.FID = G.FID AND L.FLOCALEID = @FLOCALEID", table)
+                + (parameter.IsFilterGroupID ? " WHERE G.FGROUPID = @FGROUPID" : string.Empty) + " ORDER BY G.FPARENTID, G.FNUMBER";
+            var nodes = new List<GroupTreeNodeInfo>();
+            using (IDataReader reader = DBUtils.ExecuteReader(ctx, sql,
+                new SqlParam("@FLOCALEID", KDDbType.Int32, ctx.UserLocale.LCID), new SqlParam("@FGROUPID", KDDbType.String, parameter.GroupField.Id ?? string.Empty)))
+            {
+                while (reader.Read())
+                {
+                    nodes.Add(new GroupTreeNodeInfo { Id = Convert.ToInt64(reader[0]), ParentId = Convert.ToInt64(reader[1]), Number = reader[2] as string, Name = reader[3] as string });
+                }
+            }
+            return nodes;
         }
 
         public List<Organization> GetUserAdminOrg(Context ctx)
