@@ -6,6 +6,7 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
 using Newtonsoft.Json.Linq;
+using System.Linq;
 using Xunit;
 
 // IFlexService: flex types, auxiliary properties enabled per organisation and flex item names.
@@ -85,5 +86,45 @@ public class FlexTests
         doc["Note"] = "t51";
         new Kingdee.BOS.App.Core.FlexSaveService(ctx, "Save").SaveFlexFixedColumn(bill, new[] { doc });
         Assert.Equal("t51", doc["Note"]);
+    }
+
+    [Fact]
+    public void MaterialUsedAsADimensionInAVoucherOfItsOrganisationIsNotDeleted()
+    {
+        // Materials are a flex value source: dimension FF90431's combination 90431 holds master 90431, used by a voucher of book 90431 of organisation 9043.
+        DBUtils.Execute(ctx, "ALTER TABLE T_BD_FLEXITEMDETAILV ADD COLUMN IF NOT EXISTS FF90431 bigint NOT NULL DEFAULT 0;"
+            + " DELETE FROM T_BD_FLEXITEMPROPERTY WHERE FID = 90431; DELETE FROM T_BD_FLEXITEMDETAILV WHERE FID = 90431; DELETE FROM T_GL_VOUCHER WHERE FVOUCHERID = 90431;"
+            + " DELETE FROM T_GL_VOUCHERENTRY WHERE FENTRYID = 90431; DELETE FROM T_BD_ACCOUNTBOOK WHERE FBOOKID = 90431; DELETE FROM T_ORG_ACCTSYSENTRY WHERE FENTRYID = 90431;"
+            + " DELETE FROM T_ORG_ACCTSYSDETAIL WHERE FENTRYID = 90431; DELETE FROM T_BD_MATERIAL WHERE FMATERIALID IN (90431, 90432);"
+            + " INSERT INTO T_META_LOOKUPCLASS (FFORMID, FID, FTABLENAME, FPKFIELDNAME, FPKFIELDTYPE, FNUMBERFIELDNAME, FORGFIELDNAME, FMASTERIDFIELDNAME)"
+            + " VALUES ('BD_MATERIAL', 'BD_MATERIAL', 'T_BD_MATERIAL', 'FMATERIALID', 1, 'FNUMBER', 'FUSEORGID', 'FMASTERID') ON CONFLICT DO NOTHING;"
+            + " INSERT INTO T_META_BASEDATATYPE (FBASEDATATYPEID, FSTRATEGYTYPE) VALUES ('BD_MATERIAL', '2') ON CONFLICT DO NOTHING;"
+            + " INSERT INTO T_BD_FLEXITEMPROPERTY (FID, FFLEXNUMBER, FVALUETYPE, FVALUESOURCE, FDOCUMENTSTATUS) VALUES (90431, 'FF90431', '0', 'BD_MATERIAL', 'C');"
+            + " INSERT INTO T_BD_FLEXITEMDETAILV (FID, FF90431) VALUES (90431, 90431); INSERT INTO T_GL_VOUCHER (FVOUCHERID, FACCOUNTBOOKID) VALUES (90431, 90431);"
+            + " INSERT INTO T_GL_VOUCHERENTRY (FENTRYID, FVOUCHERID, FDETAILID) VALUES (90431, 90431, 90431);"
+            + " INSERT INTO T_BD_ACCOUNTBOOK (FBOOKID, FNUMBER, FACCTSYSTEMID, FACCOUNTORGID) VALUES (90431, 'B43', 90431, 9043);"
+            + " INSERT INTO T_ORG_ACCTSYSENTRY (FENTRYID, FACCTSYSTEMID, FMAINORGID) VALUES (90431, 90431, 9043); INSERT INTO T_ORG_ACCTSYSDETAIL (FENTRYID, FSUBORGID) VALUES (90431, 9043);"
+            + " INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FUSEORGID) VALUES (90431, 90431, 'M43', 9043), (90432, 90432, 'M44', 9043)");
+        try
+        {
+            var material = ((Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BD_MATERIAL", true)).BusinessInfo;
+            var validateContext = new Kingdee.BOS.Core.Validation.ValidateContext(default(Kingdee.BOS.Core.DynamicForm.Enum_TimingPoint), material, null, "Delete", false);
+            var rows = new[] { 90431L, 90432L }.Select((id, i) =>
+            {
+                var row = new DynamicObject(material.GetDynamicObjectType());
+                row[0] = id;
+                row["msterID"] = id;
+                row["UseOrgId_Id"] = 9043L;
+                return new Kingdee.BOS.Core.ExtendedDataEntity(row, i, 0);
+            }).ToArray();
+            new Kingdee.BOS.App.Core.FlexDeleteValidator().Validate(rows, validateContext, ctx);
+            var error = Assert.Single(validateContext.Error());
+            Assert.Equal("90431", error.BillPKID);
+            Assert.Contains("B43", error.Message);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BD_FLEXITEMPROPERTY WHERE FID = 90431");
+        }
     }
 }
