@@ -9,6 +9,7 @@ using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;
+using Kingdee.BOS.Core.Metadata.FieldElement;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -96,7 +97,11 @@ public class MetaDataServiceTests
         meta.BusinessInfo.GetForm().Id = "BOS_TmplBill";
         meta.ModelTypeId = 100;
         meta.Name[2052] = "模板单据";
+        meta.BusinessInfo.Add(new TextField { Id = "FText", Key = "FText", ElementType = 1, EntityKey = "FBillHead", FieldName = "FTEXT" });
         service.Save(ctx, meta);
+        // The head table is created with its field's column beside its key.
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM information_schema.columns WHERE table_name = lower(@t) AND column_name = 'ftext'", 0,
+            new SqlParam("@t", KDDbType.String, meta.BusinessInfo.GetEntity(0).TableName)));
 
         var loaded = (FormMetadata)service.Load(ctx, "BOS_TmplBill", false);
         Assert.Equal(meta.BusinessInfo.GetEntity(0).TableName, loaded.BusinessInfo.GetEntity(0).TableName);

@@ -250,6 +250,12 @@ namespace Kingdee.BOS.Serialization
                 {
                     continue;
                 }
+                // A property the object says not to store (a ShouldSerialize method, as .NET's serializers ask) is left out.
+                MethodInfo should = obj.GetType().GetMethod("ShouldSerialize" + p.Name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+                if (should != null && !(bool)should.Invoke(obj, null))
+                {
+                    continue;
+                }
                 if (p.GetSetMethod() != null)
                 {
                     yield return p;

@@ -14,6 +14,8 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         private string _propertyName;
 
+        private string _tableName;
+
         public Entity Entity { get; set; }
 
         public string EntityKey
@@ -31,7 +33,18 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             set { this._propertyName = value; }
         }
 
-        public string TableName { get; set; }
+        // The table of the field's column: its own where it is given one (a multi-select field's link table), else its entity's.
+        public string TableName
+        {
+            get { return string.IsNullOrEmpty(this._tableName) && this.Entity != null ? this.Entity.TableName : this._tableName; }
+            set { this._tableName = value; }
+        }
+
+        // Only a table given to the field itself is stored with it.
+        public bool ShouldSerializeTableName()
+        {
+            return !string.IsNullOrEmpty(this._tableName);
+        }
 
         public int FieldType { get; set; }
 

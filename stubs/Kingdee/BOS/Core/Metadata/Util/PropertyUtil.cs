@@ -12,7 +12,7 @@ namespace Kingdee.BOS.Core.Metadata.Util
             return property == null || !property.CanRead ? null : property.GetValue(element, null);
         }
 
-        // Gives a new element the default values its type lists for its business properties.
+        // Gives a new element the default values its type lists for its business properties (a blank one is none).
         public static void SetBusinessDefaultValue(AbstractElement element, ElementMetadata.ElementType elementType, int localeId)
         {
             SetDefaultValues(element, elementType.GetBusinessPropertys(), localeId);
@@ -28,7 +28,7 @@ namespace Kingdee.BOS.Core.Metadata.Util
         {
             foreach (ElementMetadata.ElementProperty item in properties)
             {
-                if (item.DefaultValue == null)
+                if (string.IsNullOrEmpty(item.DefaultValue))
                 {
                     continue;
                 }
