@@ -91,4 +91,19 @@ public class InOutDataTests
         var plain = (System.Data.DataSet)Call("LoadDataSet", "SELECT FID FROM T_BAS_IMPORTTEMPLATESETS WHERE FFORMID = 'T23_SQL'", null);
         Assert.Equal(2, plain.Tables[0].Rows.Count);
     }
+
+    [Fact]
+    public void ImportedRowsAreSavedIntoTheTempTablesOfTheForm()
+    {
+        var service = Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx);
+        var source = (Kingdee.BOS.Core.Metadata.FormMetadata)service.Load(ctx, "BD_Department", true);
+        var meta = (Kingdee.BOS.Core.Metadata.FormMetadata)service.Load(ctx, "BD_Department", false);
+        Assert.NotSame(source, meta);
+        var doc = new Kingdee.BOS.Orm.DataEntity.DynamicObject(source.BusinessInfo.GetDynamicObjectType());
+        doc["Number"] = "T56-1";
+        doc["ForbidStatus"] = "A";
+        doc["DocumentStatus"] = "C";
+        new Kingdee.BOS.App.Core.InOutDataService().ImportDataToTempTable(ctx, new[] { doc }, meta);
+        Assert.Equal("T56-1/C", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNUMBER || '/' || FDOCUMENTSTATUS FROM D_T_BD_DEPARTMENT"));
+    }
 }

@@ -330,6 +330,12 @@ namespace Kingdee.BOS.Core.Metadata
                     Entity parent = entity.ParentEntity ?? this.ParentOf(entity) ?? head;
                     entity.DynamicProperty = parent.DynamicObjectType.RegisterCollectionProperty(entity.EntryName, entity.DynamicObjectType);
                 }
+                // A base data's master id is a system property of its head, as Id is.
+                if (form != null && !string.IsNullOrEmpty(form.MasterPKFieldName) && !head.DynamicObjectType.Properties.ContainsKey("msterID"))
+                {
+                    head.DynamicObjectType.RegisterSimpleProperty("msterID", headPkType, headPkType == typeof(string) ? (object)string.Empty : Convert.ChangeType(0, headPkType), false,
+                        new Kingdee.BOS.Orm.DataEntity.SimplePropertyAttribute { Alias = form.MasterPKFieldName });
+                }
                 // The form's id names the type's extension, which the data-entity cache keys its region by.
                 head.DynamicObjectType.ExtendName = form == null ? head.Key : form.Id;
                 this._typesBuilt = true;

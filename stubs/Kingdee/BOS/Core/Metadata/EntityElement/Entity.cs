@@ -11,7 +11,22 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
     {
         private string _entryName;
 
-        public string TableName { get; set; }
+        private string _tableName;
+
+        // A new table after the types were built (data migration's D_ copies) drops them, so that the business info builds them again on it.
+        public string TableName
+        {
+            get { return this._tableName; }
+            set
+            {
+                if (this._dynamicObjectType != null && this.Owner != null && this._tableName != value && this.Owner.GetEntity(0) != null)
+                {
+                    this.Owner.GetEntity(0)._dynamicObjectType = null;
+                    this._dynamicObjectType = null;
+                }
+                this._tableName = value;
+            }
+        }
 
         public List<Field> Fields { get; private set; } = new List<Field>();
 
