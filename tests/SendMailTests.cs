@@ -42,4 +42,20 @@ public class SendMailTests
         Assert.Equal("m69@example.com", (string)contacts.Single()["Email"]);
         Assert.Empty(JArray.FromObject(Program.Call("ISendMailService", "GetUserContacts", JArray.Parse("[[]]"))));
     }
+
+    [Fact]
+    public void AUsersMailAccountGivesItsServerSettingsAndSendsThroughIt()
+    {
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, "DELETE FROM T_BAS_MAILSERVER WHERE FID = 't69s'; DELETE FROM T_BAS_MAILACCOUNT WHERE FID IN ('t69a', 't69b');"
+            + " INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT, FSSL) VALUES ('t69s', '127.0.0.1', '2525', '1');"
+            + " INSERT INTO T_BAS_MAILACCOUNT (FID, FUSERID, FEMAILADDRESS, FACCOUNT, FSENDMAILSERVER, FUSERNAME, FPASSWORD) VALUES"
+            + " ('t69a', 6901, 'u@example.com', 'u69', 't69s', 'u', 'p '), ('t69b', 6902, 'v@example.com', 'v69', NULL, 'v', 'p')");
+        var info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", new JArray(6901));
+        Assert.Equal(new object[] { "127.0.0.1", 2525, true, "p", "u69" }, new object[] { info.SmtpHost, info.SmtpPort, info.EnableSSL, info.Password, info.FromName });
+        var noServer = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", new JArray(6902));
+        Assert.Equal(new object[] { null, "v@example.com" }, new object[] { noServer.SmtpHost, noServer.From });
+        Assert.False((bool)Program.Call("ISendMailService", "CheckMailServerSet", new JArray(6903)));
+        var sent = (ResultInfo)Program.Call("ISendMailService", "Send", new JArray(6901, "title", "body", new JArray("a@example.com")));
+        Assert.Equal("发送服务器或端口号设置不正确，请联系管理员进行修改配置。", sent.Message);
+    }
 }
