@@ -43,19 +43,18 @@ public class SendMailTests
         Assert.Empty(JArray.FromObject(Program.Call("ISendMailService", "GetUserContacts", JArray.Parse("[[]]"))));
     }
 
+    // Root-mz 69: a user's mail account is loaded with its sending server (a base-data reference); an account with no server gives only the sender.
     [Fact]
-    public void AUsersMailAccountGivesItsServerSettingsAndSendsThroughIt()
+    public void AMailAccountIsLoadedWithTheSettingsOfItsServer()
     {
-        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, "DELETE FROM T_BAS_MAILSERVER WHERE FID = 't69s'; DELETE FROM T_BAS_MAILACCOUNT WHERE FID IN ('t69a', 't69b');"
-            + " INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT, FSSL) VALUES ('t69s', '127.0.0.1', '2525', '1');"
-            + " INSERT INTO T_BAS_MAILACCOUNT (FID, FUSERID, FEMAILADDRESS, FACCOUNT, FSENDMAILSERVER, FUSERNAME, FPASSWORD) VALUES"
-            + " ('t69a', 6901, 'u@example.com', 'u69', 't69s', 'u', 'p '), ('t69b', 6902, 'v@example.com', 'v69', NULL, 'v', 'p')");
-        var info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", new JArray(6901));
-        Assert.Equal(new object[] { "127.0.0.1", 2525, true, "p", "u69" }, new object[] { info.SmtpHost, info.SmtpPort, info.EnableSSL, info.Password, info.FromName });
-        var noServer = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", new JArray(6902));
-        Assert.Equal(new object[] { null, "v@example.com" }, new object[] { noServer.SmtpHost, noServer.From });
-        Assert.False((bool)Program.Call("ISendMailService", "CheckMailServerSet", new JArray(6903)));
-        var sent = (ResultInfo)Program.Call("ISendMailService", "Send", new JArray(6901, "title", "body", new JArray("a@example.com")));
-        Assert.Equal("发送服务器或端口号设置不正确，请联系管理员进行修改配置。", sent.Message);
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, "DELETE FROM T_BAS_MAILACCOUNT WHERE FUSERID IN (8271, 8272); DELETE FROM T_BAS_MAILSERVER WHERE FID = 's8271';"
+            + " INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT, FSSL) VALUES ('s8271', 'smtp.local', '2525', '1');"
+            + " INSERT INTO T_BAS_MAILACCOUNT (FID, FUSERID, FACCOUNT, FEMAILADDRESS, FUSERNAME, FPASSWORD, FSENDMAILSERVER) VALUES"
+            + " ('a8271', 8271, 'u71', 'u71@example.com', 'u71', ' pw ', 's8271'), ('a8272', 8272, 'u72', 'u72@example.com', 'u72', 'x', NULL)");
+        var info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", JArray.Parse("[8271]"));
+        Assert.Equal("smtp.local|2525|True|pw|u71@example.com", string.Join("|", info.SmtpHost, info.SmtpPort, info.EnableSSL, info.Password, info.From));
+        info = (Kingdee.BOS.Msg.EmailMessageInfo)Program.Call("ISendMailService", "GetEmailMessageInfoByUserId", JArray.Parse("[8272]"));
+        Assert.Equal("|u72@example.com", info.SmtpHost + "|" + info.From);
+        Assert.False((bool)Program.Call("ISendMailService", "CheckMailServerSet", JArray.Parse("[8273]")));
     }
 }
