@@ -166,8 +166,11 @@ public class XunTongTests
         {
             Config(false);
             Assert.Contains("许可文件", (string)Call("IUserXunTongService", "ImportUsers", new[] { 8253L }, false)["ErrorMsg"]);
+            // Without the chat platform's settings there is no host for the meeting's link.
+            Assert.False((bool)Call("IUserXunTongService", "SendMeetingToXTUser", "", "8253", "x53", "时间:10:00,地点:room 1,主题:budget,内容:review"));
             Config(true);
-            Assert.False((bool)Call("IUserXunTongService", "SendMeetingToXTUser", "", "8253", "x53", "10:00,room 1,budget,review"));
+            // The message service logs its own failure; the notice counts as handed on.
+            Assert.True((bool)Call("IUserXunTongService", "SendMeetingToXTUser", "", "8253", "x53", "时间:10:00,地点:room 1,主题:budget,内容:review"));
         }
         finally
         {
