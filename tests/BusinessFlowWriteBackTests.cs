@@ -10,7 +10,8 @@ using Xunit;
 
 // Link tracking and write-back as the save and delete operations run them behind their licence check (IBusinessFlowTrackerService, the
 // step the operations call): a target bill 93301 whose row 93311 was pushed from the test bill's row 100011 (qty 5), and the write-back
-// rule of tests/data/BOS_TestPush.sql adding the target quantity to the source row's linked quantity.
+// rule of tests/data/BOS_TestPush.sql adding the target quantity to the source row's linked quantity (closing the row when
+// all is linked, refusing more than its quantity).
 public class BusinessFlowWriteBackTests
 {
     private readonly Context ctx = Program.Start();
@@ -22,9 +23,9 @@ public class BusinessFlowWriteBackTests
         {
             DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, file)));
         }
-        DBUtils.Execute(ctx, "UPDATE T_TEST_BILLENTRY SET FJOINQTY = 0 WHERE FENTRYID = 100011; DELETE FROM T_BF_INSTANCESNAP WHERE FCID = 'BOS_TestTgtBill,FEntity_Link,93301';"
+        DBUtils.Execute(ctx, "UPDATE T_TEST_BILLENTRY SET FJOINQTY = 0, FROWCLOSE = 'A' WHERE FENTRYID = 100011; DELETE FROM T_BF_INSTANCESNAP WHERE FCID = 'BOS_TestTgtBill,FEntity_Link,93301';"
             + " DELETE FROM T_BF_INSTANCE WHERE FINSTANCEID IN (SELECT FINSTANCEID FROM T_BF_INSTANCEENTRY WHERE FSID = 100011 OR FTID = 93311);"
-            + " DELETE FROM T_BF_INSTANCEENTRY WHERE FSID = 100011 OR FTID = 93311; DELETE FROM T_BF_TABLEDEFINE WHERE FFORMID IN ('BOS_TestBill', 'BOS_TestTgtBill');"
+            + " DELETE FROM T_BF_INSTANCEENTRY WHERE FSID = 100011 OR FTID = 93311; DELETE FROM T_BF_TABLEDEFINE WHERE FFORMID IN ('BOS_TestBill', 'BOS_TestTgtBill') OR FTABLENAME IN ('T_TEST_BILLENTRY', 'T_TEST_TGTBILLENTRY');"
             + " INSERT INTO T_BF_TABLEDEFINE VALUES (93211, 'BOS_TestBill', 'FEntity', 'T_TEST_BILLENTRY', 'T_TEST_BILLENTRY', 5011), (93212, 'BOS_TestTgtBill', 'FEntity', 'T_TEST_TGTBILLENTRY', 'T_TEST_TGTBILLENTRY', 5012)");
         new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new List<string> { "TableDefineCollection" });
     }
@@ -51,6 +52,22 @@ public class BusinessFlowWriteBackTests
         Program.Call("IBusinessFlowTrackerService", "Delete", Bill(3));
         Assert.Equal(0m, JoinQty());
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BF_INSTANCEENTRY WHERE FTID = 93311", -1));
+    }
+
+    [Fact]
+    public void AFullyLinkedSourceRowClosesAndAnExcessIsRefusedWithTheOperationsWork()
+    {
+        Program.Call("IBusinessFlowTrackerService", "Save", Bill(2));
+        Assert.Equal("A", DBUtils.ExecuteScalar<string>(ctx, "SELECT FROWCLOSE FROM T_TEST_BILLENTRY WHERE FENTRYID = 100011", ""));
+        Program.Call("IBusinessFlowTrackerService", "Save", Bill(5));
+        Assert.Equal("B", DBUtils.ExecuteScalar<string>(ctx, "SELECT FROWCLOSE FROM T_TEST_BILLENTRY WHERE FENTRYID = 100011", ""));
+        // The operation runs in its transaction, which the refusal rolls back.
+        using (new KDTransactionScope(System.Transactions.TransactionScopeOption.Required))
+        {
+            var error = Assert.ThrowsAny<Exception>(() => Program.Call("IBusinessFlowTrackerService", "Save", Bill(6)));
+            Assert.Contains("关联数量超过数量", (error.InnerException ?? error).Message);
+        }
+        Assert.Equal(5m, JoinQty());
     }
 
     [Fact]

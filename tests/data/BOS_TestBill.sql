@@ -1,7 +1,7 @@
 -- Test data: a plain bill (a header and one entry) for the jobs that take any bill, stored as the metadata service stores a form.
 CREATE TABLE IF NOT EXISTS T_TEST_BILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FDATE timestamp, FNOTE varchar(255), FCREATORID bigint, FCREATEDATE timestamp);
 CREATE TABLE IF NOT EXISTS T_TEST_BILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
-ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FJOINQTY decimal(23,10) DEFAULT 0;
+ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FJOINQTY decimal(23,10) DEFAULT 0, ADD COLUMN IF NOT EXISTS FROWCLOSE char(1) DEFAULT 'A';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestBill</Id><Name>测试单据</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
 <Form><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><Name>测试单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
@@ -19,6 +19,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
 <TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName><MustInput>1</MustInput></TextField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
+<BillStatusField><Id>FRowClose</Id><Key>FRowClose</Key><Name>行关闭</Name><ElementType>10</ElementType><EntityKey>FEntity</EntityKey><FieldName>FROWCLOSE</FieldName><PropertyName>RowClose</PropertyName></BillStatusField>
 <DecimalField><Id>FJoinQty</Id><Key>FJoinQty</Key><Name>关联数量</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FJOINQTY</FieldName><PropertyName>JoinQty</PropertyName></DecimalField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')

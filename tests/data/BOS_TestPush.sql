@@ -83,10 +83,11 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
--- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity.
+-- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity, more than the row's quantity being an excess; a row whose quantity is all linked is closed.
 INSERT INTO T_BF_WRITEBACKRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FRULEID, FSOURCEFORMID, FTARGETFORMID, FKERNELXML) VALUES ('BOS_TestTgtBill-WB', 780, 'BOS', '1', '1', 0, 'BOS_TestTgtBill-WB', 'BOS_TestBill', 'BOS_TestTgtBill',
 '<WriteBackRuleMetadata><Id>BOS_TestTgtBill-WB</Id><Name>测试反写</Name><ModelTypeId>780</ModelTypeId><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rule><Id>BOS_TestTgtBill-WB</Id><Key>BOS_TestTgtBill-WB</Key><Name>测试反写</Name>
 <SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><SourceCommitFieldKey>FJoinQty</SourceCommitFieldKey><Formula>FQty</Formula><ForbidStatus>A</ForbidStatus><SysStatus>0</SysStatus>
-<AutoFitFreeFlow>true</AutoFitFreeFlow><AutoFitAllFlows>true</AutoFitAllFlows><ExcessCheckType>AllowExceed</ExcessCheckType></Rule></WriteBackRuleMetadata>')
-ON CONFLICT DO NOTHING;
+<AutoFitFreeFlow>true</AutoFitFreeFlow><AutoFitAllFlows>true</AutoFitAllFlows><ExcessCheckType>NotAllowExceed</ExcessCheckType><ExcessCheckFormula>FJoinQty &gt; FQty</ExcessCheckFormula><ExcessCheckMessage>关联数量超过数量</ExcessCheckMessage>
+<CloseCheckFormula>FJoinQty &gt;= FQty</CloseCheckFormula><EntityCloseFieldKey>FRowClose</EntityCloseFieldKey><EntityCloseFieldSuccesStatus>B</EntityCloseFieldSuccesStatus><EntityCloseFieldFailStatus>A</EntityCloseFieldFailStatus></Rule></WriteBackRuleMetadata>')
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_BF_WRITEBACKRULECUST (FID, FFORBIDSTATUS) VALUES ('BOS_TestTgtBill-WB', 'A') ON CONFLICT DO NOTHING;
