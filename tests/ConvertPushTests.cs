@@ -38,6 +38,15 @@ public class ConvertPushTests
     }
 
     [Fact]
+    public void AFieldTheRuleDoesNotMapTakesItsDefaultValue()
+    {
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        // The target's date defaults to GETDATE(), the user's date.
+        Assert.Equal(((DateTime)Program.Call("ITimeService", "GetUserDateTime", new JArray())).Date, result.TargetDataEntities.Single().DataEntity["Date"]);
+    }
+
+    [Fact]
     public void TheRulesFilterPolicyKeepsOutRowsThatFailItsCondition()
     {
         var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(

@@ -34,6 +34,16 @@ public class ConvertRuleTests
     }
 
     [Fact]
+    public void ATargetWithoutAMainOrganisationGetsNone()
+    {
+        var service = new Kingdee.BOS.App.Core.ConvertService();
+        ConvertRuleElement rule = service.GetConvertRule(ctx, "BOS_TestBill-BOS_TestTgtBill", false).Rule;
+        var rows = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestBill") { EntryEntityKey = "FEntity" } };
+        Assert.Equal(0L, service.GetDefaultOrgId(ctx, rule, rows));
+        Assert.False(service.IsOrgMapValueEmpty(ctx, rule, rows));
+    }
+
+    [Fact]
     public void APairWithAPresetRuleKeepsAllItsRulesAndOtherwiseLosesThem()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'; DELETE FROM T_BOS_INSTALLEDPACKAGE WHERE FPKGID IN ('T88_KD', 'T88_ACME');"

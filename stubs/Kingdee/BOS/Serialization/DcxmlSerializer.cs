@@ -383,7 +383,8 @@ namespace Kingdee.BOS.Serialization
                     continue;
                 }
                 bool settable = p.GetSetMethod() != null;
-                if (IsSimple(p.PropertyType))
+                // A value of no declared type (a default value's expression) reads as its text.
+                if (IsSimple(p.PropertyType) || (p.PropertyType == typeof(object) && !child.ChildNodes.OfType<XmlElement>().Any()))
                 {
                     if (p.PropertyType == typeof(LocaleValue))
                     {
