@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Host
         private static Context context;
 
         // How JSON arguments convert to the parameter types.
-        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter() } });
+        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter() } });
 
         public static int Main(string[] args)
         {
@@ -213,10 +213,16 @@ namespace Kingdee.BOS.App.Host
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
+                        // A Context that is not the first parameter (InOutDataService.ImportData) is the request's too.
+                        if (type == typeof(Context) && arg.Type == JTokenType.Null)
+                        {
+                            values[i] = ctx;
+                            continue;
+                        }
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
                         values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
                             ? new Kingdee.BOS.Core.DynamicForm.OperationResult()
-                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : arg.ToObject(type, Json);
+                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : ToValue(arg, type);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
@@ -271,6 +277,32 @@ namespace Kingdee.BOS.App.Host
                 return result;
             }
             throw new MissingMethodException(targetType.FullName, method);
+        }
+
+        // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
+        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given
+        // (of classes derived from one another, the base).
+        private static object ToValue(JToken arg, Type type)
+        {
+            if (type == typeof(object) && arg.Type == JTokenType.Array)
+            {
+                return arg.All(t => t.Type == JTokenType.String) ? (object)arg.ToObject<List<string>>() : arg.Select(t => ToValue(t, type)).ToList();
+            }
+            if (type == typeof(object) && arg.Type == JTokenType.Object)
+            {
+                return ((JObject)arg).Properties().ToDictionary(p => p.Name, p => ToValue(p.Value, type));
+            }
+            if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
+            {
+                List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())
+                    .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && ((JObject)arg).Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
+                classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
+                if (classes.Count == 1)
+                {
+                    return arg.ToObject(classes[0], Json);
+                }
+            }
+            return arg.ToObject(type, Json);
         }
 
         private static bool IsDocuments(Type type)
@@ -396,6 +428,36 @@ namespace Kingdee.BOS.App.Host
                     value[int.Parse(text.Name)] = (string)text.Value;
                 }
                 return value;
+            }
+        }
+
+        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService.
+        public class FormConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata);
+            }
+
+            public override bool CanWrite
+            {
+                get { return false; }
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken json = JToken.Load(reader);
+                if (json.Type != JTokenType.String)
+                {
+                    return json.ToObject(objectType);
+                }
+                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
+                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
             }
         }
 
