@@ -130,7 +130,7 @@ public class PreInsertDataTests
         Assert.Contains("licence", Assert.Throws<KDException>(() => service.Execute(ctx, entries)).Message);
         DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BOS_PlatformConfig', 7262, 0, 0, '<p/>')");
         Assert.StartsWith("已经存在:", Assert.Single(service.Execute(ctx, entries)).Message);
-        string xml = new Kingdee.BOS.App.Core.SQLScript.MetaDataManager(ctx).GetBusinessDataXMLScript("SystemParameter", new System.Collections.Generic.List<string> { "io262" });
+        string xml = (string)Program.Call("ISQLScriptService", "GetBusinessDataXMLScript", JArray.Parse("['SystemParameter',['io262']]"));
         Assert.Contains("<OrgNumber>io262</OrgNumber>", xml);
         Assert.Contains("BOS_PlatformConfig", xml);
     }
