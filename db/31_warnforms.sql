@@ -242,25 +242,3 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnSystemParameter</Id><Key>BAS_WarnSystemParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnSystemParameter', 2052, '业务监控参数') ON CONFLICT DO NOTHING;
--- A user's mail account (BAS_MAILACCOUNTSETTING: address, account, sign-in, send server), read by user id where alert mails and other
--- mails are sent (MailWarnMessageChannel, SendMailService), on T_BAS_MAILACCOUNT of 30_mail.sql.
-ALTER TABLE T_BAS_MAILACCOUNT ADD COLUMN IF NOT EXISTS FACCOUNT varchar(255);
-ALTER TABLE T_BAS_MAILACCOUNT ADD COLUMN IF NOT EXISTS FUSERNAME varchar(255);
-ALTER TABLE T_BAS_MAILACCOUNT ADD COLUMN IF NOT EXISTS FPASSWORD varchar(255);
-ALTER TABLE T_BAS_MAILACCOUNT ADD COLUMN IF NOT EXISTS FSENDMAILSERVER varchar(36);
-ALTER TABLE T_BAS_MAILACCOUNT ADD COLUMN IF NOT EXISTS FEMAILSENDTYPE int NOT NULL DEFAULT 0;
-INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_MAILACCOUNTSETTING', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_MAILACCOUNTSETTING</Id><Name>邮件账户设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>BAS_MAILACCOUNTSETTING</Id><Key>BAS_MAILACCOUNTSETTING</Key><Name>邮件账户设置</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
-<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_MAILACCOUNT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
-<IntegerField><Id>FUserId</Id><Key>FUserId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId</PropertyName></IntegerField>
-<TextField><Id>FAccount</Id><Key>FAccount</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FACCOUNT</FieldName><PropertyName>FAccount</PropertyName></TextField>
-<TextField><Id>FEmailAddress</Id><Key>FEmailAddress</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEMAILADDRESS</FieldName><PropertyName>FEmailAddress</PropertyName></TextField>
-<TextField><Id>FUserName</Id><Key>FUserName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERNAME</FieldName><PropertyName>FUserName</PropertyName></TextField>
-<TextField><Id>FPassword</Id><Key>FPassword</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPASSWORD</FieldName><PropertyName>FPassword</PropertyName></TextField>
-<IntegerField><Id>FEmailSendType</Id><Key>FEmailSendType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEMAILSENDTYPE</FieldName><PropertyName>FEmailSendType</PropertyName></IntegerField>
-<BaseDataField><Id>FSendMailServer</Id><Key>FSendMailServer</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSENDMAILSERVER</FieldName><PropertyName>FSendMailServer</PropertyName></BaseDataField>
-</Elements></BusinessInfo>
-<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_MAILACCOUNTSETTING</Id><Key>BAS_MAILACCOUNTSETTING</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
-ON CONFLICT DO NOTHING;
-INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_MAILACCOUNTSETTING', 2052, '邮件账户设置') ON CONFLICT DO NOTHING;

@@ -76,6 +76,13 @@ public class WarnRunTests
         string info = DBUtils.ExecuteScalar<string>(ctx, "SELECT FEXECUTEINFO FROM T_BAS_WARNEXECUTERESULT WHERE FWARNID = 'tr-p1'", "");
         Assert.Contains("Save of BAS_WARNINSIDEMESSAGE", info);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNMERGEMESSAGE WHERE FWARNID = 'tr-p1'", -1));
+        // The default parser of a plan run builds the merged messages and stops at the same save.
+        WarnSchedule plan = new Kingdee.BOS.App.Core.WarnService().GetWarnScheduleById(ctx, "tr-p1");
+        var parser = new Kingdee.BOS.App.Core.Warn.WarnParserV3(ctx);
+        parser.SetMessageSendUserIds(new List<long> { 99501 });
+        var run = parser.ParseExecute(plan);
+        Assert.False(run.IsSuccessful);
+        Assert.Contains("Save of BAS_WARNINSIDEMESSAGE", run.Message);
     }
 
     [Fact]

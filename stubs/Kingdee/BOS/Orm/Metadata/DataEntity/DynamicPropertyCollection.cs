@@ -88,6 +88,12 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
             _byName[property.Name] = property;
         }
 
+        // A second name for a property already registered: found by name, walked once.
+        internal void AddAlias(string name, DynamicProperty property)
+        {
+            _byName[name] = property;
+        }
+
         public IEnumerator<DynamicProperty> GetEnumerator()
         {
             return _list.GetEnumerator();
