@@ -112,7 +112,7 @@ public class WarnChannelTests
     }
 
     [Fact]
-    public void AMailIsBuiltForEachReceiverWithAnAddress()
+    public void AMailIsBuiltForEachReceiverWithAnAddressAndGoesToTheSendersServer()
     {
         var parsing = Message();
         var channel = new MailWarnMessageChannel(parsing);
@@ -121,8 +121,12 @@ public class WarnChannelTests
         Assert.Equal("tc@erp.local", mail.ReceiverMail);
         Assert.Contains("<td>1</td><td>TC001</td><td>单据 TC001 逾期</td>", mail.MailWarnContent);
         Assert.True(result.Successful);
-        // The sender's mail account names no send server here, so the mail service refuses before any server is asked.
+        // The sender's account sends through a server at this machine's closed port 9: the mail server does not answer.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_MAILACCOUNT WHERE FUSERID = 99601; DELETE FROM T_BAS_MAILSERVER WHERE FID = 'tc-s1';"
+            + " INSERT INTO T_BAS_MAILSERVER (FID, FMAILSERVER, FSMTPPORT) VALUES ('tc-s1', '127.0.0.1', '9');"
+            + " INSERT INTO T_BAS_MAILACCOUNT (FID, FUSERID, FACCOUNT, FEMAILADDRESS, FUSERNAME, FSENDMAILSERVER) VALUES ('tc-a1', 99601, 'tc', 'tc@erp.local', 'tc', 'tc-s1')");
+        parsing.WarnMessage.SendWarnMessageCollection[0]["FSENDERID_Id"] = 99601;
         string log = Logged(() => channel.Send(ctx, parsing.WarnMessage));
-        Assert.Contains("的邮件发送服务器地址", log);
+        Assert.Contains("The mail server 127.0.0.1 is not reachable", log);
     }
 }
