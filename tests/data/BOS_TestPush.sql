@@ -17,7 +17,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
 <TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName></TextField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
-<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName></DateField>
+<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName><DefValue><Value>GETDATE()</Value></DefValue></DateField>
 <TextField><Id>FDateUnit</Id><Key>FDateUnit</Key><Name>期限单位</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDATEUNIT</FieldName><PropertyName>DateUnit</PropertyName></TextField>
 <IntegerField><Id>FDays</Id><Key>FDays</Key><Name>期限</Name><ElementType>6</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDAYS</FieldName><PropertyName>Days</PropertyName></IntegerField>
 <DateField><Id>FDueDate</Id><Key>FDueDate</Key><Name>到期日</Name><ElementType>22</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDUEDATE</FieldName><PropertyName>DueDate</PropertyName></DateField>
@@ -83,10 +83,11 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
--- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity.
+-- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity, more than the row's quantity being an excess; a row whose quantity is all linked is closed.
 INSERT INTO T_BF_WRITEBACKRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FRULEID, FSOURCEFORMID, FTARGETFORMID, FKERNELXML) VALUES ('BOS_TestTgtBill-WB', 780, 'BOS', '1', '1', 0, 'BOS_TestTgtBill-WB', 'BOS_TestBill', 'BOS_TestTgtBill',
 '<WriteBackRuleMetadata><Id>BOS_TestTgtBill-WB</Id><Name>测试反写</Name><ModelTypeId>780</ModelTypeId><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rule><Id>BOS_TestTgtBill-WB</Id><Key>BOS_TestTgtBill-WB</Key><Name>测试反写</Name>
 <SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><SourceCommitFieldKey>FJoinQty</SourceCommitFieldKey><Formula>FQty</Formula><ForbidStatus>A</ForbidStatus><SysStatus>0</SysStatus>
-<AutoFitFreeFlow>true</AutoFitFreeFlow><AutoFitAllFlows>true</AutoFitAllFlows><ExcessCheckType>AllowExceed</ExcessCheckType></Rule></WriteBackRuleMetadata>')
-ON CONFLICT DO NOTHING;
+<AutoFitFreeFlow>true</AutoFitFreeFlow><AutoFitAllFlows>true</AutoFitAllFlows><ExcessCheckType>NotAllowExceed</ExcessCheckType><ExcessCheckFormula>FJoinQty &gt; FQty</ExcessCheckFormula><ExcessCheckMessage>关联数量超过数量</ExcessCheckMessage>
+<CloseCheckFormula>FJoinQty &gt;= FQty</CloseCheckFormula><EntityCloseFieldKey>FRowClose</EntityCloseFieldKey><EntityCloseFieldSuccesStatus>B</EntityCloseFieldSuccesStatus><EntityCloseFieldFailStatus>A</EntityCloseFieldFailStatus></Rule></WriteBackRuleMetadata>')
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_BF_WRITEBACKRULECUST (FID, FFORBIDSTATUS) VALUES ('BOS_TestTgtBill-WB', 'A') ON CONFLICT DO NOTHING;
