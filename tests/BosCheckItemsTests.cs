@@ -117,3 +117,28 @@ public class BosCheckItemsTests : IClassFixture<BosCheckTask>
         Assert.Equal(1, repaired.RepairedCount);
     }
 }
+
+// The primary-key check of the five main base data (SequenceUniqueBosCheck) run on the customers: one id in two of their tables.
+public class SequenceUniqueBosCheckTests
+{
+    [Fact]
+    public void AnIdInTwoBaseDataTablesIsReported()
+    {
+        Context ctx = Program.Start();
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_MATERIAL WHERE FMATERIALID = 993001; DELETE FROM T_BD_CUSTOMER WHERE FCUSTID = 993001; DELETE FROM T_BD_SUPPLIER WHERE FSUPPLIERID = 993002;"
+            + " DELETE FROM T_HR_EMPINFO WHERE FID = 993003; DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 993004;"
+            + " INSERT INTO T_BD_MATERIAL (FMATERIALID, FNUMBER) VALUES (993001, 'M993'); INSERT INTO T_BD_CUSTOMER (FCUSTID, FNUMBER) VALUES (993001, 'C993');"
+            + " INSERT INTO T_BD_SUPPLIER (FSUPPLIERID, FNUMBER) VALUES (993002, 'S993'); INSERT INTO T_HR_EMPINFO (FID, FNUMBER) VALUES (993003, 'E993');"
+            + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER) VALUES (993004, 'D993')");
+        var started = (ResponseDto)Program.Call("IMetadataCheckService", "BeginCheck", JArray.Parse("[{CheckTypeList:[2],PriorityList:[3],ObjectList:{'BD_Customer':'客户'}}]"));
+        Stopwatch watch = Stopwatch.StartNew();
+        while ("012".Contains(DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BOS_CHECKTASK WHERE FID = @FID", "", new SqlParam("@FID", KDDbType.String, started.Msg)))
+            && watch.ElapsedMilliseconds < 60000)
+        {
+            Thread.Sleep(200);
+        }
+        string found = DBUtils.ExecuteScalar<string>(ctx, "SELECT d.FMESSAGE FROM T_BOS_CHECKTASKDETAIL d JOIN T_BOS_CHECKTASKENTRY e ON d.FENTRYID = e.FENTRYID"
+            + " WHERE e.FID = @FID AND e.FCHECKITEMID = 'BOS_SequenceUniqueBosCheck' AND d.FMESSAGE LIKE '主键值[993001]%'", "", new SqlParam("@FID", KDDbType.String, started.Msg));
+        Assert.Contains("主键值[993001]在以下表中的主键中存在：T_BD_MATERIAL:FMATERIALID,T_BD_CUSTOMER:FCUSTID", found);
+    }
+}

@@ -10,6 +10,8 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ElementMetadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Mobile.Metadata.ControlElement;
+using Kingdee.BOS.Mobile.Metadata.EnitiyElement;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -113,6 +115,27 @@ public class MetaDataServiceTests
 
         service.Delete(ctx, "BOS_TmplBill", null);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TmplBill'", 0));
+    }
+
+    [Fact]
+    public void AMobileBillsProxyEntryAndFieldsReadTheirSourceBillsEntryAndFields()
+    {
+        const string xml = "<FormMetadata><Id>T22_Mob</Id><ModelTypeId>1400</ModelTypeId><BusinessInfo><Elements><MobileBillForm><Id>T22_Mob</Id><Key>T22_Mob</Key><BillFormId>BOS_TestBill</BillFormId></MobileBillForm>"
+            + "<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key></HeadEntity><MobileProxyEntryEntity><Id>FMobEntry</Id><Key>FMobEntry</Key><SourceEntityKey>FEntity</SourceEntityKey></MobileProxyEntryEntity>"
+            + "<MobileProxyField><Id>FMobQty</Id><Key>FMobQty</Key><EntityKey>FMobEntry</EntityKey><ControlFieldKey>FQty</ControlFieldKey></MobileProxyField>"
+            + "<MobileProxyField><Id>FMobSeq</Id><Key>FMobSeq</Key><EntityKey>FMobEntry</EntityKey><ControlFieldKey>FSeq</ControlFieldKey></MobileProxyField></Elements></BusinessInfo>"
+            + "<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><MobileProxyEntryEntityAppearance><Id>FMobEntry</Id><Key>FMobEntry</Key></MobileProxyEntryEntityAppearance>"
+            + "<MobileProxyFieldAppearance><Id>FMobQty</Id><Key>FMobQty</Key><EntityKey>FMobEntry</EntityKey></MobileProxyFieldAppearance>"
+            + "<MobileProxyFieldAppearance><Id>FMobSeq</Id><Key>FMobSeq</Key><EntityKey>FMobEntry</EntityKey></MobileProxyFieldAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>";
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T22_Mob'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('T22_Mob', 1400, 'BOS', '1', '1', 0, @x)",
+            new SqlParam("@x", KDDbType.String, xml));
+        var layout = ((FormMetadata)Program.Call("IMetaDataService", "Load", new JArray("T22_Mob", false))).GetLayoutInfo();
+
+        var entry = (MobileProxyEntryEntityAppearance)layout.GetAppearance("FMobEntry");
+        Assert.Equal("T_TEST_BILLENTRY", entry.Entity.SourceEntryEntity.TableName);
+        Assert.Equal("FQTY", ((MobileProxyFieldAppearance)layout.GetAppearance("FMobQty")).Field.SourceField.FieldName);
+        // The entry's sequence, which the bill has no field for, gets a virtual integer field.
+        Assert.IsType<IntegerField>(((MobileProxyFieldAppearance)layout.GetAppearance("FMobSeq")).Field.SourceField);
     }
 
     [Fact]

@@ -39,12 +39,29 @@ namespace Kingdee.BOS.Core.Metadata
         // The default layout, the first.
         public LayoutInfo GetLayoutInfo()
         {
-            return this.LayoutInfos.FirstOrDefault();
+            return this.Bind(this.LayoutInfos.FirstOrDefault());
         }
 
         public LayoutInfo GetLayoutInfoByKey(string key)
         {
-            return this.LayoutInfos.FirstOrDefault(l => string.Equals(l.Key, key, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Id, key, StringComparison.OrdinalIgnoreCase));
+            return this.Bind(this.LayoutInfos.FirstOrDefault(l => string.Equals(l.Key, key, StringComparison.OrdinalIgnoreCase) || string.Equals(l.Id, key, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        // Ties each appearance of a layout read from its XML to the field or entity of its key.
+        private LayoutInfo Bind(LayoutInfo layout)
+        {
+            if (layout != null && this.BusinessInfo != null)
+            {
+                foreach (FieldElement.FieldAppearance appearance in layout.Appearances.OfType<FieldElement.FieldAppearance>().Where(a => a.Field == null))
+                {
+                    appearance.Field = this.BusinessInfo.GetField(appearance.Key);
+                }
+                foreach (EntityElement.EntityAppearance appearance in layout.Appearances.OfType<EntityElement.EntityAppearance>().Where(a => a.Entity == null))
+                {
+                    appearance.Entity = this.BusinessInfo.GetEntity(appearance.Key);
+                }
+            }
+            return layout;
         }
     }
 }

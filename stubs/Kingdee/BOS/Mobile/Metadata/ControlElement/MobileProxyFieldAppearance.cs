@@ -6,7 +6,12 @@ namespace Kingdee.BOS.Mobile.Metadata.ControlElement
 {
     public class MobileProxyFieldAppearance : FieldAppearance
     {
-        public new MobileProxyField Field { get; set; }
+        // The appearance's own field, seen as a proxy.
+        public new MobileProxyField Field
+        {
+            get { return base.Field as MobileProxyField; }
+            set { base.Field = value; }
+        }
 
         public FieldAppearance SourceFieldAppearance { get; set; }
     }

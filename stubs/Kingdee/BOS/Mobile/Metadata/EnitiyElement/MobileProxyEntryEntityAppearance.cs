@@ -5,7 +5,12 @@ namespace Kingdee.BOS.Mobile.Metadata.EnitiyElement
 {
     public class MobileProxyEntryEntityAppearance : EntryEntityAppearance
     {
-        public new MobileProxyEntryEntity Entity { get; set; }
+        // The appearance's own entity, seen as a proxy.
+        public new MobileProxyEntryEntity Entity
+        {
+            get { return base.Entity as MobileProxyEntryEntity; }
+            set { base.Entity = value; }
+        }
 
         public EntryEntityAppearance SourceEntryEntityAppearance { get; set; }
     }
