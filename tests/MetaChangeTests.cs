@@ -21,7 +21,7 @@ public class MetaChangeTests
         string form = File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", "T22_Base");
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_Base', 'T22_E1', 'T22_E2', 'T22_D'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'T22_Base';" + form
             + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FBASEOBJECTID, FKERNELXML) VALUES"
-            + " ('T22_E1', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E1</Id></FormMetadata>'),"
+            + " ('T22_E1', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E1</Id><BusinessInfo><Elements><TextField><Id>FNote</Id><Name>说明</Name></TextField></Elements></BusinessInfo></FormMetadata>'),"
             + " ('T22_E2', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E2</Id></FormMetadata>'),"
             + " ('T22_D', 100, 'BOS', '1', '1', 1, 'T22_Base', '<FormMetadata><Id>T22_D</Id></FormMetadata>')");
     }
@@ -31,6 +31,9 @@ public class MetaChangeTests
     {
         var models = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_Base',{IsBaseObjectModel:false}]"));
         Assert.Equal(new[] { "T22_E1", "T22_E2" }, models.Select(m => m.UniqueKey).OrderBy(k => k));
+        // The first extension's new name of the note is listed against the base's.
+        var renamed = models.Single(m => m.UniqueKey == "T22_E1").ChangeList.Single(c => c.Key == "FNote" && c.Property == "Name");
+        Assert.Equal(new[] { "说明", "备注" }, new[] { renamed.Value, renamed.BaseValue });
         var own = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_D',{IsBaseObjectModel:true}]"));
         Assert.Equal("T22_D", own.Single().UniqueKey);
 

@@ -211,7 +211,7 @@ namespace Kingdee.BOS.Serialization
         {
             return !typeof(DynamicObject).IsAssignableFrom(type) && !IsSimple(type) && !typeof(IEnumerable).IsAssignableFrom(type) && !type.IsAbstract
                 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                && OrmUtils.GetDataEntityType(type).Properties.Count == 0;
+                && (typeof(Kingdee.BOS.Core.Metadata.AbstractElement).IsAssignableFrom(type) || OrmUtils.GetDataEntityType(type).Properties.Count == 0);
         }
 
         private static bool IsSimple(Type type)
