@@ -93,4 +93,20 @@ public class ConvertPushTests
         // The rule's form business service (a formula) doubles each row's quantity.
         Assert.Equal(6m, Convert.ToDecimal(((DynamicObjectCollection)apart.TargetDataEntities.First().DataEntity["FEntity"]).Single()["Qty"]));
     }
+
+    [Fact]
+    public void BeforeDrawAndDrawFillAnOpenTargetBillThatAlreadyHasARowFromTheSelectedSourceRow()
+    {
+        var service = new Kingdee.BOS.App.Core.ConvertService();
+        var rule = service.GetConvertRule(ctx, "BOS_TestBill-BOS_TestTgtBill", false).Rule;
+        var meta = (Kingdee.BOS.Core.Metadata.FormMetadata)new Kingdee.BOS.App.Core.MetaDataService().Load(ctx, "BOS_TestTgtBill");
+        var target = new DynamicObject(meta.BusinessInfo.GetDynamicObjectType());
+        var entries = (DynamicObjectCollection)target["FEntity"];
+        entries.Add(new DynamicObject(entries.DynamicCollectionItemPropertyType) { ["MaterialName"] = "typed" });
+        // Before the draw the target's link rows are read (from its link entity, not its entry) for the filter of the source rows.
+        var filter = service.BeforeDraw(ctx, new Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs.BeforeDrawArgs(rule, target)).FilterClauseWihtKey;
+        var rows = new[] { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestBill") { EntryEntityKey = "FEntity" } };
+        var result = service.Draw(ctx, new Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs.DrawArgs(rule, target, rows) { ConvertFilter = filter });
+        Assert.Contains("M1", ((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).Select(e => (string)e["MaterialName"]));
+    }
 }

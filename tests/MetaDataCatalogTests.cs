@@ -40,6 +40,15 @@ public class MetaDataCatalogTests
     }
 
     [Fact]
+    public void ASearchTextFindsObjectTypesByTheirNameInTheUsersLanguage()
+    {
+        // "用户" is in the user form's name (its language table's row for the context's locale), not in its id.
+        var rows = (DynamicObject[])Program.Call("IMetaDataService", "QueryObjectType", new JArray("用户"));
+        Assert.Contains(rows, r => (string)r["Id"] == "SEC_User");
+        Assert.DoesNotContain(rows, r => (string)r["Id"] == "BOS_ObjectType");
+    }
+
+    [Fact]
     public void ABaseDataFormsMetadataWouldPresetItsLookUpAndPermissionObjects()
     {
         var changes = (Dictionary<string, IEnumerable<IPreInsertData>>)Program.Call("IMetaDataService", "CheckMetaDataChanges", new JArray("BD_Department"));

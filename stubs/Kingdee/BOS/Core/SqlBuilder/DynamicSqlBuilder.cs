@@ -151,6 +151,7 @@ namespace Kingdee.BOS.Core.SqlBuilder
             {
                 this.SelectTables.Add(this.QueryInfo.EntityTables[0]);
             }
+            this.SelectTables.Where(t => t.Owner != null).ToList().ForEach(t => this.AddSelectTable(t.Owner));
             List<EntityTable> tables = this.SelectTables.OrderBy(t => t.Seq).ToList();
             EntityTable first = tables[0];
             StringBuilder sqlFrom = new StringBuilder();
@@ -174,10 +175,15 @@ namespace Kingdee.BOS.Core.SqlBuilder
         }
 
         // Joins an entity table to another of the form: every table of a form holds the form's key.
+        // A language table joins its entity's rows in the context's locale.
         protected void JoinTable(StringBuilder sqlFrom, EntityTable table, EntityTable left)
         {
             sqlFrom.Append(this.GetJoinString(table.TableName)).Append(this.GetTableName(table.TableName)).Append(' ').Append(table.TableNameAs)
-                .Append(" ON ").Append(table.PkFullFieldName).Append(" = ").Append(left.PkFullFieldName);
+                .Append(" ON ").Append(table.PkFullFieldName).Append(" = ").Append(table.Owner == null ? left.PkFullFieldName : table.Owner.TableNameAs + "." + table.PkFieldName);
+            if (table.Owner != null)
+            {
+                sqlFrom.Append(" AND ").Append(table.TableNameAs).Append(".FLOCALEID = ").Append(this.Context.UserLocale.LCID);
+            }
             this.DicTableAlias[table.TableNameAs] = table.TableName;
         }
 

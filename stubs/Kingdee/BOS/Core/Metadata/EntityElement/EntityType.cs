@@ -11,11 +11,12 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         public const int MasterType = 0;
 
-        public const int EntityType_Entry = 1;
-
         public const int EntityTypeExtra = 2;
 
         public const int LinkEntity = 3;
+
+        // The link entity's type too: the draw reads the link rows (their RuleId) of the first entity of this type.
+        public const int EntityType_Entry = LinkEntity;
 
         // An entity that is neither imported nor exported.
         public const int Special = 4;

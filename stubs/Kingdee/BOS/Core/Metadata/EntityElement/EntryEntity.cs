@@ -7,7 +7,8 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         public EntryEntity()
         {
-            this.EntityType = Metadata.EntityElement.EntityType.EntityType_Entry;
+            // An entry is of type 1, the type its callers test for (its own validators, sorting by sequence).
+            this.EntityType = 1;
         }
     }
 }

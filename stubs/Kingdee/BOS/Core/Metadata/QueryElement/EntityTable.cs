@@ -17,6 +17,9 @@ namespace Kingdee.BOS.Core.Metadata.QueryElement
         // The form's primary key column, which every table of the form holds.
         public string PkFieldName { get; set; }
 
+        // For a language table (<table>_L): the entity table whose texts it holds.
+        public EntityTable Owner { get; set; }
+
         public string PkFullFieldName
         {
             get { return string.IsNullOrEmpty(this.PkFieldName) ? string.Empty : this.TableNameAs + "." + this.PkFieldName; }

@@ -56,9 +56,15 @@ namespace Kingdee.BOS.Core.Metadata.QueryElement
                     this.AddSelectedField(new SelectField { Key = table.Key + "_" + entry.SeqFieldKey, FieldName = table.Key + "_" + entry.SeqFieldKey, FullFieldName = table.TableNameAs + "." + entry.SeqFieldKey, FieldType = SqlStorageType.SqlInt, PropertyType = typeof(int), EntityTable = table });
                 }
             }
+            // An entity's multi-language texts are read from its <table>_L, keyed by the entity's own key column.
+            foreach (EntityTable owner in this.EntityTables.Where(t => entities[t.Seq].Fields.Any(f => f is MultiLangTextField)).ToList())
+            {
+                string key = string.IsNullOrEmpty(owner.EntryPkFieldName) ? owner.PkFieldName : owner.EntryPkFieldName;
+                this.EntityTables.Add(new EntityTable { Key = owner.Key + "_L", TableName = owner.TableName + "_L", TableNameAs = owner.TableNameAs + "_L", EntryPkFieldName = key, PkFieldName = key, Seq = entities.Count + owner.Seq, Owner = owner });
+            }
             foreach (Field field in businessInfo.GetFieldList().Where(f => !string.IsNullOrEmpty(f.FieldName)))
             {
-                EntityTable table = this.EntityTables.FirstOrDefault(t => field.Entity != null && t.Key == field.Entity.Key) ?? this.EntityTables.FirstOrDefault();
+                EntityTable table = this.EntityTables.FirstOrDefault(t => field.Entity != null && t.Key == field.Entity.Key + (field is MultiLangTextField ? "_L" : "")) ?? this.EntityTables.FirstOrDefault();
                 this.AddSelectedField(new SelectField
                 {
                     Key = field.Key,
