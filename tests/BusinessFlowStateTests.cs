@@ -46,11 +46,14 @@ public class BusinessFlowStateTests
     [Fact]
     public void TheUpgradeScheduleRewritesOnlySnapshotsOfVersionNoughtFromBefore2021()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'HWT%'; INSERT INTO T_BF_INSTANCESNAP (FCID, FXMLBODY, FCREATETIME, FMODIFYTIME, FFVERSION) VALUES"
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'HWT%'; DELETE FROM T_BF_INSTANCESNAPHIS WHERE FCID LIKE 'HWT%'; INSERT INTO T_BF_INSTANCESNAP (FCID, FXMLBODY, FCREATETIME, FMODIFYTIME, FFVERSION) VALUES"
             + " ('HWT1', '<Sheet><Id>HWT1</Id><Rows><Row><Id><Tbl>T_TEST_TGTBILLENTRY</Tbl><EId>1</EId></Id><SId><Tbl>T_TEST_BILLENTRY</Tbl><EId>2</EId></SId><FId></FId><LId>0</LId></Row></Rows></Sheet>', '2020-06-01', '2020-06-01', '0'),"
             + " ('HWT2', '<Sheet><Id>HWT2</Id></Sheet>', NOW(), NOW(), '0')");
         Program.Call("HisWBSnapUpgrateSchedule", "Run", JArray.Parse("[{ScheduleId:'HWS'}]"));
-        Assert.Equal("HWT1 2,HWT2 0", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCID || ' ' || FFVERSION, ',' ORDER BY FCID) FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'HWT%'", ""));
+        string versions = DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FCID || ' ' || FFVERSION, ',' ORDER BY FCID) FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'HWT%'", "");
+        // The old snapshot would otherwise be taken into history by the archive schedule of another test.
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCESNAP WHERE FCID LIKE 'HWT%'");
+        Assert.Equal("HWT1 2,HWT2 0", versions);
     }
 
     [Fact]
