@@ -148,7 +148,7 @@ CREATE TABLE IF NOT EXISTS T_MDL_FORMMENUTPL_L (FID varchar(100) NOT NULL, FLOCA
 ALTER TABLE T_MDL_FORMMENUTPL_L ADD COLUMN IF NOT EXISTS FXML text;
 
 -- The model types the code names (bill 100, dynamic form 200, base data 400, report 500, print template 600, business flow 760/770,
--- write-back and conversion rules 780/790, business monitoring 1300, mobile bill 1400), each with its metadata service plug-in, and the element types their forms hold.
+-- write-back and conversion rules 780/790, conversion flows 700, business monitoring 1300, mobile bill 1400), each with its metadata service plug-in, and the element types their forms hold.
 INSERT INTO T_MDL_DOMAINMODETYPE (FID, FSEQ, FMETADATASERVICECLASS) VALUES
  (100, 1, 'Kingdee.BOS.App.Core.MetaServicePlugIn.FormMetaServicePlugIn,Kingdee.BOS.App.Core'),
  (200, 2, 'Kingdee.BOS.App.Core.MetaServicePlugIn.FormMetaServicePlugIn,Kingdee.BOS.App.Core'),
@@ -160,10 +160,11 @@ INSERT INTO T_MDL_DOMAINMODETYPE (FID, FSEQ, FMETADATASERVICECLASS) VALUES
  (770, 8, 'Kingdee.BOS.App.Core.MetaServicePlugIn.BusinessFlowMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
  (780, 9, 'Kingdee.BOS.App.Core.MetaServicePlugIn.WriteBackRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
  (790, 10, 'Kingdee.BOS.App.Core.MetaServicePlugIn.ConvertRuleMetaDataServicePlugIn,Kingdee.BOS.App.Core'),
- (1400, 11, 'Kingdee.BOS.App.Core.MetaServicePlugIn.MobileMetaServicePlugIn,Kingdee.BOS.App.Core')
+ (1400, 11, 'Kingdee.BOS.App.Core.MetaServicePlugIn.MobileMetaServicePlugIn,Kingdee.BOS.App.Core'),
+ (700, 12, 'Kingdee.BOS.App.Core.MetaServicePlugIn.ConvertMetaDataServicePlugIn,Kingdee.BOS.App.Core')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_DOMAINMODETYPE_L (FID, FLOCALEID, FNAME) VALUES (100, 2052, '单据'), (200, 2052, '动态表单'), (400, 2052, '基础资料'), (1300, 2052, '业务监控'),
- (500, 2052, '报表'), (600, 2052, '套打模板'), (760, 2052, '业务流程版本'), (770, 2052, '业务流程'), (780, 2052, '反写规则'), (790, 2052, '单据转换规则'), (1400, 2052, '移动单据')
+ (500, 2052, '报表'), (600, 2052, '套打模板'), (760, 2052, '业务流程版本'), (770, 2052, '业务流程'), (780, 2052, '反写规则'), (790, 2052, '单据转换规则'), (700, 2052, '单据转换流程'), (1400, 2052, '移动单据')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_MDL_ELEMENTTYPE (FID, FTYPEID, FELEMENTCLASS, FAPPEARANCECLASS) VALUES
  (100, 1, 'Kingdee.BOS.Core.Metadata.FormElement.Form,Kingdee.BOS.Stubs', 'Kingdee.BOS.Core.Metadata.FormElement.FormAppearance,Kingdee.BOS.Stubs'),

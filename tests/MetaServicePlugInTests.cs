@@ -74,4 +74,13 @@ public class MetaServicePlugInTests
         Assert.Equal("源单和目标单都不能为空。", refused.InnerException.Message);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_CONVERTRULE WHERE FID = 't22rule'", 0));
     }
+
+    [Fact]
+    public void AnEmptyConversionFlowIsNotSaved()
+    {
+        var flow = new Kingdee.BOS.Core.Metadata.ConvertElement.ConvertMetaData { Id = "T22_Flow", ModelTypeId = 700, Flow = new Kingdee.BOS.Core.Metadata.ConvertElement.ConvertFlowElement() };
+        var refused = Record.Exception(() => new MetaDataService().Save(ctx, flow));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTTYPE WHERE FID = 'T22_Flow'", 0));
+        Assert.Contains("单据转换流程是空的", refused.Message);
+    }
 }
