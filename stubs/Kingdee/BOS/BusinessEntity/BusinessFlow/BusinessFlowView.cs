@@ -28,13 +28,7 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
 
         public static DynamicProperty Column(DynamicObjectType dt, string name, Type type, string column, bool isPrimaryKey = false)
         {
-            SimplePropertyAttribute attribute = new SimplePropertyAttribute(isPrimaryKey) { Alias = column };
-            if (type == typeof(bool))
-            {
-                // Flags are stored as 1/0 (FFirstNode char, FIsBreak int), as the code's own SQL reads them.
-                attribute.DbType = System.Data.DbType.AnsiStringFixedLength;
-            }
-            return dt.RegisterSimpleProperty(name, type, type.IsValueType ? Activator.CreateInstance(type) : null, false, attribute);
+            return dt.RegisterSimpleProperty(name, type, type.IsValueType ? Activator.CreateInstance(type) : null, false, new SimplePropertyAttribute(isPrimaryKey) { Alias = column });
         }
     }
 }
