@@ -161,6 +161,8 @@ namespace Kingdee.BOS.Orm
             {
                 List<ISimpleProperty> columns = Columns(dt);
                 List<string> names = columns.Select(c => c.Alias).ToList();
+                List<Tuple<IComplexProperty, ISimpleProperty>> inline = Inline(dt);
+                names.AddRange(inline.Select(t => t.Item1.Name + "_" + t.Item2.Alias));
                 bool extraKey = parentKeyColumn != null && !names.Contains(parentKeyColumn, StringComparer.OrdinalIgnoreCase);
                 if (extraKey)
                 {
@@ -178,6 +180,11 @@ namespace Kingdee.BOS.Orm
                     {
                         object value = row[i];
                         columns[i].SetValue(item, value is DBNull ? null : value);
+                    }
+                    for (int j = 0; j < inline.Count; j++)
+                    {
+                        object value = row[columns.Count + j];
+                        inline[j].Item2.SetValue(inline[j].Item1.GetValue(item), value is DBNull ? null : value);
                     }
                     object parentKey = parentKeyColumn == null ? null : row[names.FindIndex(n => n.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase))];
                     rows.Add(Tuple.Create(item, parentKey));
@@ -260,11 +267,17 @@ namespace Kingdee.BOS.Orm
                     }
                     List<string> names = columns.Select(c => c.Alias).ToList();
                     List<SqlParam> parameters = columns.Select((c, i) => Param("@P" + i, c, c.GetValue(item))).ToList();
+                    foreach (Tuple<IComplexProperty, ISimpleProperty> t in Inline(dt))
+                    {
+                        object owner = t.Item1.GetValue(item);
+                        parameters.Add(Param("@P" + names.Count, t.Item2, owner == null ? null : t.Item2.GetValue(owner)));
+                        names.Add(t.Item1.Name + "_" + t.Item2.Alias);
+                    }
                     if (extraKey)
                     {
                         object value = parentKey(item);
                         names.Add(parentKeyColumn);
-                        parameters.Add(new SqlParam("@P" + columns.Count, DbTypeOf(value == null ? typeof(string) : value.GetType()), value ?? DBNull.Value));
+                        parameters.Add(new SqlParam("@P" + (names.Count - 1), DbTypeOf(value == null ? typeof(string) : value.GetType()), value ?? DBNull.Value));
                     }
                     string sql;
                     if (exists)
@@ -490,6 +503,14 @@ namespace Kingdee.BOS.Orm
                     .Where(p => p.PropertyType != typeof(LocaleValue))
                     .Where(p => !(p is ICustomAttributeProvider) || !((ICustomAttributeProvider)p).IsDefined(typeof(DbIgnoreAttribute), true))
                     .ToList();
+            }
+
+            // The values of a primitive type a row holds, each in a column named after the property and the value's own column.
+            private static List<Tuple<IComplexProperty, ISimpleProperty>> Inline(IDataEntityType dt)
+            {
+                return dt.Properties.OfType<IComplexProperty>().Where(p => !(p is ICollectionProperty) && p.ComplexPropertyType is DynamicObjectType
+                        && ((DynamicObjectType)p.ComplexPropertyType).Flag == DataEntityTypeFlag.Primitive)
+                    .SelectMany(p => Columns(p.ComplexPropertyType).Select(c => Tuple.Create(p, c))).ToList();
             }
 
             private object NewKey(IDataEntityType dt, ISimpleProperty pk)

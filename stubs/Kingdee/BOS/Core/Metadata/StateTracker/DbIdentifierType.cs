@@ -6,8 +6,9 @@ namespace Kingdee.BOS.Core.Metadata.StateTracker
 {
     public class DbIdentifierType : DynamicObjectType
     {
+        // A value held in its tracker row (columns {state}_TableId ...), not an entity of its own.
         public DbIdentifierType(string name)
-            : base(name)
+            : base(name, null, null, DataEntityTypeFlag.Primitive)
         {
             this.TableIdProperty = this.RegisterSimpleProperty("TableId", typeof(int), 0, false, new SimplePropertyAttribute { Alias = "TableId" });
             this.IdProperty = this.RegisterSimpleProperty("Id", typeof(string), null, false, new SimplePropertyAttribute { Alias = "Id" });

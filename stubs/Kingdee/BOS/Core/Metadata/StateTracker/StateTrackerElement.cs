@@ -13,7 +13,7 @@ namespace Kingdee.BOS.Core.Metadata.StateTracker
             this.DbIdentifierType = new DbIdentifierType("DbIdentifier");
             this.StateTrackerDynamicObjectType = new StateTrackerRowType("StateTrackerRow");
             this.States = new BusinessStateCollection(this);
-            this.Links = new List<StateLinkElement>();
+            this.Links = new StateLinkCollection(this);
         }
 
         private string _tableName;
@@ -32,7 +32,7 @@ namespace Kingdee.BOS.Core.Metadata.StateTracker
 
         public BusinessStateCollection States { get; private set; }
 
-        public List<StateLinkElement> Links { get; private set; }
+        public StateLinkCollection Links { get; private set; }
 
         public DbIdentifierType DbIdentifierType { get; private set; }
 
@@ -74,6 +74,30 @@ namespace Kingdee.BOS.Core.Metadata.StateTracker
             List<BusinessStateElement> states = stateKeys.Distinct().Select(k => this.States[k]).ToList();
             return states.FirstOrDefault(s => !s.GetAllNextStates().Keys.Any(k => states.Any(o => o.Key == k)))
                 ?? states.LastOrDefault();
+        }
+
+        // The links of a tracker: a link read with its states named by key is tied to the tracker's own states.
+        public class StateLinkCollection : Collection<StateLinkElement>
+        {
+            private readonly StateTrackerElement _owner;
+
+            public StateLinkCollection(StateTrackerElement owner)
+            {
+                _owner = owner;
+            }
+
+            protected override void InsertItem(int index, StateLinkElement item)
+            {
+                if (item.SourceState != null && _owner.States.Contains(item.SourceState.Key))
+                {
+                    item.SourceState = _owner.States[item.SourceState.Key];
+                }
+                if (item.TargetState != null && _owner.States.Contains(item.TargetState.Key))
+                {
+                    item.TargetState = _owner.States[item.TargetState.Key];
+                }
+                base.InsertItem(index, item);
+            }
         }
 
         public class BusinessStateCollection : KeyedCollection<string, BusinessStateElement>

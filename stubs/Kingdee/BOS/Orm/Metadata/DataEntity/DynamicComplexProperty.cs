@@ -20,6 +20,11 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         internal override object CreateValue(DynamicObject owner)
         {
+            // A value of a primitive type is part of its owner, there from the start.
+            if (this.ComplexPropertyType != null && this.ComplexPropertyType.Flag == DataEntityTypeFlag.Primitive)
+            {
+                return this.ComplexPropertyType.CreateInstance();
+            }
             return null;
         }
 
