@@ -1,8 +1,9 @@
--- Test data: a state tracker (order state s1 → receipt state s2) with its tracker and snapshot tables, a source bill that shows the receipt state (linked, audited and close fields) and a target bill whose link rows draw on the source, stored as the metadata service stores them.
+-- Test data: a state tracker (order state s1 → receipt state s2) with its tracker and snapshot tables, a source bill that shows the receipt state (linked, audited and close fields)
+-- and runs in a business flow whose line to the target sends a message, and a target bill whose link rows draw on the source, stored as the metadata and flow services store them.
 CREATE TABLE IF NOT EXISTS T_TEST_STTRACKER (FID int PRIMARY KEY, FAMOUNT decimal(23,10), FVERSION int, S1_TABLEID int, S1_ID int, S1_CID varchar(50), S1_ISAUDIT int DEFAULT 0, S1_ISINVALID int DEFAULT 0,
  S2_TABLEID int, S2_ID int, S2_CID varchar(50), S2_ISAUDIT int DEFAULT 0, S2_ISINVALID int DEFAULT 0);
 CREATE TABLE IF NOT EXISTS T_TEST_STSNAP (FCID varchar(50) PRIMARY KEY, FXMLBODY text, FCREATETIME timestamp, FMODIFYTIME timestamp, FFVERSION varchar(10));
-CREATE TABLE IF NOT EXISTS T_TEST_STSRC (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FCLOSESTATUS char(1) DEFAULT 'A');
+CREATE TABLE IF NOT EXISTS T_TEST_STSRC (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FCLOSESTATUS char(1) DEFAULT 'A', FBFLOWID varchar(36));
 CREATE TABLE IF NOT EXISTS T_TEST_STSRCENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FQTY decimal(23,10), FUNITID bigint, FLINKQTY decimal(23,10) DEFAULT 0, FAUDITQTY decimal(23,10) DEFAULT 0, FROWCLOSE char(1) DEFAULT 'A');
 CREATE TABLE IF NOT EXISTS T_TEST_STTGT (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1));
 CREATE TABLE IF NOT EXISTS T_TEST_STTGTENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FQTY decimal(23,10));
@@ -24,6 +25,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <EntryEntity><Id>FEntity</Id><Key>FEntity</Key><Name>明细</Name><ElementType>35</ElementType><TableName>T_TEST_STSRCENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
 <BillNoField><Id>FBillNo</Id><Key>FBillNo</Key><Name>单据编号</Name><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></BillNoField>
 <BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><Name>单据状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
+<BusinessFlowField><Id>FBFlowId</Id><Key>FBFlowId</Key><Name>业务流程</Name><EntityKey>FBillHead</EntityKey><FieldName>FBFLOWID</FieldName><PropertyName>BFlowId</PropertyName></BusinessFlowField>
 <BillStatusField><Id>FCloseStatus</Id><Key>FCloseStatus</Key><Name>关闭状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCLOSESTATUS</FieldName><PropertyName>CloseStatus</PropertyName></BillStatusField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName><ControlFieldKey>FUnitId</ControlFieldKey></QtyField>
 <UnitField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></UnitField>
@@ -50,3 +52,8 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo></FormMetadata>')
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestStSrc', 2052, '测试跟踪源单', NULL), ('BOS_TestStTgt', 2052, '测试跟踪目标单', NULL) ON CONFLICT DO NOTHING;
+INSERT INTO T_BF_DEFVERSION (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FNVERSION, FISDEFAULT, FOBJECTTYPEID, FSTATUS, FPROCDEFID, FKERNELXML) VALUES ('BFT_STVER', 760, 'BOS', '1', '1', 0, '0001', '1', 'BOS_TestStSrc', '1', 'BFT_STPROC',
+'<BusinessFlowVersionMetadata><Id>BFT_STVER</Id><Name>测试跟踪流程</Name><ModelTypeId>760</ModelTypeId><ProcDefId>BFT_STPROC</ProcDefId><NVersion>0001</NVersion><ObjectTypeId>BOS_TestStSrc</ObjectTypeId><Flow><Id>BFT_STVER</Id><ObjectTypeId>BOS_TestStSrc</ObjectTypeId>
+<Nodes><BillNodeElement><NodeId>N1</NodeId><FormId>BOS_TestStSrc</FormId></BillNodeElement><BillNodeElement><NodeId>N2</NodeId><FormId>BOS_TestStTgt</FormId></BillNodeElement></Nodes>
+<Lines><LineElement><LineId>1</LineId><SourceNodeId>N1</SourceNodeId><TargetNodeId>N2</TargetNodeId><Message><Id>M1</Id><Receivers><UserMember><UserId>93701</UserId></UserMember></Receivers><Title><Text>订单{FBillNo}待收货</Text></Title><Content><Text>请收货</Text></Content></Message></LineElement></Lines></Flow></BusinessFlowVersionMetadata>')
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;

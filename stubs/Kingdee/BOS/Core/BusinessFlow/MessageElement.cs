@@ -17,6 +17,13 @@ namespace Kingdee.BOS.Core.BusinessFlow
         public class MessageText
         {
             public Kingdee.BOS.Scripting.Expression Expression { get; set; } = new ConstExpression(string.Empty);
+
+            // The constant text, as the chart stores it.
+            public string Text
+            {
+                get { return System.Convert.ToString(((ConstExpression)this.Expression).ConstStorage.GetValue()); }
+                set { this.Expression = new ConstExpression(value); }
+            }
         }
     }
 }

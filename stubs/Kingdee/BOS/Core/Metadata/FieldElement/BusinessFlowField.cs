@@ -8,5 +8,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public DynamicProperty RefIDDynamicProperty { get; set; }
 
         public DynamicObjectType RefFormDynamicObjectType { get; set; }
+
+        // The field holds the id of the flow version the bill runs in.
+        internal override void RegisterDynamicProperty(DynamicObjectType entityType)
+        {
+            base.RegisterDynamicProperty(entityType);
+            this.RefIDDynamicProperty = this.DynamicProperty;
+        }
     }
 }
