@@ -13,7 +13,8 @@ namespace Kingdee.BOS.Core.SqlBuilder
 
         public string FilterClauseWihtKey { get; set; }
 
-        public QueryBuilderParemeter.JoinOption JoinOption { get; set; }
+        // An extra table keeps only the rows it matches (the callers join their tables of ids so), unless the caller says otherwise.
+        public QueryBuilderParemeter.JoinOption JoinOption { get; set; } = QueryBuilderParemeter.JoinOption.Inner;
 
         public bool JoinFirst { get; set; }
     }
