@@ -8,7 +8,7 @@ using Xunit;
 
 // The older state-based tracking as the save, delete and status operations run it behind their licence check (IStateTrackerApplyService) on the
 // tracker of tests/data/BOS_TestTracker.sql: source row 93511 (qty 10) tracked in state s1, target bills drawing on it in state s2, and the source
-// showing the linked and audited amounts, refusing more than its quantity and closing when all is audited.
+// showing the linked (also in boxes) and audited amounts, refusing more than its quantity and closing when all is audited.
 public class StateTrackerTests
 {
     private readonly Context ctx = Program.Start();
@@ -18,7 +18,7 @@ public class StateTrackerTests
         string dir = Path.Combine(Path.GetDirectoryName(new Uri(typeof(StateTrackerTests).Assembly.CodeBase).LocalPath), "data");
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "BOS_TestTracker.sql")));
         DBUtils.Execute(ctx, "DELETE FROM T_TEST_STTRACKER; DELETE FROM T_TEST_STSNAP; DELETE FROM T_TEST_STSRC WHERE FID = 93501; DELETE FROM T_TEST_STSRCENTRY WHERE FENTRYID = 93511;"
-            + " INSERT INTO T_TEST_STSRC (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93501, 'STS1', 'C'); INSERT INTO T_TEST_STSRCENTRY (FENTRYID, FID, FSEQ, FQTY) VALUES (93511, 93501, 1, 10)");
+            + " INSERT INTO T_TEST_STSRC (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93501, 'STS1', 'C'); INSERT INTO T_TEST_STSRCENTRY (FENTRYID, FID, FSEQ, FQTY, FUNITID, FAUXUNITID) VALUES (93511, 93501, 1, 10, 93801, 93802)");
         Program.Call("IStateTrackerApplyService", "Save", JArray.Parse("[[{Id:93501,FEntity:[{Id:93511,FQty:10}]}],'BOS_TestStSrc']"));
     }
 
@@ -49,6 +49,7 @@ public class StateTrackerTests
     {
         Program.Call("IStateTrackerApplyService", "SaveWithBatchWriteBack", Target(93601, 4));
         Assert.Equal("4 0 AA", Source());
+        Assert.Equal(0.4m, DBUtils.ExecuteScalar<decimal>(ctx, "SELECT FLINKAUXQTY FROM T_TEST_STSRCENTRY WHERE FENTRYID = 93511", 0m));
         Program.Call("IStateTrackerApplyService", "Audit", Target(93601, 4));
         Assert.Equal("4 4 AA", Source());
         Program.Call("IStateTrackerApplyService", "UnAudit", Target(93601, 4));

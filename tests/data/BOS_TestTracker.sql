@@ -1,13 +1,18 @@
--- Test data: a state tracker (order state s1 → receipt state s2) with its tracker and snapshot tables, a source bill that shows the receipt state (linked, audited and close fields)
+-- Test data: a state tracker (order state s1 → receipt state s2) with its tracker and snapshot tables, a source bill that shows the receipt state (linked, audited and close fields, the linked quantity also in boxes)
 -- and runs in a business flow whose line to the target sends a message, and a target bill whose link rows draw on the source, stored as the metadata and flow services store them.
 CREATE TABLE IF NOT EXISTS T_TEST_STTRACKER (FID int PRIMARY KEY, FAMOUNT decimal(23,10), FVERSION int, S1_TABLEID int, S1_ID int, S1_CID varchar(50), S1_ISAUDIT int DEFAULT 0, S1_ISINVALID int DEFAULT 0,
  S2_TABLEID int, S2_ID int, S2_CID varchar(50), S2_ISAUDIT int DEFAULT 0, S2_ISINVALID int DEFAULT 0);
 CREATE TABLE IF NOT EXISTS T_TEST_STSNAP (FCID varchar(50) PRIMARY KEY, FXMLBODY text, FCREATETIME timestamp, FMODIFYTIME timestamp, FFVERSION varchar(10));
-CREATE TABLE IF NOT EXISTS T_TEST_STSRC (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FCLOSESTATUS char(1) DEFAULT 'A', FBFLOWID varchar(36));
+CREATE TABLE IF NOT EXISTS T_TEST_STSRC (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FCLOSESTATUS char(1) DEFAULT 'A');
 CREATE TABLE IF NOT EXISTS T_TEST_STSRCENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FQTY decimal(23,10), FUNITID bigint, FLINKQTY decimal(23,10) DEFAULT 0, FAUDITQTY decimal(23,10) DEFAULT 0, FROWCLOSE char(1) DEFAULT 'A');
+ALTER TABLE T_TEST_STSRC ADD COLUMN IF NOT EXISTS FBFLOWID varchar(36);
+ALTER TABLE T_TEST_STSRCENTRY ADD COLUMN IF NOT EXISTS FAUXUNITID bigint, ADD COLUMN IF NOT EXISTS FLINKAUXQTY decimal(23,10) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS T_TEST_STTGT (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1));
 CREATE TABLE IF NOT EXISTS T_TEST_STTGTENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FQTY decimal(23,10));
 CREATE TABLE IF NOT EXISTS T_TEST_STTGTENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FSTABLEID int, FSID bigint, FT1SSTATE varchar(50), FT1AMOUNT decimal(23,10));
+-- Pieces (93801) and boxes of ten pieces (93802), of any material.
+INSERT INTO T_BD_UNIT (FUNITID, FNUMBER, FPRECISION) VALUES (93801, 'PCS', 2), (93802, 'BOX', 2) ON CONFLICT DO NOTHING;
+INSERT INTO T_BD_MATERIALUNITCONVERT (FUNITCONVERTID, FMATERIALID, FCURRENTUNITID, FDESTUNITID, FCONVERTNUMERATOR, FCONVERTDENOMINATOR) VALUES (93811, 0, 93802, 93801, 10, 1) ON CONFLICT DO NOTHING;
 INSERT INTO T_META_TRACKERBILLTABLE (FTABLEID, FTABLENAME, FOBJECTTYPEID) VALUES (93411, 'T_TEST_STSRC', 'BOS_TestStSrc'), (93412, 'T_TEST_STSRCENTRY', 'BOS_TestStSrc'),
  (93413, 'T_TEST_STTGT', 'BOS_TestStTgt'), (93414, 'T_TEST_STTGTENTRY', 'BOS_TestStTgt') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTracker', 0, 'BOS', '1', '1', 0,
@@ -29,6 +34,8 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <BillStatusField><Id>FCloseStatus</Id><Key>FCloseStatus</Key><Name>关闭状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCLOSESTATUS</FieldName><PropertyName>CloseStatus</PropertyName></BillStatusField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName><ControlFieldKey>FUnitId</ControlFieldKey></QtyField>
 <UnitField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></UnitField>
+<UnitField><Id>FAuxUnitId</Id><Key>FAuxUnitId</Key><Name>辅助单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FAUXUNITID</FieldName><PropertyName>AuxUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></UnitField>
+<QtyField><Id>FLinkAuxQty</Id><Key>FLinkAuxQty</Key><Name>关联辅助数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FLINKAUXQTY</FieldName><PropertyName>LinkAuxQty</PropertyName><BaseQtyFieldKey>FLinkQty</BaseQtyFieldKey><ControlFieldKey>FAuxUnitId</ControlFieldKey></QtyField>
 <DecimalField><Id>FLinkQty</Id><Key>FLinkQty</Key><Name>关联数量</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FLINKQTY</FieldName><PropertyName>LinkQty</PropertyName></DecimalField>
 <DecimalField><Id>FAuditQty</Id><Key>FAuditQty</Key><Name>审核数量</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FAUDITQTY</FieldName><PropertyName>AuditQty</PropertyName></DecimalField>
 <BillStatusField><Id>FRowClose</Id><Key>FRowClose</Key><Name>行关闭</Name><ElementType>10</ElementType><EntityKey>FEntity</EntityKey><FieldName>FROWCLOSE</FieldName><PropertyName>RowClose</PropertyName></BillStatusField>
