@@ -292,6 +292,22 @@ namespace Kingdee.BOS.App.Host
             {
                 return ((JObject)arg).Properties().ToDictionary(p => p.Name, p => ToValue(p.Value, type));
             }
+            // A dictionary keyed by a data-object view (a flow's table definition) takes each key as the JSON text of the view's values.
+            Type[] keyValue = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>) ? type.GetGenericArguments() : null;
+            if (keyValue != null && typeof(DynamicObjectView).IsAssignableFrom(keyValue[0]) && arg.Type == JTokenType.Object)
+            {
+                System.Collections.IDictionary map = (System.Collections.IDictionary)Activator.CreateInstance(type);
+                foreach (JProperty entry in ((JObject)arg).Properties())
+                {
+                    JObject values = JObject.Parse(entry.Name);
+                    DynamicObjectType viewType = new DynamicObjectType(keyValue[0].Name);
+                    values.Properties().ToList().ForEach(v => viewType.RegisterSimpleProperty(v.Name, typeof(object)));
+                    DynamicObject view = new DynamicObject(viewType);
+                    values.Properties().ToList().ForEach(v => view[v.Name] = ((JValue)v.Value).Value);
+                    map.Add(Activator.CreateInstance(keyValue[0], view), ToValue(entry.Value, keyValue[1]));
+                }
+                return map;
+            }
             if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
             {
                 List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())

@@ -99,8 +99,7 @@ public class BusinessFlowWriteBackTests
     {
         StoreBill(() =>
         {
-            var target = (TableDefine)Program.Call("IBusinessFlowService", "LoadTableDefine", JArray.Parse("['T_TEST_TGTBILLENTRY']"));
-            var up = new Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowDataService().GetTrackNodes(ctx, new Dictionary<TableDefine, List<long>> { { target, new List<long> { 93311 } } }, false);
+            var up = (Dictionary<string, List<long>>)Program.Call("IBusinessFlowDataService", "GetTrackNodes", JArray.Parse("[{'{TableNumber:\\'T_TEST_TGTBILLENTRY\\',Seq:5012}':[93311]},false]"));
             Assert.Equal(new[] { 100011L }, up["T_TEST_BILLENTRY"]);
             var table = (Kingdee.BOS.Core.BusinessFlow.ServiceArgs.BuildBFTrackerTempTableResult)Program.Call("IBusinessFlowDataService", "BuildBFTrackerTempTable",
                 JArray.Parse("[{FormId:'BOS_TestTgtBill',EntityKey:'FEntity',EntityIds:[93311],IsNewTracker:true}]"));
