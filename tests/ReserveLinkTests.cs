@@ -10,19 +10,20 @@ using Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.BusinessService;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Xunit;
 
 // Reservation links carried along the flow, as the save operation runs them behind its licence check once link tracking has filled the reserve
 // context: target row 93311 of BOS_TestTgtBill pushed from the test bill's row 100011 with a quantity of 5, under the operation's business
-// service that moves reservations on (the reservation service itself belongs to the stock application, not loaded here).
+// services that move reservations on or release them (the reservation service itself belongs to the stock application, not loaded here).
 public class ReserveLinkTests
 {
     private readonly Context ctx = Program.Start();
 
-    [Fact]
-    public void APushedRowIsHandedOnWithItsSourceAndTargetBillsAndItsQuantity()
+    // The reserve context link tracking leaves for the operation's reservation business service.
+    private ReserveContext Pushed(FormBusinessService service)
     {
         string dir = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ReserveLinkTests).Assembly.CodeBase).LocalPath), "data");
         foreach (string file in new[] { "BOS_TestBill.sql", "BOS_TestPush.sql" })
@@ -48,13 +49,30 @@ public class ReserveLinkTests
         ReserveContext reserve = new ReserveContext(OperateOption.Create())
         {
             Context = ctx, TargetBusinessInfo = info, Sheets = new Sheets<Id> { sheet }, RouteTrees = new Dictionary<string, RouteTreeNode>(), AEDRows = new AED<Row<Id>>(),
-            ReserveServiceMetaData = new UpdateReserveLinkBusinessServiceMeta { BaseSupplyQtyField = "FQty" }
+            ReserveServiceMetaData = service
         };
         reserve.AEDRows.AddList.Add(row);
-        ReserveLinkConvertPoxy convert = new ReserveLinkConvertPoxy(reserve);
+        return reserve;
+    }
+
+    [Fact]
+    public void APushedRowIsHandedOnWithItsSourceAndTargetBillsAndItsQuantity()
+    {
+        ReserveLinkConvertPoxy convert = new ReserveLinkConvertPoxy(Pushed(new UpdateReserveLinkBusinessServiceMeta { BaseSupplyQtyField = "FQty" }));
         convert.Do();
         var handed = convert.ConverInfoInWb.Single();
         Assert.Equal("BOS_TestBill 100001 100011 SRC001 > BOS_TestTgtBill 93301 93311 T93301 5", string.Join(" ", handed.SrcBillInfo.FormID, handed.SrcBillInfo.InterID, handed.SrcBillInfo.EntryID,
             handed.SrcBillInfo.BillNo, ">", handed.TargetBillInfo.FormID, handed.TargetBillInfo.InterID, handed.TargetBillInfo.EntryID, handed.TargetBillInfo.BillNo, handed.BaseConvertQty.ToString("0")));
+    }
+
+    [Fact]
+    public void OnlyAReleaseOfTypeOneReleasesThePushedRows()
+    {
+        ReserveLinkReleasePoxy release = new ReserveLinkReleasePoxy(Pushed(new ReleaseReserveLinkBusinessServiceMeta { ReleaseType = "0", BaseQtyField = "FQty" }));
+        release.Do();
+        Assert.Null(release.ConverInfoInWb);
+        release = new ReserveLinkReleasePoxy(Pushed(new ReleaseReserveLinkBusinessServiceMeta { ReleaseType = "1", BaseQtyField = "FQty" }));
+        release.Do();
+        Assert.Equal(5m, release.ConverInfoInWb.Single().BaseConvertQty);
     }
 }
