@@ -281,7 +281,7 @@ namespace Kingdee.BOS.App.Host
 
         // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
         // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given
-        // (of classes derived from one another, the base).
+        // (of classes derived from one another, the base), or, where none implements it, as the object the caller hands in.
         private static object ToValue(JToken arg, Type type)
         {
             if (type == typeof(object) && arg.Type == JTokenType.Array)
@@ -301,8 +301,41 @@ namespace Kingdee.BOS.App.Host
                 {
                     return arg.ToObject(classes[0], Json);
                 }
+                if (classes.Count == 0 && type.IsInterface && ((JObject)arg).Properties().All(p => new[] { type }.Concat(type.GetInterfaces()).Any(i => i.GetProperty(p.Name) != null)))
+                {
+                    return new GivenObject(type, (JObject)arg).GetTransparentProxy();
+                }
+            }
+            // A sequence of such interfaces (IMessageSendInfo's Receivers): each item built the same way.
+            if (arg.Type == JTokenType.Array && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>) && type.GetGenericArguments()[0].IsInterface)
+            {
+                System.Collections.IList items = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type.GetGenericArguments()));
+                arg.ToList().ForEach(item => items.Add(ToValue(item, type.GetGenericArguments()[0])));
+                return items;
             }
             return arg.ToObject(type, Json);
+        }
+
+        // An interface that no loaded class implements, whose object the library's caller hands in (IMessageSendInfo, IMsgUser):
+        // an object of it answering each property with the value given under its name.
+        private class GivenObject : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private readonly JObject values;
+
+            public GivenObject(Type type, JObject values)
+                : base(type)
+            {
+                this.values = values;
+            }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                System.Runtime.Remoting.Messaging.IMethodCallMessage call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                Type type = ((MethodInfo)call.MethodBase).ReturnType;
+                JToken value = call.MethodName.StartsWith("get_") ? values[call.MethodName.Substring(4)] : null;
+                object result = value != null && value.Type != JTokenType.Null ? ToValue(value, type) : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         private static bool IsDocuments(Type type)

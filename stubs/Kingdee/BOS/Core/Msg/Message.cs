@@ -22,14 +22,15 @@ namespace Kingdee.BOS.Core.Msg
             {
                 if (messageType == null)
                 {
-                    var dt = new DynamicObjectType("Message", null, typeof(Message), DataEntityTypeFlag.Class);
+                    // Stored in T_WF_MESSAGE by its message id; long content goes to T_WF_MESSAGECLOB, not here.
+                    var dt = new DynamicObjectType("Message", null, typeof(Message), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = "T_WF_MESSAGE" });
                     dt.RegisterSimpleProperty("Title", typeof(string));
                     dt.RegisterSimpleProperty("Content", typeof(string));
                     dt.RegisterSimpleProperty("SenderId", typeof(long), 0L);
                     dt.RegisterSimpleProperty("ReceiverId", typeof(long), 0L);
                     dt.RegisterSimpleProperty("ObjectTypeId", typeof(string));
-                    dt.RegisterSimpleProperty("MessageId", typeof(string));
-                    dt.RegisterSimpleProperty("ContentClob", typeof(string));
+                    dt.RegisterSimpleProperty("MessageId", typeof(string), null, false, new SimplePropertyAttribute(true));
+                    dt.RegisterSimpleProperty("ContentClob", typeof(string), null, false, new DbIgnoreAttribute());
                     dt.RegisterSimpleProperty("SendMsgId", typeof(string));
                     dt.RegisterSimpleProperty("ReceiversDisp", typeof(string));
                     dt.RegisterSimpleProperty("MsgType", typeof(int), 0);

@@ -21,11 +21,12 @@ namespace Kingdee.BOS.Core.Msg
 
         private static DynamicObjectType CreateType()
         {
-            var dt = new DynamicObjectType("MessageSend", null, typeof(MessageSend), DataEntityTypeFlag.Class);
-            dt.RegisterSimpleProperty("Id", typeof(string));
+            // Stored in T_WF_MESSAGESEND by its id, the receivers in T_WF_MESSAGESENDRECEIVER; long content goes to T_WF_MESSAGECLOB.
+            var dt = new DynamicObjectType("MessageSend", null, typeof(MessageSend), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = "T_WF_MESSAGESEND" });
+            dt.RegisterSimpleProperty("Id", typeof(string), null, false, new SimplePropertyAttribute(true));
             dt.RegisterSimpleProperty("Title", typeof(string));
             dt.RegisterSimpleProperty("Content", typeof(string));
-            dt.RegisterSimpleProperty("ContentClob", typeof(string));
+            dt.RegisterSimpleProperty("ContentClob", typeof(string), null, false, new DbIgnoreAttribute());
             dt.RegisterSimpleProperty("CreateTime", typeof(DateTime), DateTime.MinValue);
             dt.RegisterSimpleProperty("MsgType", typeof(int), 0);
             dt.RegisterSimpleProperty("SenderId", typeof(long), 0L);
@@ -148,16 +149,22 @@ namespace Kingdee.BOS.Core.Msg
 
             internal static DynamicObjectType CreateType()
             {
-                var dt = new DynamicObjectType("MessageSendReceiver", null, typeof(ReceiverEntity), DataEntityTypeFlag.Class);
+                var dt = new DynamicObjectType("MessageSendReceiver", null, typeof(ReceiverEntity), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = "T_WF_MESSAGESENDRECEIVER" });
+                dt.RegisterSimpleProperty("EntryId", typeof(string), null, false, new SimplePropertyAttribute(true));
                 dt.RegisterComplexProperty("Receiver", MsgUser.UserType);
-                dt.RegisterSimpleProperty("MessageSend", typeof(MessageSend));
+                dt.RegisterSimpleProperty("ReceiverId", typeof(long), 0L);
+                dt.RegisterSimpleProperty("MessageSend", typeof(MessageSend), null, false, new DbIgnoreAttribute());
                 return dt;
             }
 
             public MsgUser Receiver
             {
                 get { return (MsgUser)this["Receiver"]; }
-                set { this["Receiver"] = value; }
+                set
+                {
+                    this["Receiver"] = value;
+                    this["ReceiverId"] = value == null ? 0L : value.Id;
+                }
             }
 
             public long Recevier_Id
