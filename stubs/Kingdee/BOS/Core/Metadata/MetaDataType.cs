@@ -1,5 +1,5 @@
 // Stand-in for the platform's Kingdee.BOS.Core.Metadata.MetaDataType: the type numbers of metadata elements (an element's ElementType) and of stored models (a metadata's ModelTypeId);
-// the head, entry and sub-entry entities as the code's own constants and the domain model's element types number them (34, 35, 60502), the rest the stand-in's own numbering.
+// the head, entry and sub-entry entities and the split-quantity field as the code's own constants and the domain model's element types number them (34, 35, 60502, 41), the rest the stand-in's own numbering.
 namespace Kingdee.BOS.Core.Metadata
 {
     public static class MetaDataType
@@ -20,7 +20,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public const int SubReportEntity = 8;
 
-        public const int DisassemblyQtyField = 50;
+        public const int DisassemblyQtyField = 41;
 
         public const int BusinessFlow = 770;
 

@@ -161,15 +161,18 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
             copy.DynamicObjectType = null;
             copy.DynamicProperty = null;
             copy.SeqDynamicProperty = null;
+            copy.SrcDisaEntityDynamicProperty = null;
             return copy;
         }
 
-        // Builds the entity's own type: its primary key "Id", the sequence "Seq" when the entity has one, and a property for each field.
+        // Builds the entity's own type: its primary key "Id", the sequence "Seq" and the split source "SrcEntityDisa" when the entity has them, and a property for each field.
         internal void BuildDynamicObjectType(Type pkType)
         {
             DynamicObjectType type = new DynamicObjectType(this.Key, null, null, DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = this.TableName });
             type.RegisterSimpleProperty("Id", pkType, null, false, new SimplePropertyAttribute(true) { Alias = this.EntryPkFieldName });
             this.SeqDynamicProperty = string.IsNullOrEmpty(this.SeqFieldKey) ? null : type.RegisterSimpleProperty("Seq", typeof(int), 0, false, new SimplePropertyAttribute { Alias = this.SeqFieldKey });
+            this.SrcDisaEntityDynamicProperty = string.IsNullOrEmpty(this.SrcEntityDisaFieldKey) ? null
+                : type.RegisterSimpleProperty("SrcEntityDisa", typeof(string), null, false, new SimplePropertyAttribute { Alias = this.SrcEntityDisaFieldKey });
             foreach (Field field in this.Fields)
             {
                 field.RegisterDynamicProperty(type);
