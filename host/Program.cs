@@ -231,15 +231,22 @@ namespace Kingdee.BOS.App.Host
                     for (int i = first; i < ps.Length; i++)
                     {
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
-                        if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
+                        JToken docs = args[i - first];
+                        if (IsDocuments(type) && docs.Type != JTokenType.Null)
                         {
                             DynamicObjectType own = OwnType(DocumentType(type));
+                            // A lone document of a call that names no form comes with its form's id: [form id, values].
+                            if (own == null && form == null && formId == null && typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String)
+                            {
+                                formId = (string)docs[0];
+                                docs = docs[1];
+                            }
                             if (own == null && form == null && formId == null)
                             {
                                 throw new ArgumentException("documents need the form the call names");
                             }
                             form = form ?? (own != null ? null : ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo);
-                            values[i] = ToDocuments(args[i - first], type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
+                            values[i] = ToDocuments(docs, type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
                     }
                 }

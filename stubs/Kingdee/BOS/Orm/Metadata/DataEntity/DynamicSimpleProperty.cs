@@ -83,6 +83,11 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
                 {
                     return value.ToString();
                 }
+                // A plain text where a text in several languages is held is the text of the default locale.
+                if (target == typeof(LocaleValue) && value is string)
+                {
+                    return new LocaleValue((string)value);
+                }
                 if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
                 {
                     return System.Convert.ChangeType(value, target, CultureInfo.InvariantCulture);

@@ -1,0 +1,57 @@
+using System.Threading;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Automatic base-data allocation by a scheme and by a plan (root-mz 34, 36): each run, handed to the background-task service,
+// goes through the scheme's rows and leaves its log (ORG_AutoAllocateLogInfo); a row whose filter scheme cannot be read is skipped and named there.
+public class AutoAllocateTests
+{
+    private readonly Context ctx = Program.Start();
+
+    public AutoAllocateTests()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCLOGINFO_L WHERE FID IN (SELECT FID FROM T_ORG_AUTOALLOCLOGINFO WHERE FSCHEMENUMBER IN ('S34', 'S36'));"
+            + " DELETE FROM T_ORG_AUTOALLOCLOGINFO WHERE FSCHEMENUMBER IN ('S34', 'S36');"
+            + " DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID IN (8791, 8792); DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID IN (8791, 8792);"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER, FPARENTID, FFORBIDSTATUS, FDOCUMENTSTATUS) VALUES (8791, 'T34-A', 0, 'A', 'C'), (8792, 'T34-B', 0, 'A', 'C');"
+            + " INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (8791, 2052, '甲'), (8792, 2052, '乙')");
+    }
+
+    // The run's log of the scheme, once the background task has written it.
+    private string Log(string scheme)
+    {
+        string sql = "SELECT i.FRUNSTATUS || '|' || i.FSCHEMENAME || '|' || COALESCE(i.FPLANNUMBER || '/' || i.FPLANNAME, '-') || '|' || l.FREMARK FROM T_ORG_AUTOALLOCLOGINFO i"
+            + " JOIN T_ORG_AUTOALLOCLOGINFO_L l ON l.FID = i.FID WHERE i.FSCHEMENUMBER = '" + scheme + "'";
+        string log = null;
+        for (int i = 0; i < 100 && (log = DBUtils.ExecuteScalar<string>(ctx, sql, null)) == null; i++)
+        {
+            Thread.Sleep(100);
+        }
+        return log;
+    }
+
+    [Fact]
+    public void ASchemeRunsItsRowsInTheBackgroundAndLogsTheRun()
+    {
+        Program.Call("IOrganizationService", "ExcuteAutoAllocateSolution", JArray.Parse("[['ORG_AutoAllocInfo',{'FObjectTypeID':'BD_Department','FNumber':'S34','FLName':'方案34',"
+            + "'AutoALLOCATINFO':[{'FAutoFilterID':'t34none','FCreateOrgID':8791,'FAllocateOrgID':8792}]}]]"));
+        Assert.StartsWith("S|方案34|-|没有可以分配的数据", Log("S34"));
+        Assert.Contains("filter id :t34none not exits and allocate name is 乙", Log("S34"));
+    }
+
+    [Fact]
+    public void AScheduledPlanRunsItsEnabledSchemesUnderItsNumberAndName()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCATEPLAN WHERE FID = 8754; DELETE FROM T_ORG_AUTOALLOCATEPLAN_L WHERE FID = 8754; DELETE FROM T_ORG_AUTOALLOCPLANENTRY WHERE FID = 8754;"
+            + " DELETE FROM T_ORG_AUTOALLOCINFO WHERE FID = 8755; DELETE FROM T_ORG_AUTOALLOCINFOENTRY WHERE FID = 8755;"
+            + " INSERT INTO T_ORG_AUTOALLOCATEPLAN (FID, FNUMBER, FALLOCATECYCLE, FSTATUS) VALUES (8754, 'P36', 0, 'R'); INSERT INTO T_ORG_AUTOALLOCATEPLAN_L (FPKID, FID, FLOCALEID, FNAME) VALUES (87541, 8754, 2052, '计划36');"
+            + " INSERT INTO T_ORG_AUTOALLOCPLANENTRY (FENTRYID, FID, FSEQBASEID, FCHECKBASEINFO) VALUES (87541, 8754, 'BD_Department', '1');"
+            + " INSERT INTO T_ORG_AUTOALLOCINFO (FID, FOBJECTTYPEID, FNUMBER, FLNAME, FSCHEMESTATUS, FRUNSTATUS, FISINCLUDEPLANE) VALUES (8755, 'BD_Department', 'S36', '方案36', '0', 'R', '1');"
+            + " INSERT INTO T_ORG_AUTOALLOCINFOENTRY (FENTRYID, FID, FAUTOFILTERID, FCREATEORGID, FALLOCATEORGID) VALUES (87551, 8755, 't36none', 8791, 8792)");
+        Program.Call("OrganizationService", "Run", new JArray(new JObject { ["ScheduleId"] = "ORG_AUTOALLOCATEPLAN_8754" }));
+        Assert.StartsWith("S|方案36|P36/计划36|没有可以分配的数据", Log("S36"));
+    }
+}
