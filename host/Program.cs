@@ -235,6 +235,19 @@ namespace Kingdee.BOS.App.Host
                         if (IsDocuments(type) && docs.Type != JTokenType.Null)
                         {
                             DynamicObjectType own = OwnType(DocumentType(type));
+                            // A lone data object of a platform class that holds its values in its own members (a bill track's BillNode)
+                            // comes with its class's name: [class name, values by member].
+                            Type cls = typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String
+                                ? typeof(Context).Assembly.GetTypes().FirstOrDefault(t => t.Name == (string)docs[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
+                            if (cls != null)
+                            {
+                                values[i] = Activator.CreateInstance(cls);
+                                foreach (JProperty member in ((JObject)docs[1]).Properties())
+                                {
+                                    cls.GetProperty(member.Name).SetValue(values[i], member.Value.ToObject(cls.GetProperty(member.Name).PropertyType, Json));
+                                }
+                                continue;
+                            }
                             // A lone document of a call that names no form comes with its form's id: [form id, values].
                             if (own == null && form == null && formId == null && typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String)
                             {
@@ -324,7 +337,7 @@ namespace Kingdee.BOS.App.Host
         }
 
         // An interface that no loaded class implements, whose object the library's caller hands in (IMessageSendInfo, IMsgUser):
-        // an object of it answering each property with the value given under its name.
+        // an object of it answering each property with the value given under its name (its Context, the request's).
         private class GivenObject : System.Runtime.Remoting.Proxies.RealProxy
         {
             private readonly JObject values;
@@ -340,7 +353,8 @@ namespace Kingdee.BOS.App.Host
                 System.Runtime.Remoting.Messaging.IMethodCallMessage call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
                 Type type = ((MethodInfo)call.MethodBase).ReturnType;
                 JToken value = call.MethodName.StartsWith("get_") ? values[call.MethodName.Substring(4)] : null;
-                object result = value != null && value.Type != JTokenType.Null ? ToValue(value, type) : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                object result = value != null && value.Type != JTokenType.Null ? ToValue(value, type) : type == typeof(Context) ? Start()
+                    : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
                 return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
         }
@@ -522,6 +536,13 @@ namespace Kingdee.BOS.App.Host
                 {
                     writer.WritePropertyName(property.Name);
                     serializer.Serialize(writer, property.GetValue(obj));
+                }
+                // One whose class holds its values in its own members (a bill track and its nodes) prints those, but the container it lies in.
+                foreach (PropertyInfo member in obj.DynamicObjectType.Properties.Count > 0 ? new PropertyInfo[0]
+                    : obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(p => p.Name != "Parent" && p.GetIndexParameters().Length == 0))
+                {
+                    writer.WritePropertyName(member.Name);
+                    serializer.Serialize(writer, member.GetValue(obj));
                 }
                 writer.WriteEndObject();
             }
