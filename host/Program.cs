@@ -102,7 +102,7 @@ namespace Kingdee.BOS.App.Host
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
                     new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.App.CloudHealthService",
-                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx", "Kingdee.BOS.Model" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");
@@ -222,7 +222,7 @@ namespace Kingdee.BOS.App.Host
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
                         values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
                             ? new Kingdee.BOS.Core.DynamicForm.OperationResult()
-                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : ToValue(arg, type);
+                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? ToJSONObject((JObject)arg, ctx) : ToValue(arg, type);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
@@ -233,11 +233,8 @@ namespace Kingdee.BOS.App.Host
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
                         if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
                         {
-                            DynamicObjectType own = OwnType(DocumentType(type));
-                            if (own == null && form == null && formId == null)
-                            {
-                                throw new ArgumentException("documents need the form the call names");
-                            }
+                            // Rows the call names no form for (link rows) are data objects of their own members.
+                            DynamicObjectType own = OwnType(DocumentType(type)) ?? (form == null && formId == null ? MemberType(args[i - first]) : null);
                             form = form ?? (own != null ? null : ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo);
                             values[i] = ToDocuments(args[i - first], type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
@@ -303,6 +300,35 @@ namespace Kingdee.BOS.App.Host
                 }
             }
             return arg.ToObject(type, Json);
+        }
+
+        // A JSON object where a JSONObject is expected. One that carries a form (a form id under the key BUSINESSINFO, as AllocateService.Issue
+        // reads it) holds .NET values, as its client hands them: that form, lists of strings (arrays of strings only) and arrays of other values.
+        private static Kingdee.BOS.JSON.JSONObject ToJSONObject(JObject arg, Context ctx)
+        {
+            Kingdee.BOS.JSON.JSONObject json = Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString());
+            JProperty form = arg.Properties().FirstOrDefault(p => p.Value.Type == JTokenType.String && string.Equals(p.Name, typeof(BusinessInfo).Name, StringComparison.OrdinalIgnoreCase));
+            if (form != null)
+            {
+                json[form.Name] = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)form.Value, true)).BusinessInfo;
+                foreach (JProperty array in arg.Properties().Where(p => p.Value.Type == JTokenType.Array))
+                {
+                    json[array.Name] = array.Value.All(t => t.Type == JTokenType.String) ? (object)array.Value.ToObject<List<string>>() : array.Value.ToObject<object[]>();
+                }
+            }
+            return json;
+        }
+
+        // The type of the members of a JSON object (or of the objects of an array), each of its value's type.
+        private static DynamicObjectType MemberType(JToken json)
+        {
+            DynamicObjectType type = new DynamicObjectType("Row");
+            foreach (JProperty member in (json as JArray ?? new JArray(json)).Children<JObject>().SelectMany(o => o.Properties()).GroupBy(p => p.Name).Select(g => g.First()))
+            {
+                object value = member.Value is JValue ? ((JValue)member.Value).Value : null;
+                type.RegisterSimpleProperty(member.Name, value == null ? typeof(object) : value.GetType());
+            }
+            return type;
         }
 
         private static bool IsDocuments(Type type)

@@ -82,14 +82,15 @@ public class AllocateTests
     [Fact]
     public void IssuingMarksPairsIssuedBeforeAndInsertsTheNewOnes()
     {
-        JSONObject Json() => new JSONObject { ["BUSINESSINFO"] = dept, ["DESTORGIDS"] = new List<string> { "9910" }, ["PKIDS"] = new object[] { 9901 } };
-        DataTable first = new AllocateService().Issue(ctx, Json(), "Issue");
+        // From the host: the form goes by its id, the orgs and records as arrays.
+        JArray Args(string op) => JArray.Parse("[{BUSINESSINFO:'BD_Department',DESTORGIDS:['9910'],PKIDS:[9901]},'" + op + "']");
+        DataTable first = (DataTable)Program.Call("IAllocateService", "Issue", Args("Issue"));
         DataRow row = Assert.Single(first.Rows.Cast<DataRow>());
         Assert.Equal("部门一", row["FName"]);
         Assert.Equal("1", row["FStatus"].ToString().Trim());
-        Assert.Equal("0", new AllocateService().Issue(ctx, Json(), "Issue").Rows[0]["FStatus"].ToString().Trim());
+        Assert.Equal("0", ((DataTable)Program.Call("IAllocateService", "Issue", Args("Issue"))).Rows[0]["FStatus"].ToString().Trim());
         Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID = 9901 AND FISSUEORGID = 9910", 0));
-        new AllocateService().CancelIssue(ctx, Json(), "CancelIssue");
+        Program.Call("IAllocateService", "CancelIssue", Args("CancelIssue"));
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID = 9901", 0));
     }
 

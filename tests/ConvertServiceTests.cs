@@ -26,13 +26,8 @@ public class ConvertServiceTests
             + " DELETE FROM T_BF_TABLEDEFINE WHERE FTABLEID = 39;"
             + " INSERT INTO T_BF_TABLEDEFINE (FTABLEID, FFORMID, FENTITYKEY, FTABLENUMBER, FTABLENAME) VALUES (39, 'BOS_TestBill', 'FEntity', 't_Test_BillEntry39', 'T_TEST_BILLENTRY')");
         new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
-        var link = new DynamicObjectType("Link");
-        link.RegisterSimpleProperty("STableName", typeof(string));
-        link.RegisterSimpleProperty("SId", typeof(string));
-        DynamicObject row = new DynamicObject(link);
-        row["STableName"] = "t_Test_BillEntry39";
-        row["SId"] = "39021";
-        DynamicObject[] nos = new Kingdee.BOS.App.Core.ConvertService().GetBillNos(ctx, new[] { row });
+        // Link rows of no form, from the host.
+        var nos = (DynamicObject[])Program.Call("IConvertService", "GetBillNos", JArray.Parse("[[{STableName:'t_Test_BillEntry39',SId:'39021'}]]"));
         Assert.Equal("T39-2", Assert.Single(nos)["FBillNo"]);
     }
 

@@ -8,7 +8,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IListDataServices on a list's temporary table (rows numbered by fidentityid), as the host resolves and calls it.
+// IListDataServices on a list's temporary table (rows numbered by fidentityid) and a form's list counted by a filter scheme, as the host resolves and calls it.
 public class ListDataTests
 {
     private readonly Context ctx = Program.Start();
@@ -27,5 +27,18 @@ public class ListDataTests
         var empty = Assert.ThrowsAny<System.Exception>(() => Program.Call("IListDataServices", "DeleteTableRows", JArray.Parse("['TMP_T70_LIST','FID',[]]")));
         Assert.StartsWith("不能为空", empty.InnerException.Message);
         DBUtils.Execute(ctx, "DROP TABLE TMP_T70_LIST");
+    }
+
+    [Fact]
+    public void AListIsCountedByItsFilterSchemesRuleOrWhollyWithoutAScheme()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID BETWEEN 7201 AND 7203; DELETE FROM T_BAS_FILTERSCHEME WHERE FSCHEMEID = 't72s'; DELETE FROM T_BAS_FILTERSCHEENTRY WHERE FSCHEMEID = 't72s';"
+            + " INSERT INTO T_SEC_USER (FUSERID, FUSERACCOUNT, FNAME) VALUES (7201, 't72a', 'A'), (7202, 't72b', 'B'), (7203, 'x72c', 'C');"
+            + " INSERT INTO T_BAS_FILTERSCHEME (FSCHEMEID, FFORMID, FSCHEMENAME) VALUES ('t72s', 'SEC_User', 'T72');"
+            + " INSERT INTO T_BAS_FILTERSCHEENTRY (FENTRYID, FSCHEMEID, FENTITYKEY, FVALUE) VALUES ('t72e', 't72s', 'FilterRule', 'FUserAccount LIKE ''t72%''')");
+        int all = DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_SEC_USER", 0);
+        Assert.Equal(2, Program.Call("IListDataServices", "GetListRowCount", new JArray("SEC_User", "t72s")));
+        Assert.Equal(all, Program.Call("IListDataServices", "GetListRowCount", new JArray("SEC_User", "")));
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID BETWEEN 7201 AND 7203");
     }
 }

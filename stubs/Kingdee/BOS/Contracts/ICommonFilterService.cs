@@ -4,5 +4,7 @@ namespace Kingdee.BOS.Contracts
     public interface ICommonFilterService
     {
         Kingdee.BOS.Core.CommonFilter.FilterMetaData GetFilterMetaData(Context ctx, string filter);
+
+        Kingdee.BOS.Core.CommonFilter.SchemeEntity GetSchemeData(Context ctx, string schemeID);
     }
 }
