@@ -127,4 +127,29 @@ public class FlexTests
             DBUtils.Execute(ctx, "DELETE FROM T_BD_FLEXITEMPROPERTY WHERE FID = 90431");
         }
     }
+
+    [Fact]
+    public void FlexValuesOfEntryRowsAreFoundOrInsertedOnceAndTheirIdsWrittenBack()
+    {
+        // Dimension FF90511 is the only one in use here (test data BOS_TestFlexBill.sql); a combination of it is stored beforehand.
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(FlexTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestFlexBill.sql"))
+            + " UPDATE T_BD_FLEXITEMPROPERTY SET FDOCUMENTSTATUS = 'A' WHERE FID <> 90511; DELETE FROM T_BD_FLEXITEMDETAILV WHERE FF90511 IS NOT NULL;"
+            + " INSERT INTO T_BD_FLEXITEMDETAILV (FID, FF90511) VALUES (90511, 'red')");
+        var bill = ((FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_TestFlexBill", true)).BusinessInfo;
+        var doc = new DynamicObject(bill.GetDynamicObjectType());
+        var rows = (DynamicObjectCollection)doc["FEntity"];
+        foreach (string color in new[] { "red", "blue", "blue", " " })
+        {
+            var row = new DynamicObject(rows.DynamicCollectionItemPropertyType);
+            var flex = new DynamicObject(((Kingdee.BOS.Orm.Metadata.DataEntity.DynamicComplexProperty)row.DynamicObjectType.Properties["Flex"]).ComplexPropertyType);
+            flex["F90511"] = color;
+            row["Flex"] = flex;
+            rows.Add(row);
+        }
+        new Kingdee.BOS.App.Core.FlexSaveService(ctx, "Save").SaveFlexFixedColumn(bill, new[] { doc });
+        long blue = DBUtils.ExecuteScalar<long>(ctx, "SELECT FID FROM T_BD_FLEXITEMDETAILV WHERE FF90511 = 'blue'", 0);
+        Assert.Equal(new object[] { 90511L, blue, blue, 0L }, rows.Select(r => (object)System.Convert.ToInt64(r["Flex_Id"])).ToArray());
+        Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_FLEXITEMDETAILV WHERE FF90511 IS NOT NULL", 0));
+    }
 }

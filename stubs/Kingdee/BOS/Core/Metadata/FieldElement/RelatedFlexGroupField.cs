@@ -30,6 +30,20 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
         public Dictionary<string, DynamicObject> ItemPropertys { get; set; }
 
+        // The id property refers to the flex value, an object of the flex-detail form that the metadata load relates to the field
+        // (RelateFlexBusinessInfo, with one property a dimension); a field with no such form holds an object of its id alone.
+        internal override void RegisterDynamicProperty(DynamicObjectType entityType)
+        {
+            this.RefIDDynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName + "_Id", typeof(object), null, false, new SimplePropertyAttribute { Alias = this.FieldName });
+            DynamicObjectType flexType = this.RelateFlexBusinessInfo == null ? null : this.RelateFlexBusinessInfo.GetDynamicObjectType();
+            if (flexType == null)
+            {
+                flexType = new DynamicObjectType(this.Key);
+                flexType.RegisterSimpleProperty("Id", typeof(object), null, false, new SimplePropertyAttribute(true));
+            }
+            this.DynamicProperty = entityType.RegisterComplexProperty(this.PropertyName, flexType);
+        }
+
         // Adds the display value of one flex item of a flex value object to the list: a looked-up object shows its name, else its number.
         public void GetBindSinleValue(string itemKey, DynamicObject flexValue, Kingdee.BOS.JSON.JSONArray values, int rowIndex, bool withNumber)
         {
