@@ -35,7 +35,7 @@ public class ListDataTests
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID BETWEEN 7201 AND 7203; DELETE FROM T_BAS_FILTERSCHEME WHERE FSCHEMEID = 't72s'; DELETE FROM T_BAS_FILTERSCHEENTRY WHERE FSCHEMEID = 't72s';"
             + " INSERT INTO T_SEC_USER (FUSERID, FUSERACCOUNT, FNAME) VALUES (7201, 't72a', 'A'), (7202, 't72b', 'B'), (7203, 'x72c', 'C');"
             + " INSERT INTO T_BAS_FILTERSCHEME (FSCHEMEID, FFORMID, FSCHEMENAME) VALUES ('t72s', 'SEC_User', 'T72');"
-            + " INSERT INTO T_BAS_FILTERSCHEENTRY (FENTRYID, FSCHEMEID, FENTITYKEY, FVALUE) VALUES ('t72e', 't72s', 'FilterRule', 'FUserAccount LIKE ''t72%''')");
+            + " INSERT INTO T_BAS_FILTERSCHEENTRY (FENTRYID, FSCHEMEID, FENTITYKEY, FVALUE) VALUES ('t72e', 't72s', 'FilterRule', '[{\"FieldName\":\"FUserAccount\",\"Value\":\"t72a\",\"Logic\":\"OR\"},{\"FieldName\":\"FUserAccount\",\"Value\":\"t72b\"}]')");
         int all = DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_SEC_USER", 0);
         Assert.Equal(2, Program.Call("IListDataServices", "GetListRowCount", new JArray("SEC_User", "t72s")));
         Assert.Equal(all, Program.Call("IListDataServices", "GetListRowCount", new JArray("SEC_User", "")));
