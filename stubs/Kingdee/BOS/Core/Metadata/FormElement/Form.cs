@@ -132,6 +132,8 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
 
         public EntityAppearance VchEntityAppearance { get; set; }
 
+        // Marked as the ORM marks it, so that a comparison of an extension with its base sees its plug-ins.
+        [Kingdee.BOS.Orm.DataEntity.CollectionProperty]
         public List<PlugIn> FormPlugins { get; set; } = new List<PlugIn>();
 
         public List<PlugIn> ListPlugins { get; set; } = new List<PlugIn>();

@@ -6,16 +6,21 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
     [Serializable]
     public class PlugIn : Element
     {
+        // The stored properties that a comparison of an extension with its base names are marked as the ORM marks them.
+        [Kingdee.BOS.Orm.DataEntity.SimpleProperty]
         public string ClassName { get; set; }
 
         // One of the EnumPlugInType values.
+        [Kingdee.BOS.Orm.DataEntity.SimpleProperty]
         public int PlugInType { get; set; }
 
+        [Kingdee.BOS.Orm.DataEntity.SimpleProperty]
         public int OrderId { get; set; }
 
         // What the plug-in does: the Description attribute of its class.
         public string Description { get; set; }
 
+        [Kingdee.BOS.Orm.DataEntity.SimpleProperty]
         public bool IsEnabled { get; set; } = true;
 
         // The script of a Python plug-in (PlugInType Py).
