@@ -66,7 +66,8 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public DynamicObjectType RefFormDynamicObjectType { get; set; }
 
         // The id property refers to the object property; when the referenced type (built by the metadata load from the referenced
-        // form) names its table, the reference loader reads the object from there.
+        // form) names its table, the reference loader reads the object from there. Without one, the object's key takes the look-up
+        // object's key type (a bigint where none is named), as a form's does: the save's key setter walks referenced objects too.
         internal override void RegisterDynamicProperty(DynamicObjectType entityType)
         {
             this.RefIDDynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName + "_Id", typeof(object), null, false, new SimplePropertyAttribute { Alias = this.FieldName },
@@ -75,7 +76,8 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             if (refType == null)
             {
                 refType = new DynamicObjectType(this.LookUpObject == null || string.IsNullOrEmpty(this.LookUpObject.FormId) ? this.Key : this.LookUpObject.FormId);
-                refType.RegisterSimpleProperty("Id", typeof(object), null, false, new SimplePropertyAttribute(true));
+                EnumPkFieldType pkType = this.LookUpObject == null ? EnumPkFieldType.Int64 : this.LookUpObject.PkFieldType;
+                refType.RegisterSimpleProperty("Id", pkType == EnumPkFieldType.Int64 ? typeof(long) : pkType == EnumPkFieldType.Int32 ? typeof(int) : typeof(string), null, false, new SimplePropertyAttribute(true));
                 refType.RegisterSimpleProperty(this.NumberProperty == null ? "Number" : this.NumberProperty.PropertyName, typeof(string));
                 refType.RegisterSimpleProperty(this.NameProperty == null ? "Name" : this.NameProperty.PropertyName, typeof(LocaleValue));
                 this.RefFormDynamicObjectType = refType;
