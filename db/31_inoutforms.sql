@@ -62,3 +62,14 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_BillMultiView</Id><Key>BOS_BillMultiView</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillMultiView', 2052, '单据多视图') ON CONFLICT DO NOTHING;
+-- The selection form of assistant-data values that an assistant field refers to (FormMetaServicePlugIn, FormDBUtils.GetLookupObjects), over the values' table.
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ASSISTANTDATA_SELECT', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BOS_ASSISTANTDATA_SELECT</Id><Name>辅助资料</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_ASSISTANTDATA_SELECT</Id><Key>BOS_ASSISTANTDATA_SELECT</Key><Name>辅助资料</Name><ElementType>400</ElementType><PkFieldName>FENTRYID</PkFieldName><PkFieldType>String</PkFieldType><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FDataValue</NameFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_ASSISTANTDATAENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FId</Id><Key>FId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FID</FieldName><PropertyName>FId</PropertyName></TextField>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>FNumber</PropertyName></TextField>
+<MultiLangTextField><Id>FDataValue</Id><Key>FDataValue</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATAVALUE</FieldName><PropertyName>FDataValue</PropertyName></MultiLangTextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ASSISTANTDATA_SELECT</Id><Key>BOS_ASSISTANTDATA_SELECT</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ASSISTANTDATA_SELECT', 2052, '辅助资料') ON CONFLICT DO NOTHING;

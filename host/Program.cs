@@ -30,7 +30,9 @@ namespace Kingdee.BOS.App.Host
         private static Context context;
 
         // How JSON arguments convert to the parameter types.
-        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter() } });
+        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter(), new DerivedClassConverter() } });
+
+        private static readonly Lazy<Type[]> LoadedTypes = new Lazy<Type[]>(() => new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes()).ToArray());
 
         public static int Main(string[] args)
         {
@@ -44,11 +46,12 @@ namespace Kingdee.BOS.App.Host
             {
                 Start();
                 processor.Start();
-                object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray());
-                Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings
+                object[] given;
+                object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray(), out given);
+                Console.WriteLine(JsonConvert.SerializeObject(given ?? result, Formatting.Indented, new JsonSerializerSettings
                 {
                     ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter() }
+                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter(), new FormConverter() }
                 }));
                 return 0;
             }
@@ -172,7 +175,15 @@ namespace Kingdee.BOS.App.Host
         // Work it hands to the thread pool ends before the call returns.
         public static object Call(string service, string method, JArray args)
         {
+            object[] given;
+            return Call(service, method, args, out given);
+        }
+
+        // The same, giving too the arguments after the Context as a method that returns nothing left them (RunDynamicItem fills its items).
+        public static object Call(string service, string method, JArray args, out object[] given)
+        {
             Context ctx = Start();
+            FormConverter.Named = null;
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
             Type targetType = target as Type ?? target.GetType();
@@ -209,7 +220,7 @@ namespace Kingdee.BOS.App.Host
                         if ((type == typeof(BusinessInfo) || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
                         {
                             AbstractBusinessMetadata metadata = ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)arg, true);
-                            form = ((FormMetadata)metadata).BusinessInfo;
+                            form = FormConverter.Named = ((FormMetadata)metadata).BusinessInfo;
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
@@ -264,6 +275,7 @@ namespace Kingdee.BOS.App.Host
                 }
                 object result = m.Invoke(target is Type ? null : target, values);
                 WaitForBackgroundWork(busyBefore);
+                given = m.ReturnType == typeof(void) ? values.Skip(first).ToArray() : null;
                 // A method with ref or out parameters answers with their values too, by name, beside its return value.
                 if (ps.Any(p => p.ParameterType.IsByRef))
                 {
@@ -292,17 +304,20 @@ namespace Kingdee.BOS.App.Host
             {
                 return ((JObject)arg).Properties().ToDictionary(p => p.Name, p => ToValue(p.Value, type));
             }
-            if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
+            if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object && OneClass(type, (JObject)arg) != null)
             {
-                List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())
-                    .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && ((JObject)arg).Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
-                classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
-                if (classes.Count == 1)
-                {
-                    return arg.ToObject(classes[0], Json);
-                }
+                return arg.ToObject(OneClass(type, (JObject)arg), Json);
             }
             return arg.ToObject(type, Json);
+        }
+
+        // The one loaded class of that type that has every member given (of classes derived from one another, the base), else null.
+        private static Type OneClass(Type type, JObject arg)
+        {
+            List<Type> classes = LoadedTypes.Value
+                .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && arg.Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
+            classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
+            return classes.Count == 1 ? classes[0] : null;
         }
 
         private static bool IsDocuments(Type type)
@@ -431,12 +446,53 @@ namespace Kingdee.BOS.App.Host
             }
         }
 
-        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService.
+        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService;
+        // a JSON object where a member holds a document (PrintDynamicItem.DataEntity): a document of the form the request named last before it. A form prints as its id.
         public class FormConverter : JsonConverter
         {
+            [ThreadStatic]
+            internal static BusinessInfo Named;
+
             public override bool CanConvert(Type objectType)
             {
-                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata);
+                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata) || objectType == typeof(DynamicObject);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteValue(value is FormMetadata ? ((FormMetadata)value).Id : ((BusinessInfo)value).GetForm()?.Id);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken json = JToken.Load(reader);
+                if (objectType == typeof(DynamicObject) && json.Type == JTokenType.Object)
+                {
+                    if (Named == null)
+                    {
+                        throw new ArgumentException("documents need the form the call names");
+                    }
+                    return ToDocuments(json, objectType, Named.GetDynamicObjectType(), Named);
+                }
+                if (json.Type != JTokenType.String || objectType == typeof(DynamicObject))
+                {
+                    return json.ToObject(objectType);
+                }
+                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
+                Named = form.BusinessInfo;
+                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
+            }
+        }
+
+        // A JSON object giving members that its class lacks (a PageItem with a BillId) is of the one loaded class derived from it that has them all.
+        public class DerivedClassConverter : JsonConverter
+        {
+            private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, bool> HasDerived = new System.Collections.Concurrent.ConcurrentDictionary<Type, bool>();
+
+            public override bool CanConvert(Type objectType)
+            {
+                return HasDerived.GetOrAdd(objectType, t => t.IsClass && !t.IsAbstract && !t.IsSealed && t.GetConstructor(Type.EmptyTypes) != null
+                    && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t) && LoadedTypes.Value.Any(d => d != t && t.IsAssignableFrom(d)));
             }
 
             public override bool CanWrite
@@ -452,12 +508,13 @@ namespace Kingdee.BOS.App.Host
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 JToken json = JToken.Load(reader);
-                if (json.Type != JTokenType.String)
+                if (json.Type != JTokenType.Object)
                 {
                     return json.ToObject(objectType);
                 }
-                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
-                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
+                object value = Activator.CreateInstance(OneClass(objectType, (JObject)json) ?? objectType);
+                serializer.Populate(json.CreateReader(), value);
+                return value;
             }
         }
 

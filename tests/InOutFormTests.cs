@@ -121,15 +121,13 @@ public class InOutFormTests
             + " INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('T23_NOTE', 2052, '测试套打')");
         Assert.Equal("测试套打", ((Dictionary<string, string>)Program.Call("IPrintService", "GetTemplatesByFormId", new JArray("BOS_TestBill")))["T23_NOTE"]);
         Assert.Equal(new[] { "T23_NOTE" }, ((Dictionary<string, string>)Program.Call("IPrintService", "GetTemplateNames", JArray.Parse("[['T23_NOTE','T23_NONE']]"))).Keys);
-        var pages = new Kingdee.BOS.App.Core.Printing.PrintService().GenerateNotePrintPage(ctx, new PageGenerateParam
-        {
-            FormId = "BOS_TestBill",
-            ItemList = new List<PageItem> { new BillPageItem { TemplateId = "T23_NOTE", BillId = "2391" }, new BillPageItem { TemplateId = "T1", BillId = "2391" } }
-        });
+        var pages = (ResultInfo<List<JSONObject>>)Program.Call("IPrintService", "GenerateNotePrintPage",
+            JArray.Parse("[{'FormId':'BOS_TestBill','ItemList':[{'TemplateId':'T23_NOTE','BillId':'2391'},{'TemplateId':'T1','BillId':'2391'},{'TemplateId':'T23_NOTE'}]}]"));
         Assert.False(pages.Successful);
-        Assert.Equal(new JSONObject[] { null, null }, pages.Result);
+        Assert.Equal(new JSONObject[] { null, null, null }, pages.Result);
+        Assert.Contains("RunIdx:0; ErrMsg: stand-in: NotePrintService.GenerateJsonPage", pages.Message);
         Assert.Contains("RunIdx:1; ErrMsg: The NoteTemplate whose Id is T1, is not exist", pages.Message);
-        Assert.Contains("RunIdx:0; ErrMsg: ", pages.Message);
+        Assert.Contains("RunIdx:2; ErrMsg: Not Support The PageItemType:PageItem", pages.Message);
     }
 
     [Fact]
@@ -140,12 +138,10 @@ public class InOutFormTests
         Assert.Equal(new[] { "T23-1", "T23-2" }, rows.Select(r => (string)r["FBillNo"]).OrderBy(n => n));
         Assert.Null(Program.Call("IPrintService", "GetPrintDataByTemporaryTable", JArray.Parse("[{'FormId':'BOS_TestBill','SelectItems':[{'Key':'FBillNo'}]}, ' , ', 'FID', 1]")));
 
-        var form = Form("BOS_TestBill").BusinessInfo;
-        var bill = new DynamicObject(form.GetDynamicObjectType());
-        bill["BillNo"] = "T23-9";
-        var item = new PrintDynamicItem { BusinessInfo = form, DataEntity = bill, DynamicText = "No. {FBillNo}" };
-        new Kingdee.BOS.App.Core.Printing.PrintService().RunDynamicItem(ctx, new List<PrintDynamicItem> { item });
-        Assert.Equal("No. T23-9", item.DynamicResult);
+        object[] given;
+        Program.Call("IPrintService", "RunDynamicItem", JArray.Parse("[[{'BusinessInfo':'BOS_TestBill','DataEntity':{'FBillNo':'T23-9'},'DynamicText':'No. {FBillNo}'}]]"), out given);
+        Assert.Equal("No. T23-9", Assert.Single((List<PrintDynamicItem>)given[0]).DynamicResult);
+        Assert.Throws<MissingMethodException>(() => Program.Call("IPrintService", "RunDynamicItem", JArray.Parse("[[{'DataEntity':{'FBillNo':'T23-9'},'DynamicText':'x'}]]")));
     }
 
     [Fact]
@@ -187,6 +183,8 @@ public class InOutFormTests
         DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPEVIEW SET FCOMPUTERINFO = 'changed' WHERE FID = 'T23_VIEW'");
         views.ExecuteUpdate(ctx, view, true);
         Assert.Equal("pc", DBUtils.ExecuteScalar<string>(ctx, "SELECT FCOMPUTERINFO FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'"));
+        // Written back as generated, the view's XML is wrapped for the pre-insert file: the row goes, so that the form's metadata still exports (job 59).
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'");
 
         var permissions = new ObjectTypePermissionPIDService();
         permissions.ExecuteUpdate(ctx, Assert.Single(permissions.Generate(ctx, form, 0)), true);
@@ -223,17 +221,10 @@ public class InOutFormTests
     [Fact]
     public void ImportSheetsBecomeBillsWithTheirEntryRows()
     {
-        var head = new DataTable("单据头(FBillHead)");
-        head.Columns.Add("FRowNo"); head.Columns.Add("FBillNo"); head.Columns.Add("FNote");
-        head.Rows.Add("1", "T23-IM", "imported");
-        var entry = new DataTable("明细(FEntity)");
-        entry.Columns.Add("FRowNo"); entry.Columns.Add("FParentRowNo"); entry.Columns.Add("FMaterialName"); entry.Columns.Add("FQty");
-        entry.Rows.Add("1", "1", "m9", "4");
-        var sheets = new DataSet();
-        sheets.Tables.Add(head); sheets.Tables.Add(entry);
-        Kingdee.BOS.Core.DynamicForm.IOperationResult result = new Kingdee.BOS.Core.DynamicForm.OperationResult();
-        var set = new Kingdee.BOS.App.Core.InputOutput.InputOutputLib().BuildDynamicFromDataSet(ctx,
-            new Kingdee.BOS.Core.InputOutput.InputOutputParameter { Info = Form("BOS_TestBill").BusinessInfo, Source = sheets }, ref result);
+        var answer = (IDictionary<string, object>)Program.Call("IInOutDataService", "BuildDynamicFromDataSet", JArray.Parse("[{'Info':'BOS_TestBill','Source':{"
+            + "'单据头(FBillHead)':[{'FRowNo':'1','FBillNo':'T23-IM','FNote':'imported'}],'明细(FEntity)':[{'FRowNo':'1','FParentRowNo':'1','FMaterialName':'m9','FQty':'4'}]}}, null]"));
+        var result = (Kingdee.BOS.Core.DynamicForm.IOperationResult)answer["result"];
+        var set = (Kingdee.BOS.Core.ExtendedDataEntitySet)answer["return"];
         Assert.Empty(result.OperateResult);
         DynamicObject bill = Assert.Single(set.FindByEntityKey("FBillHead")).DataEntity;
         Assert.Equal("T23-IM", bill["BillNo"]);

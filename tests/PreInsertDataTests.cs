@@ -114,6 +114,28 @@ public class PreInsertDataTests
     }
 
     [Fact]
+    public void AnAssistantFieldAComboFieldAndABillTypeFieldSeedTheirAssistantDataEnumAndBillTypeNeed()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(PreInsertDataTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestSeedBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATA WHERE FID = 'T23_AST'; DELETE FROM T_BAS_ASSISTANTDATA_L WHERE FID = 'T23_AST'; DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = 'T23_AST';"
+            + " DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID = 'T23_ASTR'; DELETE FROM T_META_FORMENUM WHERE FID = 'T23_ENUM'; DELETE FROM T_META_FORMENUM_L WHERE FID = 'T23_ENUM';"
+            + " DELETE FROM T_META_FORMENUMITEM WHERE FID = 'T23_ENUM'; DELETE FROM T_META_FORMENUMITEM_L WHERE FENUMID = 'T23_ENUMA';"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID, FNUMBER, FSUBSYSTEMID) VALUES ('T23_AST', 'T23AST', 'BOS'); INSERT INTO T_BAS_ASSISTANTDATA_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('2301', 'T23_AST', 2052, '颜色');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID, FNUMBER, FMASTERID) VALUES ('T23_ASTR', 'T23_AST', 'R', 'T23_ASTR'); INSERT INTO T_BAS_ASSISTANTDATAENTRY_L (FPKID, FENTRYID, FLOCALEID, FDATAVALUE) VALUES ('2302', 'T23_ASTR', 2052, '红');"
+            + " INSERT INTO T_META_FORMENUM (FID, FCATEGORY, FISSYSPRESET) VALUES ('T23_ENUM', 1, '1'); INSERT INTO T_META_FORMENUM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T23_ENUML', 'T23_ENUM', 2052, '种类');"
+            + " INSERT INTO T_META_FORMENUMITEM (FENUMID, FID, FVALUE, FSEQ) VALUES ('T23_ENUMA', 'T23_ENUM', 'A', 1); INSERT INTO T_META_FORMENUMITEM_L (FPKID, FENUMID, FLOCALEID, FCAPTION) VALUES ('T23_ENUMAL', 'T23_ENUMA', 2052, '甲')");
+        System.Func<string, int, object> generate = (service, locale) => Assert.Single((System.Collections.IEnumerable)Program.Call(service, "Generate", new JArray("BOS_TestSeedBill", locale)));
+        var color = (Kingdee.BOS.Core.Metadata.PreInsertData.Assistant.AssistantPreData_L)generate("AssistantDataPIDService", 2052);
+        Assert.Equal("T23_AST/颜色/T23_ASTR/红", color.Id + "/" + color.Name + "/" + Assert.Single(color.items).Id + "/" + color.items[0].DataValue);
+        var kind = (EnumType)generate("EnumTypePIDService", 0);
+        Assert.Equal("T23_ENUM/A", kind.Id + "/" + Assert.Single(kind.items).Value);
+        Assert.Equal("种类", ((EnumType_L)generate("EnumTypePIDService", 2052)).Name);
+        var need = (NeedTypeBill)generate("NeedTypeBillPIDService", 0);
+        Assert.Equal("BOS_TestSeedBill/C/A", need.Number + "/" + need.DocumentStatus + "/" + need.ForbidStatus);
+    }
+
+    [Fact]
     public void SystemParametersOfAnOrganisationGoOutAsXmlAndComeBackOnlyWhereAbsentBehindTheLicence()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 7262; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7262;"
