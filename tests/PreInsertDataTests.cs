@@ -114,7 +114,7 @@ public class PreInsertDataTests
     }
 
     [Fact]
-    public void AnAssistantFieldAComboFieldAndABillTypeFieldSeedTheirAssistantDataEnumAndBillTypeNeed()
+    public void ATypeControlledFormsAssistantComboAndBillTypeFieldsSeedItsTypeAssistantDataEnumAndBillTypeNeed()
     {
         string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(PreInsertDataTests).Assembly.CodeBase).LocalPath);
         DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestSeedBill.sql")));
@@ -131,6 +131,8 @@ public class PreInsertDataTests
         var kind = (EnumType)generate("EnumTypePIDService", 0);
         Assert.Equal("T23_ENUM/A", kind.Id + "/" + Assert.Single(kind.items).Value);
         Assert.Equal("种类", ((EnumType_L)generate("EnumTypePIDService", 2052)).Name);
+        var type = (Kingdee.BOS.Core.Metadata.PreInsertData.DataType.BaseDataType)generate("BaseDataTypePIDService", 0);
+        Assert.Equal("BOS_TestSeedBill/2/BOS", type.Number + "/" + type.DataType + "/" + type.SubSystemId);
         var need = (NeedTypeBill)generate("NeedTypeBillPIDService", 0);
         Assert.Equal("BOS_TestSeedBill/C/A", need.Number + "/" + need.DocumentStatus + "/" + need.ForbidStatus);
     }
