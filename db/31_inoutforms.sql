@@ -73,3 +73,22 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ASSISTANTDATA_SELECT</Id><Key>BOS_ASSISTANTDATA_SELECT</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ASSISTANTDATA_SELECT', 2052, '辅助资料') ON CONFLICT DO NOTHING;
+-- The forms that have bill types (NeedTypeBillPIDService), on T_META_NEEDTYPEBILL of 20_metadata.sql and its texts.
+ALTER TABLE T_META_NEEDTYPEBILL ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
+ALTER TABLE T_META_NEEDTYPEBILL ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1);
+ALTER TABLE T_META_NEEDTYPEBILL ADD COLUMN IF NOT EXISTS FFORBIDSTATUS char(1);
+ALTER TABLE T_META_NEEDTYPEBILL_L ADD COLUMN IF NOT EXISTS FPKID bigint;
+ALTER TABLE T_META_NEEDTYPEBILL_L ADD COLUMN IF NOT EXISTS FDESCRIPTION varchar(255);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('META_NeedTypeBill', 200, 'BOS', '1', '1',
+'<FormMetadata><Id>META_NeedTypeBill</Id><Name>需要单据类型的单据</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>META_NeedTypeBill</Id><Key>META_NeedTypeBill</Key><Name>需要单据类型的单据</Name><ElementType>200</ElementType><PkFieldName>FBILLFORMID</PkFieldName><PkFieldType>String</PkFieldType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_NEEDTYPEBILL</TableName><EntryPkFieldName>FBILLFORMID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FSubSystemId</Id><Key>FSubSystemId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSTEMID</FieldName><PropertyName>SubSystemId</PropertyName></TextField>
+<TextField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></TextField>
+<TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>ForbidStatus</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
+<MultiLangTextField><Id>FDescription</Id><Key>FDescription</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDESCRIPTION</FieldName><PropertyName>Description</PropertyName></MultiLangTextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>META_NeedTypeBill</Id><Key>META_NeedTypeBill</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('META_NeedTypeBill', 2052, '需要单据类型的单据') ON CONFLICT DO NOTHING;

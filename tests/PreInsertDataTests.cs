@@ -138,6 +138,21 @@ public class PreInsertDataTests
     }
 
     [Fact]
+    public void AFormWithBillTypesIsRegisteredOnceAndNamedOnlyWhereRegistered()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_NEEDTYPEBILL WHERE FBILLFORMID IN ('T23_NEED', 'T23_NONE'); DELETE FROM T_META_NEEDTYPEBILL_L WHERE FBILLFORMID IN ('T23_NEED', 'T23_NONE')");
+        Program.Call("NeedTypeBillPIDService", "ExecuteUpdate", JArray.Parse("[{'FormOldId':null,'Number':'T23_NEED','SubSystemId':'BOS','DocumentStatus':'C','ForbidStatus':'A','Id':'T23_NEED'}, true]"));
+        Program.Call("NeedTypeBillPIDService", "ExecuteUpdate", JArray.Parse("[{'FormOldId':'T23_NEED','Number':'T23_NONE','DocumentStatus':'C','ForbidStatus':'A','Id':'T23_NONE'}, true]"));
+        var service = new NeedTypeBillPIDService();
+        foreach (string id in new[] { "T23_NEED", "T23_NONE" })
+        {
+            service.ExecuteUpdate(ctx, new NeedTypeBill_L { Id = id, LocaleId = 2052, Name = "需类型", Description = "需类型" }, true);
+        }
+        Assert.Equal("T23_NEED/C/需类型", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(t.FBILLFORMID || '/' || t.FDOCUMENTSTATUS || '/' || l.FNAME, ',')"
+            + " FROM T_META_NEEDTYPEBILL t LEFT JOIN T_META_NEEDTYPEBILL_L l ON l.FBILLFORMID = t.FBILLFORMID WHERE t.FBILLFORMID IN ('T23_NEED', 'T23_NONE')"));
+    }
+
+    [Fact]
     public void SystemParametersOfAnOrganisationGoOutAsXmlAndComeBackOnlyWhereAbsentBehindTheLicence()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 7262; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7262;"
