@@ -128,13 +128,18 @@ public class PreInsertDataTests
         System.Func<string, int, object> generate = (service, locale) => Assert.Single((System.Collections.IEnumerable)Program.Call(service, "Generate", new JArray("BOS_TestSeedBill", locale)));
         var color = (Kingdee.BOS.Core.Metadata.PreInsertData.Assistant.AssistantPreData_L)generate("AssistantDataPIDService", 2052);
         Assert.Equal("T23_AST/颜色/T23_ASTR/红", color.Id + "/" + color.Name + "/" + Assert.Single(color.items).Id + "/" + color.items[0].DataValue);
+        var service = new AssistantDataPIDService();
+        var neutral = Assert.Single(service.Generate(ctx, (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_TestSeedBill", true), 0));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = 'T23_AST'; UPDATE T_BAS_ASSISTANTDATA SET FNUMBER = 'kept' WHERE FID = 'T23_AST'");
+        service.ExecuteUpdate(ctx, neutral, true);
+        Assert.Equal("kept/R", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNUMBER || '/' || e.FNUMBER FROM T_BAS_ASSISTANTDATA h JOIN T_BAS_ASSISTANTDATAENTRY e ON e.FID = h.FID WHERE h.FID = 'T23_AST'"));
         var kind = (EnumType)generate("EnumTypePIDService", 0);
         Assert.Equal("T23_ENUM/A", kind.Id + "/" + Assert.Single(kind.items).Value);
         Assert.Equal("种类", ((EnumType_L)generate("EnumTypePIDService", 2052)).Name);
         var type = (Kingdee.BOS.Core.Metadata.PreInsertData.DataType.BaseDataType)generate("BaseDataTypePIDService", 0);
         Assert.Equal("BOS_TestSeedBill/2/BOS", type.Number + "/" + type.DataType + "/" + type.SubSystemId);
         var need = (NeedTypeBill)generate("NeedTypeBillPIDService", 0);
-        Assert.Equal("BOS_TestSeedBill/C/A", need.Number + "/" + need.DocumentStatus + "/" + need.ForbidStatus);
+        Assert.Equal("BOS_TestSeedBill/BOS/C/A", need.Number + "/" + need.SubSystemId + "/" + need.DocumentStatus + "/" + need.ForbidStatus);
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 -- Test data: a base-data form under base-data-type control with an assistant-data field, a combo field and a bill-type field for the pre-insert data jobs, stored as the metadata service stores a form.
 CREATE TABLE IF NOT EXISTS T_TEST_SEEDBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FCOLOR varchar(36), FKIND varchar(20), FBILLTYPEID varchar(36));
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestSeedBill', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestSeedBill</Id><Name>测试预置单据</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestSeedBill</Id><Name>测试预置单据</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestSeedBill</Id><Key>BOS_TestSeedBill</Key><Name>测试预置单据</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><SubsysId>BOS</SubsysId><IsBaseDataTypeControl>true</IsBaseDataTypeControl></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_TEST_SEEDBILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <BillNoField><Id>FBillNo</Id><Key>FBillNo</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></BillNoField>
