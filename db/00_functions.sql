@@ -28,6 +28,10 @@ CREATE OR REPLACE FUNCTION month(timestamp) RETURNS integer
 CREATE OR REPLACE FUNCTION replicate(anyelement, integer) RETURNS text
     AS 'SELECT repeat($1::text, $2)' LANGUAGE sql IMMUTABLE;
 
+-- Oracle's TO_CHAR of one value, in branches the code shares with Oracle: the value as text.
+CREATE OR REPLACE FUNCTION to_char(anyelement) RETURNS text
+    AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
+
 -- TABLE(fn_StrSplit(@ids, ',', kind)): the stand-in DBUtils drops the TABLE( ) and binds @ids as an array.
 CREATE OR REPLACE FUNCTION fn_strsplit(anyarray, text, integer) RETURNS TABLE(fid anyelement)
     AS 'SELECT unnest($1)' LANGUAGE sql IMMUTABLE;
