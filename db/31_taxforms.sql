@@ -73,3 +73,65 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_SynInvoiceExecution</Id><Key>BAS_SynInvoiceExecution</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_SynInvoiceExecution', 2052, '涉税数据同步执行情况') ON CONFLICT DO NOTHING;
+-- The tax rules that the applicable tax rate is found by (TaxService), with the tax groups a rule offers, and the tax rates and
+-- tax groups a rule's default names (BD_TaxRate by FID, BD_TAXMIX by FTAXMIXID); their table names are chosen, the code names none.
+-- A rule's condition entry is left out: its determinant base data is named by no code here, and a rule without it applies to any bill.
+CREATE TABLE IF NOT EXISTS T_BD_TAXRULE (FID bigint PRIMARY KEY);
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'A';
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FFORBIDSTATUS char(1) NOT NULL DEFAULT 'A';
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FUSEORGID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FSTARTDATE timestamp;
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FENDDATE timestamp;
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FDEFAULTISTAXMIX varchar(100);
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FDEFAULTTAXMIXID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BD_TAXRULE ADD COLUMN IF NOT EXISTS FRESULTFROMTYPE varchar(10);
+CREATE TABLE IF NOT EXISTS T_BD_TAXRULETAXMIX (FENTRYID bigint PRIMARY KEY);
+ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFAULT 0;
+ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FSEQ int NOT NULL DEFAULT 0;
+ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FTAXMIXID bigint NOT NULL DEFAULT 0;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TAXRULE', 400, 'BD', '1', '1',
+'<FormMetadata><Id>BD_TAXRULE</Id><Name>税务规则</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BD_TAXRULE</Id><Key>BD_TAXRULE</Key><Name>税务规则</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXRULE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<EntryEntity><Id>BD_TAXRULETAXMIX</Id><Key>BD_TAXRULETAXMIX</Key><ElementType>35</ElementType><TableName>T_BD_TAXRULETAXMIX</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
+<BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
+<TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>ForbidStatus</PropertyName></TextField>
+<IntegerField><Id>FUseOrgId</Id><Key>FUseOrgId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSEORGID</FieldName><PropertyName>UseOrgId_Id</PropertyName></IntegerField>
+<DateTimeField><Id>FStartDate</Id><Key>FStartDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTARTDATE</FieldName><PropertyName>StartDate</PropertyName></DateTimeField>
+<DateTimeField><Id>FEndDate</Id><Key>FEndDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENDDATE</FieldName><PropertyName>EndDate</PropertyName></DateTimeField>
+<TextField><Id>FDefaultIsTaxMix</Id><Key>FDefaultIsTaxMix</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEFAULTISTAXMIX</FieldName><PropertyName>DEFAULTISTAXMIX</PropertyName></TextField>
+<IntegerField><Id>FDefaultTaxMixId</Id><Key>FDefaultTaxMixId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEFAULTTAXMIXID</FieldName><PropertyName>DEFAULTTAXMIXID_Id</PropertyName></IntegerField>
+<TextField><Id>FResultFromType</Id><Key>FResultFromType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRESULTFROMTYPE</FieldName><PropertyName>RESULTFROMTYPE</PropertyName></TextField>
+<IntegerField><Id>FTaxMixId</Id><Key>FTaxMixId</Key><ElementType>2</ElementType><EntityKey>BD_TAXRULETAXMIX</EntityKey><FieldName>FTAXMIXID</FieldName><PropertyName>TaxMixID_Id</PropertyName></IntegerField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_TAXRULE</Id><Key>BD_TAXRULE</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_TAXRULE', 2052, '税务规则') ON CONFLICT DO NOTHING;
+CREATE TABLE IF NOT EXISTS T_BD_TAXRATE (FID bigint PRIMARY KEY);
+ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
+ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FNAME varchar(255);
+ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FTAXRATE decimal(19,6) NOT NULL DEFAULT 0;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TaxRate', 400, 'BD', '1', '1',
+'<FormMetadata><Id>BD_TaxRate</Id><Name>税率</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BD_TaxRate</Id><Key>BD_TaxRate</Key><Name>税率</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXRATE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FName</Id><Key>FName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></TextField>
+<DecimalField><Id>FTaxRate</Id><Key>FTaxRate</Key><ElementType>3</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTAXRATE</FieldName><PropertyName>TaxRate</PropertyName></DecimalField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_TaxRate</Id><Key>BD_TaxRate</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_TaxRate', 2052, '税率') ON CONFLICT DO NOTHING;
+CREATE TABLE IF NOT EXISTS T_BD_TAXMIX (FTAXMIXID bigint PRIMARY KEY);
+ALTER TABLE T_BD_TAXMIX ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
+ALTER TABLE T_BD_TAXMIX ADD COLUMN IF NOT EXISTS FNAME varchar(255);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TAXMIX', 400, 'BD', '1', '1',
+'<FormMetadata><Id>BD_TAXMIX</Id><Name>税组合</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BD_TAXMIX</Id><Key>BD_TAXMIX</Key><Name>税组合</Name><ElementType>400</ElementType><PkFieldName>FTAXMIXID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXMIX</TableName><EntryPkFieldName>FTAXMIXID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FName</Id><Key>FName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BD_TAXMIX</Id><Key>BD_TAXMIX</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_TAXMIX', 2052, '税组合') ON CONFLICT DO NOTHING;

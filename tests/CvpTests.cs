@@ -31,5 +31,9 @@ public class CvpTests
         Assert.False((bool)Program.Call("ICvpService", "CreateCvpSetting", JArray.Parse("[{\"Id\":\"k18\",\"Name\":\"again\"}]")));
         var e = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpService", "RefreshRoot", new JArray("k18-none")));
         Assert.Contains("数据不存在", (e.InnerException ?? e).Message);
+        // A new key needs the platform's hidden key material, which is not decoded here: it is refused and nothing is stored.
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMJKI WHERE FID = 'k18n'");
+        Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpService", "CreateCvpSetting", JArray.Parse("[{\"Id\":\"k18n\",\"Name\":\"new\"}]")));
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BOS_CVPMJKI WHERE FID = 'k18n'", -1));
     }
 }

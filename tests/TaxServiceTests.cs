@@ -1,11 +1,15 @@
 using System;
+using Kingdee.BOS;
 using Kingdee.BOS.App.Core.Globalization.Tax;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Core.Globalization.Tax;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
-// ITaxService: a tax rule bill as the view service loads it becomes the TaxRule that GetResult matches.
+// ITaxService (base.md 56): a tax rule bill as the view service loads it becomes the TaxRule that GetResult matches.
 public class TaxServiceTests
 {
     private static DynamicObject Determinant(string numberName, string number)
@@ -68,5 +72,22 @@ public class TaxServiceTests
         Assert.Equal(Operator.None, rule.TaxRuleCondition.TransactionTypeOperator);
         Assert.Equal("JDXYSFL04_SYS=JDXYS06_SYS", rule.TaxRuleCondition.TransactionTypeTypeValue);
         Assert.Null(rule.TaxRuleCondition.ProductTypeValue);
+    }
+
+    [Fact]
+    public void TheAuditedRuleStartedLastGivesItsDefaultTaxRateAndNoRuleOfTheTypeFindsNone()
+    {
+        Context ctx = Program.Start();
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_TAXRULE WHERE FID IN (5601, 5602, 5603); DELETE FROM T_BD_TAXRULETAXMIX WHERE FID IN (5601, 5602, 5603); DELETE FROM T_BD_TAXRATE WHERE FID IN (5611, 5612);"
+            + " INSERT INTO T_BD_TAXRATE (FID, FNUMBER, FNAME, FTAXRATE) VALUES (5611, 'SL13', '13%', 13), (5612, 'SL9', '9%', 9);"
+            + " INSERT INTO T_BD_TAXRULE (FID, FDOCUMENTSTATUS, FFORBIDSTATUS, FUSEORGID, FSTARTDATE, FENDDATE, FDEFAULTISTAXMIX, FDEFAULTTAXMIXID, FRESULTFROMTYPE) VALUES"
+            + " (5601, 'C', 'A', 1, '2020-01-01', '2099-12-31', 'BD_TaxRate', 5611, '0'), (5602, 'C', 'A', 1, '2024-01-01', '2099-12-31', 'BD_TaxRate', 5612, '0'),"
+            + " (5603, 'A', 'A', 1, '2025-01-01', '2099-12-31', 'BD_TaxRate', 5611, '0');"
+            + " INSERT INTO T_BD_TAXRULETAXMIX (FENTRYID, FID, FSEQ, FTAXMIXID) VALUES (56011, 5601, 1, 5611), (56021, 5602, 1, 5612), (56022, 5602, 2, 5611)");
+        var found = (TaxRuleResult)Program.Call("ITaxService", "GetResult", JArray.Parse("[{TaxType:1,MainBusinessOrg:1}]"));
+        Assert.True(found.IsFind);
+        Assert.Equal(new[] { "5612", "5611" }, found.TaxMixIds);
+        Assert.Equal(9m, System.Convert.ToDecimal(((DynamicObject)found.DefaultValue)["TaxRate"]));
+        Assert.False(((TaxRuleResult)Program.Call("ITaxService", "GetResult", JArray.Parse("[{TaxType:2,MainBusinessOrg:1}]"))).IsFind);
     }
 }
