@@ -39,21 +39,25 @@ public class AppBusinessServiceTests
     }
 
     [Fact]
-    public void AuditPushesTheBillByItsRuleAndTheTargetsSaveStopsAtTheLicence()
+    public void AuditPushesTheBillByItsRuleUpToTheTargetsSaveTheLicenceRefusesAndNoOtherSourceIsPushed()
     {
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestPush.sql")) + "; DELETE FROM T_META_CONVERTRULE WHERE FSOURCEFORMID = 'T39_Bill';"
             + " INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML)"
             + " SELECT 'T39_Rule', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, 'T39_Bill', FTARGETFORMID, FSTATUS, FISDEFAULT,"
             + " REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill-BOS_TestTgtBill', 'T39_Rule'), 'BOS_TestBill', 'T39_Bill') FROM T_META_CONVERTRULE WHERE FID = 'BOS_TestBill-BOS_TestTgtBill'");
-        BusinessInfo bill = Form("T39_Bill", File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", "T39_Bill").Replace("<OperationName>审核</OperationName>",
-            "<OperationName>审核</OperationName><AppBusinessService><AutoPushBusinessServiceMeta><Id>T39Push</Id><ClassName>Kingdee.BOS.App.Core.AppBusinessService.AutoPushService,Kingdee.BOS.App.Core</ClassName>"
-            + "<RealSourceFormId>T39_Bill</RealSourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><ConvertRuleKey>T39_Rule</ConvertRuleKey></AutoPushBusinessServiceMeta></AppBusinessService>"));
-        var audit = new DoNothing(ctx);
-        audit.Initialize(bill, "Audit");
-        DynamicObject[] bills = new BusinessDataReader(ctx).Load(new object[] { 100001L }, bill.GetDynamicObjectType());
-        Exception e = Assert.ThrowsAny<Exception>(() => Behind(audit, bills));
-        Assert.Contains("The licence does not allow the operation Save of BOS_TestTgtBill", (e.InnerException ?? e).Message);
+        Func<string, string, Exception> audit = (id, source) =>
+        {
+            BusinessInfo bill = Form(id, File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", id).Replace("<OperationName>审核</OperationName>",
+                "<OperationName>审核</OperationName><AppBusinessService><AutoPushBusinessServiceMeta><Id>T39Push</Id><ClassName>Kingdee.BOS.App.Core.AppBusinessService.AutoPushService,Kingdee.BOS.App.Core</ClassName>"
+                + "<RealSourceFormId>" + source + "</RealSourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><ConvertRuleKey>T39_Rule</ConvertRuleKey></AutoPushBusinessServiceMeta></AppBusinessService>"));
+            var op = new DoNothing(ctx);
+            op.Initialize(bill, "Audit");
+            Exception e = Assert.ThrowsAny<Exception>(() => Behind(op, new BusinessDataReader(ctx).Load(new object[] { 100001L }, bill.GetDynamicObjectType())));
+            return e.InnerException ?? e;
+        };
+        Assert.Contains("The licence does not allow the operation Save of BOS_TestTgtBill", audit("T39_Bill", "T39_Bill").Message);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILL", 0));
+        Assert.Contains("自动下推服务配置的源单与本单不一致", audit("T39_Other", "T39_Bill").Message);
     }
 
     [Fact]

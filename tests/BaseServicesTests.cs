@@ -8,8 +8,8 @@ using Kingdee.BOS.Core.DynamicForm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Base services as the host resolves and calls them (base.md 5, 13, 14, 20, 21, 41, 55, 57, 70): the user licence sync,
-// phone encryption, field-encryption views and keys, the tail-difference service, warm-up, the cloud's industry lists and paths.
+// Base services as the host resolves and calls them (base.md 5, 13, 14, 20, 21, 33, 41, 55, 57, 70): the user licence sync,
+// phone encryption, field-encryption views and keys, the message queue, the tail-difference service, warm-up, the cloud's industry lists and paths.
 public class BaseServicesTests
 {
     private readonly Context ctx = Program.Start();
@@ -93,5 +93,13 @@ public class BaseServicesTests
         Assert.Equal(System.Environment.MachineName, Program.Call("IPathService", "GetAppServerHostName", new JArray()));
         var e = Assert.Throws<TargetInvocationException>(() => Program.Call("IPathService", "GetAppServerAssemblyPath", new JArray()));
         Assert.IsType<System.NullReferenceException>(e.InnerException);
+    }
+
+    [Fact]
+    public void TheMessageQueueServerIsNotConnectedAndASendFindsItUnreachable()
+    {
+        Assert.False((bool)Program.Call("MessageQueueAsyncService", "IsConnectedMq", new JArray()));
+        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("MessageQueueAsyncService", "Send", JArray.Parse("[{DataInfo:'x',ServiceType:'a'}]")));
+        Assert.Equal("The message queue server is not reachable.", e.InnerException.Message);
     }
 }
