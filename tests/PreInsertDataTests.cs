@@ -114,6 +114,50 @@ public class PreInsertDataTests
     }
 
     [Fact]
+    public void ATypeControlledFormsAssistantComboAndBillTypeFieldsSeedItsTypeAssistantDataEnumAndBillTypeNeed()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(PreInsertDataTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestSeedBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATA WHERE FID = 'T23_AST'; DELETE FROM T_BAS_ASSISTANTDATA_L WHERE FID = 'T23_AST'; DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = 'T23_AST';"
+            + " DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID = 'T23_ASTR'; DELETE FROM T_META_FORMENUM WHERE FID = 'T23_ENUM'; DELETE FROM T_META_FORMENUM_L WHERE FID = 'T23_ENUM';"
+            + " DELETE FROM T_META_FORMENUMITEM WHERE FID = 'T23_ENUM'; DELETE FROM T_META_FORMENUMITEM_L WHERE FENUMID = 'T23_ENUMA';"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID, FNUMBER, FSUBSYSTEMID) VALUES ('T23_AST', 'T23AST', 'BOS'); INSERT INTO T_BAS_ASSISTANTDATA_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('2301', 'T23_AST', 2052, '颜色');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID, FNUMBER, FMASTERID) VALUES ('T23_ASTR', 'T23_AST', 'R', 'T23_ASTR'); INSERT INTO T_BAS_ASSISTANTDATAENTRY_L (FPKID, FENTRYID, FLOCALEID, FDATAVALUE) VALUES ('2302', 'T23_ASTR', 2052, '红');"
+            + " INSERT INTO T_META_FORMENUM (FID, FCATEGORY, FISSYSPRESET) VALUES ('T23_ENUM', 1, '1'); INSERT INTO T_META_FORMENUM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T23_ENUML', 'T23_ENUM', 2052, '种类');"
+            + " INSERT INTO T_META_FORMENUMITEM (FENUMID, FID, FVALUE, FSEQ) VALUES ('T23_ENUMA', 'T23_ENUM', 'A', 1); INSERT INTO T_META_FORMENUMITEM_L (FPKID, FENUMID, FLOCALEID, FCAPTION) VALUES ('T23_ENUMAL', 'T23_ENUMA', 2052, '甲')");
+        System.Func<string, int, object> generate = (service, locale) => Assert.Single((System.Collections.IEnumerable)Program.Call(service, "Generate", new JArray("BOS_TestSeedBill", locale)));
+        var color = (Kingdee.BOS.Core.Metadata.PreInsertData.Assistant.AssistantPreData_L)generate("AssistantDataPIDService", 2052);
+        Assert.Equal("T23_AST/颜色/T23_ASTR/红", color.Id + "/" + color.Name + "/" + Assert.Single(color.items).Id + "/" + color.items[0].DataValue);
+        var service = new AssistantDataPIDService();
+        var neutral = Assert.Single(service.Generate(ctx, (FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx).Load(ctx, "BOS_TestSeedBill", true), 0));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = 'T23_AST'; UPDATE T_BAS_ASSISTANTDATA SET FNUMBER = 'kept' WHERE FID = 'T23_AST'");
+        service.ExecuteUpdate(ctx, neutral, true);
+        Assert.Equal("kept/R", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNUMBER || '/' || e.FNUMBER FROM T_BAS_ASSISTANTDATA h JOIN T_BAS_ASSISTANTDATAENTRY e ON e.FID = h.FID WHERE h.FID = 'T23_AST'"));
+        var kind = (EnumType)generate("EnumTypePIDService", 0);
+        Assert.Equal("T23_ENUM/A", kind.Id + "/" + Assert.Single(kind.items).Value);
+        Assert.Equal("种类", ((EnumType_L)generate("EnumTypePIDService", 2052)).Name);
+        var type = (Kingdee.BOS.Core.Metadata.PreInsertData.DataType.BaseDataType)generate("BaseDataTypePIDService", 0);
+        Assert.Equal("BOS_TestSeedBill/2/BOS", type.Number + "/" + type.DataType + "/" + type.SubSystemId);
+        var need = (NeedTypeBill)generate("NeedTypeBillPIDService", 0);
+        Assert.Equal("BOS_TestSeedBill/BOS/C/A", need.Number + "/" + need.SubSystemId + "/" + need.DocumentStatus + "/" + need.ForbidStatus);
+    }
+
+    [Fact]
+    public void AFormWithBillTypesIsRegisteredOnceAndNamedOnlyWhereRegistered()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_NEEDTYPEBILL WHERE FBILLFORMID IN ('T23_NEED', 'T23_NONE'); DELETE FROM T_META_NEEDTYPEBILL_L WHERE FBILLFORMID IN ('T23_NEED', 'T23_NONE')");
+        Program.Call("NeedTypeBillPIDService", "ExecuteUpdate", JArray.Parse("[{'FormOldId':null,'Number':'T23_NEED','SubSystemId':'BOS','DocumentStatus':'C','ForbidStatus':'A','Id':'T23_NEED'}, true]"));
+        Program.Call("NeedTypeBillPIDService", "ExecuteUpdate", JArray.Parse("[{'FormOldId':'T23_NEED','Number':'T23_NONE','DocumentStatus':'C','ForbidStatus':'A','Id':'T23_NONE'}, true]"));
+        var service = new NeedTypeBillPIDService();
+        foreach (string id in new[] { "T23_NEED", "T23_NONE" })
+        {
+            service.ExecuteUpdate(ctx, new NeedTypeBill_L { Id = id, LocaleId = 2052, Name = "需类型", Description = "需类型" }, true);
+        }
+        Assert.Equal("T23_NEED/C/需类型", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(t.FBILLFORMID || '/' || t.FDOCUMENTSTATUS || '/' || l.FNAME, ',')"
+            + " FROM T_META_NEEDTYPEBILL t LEFT JOIN T_META_NEEDTYPEBILL_L l ON l.FBILLFORMID = t.FBILLFORMID WHERE t.FBILLFORMID IN ('T23_NEED', 'T23_NONE')"));
+    }
+
+    [Fact]
     public void SystemParametersOfAnOrganisationGoOutAsXmlAndComeBackOnlyWhereAbsentBehindTheLicence()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 7262; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7262;"
