@@ -83,11 +83,11 @@ public class BusinessFlowStateTests
     public void PushingABillsFlowSavesItsLinesMessageForEachReceiver()
     {
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(Path.GetDirectoryName(new Uri(typeof(BusinessFlowStateTests).Assembly.CodeBase).LocalPath), "data", "BOS_TestTracker.sql")));
-        DBUtils.Execute(ctx, "DELETE FROM T_WF_MESSAGE WHERE FOBJECTTYPEID = 'BOS_TestStSrc'; DELETE FROM T_TEST_STSRC WHERE FID = 93501;"
+        DBUtils.Execute(ctx, "DELETE FROM T_WF_MESSAGE WHERE OBJECTTYPEID = 'BOS_TestStSrc'; DELETE FROM T_TEST_STSRC WHERE FID = 93501;"
             + " INSERT INTO T_TEST_STSRC (FID, FBILLNO, FDOCUMENTSTATUS, FBFLOWID) VALUES (93501, 'STS1', 'C', 'BFT_STVER')");
         var result = (IOperationResult)Program.Call("IBusinessFlowDataService", "PushBusinessFlow", JArray.Parse("[{FormId:'BOS_TestStSrc',Ids:['93501']}]"));
         Assert.True(result.IsSuccess);
-        Assert.Equal("订单STS1待收货 请收货 93501 16394 93701", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FTITLE || ' ' || FCONTENT || ' ' || FKEYVALUE || ' ' || FSENDERID || ' ' || FRECEIVERID, ',')"
-            + " FROM T_WF_MESSAGE WHERE FOBJECTTYPEID = 'BOS_TestStSrc'", ""));
+        Assert.Equal("订单STS1待收货 请收货 93501 16394 93701", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(TITLE || ' ' || CONTENT || ' ' || KEYVALUE || ' ' || SENDERID || ' ' || RECEIVERID, ',')"
+            + " FROM T_WF_MESSAGE WHERE OBJECTTYPEID = 'BOS_TestStSrc'", ""));
     }
 }

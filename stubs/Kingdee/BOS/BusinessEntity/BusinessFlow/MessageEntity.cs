@@ -46,19 +46,19 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
 
         private static DynamicObjectType CreateType()
         {
-            // Stored in the message table T_WF_MESSAGE, one column a property (FMESSAGEID, FTITLE ...).
+            // Stored in the message table T_WF_MESSAGE by its message id, one column a property, as the platform's messages are.
             DynamicObjectType dt = new DynamicObjectType("MessageEntity", null, typeof(DynamicObject), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = "T_WF_MESSAGE" });
-            dt.RegisterSimpleProperty("MessageId", typeof(string), null, false, new SimplePropertyAttribute(true) { Alias = "FMESSAGEID" });
-            dt.RegisterSimpleProperty("Title", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FTITLE" });
-            dt.RegisterSimpleProperty("Content", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FCONTENT" });
-            dt.RegisterSimpleProperty("MsgType", typeof(MessageType), null, false, new SimplePropertyAttribute { Alias = "FTYPE" });
-            dt.RegisterSimpleProperty("ObjectTypeId", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FOBJECTTYPEID" });
-            dt.RegisterSimpleProperty("KeyValue", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FKEYVALUE" });
-            dt.RegisterSimpleProperty("AttachData", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FATTACHDATA" });
-            dt.RegisterSimpleProperty("SenderId", typeof(long), null, false, new SimplePropertyAttribute { Alias = "FSENDERID" });
-            dt.RegisterSimpleProperty("ReceiverId", typeof(long), null, false, new SimplePropertyAttribute { Alias = "FRECEIVERID" });
-            dt.RegisterSimpleProperty("ReceiversDisp", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FRECEIVERSDISP" });
-            dt.RegisterSimpleProperty("CreateTime", typeof(DateTime), null, false, new SimplePropertyAttribute { Alias = "FCREATETIME" });
+            dt.RegisterSimpleProperty("MessageId", typeof(string), null, false, new SimplePropertyAttribute(true));
+            dt.RegisterSimpleProperty("Title", typeof(string));
+            dt.RegisterSimpleProperty("Content", typeof(string));
+            dt.RegisterSimpleProperty("MsgType", typeof(MessageType));
+            dt.RegisterSimpleProperty("ObjectTypeId", typeof(string));
+            dt.RegisterSimpleProperty("KeyValue", typeof(string));
+            dt.RegisterSimpleProperty("AttachData", typeof(string));
+            dt.RegisterSimpleProperty("SenderId", typeof(long));
+            dt.RegisterSimpleProperty("ReceiverId", typeof(long));
+            dt.RegisterSimpleProperty("ReceiversDisp", typeof(string));
+            dt.RegisterSimpleProperty("CreateTime", typeof(DateTime));
             return dt;
         }
 
