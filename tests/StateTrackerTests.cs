@@ -17,7 +17,7 @@ public class StateTrackerTests
     {
         string dir = Path.Combine(Path.GetDirectoryName(new Uri(typeof(StateTrackerTests).Assembly.CodeBase).LocalPath), "data");
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "BOS_TestTracker.sql")));
-        DBUtils.Execute(ctx, "DELETE FROM T_TEST_STTRACKER; DELETE FROM T_TEST_STSNAP; DELETE FROM T_TEST_STSRC WHERE FID = 93501; DELETE FROM T_TEST_STSRCENTRY WHERE FENTRYID = 93511;"
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_STTRACKER; DELETE FROM T_TEST_STSNAP; DELETE FROM T_TEST_STSRC WHERE FID = 93501; DELETE FROM T_TEST_STSRCENTRY WHERE FID = 93501;"
             + " INSERT INTO T_TEST_STSRC (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93501, 'STS1', 'C'); INSERT INTO T_TEST_STSRCENTRY (FENTRYID, FID, FSEQ, FQTY, FUNITID, FAUXUNITID) VALUES (93511, 93501, 1, 10, 93801, 93802)");
         Program.Call("IStateTrackerApplyService", "Save", JArray.Parse("[[{Id:93501,FEntity:[{Id:93511,FQty:10}]}],'BOS_TestStSrc']"));
     }
@@ -73,5 +73,15 @@ public class StateTrackerTests
         Assert.Equal("10 10 BB", Source());
         Program.Call("IStateTrackerApplyService", "UnAudit", Target(93601, 10));
         Assert.Equal("10 0 AA", Source());
+    }
+
+    [Fact]
+    public void ARowTheFlowDoesNotReachKeepsItsStoredCloseStateForItsBill()
+    {
+        DBUtils.Execute(ctx, "INSERT INTO T_TEST_STSRCENTRY (FENTRYID, FID, FSEQ, FQTY, FROWCLOSE) VALUES (93512, 93501, 2, 3, 'B')");
+        Program.Call("IStateTrackerApplyService", "Save", Target(93601, 10));
+        Program.Call("IStateTrackerApplyService", "Audit", Target(93601, 10));
+        Assert.Equal("10 10 BB", Source());
+        Assert.Equal("B", DBUtils.ExecuteScalar<string>(ctx, "SELECT FROWCLOSE FROM T_TEST_STSRCENTRY WHERE FENTRYID = 93512", ""));
     }
 }
