@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
@@ -41,10 +42,13 @@ public class AppBusinessServiceTests
     [Fact]
     public void AuditPushesTheBillByItsRuleUpToTheTargetsSaveTheLicenceRefusesAndNoOtherSourceIsPushed()
     {
-        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestPush.sql")) + "; DELETE FROM T_META_CONVERTRULE WHERE FSOURCEFORMID = 'T39_Bill';"
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestBill.sql")) + ";" + File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestPush.sql")) + "; DELETE FROM T_META_CONVERTRULE WHERE FSOURCEFORMID = 'T39_Bill';"
             + " INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML)"
             + " SELECT 'T39_Rule', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, 'T39_Bill', FTARGETFORMID, FSTATUS, FISDEFAULT,"
             + " REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill-BOS_TestTgtBill', 'T39_Rule'), 'BOS_TestBill', 'T39_Bill') FROM T_META_CONVERTRULE WHERE FID = 'BOS_TestBill-BOS_TestTgtBill'");
+        // The target's key sequences, which the push would otherwise first create inside the operation's transaction, out of sight of its
+        // suppressed draw (a deployed form has them).
+        new[] { "T_TEST_TGTBILL", "T_TEST_TGTBILLENTRY", "T_TEST_TGTBILLENTRY_LK" }.ToList().ForEach(t => new SequenceReader(ctx).GetSequence<long>(t, 1).ToList());
         Func<string, string, Exception> audit = (id, source) =>
         {
             BusinessInfo bill = Form(id, File.ReadAllText(Path.Combine(Dir, "data", "BOS_TestBill.sql")).Replace("BOS_TestBill", id).Replace("<OperationName>审核</OperationName>",
