@@ -224,6 +224,13 @@ namespace Kingdee.BOS.App.Host
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
+                        // A row as expression functions see it (ConvertService.IsPush): a document of the form the call names, its head row in a model of that form.
+                        if (type == typeof(Kingdee.BOS.Core.DependencyRules.BOSDynamicRow) && form != null && arg.Type == JTokenType.Object)
+                        {
+                            values[i] = new Kingdee.BOS.Core.DependencyRules.BOSDynamicRow(ToDocument((JObject)arg, form.GetDynamicObjectType(), form), form.GetEntity(0).Key,
+                                Kingdee.BOS.App.Core.PlugInProxy.DynamicFormModelHelper.CreateModelProxy(ctx, form));
+                            continue;
+                        }
                         // A Context that is not the first parameter (InOutDataService.ImportData) is the request's too.
                         if (type == typeof(Context) && arg.Type == JTokenType.Null)
                         {

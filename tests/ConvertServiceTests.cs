@@ -43,4 +43,34 @@ public class ConvertServiceTests
         Assert.Equal(3m, Program.Call("IConvertService", "GetUnitTransQty", JArray.Parse("[4001, 4012, 6]")));
         Assert.Equal(0.42m, Program.Call("IConvertService", "GetDestUnitQtyByBaseQty", JArray.Parse("[4001, 4011, 5]")));
     }
+
+    [Fact]
+    public void ARowIsPushedWhenTheFlowHoldsAnUnbrokenLinkFromIt()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertServiceTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE WHERE FTABLEID = 39; INSERT INTO T_BF_TABLEDEFINE (FTABLEID, FFORMID, FENTITYKEY, FTABLENUMBER, FTABLENAME) VALUES (39, 'BOS_TestBill', 'FEntity', 't_Test_BillEntry39', 'T_TEST_BILLENTRY');"
+            + " DELETE FROM T_BF_INSTANCEENTRY WHERE FROUTEID LIKE 'T39R%'; INSERT INTO T_BF_INSTANCEENTRY (FROUTEID, FINSTANCEID, FLINEID, FSTABLENAME, FSID, FTTABLENAME, FTID, FFIRSTNODE, FCREATETIME, FISBREAK)"
+            + " VALUES ('T39R1', 'T39I', 1, 't_Test_BillEntry39', 39021, 't_Test_Other', 1, '0', NOW(), 0), ('T39R2', 'T39I', 1, 't_Test_BillEntry39', 39011, 't_Test_Other', 2, '0', NOW(), 1)");
+        new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
+        Assert.Equal(true, Program.Call("IConvertService", "IsPush", JArray.Parse("['BOS_TestBill',{Id:3902,FEntity:[{Id:39021}]}]")));
+        Assert.Equal(false, Program.Call("IConvertService", "IsPush", JArray.Parse("['BOS_TestBill',{Id:3901,FEntity:[{Id:39011}]}]")));
+    }
+
+    // The test tracker (tests/data/BOS_TestTracker.sql): source row 93511 tracked in state s1 (10), of which 4 went on to target row 93611 in state s2.
+    [Fact]
+    public void TrackerDataLeavesOutAmountsThatReachedTheNextStateForAnotherTarget()
+    {
+        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertServiceTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestTracker.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_STTRACKER; DELETE FROM T_TEST_STSNAP; DELETE FROM T_TEST_STSRC WHERE FID = 93501; DELETE FROM T_TEST_STSRCENTRY WHERE FID = 93501;"
+            + " INSERT INTO T_TEST_STSRC (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93501, 'STS1', 'C'); INSERT INTO T_TEST_STSRCENTRY (FENTRYID, FID, FSEQ, FQTY) VALUES (93511, 93501, 1, 10)");
+        Program.Call("IStateTrackerApplyService", "Save", JArray.Parse("[[{Id:93501,FEntity:[{Id:93511,FQty:10}]}],'BOS_TestStSrc']"));
+        Program.Call("IStateTrackerApplyService", "Save", JArray.Parse("[[{Id:93601,FEntity:[{Id:93611,FQty:4,FEntity_Link:[{STableId:93412,SId:93511,T1SState:'s1',T1Amount:4}]}]}],'BOS_TestStTgt']"));
+        Func<string, string> amounts = target => string.Join(" ", ((DynamicObject[])Program.Call("IConvertService", "GetTrackerData",
+            JArray.Parse("[[{STableId:93412,SId:93511,T1SState:'s1'}],{Key:'T1',StateTrackerID:'BOS_TestTracker',StateKey:'s2'},'" + target + "']")))
+            .Select(r => r["FTableId"] + ":" + r["FId"] + ":" + Convert.ToDecimal(r["FAmount"]).ToString("0")).OrderBy(a => a));
+        Assert.Equal("93412:93511:4 93412:93511:6", amounts("93611"));
+        Assert.Equal("93412:93511:6", amounts("93612"));
+    }
 }

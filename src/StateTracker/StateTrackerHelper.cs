@@ -63,7 +63,7 @@ namespace Kingdee.BOS.App.Core.StateTracker
 
                 // Only the count of distinct ids is passed in. The ids themselves are bound later
                 // through @FId.
-                string sqlIds = StringUtils.GetSqlWithCardinality(dynObjIds.Distinct().Count(), "@@FId", 2);
+                string sqlIds = StringUtils.GetSqlWithCardinality(dynObjIds.Distinct().Count(), "@FId", 2);
                 // Rows marked invalid at the current state are left out; a null flag counts as
                 // valid.
                 string sqlSource = "SELECT a.FID FPkId, a.{0}_TableId FTableId,a.{0}_Id FId, a.FAmount FROM {1} a Where ({2} or a.{3}_Id = @TargetId) and (a.{0}_IsInvalid IS NULL OR a.{0}_IsInvalid = 0)  and exists(" + sqlIds + " WHERE b.FId = a.{0}_Id)";
