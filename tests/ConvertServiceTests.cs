@@ -49,9 +49,9 @@ public class ConvertServiceTests
     {
         string dir = Path.GetDirectoryName(new Uri(typeof(ConvertServiceTests).Assembly.CodeBase).LocalPath);
         DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
-        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE WHERE FTABLEID = 39; INSERT INTO T_BF_TABLEDEFINE (FTABLEID, FFORMID, FENTITYKEY, FTABLENUMBER, FTABLENAME) VALUES (39, 'BOS_TestBill', 'FEntity', 't_Test_BillEntry39', 'T_TEST_BILLENTRY');"
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE WHERE FFORMID = 'BOS_TestBill' OR FTABLENAME = 'T_TEST_BILLENTRY'; INSERT INTO T_BF_TABLEDEFINE VALUES (93211, 'BOS_TestBill', 'FEntity', 'T_TEST_BILLENTRY', 'T_TEST_BILLENTRY', 5011);"
             + " DELETE FROM T_BF_INSTANCEENTRY WHERE FROUTEID LIKE 'T39R%'; INSERT INTO T_BF_INSTANCEENTRY (FROUTEID, FINSTANCEID, FLINEID, FSTABLENAME, FSID, FTTABLENAME, FTID, FFIRSTNODE, FCREATETIME, FISBREAK)"
-            + " VALUES ('T39R1', 'T39I', 1, 't_Test_BillEntry39', 39021, 't_Test_Other', 1, '0', NOW(), 0), ('T39R2', 'T39I', 1, 't_Test_BillEntry39', 39011, 't_Test_Other', 2, '0', NOW(), 1)");
+            + " VALUES ('T39R1', 'T39I', 1, 'T_TEST_BILLENTRY', 39021, 't_Test_Other', 1, '0', NOW(), 0), ('T39R2', 'T39I', 1, 'T_TEST_BILLENTRY', 39011, 't_Test_Other', 2, '0', NOW(), 1)");
         new Kingdee.BOS.App.Core.BusinessDataService().ClearCache("Kingdee.BOS.App.Core.BusinessFlow.BusinessFlowMetadataReader", ctx.DBId, new System.Collections.Generic.List<string> { "TableDefineCollection" });
         Assert.Equal(true, Program.Call("IConvertService", "IsPush", JArray.Parse("['BOS_TestBill',{Id:3902,FEntity:[{Id:39021}]}]")));
         Assert.Equal(false, Program.Call("IConvertService", "IsPush", JArray.Parse("['BOS_TestBill',{Id:3901,FEntity:[{Id:39011}]}]")));
