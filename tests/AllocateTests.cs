@@ -94,6 +94,18 @@ public class AllocateTests
     }
 
     [Fact]
+    public void IssuingToAnOrgIssuedBeforeAndANewOneMarksOnlyTheOldPair()
+    {
+        // The marking UPDATE names its session table again in its FROM, as SQL Server's join update does: only the pair issued before is marked.
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 9911; DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 9911;"
+            + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER) VALUES (9911, 'T99P'); INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (9911, 2052, '组织二')");
+        new AllocateService().Issue(ctx, new JSONObject { ["BUSINESSINFO"] = dept, ["DESTORGIDS"] = new List<string> { "9910" }, ["PKIDS"] = new object[] { 9901 } }, "Issue");
+        DataTable both = new AllocateService().Issue(ctx, new JSONObject { ["BUSINESSINFO"] = dept, ["DESTORGIDS"] = new List<string> { "9910", "9911" }, ["PKIDS"] = new object[] { 9901 } }, "Issue");
+        Assert.Equal(new[] { "9910:0", "9911:1" }, both.Rows.Cast<DataRow>().Select(r => r["FOrgID"] + ":" + r["FStatus"].ToString().Trim()).OrderBy(s => s));
+        Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BD_DEPARTMENT_ISSUE WHERE FDEPTID = 9901", 0));
+    }
+
+    [Fact]
     public void DeletingBaseDataClearsTheLinksToItsAllocatedCopiesOfThatForm()
     {
         DBUtils.Execute(ctx, "INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FSOURCEID, FDESTID) VALUES ('t99a', 'BD_Department', '9902', '9901'), ('t99b', 'BD_OTHER', '9902', '9901')");

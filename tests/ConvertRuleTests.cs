@@ -65,6 +65,29 @@ public class ConvertRuleTests
     }
 
     [Fact]
+    public void AFlowsRulesAreSplitIntoRuleRowsOfTheirPathsForms()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW2'; DELETE FROM T_META_CONVERTRULE WHERE FID = 'T88_FLOWRULE'; DELETE FROM T_META_CONVERTRULE_L WHERE FID = 'T88_FLOWRULE';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('T88_FLOW2', 700, 'BOS', '7', '1', 0, '<ConvertMetaData><Id>T88_FLOW2</Id>"
+            + "<ModelTypeId>700</ModelTypeId><Flow><Id>T88_FLOW2</Id><Paths><ConvertPathElement><Id>P1</Id><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rules><ConvertRuleElement>"
+            + "<Id>T88_FLOWRULE</Id><Key>T88_FLOWRULE</Key><Name>流程规则</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status>"
+            + "<Path><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId></Path>"
+            + "<Policies><DefaultConvertPolicyElement><Id>D</Id><Key>D</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>G</Id><Key>G</Key><GroupByMode>OneToOne</GroupByMode></ConvertGroupByPolicyElement></Policies></ConvertRuleElement></Rules></ConvertPathElement></Paths></Flow></ConvertMetaData>')");
+        try
+        {
+            Program.Call("IConvertService", "SplitConvertRule", JArray.Parse("['T88_FLOW2']"));
+            var row = DBUtils.ExecuteDynamicObject(ctx, "SELECT R.FSOURCEFORMID, R.FTARGETFORMID, R.FVERSION, L.FNAME FROM T_META_CONVERTRULE R JOIN T_META_CONVERTRULE_L L ON L.FID = R.FID WHERE R.FID = 'T88_FLOWRULE'").Single();
+            Assert.Equal("BOS_TestBill|BOS_TestTgtBill|7|流程规则", string.Join("|", row["FSOURCEFORMID"], row["FTARGETFORMID"], row["FVERSION"], row["FNAME"]));
+            var rule = (ConvertRuleMetaData)Program.Call("IConvertService", "GetConvertRule", JArray.Parse("['T88_FLOWRULE']"));
+            Assert.Equal(GroupByMode.OneToOne, rule.Rule.Policies.OfType<ConvertGroupByPolicyElement>().Single().GroupByMode);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW2'; DELETE FROM T_META_CONVERTRULE WHERE FID = 'T88_FLOWRULE'; DELETE FROM T_META_CONVERTRULE_L WHERE FID = 'T88_FLOWRULE'");
+        }
+    }
+
+    [Fact]
     public void AFlowThatCannotBeReadIsReportedAfterTheOthersAreSplit()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FKERNELXML) VALUES ('T88_FLOW', 700, '<broken')");

@@ -28,6 +28,10 @@ namespace Kingdee.BOS.App.Data
         // DELETE T FROM T t1 JOIN U t2 ON c WHERE w: PostgreSQL joins the other table with USING, its condition joined to the WHERE.
         private static readonly Regex DeleteJoinRegex = new Regex(@"\bDELETE\s+([\w.]+)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+(.*?)\s+WHERE\s+", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
+        // UPDATE T SET s FROM T t1 JOIN U t2 ON c [WHERE w]: on SQL Server the FROM's T is the updated table; PostgreSQL would join a second T, so T takes
+        // the alias and the other table's condition goes to the WHERE.
+        private static readonly Regex UpdateJoinRegex = new Regex(@"\bUPDATE\s+([\w.]+)\s+SET\s+([^;]*?)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+([^;]*?)(?:\s+WHERE\s+([^;]*?))?\s*(?=;|$)", RegexOptions.IgnoreCase);
+
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
         // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql; DATEDIFF(a, b) names no part.
@@ -962,6 +966,8 @@ namespace Kingdee.BOS.App.Data
             // ALTER TABLE t ADD (a type, b type): one ADD a column.
             sql = AlterAddRegex.Replace(sql, m => m.Groups[1].Value + " ADD " + string.Join(", ADD ", SplitTopLevel(m.Groups[2].Value)));
             sql = DeleteJoinRegex.Replace(sql, "DELETE FROM $1 $2 USING $3 $4 WHERE ($5) AND ");
+            sql = UpdateJoinRegex.Replace(sql, m => "UPDATE " + m.Groups[1].Value + " " + m.Groups[3].Value + " SET " + Regex.Replace(m.Groups[2].Value, @"(?<=(^|,)\s*)" + m.Groups[3].Value + @"\.", string.Empty, RegexOptions.IgnoreCase)
+                + " FROM " + m.Groups[4].Value + " " + m.Groups[5].Value + " WHERE (" + m.Groups[6].Value + ")" + (m.Groups[7].Success ? " AND (" + m.Groups[7].Value + ")" : string.Empty));
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
