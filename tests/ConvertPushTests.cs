@@ -77,6 +77,37 @@ public class ConvertPushTests
     }
 
     [Fact]
+    public void TheQuantityServiceConvertsARowsQuantityIntoItsBaseUnitOnTheRowsMaterialAndLeavesARowWithoutUnitAlone()
+    {
+        // Material 1700: a box (1711) holds 12 pieces (1712), the base unit; the second source row has no unit.
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_MATERIALUNITCONVERT WHERE FUNITCONVERTID = 1701; DELETE FROM T_BD_UNIT WHERE FUNITID IN (1711, 1712);"
+            + " INSERT INTO T_BD_UNIT (FUNITID, FNUMBER) VALUES (1711, 'T17BOX'), (1712, 'T17PCS');"
+            + " INSERT INTO T_BD_MATERIALUNITCONVERT (FUNITCONVERTID, FMATERIALID, FCURRENTUNITID, FCONVERTNUMERATOR, FCONVERTDENOMINATOR) VALUES (1701, 1700, 1711, 12, 1);"
+            + " UPDATE T_TEST_BILLENTRY SET FMATERIALID = 1700, FUNITID = 1711, FBASEUNITID = 1712 WHERE FENTRYID = 100011;"
+            + " UPDATE T_TEST_BILLENTRY SET FMATERIALID = 1700, FUNITID = 0, FBASEUNITID = 1712 WHERE FENTRYID = 100021");
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestUnitBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestUnitBill-BOS_TestTgtBill-Unit','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestUnitBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestUnitBill'}]}]"));
+        var rows = ((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).ToDictionary(e => Convert.ToDecimal(e["Qty"]), e => e["BaseQty"]);
+        Assert.Equal(60m, Convert.ToDecimal(rows[5m]));
+        Assert.Equal(0m, Convert.ToDecimal(rows[3m]));
+    }
+
+    [Fact]
+    public void TheAttachmentPolicyListsTheSourceBillsOwnAttachmentsOnTheBillPushedFromIt()
+    {
+        // Bill 100001 has an attachment of its own and one on its row.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ATTACHMENT WHERE FID IN (1101, 1102); INSERT INTO T_BAS_ATTACHMENT (FID, FBILLTYPE, FINTERID, FENTRYINTERID, FENTRYKEY)"
+            + " VALUES (1101, 'BOS_TestBill', '100001', '-1', ''), (1102, 'BOS_TestBill', '100001', '100011', 'FEntity')");
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-Att','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        var taken = result.TargetDataEntities.ToDictionary(t => Convert.ToDecimal(((DynamicObjectCollection)t.DataEntity["FEntity"]).Single()["Qty"]),
+            t => (Kingdee.BOS.Core.Metadata.ConvertElement.ConvertTakeDataInfo)t.DataEntity["BOS_ConvertTakeDataInfo"]);
+        // Both are listed on the bill pushed from 100001, the row's with the target row's key, each on the bill's head.
+        Assert.Equal(new[] { "1101:FBillHead", "1102:FEntity" }, taken[5m].Attchments.Select(a => a.AttachmentId + ":" + a.TargetEntityKey).OrderBy(a => a));
+        Assert.Empty(taken[3m].Attchments);
+    }
+
+    [Fact]
     public void TheRulesGroupingOrderPlugInAndBusinessServicePoliciesShapeThePushedBills()
     {
         string rows = "'SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]";

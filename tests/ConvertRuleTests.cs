@@ -34,6 +34,19 @@ public class ConvertRuleTests
     }
 
     [Fact]
+    public void ATargetsMainOrganisationDefaultsToTheMappedOrganisationOfTheSourceRows()
+    {
+        DBUtils.Execute(ctx, "UPDATE T_TEST_BILL SET FORGID = 1 WHERE FID = 100001; UPDATE T_TEST_BILL SET FORGID = 0 WHERE FID = 100002");
+        var service = new Kingdee.BOS.App.Core.ConvertService();
+        ConvertRuleElement rule = service.GetConvertRule(ctx, "BOS_TestUnitBill-BOS_TestOrgBill", false).Rule;
+        var rows = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
+        Assert.Equal(1L, service.GetDefaultOrgId(ctx, rule, rows));
+        Assert.False(service.IsOrgMapValueEmpty(ctx, rule, rows));
+        var noOrg = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100002", "100021", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
+        Assert.True(service.IsOrgMapValueEmpty(ctx, rule, noOrg));
+    }
+
+    [Fact]
     public void ATargetWithoutAMainOrganisationGetsNone()
     {
         var service = new Kingdee.BOS.App.Core.ConvertService();

@@ -100,7 +100,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             // Only the first returned row supplies the default, so with several selected source
             // rows of different organizations the result depends on row order, which the query
             // does not fix.
-            return Convert.ToInt64(dycs[0][0]);
+            return Convert.ToInt64(dycs[0][sourceFieldKey]);
         }
         #endregion
 

@@ -3,6 +3,7 @@ CREATE TABLE IF NOT EXISTS T_TEST_TGTBILL (FID bigint PRIMARY KEY, FBILLNO varch
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
 ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
+ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10);
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -16,7 +17,11 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><Name>单据状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
 <TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
 <TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName></TextField>
-<QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
+<QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName><ControlFieldKey>FUnitId</ControlFieldKey></QtyField>
+<BaseDataField><Id>FMaterialId</Id><Key>FMaterialId</Key><Name>物料</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALID</FieldName><PropertyName>MaterialId</PropertyName><LookUpObjectID>BD_MATERIAL</LookUpObjectID></BaseDataField>
+<BaseDataField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
+<BaseDataField><Id>FBaseUnitId</Id><Key>FBaseUnitId</Key><Name>基本单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEUNITID</FieldName><PropertyName>BaseUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
+<QtyField><Id>FBaseQty</Id><Key>FBaseQty</Key><Name>基本数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEQTY</FieldName><PropertyName>BaseQty</PropertyName><ControlFieldKey>FBaseUnitId</ControlFieldKey></QtyField>
 <DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName><DefValue><Value>GETDATE()</Value></DefValue></DateField>
 <TextField><Id>FDateUnit</Id><Key>FDateUnit</Key><Name>期限单位</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDATEUNIT</FieldName><PropertyName>DateUnit</PropertyName></TextField>
 <IntegerField><Id>FDays</Id><Key>FDays</Key><Name>期限</Name><ElementType>6</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDAYS</FieldName><PropertyName>Days</PropertyName></IntegerField>
@@ -80,6 +85,53 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <FormBusinessService><Id>OrgDefault</Id><Key>OrgDefault</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.SetOrgDefaultValue,Kingdee.BOS.App.Core</PushClassName><Parameters>FQty,FQty</Parameters></FormBusinessService>
 </FormBusinessList></ConvertFormBusinessPolicyElement>
 <ConvertAttachmentPolicyElement><Id>AttachPolicy</Id><Key>AttachPolicy</Key><EnabledHeader>true</EnabledHeader><EnabledEntry>true</EnabledEntry></ConvertAttachmentPolicyElement><ConvertTailDiffPolicyElement><Id>TailPolicy</Id><Key>TailPolicy</Key><IsEnabled>true</IsEnabled></ConvertTailDiffPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+-- The test bill with an organisation, a material and units (on its own tables), the source of the rules that take them.
+ALTER TABLE T_TEST_BILL ADD COLUMN IF NOT EXISTS FORGID bigint DEFAULT 0;
+ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) SELECT 'BOS_TestUnitBill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE,
+REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'BOS_TestUnitBill'), '<TextField><Id>FMaterialName</Id>',
+'<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID></OrgField>
+<TextField><Id>FMaterialName</Id>'), '<DecimalField><Id>FJoinQty</Id>',
+'<BaseDataField><Id>FMaterialId</Id><Key>FMaterialId</Key><Name>物料</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALID</FieldName><PropertyName>MaterialId</PropertyName><LookUpObjectID>BD_MATERIAL</LookUpObjectID></BaseDataField>
+<BaseDataField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
+<BaseDataField><Id>FBaseUnitId</Id><Key>FBaseUnitId</Key><Name>基本单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEUNITID</FieldName><PropertyName>BaseUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
+<DecimalField><Id>FJoinQty</Id>') FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestUnitBill', 2052, '测试单据（组织、单位）', NULL) ON CONFLICT DO NOTHING;
+-- Quantities in the row's unit converted into its base unit by the ERP's unit conversion (the form business service QTYConversion), on the row's material.
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestUnitBill-BOS_TestTgtBill-Unit', 790, 'BOS', '1', '1', 0, 'BOS_TestUnitBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestUnitBill-BOS_TestTgtBill-Unit</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestUnitBill-BOS_TestTgtBill-Unit</Id><Key>BOS_TestUnitBill-BOS_TestTgtBill-Unit</Key><Name>测试下推</Name><SourceFormId>BOS_TestUnitBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FMaterialId</SourceFieldKey><TargetFieldKey>FMaterialId</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FUnitId</SourceFieldKey><TargetFieldKey>FUnitId</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FBaseUnitId</SourceFieldKey><TargetFieldKey>FBaseUnitId</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><ConvertFormBusinessPolicyElement><Id>BusinessPolicy</Id><Key>BusinessPolicy</Key><FormBusinessList>
+<FormBusinessService><Id>BaseQty</Id><Key>BaseQty</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.QTYConversion,Kingdee.BOS.App.Core</PushClassName><Parameters>FBaseQty,FQty,FMaterialId</Parameters></FormBusinessService>
+</FormBusinessList></ConvertFormBusinessPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+-- The source bill's attachments, its own and its rows', listed on each pushed bill for its save to copy (the attachment policy).
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestBill-BOS_TestTgtBill-Att', 790, 'BOS', '1', '1', 0, 'BOS_TestBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestBill-BOS_TestTgtBill-Att</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestBill-BOS_TestTgtBill-Att</Id><Key>BOS_TestBill-BOS_TestTgtBill-Att</Key><Name>测试下推</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>OneToOne</GroupByMode></ConvertGroupByPolicyElement><ConvertAttachmentPolicyElement><Id>AttachPolicy</Id><Key>AttachPolicy</Key><EnabledHeader>true</EnabledHeader><EnabledEntry>true</EnabledEntry></ConvertAttachmentPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+-- A target bill whose main organisation the rule takes from the source bill's organisation.
+CREATE TABLE IF NOT EXISTS T_TEST_ORGBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FORGID bigint DEFAULT 0);
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestOrgBill', 100, 'BOS', '1', '1', 0,
+'<FormMetadata><Id>BOS_TestOrgBill</Id><Name>测试组织单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>BOS_TestOrgBill</Id><Key>BOS_TestOrgBill</Key><Name>测试组织单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_TEST_ORGBILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID><IsMainOrg>true</IsMainOrg></OrgField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestOrgBill</Id><Key>BOS_TestOrgBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestOrgBill', 2052, '测试组织单', NULL) ON CONFLICT DO NOTHING;
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestUnitBill-BOS_TestOrgBill', 790, 'BOS', '1', '1', 0, 'BOS_TestUnitBill', 'BOS_TestOrgBill', '1', '1',
+'<ConvertRuleMetaData><Id>BOS_TestUnitBill-BOS_TestOrgBill</Id><Name>测试下推组织</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestUnitBill-BOS_TestOrgBill</Id><Key>BOS_TestUnitBill-BOS_TestOrgBill</Key><Name>测试下推组织</Name><SourceFormId>BOS_TestUnitBill</SourceFormId><TargetFormId>BOS_TestOrgBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><FieldMaps><FieldMapElement><SourceFieldKey>FOrgId</SourceFieldKey><TargetFieldKey>FOrgId</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement></FieldMaps></DefaultConvertPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;

@@ -234,12 +234,13 @@ namespace Kingdee.BOS.App.Core.Convertible.AttachmentPolicy
                     // A new ConvertTakeDataInfo is built even when no attachment matched, so a row
                     // may be given an empty list.
                     taskInfo.Attchments = actions;
-                    var exde = keyValue.Key;
+                    var head = keyValue.Key.DataEntity;
+                    while (head.Parent is DynamicObject) head = (DynamicObject)head.Parent;
                     // 直接将数据存放到扩展实体上面,存放的单据体只允许是头部扩展数据容器
-                    var obj = exde.DataEntity["BOS_ConvertTakeDataInfo"];
+                    var obj = head["BOS_ConvertTakeDataInfo"];
                     if (obj == null)
                     {
-                        exde.DataEntity["BOS_ConvertTakeDataInfo"] = taskInfo;
+                        head["BOS_ConvertTakeDataInfo"] = taskInfo;
                     }
                     else
                     {

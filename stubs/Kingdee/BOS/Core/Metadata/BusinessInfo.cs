@@ -336,6 +336,11 @@ namespace Kingdee.BOS.Core.Metadata
                     head.DynamicObjectType.RegisterSimpleProperty("msterID", headPkType, headPkType == typeof(string) ? (object)string.Empty : Convert.ChangeType(0, headPkType), false,
                         new Kingdee.BOS.Orm.DataEntity.SimplePropertyAttribute { Alias = form.MasterPKFieldName });
                 }
+                // A conversion's target (a form with link entities) carries, unstored, what the conversion hands on with each bill (attachments to copy).
+                if (form != null && form.LinkSet.LinkEntitys.Count > 0 && !head.DynamicObjectType.Properties.ContainsKey(ConvertElement.ConvertTakeHelper.PropertyName))
+                {
+                    head.DynamicObjectType.RegisterSimpleProperty(ConvertElement.ConvertTakeHelper.PropertyName, typeof(ConvertElement.ConvertTakeDataInfo), null, false, new Kingdee.BOS.Orm.DataEntity.DbIgnoreAttribute());
+                }
                 // The form's id names the type's extension, which the data-entity cache keys its region by.
                 head.DynamicObjectType.ExtendName = form == null ? head.Key : form.Id;
                 this._typesBuilt = true;

@@ -325,7 +325,7 @@ namespace Kingdee.BOS.Core.SqlBuilder
                 string alias = "r_" + refField.Key;
                 if (!this.ExtJoinTables.Any(e => e.TableNameAs == alias))
                 {
-                    this.ExtJoinTables.Add(new ExtJoinTableDescription { TableName = lookUp.TableName, TableNameAs = alias, FieldName = lookUp.PkFieldName, ScourceKey = refField.Key });
+                    this.ExtJoinTables.Add(new ExtJoinTableDescription { TableName = lookUp.TableName, TableNameAs = alias, FieldName = lookUp.PkFieldName, ScourceKey = refField.Key, JoinOption = QueryBuilderParemeter.JoinOption.LeftJoin });
                 }
                 return alias + "." + key.Substring(dot + 1);
             }

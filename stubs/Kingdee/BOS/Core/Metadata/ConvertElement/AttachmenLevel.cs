@@ -4,7 +4,8 @@ namespace Kingdee.BOS.Core.Metadata.ConvertElement
     public enum AttachmenLevel
     {
         FormLevel = 0,
-        Header = 1,
+        // A bill head's attachments are the form's own (entry id '-1', matched on the bill id), the level the conversion carries as the head's.
+        Header = FormLevel,
         Entry = 2,
         SubEntry = 3
     }

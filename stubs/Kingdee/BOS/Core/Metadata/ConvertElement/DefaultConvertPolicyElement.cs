@@ -9,11 +9,12 @@ namespace Kingdee.BOS.Core.Metadata.ConvertElement
     {
         public string SourceEntryKey { get; set; }
 
-        public string SourceSubEntryKey { get; set; }
+        // Blank where the rule maps no sub-entry, as the policies read its key unchecked.
+        public string SourceSubEntryKey { get; set; } = string.Empty;
 
         public string TargetEntryKey { get; set; }
 
-        public string TargetSubEntryKey { get; set; }
+        public string TargetSubEntryKey { get; set; } = string.Empty;
 
         public List<FieldMapElement> FieldMaps { get; set; } = new List<FieldMapElement>();
 
