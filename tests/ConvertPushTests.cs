@@ -93,6 +93,36 @@ public class ConvertPushTests
     }
 
     [Fact]
+    public void TheTailPolicyMakesAMergedRowsAmountTheSourceRowsTotalWhileTheSystemSwitchIsOn()
+    {
+        // Both rows are of material 1700, merged into one target row: the quantities summed, the amount taken from the first row.
+        DBUtils.Execute(ctx, "UPDATE T_TEST_BILL SET FNOTE = '源单' WHERE FID IN (100001, 100002); UPDATE T_TEST_BILLENTRY SET FMATERIALID = 1700, FAMOUNT = 3.33 WHERE FENTRYID = 100011;"
+            + " UPDATE T_TEST_BILLENTRY SET FMATERIALID = 1700, FAMOUNT = 2 WHERE FENTRYID = 100021; DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BF_SystemParameter';");
+        Kingdee.BOS.Cache.IKCacheManager cache = Kingdee.BOS.Cache.KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        Func<decimal> push = () =>
+        {
+            cache.ClearRegion();
+            var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+                "[{'SourceFormId':'BOS_TestUnitBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestUnitBill-BOS_TestTgtBill-Tail','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestUnitBill'},{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestUnitBill'}]}]"));
+            DynamicObject row = ((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).Single();
+            Assert.Equal(8m, Convert.ToDecimal(row["Qty"]));
+            return Convert.ToDecimal(row["Amount"]);
+        };
+        try
+        {
+            Assert.Equal(3.33m, push());
+            DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('BF_SystemParameter', 0, 0, 0,"
+                + " '<BF_SystemParameter><FEnableTailDiff>true</FEnableTailDiff></BF_SystemParameter>')");
+            Assert.Equal(5.33m, push());
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BF_SystemParameter'");
+            cache.ClearRegion();
+        }
+    }
+
+    [Fact]
     public void TheAttachmentPolicyListsTheSourceBillsOwnAttachmentsOnTheBillPushedFromIt()
     {
         // Bill 100001 has an attachment of its own and one on its row.

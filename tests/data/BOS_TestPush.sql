@@ -3,7 +3,7 @@ CREATE TABLE IF NOT EXISTS T_TEST_TGTBILL (FID bigint PRIMARY KEY, FBILLNO varch
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
 ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
-ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10);
+ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10);
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -22,6 +22,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <BaseDataField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
 <BaseDataField><Id>FBaseUnitId</Id><Key>FBaseUnitId</Key><Name>基本单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEUNITID</FieldName><PropertyName>BaseUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
 <QtyField><Id>FBaseQty</Id><Key>FBaseQty</Key><Name>基本数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEQTY</FieldName><PropertyName>BaseQty</PropertyName><ControlFieldKey>FBaseUnitId</ControlFieldKey></QtyField>
+<DecimalField><Id>FAmount</Id><Key>FAmount</Key><Name>金额</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FAMOUNT</FieldName><PropertyName>Amount</PropertyName></DecimalField>
 <DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName><DefValue><Value>GETDATE()</Value></DefValue></DateField>
 <TextField><Id>FDateUnit</Id><Key>FDateUnit</Key><Name>期限单位</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDATEUNIT</FieldName><PropertyName>DateUnit</PropertyName></TextField>
 <IntegerField><Id>FDays</Id><Key>FDays</Key><Name>期限</Name><ElementType>6</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDAYS</FieldName><PropertyName>Days</PropertyName></IntegerField>
@@ -88,7 +89,7 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 ON CONFLICT DO NOTHING;
 -- The test bill with an organisation, a material and units (on its own tables), the source of the rules that take them.
 ALTER TABLE T_TEST_BILL ADD COLUMN IF NOT EXISTS FORGID bigint DEFAULT 0;
-ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0;
+ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10) DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) SELECT 'BOS_TestUnitBill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE,
 REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'BOS_TestUnitBill'), '<TextField><Id>FMaterialName</Id>',
 '<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID></OrgField>
@@ -96,6 +97,7 @@ REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'BOS_TestUnitBill'), '<TextF
 '<BaseDataField><Id>FMaterialId</Id><Key>FMaterialId</Key><Name>物料</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALID</FieldName><PropertyName>MaterialId</PropertyName><LookUpObjectID>BD_MATERIAL</LookUpObjectID></BaseDataField>
 <BaseDataField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
 <BaseDataField><Id>FBaseUnitId</Id><Key>FBaseUnitId</Key><Name>基本单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEUNITID</FieldName><PropertyName>BaseUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
+<DecimalField><Id>FAmount</Id><Key>FAmount</Key><Name>金额</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FAMOUNT</FieldName><PropertyName>Amount</PropertyName></DecimalField>
 <DecimalField><Id>FJoinQty</Id>') FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestUnitBill', 2052, '测试单据（组织、单位）', NULL) ON CONFLICT DO NOTHING;
@@ -117,6 +119,15 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
 <FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
 </FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>OneToOne</GroupByMode></ConvertGroupByPolicyElement><ConvertAttachmentPolicyElement><Id>AttachPolicy</Id><Key>AttachPolicy</Key><EnabledHeader>true</EnabledHeader><EnabledEntry>true</EnabledEntry></ConvertAttachmentPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+-- Rows of one material merged into one target row: the quantities summed, the amount taken from the first row, which the tail-difference policy makes the rows' total.
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestUnitBill-BOS_TestTgtBill-Tail', 790, 'BOS', '1', '1', 0, 'BOS_TestUnitBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestUnitBill-BOS_TestTgtBill-Tail</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestUnitBill-BOS_TestTgtBill-Tail</Id><Key>BOS_TestUnitBill-BOS_TestTgtBill-Tail</Key><Name>测试下推</Name><SourceFormId>BOS_TestUnitBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>Sum</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FAmount</SourceFieldKey><TargetFieldKey>FAmount</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>SpecificFieldsRepeat</GroupByMode><GroupByField>FNote</GroupByField><GroupByField2>FMaterialId</GroupByField2></ConvertGroupByPolicyElement>
+<ConvertTailDiffPolicyElement><Id>TailPolicy</Id><Key>TailPolicy</Key><IsEnabled>true</IsEnabled><FieldMaps><TailFieldMapElement><SourceTailFieldKey>FAmount</SourceTailFieldKey><TargetTailFieldKey>FAmount</TargetTailFieldKey><SourceFactorFieldKey>FQty</SourceFactorFieldKey><TargetFactorFieldKey>FQty</TargetFactorFieldKey></TailFieldMapElement></FieldMaps></ConvertTailDiffPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 -- A target bill whose main organisation the rule takes from the source bill's organisation.
 CREATE TABLE IF NOT EXISTS T_TEST_ORGBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FORGID bigint DEFAULT 0);
