@@ -17,3 +17,13 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BF_SystemParameter</Id><Key>BF_SystemParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BF_SystemParameter', 2052, '业务流程系统参数') ON CONFLICT DO NOTHING;
+-- The tax-combination switch (EnalbeTaxMixSystemParameter.ENABLEDTAXMIX) that the tax service of a conversion reads (TaxRuleService).
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('EnalbeTaxMixSystemParameter', 200, 'BD', '1', '1',
+'<FormMetadata><Id>EnalbeTaxMixSystemParameter</Id><Name>税组合参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+<Form><Id>EnalbeTaxMixSystemParameter</Id><Key>EnalbeTaxMixSystemParameter</Key><Name>税组合参数</Name><ElementType>200</ElementType></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<CheckBoxField><Id>ENABLEDTAXMIX</Id><Key>ENABLEDTAXMIX</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>ENABLEDTAXMIX</PropertyName></CheckBoxField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>EnalbeTaxMixSystemParameter</Id><Key>EnalbeTaxMixSystemParameter</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('EnalbeTaxMixSystemParameter', 2052, '税组合参数') ON CONFLICT DO NOTHING;

@@ -123,6 +123,23 @@ public class ConvertPushTests
     }
 
     [Fact]
+    public void TheTaxServiceFillsEachRowsRateFromTheTaxRuleInForce()
+    {
+        // Rule 1802 (any organisation, in force now) gives rate 1801 (13%); tax combinations are off.
+        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertPushTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestTax.sql")));
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_TAXRATE WHERE FID = 1801; DELETE FROM T_BD_TAXRULE WHERE FID = 1802; DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'EnalbeTaxMixSystemParameter';"
+            + " INSERT INTO T_BD_TAXRATE (FID, FNUMBER, FTAXRATE) VALUES (1801, 'T18VAT', 13); INSERT INTO T_BD_TAXRULE (FID, FDEFAULTTAXMIXID, FDEFAULTISTAXMIX, FSTARTDATE, FENDDATE,"
+            + " FUSEORGID, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES (1802, 1801, 'BD_TaxRate', '2000-01-01', '2999-12-31', 0, 'C', 'A'); INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID,"
+            + " FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES ('EnalbeTaxMixSystemParameter', -1, -1, 0, '<EnalbeTaxMixSystemParameter><ENABLEDTAXMIX>false</ENABLEDTAXMIX></EnalbeTaxMixSystemParameter>');"
+            + " UPDATE T_TEST_BILLENTRY SET FMATERIALID = 1700 WHERE FENTRYID = 100011");
+        Kingdee.BOS.Cache.KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
+            "[{'SourceFormId':'BOS_TestUnitBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestUnitBill-BOS_TestTgtBill-Tax','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestUnitBill'}]}]"));
+        Assert.Equal(13m, Convert.ToDecimal(((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).Single()["TaxRate"]));
+    }
+
+    [Fact]
     public void TheAttachmentPolicyListsTheSourceBillsOwnAttachmentsOnTheBillPushedFromIt()
     {
         // Bill 100001 has an attachment of its own and one on its row.

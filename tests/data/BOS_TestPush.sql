@@ -3,7 +3,7 @@ CREATE TABLE IF NOT EXISTS T_TEST_TGTBILL (FID bigint PRIMARY KEY, FBILLNO varch
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
 ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
-ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10);
+ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10), ADD COLUMN IF NOT EXISTS FTAXRATE decimal(23,10);
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -22,6 +22,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <BaseDataField><Id>FUnitId</Id><Key>FUnitId</Key><Name>单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FUNITID</FieldName><PropertyName>UnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
 <BaseDataField><Id>FBaseUnitId</Id><Key>FBaseUnitId</Key><Name>基本单位</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEUNITID</FieldName><PropertyName>BaseUnitId</PropertyName><LookUpObjectID>BD_UNIT</LookUpObjectID></BaseDataField>
 <QtyField><Id>FBaseQty</Id><Key>FBaseQty</Key><Name>基本数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FBASEQTY</FieldName><PropertyName>BaseQty</PropertyName><ControlFieldKey>FBaseUnitId</ControlFieldKey></QtyField>
+<DecimalField><Id>FTaxRate</Id><Key>FTaxRate</Key><Name>税率</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FTAXRATE</FieldName><PropertyName>TaxRate</PropertyName></DecimalField>
 <DecimalField><Id>FAmount</Id><Key>FAmount</Key><Name>金额</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FAMOUNT</FieldName><PropertyName>Amount</PropertyName></DecimalField>
 <DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName><DefValue><Value>GETDATE()</Value></DefValue></DateField>
 <TextField><Id>FDateUnit</Id><Key>FDateUnit</Key><Name>期限单位</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FDATEUNIT</FieldName><PropertyName>DateUnit</PropertyName></TextField>
