@@ -30,7 +30,9 @@ namespace Kingdee.BOS.App.Host
         private static Context context;
 
         // How JSON arguments convert to the parameter types.
-        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter() } });
+        private static readonly JsonSerializer Json = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new LocaleValueConverter(), new FormConverter(), new DerivedClassConverter() } });
+
+        private static readonly Lazy<Type[]> LoadedTypes = new Lazy<Type[]>(() => new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes()).ToArray());
 
         public static int Main(string[] args)
         {
@@ -44,11 +46,12 @@ namespace Kingdee.BOS.App.Host
             {
                 Start();
                 processor.Start();
-                object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray());
-                Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings
+                object[] given;
+                object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray(), out given);
+                Console.WriteLine(JsonConvert.SerializeObject(given ?? result, Formatting.Indented, new JsonSerializerSettings
                 {
                     ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter() }
+                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter(), new FormConverter() }
                 }));
                 return 0;
             }
@@ -102,7 +105,7 @@ namespace Kingdee.BOS.App.Host
                 // Assemblies of the platform that the code loads by name are the stand-in's.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
                     new[] { "Kingdee.BOS.App.Security", "Kingdee.BOS.Web", "Kingdee.K3.BD.App.Core", "Kingdee.BOS.App.CloudHealthService",
-                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
+                        "Kingdee.BOS.Business.DynamicForm", "Kingdee.BOS.ServiceFacade.KDServiceFx", "Kingdee.BOS.Model" }.Contains(new AssemblyName(e.Name).Name) ? typeof(Context).Assembly : null;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(exe);
                 DBUtils.ConnectionString = config.ConnectionStrings.ConnectionStrings["kdappcore"].ConnectionString;
                 string dir = Path.Combine(Path.GetDirectoryName(exe), "db");
@@ -172,7 +175,15 @@ namespace Kingdee.BOS.App.Host
         // Work it hands to the thread pool ends before the call returns.
         public static object Call(string service, string method, JArray args)
         {
+            object[] given;
+            return Call(service, method, args, out given);
+        }
+
+        // The same, giving too the arguments after the Context as a method that returns nothing left them (RunDynamicItem fills its items).
+        public static object Call(string service, string method, JArray args, out object[] given)
+        {
             Context ctx = Start();
+            FormConverter.Named = null;
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
             Type targetType = target as Type ?? target.GetType();
@@ -209,7 +220,7 @@ namespace Kingdee.BOS.App.Host
                         if ((type == typeof(BusinessInfo) || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
                         {
                             AbstractBusinessMetadata metadata = ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)arg, true);
-                            form = ((FormMetadata)metadata).BusinessInfo;
+                            form = FormConverter.Named = ((FormMetadata)metadata).BusinessInfo;
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
@@ -222,7 +233,7 @@ namespace Kingdee.BOS.App.Host
                         // A ref or out result starts as the server's caller hands it in: a new OperationResult.
                         values[i] = ps[i].ParameterType.IsByRef && arg.Type == JTokenType.Null && type == typeof(Kingdee.BOS.Core.DynamicForm.IOperationResult)
                             ? new Kingdee.BOS.Core.DynamicForm.OperationResult()
-                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()) : ToValue(arg, type);
+                            : type == typeof(Kingdee.BOS.JSON.JSONObject) && arg.Type == JTokenType.Object ? ToJSONObject((JObject)arg, ctx) : ToValue(arg, type);
                         if (type == typeof(string) && System.Text.RegularExpressions.Regex.IsMatch(ps[i].Name, "formid|objid|objectid|objecttypeid", System.Text.RegularExpressions.RegexOptions.IgnoreCase) && formId == null)
                         {
                             formId = (string)values[i];
@@ -231,15 +242,33 @@ namespace Kingdee.BOS.App.Host
                     for (int i = first; i < ps.Length; i++)
                     {
                         Type type = ps[i].ParameterType.IsByRef ? ps[i].ParameterType.GetElementType() : ps[i].ParameterType;
-                        if (IsDocuments(type) && args[i - first].Type != JTokenType.Null)
+                        JToken docs = args[i - first];
+                        if (IsDocuments(type) && docs.Type != JTokenType.Null)
                         {
                             DynamicObjectType own = OwnType(DocumentType(type));
-                            if (own == null && form == null && formId == null)
+                            // A lone data object of a platform class that holds its values in its own members (a bill track's BillNode)
+                            // comes with its class's name: [class name, values by member].
+                            Type cls = typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String
+                                ? typeof(Context).Assembly.GetTypes().FirstOrDefault(t => t.Name == (string)docs[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
+                            if (cls != null)
                             {
-                                throw new ArgumentException("documents need the form the call names");
+                                values[i] = Activator.CreateInstance(cls);
+                                foreach (JProperty member in ((JObject)docs[1]).Properties())
+                                {
+                                    cls.GetProperty(member.Name).SetValue(values[i], member.Value.ToObject(cls.GetProperty(member.Name).PropertyType, Json));
+                                }
+                                continue;
                             }
+                            // A lone document of a call that names no form comes with its form's id: [form id, values].
+                            if (own == null && form == null && formId == null && typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String)
+                            {
+                                formId = (string)docs[0];
+                                docs = docs[1];
+                            }
+                            // Rows the call names no form for (link rows) are data objects of their own members.
+                            own = own ?? (form == null && formId == null ? MemberType(docs) : null);
                             form = form ?? (own != null ? null : ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo);
-                            values[i] = ToDocuments(args[i - first], type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
+                            values[i] = ToDocuments(docs, type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
                     }
                 }
@@ -264,6 +293,7 @@ namespace Kingdee.BOS.App.Host
                 }
                 object result = m.Invoke(target is Type ? null : target, values);
                 WaitForBackgroundWork(busyBefore);
+                given = m.ReturnType == typeof(void) ? values.Skip(first).ToArray() : null;
                 // A method with ref or out parameters answers with their values too, by name, beside its return value.
                 if (ps.Any(p => p.ParameterType.IsByRef))
                 {
@@ -280,8 +310,8 @@ namespace Kingdee.BOS.App.Host
         }
 
         // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
-        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that has every member given
-        // (of classes derived from one another, the base).
+        // abstract parameter takes a JSON object as the one class of the loaded assemblies implementing it that can be given every member
+        // (of classes derived from one another, the base), or, where none can, as the object the caller hands in.
         private static object ToValue(JToken arg, Type type)
         {
             if (type == typeof(object) && arg.Type == JTokenType.Array)
@@ -294,15 +324,85 @@ namespace Kingdee.BOS.App.Host
             }
             if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
             {
-                List<Type> classes = new[] { typeof(Context).Assembly, Assembly.Load("Kingdee.BOS.App.Core") }.SelectMany(a => a.GetTypes())
-                    .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && ((JObject)arg).Properties().All(p => t.GetProperty(p.Name) != null)).ToList();
-                classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
-                if (classes.Count == 1)
+                Type one = OneClass(type, (JObject)arg);
+                if (one != null)
                 {
-                    return arg.ToObject(classes[0], Json);
+                    return arg.ToObject(one, Json);
+                }
+                if (type.IsInterface && ((JObject)arg).Properties().All(p => new[] { type }.Concat(type.GetInterfaces()).Any(i => i.GetProperty(p.Name) != null)))
+                {
+                    return new GivenObject(type, (JObject)arg).GetTransparentProxy();
                 }
             }
+            // A sequence of such interfaces (IMessageSendInfo's Receivers): each item built the same way.
+            if (arg.Type == JTokenType.Array && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>) && type.GetGenericArguments()[0].IsInterface)
+            {
+                System.Collections.IList items = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type.GetGenericArguments()));
+                arg.ToList().ForEach(item => items.Add(ToValue(item, type.GetGenericArguments()[0])));
+                return items;
+            }
             return arg.ToObject(type, Json);
+        }
+
+        // An interface that no loaded class implements (or none can be given the values), whose object the library's caller hands in (IMessageSendInfo, IDynamicFormView):
+        // an object of it answering each property with the value given under its name (its Context, the request's).
+        private class GivenObject : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private readonly JObject values;
+
+            public GivenObject(Type type, JObject values)
+                : base(type)
+            {
+                this.values = values;
+            }
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                System.Runtime.Remoting.Messaging.IMethodCallMessage call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                Type type = ((MethodInfo)call.MethodBase).ReturnType;
+                JToken value = call.MethodName.StartsWith("get_") ? values[call.MethodName.Substring(4)] : null;
+                object result = value != null && value.Type != JTokenType.Null ? ToValue(value, type) : type == typeof(Context) ? Start()
+                    : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        // The one loaded class of that type that has every member given (of classes derived from one another, the base), else null.
+        private static Type OneClass(Type type, JObject arg)
+        {
+            List<Type> classes = LoadedTypes.Value
+                .Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && arg.Properties().All(p => t.GetProperty(p.Name) != null && t.GetProperty(p.Name).GetSetMethod() != null)).ToList();
+            classes.RemoveAll(t => classes.Any(other => other != t && other.IsAssignableFrom(t)));
+            return classes.Count == 1 ? classes[0] : null;
+        }
+
+        // A JSON object where a JSONObject is expected. One that carries a form (a form id under the key BUSINESSINFO, as AllocateService.Issue
+        // reads it) holds .NET values, as its client hands them: that form, lists of strings (arrays of strings only) and arrays of other values.
+        private static Kingdee.BOS.JSON.JSONObject ToJSONObject(JObject arg, Context ctx)
+        {
+            Kingdee.BOS.JSON.JSONObject json = Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString());
+            JProperty form = arg.Properties().FirstOrDefault(p => p.Value.Type == JTokenType.String && string.Equals(p.Name, typeof(BusinessInfo).Name, StringComparison.OrdinalIgnoreCase));
+            if (form != null)
+            {
+                json[form.Name] = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)form.Value, true)).BusinessInfo;
+                foreach (JProperty array in arg.Properties().Where(p => p.Value.Type == JTokenType.Array))
+                {
+                    json[array.Name] = array.Value.All(t => t.Type == JTokenType.String) ? (object)array.Value.ToObject<List<string>>() : array.Value.ToObject<object[]>();
+                }
+            }
+            return json;
+        }
+
+        // The type of the members of a JSON object (or of the objects of an array), each of its value's type.
+        private static DynamicObjectType MemberType(JToken json)
+        {
+            DynamicObjectType type = new DynamicObjectType("Row");
+            foreach (JProperty member in (json as JArray ?? new JArray(json)).Children<JObject>().SelectMany(o => o.Properties()).GroupBy(p => p.Name).Select(g => g.First()))
+            {
+                object value = member.Value is JValue ? ((JValue)member.Value).Value : null;
+                type.RegisterSimpleProperty(member.Name, value == null ? typeof(object) : value.GetType());
+            }
+            return type;
         }
 
         private static bool IsDocuments(Type type)
@@ -431,12 +531,53 @@ namespace Kingdee.BOS.App.Host
             }
         }
 
-        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService.
+        // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService;
+        // a JSON object where a member holds a document (PrintDynamicItem.DataEntity): a document of the form the request named last before it. A form prints as its id.
         public class FormConverter : JsonConverter
         {
+            [ThreadStatic]
+            internal static BusinessInfo Named;
+
             public override bool CanConvert(Type objectType)
             {
-                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata);
+                return objectType == typeof(BusinessInfo) || objectType == typeof(FormMetadata) || objectType == typeof(DynamicObject);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteValue(value is FormMetadata ? ((FormMetadata)value).Id : ((BusinessInfo)value).GetForm()?.Id);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken json = JToken.Load(reader);
+                if (objectType == typeof(DynamicObject) && json.Type == JTokenType.Object)
+                {
+                    if (Named == null)
+                    {
+                        throw new ArgumentException("documents need the form the call names");
+                    }
+                    return ToDocuments(json, objectType, Named.GetDynamicObjectType(), Named);
+                }
+                if (json.Type != JTokenType.String || objectType == typeof(DynamicObject))
+                {
+                    return json.ToObject(objectType);
+                }
+                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
+                Named = form.BusinessInfo;
+                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
+            }
+        }
+
+        // A JSON object giving members that its class lacks (a PageItem with a BillId) is of the one loaded class derived from it that has them all.
+        public class DerivedClassConverter : JsonConverter
+        {
+            private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, bool> HasDerived = new System.Collections.Concurrent.ConcurrentDictionary<Type, bool>();
+
+            public override bool CanConvert(Type objectType)
+            {
+                return HasDerived.GetOrAdd(objectType, t => t.IsClass && !t.IsAbstract && !t.IsSealed && t.GetConstructor(Type.EmptyTypes) != null
+                    && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t) && LoadedTypes.Value.Any(d => d != t && t.IsAssignableFrom(d)));
             }
 
             public override bool CanWrite
@@ -452,12 +593,13 @@ namespace Kingdee.BOS.App.Host
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 JToken json = JToken.Load(reader);
-                if (json.Type != JTokenType.String)
+                if (json.Type != JTokenType.Object)
                 {
                     return json.ToObject(objectType);
                 }
-                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
-                return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
+                object value = Activator.CreateInstance(OneClass(objectType, (JObject)json) ?? objectType);
+                serializer.Populate(json.CreateReader(), value);
+                return value;
             }
         }
 
@@ -482,6 +624,13 @@ namespace Kingdee.BOS.App.Host
                 {
                     writer.WritePropertyName(property.Name);
                     serializer.Serialize(writer, property.GetValue(obj));
+                }
+                // One whose class holds its values in its own members (a bill track and its nodes) prints those, but the container it lies in.
+                foreach (PropertyInfo member in obj.DynamicObjectType.Properties.Count > 0 ? new PropertyInfo[0]
+                    : obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(p => p.Name != "Parent" && p.GetIndexParameters().Length == 0))
+                {
+                    writer.WritePropertyName(member.Name);
+                    serializer.Serialize(writer, member.GetValue(obj));
                 }
                 writer.WriteEndObject();
             }
