@@ -126,8 +126,6 @@ public class ConvertPushTests
     public void TheTaxServiceFillsEachRowsRateFromTheTaxRuleInForce()
     {
         // Rule 1802 (any organisation, in force now) gives rate 1801 (13%); tax combinations are off.
-        string dir = Path.GetDirectoryName(new Uri(typeof(ConvertPushTests).Assembly.CodeBase).LocalPath);
-        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestTax.sql")));
         DBUtils.Execute(ctx, "DELETE FROM T_BD_TAXRATE WHERE FID = 1801; DELETE FROM T_BD_TAXRULE WHERE FID = 1802; DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'EnalbeTaxMixSystemParameter';"
             + " INSERT INTO T_BD_TAXRATE (FID, FNUMBER, FTAXRATE) VALUES (1801, 'T18VAT', 13); INSERT INTO T_BD_TAXRULE (FID, FDEFAULTTAXMIXID, FDEFAULTISTAXMIX, FSTARTDATE, FENDDATE,"
             + " FUSEORGID, FDOCUMENTSTATUS, FFORBIDSTATUS) VALUES (1802, 1801, 'BD_TaxRate', '2000-01-01', '2999-12-31', 0, 'C', 'A'); INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID,"

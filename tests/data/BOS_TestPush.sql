@@ -4,6 +4,9 @@ CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID
 ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10), ADD COLUMN IF NOT EXISTS FTAXRATE decimal(23,10);
+-- The key sequences of the target's tables, as publishing a form makes them (the ORM numbers new target bills and rows from them).
+CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILL START 100001 MINVALUE 100001; CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILLENTRY START 100001 MINVALUE 100001;
+CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILLENTRY_LK START 100001 MINVALUE 100001;
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -129,6 +132,16 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <FieldMapElement><SourceFieldKey>FAmount</SourceFieldKey><TargetFieldKey>FAmount</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
 </FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>SpecificFieldsRepeat</GroupByMode><GroupByField>FNote</GroupByField><GroupByField2>FMaterialId</GroupByField2></ConvertGroupByPolicyElement>
 <ConvertTailDiffPolicyElement><Id>TailPolicy</Id><Key>TailPolicy</Key><IsEnabled>true</IsEnabled><FieldMaps><TailFieldMapElement><SourceTailFieldKey>FAmount</SourceTailFieldKey><TargetTailFieldKey>FAmount</TargetTailFieldKey><SourceFactorFieldKey>FQty</SourceFactorFieldKey><TargetFactorFieldKey>FQty</TargetFactorFieldKey></TailFieldMapElement></FieldMaps></ConvertTailDiffPolicyElement></Policies></Rule></ConvertRuleMetaData>')
+ON CONFLICT DO NOTHING;
+-- Each pushed row's tax rate filled from the tax rule in force (the form business service TaxRuleService on the row's material).
+INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FSOURCEFORMID, FTARGETFORMID, FSTATUS, FISDEFAULT, FKERNELXML) VALUES ('BOS_TestUnitBill-BOS_TestTgtBill-Tax', 790, 'BOS', '1', '1', 0, 'BOS_TestUnitBill', 'BOS_TestTgtBill', '1', '0',
+'<ConvertRuleMetaData><Id>BOS_TestUnitBill-BOS_TestTgtBill-Tax</Id><Name>测试下推</Name><ModelTypeId>790</ModelTypeId><Rule><Id>BOS_TestUnitBill-BOS_TestTgtBill-Tax</Id><Key>BOS_TestUnitBill-BOS_TestTgtBill-Tax</Key><Name>测试下推</Name><SourceFormId>BOS_TestUnitBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status><ConvertType>OrderPush</ConvertType>
+<Policies><DefaultConvertPolicyElement><Id>DefaultPolicy</Id><Key>DefaultPolicy</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey><FieldMaps>
+<FieldMapElement><SourceFieldKey>FMaterialId</SourceFieldKey><TargetFieldKey>FMaterialId</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+<FieldMapElement><SourceFieldKey>FQty</SourceFieldKey><TargetFieldKey>FQty</TargetFieldKey><ValueConvertMode>None</ValueConvertMode></FieldMapElement>
+</FieldMaps></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>GroupByPolicy</Id><Key>GroupByPolicy</Key><GroupByMode>AlwaysMerge</GroupByMode></ConvertGroupByPolicyElement><ConvertFormBusinessPolicyElement><Id>BusinessPolicy</Id><Key>BusinessPolicy</Key><FormBusinessList>
+<TaxRuleBusinessServiceMeta><Id>Tax</Id><Key>Tax</Key><PushClassName>Kingdee.BOS.App.Core.Convertible.BusinessService.TaxRuleService,Kingdee.BOS.App.Core</PushClassName><FMaterialKey>FMaterialId</FMaterialKey><FTaxRateKey>FTaxRate</FTaxRateKey></TaxRuleBusinessServiceMeta>
+</FormBusinessList></ConvertFormBusinessPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 -- A target bill whose main organisation the rule takes from the source bill's organisation.
 CREATE TABLE IF NOT EXISTS T_TEST_ORGBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FORGID bigint DEFAULT 0);
