@@ -36,7 +36,7 @@ public class ConvertRuleTests
     [Fact]
     public void ATargetsMainOrganisationDefaultsToTheMappedOrganisationOfTheSourceRows()
     {
-        DBUtils.Execute(ctx, "UPDATE T_TEST_BILL SET FORGID = 1 WHERE FID = 100001; UPDATE T_TEST_BILL SET FORGID = 0 WHERE FID = 100002");
+        DBUtils.Execute(ctx, "UPDATE T_TEST_UNITBILL SET FORGID = 1 WHERE FID = 100001; UPDATE T_TEST_UNITBILL SET FORGID = 0 WHERE FID = 100002");
         var service = new Kingdee.BOS.App.Core.ConvertService();
         ConvertRuleElement rule = service.GetConvertRule(ctx, "BOS_TestUnitBill-BOS_TestOrgBill", false).Rule;
         var rows = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };

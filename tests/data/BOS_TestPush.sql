@@ -4,9 +4,6 @@ CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY (FENTRYID bigint PRIMARY KEY, FID
 ALTER TABLE T_TEST_TGTBILL ADD COLUMN IF NOT EXISTS FDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), ADD COLUMN IF NOT EXISTS FDAYS int, ADD COLUMN IF NOT EXISTS FDUEDATE timestamp;
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10), ADD COLUMN IF NOT EXISTS FTAXRATE decimal(23,10);
--- The key sequences of the target's tables, as publishing a form makes them (the ORM numbers new target bills and rows from them).
-CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILL START 100001 MINVALUE 100001; CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILLENTRY START 100001 MINVALUE 100001;
-CREATE SEQUENCE IF NOT EXISTS Z_TEST_TGTBILLENTRY_LK START 100001 MINVALUE 100001;
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
@@ -92,10 +89,11 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <ConvertAttachmentPolicyElement><Id>AttachPolicy</Id><Key>AttachPolicy</Key><EnabledHeader>true</EnabledHeader><EnabledEntry>true</EnabledEntry></ConvertAttachmentPolicyElement><ConvertTailDiffPolicyElement><Id>TailPolicy</Id><Key>TailPolicy</Key><IsEnabled>true</IsEnabled></ConvertTailDiffPolicyElement></Policies></Rule></ConvertRuleMetaData>')
 ON CONFLICT DO NOTHING;
 -- The test bill with an organisation, a material and units (on its own tables), the source of the rules that take them.
-ALTER TABLE T_TEST_BILL ADD COLUMN IF NOT EXISTS FORGID bigint DEFAULT 0;
-ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10) DEFAULT 0;
+CREATE TABLE IF NOT EXISTS T_TEST_UNITBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FDATE timestamp, FNOTE varchar(255), FORGID bigint DEFAULT 0);
+CREATE TABLE IF NOT EXISTS T_TEST_UNITBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10), FJOINQTY decimal(23,10) DEFAULT 0,
+ FROWCLOSE char(1) DEFAULT 'A', FMATERIALID bigint DEFAULT 0, FUNITID bigint DEFAULT 0, FBASEUNITID bigint DEFAULT 0, FAMOUNT decimal(23,10) DEFAULT 0);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) SELECT 'BOS_TestUnitBill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE,
-REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'BOS_TestUnitBill'), '<TextField><Id>FMaterialName</Id>',
+REPLACE(REPLACE(REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'BOS_TestUnitBill'), 'T_TEST_BILL', 'T_TEST_UNITBILL'), '<TextField><Id>FMaterialName</Id>',
 '<OrgField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID></OrgField>
 <TextField><Id>FMaterialName</Id>'), '<DecimalField><Id>FJoinQty</Id>',
 '<BaseDataField><Id>FMaterialId</Id><Key>FMaterialId</Key><Name>物料</Name><ElementType>13</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALID</FieldName><PropertyName>MaterialId</PropertyName><LookUpObjectID>BD_MATERIAL</LookUpObjectID></BaseDataField>
@@ -160,6 +158,8 @@ INSERT INTO T_META_CONVERTRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
 INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_UNITBILL (FID, FBILLNO, FDOCUMENTSTATUS, FNOTE) VALUES (100001, 'SRC001', 'C', '源单'), (100002, 'SRC002', 'C', '源单') ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_UNITBILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (100011, 100001, 1, 'M1', 5), (100021, 100002, 1, 'M2', 3) ON CONFLICT DO NOTHING;
 -- The write-back rule from the target bill to the test bill: each target row's quantity adds to its source row's linked quantity, more than the row's quantity being an excess; a row whose quantity is all linked is closed.
 INSERT INTO T_BF_WRITEBACKRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FRULEID, FSOURCEFORMID, FTARGETFORMID, FKERNELXML) VALUES ('BOS_TestTgtBill-WB', 780, 'BOS', '1', '1', 0, 'BOS_TestTgtBill-WB', 'BOS_TestBill', 'BOS_TestTgtBill',
 '<WriteBackRuleMetadata><Id>BOS_TestTgtBill-WB</Id><Name>测试反写</Name><ModelTypeId>780</ModelTypeId><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rule><Id>BOS_TestTgtBill-WB</Id><Key>BOS_TestTgtBill-WB</Key><Name>测试反写</Name>

@@ -46,8 +46,9 @@ namespace Kingdee.BOS.BusinessEntity.BusinessFlow
 
         private static DynamicObjectType CreateType()
         {
-            DynamicObjectType dt = new DynamicObjectType("MessageEntity", null, typeof(DynamicObject), DataEntityTypeFlag.Class);
-            dt.RegisterSimpleProperty("MessageId", typeof(string));
+            // Stored in the message table T_WF_MESSAGE by its message id, one column a property, as the platform's messages are.
+            DynamicObjectType dt = new DynamicObjectType("MessageEntity", null, typeof(DynamicObject), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = "T_WF_MESSAGE" });
+            dt.RegisterSimpleProperty("MessageId", typeof(string), null, false, new SimplePropertyAttribute(true));
             dt.RegisterSimpleProperty("Title", typeof(string));
             dt.RegisterSimpleProperty("Content", typeof(string));
             dt.RegisterSimpleProperty("MsgType", typeof(MessageType));

@@ -1,5 +1,4 @@
-// Stand-in for the platform's Kingdee.BOS.Core.SqlBuilder.ExtJoinTableDescription: an extra table a query joins, on one of its fields; an inner join
-// unless the caller asks otherwise, as the code's callers join a set of ids to keep only those rows.
+// Stand-in for the platform's Kingdee.BOS.Core.SqlBuilder.ExtJoinTableDescription: an extra table a query joins, on one of its fields.
 namespace Kingdee.BOS.Core.SqlBuilder
 {
     public class ExtJoinTableDescription
@@ -14,6 +13,7 @@ namespace Kingdee.BOS.Core.SqlBuilder
 
         public string FilterClauseWihtKey { get; set; }
 
+        // An extra table keeps only the rows it matches (the callers join their tables of ids so), unless the caller says otherwise.
         public QueryBuilderParemeter.JoinOption JoinOption { get; set; } = QueryBuilderParemeter.JoinOption.Inner;
 
         public bool JoinFirst { get; set; }
