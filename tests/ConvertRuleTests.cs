@@ -34,6 +34,19 @@ public class ConvertRuleTests
     }
 
     [Fact]
+    public void ATargetsMainOrganisationDefaultsToTheMappedOrganisationOfTheSourceRows()
+    {
+        DBUtils.Execute(ctx, "UPDATE T_TEST_UNITBILL SET FORGID = 1 WHERE FID = 100001; UPDATE T_TEST_UNITBILL SET FORGID = 0 WHERE FID = 100002");
+        var service = new Kingdee.BOS.App.Core.ConvertService();
+        ConvertRuleElement rule = service.GetConvertRule(ctx, "BOS_TestUnitBill-BOS_TestOrgBill", false).Rule;
+        var rows = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
+        Assert.Equal(1L, service.GetDefaultOrgId(ctx, rule, rows));
+        Assert.False(service.IsOrgMapValueEmpty(ctx, rule, rows));
+        var noOrg = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100002", "100021", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
+        Assert.True(service.IsOrgMapValueEmpty(ctx, rule, noOrg));
+    }
+
+    [Fact]
     public void ATargetWithoutAMainOrganisationGetsNone()
     {
         var service = new Kingdee.BOS.App.Core.ConvertService();
@@ -61,6 +74,29 @@ public class ConvertRuleTests
         finally
         {
             DBUtils.Execute(ctx, "DELETE FROM T_META_CONVERTRULE WHERE FID LIKE 'T88_R%'; DELETE FROM T_BOS_INSTALLEDPACKAGE WHERE FPKGID IN ('T88_KD', 'T88_ACME')");
+        }
+    }
+
+    [Fact]
+    public void AFlowsRulesAreSplitIntoRuleRowsOfTheirPathsForms()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW2'; DELETE FROM T_META_CONVERTRULE WHERE FID = 'T88_FLOWRULE'; DELETE FROM T_META_CONVERTRULE_L WHERE FID = 'T88_FLOWRULE';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('T88_FLOW2', 700, 'BOS', '7', '1', 0, '<ConvertMetaData><Id>T88_FLOW2</Id>"
+            + "<ModelTypeId>700</ModelTypeId><Flow><Id>T88_FLOW2</Id><Paths><ConvertPathElement><Id>P1</Id><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Rules><ConvertRuleElement>"
+            + "<Id>T88_FLOWRULE</Id><Key>T88_FLOWRULE</Key><Name>流程规则</Name><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><Status>true</Status>"
+            + "<Path><SourceFormId>BOS_TestBill</SourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId></Path>"
+            + "<Policies><DefaultConvertPolicyElement><Id>D</Id><Key>D</Key><SourceEntryKey>FEntity</SourceEntryKey><TargetEntryKey>FEntity</TargetEntryKey></DefaultConvertPolicyElement><ConvertGroupByPolicyElement><Id>G</Id><Key>G</Key><GroupByMode>OneToOne</GroupByMode></ConvertGroupByPolicyElement></Policies></ConvertRuleElement></Rules></ConvertPathElement></Paths></Flow></ConvertMetaData>')");
+        try
+        {
+            Program.Call("IConvertService", "SplitConvertRule", JArray.Parse("['T88_FLOW2']"));
+            var row = DBUtils.ExecuteDynamicObject(ctx, "SELECT R.FSOURCEFORMID, R.FTARGETFORMID, R.FVERSION, L.FNAME FROM T_META_CONVERTRULE R JOIN T_META_CONVERTRULE_L L ON L.FID = R.FID WHERE R.FID = 'T88_FLOWRULE'").Single();
+            Assert.Equal("BOS_TestBill|BOS_TestTgtBill|7|流程规则", string.Join("|", row["FSOURCEFORMID"], row["FTARGETFORMID"], row["FVERSION"], row["FNAME"]));
+            var rule = (ConvertRuleMetaData)Program.Call("IConvertService", "GetConvertRule", JArray.Parse("['T88_FLOWRULE']"));
+            Assert.Equal(GroupByMode.OneToOne, rule.Rule.Policies.OfType<ConvertGroupByPolicyElement>().Single().GroupByMode);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T88_FLOW2'; DELETE FROM T_META_CONVERTRULE WHERE FID = 'T88_FLOWRULE'; DELETE FROM T_META_CONVERTRULE_L WHERE FID = 'T88_FLOWRULE'");
         }
     }
 
