@@ -224,6 +224,12 @@ namespace Kingdee.BOS.App.Host
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
+                        // A conversion rule given by its id (ConvertService.GetDefaultOrgId), as the convert service loads it.
+                        if (type == typeof(Kingdee.BOS.Core.Metadata.ConvertElement.ConvertRuleElement) && arg.Type == JTokenType.String)
+                        {
+                            values[i] = new Kingdee.BOS.App.Core.ConvertService().GetConvertRule(ctx, (string)arg, false).Rule;
+                            continue;
+                        }
                         // A row as expression functions see it (ConvertService.IsPush): a document of the form the call names, its head row in a model of that form.
                         if (type == typeof(Kingdee.BOS.Core.DependencyRules.BOSDynamicRow) && form != null && arg.Type == JTokenType.Object)
                         {

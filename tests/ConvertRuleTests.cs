@@ -40,7 +40,7 @@ public class ConvertRuleTests
         var service = new Kingdee.BOS.App.Core.ConvertService();
         ConvertRuleElement rule = service.GetConvertRule(ctx, "BOS_TestUnitBill-BOS_TestOrgBill", false).Rule;
         var rows = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
-        Assert.Equal(1L, service.GetDefaultOrgId(ctx, rule, rows));
+        Assert.Equal(1L, Program.Call("IConvertService", "GetDefaultOrgId", JArray.Parse("['BOS_TestUnitBill-BOS_TestOrgBill',[{primaryKeyValue:'100001',entryPrimaryKeyValue:'100011',rowKey:0,formId:'BOS_TestUnitBill',EntryEntityKey:'FEntity'}]]")));
         Assert.False(service.IsOrgMapValueEmpty(ctx, rule, rows));
         var noOrg = new Kingdee.BOS.Core.List.ListSelectedRowCollection { new Kingdee.BOS.Core.List.ListSelectedRow("100002", "100021", 0, "BOS_TestUnitBill") { EntryEntityKey = "FEntity" } };
         Assert.True(service.IsOrgMapValueEmpty(ctx, rule, noOrg));
