@@ -62,6 +62,8 @@ public class AppBusinessServiceTests
         Assert.Contains("The licence does not allow the operation Save of BOS_TestTgtBill", audit("T39_Bill", "T39_Bill").Message);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_TGTBILL", 0));
         Assert.Contains("自动下推服务配置的源单与本单不一致", audit("T39_Other", "T39_Bill").Message);
+        // The push defined the copies' flow tables on the test bill's own table: a second definition of one table doubles what the flow's backup moves.
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_TABLEDEFINE WHERE FFORMID LIKE 'T39%'");
     }
 
     [Fact]
