@@ -219,8 +219,8 @@ namespace Kingdee.BOS.App.Host
                         }
                         if ((type == typeof(BusinessInfo) || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
                         {
-                            AbstractBusinessMetadata metadata = ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)arg, true);
-                            form = FormConverter.Named = ((FormMetadata)metadata).BusinessInfo;
+                            FormMetadata metadata = LoadForm(ctx, (string)arg);
+                            form = FormConverter.Named = metadata.BusinessInfo;
                             values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
                             continue;
                         }
@@ -261,8 +261,8 @@ namespace Kingdee.BOS.App.Host
                             DynamicObjectType own = OwnType(DocumentType(type));
                             // A lone data object of a platform class that holds its values in its own members (a bill track's BillNode)
                             // comes with its class's name: [class name, values by member].
-                            Type cls = typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String
-                                ? typeof(Context).Assembly.GetTypes().FirstOrDefault(t => t.Name == (string)docs[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
+                            bool named = typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String;
+                            Type cls = named ? LoadedTypes.Value.FirstOrDefault(t => t.Name == (string)docs[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
                             if (cls != null)
                             {
                                 values[i] = Activator.CreateInstance(cls);
@@ -273,14 +273,14 @@ namespace Kingdee.BOS.App.Host
                                 continue;
                             }
                             // A lone document of a call that names no form comes with its form's id: [form id, values].
-                            if (own == null && form == null && formId == null && typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String)
+                            if (own == null && form == null && formId == null && named)
                             {
                                 formId = (string)docs[0];
                                 docs = docs[1];
                             }
                             // Rows the call names no form for (link rows) are data objects of their own members.
                             own = own ?? (form == null && formId == null ? MemberType(docs) : null);
-                            form = form ?? (own != null ? null : ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, formId, true)).BusinessInfo);
+                            form = form ?? (own != null ? null : LoadForm(ctx, formId).BusinessInfo);
                             values[i] = ToDocuments(docs, type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
                     }
@@ -396,6 +396,12 @@ namespace Kingdee.BOS.App.Host
             }
         }
 
+        // A form by its id, as the metadata service loads it.
+        private static FormMetadata LoadForm(Context ctx, string id)
+        {
+            return (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, id, true);
+        }
+
         // The one loaded class of that type that has every member given (of classes derived from one another, the base), else null.
         private static Type OneClass(Type type, JObject arg)
         {
@@ -413,7 +419,7 @@ namespace Kingdee.BOS.App.Host
             JProperty form = arg.Properties().FirstOrDefault(p => p.Value.Type == JTokenType.String && string.Equals(p.Name, typeof(BusinessInfo).Name, StringComparison.OrdinalIgnoreCase));
             if (form != null)
             {
-                json[form.Name] = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, (string)form.Value, true)).BusinessInfo;
+                json[form.Name] = LoadForm(ctx, (string)form.Value).BusinessInfo;
                 foreach (JProperty array in arg.Properties().Where(p => p.Value.Type == JTokenType.Array))
                 {
                     json[array.Name] = array.Value.All(t => t.Type == JTokenType.String) ? (object)array.Value.ToObject<List<string>>() : array.Value.ToObject<object[]>();
@@ -592,7 +598,7 @@ namespace Kingdee.BOS.App.Host
                 {
                     return json.ToObject(objectType);
                 }
-                FormMetadata form = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(Start()).Load(Start(), (string)json, true);
+                FormMetadata form = LoadForm(Start(), (string)json);
                 Named = form.BusinessInfo;
                 return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
             }
