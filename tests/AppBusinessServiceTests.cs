@@ -22,7 +22,7 @@ public class AppBusinessServiceTests
     private static readonly string Dir = Path.GetDirectoryName(new Uri(typeof(AppBusinessServiceTests).Assembly.CodeBase).LocalPath);
 
     // What the operation's Excute does after its licence check: the services' context, a new result and the run.
-    private static IOperationResult Behind(AbstractOprerationService op, DynamicObject[] dataEntities)
+    internal static IOperationResult Behind(AbstractOprerationService op, DynamicObject[] dataEntities)
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         Type t = typeof(AbstractOprerationService);

@@ -25,6 +25,19 @@ public class MainConsoleCardTests
     }
 
     [Fact]
+    public void ASitesPermissionPlanAllowsOnlyTheScreensItGrants()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM WHERE FID = 's68s'; DELETE FROM T_META_CONSOLESUBFUNC WHERE FSUBFUNCID = 's68f'; DELETE FROM T_META_CONSOLEDETAIL WHERE FSUBFUNCID = 's68f';"
+            + " DELETE FROM T_SEC_SITEPERMISSION WHERE FID = 's68p'; DELETE FROM T_SEC_SITEPERMISSIONDETAIL WHERE FID = 's68p';"
+            + " INSERT INTO T_META_SUBSYSTEM (FID, FTOPCLASSID) VALUES ('s68s', 's68t'); INSERT INTO T_META_CONSOLESUBFUNC (FSUBFUNCID, FSUBSYSTEMID) VALUES ('s68f', 's68s');"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FSUBFUNCID, FSUBSYSTEMID) VALUES ('s68a', 's68f', 's68s'), ('s68b', 's68f', 's68s');"
+            + " INSERT INTO T_SEC_SITEPERMISSION (FID, FSITEID, FPERMISSIONSTATUS) VALUES ('s68p', 'site68', 1);"
+            + " INSERT INTO T_SEC_SITEPERMISSIONDETAIL (FENTRYID, FID, FTYPE, FTOPCLASSID, FDETAILFUNCID) VALUES ('s68d', 's68p', 4, 's68t', 's68a')");
+        Assert.True((bool)Call("IsSiteAuthorisedDetailFunc", "['site68','s68a']"));
+        Assert.False((bool)Call("IsSiteAuthorisedDetailFunc", "['site68','s68b']"));
+    }
+
+    [Fact]
     public void AUserWithoutAPersonalLayoutHasNoLayoutIdAndTheDefaultColumns()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5USERLAYOUT WHERE FUSERID = @U", new System.Collections.Generic.List<SqlParam> { new SqlParam("@U", KDDbType.Int64, ctx.UserId) });

@@ -49,6 +49,18 @@ public class QYWeiXinTests
     }
 
     [Fact]
+    public void ANewsMessageIsLoggedWithWeChatWorksAnswer()
+    {
+        Accounts();
+        DBUtils.Execute(ctx, "DELETE FROM T_MOB_WXMESSAGELOGS WHERE FSOURCEID = 'src12'");
+        var sent = JToken.FromObject(Program.Call("IQYWeiXinService", "SendNews",
+            JArray.Parse("[{Title:'t12',Text:'c',MessageUrl:'http://127.0.0.1/u',Users:['1201'],AppId:'T12QY',AgentId:5,SourceType:'wx',SourceId:'src12'}]")));
+        Assert.Equal(-1, (int)sent["Errcode"]);
+        Assert.Equal("t12|5|-1|" + (string)sent["Errmsg"], DBUtils.ExecuteScalar<string>(ctx,
+            "SELECT FTITLE || '|' || FAGENTID || '|' || FERRCODE || '|' || FERRMSG FROM T_MOB_WXMESSAGELOGS WHERE FSOURCEID = 'src12'", ""));
+    }
+
+    [Fact]
     public void CompanySettingIsReadFromItsJsonAndUnreadableJsonGivesNone()
     {
         var service = new EnterpriseWeChatService();

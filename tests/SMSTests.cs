@@ -52,6 +52,25 @@ public class SMSTests
     }
 
     [Fact]
+    public void AStoredStartedConfigurationIsReadAndSendsToItsGatewayWhichIsUnreachable()
+    {
+        var cache = Kingdee.BOS.Cache.KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        try
+        {
+            DBUtils.Execute(ctx, "INSERT INTO T_BAS_SYSPARAMETER (FID, FPARAMETEROBJID, FPARAMETERS) VALUES ('sms60', 'BOS_SMSInterfaceConfig', '<BOS_SMSInterfaceConfig>"
+                + "<URL>127.0.0.1:9</URL><UserName>u</UserName><Password>p</Password><FVendorGroup>1</FVendorGroup><HasStarted>true</HasStarted></BOS_SMSInterfaceConfig>')");
+            cache.ClearRegion();
+            Assert.True((bool)Program.Call("ISMSService", "IsStartSms", new JArray()));
+            Assert.False((bool)Program.Call("ISMSService", "SendSMS", new JArray(new JArray("13800000000"), "hello")));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_SMSInterfaceConfig'");
+            cache.ClearRegion();
+        }
+    }
+
+    [Fact]
     public void UsageAndTheAllowancePullStopAtTheUnreachableManagementCentreAndLeaveTheStoredAllowance()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_INTERPOSEMESINFO WHERE FID = 97301; INSERT INTO T_BAS_INTERPOSEMESINFO (FID, FINITVALUE, FTENANTID) VALUES (97301, 'v', '')");

@@ -1,10 +1,18 @@
+using System;
 using System.Collections.Generic;
 using Kingdee.BOS;
+using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Core.Target;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.BusinessEntity.Target;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Core.Target;
+using Kingdee.BOS.Core.Target.Enums;
+using Kingdee.BOS.Orm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -54,5 +62,37 @@ public class TargetTests
         var result = (ResultInfo)Program.Call("ITargetService", "ManualRun", JArray.Parse("['TGT2']"));
         Assert.False(result.Successful);
         Assert.Equal("指标计算执行失败，计划任务不存在", result.Message);
+    }
+
+    // What ISaveService.Save runs after its licence check, on a form without a save operation of its own.
+    private void Save(string formId, List<Kingdee.BOS.Orm.DataEntity.DynamicObject> dataEntities)
+    {
+        BusinessInfo info = ((FormMetadata)new MetaDataService().Load(ctx, formId)).BusinessInfo;
+        info.GetForm().FormOperations.Add(new FormOperation { Operation = "Save", OperationId = FormOperation.Operation_Save });
+        var save = new Kingdee.BOS.App.Core.Save(ctx);
+        save.Initialize(info, "Save", OperateOption.Create());
+        Assert.True(AppBusinessServiceTests.Behind(save, dataEntities.ToArray()).IsSuccess);
+    }
+
+    [Fact]
+    public void AManualRunIsRecordedAndCalculatedValuesAreStoredBehindTheLicenceCheckOfTheirSave()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TARGETCALCYCLE WHERE FID = 'TGC1'; INSERT INTO T_BAS_TARGETCALCYCLE (FID, FUNIT, FEXECUTEINTERVAL) VALUES ('TGC1', '1', 1);"
+            + " UPDATE T_BAS_TARGETSETTING SET FTARGETCALCYCLEID = 'TGC1', FTARGETCALMETHOR = '1' WHERE FID = 'TGT1';"
+            + " DELETE FROM T_BAS_TARGETEXECUTERESULT_L WHERE FID IN (SELECT FID FROM T_BAS_TARGETEXECUTERESULT WHERE FTARGETID = 'TGT1'); DELETE FROM T_BAS_TARGETEXECUTERESULT WHERE FTARGETID = 'TGT1'; DELETE FROM T_BAS_TARGETVALUE WHERE FTARGETID = 'TGT1' AND FTARGETDIMENVALUE = '100003'");
+        // The run (its plug-in absent, nothing is calculated) succeeds; saving its record stops at the licence check, which only logs.
+        var result = (ResultInfo)Program.Call("ITargetService", "ManualRun", JArray.Parse("['TGT1']"));
+        Assert.Equal("指标执行计算成功！", result.Message);
+
+        Save("BAS_TargetExecuteResult", new TargetExcutionSaveService(ctx).CreateTargetExecutionDyObj(new TargetExecuteResult { TargetId = "TGT1", TargetNumber = "IND001",
+            TargetName = new LocaleValue("销售额", ctx.UserLocale.LCID), ExecuteType = TargetEnums.ExecuteType.Driver, ExecuteInfo = result.Message, ExecuteStartTime = DateTime.Now, ExecuteEndTime = DateTime.Now }));
+        Assert.Equal("IND001 销售额 指标执行计算成功！", DBUtils.ExecuteScalar<string>(ctx, "SELECT r.FTARGETNUMBER || ' ' || l.FTARGETNAME || ' ' || r.FEXECUTEINFO"
+            + " FROM T_BAS_TARGETEXECUTERESULT r JOIN T_BAS_TARGETEXECUTERESULT_L l ON l.FID = r.FID WHERE r.FTARGETID = 'TGT1'", ""));
+
+        Save("BAS_TargetValue", new TargetValueSaveService(ctx).CreateTargetValueDyObj(new List<TargetValue> { new TargetValue { FTargetId = "TGT1", FTargetDimen = "TGD1",
+            FBelongObject = "TGOBJ", FTargetDimenValue = "100003", FTargetValueType = TargetEnums.TargetValueType.Record, FValue = "77", FCreateTime = DateTime.Now } }));
+        var value = (TargetValue)Program.Call("ITargetService", "GetTargetValue", JArray.Parse("[{TargetId:'TGT1',DimenId:'TGD1',TargetUseObjectId:'TGOBJ'},'100003']"));
+        Assert.Equal("77", value.FValue);
+        Assert.Equal(TargetEnums.TargetValueType.Record, value.FTargetValueType);
     }
 }

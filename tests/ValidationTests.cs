@@ -228,6 +228,30 @@ public class ValidationTests
         Assert.Equal("'节点一'具有下级节点, 禁止删除;", error.Message);
     }
     [Fact]
+    public void DeletingLookupEntriesThatAMaterialOrAuxiliaryDimensionDataUseIsRefused()
+    {
+        // The lookup entries' form of db/ with the reference check on Delete; entries 1 and 2 of type flt_t (an auxiliary property's value source):
+        // 1 is a value of a material enabling the property, 2 is in the property's dimension data; entry 3 is of a type no property uses.
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_V11a'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML)"
+            + " SELECT 'FLT_V11a', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, REPLACE(REPLACE(FKERNELXML, 'BOS_ASSISTANTDATA_DETAIL', 'FLT_V11a'), '</Form>', '<FormOperations><FormOperation><Id>Delete</Id><Key>Delete</Key>"
+            + "<Operation>Delete</Operation><OperationId>3</OperationId><Validations><AssistantDataRefValidation><Id>Ref</Id><Key>Ref</Key></AssistantDataRefValidation></Validations></FormOperation></FormOperations></Form>')"
+            + " FROM T_META_OBJECTTYPE WHERE FID = 'BOS_ASSISTANTDATA_DETAIL';"
+            + " DELETE FROM T_BAS_ASSISTANTDATA WHERE FID LIKE 'flt_%'; DELETE FROM T_BAS_ASSISTANTDATA_L WHERE FID LIKE 'flt_%'; DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FID LIKE 'flt_%';"
+            + " DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID LIKE 'flt_%'; DELETE FROM T_BD_FLEXAUXPROPERTY WHERE FID = 911; DELETE FROM T_BD_FLEXAUXPROPERTY_L WHERE FID = 911;"
+            + " DELETE FROM T_BD_MATERIALAUXPTY WHERE FENTRYID = 911; DELETE FROM T_BD_MATERIAL_L WHERE FPKID = 911; DELETE FROM T_BD_AUXPTYVALUE WHERE FAUXPTYVALUEID = 911;"
+            + " DELETE FROM T_BD_AUXPTYVALUEENTITY WHERE FENTRYID = 911; ALTER TABLE T_BD_FLEXSITEMDETAILV ADD COLUMN IF NOT EXISTS FF911 varchar(36); DELETE FROM T_BD_FLEXSITEMDETAILV WHERE FID = 911;"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID) VALUES ('flt_t'), ('flt_u'); INSERT INTO T_BAS_ASSISTANTDATA_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('flt_tl', 'flt_t', 2052, '颜色');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID) VALUES ('flt_a1', 'flt_t'), ('flt_a2', 'flt_t'), ('flt_a3', 'flt_u');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY_L (FPKID, FENTRYID, FLOCALEID, FDATAVALUE) VALUES ('flt_l1', 'flt_a1', 2052, '红'), ('flt_l2', 'flt_a2', 2052, '蓝'), ('flt_l3', 'flt_a3', 2052, '大');"
+            + " INSERT INTO T_BD_FLEXAUXPROPERTY (FID, FFLEXNUMBER, FVALUETYPE, FVALUESOURCE) VALUES (911, 'FF911', '1', 'flt_t'); INSERT INTO T_BD_FLEXAUXPROPERTY_L (FID, FLOCALEID, FNAME) VALUES (911, 2052, '颜色属性');"
+            + " INSERT INTO T_BD_MATERIALAUXPTY VALUES (911, 912, 911, '1'); INSERT INTO T_BD_MATERIAL_L VALUES (911, 912, 2052, '螺丝');"
+            + " INSERT INTO T_BD_AUXPTYVALUE VALUES (911, 912); INSERT INTO T_BD_AUXPTYVALUEENTITY VALUES (911, 911, 'flt_a1'); INSERT INTO T_BD_FLEXSITEMDETAILV (FID, FF911) VALUES (911, 'flt_a2')");
+        var result = (IOperationResult)Program.Call("OperationService", "Validate", JArray.Parse("['FLT_V11a',['flt_a1','flt_a2','flt_a3'],'Delete',0,null]"));
+        Assert.Equal(new[] { "flt_a1 辅助资料【颜色】，被物料【螺丝】启用的辅助属性【颜色属性】引用", "flt_a2 辅助资料【蓝】被启用的辅助属性【颜色属性】维度数据引用" },
+            result.ValidationErrors.Select(e => e.BillPKID + " " + e.Message).OrderBy(m => m).ToArray());
+    }
+
+    [Fact]
     public void BillsOfATypeThatMustBeLinkedAreRefusedWithoutALink()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_BTP'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('FLT_BTP', 200, 'BOS', '1', '1',"

@@ -100,7 +100,7 @@ public class XunTongTests
     [Fact]
     public void ANoticeReachesThePushServerOnlyOnceTheTeamIsConfiguredAndSendingIsOn()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2441; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2441, 'x24c', 2441)");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_BAS_YUNZHIJIAERRLOGREC; DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2441; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2441, 'x24c', 2441)");
         var message = new JObject { ["Users"] = new JArray("2441"), ["Title"] = "t", ["Text"] = "hello", ["PubAcctCode"] = "XT-24", ["PubAcctKey"] = "k24" };
         try
         {
@@ -117,6 +117,8 @@ public class XunTongTests
             var sent = Call("IXunTongService", "AnsySendMessage", message);
             Assert.False((bool)sent["IsSuccess"]);
             Assert.Contains("unreachable", (string)sent["Msg"]);
+            // The failed send's receivers are logged with it.
+            Assert.Equal("x24c", DBUtils.ExecuteScalar<string>(ctx, "SELECT r.FOPENID FROM T_BAS_YUNZHIJIAERRLOGREC r JOIN T_BAS_YUNZHIJIAERRORLOG l ON l.FID = r.FID WHERE r.FUSERID = 2441", ""));
         }
         finally
         {
