@@ -4,7 +4,7 @@
 -- The kinds of form business services (operations' services are matched against them).
 CREATE TABLE IF NOT EXISTS T_MDL_FORMBUSINESSTYPE (FID bigint PRIMARY KEY, FCLASSNAME varchar(255), FPUSHCLASSNAME varchar(255), FDEFAULTRAISETYPE int NOT NULL DEFAULT 0);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_FormBusinessServiceType', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_FormBusinessServiceType</Id><Name>表单服务类型</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_FormBusinessServiceType</Id><Name>表单服务类型</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_FormBusinessServiceType</Id><Key>BOS_FormBusinessServiceType</Key><Name>表单服务类型</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MDL_FORMBUSINESSTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FClassName</Id><Key>FClassName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCLASSNAME</FieldName><PropertyName>ClassName</PropertyName></TextField>
@@ -17,7 +17,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FormBusines
 
 -- The function library: the element types a model offers in its function group (FunctionService reads model 1200, group 24).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_FormulaDefinition', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BD_FormulaDefinition</Id><Name>公式定义</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_FormulaDefinition</Id><Name>公式定义</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_FormulaDefinition</Id><Key>BD_FormulaDefinition</Key><Name>公式定义</Name><ElementType>200</ElementType><PkFieldName>FENTRYID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MDL_DOMAINMODELELEMENTMAP</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FID</FieldName><PropertyName>MODELTYPEID</PropertyName></IntegerField>
@@ -31,7 +31,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_FormulaDefin
 -- Function interfaces forms may implement, with the plug-in that checks them (FormMetaServicePlugIn).
 CREATE TABLE IF NOT EXISTS T_META_FUNCINTERFACE (FID bigint PRIMARY KEY, FNUMBER varchar(100), FMETACHECKCLASS varchar(255));
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_FuncInterface', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_FuncInterface</Id><Name>功能接口</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_FuncInterface</Id><Name>功能接口</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_FuncInterface</Id><Key>BOS_FuncInterface</Key><Name>功能接口</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_FUNCINTERFACE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
@@ -43,7 +43,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_FuncInterfa
 
 -- System parameter forms: their values are stored as XML in T_BAS_SYSPARAMETER (SystemParameterService), the table their head entity names (its keys come from that table's sequence).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_PasswordPolicy', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>SEC_PasswordPolicy</Id><Name>密码策略</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>SEC_PasswordPolicy</Id><Key>SEC_PasswordPolicy</Key><Name>密码策略</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>MinLength</Id><Key>MinLength</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMINLENGTH</FieldName><PropertyName>MinLength</PropertyName></IntegerField>
@@ -73,7 +73,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_PasswordPolicy', 2052, '密码策略') ON CONFLICT DO NOTHING;
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_GlobalizationSettings', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BD_GlobalizationSettings</Id><Name>全球化设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_GlobalizationSettings</Id><Name>全球化设置</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_GlobalizationSettings</Id><Key>BD_GlobalizationSettings</Key><Name>全球化设置</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FSysTimeZone</Id><Key>FSysTimeZone</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSYSTIMEZONE</FieldName><PropertyName>SysTimeZone_Id</PropertyName></IntegerField>
@@ -84,7 +84,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_GlobalizationSettings', 2052, '全球化设置') ON CONFLICT DO NOTHING;
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PlatformConfig', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_PlatformConfig</Id><Name>平台参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_PlatformConfig</Id><Key>BOS_PlatformConfig</Key><Name>平台参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <CheckBoxField><Id>IsEnableSqlKeyCheck</Id><Key>IsEnableSqlKeyCheck</Key><ElementType>5</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FISENABLESQLKEYCHECK</FieldName><PropertyName>IsEnableSqlKeyCheck</PropertyName></CheckBoxField>
@@ -106,7 +106,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_PlatformCon
 
 -- Users and organisations, on the tables their services read.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_User', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>SEC_User</Id><Name>用户</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>SEC_User</Id><Name>用户</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>SEC_User</Id><Key>SEC_User</Key><Name>用户</Name><ElementType>400</ElementType><PkFieldName>FUSERID</PkFieldName><ParameterObjectId>Sec_UserOption</ParameterObjectId><NameFieldKey>FName</NameFieldKey><NumberFieldKey>FUserAccount</NumberFieldKey><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation><FormOperation><Id>Delete</Id><Key>Delete</Key><Name>Delete</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>Delete</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_SEC_USER</TableName><EntryPkFieldName>FUSERID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUserAccount</Id><Key>FUserAccount</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERACCOUNT</FieldName><PropertyName>UserAccount</PropertyName></TextField>
@@ -125,7 +125,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_User', 2052, '用户') ON CONFLICT DO NOTHING;
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('ORG_Organizations', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>ORG_Organizations</Id><Name>组织机构</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>ORG_Organizations</Id><Name>组织机构</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>ORG_Organizations</Id><Key>ORG_Organizations</Key><Name>组织机构</Name><ElementType>400</ElementType><PkFieldName>FORGID</PkFieldName><NameFieldKey>FName</NameFieldKey><NumberFieldKey>FNumber</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation><FormOperation><Id>Delete</Id><Key>Delete</Key><Name>Delete</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>Delete</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_ORG_ORGANIZATIONS</TableName><EntryPkFieldName>FORGID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
@@ -144,7 +144,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('ORG_Organizatio
 
 -- The business-object catalogue and the bill types, on the metadata's own tables.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ObjectType', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_ObjectType</Id><Name>业务对象</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ObjectType</Id><Name>业务对象</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ObjectType</Id><Key>BOS_ObjectType</Key><Name>业务对象</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_OBJECTTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FModelTypeId</Id><Key>FModelTypeId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMODELTYPEID</FieldName><PropertyName>FModelTypeId</PropertyName></IntegerField>
@@ -160,7 +160,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ObjectType', 2052, '业务对象') ON CONFLICT DO NOTHING;
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillType', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_BillType</Id><Name>单据类型</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_BillType</Id><Name>单据类型</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_BillType</Id><Key>BOS_BillType</Key><Name>单据类型</Name><ElementType>400</ElementType><PkFieldName>FBILLTYPEID</PkFieldName><PkFieldType>String</PkFieldType><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation><FormOperation><Id>Delete</Id><Key>Delete</Key><Name>Delete</Name><Operation>Delete</Operation><OperationId>3</OperationId><OperationName>Delete</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLTYPE</TableName><EntryPkFieldName>FBILLTYPEID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>

@@ -2,7 +2,7 @@
 -- The intelligence-data parameters: the intelligence service's and the visual-identity host's addresses and the cloud they were
 -- found on (IntelligenceDataService, VisualIdentityService).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_IntelligenceDataSystemParam', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_IntelligenceDataSystemParam</Id><Name>智能数据参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_IntelligenceDataSystemParam</Id><Name>智能数据参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_IntelligenceDataSystemParam</Id><Key>BAS_IntelligenceDataSystemParam</Key><Name>智能数据参数</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FIntelligenceUrl</Id><Key>FIntelligenceUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FIntelligenceUrl</PropertyName></TextField>
@@ -12,12 +12,26 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_IntelligenceDataSystemParam</Id><Key>BAS_IntelligenceDataSystemParam</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_IntelligenceDataSystemParam', 2052, '智能数据参数') ON CONFLICT DO NOTHING;
--- The base-data types and their control strategy (BaseDataService.GetBaseDataPolicyType), on T_META_BASEDATATYPE.
+-- The base-data types and their control strategy (BaseDataService.GetBaseDataPolicyType), on T_META_BASEDATATYPE, keyed by the form id; saving a
+-- base-data form writes its record (BaseDataTypePIDService).
+ALTER TABLE T_META_BASEDATATYPE ADD COLUMN IF NOT EXISTS FDATATYPE int NOT NULL DEFAULT 0;
+ALTER TABLE T_META_BASEDATATYPE ADD COLUMN IF NOT EXISTS FFORBIDSTATUS char(1) NOT NULL DEFAULT 'A';
+ALTER TABLE T_META_BASEDATATYPE ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'C';
+ALTER TABLE T_META_BASEDATATYPE ADD COLUMN IF NOT EXISTS FLOCKED int NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('META_BaseDataType', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>META_BaseDataType</Id><Name>基础资料类型</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
-<Form><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><Name>基础资料类型</Name><ElementType>200</ElementType><PkFieldName>FBASEDATATYPEID</PkFieldName></Form>
+'<FormMetadata><Id>META_BaseDataType</Id><Name>基础资料类型</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
+<Form><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><Name>基础资料类型</Name><ElementType>200</ElementType><PkFieldName>FBASEDATATYPEID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_META_BASEDATATYPE</TableName><EntryPkFieldName>FBASEDATATYPEID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<MultiLangTextField><Id>FName</Id><Key>FName</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></MultiLangTextField>
 <TextField><Id>FStrategyType</Id><Key>FStrategyType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTRATEGYTYPE</FieldName><PropertyName>StrategyType</PropertyName></TextField>
+<IntegerField><Id>FDataType</Id><Key>FDataType</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATATYPE</FieldName><PropertyName>DataType</PropertyName></IntegerField>
+<TextField><Id>FForbidStatus</Id><Key>FForbidStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBIDSTATUS</FieldName><PropertyName>ForbidStatus</PropertyName></TextField>
+<TextField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></TextField>
+<IntegerField><Id>FLocked</Id><Key>FLocked</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FLOCKED</FieldName><PropertyName>Locked</PropertyName></IntegerField>
+<IntegerField><Id>FCreatorId</Id><Key>FCreatorId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATORID</FieldName><PropertyName>CreatorId_Id</PropertyName></IntegerField>
+<DateTimeField><Id>FCreateDate</Id><Key>FCreateDate</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEDATE</FieldName><PropertyName>CreateDate</PropertyName></DateTimeField>
+<TextField><Id>FSubSystemId</Id><Key>FSubSystemId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSUBSYSTEMID</FieldName><PropertyName>SubSystemId</PropertyName></TextField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>META_BaseDataType</Id><Key>META_BaseDataType</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
@@ -31,7 +45,7 @@ ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FMAXPRINTS int NO
 ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FBATDISTRIBUTETIMES int NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_BILLGLOBALPARAMETER ADD COLUMN IF NOT EXISTS FPRINTCONTROL char(1) NOT NULL DEFAULT '0';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillGlobalParameter', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_BillGlobalParameter</Id><Name>单据全局参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_BillGlobalParameter</Id><Name>单据全局参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_BillGlobalParameter</Id><Key>BOS_BillGlobalParameter</Key><Name>单据全局参数</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLGLOBALPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FFormId</Id><Key>FFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORMID</FieldName><PropertyName>FORMID</PropertyName></TextField>
@@ -44,7 +58,7 @@ ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_BillGlobalParameter', 2052, '单据全局参数') ON CONFLICT DO NOTHING;
 -- The light-analysis settings: the analysis server's addresses, logging and data access (LightAnalysisService).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_LightAnalyzeTest', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_LightAnalyzeTest</Id><Name>轻分析参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_LightAnalyzeTest</Id><Name>轻分析参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_LightAnalyzeTest</Id><Key>BAS_LightAnalyzeTest</Key><Name>轻分析参数</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUrl</Id><Key>FUrl</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUrl</PropertyName></TextField>

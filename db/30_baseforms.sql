@@ -2,7 +2,7 @@
 -- working form: the entities, fields and operations the code reads, stored as the metadata service stores a form.
 -- The base-platform parameters (BasePlatService, UserService's watermark, the main console's item width); values live in T_BAS_SYSPARAMETER.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_BasePlatform', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BD_BasePlatform</Id><Name>基础平台参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_BasePlatform</Id><Name>基础平台参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_BasePlatform</Id><Key>BD_BasePlatform</Key><Name>基础平台参数</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUserPicType</Id><Key>FUserPicType</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUserPicType</PropertyName></TextField>
@@ -20,7 +20,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BD_BasePlatform
 
 -- The keys of field encryption (CvpService: a key is saved through this form and its root refreshed), on T_BOS_CVPMJKI.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_CvpInfoSetting', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_CvpInfoSetting</Id><Name>加密密钥</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_CvpInfoSetting</Id><Name>加密密钥</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_CvpInfoSetting</Id><Key>BOS_CvpInfoSetting</Key><Name>加密密钥</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BOS_CVPMJKI</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNAME</Id><Key>FNAME</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>FNAME</PropertyName></TextField>
@@ -63,7 +63,7 @@ ALTER TABLE T_BOS_CVPMKSCHEME ADD COLUMN IF NOT EXISTS FMODIFYDATE timestamp;
 CREATE TABLE IF NOT EXISTS T_BOS_CVPMKTYPE (FID varchar(36) PRIMARY KEY);
 ALTER TABLE T_BOS_CVPMKTYPE ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'A';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_CVPMkFieldModel', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_CVPMkFieldModel</Id><Name>掩码字段</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_CVPMkFieldModel</Id><Name>掩码字段</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_CVPMkFieldModel</Id><Key>BOS_CVPMkFieldModel</Key><Name>掩码字段</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>Save</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>Save</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BOS_CVPMKFIELDS</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <EntryEntity><Id>CVPMkScheme</Id><Key>CVPMkScheme</Key><ElementType>35</ElementType><TableName>T_BOS_CVPMKSCHEME</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></EntryEntity>
@@ -87,7 +87,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_CVPMkFieldM
 
 -- The network-control monitor: the lock records that the scheduled clean-up force-releases (NetworkCtrlService), on T_BAS_NETWORKCTRLRECORDS.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_NetWorkCtrlMonitor', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_NetWorkCtrlMonitor</Id><Name>网控监控</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_NetWorkCtrlMonitor</Id><Name>网控监控</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_NetWorkCtrlMonitor</Id><Key>BOS_NetWorkCtrlMonitor</Key><Name>网控监控</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_NETWORKCTRLRECORDS</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FOperationDesc</Id><Key>FOperationDesc</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOPERATIONDESC</FieldName><PropertyName>OperationDesc</PropertyName></TextField>

@@ -43,7 +43,7 @@ ALTER TABLE T_FA_ACCTPOLICY ADD COLUMN IF NOT EXISTS FNUMBER VARCHAR(100);
 -- The form of the report definitions (BOS_DevReport), which the data-rule filtered list names, stored as the metadata
 -- service stores a form.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_DevReport', 200, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_DevReport</Id><Name>报表</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_DevReport</Id><Name>报表</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_DevReport</Id><Key>BOS_DevReport</Key><Name>报表</Name><ElementType>200</ElementType><PkFieldName>FREPORTID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>报表</Name><ElementType>34</ElementType><TableName>T_BOS_DEVREPORT</TableName><EntryPkFieldName>FREPORTID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FBillFormId</Id><Key>FBillFormId</Key><Name>单据</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLFORMID</FieldName><PropertyName>FBillFormId</PropertyName></TextField>

@@ -12,7 +12,7 @@ ALTER TABLE T_BAS_EXPORTFILE ADD COLUMN IF NOT EXISTS FISSTORAGEK3CLOUD BOOLEAN;
 ALTER TABLE T_BAS_EXPORTFILE ADD COLUMN IF NOT EXISTS FCREATEDATE TIMESTAMP;
 
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_ExportRecord', 200, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_ExportRecord</Id><Name>引出作业记录</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ExportRecord</Id><Name>引出作业记录</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ExportRecord</Id><Key>BOS_ExportRecord</Key><Name>引出作业记录</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>引出作业记录</Name><ElementType>34</ElementType><TableName>T_BAS_EXPORTRECORD</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FUserId</Id><Key>FUserId</Key><Name>用户</Name><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId_Id</PropertyName></IntegerField>
@@ -26,7 +26,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_ExportRecord</Id><Key>BOS_ExportRecord</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_ExportFile', 200, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_ExportFile</Id><Name>引出文件</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ExportFile</Id><Name>引出文件</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ExportFile</Id><Key>BOS_ExportFile</Key><Name>引出文件</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>引出文件</Name><ElementType>34</ElementType><TableName>T_BAS_EXPORTFILE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FFileName</Id><Key>FFileName</Key><Name>文件名</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFILENAME</FieldName><PropertyName>FileName</PropertyName></TextField>

@@ -66,7 +66,7 @@ ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FBILLSTATUS INT;
 ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FTITLEEXPRESSION VARCHAR(1000);
 ALTER TABLE T_BOS_MOVERPTBOOKPRINT ADD COLUMN IF NOT EXISTS FTITLEPERSISTENT VARCHAR(1000);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_MoveRptNoteRecord', 200, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_MoveRptNoteRecord</Id><Name>移动报表套打记录</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_MoveRptNoteRecord</Id><Name>移动报表套打记录</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_MoveRptNoteRecord</Id><Key>BOS_MoveRptNoteRecord</Key><Name>移动报表套打记录</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>Int32</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>套打记录</Name><ElementType>34</ElementType><TableName>T_BOS_MOVERPTBOOKPRINT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <BaseDataField><Id>FMoveRptId</Id><Key>FMoveRptId</Key><Name>报表</Name><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMOVERPTID</FieldName><PropertyName>FMoveRptId</PropertyName></BaseDataField>

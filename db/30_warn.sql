@@ -198,7 +198,7 @@ ALTER TABLE T_BAS_WARNUSERMESSAGE ADD COLUMN IF NOT EXISTS FCREATETIME timestamp
 -- The public account form the alert reminders read by number (SYS_YWJK): its account id and key (IWarnLightAppService.LoadPubAccount).
 ALTER TABLE T_BAS_PUBLICACCOUNT ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_PublicAccount', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_PublicAccount</Id><Name>公共号</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_PublicAccount</Id><Name>公共号</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_PublicAccount</Id><Key>BOS_PublicAccount</Key><Name>公共号</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>PUBLICACCOUNT</Id><Key>PUBLICACCOUNT</Key><ElementType>34</ElementType><TableName>T_BAS_PUBLICACCOUNT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>PUBLICACCOUNT</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
@@ -214,7 +214,7 @@ ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FISHISTORYSOLUTION boole
 ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FCREATORID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_WARNSOLUTION ADD COLUMN IF NOT EXISTS FMODIFIERID bigint NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnSolution', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnSolution</Id><Name>监控方案</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnSolution</Id><Name>监控方案</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnSolution</Id><Key>BAS_WarnSolution</Key><Name>监控方案</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNSOLUTION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FBillNo</Id><Key>FBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></TextField>

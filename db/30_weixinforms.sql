@@ -1,7 +1,7 @@
 -- The WeChat user-binding form (BOS_WXUser) that IUserWeiXinService reads and saves bindings through, on T_BAS_WXUSERMAP,
 -- stored as the metadata service stores a form.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_WXUser', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_WXUser</Id><Name>微信用户绑定</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_WXUser</Id><Name>微信用户绑定</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_WXUser</Id><Key>BOS_WXUser</Key><Name>微信用户绑定</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WXUSERMAP</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FAccID</Id><Key>FAccID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FACCID</FieldName><PropertyName>FAccID</PropertyName></TextField>

@@ -1,7 +1,7 @@
 -- The parameter forms of the chat platform. The user-option form, SEC_User's parameter object, that its user map and UserService read (UserXunTongService.GetUserOperationConfig: whether phones are
 -- encrypted), stored as the metadata service stores a form; its values live in the user parameters (T_BAS_USERPARAMETER).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('Sec_UserOption', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>Sec_UserOption</Id><Name>用户选项</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>Sec_UserOption</Id><Name>用户选项</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>Sec_UserOption</Id><Key>Sec_UserOption</Key><Name>用户选项</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_USERPARAMETER</TableName></HeadEntity>
 <CheckBoxField><Id>FUserPhoneEncry</Id><Key>FUserPhoneEncry</Key><Name>用户手机号加密</Name><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FUserPhoneEncry</PropertyName></CheckBoxField>
@@ -25,7 +25,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('Sec_UserOption'
 -- The chat platform's system parameters (BOS_XunTongConfig: team, keys, addresses and switches), read and saved through
 -- ISystemParameterService; its values live in T_BAS_SYSPARAMETER.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_XunTongConfig', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_XunTongConfig</Id><Name>云之家集成配置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_XunTongConfig</Id><Name>云之家集成配置</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_XunTongConfig</Id><Key>BOS_XunTongConfig</Key><Name>云之家集成配置</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName></HeadEntity>
 <TextField><Id>FEID</Id><Key>FEID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>FEID</PropertyName></TextField>

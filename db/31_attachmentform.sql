@@ -1,6 +1,6 @@
 -- The attachment form (BOS_Attachment) over T_BAS_ATTACHMENT and its language rows: AttachmentDal loads source attachments and saves their copies through it.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_Attachment', 200, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_Attachment</Id><Name>附件</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_Attachment</Id><Name>附件</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_Attachment</Id><Key>BOS_Attachment</Key><Name>附件</Name><ElementType>200</ElementType><SubsysId>BOS</SubsysId><PkFieldName>FID</PkFieldName>
 <FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_ATTACHMENT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>

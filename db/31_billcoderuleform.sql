@@ -1,7 +1,7 @@
 -- The bill code rule form (BOS_BillCodeRule), which the pre-insert data export and import of code rules load (BillCodeRulePIDService): the rule,
 -- its bill form, default flag, name and description by locale, and its segments in T_BAS_BILLCODERULEENTRY (tables in 30_billcoderule.sql).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BillCodeRule', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_BillCodeRule</Id><Name>编码规则</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_BillCodeRule</Id><Name>编码规则</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_BillCodeRule</Id><Key>BOS_BillCodeRule</Key><Name>编码规则</Name><ElementType>400</ElementType><PkFieldName>FRULEID</PkFieldName><PkFieldType>String</PkFieldType><NameFieldKey>FName</NameFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_BILLCODERULE</TableName><EntryPkFieldName>FRULEID</EntryPkFieldName></HeadEntity>
 <EntryEntity><Id>BillCodeRuleEntry</Id><Key>BillCodeRuleEntry</Key><ElementType>35</ElementType><TableName>T_BAS_BILLCODERULEENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSEQ</SeqFieldKey></EntryEntity>

@@ -1,7 +1,7 @@
 -- The business-tips form (BOS_BIZTIPS), which IBizTipsInfosService reads and saves through, in its plainest working form: the
 -- tips table's number, extension type, modification date, unhit flag and described text (KDBizTipsInfos' properties).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_BIZTIPS', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_BIZTIPS</Id><Name>业务提示</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_BIZTIPS</Id><Name>业务提示</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_BIZTIPS</Id><Key>BOS_BIZTIPS</Key><Name>业务提示</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><NumberFieldKey>FNumber</NumberFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BOS_BIZTIPS</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>

@@ -3,7 +3,7 @@
 CREATE TABLE IF NOT EXISTS T_MRP_DATAPOLICY (FID bigint PRIMARY KEY);
 ALTER TABLE T_MRP_DATAPOLICY ADD COLUMN IF NOT EXISTS FSRCFORMID varchar(100), ADD COLUMN IF NOT EXISTS FSRCCONTROLENTITY varchar(100), ADD COLUMN IF NOT EXISTS FDSTFORMID varchar(100);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('MRP_DATAPOLICY', 400, 'MRP', '1', '1',
-'<FormMetadata><Id>MRP_DATAPOLICY</Id><Name>MRP数据策略</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>MRP_DATAPOLICY</Id><Name>MRP数据策略</Name><ModelTypeId>400</ModelTypeId><SubSystemId>MRP</SubSystemId><BusinessInfo><Elements>
 <Form><Id>MRP_DATAPOLICY</Id><Key>MRP_DATAPOLICY</Key><Name>MRP数据策略</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MRP_DATAPOLICY</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FSrcFormId</Id><Key>FSrcFormId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSRCFORMID</FieldName><PropertyName>SrcFormId</PropertyName></TextField>

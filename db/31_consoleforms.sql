@@ -1,7 +1,7 @@
 -- The H5 console's layouts as forms (IMainConsoleServer): a user's card layout (BOS_H5UserLayout: its groups of cards, each
 -- group's cards as a sub-entry), stored as the metadata service stores a form, over the tables of 30_console.sql.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_H5UserLayout', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_H5UserLayout</Id><Name>H5用户布局</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_H5UserLayout</Id><Name>H5用户布局</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_H5UserLayout</Id><Key>BOS_H5UserLayout</Key><Name>H5用户布局</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_H5USERLAYOUT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <BaseDataField><Id>FUserId</Id><Key>FUserId</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId</PropertyName><LookUpObjectID>SEC_User</LookUpObjectID></BaseDataField>
@@ -34,7 +34,7 @@ ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FCACHETYPE varc
 ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FSETCONDITION bytea;
 ALTER TABLE T_BAS_H5CARDLAYOUTDATACACHE ADD COLUMN IF NOT EXISTS FLOADDATA bytea;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_H5CardLayoutDataCache', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_H5CardLayoutDataCache</Id><Name>自定义界面缓存数据</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_H5CardLayoutDataCache</Id><Name>自定义界面缓存数据</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_H5CardLayoutDataCache</Id><Key>BOS_H5CardLayoutDataCache</Key><Name>自定义界面缓存数据</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_H5CARDLAYOUTDATACACHE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FForbitStatus</Id><Key>FForbitStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FFORBITSTATUS</FieldName><PropertyName>FForbitStatus</PropertyName></TextField>
@@ -75,7 +75,7 @@ CREATE TABLE IF NOT EXISTS T_BAS_H5CARDLAYOUTSOLUTIONROLE (FENTRYID bigint PRIMA
 ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONROLE ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_H5CARDLAYOUTSOLUTIONROLE ADD COLUMN IF NOT EXISTS FROLEID bigint NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_H5CardLayoutSolution', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_H5CardLayoutSolution</Id><Name>H5卡片布局方案</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_H5CardLayoutSolution</Id><Name>H5卡片布局方案</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_H5CardLayoutSolution</Id><Key>BOS_H5CardLayoutSolution</Key><Name>H5卡片布局方案</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_H5CARDLAYOUTSOLUTION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FCreateUserId</Id><Key>FCreateUserId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCREATEUSERID</FieldName><PropertyName>FCreateUserId</PropertyName></IntegerField>

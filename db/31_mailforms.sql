@@ -8,7 +8,7 @@ INSERT INTO T_META_LOOKUPCLASS (FFORMID, FID, FTABLENAME, FPKFIELDNAME, FPKFIELD
  ('BAS_MAILSERVER', 'BAS_MAILSERVER', 'T_BAS_MAILSERVER', 'FID', 0, 'FMAILSERVER', '')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BAS_MAILSERVER', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BAS_MAILSERVER</Id><Name>邮件服务器</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_MAILSERVER</Id><Name>邮件服务器</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_MAILSERVER</Id><Key>BAS_MAILSERVER</Key><Name>邮件服务器</Name><ElementType>400</ElementType><SubsysId>BOS</SubsysId><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_MAILSERVER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FMailServer</Id><Key>FMailServer</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMAILSERVER</FieldName><PropertyName>FMailServer</PropertyName></TextField>
@@ -23,7 +23,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BAS_MAILSERVER', 2052, '邮件服务器', NULL) ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BAS_MAILACCOUNTSETTING', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BAS_MAILACCOUNTSETTING</Id><Name>邮箱设置</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_MAILACCOUNTSETTING</Id><Name>邮箱设置</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_MAILACCOUNTSETTING</Id><Key>BAS_MAILACCOUNTSETTING</Key><Name>邮箱设置</Name><ElementType>400</ElementType><SubsysId>BOS</SubsysId><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_MAILACCOUNT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <UserField><Id>FUserId</Id><Key>FUserId</Key><ElementType>15</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId</PropertyName></UserField>

@@ -8,7 +8,7 @@ ALTER TABLE T_BD_MATERIAL ADD COLUMN IF NOT EXISTS FFORBIDSTATUS char(1) NOT NUL
 ALTER TABLE T_BD_MATERIAL ADD COLUMN IF NOT EXISTS FCREATEORGID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BD_MATERIAL ADD COLUMN IF NOT EXISTS FUSEORGID bigint NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_MATERIAL', 400, 'BD', '1', '1',
-'<FormMetadata><Id>BD_MATERIAL</Id><Name>物料</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_MATERIAL</Id><Name>物料</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BD</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_MATERIAL</Id><Key>BD_MATERIAL</Key><Name>物料</Name><ElementType>400</ElementType><PkFieldName>FMATERIALID</PkFieldName><MasterPKFieldName>FMASTERID</MasterPKFieldName><NumberFieldKey>FNumber</NumberFieldKey><UseOrgFieldKey>FUseOrgId</UseOrgFieldKey><CreateOrgFieldKey>FCreateOrgId</CreateOrgFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_MATERIAL</TableName><EntryPkFieldName>FMATERIALID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FMasterId</Id><Key>FMasterId</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMASTERID</FieldName><PropertyName>msterID</PropertyName></IntegerField>

@@ -8,7 +8,7 @@ ALTER TABLE T_BOS_EXCEPTIONMQSTORE ADD COLUMN IF NOT EXISTS FMQTYPE char(1);
 ALTER TABLE T_BOS_EXCEPTIONMQSTORE ADD COLUMN IF NOT EXISTS FMSGDATA text;
 ALTER TABLE T_BOS_EXCEPTIONMQSTORE ADD COLUMN IF NOT EXISTS FSERVICETYPE varchar(100);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ExceptionMqStore', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_ExceptionMqStore</Id><Name>异常消息</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ExceptionMqStore</Id><Name>异常消息</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ExceptionMqStore</Id><Key>BOS_ExceptionMqStore</Key><Name>异常消息</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>Int32</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BOS_EXCEPTIONMQSTORE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <UserField><Id>FSendUserId</Id><Key>FSendUserId</Key><ElementType>15</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSENDUSERID</FieldName><PropertyName>SendUserId</PropertyName></UserField>
@@ -32,7 +32,7 @@ ALTER TABLE T_BAS_MOBILEFORMCONFIGENTRY ADD COLUMN IF NOT EXISTS FSEQ int;
 ALTER TABLE T_BAS_MOBILEFORMCONFIGENTRY ADD COLUMN IF NOT EXISTS FFIELDKEY varchar(100);
 ALTER TABLE T_BAS_MOBILEFORMCONFIGENTRY ADD COLUMN IF NOT EXISTS FISHEADFIELD boolean NOT NULL DEFAULT false;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_MobileFormConfig', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_MobileFormConfig</Id><Name>移动单据配置</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_MobileFormConfig</Id><Name>移动单据配置</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_MobileFormConfig</Id><Key>BAS_MobileFormConfig</Key><Name>移动单据配置</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_MOBILEFORMCONFIG</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <EntryEntity><Id>FEntity</Id><Key>FEntity</Key><ElementType>35</ElementType><TableName>T_BAS_MOBILEFORMCONFIGENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><EntryName>BAS_MobileFormConfigEntry</EntryName><SeqFieldKey>FSEQ</SeqFieldKey></EntryEntity>
@@ -58,7 +58,7 @@ ALTER TABLE T_MOB_PUBLISHWXMENUDETAIL ADD COLUMN IF NOT EXISTS FSTATUS char(1) N
 ALTER TABLE T_MOB_PUBLISHWXMENUDETAIL ADD COLUMN IF NOT EXISTS FOFFICIALACCOUNT varchar(100);
 ALTER TABLE T_MOB_PUBLISHWXMENUDETAIL ADD COLUMN IF NOT EXISTS FAGENTID int NOT NULL DEFAULT -1;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('MOB_PublishWXMenuDetail', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>MOB_PublishWXMenuDetail</Id><Name>微信菜单明细</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>MOB_PublishWXMenuDetail</Id><Name>微信菜单明细</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>MOB_PublishWXMenuDetail</Id><Key>MOB_PublishWXMenuDetail</Key><Name>微信菜单明细</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MOB_PUBLISHWXMENUDETAIL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FMenuLevel</Id><Key>FMenuLevel</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMENULEVEL</FieldName><PropertyName>FMenuLevel</PropertyName></IntegerField>
@@ -85,7 +85,7 @@ ALTER TABLE T_MOB_PUBLISHKDWEIBOMENUDETAIL ADD COLUMN IF NOT EXISTS FSTATUS char
 ALTER TABLE T_MOB_PUBLISHKDWEIBOMENUDETAIL ADD COLUMN IF NOT EXISTS FOFFICIALACCOUNT varchar(100);
 ALTER TABLE T_MOB_PUBLISHKDWEIBOMENUDETAIL ADD COLUMN IF NOT EXISTS FAPPID varchar(100) NOT NULL DEFAULT '';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('MOB_PublishKDWeiboMenuDetail', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>MOB_PublishKDWeiboMenuDetail</Id><Name>公共号菜单明细</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>MOB_PublishKDWeiboMenuDetail</Id><Name>公共号菜单明细</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>MOB_PublishKDWeiboMenuDetail</Id><Key>MOB_PublishKDWeiboMenuDetail</Key><Name>公共号菜单明细</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MOB_PUBLISHKDWEIBOMENUDETAIL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <IntegerField><Id>FMenuLevel</Id><Key>FMenuLevel</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMENULEVEL</FieldName><PropertyName>FMenuLevel</PropertyName></IntegerField>

@@ -1,7 +1,7 @@
 -- The forms whose data rules narrow the object-type lists (ObjectTypeDataRuleRepository): the metadata design objects (BOS_IDE)
 -- and the print templates (BOS_Note), both rows of T_META_OBJECTTYPE, stored as the metadata service stores a form.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML)
-SELECT v.FID, 200, 'BOS', '1', '1', 0, '<FormMetadata><Id>' || v.FID || '</Id><Name>' || v.FNAME || '</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+SELECT v.FID, 200, 'BOS', '1', '1', 0, '<FormMetadata><Id>' || v.FID || '</Id><Name>' || v.FNAME || '</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>' || v.FID || '</Id><Key>' || v.FID || '</Key><Name>' || v.FNAME || '</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><Name>' || v.FNAME || '</Name><ElementType>34</ElementType><TableName>T_META_OBJECTTYPE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 </Elements></BusinessInfo>

@@ -13,7 +13,7 @@ ALTER TABLE T_BAS_ASSISTANTDATAENTRY_L ADD COLUMN IF NOT EXISTS FLOCALEID int NO
 ALTER TABLE T_BAS_ASSISTANTDATAENTRY_L ADD COLUMN IF NOT EXISTS FDATAVALUE varchar(255);
 ALTER TABLE T_BAS_ASSISTANTDATAENTRY_L ADD COLUMN IF NOT EXISTS FDESCRIPTION varchar(255);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ASSISTANTDATA', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_ASSISTANTDATA</Id><Name>辅助资料类别</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ASSISTANTDATA</Id><Name>辅助资料类别</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ASSISTANTDATA</Id><Key>BOS_ASSISTANTDATA</Key><Name>辅助资料类别</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_ASSISTANTDATA</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
@@ -24,7 +24,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BOS_ASSISTANTDATA', 2052, '辅助资料类别') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_ASSISTANTDATA_DETAIL', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_ASSISTANTDATA_DETAIL</Id><Name>辅助资料</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_ASSISTANTDATA_DETAIL</Id><Name>辅助资料</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_ASSISTANTDATA_DETAIL</Id><Key>BOS_ASSISTANTDATA_DETAIL</Key><Name>辅助资料</Name><ElementType>400</ElementType><PkFieldName>FENTRYID</PkFieldName><PkFieldType>String</PkFieldType><MasterPKFieldName>FMASTERID</MasterPKFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FDataValue</NameFieldKey><UseOrgFieldKey>FUseOrgId</UseOrgFieldKey><CreateOrgFieldKey>FCreateOrgId</CreateOrgFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_ASSISTANTDATAENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FMasterId</Id><Key>FMasterId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMASTERID</FieldName><PropertyName>msterID</PropertyName></TextField>

@@ -10,7 +10,7 @@ CREATE TABLE IF NOT EXISTS T_BAS_ALLOCATECPLANCYCLEDAY (FENTRYID bigint PRIMARY 
 ALTER TABLE T_BAS_ALLOCATECPLANCYCLEDAY ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_ALLOCATECPLANCYCLEDAY ADD COLUMN IF NOT EXISTS FDAY int NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_ALLOCATECPLANCYCLE', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_ALLOCATECPLANCYCLE</Id><Name>分配计划周期</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_ALLOCATECPLANCYCLE</Id><Name>分配计划周期</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_ALLOCATECPLANCYCLE</Id><Key>BAS_ALLOCATECPLANCYCLE</Key><Name>分配计划周期</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_ALLOCATECPLANCYCLE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUnit</Id><Key>FUnit</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUNIT</FieldName><PropertyName>UNIT</PropertyName></TextField>
@@ -33,7 +33,7 @@ ALTER TABLE T_ORG_AUTOALLOCPLANENTRY ADD COLUMN IF NOT EXISTS FID bigint NOT NUL
 ALTER TABLE T_ORG_AUTOALLOCPLANENTRY ADD COLUMN IF NOT EXISTS FSEQBASEID varchar(100);
 ALTER TABLE T_ORG_AUTOALLOCPLANENTRY ADD COLUMN IF NOT EXISTS FCHECKBASEINFO char(1) NOT NULL DEFAULT '0';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('ORG_AUTOALLOCATEPLAN', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>ORG_AUTOALLOCATEPLAN</Id><Name>基础资料自动分配计划</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>ORG_AUTOALLOCATEPLAN</Id><Name>基础资料自动分配计划</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>ORG_AUTOALLOCATEPLAN</Id><Key>ORG_AUTOALLOCATEPLAN</Key><Name>基础资料自动分配计划</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_ORG_AUTOALLOCATEPLAN</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>FNumber</PropertyName></TextField>
@@ -62,7 +62,7 @@ ALTER TABLE T_ORG_AUTOALLOCINFOENTRY ADD COLUMN IF NOT EXISTS FCREATEORGID bigin
 ALTER TABLE T_ORG_AUTOALLOCINFOENTRY ADD COLUMN IF NOT EXISTS FALLOCATEORGID bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_ORG_AUTOALLOCINFOENTRY ADD COLUMN IF NOT EXISTS FAUTOSUBMIT char(1) NOT NULL DEFAULT '0';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('ORG_AutoAllocInfo', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>ORG_AutoAllocInfo</Id><Name>基础资料自动分配方案</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>ORG_AutoAllocInfo</Id><Name>基础资料自动分配方案</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>ORG_AutoAllocInfo</Id><Key>ORG_AutoAllocInfo</Key><Name>基础资料自动分配方案</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_ORG_AUTOALLOCINFO</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FObjectTypeID</Id><Key>FObjectTypeID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOBJECTTYPEID</FieldName><PropertyName>ObjectTypeID_Id</PropertyName></TextField>
@@ -85,7 +85,7 @@ ALTER TABLE T_ORG_AUTOALLOCLOGINFO ADD COLUMN IF NOT EXISTS FSCHEMENAME varchar(
 ALTER TABLE T_ORG_AUTOALLOCLOGINFO ADD COLUMN IF NOT EXISTS FPLANNUMBER varchar(100);
 ALTER TABLE T_ORG_AUTOALLOCLOGINFO ADD COLUMN IF NOT EXISTS FPLANNAME varchar(255);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('ORG_AutoAllocateLogInfo', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>ORG_AutoAllocateLogInfo</Id><Name>自动分配日志</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>ORG_AutoAllocateLogInfo</Id><Name>自动分配日志</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>ORG_AutoAllocateLogInfo</Id><Key>ORG_AutoAllocateLogInfo</Key><Name>自动分配日志</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_ORG_AUTOALLOCLOGINFO</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FObjectTypeID</Id><Key>FObjectTypeID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FOBJECTTYPEID</FieldName><PropertyName>ObjectTypeID_Id</PropertyName></TextField>

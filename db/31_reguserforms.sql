@@ -8,7 +8,7 @@ ALTER TABLE T_SEC_REGUSERSYNCLOG ADD COLUMN IF NOT EXISTS FREGUSERNAME varchar(2
 ALTER TABLE T_SEC_REGUSERSYNCLOG ADD COLUMN IF NOT EXISTS FOPERATERESULT varchar(20);
 ALTER TABLE T_SEC_REGUSERSYNCLOG ADD COLUMN IF NOT EXISTS FDESCRIPTION varchar(500);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_RegUserSyncLog', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>SEC_RegUserSyncLog</Id><Name>注册用户同步日志</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>SEC_RegUserSyncLog</Id><Name>注册用户同步日志</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>SEC_RegUserSyncLog</Id><Key>SEC_RegUserSyncLog</Key><Name>注册用户同步日志</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_SEC_REGUSERSYNCLOG</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <BaseDataField><Id>FUserId</Id><Key>FUserId</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUSERID</FieldName><PropertyName>FUserId</PropertyName></BaseDataField>

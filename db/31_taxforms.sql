@@ -11,7 +11,7 @@ ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FSYNCCYCLE bigint N
 ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FTIME timestamp;
 ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FBILLSTATUS char(1) NOT NULL DEFAULT 'A';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_TaxAdministration', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_TaxAdministration</Id><Name>涉税数据同步方案</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_TaxAdministration</Id><Name>涉税数据同步方案</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_TaxAdministration</Id><Key>BAS_TaxAdministration</Key><Name>涉税数据同步方案</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_TAXADMINISTRATION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FBillNo</Id><Key>FBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></TextField>
@@ -33,7 +33,7 @@ ALTER TABLE T_BAS_EXCUTECYCLE4TAX ADD COLUMN IF NOT EXISTS FREPEATINTERVALDAY in
 ALTER TABLE T_BAS_EXCUTECYCLE4TAX ADD COLUMN IF NOT EXISTS FREPEATINTERVALWEEK int NOT NULL DEFAULT 1;
 ALTER TABLE T_BAS_EXCUTECYCLE4TAX ADD COLUMN IF NOT EXISTS FREPEATINTERVALMONTH int NOT NULL DEFAULT 1;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_ExcuteCycle4Tax', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_ExcuteCycle4Tax</Id><Name>涉税数据同步周期</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_ExcuteCycle4Tax</Id><Name>涉税数据同步周期</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_ExcuteCycle4Tax</Id><Key>BAS_ExcuteCycle4Tax</Key><Name>涉税数据同步周期</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_EXCUTECYCLE4TAX</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FUnit</Id><Key>FUnit</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FUNIT</FieldName><PropertyName>UNIT</PropertyName></TextField>
@@ -57,7 +57,7 @@ ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTETIME times
 ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTESTATUS char(1);
 ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTEREMARKS varchar(2000);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_SynInvoiceExecution', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_SynInvoiceExecution</Id><Name>涉税数据同步执行情况</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_SynInvoiceExecution</Id><Name>涉税数据同步执行情况</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_SynInvoiceExecution</Id><Key>BAS_SynInvoiceExecution</Key><Name>涉税数据同步执行情况</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYNINVOICEEXECUTION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FBillNo</Id><Key>FBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>FBillNo</PropertyName></TextField>
@@ -90,7 +90,7 @@ ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FID bigint NOT NULL DEFA
 ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FSEQ int NOT NULL DEFAULT 0;
 ALTER TABLE T_BD_TAXRULETAXMIX ADD COLUMN IF NOT EXISTS FTAXMIXID bigint NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TAXRULE', 400, 'BD', '1', '1',
-'<FormMetadata><Id>BD_TAXRULE</Id><Name>税务规则</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_TAXRULE</Id><Name>税务规则</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BD</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_TAXRULE</Id><Key>BD_TAXRULE</Key><Name>税务规则</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXRULE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <EntryEntity><Id>BD_TAXRULETAXMIX</Id><Key>BD_TAXRULETAXMIX</Key><ElementType>35</ElementType><TableName>T_BD_TAXRULETAXMIX</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
@@ -112,7 +112,7 @@ ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
 ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FNAME varchar(255);
 ALTER TABLE T_BD_TAXRATE ADD COLUMN IF NOT EXISTS FTAXRATE decimal(19,6) NOT NULL DEFAULT 0;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TaxRate', 400, 'BD', '1', '1',
-'<FormMetadata><Id>BD_TaxRate</Id><Name>税率</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_TaxRate</Id><Name>税率</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BD</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_TaxRate</Id><Key>BD_TaxRate</Key><Name>税率</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXRATE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
@@ -126,7 +126,7 @@ CREATE TABLE IF NOT EXISTS T_BD_TAXMIX (FTAXMIXID bigint PRIMARY KEY);
 ALTER TABLE T_BD_TAXMIX ADD COLUMN IF NOT EXISTS FNUMBER varchar(100);
 ALTER TABLE T_BD_TAXMIX ADD COLUMN IF NOT EXISTS FNAME varchar(255);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BD_TAXMIX', 400, 'BD', '1', '1',
-'<FormMetadata><Id>BD_TAXMIX</Id><Name>税组合</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BD_TAXMIX</Id><Name>税组合</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BD</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BD_TAXMIX</Id><Key>BD_TAXMIX</Key><Name>税组合</Name><ElementType>400</ElementType><PkFieldName>FTAXMIXID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BD_TAXMIX</TableName><EntryPkFieldName>FTAXMIXID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>

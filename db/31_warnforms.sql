@@ -18,7 +18,7 @@ ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FCONTENT text;
 ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FMERGETITLE varchar(2000);
 ALTER TABLE T_BAS_WARNMESSAGESET_L ADD COLUMN IF NOT EXISTS FOUTOFFTITLE varchar(2000);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnMessageSet', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnMessageSet</Id><Name>消息设置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnMessageSet</Id><Name>消息设置</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnMessageSet</Id><Key>BAS_WarnMessageSet</Key><Name>消息设置</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMESSAGESET</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FReceiverValue</Id><Key>FReceiverValue</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FRECEIVERVALUE</FieldName><PropertyName>ReceiverValue</PropertyName></TextField>
@@ -43,7 +43,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnMessageSet', 2052, '消息设置') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnExecuteDetail', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnExecuteDetail</Id><Name>监控执行记录</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnExecuteDetail</Id><Name>监控执行记录</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnExecuteDetail</Id><Key>BAS_WarnExecuteDetail</Key><Name>监控执行记录</Name><ElementType>200</ElementType><PkFieldName>FEXECUTERESULTID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNEXECUTERESULT</TableName><EntryPkFieldName>FEXECUTERESULTID</EntryPkFieldName></HeadEntity>
 <EntryEntity><Id>FEntity</Id><Key>FEntity</Key><ElementType>35</ElementType><TableName>T_BAS_WARNEXECUTEDETAIL</TableName><EntryPkFieldName>FDETAILID</EntryPkFieldName><EntryName>FEntity</EntryName></EntryEntity>
@@ -61,7 +61,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnExecute
 -- The alert display records (BAS_WarnDisplayMsg, WarnMsgDisplayChannel): a message row's data for one user, on T_BAS_WARNMSGDISPLAYDATA of 30_warn.sql.
 ALTER TABLE T_BAS_WARNMSGDISPLAYDATA ADD COLUMN IF NOT EXISTS FCREATETIME timestamp;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnDisplayMsg', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnDisplayMsg</Id><Name>监控消息展示</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnDisplayMsg</Id><Name>监控消息展示</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnDisplayMsg</Id><Key>BAS_WarnDisplayMsg</Key><Name>监控消息展示</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMSGDISPLAYDATA</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FidMsgID</Id><Key>FidMsgID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FIDMSGID</FieldName><PropertyName>FidMsgID</PropertyName></TextField>
@@ -76,7 +76,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnDisplay
 -- (WarnParserV2/V3.CreateWarnCondition read its table and key).
 CREATE TABLE IF NOT EXISTS T_BAS_WARNCONDITION (FID varchar(36) PRIMARY KEY);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnCondition', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnCondition</Id><Name>监控条件</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnCondition</Id><Name>监控条件</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnCondition</Id><Key>BAS_WarnCondition</Key><Name>监控条件</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNCONDITION</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 </Elements></BusinessInfo>
@@ -86,7 +86,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnConditi
 -- The alert messages a run saves (NomalWarnMessageChannel, the send handlers, WarnWriter): one merged message for each receiver
 -- (BAS_WARNMERGEMESSAGE, its title in every language) and its detail messages (BAS_WARNINSIDEMESSAGE), on the tables of 30_warn.sql.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WARNMERGEMESSAGE', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WARNMERGEMESSAGE</Id><Name>监控合并消息</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WARNMERGEMESSAGE</Id><Name>监控合并消息</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WARNMERGEMESSAGE</Id><Key>BAS_WARNMERGEMESSAGE</Key><Name>监控合并消息</Name><ElementType>200</ElementType><PkFieldName>FMESSAGEID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNMERGEMESSAGE</TableName><EntryPkFieldName>FMESSAGEID</EntryPkFieldName></HeadEntity>
 <MultiLangTextField><Id>FMergeTitle</Id><Key>FMergeTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FMERGETITLE</FieldName><PropertyName>FMergeTitle</PropertyName></MultiLangTextField>
@@ -103,7 +103,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WARNMERGEMESSAGE', 2052, '监控合并消息') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WARNINSIDEMESSAGE', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WARNINSIDEMESSAGE</Id><Name>监控消息明细</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WARNINSIDEMESSAGE</Id><Name>监控消息明细</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WARNINSIDEMESSAGE</Id><Key>BAS_WARNINSIDEMESSAGE</Key><Name>监控消息明细</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNINSIDEMESSAGE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <MultiLangTextField><Id>FTitle</Id><Key>FTitle</Key><ElementType>7</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLE</FieldName><PropertyName>FTitle</PropertyName></MultiLangTextField>
@@ -127,7 +127,7 @@ ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FUSERID bigint NOT NUL
 ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FNOTE varchar(2000);
 ALTER TABLE T_BAS_WARNEXECREMIND ADD COLUMN IF NOT EXISTS FISREAD char(1) NOT NULL DEFAULT '0';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnExecRemind', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnExecRemind</Id><Name>监控执行提醒</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnExecRemind</Id><Name>监控执行提醒</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnExecRemind</Id><Key>BAS_WarnExecRemind</Key><Name>监控执行提醒</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNEXECREMIND</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FWarnBillNo</Id><Key>FWarnBillNo</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FWARNBILLNO</FieldName><PropertyName>FWarnBillNo</PropertyName></TextField>
@@ -153,7 +153,7 @@ ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FUSERID bigint;
 ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FISSHOW char(1);
 ALTER TABLE T_BAS_WARNUSERCARD ADD COLUMN IF NOT EXISTS FSTATUS char(1);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnCardMsg', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnCardMsg</Id><Name>监控消息卡片</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnCardMsg</Id><Name>监控消息卡片</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnCardMsg</Id><Key>BAS_WarnCardMsg</Key><Name>监控消息卡片</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNCARDDISPLAYDATA</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FidMsgID</Id><Key>FidMsgID</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FIDMSGID</FieldName><PropertyName>FidMsgID</PropertyName></TextField>
@@ -185,7 +185,7 @@ ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FAUDITORID bigint NOT NULL
 ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FAUDITDATE timestamp;
 ALTER TABLE T_BAS_WARNOBJECT ADD COLUMN IF NOT EXISTS FDOCUMENTSTATUS char(1) NOT NULL DEFAULT 'A';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnObject', 400, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnObject</Id><Name>监控对象</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnObject</Id><Name>监控对象</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnObject</Id><Key>BAS_WarnObject</Key><Name>监控对象</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNOBJECT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>FNumber</PropertyName></TextField>
@@ -212,7 +212,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnObject', 2052, '监控对象') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnObjRegPlugin', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnObjRegPlugin</Id><Name>监控对象插件注册</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnObjRegPlugin</Id><Name>监控对象插件注册</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnObjRegPlugin</Id><Key>BAS_WarnObjRegPlugin</Key><Name>监控对象插件注册</Name><ElementType>200</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>Int32</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_WARNOBJPLUGIN</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FPluginName</Id><Key>FPluginName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPLUGINNAME</FieldName><PropertyName>FPluginName</PropertyName></TextField>
@@ -228,7 +228,7 @@ INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnObjRegP
 -- The alert system parameters (BAS_WarnSystemParameter: the data centre sending is enabled for, mail approval), read and saved through
 -- ISystemParameterService as BOS_XunTongConfig is (30_xuntongforms.sql); its values live in T_BAS_SYSPARAMETER.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_WarnSystemParameter', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_WarnSystemParameter</Id><Name>业务监控参数</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_WarnSystemParameter</Id><Name>业务监控参数</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_WarnSystemParameter</Id><Key>BAS_WarnSystemParameter</Key><Name>业务监控参数</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName></HeadEntity>
 <IntegerField><Id>AppVersion</Id><Key>AppVersion</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>AppVersion</PropertyName></IntegerField>

@@ -54,4 +54,23 @@ public class AutoAllocateTests
         Program.Call("OrganizationService", "Run", new JArray(new JObject { ["ScheduleId"] = "ORG_AUTOALLOCATEPLAN_8754" }));
         Assert.StartsWith("S|方案36|P36/计划36|没有可以分配的数据", Log("S36"));
     }
+
+    [Fact]
+    public void AReadableFilterSchemeSelectsTheOrgsRecordsWhoseAllocationStopsAtTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCATEPLAN WHERE FID = 8756; DELETE FROM T_ORG_AUTOALLOCPLANENTRY WHERE FID = 8756;"
+            + " DELETE FROM T_ORG_AUTOALLOCINFO WHERE FID = 8757; DELETE FROM T_ORG_AUTOALLOCINFOENTRY WHERE FID = 8757; DELETE FROM T_BAS_FILTERSCHEME WHERE FSCHEMEID = 't36all';"
+            + " DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 87911; DELETE FROM T_ORG_BDCTRLPOLICY WHERE FPOLICYID = 't36p'; DELETE FROM T_ORG_BDCTRLTORGENTRY WHERE FPOLICYID = 't36p';"
+            + " INSERT INTO T_ORG_AUTOALLOCATEPLAN (FID, FNUMBER, FALLOCATECYCLE, FSTATUS) VALUES (8756, 'P36B', 0, 'R');"
+            + " INSERT INTO T_ORG_AUTOALLOCPLANENTRY (FENTRYID, FID, FSEQBASEID, FCHECKBASEINFO) VALUES (87561, 8756, 'BD_Department', '1');"
+            + " INSERT INTO T_ORG_AUTOALLOCINFO (FID, FOBJECTTYPEID, FNUMBER, FLNAME, FSCHEMESTATUS, FRUNSTATUS, FISINCLUDEPLANE) VALUES (8757, 'BD_Department', 'S36B', '方案36B', '0', 'R', '1');"
+            + " INSERT INTO T_ORG_AUTOALLOCINFOENTRY (FENTRYID, FID, FAUTOFILTERID, FCREATEORGID, FALLOCATEORGID) VALUES (87571, 8757, 't36all', 8791, 8792);"
+            + " INSERT INTO T_BAS_FILTERSCHEME (FSCHEMEID, FFORMID, FSCHEME) VALUES ('t36all', 'BD_Department', '<SchemeEntity><FilterSetting>[]</FilterSetting></SchemeEntity>');"
+            + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FCREATEORGID, FUSEORGID, FDOCUMENTSTATUS) VALUES (87911, 'T36D', 87911, 8791, 8791, 'C');"
+            + " INSERT INTO T_ORG_BDCTRLPOLICY (FPOLICYID, FBASEDATATYPEID, FCREATEORGID) VALUES ('t36p', 'BD_Department', 8791);"
+            + " INSERT INTO T_ORG_BDCTRLTORGENTRY (FTARGETORGENTRYID, FPOLICYID, FTARGETORGID, FISFORBIDDEN) VALUES ('t36p1', 't36p', 8792, '0')");
+        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("OrganizationService", "Run", new JArray(new JObject { ["ScheduleId"] = "ORG_AUTOALLOCATEPLAN_8756" })));
+        Assert.Contains("licence does not allow the operation Allocate of BD_Department", refused.InnerException.Message);
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 87911");
+    }
 }

@@ -54,6 +54,8 @@ public class MetaDataServiceTests
         Assert.Equal("改名单据", (string)DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_META_OBJECTTYPE_L WHERE FID = 'BOS_TestBill' AND FLOCALEID = 2052", null));
         Assert.Equal(2, again.BusinessInfo.Entrys.Count);
         Assert.Equal("FEntity", again.BusinessInfo.GetField("FQty").EntityKey);
+        // The subsystem the stored form carries stays the form's own.
+        Assert.Equal("BOS", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSUBSYSID FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'", null));
     }
 
     [Fact]

@@ -53,6 +53,17 @@ public class MetaServicePlugInTests
     }
 
     [Fact]
+    public void ASavedBaseDataFormRecordsItsBaseDataTypeUnderItsId()
+    {
+        Form("T22_B5", "T_TEST_BILL", "'T22_B5', 100,", "'T22_B5', 400,", "<ModelTypeId>100</ModelTypeId>", "<ModelTypeId>400</ModelTypeId>",
+            "<ElementType>100</ElementType><PkFieldName>FID</PkFieldName>", "<ElementType>400</ElementType><PkFieldName>FID</PkFieldName><IsBaseDataTypeControl>true</IsBaseDataTypeControl>");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_BASEDATATYPE WHERE FBASEDATATYPEID = 'T22_B5'; DELETE FROM T_META_BASEDATATYPE_L WHERE FBASEDATATYPEID = 'T22_B5'");
+        Kingdee.BOS.App.Host.Program.Call("IMetaDataService", "Save", new Newtonsoft.Json.Linq.JArray("T22_B5"));
+        Assert.Equal("T22_B5|1|2|测试单据", DBUtils.ExecuteScalar<string>(ctx, "SELECT t.FNUMBER || '|' || t.FSTRATEGYTYPE || '|' || t.FDATATYPE || '|' || l.FNAME FROM T_META_BASEDATATYPE t"
+            + " JOIN T_META_BASEDATATYPE_L l ON l.FBASEDATATYPEID = t.FBASEDATATYPEID AND l.FLOCALEID = 2052 WHERE t.FBASEDATATYPEID = 'T22_B5'", null));
+    }
+
+    [Fact]
     public void APrintTemplateNamedAsAnotherOfTheSameFormIsNotSaved()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_NoteA', 'T22_NoteB'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID IN ('T22_NoteA', 'T22_NoteB');"

@@ -14,7 +14,7 @@ INSERT INTO T_ORG_BDCtrlPropEntry (FPROPENTRYID, FTARGETORGENTRYID, FKEY, FLOCKE
 INSERT INTO T_META_BASEDATATYPE (FBASEDATATYPEID, FNUMBER, FSTRATEGYTYPE) VALUES ('BOS_TestAllocBase', 'BOS_TestAllocBase', '3') ON CONFLICT DO NOTHING;
 DELETE FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestAllocBase';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestAllocBase', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestAllocBase</Id><Name>测试分配资料</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestAllocBase</Id><Name>测试分配资料</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestAllocBase</Id><Key>BOS_TestAllocBase</Key><Name>测试分配资料</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><MasterPKFieldName>FMASTERID</MasterPKFieldName>
 <NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey><CreateOrgFieldKey>FCreateOrgId</CreateOrgFieldKey><UseOrgFieldKey>FUseOrgId</UseOrgFieldKey>
 <IsBaseDataTypeControl>true</IsBaseDataTypeControl><InheritId>,BOS_OrgControlBDModel,</InheritId>

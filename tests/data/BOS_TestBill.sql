@@ -3,7 +3,7 @@ CREATE TABLE IF NOT EXISTS T_TEST_BILL (FID bigint PRIMARY KEY, FBILLNO varchar(
 CREATE TABLE IF NOT EXISTS T_TEST_BILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
 ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FJOINQTY decimal(23,10) DEFAULT 0, ADD COLUMN IF NOT EXISTS FROWCLOSE char(1) DEFAULT 'A';
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestBill', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestBill</Id><Name>测试单据</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestBill</Id><Name>测试单据</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><Name>测试单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <FormOperations>
 <FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName><Validations><RequiredValidation><Id>RequireMaterial</Id><Key>RequireMaterial</Key><EntityKey>FEntity</EntityKey><FieldKey>FMaterialName</FieldKey><DisplayToFieldKey>FMaterialName</DisplayToFieldKey></RequiredValidation></Validations></FormOperation>

@@ -7,7 +7,7 @@ DELETE FROM T_BOS_TESTGROUP; DELETE FROM T_BOS_TESTGROUP_L;
 INSERT INTO T_BOS_TESTGROUP (FID, FNUMBER, FGROUPID, FPARENTID) VALUES (1, 'G1', 'FGroup', 0), (2, 'G2', 'FGroup', 1), (3, 'X1', 'FOther', 0);
 INSERT INTO T_BOS_TESTGROUP_L (FID, FLOCALEID, FNAME) VALUES (1, 2052, '一组'), (2, 2052, '二组'), (3, 2052, '别组');
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestGroupBase', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestGroupBase</Id><Name>测试分组资料</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestGroupBase</Id><Name>测试分组资料</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestGroupBase</Id><Key>BOS_TestGroupBase</Key><Name>测试分组资料</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BOS_TESTGROUPBASE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>

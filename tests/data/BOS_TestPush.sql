@@ -6,7 +6,7 @@ ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FDATEUNIT varchar(20), 
 ALTER TABLE T_TEST_TGTBILLENTRY ADD COLUMN IF NOT EXISTS FMATERIALID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEUNITID bigint DEFAULT 0, ADD COLUMN IF NOT EXISTS FBASEQTY decimal(23,10), ADD COLUMN IF NOT EXISTS FAMOUNT decimal(23,10), ADD COLUMN IF NOT EXISTS FTAXRATE decimal(23,10);
 CREATE TABLE IF NOT EXISTS T_TEST_TGTBILLENTRY_LK (FLINKID bigint PRIMARY KEY, FENTRYID bigint, FFLOWID varchar(36), FFLOWLINEID int, FRULEID varchar(100), FSTABLENAME varchar(30), FSBILLID bigint, FSID bigint);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTgtBill', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestTgtBill</Id><Name>测试目标单</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestTgtBill</Id><Key>BOS_TestTgtBill</Key><Name>测试目标单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <LinkSet><IsNeedLinkTable>true</IsNeedLinkTable><LinkEntitys><LinkEntity><Id>FEntity_Link</Id><Key>FEntity_Link</Key><Name>关联</Name><TableName>T_TEST_TGTBILLENTRY_LK</TableName><EntryPkFieldName>FLINKID</EntryPkFieldName><ParentEntityKey>FEntity</ParentEntityKey></LinkEntity></LinkEntitys></LinkSet>
 <FormOperations><FormOperation><Id>Save</Id><Key>Save</Key><Name>保存</Name><Operation>Save</Operation><OperationId>8</OperationId><OperationName>保存</OperationName></FormOperation></FormOperations></Form>
@@ -144,7 +144,7 @@ ON CONFLICT DO NOTHING;
 -- A target bill whose main organisation the rule takes from the source bill's organisation.
 CREATE TABLE IF NOT EXISTS T_TEST_ORGBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FORGID bigint DEFAULT 0);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestOrgBill', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestOrgBill</Id><Name>测试组织单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestOrgBill</Id><Name>测试组织单</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestOrgBill</Id><Key>BOS_TestOrgBill</Key><Name>测试组织单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_TEST_ORGBILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <OrgField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><ElementType>14</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID><IsMainOrg>true</IsMainOrg></OrgField>

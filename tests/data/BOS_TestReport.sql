@@ -1,6 +1,6 @@
 -- Test data: a report whose data source is a Python plug-in, stored as the metadata service stores a form.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestReport', 500, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestReport</Id><Name>测试账表</Name><ModelTypeId>500</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestReport</Id><Name>测试账表</Name><ModelTypeId>500</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <SysReportForm><Id>BOS_TestReport</Id><Key>BOS_TestReport</Key><Name>测试账表</Name><ElementType>500</ElementType><SysReportServicePlugins>
 <PlugIn><ClassName>No.Such.ReportPlugIn</ClassName><PlugInType>0</PlugInType><IsEnabled>false</IsEnabled></PlugIn>
 <PlugIn><ClassName>Py</ClassName><PlugInType>1</PlugInType><IsEnabled>true</IsEnabled><PyScript><Script>

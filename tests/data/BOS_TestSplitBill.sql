@@ -2,7 +2,7 @@
 CREATE TABLE IF NOT EXISTS T_TEST_SPLITBILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1));
 CREATE TABLE IF NOT EXISTS T_TEST_SPLITBILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FQTY decimal(23,10), FCTRLQTY decimal(23,10), FSRCENTITYDISA varchar(255) DEFAULT '' NOT NULL);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestSplitBill', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestSplitBill</Id><Name>测试拆分单据</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestSplitBill</Id><Name>测试拆分单据</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestSplitBill</Id><Key>BOS_TestSplitBill</Key><Name>测试拆分单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <FormOperations><FormOperation><Id>Merge</Id><Key>Merge</Key><Name>合并</Name><Operation>Merge</Operation><OperationId>17</OperationId><OperationName>合并</OperationName></FormOperation></FormOperations></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_TEST_SPLITBILL</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>

@@ -16,12 +16,12 @@ INSERT INTO T_BD_MATERIALUNITCONVERT (FUNITCONVERTID, FMATERIALID, FCURRENTUNITI
 INSERT INTO T_META_TRACKERBILLTABLE (FTABLEID, FTABLENAME, FOBJECTTYPEID) VALUES (93411, 'T_TEST_STSRC', 'BOS_TestStSrc'), (93412, 'T_TEST_STSRCENTRY', 'BOS_TestStSrc'),
  (93413, 'T_TEST_STTGT', 'BOS_TestStTgt'), (93414, 'T_TEST_STTGTENTRY', 'BOS_TestStTgt') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestTracker', 0, 'BOS', '1', '1', 0,
-'<TrackerMetaData><Id>BOS_TestTracker</Id><Name>测试状态跟踪</Name><Tracker><Id>BOS_TestTracker</Id><Key>BOS_TestTracker</Key><Name>测试状态跟踪</Name><TableName>T_TEST_STTRACKER</TableName><SnapshotTableName>T_TEST_STSNAP</SnapshotTableName>
+'<TrackerMetaData><Id>BOS_TestTracker</Id><Name>测试状态跟踪</Name><SubSystemId>BOS</SubSystemId><Tracker><Id>BOS_TestTracker</Id><Key>BOS_TestTracker</Key><Name>测试状态跟踪</Name><TableName>T_TEST_STTRACKER</TableName><SnapshotTableName>T_TEST_STSNAP</SnapshotTableName>
 <States><BusinessStateElement><Id>s1</Id><Key>s1</Key><Name>订单</Name></BusinessStateElement><BusinessStateElement><Id>s2</Id><Key>s2</Key><Name>收货</Name></BusinessStateElement></States>
 <Links><StateLinkElement><Id>L12</Id><Key>L12</Key><Name>收货</Name><SourceState><Key>s1</Key></SourceState><TargetState><Key>s2</Key></TargetState><LinkGroup>G1</LinkGroup></StateLinkElement></Links></Tracker></TrackerMetaData>')
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestStSrc', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestStSrc</Id><Name>测试跟踪源单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestStSrc</Id><Name>测试跟踪源单</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestStSrc</Id><Key>BOS_TestStSrc</Key><Name>测试跟踪源单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <BillTrackers><BillTrackerElement><Id>T1</Id><Key>T1</Key><StateTrackerID>BOS_TestTracker</StateTrackerID><StateKey>s1</StateKey><WriteFieldKey>FQty</WriteFieldKey>
 <ViewStates><ViewStateElement><Id>V2</Id><Key>V2</Key><StateKey>s2</StateKey><ViewStateType>STAND</ViewStateType><ViewFieldKey>FLinkQty</ViewFieldKey><WriteBackFieldKey>FAuditQty</WriteBackFieldKey><PushHighLimitFieldKeyOrConst>0</PushHighLimitFieldKeyOrConst>
@@ -42,7 +42,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo></FormMetadata>')
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestStTgt', 100, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_TestStTgt</Id><Name>测试跟踪目标单</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_TestStTgt</Id><Name>测试跟踪目标单</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestStTgt</Id><Key>BOS_TestStTgt</Key><Name>测试跟踪目标单</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
 <LinkSet><IsNeedLinkTable>true</IsNeedLinkTable><LinkEntitys><LinkEntity><Id>FEntity_Link</Id><Key>FEntity_Link</Key><Name>关联</Name><TableName>T_TEST_STTGTENTRY_LK</TableName><EntryPkFieldName>FLINKID</EntryPkFieldName><ParentEntityKey>FEntity</ParentEntityKey></LinkEntity></LinkEntitys></LinkSet>
 <BillTrackers><BillTrackerElement><Id>T1</Id><Key>T1</Key><StateTrackerID>BOS_TestTracker</StateTrackerID><StateKey>s2</StateKey><WriteFieldKey>FQty</WriteFieldKey></BillTrackerElement></BillTrackers></Form>
