@@ -84,4 +84,17 @@ public class OrganizationPolicyTests
         Assert.False((bool)Program.Call("IOrganizationService", "IsBaseDataControlForbidden", new JArray("T76_BD", 7600, 7602)));
         Assert.Equal(new List<long> { 7600 }, (List<long>)Program.Call("IOrganizationService", "GetBDPolicyCreateOrg", new JArray("T76_BD")));
     }
+
+    [Fact]
+    public void APolicyLoadedThroughItsFormListsTheLockedAndUnlockedPropertiesOfATargetOrg()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_BDCTRLPOLICY WHERE FPOLICYID = 't76q'; DELETE FROM T_ORG_BDCTRLTORGENTRY WHERE FPOLICYID = 't76q'; DELETE FROM T_ORG_BDCTRLPROPENTRY WHERE FTARGETORGENTRYID = 't76q1';"
+            + " INSERT INTO T_ORG_BDCTRLPOLICY (FPOLICYID, FBASEDATATYPEID, FCREATEORGID) VALUES ('t76q', 'BD_Department', 7600);"
+            + " INSERT INTO T_ORG_BDCTRLTORGENTRY (FTARGETORGENTRYID, FPOLICYID, FTARGETORGID) VALUES ('t76q1', 't76q', 7601);"
+            + " INSERT INTO T_ORG_BDCTRLPROPENTRY (FPROPENTRYID, FTARGETORGENTRYID, FKEY, FLOCKED) VALUES ('t76k1', 't76q1', 'FNumber', '1'), ('t76k2', 't76q1', 'FName', '0'), ('t76k3', 't76q1', 'FLevel', '1')");
+        Assert.Equal(new List<string> { "FNumber" }, (List<string>)Program.Call("IOrganizationService", "GetBDCtrlLockFieldList", new JArray("BD_Department", 7600, 7601)));
+        Assert.Equal(new HashSet<string> { "FName" }, (HashSet<string>)Program.Call("IOrganizationService", "GetBDCtrlUnLockFieldList", new JArray("BD_Department", 7600, 7601)));
+        Assert.Empty((List<string>)Program.Call("IOrganizationService", "GetBDCtrlLockFieldList", new JArray("BD_Department", 7600, 7602)));
+        Assert.Null(Program.Call("IOrganizationService", "GetBaseDataControlPolicy", new JArray(7601, "BD_Department")));
+    }
 }

@@ -48,4 +48,16 @@ public class OrganizationTests
         Assert.Contains(7103L, ids);
         Assert.DoesNotContain(7102L, ids);
     }
+
+    [Fact]
+    public void AffiliationsAndOrganisationFunctionsAreReadThroughTheirForms()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AFFILIATION WHERE FAFFILIATIONID = 71; DELETE FROM T_ORG_AFFILIATIONENTRY WHERE FAFFILIATIONID = 71; DELETE FROM T_ORG_ORGFUNC WHERE FID IN (71, 72);"
+            + " INSERT INTO T_ORG_AFFILIATION (FAFFILIATIONID) VALUES (71); INSERT INTO T_ORG_AFFILIATIONENTRY (FENTRYID, FAFFILIATIONID, FORGID, FPARENTORGID) VALUES (711, 71, 7101, 7100);"
+            + " INSERT INTO T_ORG_ORGFUNC (FID, FNUMBER, FNAME) VALUES (71, 'T7F1', '销售'), (72, 'T7F2', '采购')");
+        Assert.Equal(7101L, ((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7101, 71)))[0]);
+        Assert.Empty((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7102, 71)));
+        var funcs = (List<Kingdee.BOS.BusinessEntity.Organizations.OrgFuncs>)Program.Call("IOrganizationService", "GetOrgFuncsInfo", new JArray());
+        Assert.Contains(funcs, f => f.Number == "T7F2" && f.Name == "采购");
+    }
 }

@@ -55,6 +55,32 @@ public class PasswordPolicyTests
     }
 
     [Fact]
+    public void TheRightPasswordLogsInUnderAStoredPolicyWhenNoTimeRuleAppliesToTheUser()
+    {
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        cache.ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8651; DELETE FROM T_SEC_TIMELIMITRULEAPPLY WHERE FUSERID = 8651; INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (8651, 'p51');"
+            + " DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'; INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS)"
+            + " VALUES ('SEC_PasswordPolicy', 0, 0, 0, '<SEC_PasswordPolicy><MinLength>6</MinLength><CharTypes>1,2</CharTypes></SEC_PasswordPolicy>')");
+        long userId = ctx.UserId;
+        string salt = ctx.Salt;
+        try
+        {
+            Program.Call("IPasswordPolicyService", "SetUserValidDate", new JArray(8651, "Abcd1234", "0", ""));
+            var user = DBUtils.ExecuteDynamicObject(ctx, "SELECT FPASSWORD, FMEMO FROM T_SEC_USER WHERE FUSERID = 8651")[0];
+            JObject given = new JObject { ["FUserID"] = 8651, ["FName"] = "p51", ["FPassword"] = (string)user["FPASSWORD"], ["FMEMO"] = (string)user["FMEMO"], ["FISLOCK"] = "0" };
+            Assert.Equal(Kingdee.BOS.Authentication.LoginResultType.Successful, ((Kingdee.BOS.Authentication.LoginResult)Program.Call("IPasswordPolicyService", "VerifyPassword", new JArray("Abcd1234", given))).LoginResultType);
+        }
+        finally
+        {
+            ctx.UserId = userId;
+            ctx.Salt = salt;
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'");
+            cache.ClearRegion();
+        }
+    }
+
+    [Fact]
     public void ANewPasswordIsStoredWithANewSaltAndKeptInTheHistory()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8641; DELETE FROM T_SEC_PASSWORDHISTORY WHERE FUSERID = 8641;"

@@ -57,4 +57,14 @@ public class StaffPostTests
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_USERPERMISSFILTER WHERE FUSERID = 90321; INSERT INTO T_BOS_USERPERMISSFILTER (FUSERID) VALUES (90321)");
         Assert.Contains(90321L, (List<long>)Program.Call("IStaffPostAboutService", "GetExtUesrId", new JArray()));
     }
+
+    [Fact]
+    public void AnIntegrationLogRowRecordsTheUserAndTheOperationCutToItsColumns()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_POSTROLEPLOG WHERE FREGUSERNAME = 't90u'");
+        Program.Call("IStaffPostAboutService", "SaveUpdateLog", new JArray("同步", "t90u", "ok", new string('x', 1200)));
+        var row = DBUtils.ExecuteDynamicObject(ctx, "SELECT FUSERID, FOPERATENAME, FOPERATERESULT, FDESCRIPTION FROM T_BAS_POSTROLEPLOG WHERE FREGUSERNAME = 't90u'")[0];
+        Assert.Equal(ctx.UserId, System.Convert.ToInt64(row["FUSERID"]));
+        Assert.Equal("同步|ok|1000", row["FOPERATENAME"] + "|" + row["FOPERATERESULT"] + "|" + ((string)row["FDESCRIPTION"]).Length);
+    }
 }

@@ -36,4 +36,16 @@ public class UserOftenFuncTests
         DBUtils.Execute(ctx, "INSERT INTO T_BAS_FUNCTION (FID, FSEQ, FCREATORID) VALUES (8311, 1, " + ctx.UserId + "), (8312, 2, " + ctx.UserId + "), (8313, 4, " + ctx.UserId + ")");
         Assert.Equal(3, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeq", new JArray()));
     }
+
+    [Fact]
+    public void ANewFavouriteIsSavedFromItsConsoleFunctionAtTheGivenPosition()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FUNCTION WHERE FSUBFUNCID = 't83det'; DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 't83det'; DELETE FROM T_META_CONSOLEDETAIL_L WHERE FDETAILFUNCID = 't83det';"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FNUMBER, FTHUMB) VALUES ('t83det', 'T83', 'T8');"
+            + " INSERT INTO T_META_CONSOLEDETAIL_L (FPKID, FDETAILFUNCID, FLOCALEID, FNAME) VALUES ('t83l', 't83det', " + ctx.UserLocale.LCID + ", '收藏')");
+        Assert.Null(Program.Call("IUserOftenFuncService", "NewOftenFunc", new JArray("t83none", 5)));
+        var func = (Kingdee.BOS.Core.Metadata.SystemElement.OftenFuncDetail)Program.Call("IUserOftenFuncService", "NewOftenFunc", new JArray("t83det", 5));
+        Assert.Equal("T83|T8|5|t83det", func.Number + "|" + func.ThumbnailName + "|" + func.Seq + "|" + func.DetailFunc);
+        Assert.Equal("收藏", DBUtils.ExecuteScalar<string>(ctx, "SELECT l.FNAME FROM T_BAS_FUNCTION f JOIN T_BAS_FUNCTION_L l ON l.FID = f.FID WHERE f.FSUBFUNCID = 't83det' AND f.FSEQ = 5 AND f.FCREATORID = " + ctx.UserId, null));
+    }
 }

@@ -182,4 +182,14 @@ public class WarnPlanTests
         Assert.Equal("示例插件", plugin.Description);
         Assert.Empty((List<WarnObjRegPluginModel>)Program.Call("IWarnObjectService", "GetWarnObjRegPluginList", new JArray("abc")));
     }
+
+    [Fact]
+    public void APlansSolutionInfoNamesItsDataSourceAndItsDisplaySettingsForm()
+    {
+        WarnObject("TW_Object", false);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNDISPLAYMAIN WHERE FWARNID = 'tw-p1'; INSERT INTO T_BAS_WARNDISPLAYMAIN (FID, FWARNID) VALUES (99101, 'tw-p1')");
+        var info = (Kingdee.BOS.Core.Warn.Message.WarnSolutionInfo)Program.Call("IWarnService", "GetWarnSolutionInfo", new JArray("tw-p1"));
+        Assert.Equal("TW_Object|99101|BAS_WarnSolution", info.WarnObject + "|" + info.WarnDetailShowSetId + "|" + info.DataSourceFormMetadata.Id);
+        Assert.Equal("T_BAS_WARNDISPLAYENTRY", info.WarnDetailShowSetMetadata.BusinessInfo.GetEntity("FEntity").TableName);
+    }
 }
