@@ -45,15 +45,12 @@ public class AllocateTests
         IOperationResult result = new AllocateService().Allocate(ctx, same);
         Assert.False(result.IsSuccess);
         Assert.Equal("分配组织与创建组织相同，不能进行分配！", Assert.Single(result.ValidationErrors).Message);
-        var other = new AllocateParameter(dept, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.Allocate, "Allocate") { DestOrgId = 9910, PkId = new List<object> { 9901 } };
+        var other = new AllocateParameter(dept, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.Allocate, "NoSuchOp") { DestOrgId = 9910, PkId = new List<object> { 9901 } };
         Assert.Equal("表单未定义操作中未指定操作代码，不能进行分配。", Assert.Throws<System.ApplicationException>(() => new AllocateService().Allocate(ctx, other)).Message);
-        // The department form with its allocation operation (as T9_Dept), given from the host by its id: the copy stops at the licence.
-        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T9_Dept'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML)"
-            + " SELECT 'T9_Dept', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, REPLACE(REPLACE(FKERNELXML, '</FormOperations>', '<FormOperation><Id>Allocate</Id><Key>Allocate</Key>"
-            + "<Operation>Allocate</Operation><OperationId>35</OperationId><OperationName>Allocate</OperationName></FormOperation></FormOperations>'), 'BD_Department', 'T9_Dept') FROM T_META_OBJECTTYPE WHERE FID = 'BD_Department'");
+        // The department form with its allocation operation, given from the host by its id, stops at the licence.
         var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("IAllocateService", "Allocate", JArray.Parse(
-            "[{'BusinessInfo':'T9_Dept','InheritPath':',BOS_OrgControlBDModel,','CreateOrgId':1,'AllocateType':0,'OperationNumber':'Allocate','DestOrgId':9910,'PkId':[9901]}]")));
-        Assert.Contains("operation Allocate of T9_Dept", refused.InnerException.Message);
+            "[{'BusinessInfo':'BD_Department','InheritPath':',BOS_OrgControlBDModel,','CreateOrgId':1,'AllocateType':0,'OperationNumber':'Allocate','DestOrgId':9910,'PkId':[9901]}]")));
+        Assert.Contains("operation Allocate of BD_Department", refused.InnerException.Message);
     }
 
     [Fact]
