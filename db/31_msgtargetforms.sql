@@ -1,7 +1,7 @@
 -- The SMS gateway's system parameters (BOS_SMSInterfaceConfig: address, account, vendor and the switch), read through
 -- ISystemParameterService as BOS_XunTongConfig is (30_xuntongforms.sql); its values live in T_BAS_SYSPARAMETER (SMSService).
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_SMSInterfaceConfig', 200, 'BOS', '1', '1',
-'<FormMetadata><Id>BOS_SMSInterfaceConfig</Id><Name>短信接口配置</Name><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_SMSInterfaceConfig</Id><Name>短信接口配置</Name><ModelTypeId>200</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_SMSInterfaceConfig</Id><Key>BOS_SMSInterfaceConfig</Key><Name>短信接口配置</Name><ElementType>200</ElementType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName></HeadEntity>
 <TextField><Id>URL</Id><Key>URL</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><PropertyName>URL</PropertyName></TextField>
@@ -25,7 +25,7 @@ ALTER TABLE T_MOB_WXMESSAGELOGS ADD COLUMN IF NOT EXISTS FAGENTID int NOT NULL D
 ALTER TABLE T_MOB_WXMESSAGELOGS ADD COLUMN IF NOT EXISTS FERRCODE int NOT NULL DEFAULT 0;
 ALTER TABLE T_MOB_WXMESSAGELOGS ADD COLUMN IF NOT EXISTS FERRMSG varchar(2000);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('MOB_WXMessageLogs', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>MOB_WXMessageLogs</Id><Name>企业微信消息日志</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>MOB_WXMessageLogs</Id><Name>企业微信消息日志</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>MOB_WXMessageLogs</Id><Key>MOB_WXMessageLogs</Key><Name>企业微信消息日志</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_MOB_WXMESSAGELOGS</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FTitle</Id><Key>FTitle</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTITLE</FieldName><PropertyName>FTitle</PropertyName></TextField>
@@ -61,7 +61,7 @@ ALTER TABLE T_BAS_TARGETEXECUTERESULT_L ADD COLUMN IF NOT EXISTS FID varchar(36)
 ALTER TABLE T_BAS_TARGETEXECUTERESULT_L ADD COLUMN IF NOT EXISTS FLOCALEID int;
 ALTER TABLE T_BAS_TARGETEXECUTERESULT_L ADD COLUMN IF NOT EXISTS FTARGETNAME varchar(255);
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_TargetExecuteResult', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_TargetExecuteResult</Id><Name>指标计算执行结果</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_TargetExecuteResult</Id><Name>指标计算执行结果</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_TargetExecuteResult</Id><Key>BAS_TargetExecuteResult</Key><Name>指标计算执行结果</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_TARGETEXECUTERESULT</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FTargetId</Id><Key>FTargetId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTARGETID</FieldName><PropertyName>FTargetId_Id</PropertyName></TextField>
@@ -82,7 +82,7 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_TargetExecuteResult', 2052, '指标计算执行结果') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_TargetValue', 100, 'BOS', '1', '1',
-'<FormMetadata><Id>BAS_TargetValue</Id><Name>指标值</Name><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BAS_TargetValue</Id><Name>指标值</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_TargetValue</Id><Key>BAS_TargetValue</Key><Name>指标值</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><PkFieldType>String</PkFieldType></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_TARGETVALUE</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FTargetId</Id><Key>FTargetId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTARGETID</FieldName><PropertyName>FTargetId_Id</PropertyName></TextField>
