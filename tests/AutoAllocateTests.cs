@@ -71,6 +71,6 @@ public class AutoAllocateTests
             + " INSERT INTO T_ORG_BDCTRLTORGENTRY (FTARGETORGENTRYID, FPOLICYID, FTARGETORGID, FISFORBIDDEN) VALUES ('t36p1', 't36p', 8792, '0')");
         var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("OrganizationService", "Run", new JArray(new JObject { ["ScheduleId"] = "ORG_AUTOALLOCATEPLAN_8756" })));
         Assert.Contains("licence does not allow the operation Allocate of BD_Department", refused.InnerException.Message);
-        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 87911");
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 87911; DELETE FROM T_ORG_BDCTRLPOLICY WHERE FPOLICYID = 't36p'; DELETE FROM T_ORG_BDCTRLTORGENTRY WHERE FPOLICYID = 't36p'");
     }
 }
