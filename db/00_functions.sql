@@ -102,9 +102,11 @@ CREATE OR REPLACE VIEW USER_CONSTRAINTS AS
 CREATE OR REPLACE VIEW USER_CONS_COLUMNS AS
     SELECT upper(constraint_name)::citext AS CONSTRAINT_NAME, upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, ordinal_position AS POSITION
     FROM information_schema.key_column_usage WHERE table_schema = current_schema();
+-- DATA_LENGTH is never empty, as Oracle's is not: a text's length (an unbounded text's most bytes), a number's precision, else the type's stored size (a timestamp's 8).
+DROP VIEW IF EXISTS USER_TAB_COLUMNS;
 CREATE OR REPLACE VIEW USER_TAB_COLUMNS AS
     SELECT upper(table_name)::citext AS TABLE_NAME, upper(column_name)::citext AS COLUMN_NAME, upper(data_type) AS DATA_TYPE,
-        COALESCE(character_maximum_length, numeric_precision) AS DATA_LENGTH, numeric_precision AS DATA_PRECISION, numeric_scale AS DATA_SCALE,
+        COALESCE(character_maximum_length, numeric_precision, character_octet_length, (SELECT typlen FROM pg_type WHERE typname = udt_name AND typlen > 0), 0) AS DATA_LENGTH, numeric_precision AS DATA_PRECISION, numeric_scale AS DATA_SCALE,
         CASE is_nullable WHEN 'YES' THEN 'Y' ELSE 'N' END AS NULLABLE, column_default AS DATA_DEFAULT
     FROM information_schema.columns WHERE table_schema = current_schema();
 CREATE OR REPLACE VIEW USER_INDEXES AS

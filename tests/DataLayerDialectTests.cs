@@ -13,6 +13,8 @@ using Xunit;
 // The stand-in data layer runs the code's SQL Server, KSQL and Oracle forms on PostgreSQL: IF batches, catalogue names, table parameters, the reader's schema table and transactions.
 public class DataLayerDialectTests
 {
+    private static readonly string Dir = System.IO.Path.GetDirectoryName(new Uri(typeof(DataLayerDialectTests).Assembly.CodeBase).LocalPath);
+
     private readonly Context ctx = Program.Start();
 
     [Fact]
@@ -198,5 +200,95 @@ public class DataLayerDialectTests
         Assert.Equal("", DBUtils.ExecuteScalar<string>(ctx, "SELECT ISNULL(MAX(FPARAMETEROBJID), '') FROM T_BAS_SYSPARAMETER WHERE 1 = 0"));
         Assert.Equal(0L, DBUtils.ExecuteScalar<object>(ctx, "SELECT ISNULL(MAX(FACCTBOOKID), 0) FROM T_BAS_SYSPARAMETER WHERE 1 = 0"));
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'dl_Param'; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 7261");
+    }
+
+    [Fact]
+    public void ADataMigrationPageIsCutByTheRowNumberAliasOfItsOwnTable()
+    {
+        // Row_Number() ... as [RowNum] where [RowNum]>n is SQL Server's alias, not Oracle's ROWNUM, and the FID of the paging subquery is its own table's.
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(Dir, "data", "BOS_TestBill.sql")) + "; DELETE FROM T_TEST_BILL WHERE FID IN (7901, 7902);"
+            + " INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (7901, 'dl-m1', 'A'), (7902, 'dl-m2', 'A')");
+        long page = DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_TEST_BILL WHERE FID < 7902", 0L);
+        var result = (Kingdee.BOS.Core.InputOutput.DataMigrationOperationResult)Program.Call("IInOutDataService", "ImportDataFromTempTable",
+            JArray.Parse("[{Meta:'BOS_TestBill',TempMeta:'BOS_TestBill',PageIndex:" + page + ",PageSize:1}]"));
+        // The page's one bill is read; its save stops at the licence check.
+        Assert.Equal("dl-m2", Assert.Single(result.ErrorRecords).Number);
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (7901, 7902)");
+    }
+
+    [Fact]
+    public void AnUpdateNamingItsSetColumnByItsTableFillsTheTopClassOfAssistantData()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM WHERE FID = 'dl_sub'; DELETE FROM T_BAS_ASSISTANTDATA WHERE FID = 'dl_ast';"
+            + " INSERT INTO T_META_SUBSYSTEM (FID, FTOPCLASSID) VALUES ('dl_sub', 'dl_top'); INSERT INTO T_BAS_ASSISTANTDATA (FID, FNUMBER, FSUBSYSTEMID) VALUES ('dl_ast', 'dl', 'dl_sub')");
+        Program.Call("AssistantDataPIDService", "Clear", new JArray());
+        Assert.Equal("dl_top", DBUtils.ExecuteScalar<string>(ctx, "SELECT FTOPCLASSID FROM T_BAS_ASSISTANTDATA WHERE FID = 'dl_ast'"));
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM WHERE FID = 'dl_sub'; DELETE FROM T_BAS_ASSISTANTDATA WHERE FID = 'dl_ast'");
+    }
+
+    [Fact]
+    public void ABaseDataRecordInUseIsFoundThroughTheNoLockHintAndTheTopOfEachArmOfAUnion()
+    {
+        // One id and two referring tables: SELECT TOP 1 ... FROM T1 WITH(NOLOCK) ... UNION ALL SELECT TOP 1 ...
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID = 'BD_Department' AND FOBJECTTYPEID IN ('SEC_User', 'BOS_ObjectType'); DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 7931;"
+            + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID) VALUES (7931, 'dl931', 7931);"
+            + " INSERT INTO T_META_OBJECTTYPEREF (FOBJECTTYPEID, FREFOBJECTTYPEID, FTABLENAME, FFIELDNAME) VALUES ('SEC_User', 'BD_Department', 'T_SEC_USER', 'FUSERID'),"
+            + " ('BOS_ObjectType', 'BD_Department', 'T_BD_DEPARTMENT', 'FMASTERID')");
+        var refs = (List<Kingdee.BOS.Core.Base.Object.BaseDataRefResult>)Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[7931],'System.Int64',null,1]"));
+        Assert.Equal("7931", Assert.Single(refs).Id.ToString());
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID = 'BD_Department' AND FOBJECTTYPEID IN ('SEC_User', 'BOS_ObjectType'); DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 7931");
+    }
+
+    [Fact]
+    public void OraclesNextValueFromDualDrawsFromTheSequence()
+    {
+        // The seed repair's step: alter the increment, draw once, set it back.
+        DBUtils.Execute(ctx, "DROP SEQUENCE IF EXISTS DL_SEQ; CREATE SEQUENCE DL_SEQ START 10; ALTER SEQUENCE DL_SEQ INCREMENT BY 90");
+        DBUtils.Execute(ctx, "/*dialect*/ select DL_SEQ.nextval from dual");
+        DBUtils.Execute(ctx, "ALTER SEQUENCE DL_SEQ INCREMENT BY 1");
+        Assert.Equal(11L, DBUtils.ExecuteScalar<long>(ctx, "SELECT nextval('DL_SEQ')", 0L));
+        DBUtils.Execute(ctx, "DROP SEQUENCE DL_SEQ");
+    }
+
+    [Fact]
+    public void TheExtensionsOfAFormAreWalkedThroughTheJoinOfItsNamesBeforeTheUnionAddsTheFormItself()
+    {
+        // CONNECT BY over a join, filtered after the walk (an extension under a copy is still found), then UNION ALL.
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE_L WHERE FID LIKE 'dl_f%'; DELETE FROM T_META_OBJECTTYPE WHERE FID LIKE 'dl_f%';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FDEVTYPE, FBASEOBJECTID) VALUES ('dl_f0', 100, 0, ' '), ('dl_f1', 100, 2, 'dl_f0'), ('dl_f2', 100, 0, 'dl_f0'), ('dl_f3', 100, 2, 'dl_f2');"
+            + " INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('dl_f0', 2052, 'f0'), ('dl_f1', 2052, 'f1'), ('dl_f2', 2052, 'f2'), ('dl_f3', 2052, 'f3'), ('dl_f1', 1033, 'e1')");
+        var nodes = (List<Kingdee.BOS.Core.Objects.Metadata.ObjectTypeNode>)Program.Call("IMetaDataService", "GetObjectTypeNodes", new JArray("dl_f0"));
+        Assert.Equal(new[] { "dl_f0", "dl_f1", "dl_f3" }, nodes.Select(n => n.Id).OrderBy(id => id).ToArray());
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE_L WHERE FID LIKE 'dl_f%'; DELETE FROM T_META_OBJECTTYPE WHERE FID LIKE 'dl_f%'");
+    }
+
+    [Fact]
+    public void TheOracleCatalogueGivesTextAndTimestampColumnsALength()
+    {
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMPDLLEN; CREATE TABLE TMPDLLEN (FID INT PRIMARY KEY, FTEXT TEXT, FDATE TIMESTAMP)");
+        var schema = (Dictionary<string, Kingdee.BOS.Core.DbSchema.DbTableSchema>)Program.Call("IDBService", "GetTableSchema", new JArray { new JArray("TMPDLLEN") });
+        Assert.Contains(schema["TMPDLLEN"].Columns, c => c.Name == "FTEXT" && c.Length > 0);
+        Assert.Contains(schema["TMPDLLEN"].Columns, c => c.Name == "FDATE" && c.Length == 8);
+        DBUtils.Execute(ctx, "DROP TABLE TMPDLLEN");
+    }
+
+    [Fact]
+    public void ACountIsReadAsAnIntegerAsOnSqlServer()
+    {
+        // PostgreSQL's count(*) is a bigint; the chat platform's error log reads it with GetInt32.
+        using (var reader = DBUtils.ExecuteReader(ctx, "SELECT count(*) AS errorcount FROM (VALUES (1), (2)) v(x)"))
+        {
+            Assert.True(reader.Read());
+            Assert.Equal(2, reader.GetInt32(0));
+        }
+    }
+
+    [Fact]
+    public void ATextInSeveralLanguagesGivenAsAStringIsStoredInTheUsersLocale()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNAPPSETTINGFIELD WHERE FLAPPSETID = 7941");
+        Program.Call("IWarnAppSettingFieldService", "AddGetWarnAppSettingFiled", JArray.Parse("[{LappsetId:7941,Field:'FBillNo',Butype:1,key:'k',Name:{'1033':'Bill No','2052':'单据编号'},Apptype:1}]"));
+        Assert.Equal("单据编号", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNAME FROM T_BAS_WARNAPPSETTINGFIELD WHERE FLAPPSETID = 7941"));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNAPPSETTINGFIELD WHERE FLAPPSETID = 7941");
     }
 }

@@ -32,6 +32,15 @@ namespace Kingdee.BOS.App.Data
         // the alias and the other table's condition goes to the WHERE.
         private static readonly Regex UpdateJoinRegex = new Regex(@"\bUPDATE\s+([\w.]+)\s+SET\s+([^;]*?)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+([^;]*?)(?:\s+WHERE\s+([^;]*?))?\s*(?=;|$)", RegexOptions.IgnoreCase);
 
+        // UPDATE T [alias] SET T.a = ...: PostgreSQL names the SET columns without their table.
+        private static readonly Regex UpdateQualifiedSetRegex = new Regex(@"\bUPDATE\s+([\w.]+)(?:\s+(?!SET\b)(\w+))?\s+SET\s+(?=(?:\1|\2)\.\w+\s*=)", RegexOptions.IgnoreCase);
+
+        // The SQL Server table hint WITH(NOLOCK): PostgreSQL's readers never wait for writers.
+        private static readonly Regex NoLockRegex = new Regex(@"\s*\bWITH\s*\(\s*NOLOCK\s*\)", RegexOptions.IgnoreCase);
+
+        // Oracle's <sequence>.NEXTVAL [FROM DUAL] is nextval('<sequence>').
+        private static readonly Regex NextvalRegex = new Regex(@"\b(\w+)\.NEXTVAL\b(\s+FROM\s+DUAL\b)?", RegexOptions.IgnoreCase);
+
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
         // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql; DATEDIFF(a, b) names no part.
@@ -129,17 +138,17 @@ namespace Kingdee.BOS.App.Data
 
         public static int Execute(Context ctx, string strSQL, IEnumerable<SqlParam> paramList)
         {
-            return Run(cmd => cmd.ExecuteNonQuery(), strSQL, paramList, CommandType.Text, 0, false);
+            return Run(ctx, cmd => cmd.ExecuteNonQuery(), strSQL, paramList, CommandType.Text, 0, false);
         }
 
         public static int ExecuteWithTime(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, int commandTimeout)
         {
-            return Run(cmd => cmd.ExecuteNonQuery(), strSQL, paramList, CommandType.Text, commandTimeout, false);
+            return Run(ctx, cmd => cmd.ExecuteNonQuery(), strSQL, paramList, CommandType.Text, commandTimeout, false);
         }
 
         public static int ExecuteWithNewCn(Context ctx, string strSQL, bool newConnection)
         {
-            return Run(cmd => cmd.ExecuteNonQuery(), strSQL, null, CommandType.Text, 0, newConnection);
+            return Run(ctx, cmd => cmd.ExecuteNonQuery(), strSQL, null, CommandType.Text, 0, newConnection);
         }
 
         public static int ExecuteBatch(Context ctx, List<SqlObject> sqlObjects)
@@ -197,7 +206,7 @@ namespace Kingdee.BOS.App.Data
 
         public static object ExecuteScalar(Context ctx, string strSQL, IEnumerable<SqlParam> paramList)
         {
-            return Run(cmd => cmd.ExecuteScalar(), strSQL, paramList, CommandType.Text, 0, false);
+            return Run(ctx, cmd => cmd.ExecuteScalar(), strSQL, paramList, CommandType.Text, 0, false);
         }
 
         public static T ExecuteScalar<T>(Context ctx, string strSQL)
@@ -267,12 +276,12 @@ namespace Kingdee.BOS.App.Data
         public static IDataReader ExecuteReader(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType, CommandBehavior behavior = CommandBehavior.Default)
         {
             // The rows are read at once, so the connection is free again for the caller's next command.
-            return new SchemaReader(Load(strSQL, paramList, cmdType).CreateDataReader(), () => GetSchemaTable(strSQL, paramList, cmdType));
+            return new SchemaReader(Load(ctx, strSQL, paramList, cmdType).CreateDataReader(), () => GetSchemaTable(ctx, strSQL, paramList, cmdType));
         }
 
         public static IEnumerable<IDataRecord> ExecuteEnumerable(Context ctx, string strSQL, CommandType cmdType = CommandType.Text, params SqlParam[] paramList)
         {
-            using (DataTableReader reader = Load(strSQL, paramList, cmdType).CreateDataReader())
+            using (DataTableReader reader = Load(ctx, strSQL, paramList, cmdType).CreateDataReader())
             {
                 while (reader.Read())
                 {
@@ -298,7 +307,7 @@ namespace Kingdee.BOS.App.Data
 
         public static void ExecuteDataSet(Context ctx, string strSQL, DataSet dataSet, string tableName, IEnumerable<SqlParam> paramList)
         {
-            DataTable table = Load(strSQL, paramList, CommandType.Text);
+            DataTable table = Load(ctx, strSQL, paramList, CommandType.Text);
             table.TableName = tableName;
             dataSet.Tables.Add(table);
         }
@@ -317,7 +326,7 @@ namespace Kingdee.BOS.App.Data
         public static DataSet ExecuteDataSet(Context ctx, CommandType cmdType, string strSQL, IEnumerable<SqlParam> paramList)
         {
             DataSet dataSet = new DataSet();
-            foreach (DataTable table in LoadAll(strSQL, paramList, cmdType))
+            foreach (DataTable table in LoadAll(ctx, strSQL, paramList, cmdType))
             {
                 dataSet.Tables.Add(table);
             }
@@ -327,7 +336,7 @@ namespace Kingdee.BOS.App.Data
         // Each row becomes a DynamicObject: of the given type (columns it lacks are left out), else of a type made from the columns.
         public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string strSQL, IDataEntityType dt = null, IDictionary<string, Type> propertyTypeMaps = null, CommandType cmdType = CommandType.Text, params SqlParam[] commandParameters)
         {
-            DataTable table = Load(strSQL, commandParameters, cmdType);
+            DataTable table = Load(ctx, strSQL, commandParameters, cmdType);
             DynamicObjectType type = dt as DynamicObjectType;
             if (type == null)
             {
@@ -513,7 +522,7 @@ namespace Kingdee.BOS.App.Data
 
         // The schema table of the platform's reader: ColumnName, ColumnSize, NumbericScale, DataTypeName and an integer ProviderType in the platform's type names,
         // AllowDBNull and IsKey as booleans, and DefaultValue, read from PostgreSQL's description of the statement.
-        private static DataTable GetSchemaTable(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
+        private static DataTable GetSchemaTable(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
             DataTable schema = new DataTable("SchemaTable");
             schema.Columns.Add("ColumnName", typeof(string));
@@ -526,7 +535,7 @@ namespace Kingdee.BOS.App.Data
             schema.Columns.Add("AllowDBNull", typeof(bool));
             schema.Columns.Add("IsKey", typeof(bool));
             schema.Columns.Add("DefaultValue", typeof(string));
-            return Run(command =>
+            return Run(ctx, command =>
             {
                 using (NpgsqlDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
                 {
@@ -581,7 +590,8 @@ namespace Kingdee.BOS.App.Data
             public override float GetFloat(int ordinal) { return this.rows.GetFloat(ordinal); }
             public override Guid GetGuid(int ordinal) { return this.rows.GetGuid(ordinal); }
             public override short GetInt16(int ordinal) { return this.rows.GetInt16(ordinal); }
-            public override int GetInt32(int ordinal) { return this.rows.GetInt32(ordinal); }
+            // count(*) is a bigint here where SQL Server's is an int: a bigint that fits is read as the platform's reader gives it there.
+            public override int GetInt32(int ordinal) { object value = this.rows.GetValue(ordinal); return value is long ? checked((int)(long)value) : this.rows.GetInt32(ordinal); }
             public override long GetInt64(int ordinal) { return this.rows.GetInt64(ordinal); }
             public override string GetName(int ordinal) { return this.rows.GetName(ordinal); }
             public override int GetOrdinal(string name) { return this.rows.GetOrdinal(name); }
@@ -593,7 +603,7 @@ namespace Kingdee.BOS.App.Data
             public override bool Read() { return this.rows.Read(); }
         }
 
-        private static T Run<T>(Func<NpgsqlCommand, T> action, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout, bool newConnection)
+        private static T Run<T>(Context ctx, Func<NpgsqlCommand, T> action, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout, bool newConnection)
         {
             NpgsqlTransaction transaction = newConnection ? null : KDTransactionScope.CurrentTransaction;
             NpgsqlConnection connection = transaction != null ? transaction.Connection : OpenConnection();
@@ -603,7 +613,7 @@ namespace Kingdee.BOS.App.Data
                 List<BatchNode> batch = cmdType == CommandType.Text ? ParseBatch(strSQL) : null;
                 if (batch == null)
                 {
-                    return Run(action, connection, transaction, Rewrite(strSQL), paramList, cmdType, commandTimeout);
+                    return Run(ctx, action, connection, transaction, Rewrite(strSQL), paramList, cmdType, commandTimeout);
                 }
                 // An IF batch: each condition is asked of the database when it is reached, and the statements of the branches taken run in order.
                 List<string> chosen = new List<string>();
@@ -611,12 +621,12 @@ namespace Kingdee.BOS.App.Data
                 {
                     if (chosen.Count > 0)
                     {
-                        Run(cmd => cmd.ExecuteNonQuery(), connection, transaction, string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
+                        Run(ctx, cmd => cmd.ExecuteNonQuery(), connection, transaction, string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
                         chosen.Clear();
                     }
-                    return Convert.ToInt32(Run(cmd => cmd.ExecuteScalar(), connection, transaction, "SELECT CASE WHEN " + Rewrite(condition) + " THEN 1 ELSE 0 END", paramList, cmdType, commandTimeout)) == 1;
+                    return Convert.ToInt32(Run(ctx, cmd => cmd.ExecuteScalar(), connection, transaction, "SELECT CASE WHEN " + Rewrite(condition) + " THEN 1 ELSE 0 END", paramList, cmdType, commandTimeout)) == 1;
                 });
-                return Run(action, connection, transaction, chosen.Count == 0 ? "DO $$ BEGIN END $$" : string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
+                return Run(ctx, action, connection, transaction, chosen.Count == 0 ? "DO $$ BEGIN END $$" : string.Join(";\n", chosen), paramList, cmdType, commandTimeout);
             }
             finally
             {
@@ -627,9 +637,9 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
-        private static T Run<T>(Func<NpgsqlCommand, T> action, NpgsqlConnection connection, NpgsqlTransaction transaction, string sql, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout)
+        private static T Run<T>(Context ctx, Func<NpgsqlCommand, T> action, NpgsqlConnection connection, NpgsqlTransaction transaction, string sql, IEnumerable<SqlParam> paramList, CommandType cmdType, int commandTimeout)
         {
-            using (NpgsqlCommand command = CreateCommand(connection, transaction, sql, paramList, cmdType))
+            using (NpgsqlCommand command = CreateCommand(ctx, connection, transaction, sql, paramList, cmdType))
             {
                 if (commandTimeout > 0)
                 {
@@ -869,14 +879,14 @@ namespace Kingdee.BOS.App.Data
             return sql.Length;
         }
 
-        private static DataTable Load(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
+        private static DataTable Load(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
-            return LoadAll(strSQL, paramList, cmdType).FirstOrDefault() ?? new DataTable();
+            return LoadAll(ctx, strSQL, paramList, cmdType).FirstOrDefault() ?? new DataTable();
         }
 
-        private static List<DataTable> LoadAll(string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
+        private static List<DataTable> LoadAll(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
-            return Run(command =>
+            return Run(ctx, command =>
             {
                 List<DataTable> tables = new List<DataTable>();
                 using (NpgsqlDataReader reader = command.ExecuteReader())
@@ -921,7 +931,7 @@ namespace Kingdee.BOS.App.Data
             return match.Success ? match.Value : name;
         }
 
-        private static NpgsqlCommand CreateCommand(NpgsqlConnection connection, NpgsqlTransaction transaction, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
+        private static NpgsqlCommand CreateCommand(Context ctx, NpgsqlConnection connection, NpgsqlTransaction transaction, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
             NpgsqlCommand command = new NpgsqlCommand(strSQL, connection, transaction);
             command.CommandType = cmdType;
@@ -929,15 +939,16 @@ namespace Kingdee.BOS.App.Data
             {
                 foreach (SqlParam param in paramList.Where(p => p != null))
                 {
-                    command.Parameters.Add(ToParameter(param));
+                    command.Parameters.Add(ToParameter(param, ctx));
                 }
             }
             return command;
         }
 
         // The SQL Server forms that no database function can carry: SELECT TOP n, TABLE(fn_StrSplit(...)), DELETE without FROM, INSERT without INTO, DATEDIFF's bare date part, CONVERT(type, v),
-        // the target alias in a MERGE's SET, EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES; and the Oracle forms of the code's branches
-        // for other databases: anonymous blocks, table statistics, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0 and CONNECT BY.
+        // the target alias in a MERGE's SET, the table in an UPDATE's SET, WITH(NOLOCK), EXISTS over the parenthesised cardinality form, {ts'...'}, [bracketed] names, a WITH that refers to itself and INFORMATION_SCHEMA.TABLES;
+        // and the Oracle forms of the code's branches for other databases: anonymous blocks, table statistics, MINUS, SYSDATE, DROP TABLE ... PURGE, ROWNUM, FROM (subquery) without alias, SUBSTR from 0,
+        // <sequence>.NEXTVAL FROM DUAL and CONNECT BY.
         internal static string Rewrite(string sql)
         {
             sql = AnonymousBlockRegex.Replace(sql, "DO $$$$ $1 $$$$");
@@ -952,7 +963,10 @@ namespace Kingdee.BOS.App.Data
             }
             sql = OutsideStrings(sql, text =>
             {
-                text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
+                // A bracketed [RowNum] is a name of SQL Server's, not Oracle's ROWNUM: it keeps quotes.
+                text = BracketRegex.Replace(text, m => Regex.IsMatch(m.Groups[1].Value, @"^\w+$") && !m.Groups[1].Value.Equals("ROWNUM", StringComparison.OrdinalIgnoreCase) ? m.Groups[1].Value : "\"" + m.Groups[1].Value + "\"");
+                text = NoLockRegex.Replace(text, string.Empty);
+                text = NextvalRegex.Replace(text, "nextval('$1')");
                 text = MinusRegex.Replace(text, "EXCEPT");
                 text = InformationTablesRegex.Replace(text, "KSQL_INFORMATION_TABLES");
                 text = SysdateRegex.Replace(text, "LOCALTIMESTAMP");
@@ -968,18 +982,30 @@ namespace Kingdee.BOS.App.Data
             sql = DeleteJoinRegex.Replace(sql, "DELETE FROM $1 $2 USING $3 $4 WHERE ($5) AND ");
             sql = UpdateJoinRegex.Replace(sql, m => "UPDATE " + m.Groups[1].Value + " " + m.Groups[3].Value + " SET " + Regex.Replace(m.Groups[2].Value, @"(?<=(^|,)\s*)" + m.Groups[3].Value + @"\.", string.Empty, RegexOptions.IgnoreCase)
                 + " FROM " + m.Groups[4].Value + " " + m.Groups[5].Value + " WHERE (" + m.Groups[6].Value + ")" + (m.Groups[7].Success ? " AND (" + m.Groups[7].Value + ")" : string.Empty));
+            Match match;
+            for (match = UpdateQualifiedSetRegex.Match(sql); match.Success; match = UpdateQualifiedSetRegex.Match(sql, match.Index + 1))
+            {
+                int start = match.Index + match.Length;
+                int end = ScanTopLevel(sql, start, (i, word) => word == ";" || Regex.IsMatch(word, "^(FROM|WHERE)$", RegexOptions.IgnoreCase));
+                string names = Regex.Escape(match.Groups[1].Value) + (match.Groups[2].Success ? "|" + match.Groups[2].Value : string.Empty);
+                sql = sql.Substring(0, start) + string.Join(", ", SplitTopLevel(sql.Substring(start, end - start)).Select(c => Regex.Replace(c, "^(?:" + names + @")\.", string.Empty, RegexOptions.IgnoreCase)))
+                    + " " + sql.Substring(end);
+            }
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
             sql = DateDiffRegex.Replace(sql, "datediff('$1',");
             sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");
-            Match match;
             while ((match = TopRegex.Match(sql)).Success)
             {
                 string limit = " LIMIT " + match.Groups["n"].Value;
                 int end = FindEnd(sql, match.Index + match.Length);
-                sql = sql.Substring(0, end) + limit + sql.Substring(end);
-                sql = sql.Substring(0, match.Index) + "SELECT" + match.Groups[1].Value + " " + sql.Substring(match.Index + match.Length);
+                // A SELECT TOP n that is one arm of a UNION keeps its LIMIT in brackets of its own.
+                int union = ScanTopLevel(sql, match.Index + match.Length, (i, word) => Regex.IsMatch(word, "^(UNION|EXCEPT|INTERSECT)$", RegexOptions.IgnoreCase));
+                bool arm = union < end || Regex.IsMatch(sql.Substring(0, match.Index), @"\b(UNION(\s+ALL)?|EXCEPT|INTERSECT)\s*$", RegexOptions.IgnoreCase);
+                end = Math.Min(end, union);
+                sql = sql.Substring(0, end) + limit + (arm ? ") " : string.Empty) + sql.Substring(end);
+                sql = sql.Substring(0, match.Index) + (arm ? "(" : string.Empty) + "SELECT" + match.Groups[1].Value + " " + sql.Substring(match.Index + match.Length);
             }
             while ((match = TableFunctionRegex.Match(sql)).Success)
             {
@@ -999,7 +1025,7 @@ namespace Kingdee.BOS.App.Data
                 int end = FindEnd(sql, match.Index + 1);
                 sql = sql.Substring(0, end) + " LIMIT " + count + " " + sql.Substring(end);
             }
-            sql = OutsideStrings(sql, text => Regex.Replace(text, @"\bROWNUM\b", "row_number() OVER ()", RegexOptions.IgnoreCase));
+            sql = OutsideStrings(sql, text => Regex.Replace(text, @"(?<!"")\bROWNUM\b(?!"")", "row_number() OVER ()", RegexOptions.IgnoreCase));
             // Oracle's FROM (subquery) without an alias gets one.
             for (match = FromSubqueryRegex.Match(sql); match.Success; match = FromSubqueryRegex.Match(sql, match.Index + match.Length))
             {
@@ -1033,27 +1059,32 @@ namespace Kingdee.BOS.App.Data
             return sql;
         }
 
-        // SELECT cols FROM table [alias] [WHERE w] START WITH s CONNECT BY PRIOR a = b (either order) becomes a recursive WITH of the rows under the start rows, level counting from 1;
-        // other forms (joins) are left to the database, which refuses them.
+        // SELECT cols FROM tables [WHERE w] START WITH s CONNECT BY PRIOR c (either order; the level ends at its own UNION or ORDER BY) becomes a recursive WITH of the rows
+        // of the tables, joined as written, under the start rows: each table's row is kept whole, PRIOR x of c reads the parent's, and cols and w read them by their aliases
+        // after the walk, level counting from 1.
         private static string ConnectBy(string sql, Match match)
         {
-            int end = FindEnd(sql, match.Index);
+            int end = Math.Min(FindEnd(sql, match.Index), ScanTopLevel(sql, match.Index, (i, word) => Regex.IsMatch(word, "^(UNION|EXCEPT|INTERSECT|ORDER)$", RegexOptions.IgnoreCase)));
             int start = match.Index;
             for (int depth = 0; start > 0 && !(sql[start - 1] == '(' && depth == 0); start--)
             {
                 depth += sql[start - 1] == ')' ? 1 : sql[start - 1] == '(' ? -1 : 0;
             }
             string level = sql.Substring(start, end - start);
-            Match query = Regex.Match(level, @"^\s*(?<pre>/\*dialect\*/)?\s*SELECT\s+(?<cols>.+?)\s+FROM\s+(?<table>[\w.]+)(\s+(?!WHERE\b|START\b|CONNECT\b)(?<alias>\w+))?\s+(WHERE\s+(?<where>.+?)\s+)?"
-                + @"(START\s+WITH\s+(?<start>.+?)\s+)?CONNECT\s+BY\s+(NOCYCLE\s+)?PRIOR\s+(?<a>[\w.]+)\s*=\s*(?<b>[\w.]+)(\s+START\s+WITH\s+(?<start>.+?))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            Match query = Regex.Match(level, @"^\s*(?<pre>/\*dialect\*/)?\s*SELECT\s+(?<cols>.+?)\s+FROM\s+(?<from>.+?)\s+(WHERE\s+(?<where>.+?)\s+)?"
+                + @"(START\s+WITH\s+(?<start>.+?)\s+)?CONNECT\s+BY\s+(NOCYCLE\s+)?(?<by>PRIOR\b.+?)(\s+START\s+WITH\s+(?<start>.+?))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!query.Success)
             {
                 return null;
             }
-            string alias = query.Groups["alias"].Success ? query.Groups["alias"].Value : "kd_t";
-            string parent = query.Groups["a"].Value.Split('.').Last(), child = query.Groups["b"].Value.Split('.').Last();
-            string tree = string.Format("WITH RECURSIVE kd_tree AS (SELECT {1}.*, 1 AS level FROM {0} {1} WHERE {2} UNION ALL SELECT {1}.*, kd_tree.level + 1 FROM {0} {1} JOIN kd_tree ON {1}.{3} = kd_tree.{4}) SELECT {5} FROM kd_tree {1}{6}",
-                query.Groups["table"].Value, alias, query.Groups["start"].Value, child, parent, query.Groups["cols"].Value,
+            string from = query.Groups["from"].Value;
+            List<string> aliases = Regex.Matches(from, @"(?:^|\bJOIN\s+)([\w.]+)(?:\s+(?:AS\s+)?(?!(?:ON|INNER|LEFT|RIGHT|FULL|CROSS|JOIN)\b)(\w+))?", RegexOptions.IgnoreCase).Cast<Match>()
+                .Select(m => m.Groups[2].Success ? m.Groups[2].Value : m.Groups[1].Value).ToList();
+            string by = Regex.Replace(query.Groups["by"].Value, @"\bPRIOR\s+(?:(\w+)\.)?(\w+)",
+                m => "(kd_tree.kd_" + Math.Max(0, aliases.FindIndex(a => a.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase))) + ")." + m.Groups[2].Value, RegexOptions.IgnoreCase);
+            string tree = string.Format("WITH RECURSIVE kd_tree AS (SELECT {0}, 1 AS level FROM {1}{2} UNION ALL SELECT {3}, kd_tree.level + 1 FROM {1} JOIN kd_tree ON {4}) SELECT {5} FROM kd_tree{6}{7} ",
+                string.Join(", ", aliases.Select((a, i) => a + " AS kd_" + i)), from, query.Groups["start"].Success ? " WHERE " + query.Groups["start"].Value : string.Empty,
+                string.Join(", ", aliases), by, query.Groups["cols"].Value, string.Concat(aliases.Select((a, i) => ", LATERAL (SELECT (kd_tree.kd_" + i + ").*) " + a)),
                 query.Groups["where"].Success ? " WHERE " + query.Groups["where"].Value : string.Empty);
             return sql.Substring(0, start) + query.Groups["pre"].Value + tree + sql.Substring(end);
         }
@@ -1130,12 +1161,17 @@ namespace Kingdee.BOS.App.Data
             return sql.TrimEnd().Length;
         }
 
-        private static NpgsqlParameter ToParameter(SqlParam param)
+        private static NpgsqlParameter ToParameter(SqlParam param, Context ctx)
         {
             NpgsqlParameter parameter = new NpgsqlParameter();
             parameter.ParameterName = param.Name;
             parameter.Direction = param.Direction;
             object value = param.Value;
+            // A text in several languages goes as its text in the user's locale.
+            if (value is LocaleValue)
+            {
+                value = ((LocaleValue)value).ToString(ctx == null ? null : ctx.UserLocale);
+            }
             if (value == null || value is DBNull)
             {
                 parameter.Value = DBNull.Value;

@@ -109,19 +109,32 @@ namespace Kingdee.BOS.Core.SqlBuilder
         }
 
         // The expression with each field key (outside quoted text) replaced by its column; the fields' tables join the query.
-        // The column of an id set (StringUtils.GetSqlWithCardinality's "unnest(@p) b(FID)") is no field key.
+        // The column of an id set (StringUtils.GetSqlWithCardinality's "unnest(@p) b(FID)") is no field key, nor is a name inside a subquery ("FID in (select FID from T)"),
+        // which SQL reads as the subquery's own column.
         public string GetRealExpress(string expression)
         {
             if (string.IsNullOrWhiteSpace(expression))
             {
                 return expression;
             }
-            string[] parts = expression.Split('\'');
-            for (int i = 0; i < parts.Length; i += 2)
+            int depth = 0;
+            int subquery = 0;
+            return Regex.Replace(expression, @"'[^']*'|(?<sub>\((?=\s*SELECT\b))|\(|\)|(?<name>(?<![\w.@#$])(?<!unnest\(@\w+\) b\()[A-Za-z_][\w.]*)", m =>
             {
-                parts[i] = Regex.Replace(parts[i], @"(?<![\w.@#$])(?<!unnest\(@\w+\) b\()[A-Za-z_][\w.]*", m => this.ToColumn(m.Value));
-            }
-            return string.Join("'", parts);
+                if (m.Groups["sub"].Success && subquery == 0)
+                {
+                    subquery = depth + 1;
+                }
+                if (m.Value == "(")
+                {
+                    depth++;
+                }
+                else if (m.Value == ")" && depth-- == subquery)
+                {
+                    subquery = 0;
+                }
+                return m.Groups["name"].Success && subquery == 0 ? this.ToColumn(m.Value) : m.Value;
+            }, RegexOptions.IgnoreCase);
         }
 
         public string GetRealOrderBy(string orderBy)
