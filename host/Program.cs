@@ -48,11 +48,7 @@ namespace Kingdee.BOS.App.Host
                 processor.Start();
                 object[] given;
                 object result = Call(args[0], args[1], args.Length > 2 ? JArray.Parse(args[2]) : new JArray(), out given);
-                Console.WriteLine(JsonConvert.SerializeObject(given ?? result, Formatting.Indented, new JsonSerializerSettings
-                {
-                    ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                    Converters = { new DynamicObjectConverter(), new LocaleValueConverter(), new FormConverter() }
-                }));
+                Console.WriteLine(Print(given ?? result));
                 return 0;
             }
             catch (Exception e)
@@ -70,6 +66,16 @@ namespace Kingdee.BOS.App.Host
                 WaitForBackgroundWork(0);
                 processor.Stop();
             }
+        }
+
+        // A result as the host prints it: JSON of its values.
+        public static string Print(object result)
+        {
+            return JsonConvert.SerializeObject(result, Formatting.Indented, new JsonSerializerSettings
+            {
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+                Converters = { new DynamicObjectConverter(), new LocaleValueConverter(), new FormConverter() }
+            });
         }
 
         // Waits until the alert queue is empty and no more thread-pool threads are busy than the given number.
@@ -136,6 +142,8 @@ namespace Kingdee.BOS.App.Host
                     new SqlParam("@FUSERID", KDDbType.Int64, ctx.UserId));
                 ctx.SystemTimeZone = new Kingdee.BOS.App.Core.TimeService().GetDataCenterSysTimeZone(ctx);
                 ctx.CurrentUserTimeZone = ctx.SystemTimeZone;
+                // The threads work in the user's culture, as the server's sign-in sets it (PasswordPolicyService.VerifyPassword).
+                CultureInfo.DefaultThreadCurrentCulture = ctx.UserLocale;
                 context = ctx;
                 return context;
             }
@@ -187,6 +195,7 @@ namespace Kingdee.BOS.App.Host
             object target = GetService(service, ctx);
             int busyBefore = BusyThreads();
             Type targetType = target as Type ?? target.GetType();
+            Exception unloaded = null;
             foreach (MethodInfo found in targetType.GetMethods().Where(m => m.Name == method)
                 .OrderBy(m => m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(Context) ? 0 : 1)
                 .ThenBy(m => m.GetParameters().Any(p => IsDocuments(p.ParameterType)) ? 0 : 1))
@@ -204,6 +213,7 @@ namespace Kingdee.BOS.App.Host
                 {
                     values[0] = ctx;
                 }
+                bool loading = false;
                 try
                 {
                     // A form the call names (by a metadata argument or a form id) gives its documents their type.
@@ -217,17 +227,17 @@ namespace Kingdee.BOS.App.Host
                         {
                             continue;
                         }
-                        if ((type == typeof(BusinessInfo) || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
+                        // A document type (BusinessDataService.Delete, DBService.AutoSetPrimaryKey) is a form's too.
+                        bool docType = type == typeof(DynamicObjectType) || type == typeof(IDataEntityType);
+                        if ((type == typeof(BusinessInfo) || docType || typeof(AbstractBusinessMetadata).IsAssignableFrom(type)) && arg.Type == JTokenType.String)
                         {
-                            FormMetadata metadata = LoadForm(ctx, (string)arg);
-                            form = FormConverter.Named = metadata.BusinessInfo;
-                            values[i] = type == typeof(BusinessInfo) ? (object)form : metadata;
-                            continue;
-                        }
-                        // A conversion rule given by its id (ConvertService.GetDefaultOrgId), as the convert service loads it.
-                        if (type == typeof(Kingdee.BOS.Core.Metadata.ConvertElement.ConvertRuleElement) && arg.Type == JTokenType.String)
-                        {
-                            values[i] = new Kingdee.BOS.App.Core.ConvertService().GetConvertRule(ctx, (string)arg, false).Rule;
+                            loading = true;
+                            AbstractBusinessMetadata metadata = LoadForm(ctx, (string)arg);
+                            loading = false;
+                            // Metadata of another model type (a conversion flow, a print template) names no form.
+                            form = metadata is FormMetadata ? FormConverter.Named = ((FormMetadata)metadata).BusinessInfo : form;
+                            values[i] = type == typeof(BusinessInfo) ? ((FormMetadata)metadata).BusinessInfo : docType ? ((FormMetadata)metadata).BusinessInfo.GetDynamicObjectType()
+                                : type.IsInstanceOfType(metadata) ? metadata : throw new InvalidCastException();
                             continue;
                         }
                         // A row as expression functions see it (ConvertService.IsPush): a document of the form the call names, its head row in a model of that form.
@@ -259,20 +269,13 @@ namespace Kingdee.BOS.App.Host
                         if (IsDocuments(type) && docs.Type != JTokenType.Null)
                         {
                             DynamicObjectType own = OwnType(DocumentType(type));
-                            // A lone data object of a platform class that holds its values in its own members (a bill track's BillNode)
-                            // comes with its class's name: [class name, values by member].
-                            bool named = typeof(DynamicObject).IsAssignableFrom(type) && docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String;
-                            Type cls = named ? LoadedTypes.Value.FirstOrDefault(t => t.Name == (string)docs[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
-                            if (cls != null)
+                            values[i] = OfNamedClass(docs, type);
+                            if (values[i] != null)
                             {
-                                values[i] = Activator.CreateInstance(cls);
-                                foreach (JProperty member in ((JObject)docs[1]).Properties())
-                                {
-                                    cls.GetProperty(member.Name).SetValue(values[i], member.Value.ToObject(cls.GetProperty(member.Name).PropertyType, Json));
-                                }
                                 continue;
                             }
-                            // A lone document of a call that names no form comes with its form's id: [form id, values].
+                            // Documents of a call that names no form come with their form's id: [form id, values].
+                            bool named = docs.Type == JTokenType.Array && docs.Count() == 2 && docs[0].Type == JTokenType.String;
                             if (own == null && form == null && formId == null && named)
                             {
                                 formId = (string)docs[0];
@@ -280,16 +283,18 @@ namespace Kingdee.BOS.App.Host
                             }
                             // Rows the call names no form for (link rows) are data objects of their own members.
                             own = own ?? (form == null && formId == null ? MemberType(docs) : null);
-                            form = form ?? (own != null ? null : LoadForm(ctx, formId).BusinessInfo);
+                            form = form ?? (own != null ? null : ((FormMetadata)LoadForm(ctx, formId)).BusinessInfo);
                             values[i] = ToDocuments(docs, type, own ?? form.GetDynamicObjectType(), own != null ? null : form);
                         }
                     }
                 }
-                catch (Exception e) when (!(e is KDException))
+                catch (Exception e) when (!(e is KDException) || loading)
                 {
+                    // A string that does not load as a form leaves the call to the other overloads (UserParameterService.Save), or tells why if none takes it.
+                    unloaded = loading ? e : unloaded;
                     continue;
                 }
-                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context;
+                // A schedule is handed on as the server's scheduler does: the one its service lists under that id, with the Context and the members given;
                 // a service that lists none takes it from the schedule services of this library (an alert plan from WarnScheduleService).
                 for (int i = first; i < ps.Length; i++)
                 {
@@ -300,6 +305,11 @@ namespace Kingdee.BOS.App.Host
                             : Assembly.Load("Kingdee.BOS.App.Core").GetTypes().Where(t => typeof(IScheduleBusinessService).IsAssignableFrom(t) && !t.IsAbstract)
                                 .Select(t => (IScheduleBusinessService)Activator.CreateInstance(t));
                         Kingdee.BOS.Core.Schedule listed = listers.SelectMany(l => l.GetAllScheduleList(ctx)).FirstOrDefault(s => s.ScheduleId == schedule.ScheduleId);
+                        // The members given override the listed ones (IScheduleBusinessService.UpdateSchedule, UpdateProgress).
+                        if (listed != null)
+                        {
+                            Json.Populate(args[i - first].CreateReader(), listed);
+                        }
                         values[i] = listed ?? schedule;
                         ((Kingdee.BOS.Core.Schedule)values[i]).Context = ctx;
                     }
@@ -319,7 +329,21 @@ namespace Kingdee.BOS.App.Host
                 }
                 return result;
             }
-            throw new MissingMethodException(targetType.FullName, method);
+            throw unloaded ?? new MissingMethodException(targetType.FullName, method);
+        }
+
+        // A lone data object of a platform class that holds its values in its own members (a bill track's BillNode), or the object of an interface
+        // or abstract class that several loaded classes could be (IPreInsertData), comes with its class's name: [class name, values by member].
+        private static object OfNamedClass(JToken arg, Type type)
+        {
+            Type cls = arg.Type == JTokenType.Array && arg.Count() == 2 && arg[0].Type == JTokenType.String && arg[1].Type == JTokenType.Object
+                ? LoadedTypes.Value.FirstOrDefault(t => t.Name == (string)arg[0] && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : null;
+            object value = cls == null ? null : Activator.CreateInstance(cls);
+            foreach (JProperty member in cls == null ? new JProperty[0] : ((JObject)arg[1]).Properties())
+            {
+                cls.GetProperty(member.Name).SetValue(value, member.Value.ToObject(cls.GetProperty(member.Name).PropertyType, Json));
+            }
+            return value;
         }
 
         // An object parameter takes a JSON array as a list (of strings when all its items are), an object as a dictionary; an interface or
@@ -351,6 +375,11 @@ namespace Kingdee.BOS.App.Host
                 }
                 return map;
             }
+            object ofClass = type.IsInterface || type.IsAbstract ? OfNamedClass(arg, type) : null;
+            if (ofClass != null)
+            {
+                return ofClass;
+            }
             if ((type.IsInterface || type.IsAbstract) && arg.Type == JTokenType.Object)
             {
                 Type one = OneClass(type, (JObject)arg);
@@ -363,8 +392,9 @@ namespace Kingdee.BOS.App.Host
                     return new GivenObject(type, (JObject)arg).GetTransparentProxy();
                 }
             }
-            // A sequence of such interfaces (IMessageSendInfo's Receivers): each item built the same way.
-            if (arg.Type == JTokenType.Array && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>) && type.GetGenericArguments()[0].IsInterface)
+            // A sequence or list of such interfaces (IMessageSendInfo's Receivers, SaveBizTipsInfos' List<IBizTipsInfos>): each item built the same way.
+            if (arg.Type == JTokenType.Array && type.IsGenericType && type.GetGenericArguments().Length == 1 && type.GetGenericArguments()[0].IsInterface
+                && type.IsAssignableFrom(typeof(List<>).MakeGenericType(type.GetGenericArguments())))
             {
                 System.Collections.IList items = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type.GetGenericArguments()));
                 arg.ToList().ForEach(item => items.Add(ToValue(item, type.GetGenericArguments()[0])));
@@ -396,10 +426,10 @@ namespace Kingdee.BOS.App.Host
             }
         }
 
-        // A form by its id, as the metadata service loads it.
-        private static FormMetadata LoadForm(Context ctx, string id)
+        // A form by its id, as the metadata service loads it: any metadata it stores, in its own type.
+        private static AbstractBusinessMetadata LoadForm(Context ctx, string id)
         {
-            return (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, id, true);
+            return ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, id, true);
         }
 
         // The one loaded class of that type that has every member given (of classes derived from one another, the base), else null.
@@ -415,11 +445,11 @@ namespace Kingdee.BOS.App.Host
         // reads it) holds .NET values, as its client hands them: that form, lists of strings (arrays of strings only) and arrays of other values.
         private static Kingdee.BOS.JSON.JSONObject ToJSONObject(JObject arg, Context ctx)
         {
-            Kingdee.BOS.JSON.JSONObject json = Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString());
+            Kingdee.BOS.JSON.JSONObject json = (Kingdee.BOS.JSON.JSONObject)Texts(Kingdee.BOS.JSON.JSONObject.Parse(arg.ToString()));
             JProperty form = arg.Properties().FirstOrDefault(p => p.Value.Type == JTokenType.String && string.Equals(p.Name, typeof(BusinessInfo).Name, StringComparison.OrdinalIgnoreCase));
             if (form != null)
             {
-                json[form.Name] = LoadForm(ctx, (string)form.Value).BusinessInfo;
+                json[form.Name] = ((FormMetadata)LoadForm(ctx, (string)form.Value)).BusinessInfo;
                 foreach (JProperty array in arg.Properties().Where(p => p.Value.Type == JTokenType.Array))
                 {
                     json[array.Name] = array.Value.All(t => t.Type == JTokenType.String) ? (object)array.Value.ToObject<List<string>>() : array.Value.ToObject<object[]>();
@@ -428,12 +458,37 @@ namespace Kingdee.BOS.App.Host
             return json;
         }
 
-        // The type of the members of a JSON object (or of the objects of an array), each of its value's type.
+        // Texts by locale id ({"2052":"名称"}) at any depth of a JSONObject are LocaleValues, as its client hands names (BusinessDataService.AddAssistData).
+        private static object Texts(object value)
+        {
+            Kingdee.BOS.JSON.JSONObject obj = value as Kingdee.BOS.JSON.JSONObject;
+            System.Collections.IList list = value as Kingdee.BOS.JSON.JSONArray;
+            if (obj != null && obj.Count > 0 && obj.Keys.All(k => k.Length > 0 && k.All(char.IsDigit)))
+            {
+                LocaleValue texts = new LocaleValue();
+                obj.ToList().ForEach(t => texts[int.Parse(t.Key)] = Convert.ToString(t.Value));
+                return texts;
+            }
+            obj?.Keys.ToList().ForEach(k => obj[k] = Texts(obj[k]));
+            for (int i = 0; list != null && i < list.Count; i++)
+            {
+                list[i] = Texts(list[i]);
+            }
+            return value;
+        }
+
+        // The type of the members of a JSON object (or of the objects of an array), each of its value's type or a collection of rows.
         private static DynamicObjectType MemberType(JToken json)
         {
             DynamicObjectType type = new DynamicObjectType("Row");
             foreach (JProperty member in (json as JArray ?? new JArray(json)).Children<JObject>().SelectMany(o => o.Properties()).GroupBy(p => p.Name).Select(g => g.First()))
             {
+                // An array of objects is a collection of rows of their own members (a control policy's PropertyEntrys).
+                if (member.Value.Children<JObject>().Any())
+                {
+                    type.RegisterCollectionProperty(member.Name, MemberType(member.Value));
+                    continue;
+                }
                 object value = member.Value is JValue ? ((JValue)member.Value).Value : null;
                 type.RegisterSimpleProperty(member.Name, value == null ? typeof(object) : value.GetType());
             }
@@ -445,10 +500,10 @@ namespace Kingdee.BOS.App.Host
             return DocumentType(type) != null;
         }
 
-        // The data-object class of a document parameter: the parameter's own, its array's or its list's items'.
+        // The data-object class of a document parameter: the parameter's own, its array's or its list's items' (or an ExtendedDataEntitySet's rows).
         private static Type DocumentType(Type type)
         {
-            if (type == typeof(DynamicObjectCollection))
+            if (type == typeof(DynamicObjectCollection) || type == typeof(Kingdee.BOS.Core.ExtendedDataEntitySet))
             {
                 return typeof(DynamicObject);
             }
@@ -475,6 +530,13 @@ namespace Kingdee.BOS.App.Host
             }
             List<DynamicObject> docs = ((JArray)json).Select(j => ToDocument((JObject)j, docType, form)).ToList();
             new Kingdee.BOS.Orm.LoadReferenceObjectManager(docType, new OLEDbDriver(Start()), false).Load(docs.ToArray());
+            // The documents' rows by entity, as an operation hands them on (InOutDataService.ImportData).
+            if (type == typeof(Kingdee.BOS.Core.ExtendedDataEntitySet))
+            {
+                Kingdee.BOS.Core.ExtendedDataEntitySet set = new Kingdee.BOS.Core.ExtendedDataEntitySet();
+                set.Parse(docs, form);
+                return set;
+            }
             if (type == typeof(DynamicObjectCollection))
             {
                 DynamicObjectCollection collection = new DynamicObjectCollection(docType);
@@ -567,7 +629,8 @@ namespace Kingdee.BOS.App.Host
         }
 
         // A form id where a member of an argument's object holds a form's metadata (AllocateParameter.BusinessInfo): the form, loaded through IMetaDataService;
-        // a JSON object where a member holds a document (PrintDynamicItem.DataEntity): a document of the form the request named last before it. A form prints as its id.
+        // a JSON object where a member holds a document (PrintDynamicItem.DataEntity): a document of the form the request named last before it.
+        // A form prints as the metadata service stores it: its XML, written by the serializer of its domain model.
         public class FormConverter : JsonConverter
         {
             [ThreadStatic]
@@ -580,7 +643,9 @@ namespace Kingdee.BOS.App.Host
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
-                writer.WriteValue(value is FormMetadata ? ((FormMetadata)value).Id : ((BusinessInfo)value).GetForm()?.Id);
+                FormMetadata metadata = value as FormMetadata;
+                writer.WriteValue(new Kingdee.BOS.Serialization.DcxmlSerializer(new Kingdee.BOS.Core.Metadata.ElementMetadata.DomainModleDcxmlBinder(
+                    metadata == null ? null : new Kingdee.BOS.App.Core.DomainModelReader(Start()).GetDomainModel(metadata.ModelTypeId))).SerializeToString(value, null));
             }
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
@@ -598,21 +663,25 @@ namespace Kingdee.BOS.App.Host
                 {
                     return json.ToObject(objectType);
                 }
-                FormMetadata form = LoadForm(Start(), (string)json);
+                FormMetadata form = (FormMetadata)LoadForm(Start(), (string)json);
                 Named = form.BusinessInfo;
                 return objectType == typeof(BusinessInfo) ? (object)form.BusinessInfo : form;
             }
         }
 
+        // A conversion rule is given by its id (ConvertService.GetDefaultOrgId, BeforeDrawArgs), as the convert service loads it: the documents after it are
+        // of its target form; a form's field by its key in the form named last before it (QueryGroupParameter.GroupField).
         // A JSON object giving members that its class lacks (a PageItem with a BillId) is of the one loaded class derived from it that has them all.
+        // One of a loaded class made only through a constructor (BeforeDrawArgs, SqlParam) is made by the one whose parameters the members name most
+        // (of those, the first with the fewest), each converted to its parameter's type in their order; the other members are set after.
         public class DerivedClassConverter : JsonConverter
         {
             private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, bool> HasDerived = new System.Collections.Concurrent.ConcurrentDictionary<Type, bool>();
 
             public override bool CanConvert(Type objectType)
             {
-                return HasDerived.GetOrAdd(objectType, t => t.IsClass && !t.IsAbstract && !t.IsSealed && t.GetConstructor(Type.EmptyTypes) != null
-                    && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t) && LoadedTypes.Value.Any(d => d != t && t.IsAssignableFrom(d)));
+                return objectType == typeof(Kingdee.BOS.Core.Metadata.ConvertElement.ConvertRuleElement) || typeof(Field).IsAssignableFrom(objectType) || HasDerived.GetOrAdd(objectType, t => t.IsClass && !t.IsAbstract && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t) && (t.GetConstructor(Type.EmptyTypes) == null
+                    ? t.GetConstructors().Length > 0 && LoadedTypes.Value.Contains(t) : !t.IsSealed && LoadedTypes.Value.Any(d => d != t && t.IsAssignableFrom(d))));
             }
 
             public override bool CanWrite
@@ -628,12 +697,28 @@ namespace Kingdee.BOS.App.Host
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 JToken json = JToken.Load(reader);
+                if (json.Type == JTokenType.String && objectType == typeof(Kingdee.BOS.Core.Metadata.ConvertElement.ConvertRuleElement))
+                {
+                    Kingdee.BOS.Core.Metadata.ConvertElement.ConvertRuleElement rule = new Kingdee.BOS.App.Core.ConvertService().GetConvertRule(Start(), (string)json, false).Rule;
+                    FormConverter.Named = ((FormMetadata)LoadForm(Start(), rule.TargetFormId)).BusinessInfo;
+                    return rule;
+                }
+                if (json.Type == JTokenType.String && typeof(Field).IsAssignableFrom(objectType))
+                {
+                    return FormConverter.Named?.GetField((string)json) ?? throw new ArgumentException("no field " + json + " in the form the call names");
+                }
                 if (json.Type != JTokenType.Object)
                 {
                     return json.ToObject(objectType);
                 }
-                object value = Activator.CreateInstance(OneClass(objectType, (JObject)json) ?? objectType);
-                serializer.Populate(json.CreateReader(), value);
+                JObject given = (JObject)json;
+                Func<ParameterInfo, JToken> member = p => given.GetValue(p.Name, StringComparison.OrdinalIgnoreCase);
+                ConstructorInfo made = objectType.GetConstructor(Type.EmptyTypes) != null ? null
+                    : objectType.GetConstructors().OrderByDescending(c => c.GetParameters().Count(p => member(p) != null)).ThenBy(c => c.GetParameters().Length).First();
+                object value = made == null ? Activator.CreateInstance(OneClass(objectType, given) ?? objectType)
+                    : made.Invoke(made.GetParameters().Select(p => member(p) != null ? member(p).ToObject(p.ParameterType, serializer)
+                        : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
+                serializer.Populate(new JObject(given.Properties().Where(m => made == null || !made.GetParameters().Any(p => string.Equals(p.Name, m.Name, StringComparison.OrdinalIgnoreCase)))).CreateReader(), value);
                 return value;
             }
         }

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
-using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Util;
@@ -42,23 +40,9 @@ public class BaseDataTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID IN ('t19-e1', 't19-e2'); DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FENTRYID IN ('t19-e1', 't19-e2');"
             + " DELETE FROM T_BAS_ASSISTANTDATA_L WHERE FID IN (SELECT FID FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'); DELETE FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'");
-        var json = new JSONObject();
-        json.Put("FNumber", "t19-type");
-        json.Put("FName", new LocaleValue("t19 colour", 2052));
-        json.Put("FSubSystemId", "BOS");
-        var values = new JSONArray();
-        foreach (string id in new[] { "t19-e1", "t19-e2" })
-        {
-            var entry = new JSONObject();
-            entry.Put("FAssistEntryID", id);
-            entry.Put("FNumber", id);
-            entry.Put("FName", new LocaleValue(id + " value", 2052));
-            entry.Put("FForbidStatus", "A");
-            entry.Put("FOrgId", 1);
-            values.Add(entry);
-        }
-        json.Put("FValue", values);
-        ((BusinessDataService)Program.GetService("BusinessDataService", ctx)).AddAssistData(ctx, json);
+        // Names come as texts by locale, at any depth of the JSON object.
+        Program.Call("IBusinessDataService", "AddAssistData", JArray.Parse("[{FNumber:'t19-type',FName:{'2052':'t19 colour'},FSubSystemId:'BOS',FValue:["
+            + "{FAssistEntryID:'t19-e1',FNumber:'t19-e1',FName:{'2052':'t19-e1 value'},FForbidStatus:'A',FOrgId:1},{FAssistEntryID:'t19-e2',FNumber:'t19-e2',FName:{'2052':'t19-e2 value'},FForbidStatus:'A',FOrgId:1}]}]"));
         string fid = DBUtils.ExecuteScalar<string>(ctx, "SELECT FID FROM T_BAS_ASSISTANTDATA WHERE FNUMBER = 't19-type'", null);
         Assert.False(string.IsNullOrEmpty(fid));
         Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BAS_ASSISTANTDATAENTRY WHERE FID = '" + fid + "'", 0));
@@ -70,29 +54,9 @@ public class BaseDataTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_ORG_BDCtrlPropEntry WHERE FTARGETORGENTRYID IN (SELECT FTARGETORGENTRYID FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p');"
             + " DELETE FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p'");
-        var propType = new DynamicObjectType("PropertyEntrys");
-        foreach (string name in new[] { "Key", "ControlTypeId", "DefaultValue", "Locked" }) propType.RegisterSimpleProperty(name, typeof(object));
-        var orgType = new DynamicObjectType("TargetOrgEntrys");
-        orgType.RegisterSimpleProperty("TargetOrg_Id", typeof(object));
-        orgType.RegisterSimpleProperty("IsForbidden", typeof(object));
-        orgType.RegisterCollectionProperty("PropertyEntrys", propType);
-        var orgs = new DynamicObjectCollection(orgType);
-        foreach (int id in new[] { 101, 102 })
-        {
-            var org = new DynamicObject(orgType);
-            org["TargetOrg_Id"] = id;
-            org["IsForbidden"] = true;
-            var props = new DynamicObjectCollection(propType);
-            var prop = new DynamicObject(propType);
-            prop["Key"] = "FName";
-            prop["ControlTypeId"] = 2;
-            prop["Locked"] = "True";
-            props.Add(prop);
-            org["PropertyEntrys"] = props;
-            orgs.Add(org);
-        }
-        var service = (BaseDataControlPolicyService)Program.GetService("BaseDataControlPolicyService", ctx);
-        service.ExtendBatchSave(ctx, orgs, new List<string> { "102" }, "t2-p");
+        // Each target organisation's nested rows are the collection the service reads.
+        Program.Call("IBaseDataControlPolicyService", "ExtendBatchSave", JArray.Parse("[[{TargetOrg_Id:101,IsForbidden:true,PropertyEntrys:[{Key:'FName',ControlTypeId:2,DefaultValue:'',Locked:'True'}]},"
+            + "{TargetOrg_Id:102,IsForbidden:true,PropertyEntrys:[{Key:'FName',ControlTypeId:2,DefaultValue:'',Locked:'True'}]}],['102'],'t2-p']"));
         Assert.Equal(102, DBUtils.ExecuteScalar<int>(ctx, "SELECT FTARGETORGID FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p' AND FISFORBIDDEN = '1'"));
         Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT count(1) FROM T_ORG_BDCtrlTOrgEntry WHERE FPOLICYID = 't2-p'"));
         Assert.Equal("FName 2 ' ' 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT p.FKEY || ' ' || p.FCONTROLTYPEID || ' ''' || p.FDEFAULTVALUE || ''' ' || p.FLOCKED FROM T_ORG_BDCtrlPropEntry p"

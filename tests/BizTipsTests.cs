@@ -46,7 +46,7 @@ public class BizTipsTests
         Assert.Equal("提示", ((KDBizTipsInfos)tips["T9B4"]).Description);
         Assert.False(tips.ContainsKey("T9B5"));
 
-        var saved = new Kingdee.BOS.App.Core.BizTipsInfosService().SaveBizTipsInfos(ctx, "", new List<IBizTipsInfos> { new KDBizTipsInfos { Id = "t9b6", Number = "T9B6", IsUnhit = true } });
+        var saved = (Dictionary<string, bool>)Program.Call("IBizTipsInfosService", "SaveBizTipsInfos", JArray.Parse("['',[{Id:'t9b6',Number:'T9B6',IsUnhit:true}]]"));
         Assert.True(saved["t9b6"]);
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISUNHIT FROM T_BOS_BIZTIPS WHERE FID = 't9b6'", null));
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_BIZTIPS WHERE FID LIKE 't9b%'; DELETE FROM T_BOS_BIZTIPS_L WHERE FID LIKE 't9b%'");

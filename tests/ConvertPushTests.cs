@@ -181,16 +181,12 @@ public class ConvertPushTests
     [Fact]
     public void BeforeDrawAndDrawFillAnOpenTargetBillThatAlreadyHasARowFromTheSelectedSourceRow()
     {
-        var service = new Kingdee.BOS.App.Core.ConvertService();
-        var rule = service.GetConvertRule(ctx, "BOS_TestBill-BOS_TestTgtBill", false).Rule;
-        var meta = (Kingdee.BOS.Core.Metadata.FormMetadata)new Kingdee.BOS.App.Core.MetaDataService().Load(ctx, "BOS_TestTgtBill");
-        var target = new DynamicObject(meta.BusinessInfo.GetDynamicObjectType());
-        var entries = (DynamicObjectCollection)target["FEntity"];
-        entries.Add(new DynamicObject(entries.DynamicCollectionItemPropertyType) { ["MaterialName"] = "typed" });
+        // The arguments are made by their constructors: the rule by its id, the open bill as a document of the rule's target form.
+        var args = JObject.Parse("{ConvertRule:'BOS_TestBill-BOS_TestTgtBill',TargetDataObject:{FEntity:[{MaterialName:'typed'}]}}");
         // Before the draw the target's link rows are read (from its link entity, not its entry) for the filter of the source rows.
-        var filter = service.BeforeDraw(ctx, new Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs.BeforeDrawArgs(rule, target)).FilterClauseWihtKey;
-        var rows = new[] { new Kingdee.BOS.Core.List.ListSelectedRow("100001", "100011", 0, "BOS_TestBill") { EntryEntityKey = "FEntity" } };
-        var result = service.Draw(ctx, new Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs.DrawArgs(rule, target, rows) { ConvertFilter = filter });
+        args["ConvertFilter"] = ((Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs.ConvertBeforeDrawResult)Program.Call("IConvertService", "BeforeDraw", new JArray(args))).FilterClauseWihtKey;
+        args["SelectedRows"] = JArray.Parse("[{PrimaryKeyValue:'100001',EntryPrimaryKeyValue:'100011',EntryEntityKey:'FEntity',FormID:'BOS_TestBill'}]");
+        var result = (ConvertOperationResult)Program.Call("IConvertService", "Draw", new JArray(args, null));
         Assert.Contains("M1", ((DynamicObjectCollection)result.TargetDataEntities.Single().DataEntity["FEntity"]).Select(e => (string)e["MaterialName"]));
     }
 }

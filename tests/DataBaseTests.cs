@@ -18,12 +18,9 @@ public class DataBaseTests
     {
         var service = (DBEncryptService)Program.GetService("IDBEncryptService", ctx);
         service.Execute(ctx, "DELETE FROM T_SEC_DYNAMICPASSWORD WHERE FID BETWEEN 3701 AND 3709", new List<SqlParam>());
-        int rows = service.ExecuteBatch(ctx, new List<SqlObject>
-        {
-            new SqlObject("INSERT INTO T_SEC_DYNAMICPASSWORD (FID, FSERIALNUMBER) VALUES (@FID, @SN)", new SqlParam("@FID", KDDbType.Int32, 3701), new SqlParam("@SN", KDDbType.String, "SN-3701")),
-            new SqlObject("INSERT INTO T_SEC_DYNAMICPASSWORD (FID, FSERIALNUMBER) VALUES (@FID, @SN)", new SqlParam("@FID", KDDbType.Int32, 3702), new SqlParam("@SN", KDDbType.String, "SN-3702"))
-        });
-        Assert.Equal(2, rows);
+        // The statements and their parameters are made by their constructors from the members given.
+        Assert.Equal(2, Program.Call("IDBEncryptService", "ExecuteBatch", JArray.Parse("[[{sql:'INSERT INTO T_SEC_DYNAMICPASSWORD (FID, FSERIALNUMBER) VALUES (@FID, @SN)',param:[{name:'@FID',dbType:'Int32',value:3701},{name:'@SN',dbType:'String',value:'SN-3701'}]},"
+            + "{sql:'INSERT INTO T_SEC_DYNAMICPASSWORD (FID, FSERIALNUMBER) VALUES (@FID, @SN)',param:[{name:'@FID',dbType:'Int32',value:3702},{name:'@SN',dbType:'String',value:'SN-3702'}]}]]")));
         Assert.Equal(1, service.Execute(ctx, "UPDATE T_SEC_DYNAMICPASSWORD SET FSECRETKEY = 'k' WHERE FID = @FID", new SqlParam("@FID", KDDbType.Int32, 3702)));
         using (IDataReader reader = service.ExecuteReader(ctx, "SELECT FSERIALNUMBER FROM T_SEC_DYNAMICPASSWORD WHERE FSECRETKEY = @K AND FID BETWEEN 3701 AND 3709",
             new List<SqlParam> { new SqlParam("@K", KDDbType.String, "k") }, null))

@@ -2,6 +2,7 @@ using Kingdee.BOS;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using Xunit;
@@ -25,9 +26,8 @@ public class GroupServiceTests
     {
         string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(GroupServiceTests).Assembly.CodeBase).LocalPath);
         Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestGroupBase.sql")));
-        var meta = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_TestGroupBase", true);
-        var query = new QueryGroupParameter { MetaData = meta, GroupField = (Kingdee.BOS.Core.Metadata.FieldElement.GroupField)meta.BusinessInfo.GetField("FGroup"), StartRow = 1, EndRow = 20, Top = 20 };
-        var rows = new Kingdee.BOS.App.Core.GroupService().GetGroupInfo(ctx, query);
+        // The group field is named by its key in the form the parameter names.
+        var rows = (DynamicObjectCollection)Program.Call("IGroupService", "GetGroupInfo", JArray.Parse("[{MetaData:'BOS_TestGroupBase',GroupField:'FGroup',StartRow:1,EndRow:20,Top:20}]"));
         Assert.Equal(new[] { "G1", "G2" }, rows.Select(r => (string)r["FNUMBER"]));
         Assert.Equal("二组", rows[1]["FNAME"]);
         Assert.Equal(1L, System.Convert.ToInt64(rows[1]["FPARENTID"]));

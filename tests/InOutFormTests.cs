@@ -88,21 +88,10 @@ public class InOutFormTests
     [Fact]
     public void ImportedBillsMissARequiredEntryFieldOnlyWhereItIsBlank()
     {
-        var form = ((Kingdee.BOS.Core.Metadata.FormMetadata)Kingdee.BOS.Contracts.ServiceFactory.GetService<Kingdee.BOS.Contracts.IMetaDataService>(ctx)
-            .Load(ctx, "BOS_TestBill", true)).BusinessInfo;
-        var bill = new DynamicObject(form.GetDynamicObjectType());
-        var entries = (DynamicObjectCollection)bill["FEntity"];
-        foreach (string material in new[] { "m1", "" })
-        {
-            var entry = new DynamicObject(entries.DynamicCollectionItemPropertyType);
-            entry["MaterialName"] = material;
-            entries.Add(entry);
-        }
-        var set = new Kingdee.BOS.Core.ExtendedDataEntitySet();
-        set.Parse(new[] { bill }, form);
-        Kingdee.BOS.Core.DynamicForm.IOperationResult result = new Kingdee.BOS.Core.DynamicForm.OperationResult();
-        Assert.False(new Kingdee.BOS.App.Core.InputOutput.InputOutputLib().CheckDynamicObject(set, form, ref result));
-        Assert.Contains("FMaterialName", Assert.Single(result.OperateResult).Message);
+        // The host hands the bills on as the rows of their entities (an ExtendedDataEntitySet).
+        var answer = (Dictionary<string, object>)Program.Call("InputOutputLib", "CheckDynamicObject", JArray.Parse("[[{FEntity:[{FMaterialName:'m1'},{FMaterialName:''}]}],'BOS_TestBill',null]"));
+        Assert.False((bool)answer["return"]);
+        Assert.Contains("FMaterialName", Assert.Single(((Kingdee.BOS.Core.DynamicForm.IOperationResult)answer["result"]).OperateResult).Message);
     }
 
     [Fact]

@@ -17,8 +17,8 @@ public class OrganizationPolicyTests
             + " DELETE FROM T_SEC_USERORG WHERE FUSERID = 7690;"
             + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS, FORGFUNCTIONS, FTIMEZONE) VALUES"
             + " (7600, 'T76-A', 'C', 'A', '1,2', 231), (7601, 'T76-B', 'A', 'A', '1', 0), (7602, 'T76-C', 'C', 'B', '1', 0);"
-            + " INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (7600, " + ctx.CurrentThread.CurrentCulture.LCID + ", 'A'),"
-            + " (7601, " + ctx.CurrentThread.CurrentCulture.LCID + ", 'B'), (7602, " + ctx.CurrentThread.CurrentCulture.LCID + ", 'C');"
+            + " INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (7600, " + ctx.UserLocale.LCID + ", 'A'),"
+            + " (7601, " + ctx.UserLocale.LCID + ", 'B'), (7602, " + ctx.UserLocale.LCID + ", 'C');"
             + " INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (76901, 7690, 7600), (76902, 7690, 7601), (76903, 7690, 7602)");
     }
 

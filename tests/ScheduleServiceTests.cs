@@ -92,6 +92,9 @@ public class ScheduleServiceTests
         Program.Call("IScheduleBusinessService", "InsertSchedule", new JArray(new JObject { ["ScheduleId"] = "sv_w25", ["ScheduleTypeId"] = "sv_w25", ["ExecuteInterval"] = 30, ["Parameters"] = "p1",
             ["ExecuteTime"] = DateTime.Now, ["BeginTime"] = new DateTime(2020, 1, 1), ["EndTime"] = new DateTime(2099, 1, 1) }));
         Assert.Equal("p1", Service().GetSchedule(ctx, "sv_w25").Parameters);
+        // The members given override the stored schedule's.
+        Program.Call("IScheduleBusinessService", "UpdateSchedule", JArray.Parse("[{ScheduleId:'sv_w25',Parameters:'p2'}]"));
+        Assert.Equal("p2|2020", Service().GetSchedule(ctx, "sv_w25").Parameters + "|" + Service().GetSchedule(ctx, "sv_w25").BeginTime.Year);
         Service().UpdateScheduleStatus(ctx, "sv_w25", (ScheduleStatus)2);
         Assert.Equal("2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
         Program.Call("IScheduleBusinessService", "Initialize", new JArray());
