@@ -32,9 +32,9 @@ namespace Kingdee.BOS.App.Core.ScheduleService.ScheduleTask
             {
                 while (reader.Read())
                 {
-                    // Each column is read with ToString, so a NULL date becomes an empty string
-                    // and sorts as oldest.
-                    infos.Add(new Tuple<string, string, string, string>(reader[0].ToString(), reader[1].ToString(), reader[2].ToString(), reader[3].ToString()));
+                    // Each column is read as text, the date in its sortable form whatever the culture, so a NULL date
+                    // becomes an empty string and sorts as oldest.
+                    infos.Add(new Tuple<string, string, string, string>(reader[0].ToString(), reader[1].ToString(), reader[2].ToString(), reader[3] is DateTime ? ((DateTime)reader[3]).ToString("s") : reader[3].ToString()));
                 }
             }
 
@@ -44,8 +44,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService.ScheduleTask
             var gArr = infos.GroupBy(a => a.Item2 + "_" +a.Item3).Where(a => a.Count() > 10);
             foreach (var g in gArr)
             {
-                // The creation date is compared as text, so the order only follows time if the
-                // string form sorts chronologically. For a group of 13 the oldest 3 IDs are taken
+                // The creation date is compared in its sortable text form. For a group of 13 the oldest 3 IDs are taken
                 // and the newest 10 kept.
                 logList.AddRange(g.OrderBy(a => a.Item4).Take(g.Count() - 10).Select(a => a.Item1));
             }
