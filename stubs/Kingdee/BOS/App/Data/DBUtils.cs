@@ -32,6 +32,9 @@ namespace Kingdee.BOS.App.Data
         // the alias and the other table's condition goes to the WHERE.
         private static readonly Regex UpdateJoinRegex = new Regex(@"\bUPDATE\s+([\w.]+)\s+SET\s+([^;]*?)\s+FROM\s+\1\s+(\w+)\s+(?:INNER\s+)?JOIN\s+([\w.]+)\s+(\w+)\s+ON\s+([^;]*?)(?:\s+WHERE\s+([^;]*?))?\s*(?=;|$)", RegexOptions.IgnoreCase);
 
+        // SQL Server's SELECT alias = value that selects from no table (SELECT FIsExist = 1 WHERE EXISTS(...)): SELECT value AS alias.
+        private static readonly Regex SelectAliasRegex = new Regex(@"^(\s*SELECT)\s+(\w+)\s*=\s*(\d+)\s+(?=WHERE\b)", RegexOptions.IgnoreCase);
+
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
         // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql; DATEDIFF(a, b) names no part.
@@ -970,6 +973,7 @@ namespace Kingdee.BOS.App.Data
                 + " FROM " + m.Groups[4].Value + " " + m.Groups[5].Value + " WHERE (" + m.Groups[6].Value + ")" + (m.Groups[7].Success ? " AND (" + m.Groups[7].Value + ")" : string.Empty));
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
+            sql = SelectAliasRegex.Replace(sql, "$1 $3 AS $2 ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
             sql = DateDiffRegex.Replace(sql, "datediff('$1',");
             sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");

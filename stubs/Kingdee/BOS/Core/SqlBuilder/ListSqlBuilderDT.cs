@@ -56,7 +56,8 @@ namespace Kingdee.BOS.Core.SqlBuilder
             }
             string headPk = this.QueryInfo.Businessinfo.GetForm().PkFieldName;
             StringBuilder sql = new StringBuilder("SELECT ");
-            sql.Append(string.Join(", ", fields.Select(f => string.Format("{0} AS \"{1}\"", f.FullFieldName, f.FieldName))));
+            // Aliases unquoted, so that SQL over this query names its columns without regard to case, as SQL Server does (BusinessChartService's totals).
+            sql.Append(string.Join(", ", fields.Select(f => string.Format("{0} AS {1}", f.FullFieldName, f.FieldName))));
             sql.AppendFormat(" FROM {0} {1}", head.TableName, head.TableNameAs);
             // Entry tables hold the head's key in the column of the same name.
             foreach (EntityTable table in fields.Select(f => f.EntityTable).Where(t => t != null && t != head).Distinct())

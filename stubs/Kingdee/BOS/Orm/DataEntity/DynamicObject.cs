@@ -109,9 +109,12 @@ namespace Kingdee.BOS.Orm.DataEntity
             return i;
         }
 
+        // An object with a key reads as its key (a reference field's object as the id it refers to, as BusinessChartService reads a chart's data
+        // source form); one without, as its type's name.
         public override string ToString()
         {
-            return this.DynamicObjectType.Name;
+            object key = this.GetPrimaryKeyValue();
+            return key == null ? this.DynamicObjectType.Name : key.ToString();
         }
     }
 }

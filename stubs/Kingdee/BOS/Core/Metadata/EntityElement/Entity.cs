@@ -43,6 +43,9 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
 
         public int EntityType { get; set; }
 
+        // The platform's class of the entity's data objects where it has one (a sub-system reads as a SubSystem); else plain data objects.
+        public string DataEntityClass { get; set; }
+
         public int Seq { get; set; }
 
         public int MustInput { get; set; }
@@ -168,7 +171,7 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         // Builds the entity's own type: its primary key "Id", the sequence "Seq" and the split source "SrcEntityDisa" when the entity has them, and a property for each field.
         internal void BuildDynamicObjectType(Type pkType)
         {
-            DynamicObjectType type = new DynamicObjectType(this.Key, null, null, DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = this.TableName });
+            DynamicObjectType type = new DynamicObjectType(this.Key, null, TypesContainer.GetOrRegister(this.DataEntityClass), DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = this.TableName });
             type.RegisterSimpleProperty("Id", pkType, null, false, new SimplePropertyAttribute(true) { Alias = this.EntryPkFieldName });
             this.SeqDynamicProperty = string.IsNullOrEmpty(this.SeqFieldKey) ? null : type.RegisterSimpleProperty("Seq", typeof(int), 0, false, new SimplePropertyAttribute { Alias = this.SeqFieldKey });
             this.SrcDisaEntityDynamicProperty = string.IsNullOrEmpty(this.SrcEntityDisaFieldKey) ? null
