@@ -117,4 +117,18 @@ public class BaseDataTests
         Assert.Equal("file-9", Program.Call("ILogClearService", "GetBackupFileId", new JArray { "t2-b" }));
         Assert.Equal("", Program.Call("ILogClearService", "GetBackupFileId", new JArray { "t2-none" }));
     }
+
+    [Fact]
+    public void AssistantDataNameIsTakenByAnotherEntryOfItsTypeAndAForbiddenOneCountsApart()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID LIKE 't18-%'; DELETE FROM T_BAS_ASSISTANTDATAENTRY WHERE FENTRYID LIKE 't18-%'; DELETE FROM T_BAS_ASSISTANTDATA WHERE FID = 't18-type';"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID, FNUMBER) VALUES ('t18-type', 'T18');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID, FNUMBER, FFORBIDSTATUS) VALUES ('t18-e1', 't18-type', 'A01', 'A'), ('t18-e2', 't18-type', 'A02', 'B');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY_L (FPKID, FENTRYID, FLOCALEID, FDATAVALUE) VALUES ('18001', 't18-e1', 2052, 'Red'), ('18002', 't18-e2', 2052, 'Blue')");
+        System.Func<string, int> sameName = name => (int)Program.Call("IAssistantDataService", "IsExistSameName",
+            JArray.Parse("[['BOS_ASSISTANTDATA_DETAIL',{FId:'t18-type',MultiLanguageText:[{LocaleId:2052,DataValue:'" + name + "'}]}]]"));
+        Assert.Equal(1, sameName("Red"));
+        Assert.Equal(2, sameName("Blue"));
+        Assert.Equal(0, sameName("Green"));
+    }
 }

@@ -73,18 +73,40 @@ public class BaseServicesTests
         Assert.StartsWith("需要在参数设置中启用尾差服务", result.OperateResult.Single().Message);
     }
 
+    // The warm-up is switched on in the tests' App.config; it runs once a process, its login and report service unreachable.
     [Fact]
-    public void WarmUpEndsQuietlyWhenItsCardFormsOrItsManagementCentreAreMissing()
+    public void WarmUpReadsTheRecentLoginsAndLoadsItsFormsWithoutItsWebSiteOrManagementCentre()
     {
-        Program.Call("IApplicationInitializationService", "InitializeHtml5MainConsole", new JArray(ctx.DBId));
-        Program.Call("IApplicationInitializationService", "Initialize", new JArray(ctx.DBId, "http://127.0.0.1:9/k3cloud/"));
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERLOGINSITUATION; INSERT INTO T_SEC_USERLOGINSITUATION (FUSERID, FDATETIME) VALUES (" + ctx.UserId + ", now())");
+        string log = System.IO.Path.GetTempFileName();
+        Kingdee.BOS.Log.Logger.LogFile = log;
+        try
+        {
+            Program.Call("IApplicationInitializationService", "InitializeHtml5MainConsole", new JArray(ctx.DBId));
+            Program.Call("IApplicationInitializationService", "Initialize", new JArray(ctx.DBId, "http://127.0.0.1:9/k3cloud/"));
+        }
+        finally
+        {
+            Kingdee.BOS.Log.Logger.LogFile = null;
+        }
+        string text = System.IO.File.ReadAllText(log);
+        Assert.Contains("Initialize Permission End", text);
+        Assert.Contains("Intialize Metadata End", text);
+        foreach (string form in new[] { "BOS_HtmlConsole", "BOS_HtmlConsoleMain", "BOS_HtmlConsoleMainFooter", "BOS_MainSystemMenuCard", "BOS_INFOFLOWLAYOUTPANEL_CARD",
+            "Org_StartMultiOrg", "SEC_KDRoles", "WF_ProcManager", "BOS_BillUserParameter", "BOS_StandardFilter" })
+        {
+            Assert.DoesNotContain("formId:" + form + ",", text);
+        }
     }
 
     [Fact]
     public void IndustryAndDomainListsAreLeftAsTheyAreWhenTheCloudIsUnreachable()
     {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_INDUSTRY WHERE FID = 5701; DELETE FROM T_BAS_DOMAIN WHERE FID = 5702;"
+            + " INSERT INTO T_BAS_INDUSTRY (FID, FNUMBER, FSTAMP) VALUES (5701, 'I57', 3); INSERT INTO T_BAS_DOMAIN (FID, FNUMBER, FSTAMP) VALUES (5702, 'D57', 4)");
         Program.Call("IDomainIndustryDateService", "GetIndustryInfo", new JArray());
         Program.Call("IDomainIndustryDateService", "GetDomainInfo", new JArray());
+        Assert.Equal(2L, DBUtils.ExecuteScalar<long>(ctx, "SELECT (SELECT COUNT(*) FROM T_BAS_INDUSTRY WHERE FID = 5701) + (SELECT COUNT(*) FROM T_BAS_DOMAIN WHERE FID = 5702)", 0L));
     }
 
     [Fact]

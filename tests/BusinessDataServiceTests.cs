@@ -8,6 +8,8 @@ using Kingdee.BOS.Cache;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using System.Linq;
+using Kingdee.BOS.Core.Metadata.SystemElement;
 
 // IBusinessDataService's jobs on the test bill (tests/data/BOS_TestBill.sql) and its tables, as the host resolves and calls them.
 public class BusinessDataServiceTests
@@ -90,5 +92,25 @@ public class BusinessDataServiceTests
     {
         // The code asks the kernel XML in SQL Server's and Oracle's ways only; on other databases the form is not applicable.
         Assert.Equal(0, Program.Call("IBusinessDataService", "ChangeBaseDataSeqType", new JArray("BD_Department")));
+    }
+
+    [Fact]
+    public void TheConsolesSubSystemsAreThoseOfItsFormsEachWithItsName()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM_L WHERE FID IN ('T24S', 'T24X'); DELETE FROM T_META_SUBSYSTEM WHERE FID IN ('T24S', 'T24X');"
+            + " DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 'T24D'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T24_BILL';"
+            + " INSERT INTO T_META_SUBSYSTEM (FID) VALUES ('T24S'), ('T24X'); INSERT INTO T_META_SUBSYSTEM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T24S', 'T24S', 2052, '子系统24'), ('T24X', 'T24X', 2052, '无单据');"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID) VALUES ('T24_BILL', 100, 'T24S');"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FOBJECTID, FSTATUS) VALUES ('T24D', 'T24_BILL', '1')");
+        try
+        {
+            var subSystems = (List<SubSystem>)Program.Call("IBusinessDataService", "GetConsoleSubSystem", new JArray());
+            Assert.Equal("子系统24", subSystems.Single(s => (string)s["Id"] == "T24S").Name[2052]);
+            Assert.DoesNotContain(subSystems, s => (string)s["Id"] == "T24X");
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T24_BILL'");
+        }
     }
 }

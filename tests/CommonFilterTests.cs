@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Reflection;
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
@@ -10,6 +12,20 @@ using Xunit;
 public class CommonFilterTests
 {
     private readonly Context ctx = Program.Start();
+
+    [Fact]
+    public void APublishedSchemeBecomesAQuickViewOfItsFormWhichTheCardPoolTakesOnce()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_QUICKVIEWSCHEME_L WHERE FID IN (SELECT FID FROM T_BAS_QUICKVIEWSCHEME WHERE FFORMID = 'T36_BILL');"
+            + " DELETE FROM T_BAS_QUICKVIEWSCHEME WHERE FFORMID = 'T36_BILL'");
+        JArray publish = JArray.Parse("[{SchemeID:'t36s',Name:'Mine',FormID:'T36_BILL'},true]");
+        Program.Call("ICommonFilterService", "PublishScheme", publish);
+        var view = DBUtils.ExecuteDynamicObject(ctx, "SELECT q.FSCHEMEID, q.FUSERID, q.FISH5DATACARD, l.FNAME FROM T_BAS_QUICKVIEWSCHEME q"
+            + " JOIN T_BAS_QUICKVIEWSCHEME_L l ON l.FID = q.FID AND l.FLOCALEID = 2052 WHERE q.FFORMID = 'T36_BILL'").Single();
+        Assert.Equal(new object[] { "t36s", ctx.UserId, "1", "Mine" }, new[] { view["FSCHEMEID"], view["FUSERID"], view["FISH5DATACARD"], view["FNAME"] });
+        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("ICommonFilterService", "PublishScheme", publish));
+        Assert.Equal("该业务对象已发布到数据卡片池，不能重复发布。", e.InnerException.Message);
+    }
 
     [Fact]
     public void SchemesOfAFormAreListedAndASchemeCarriesItsSettings()

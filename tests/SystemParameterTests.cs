@@ -53,4 +53,14 @@ public class SystemParameterTests
         Assert.DoesNotContain(books, o => o.Id == 6702);
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERORG WHERE FENTITYID IN (6711, 6712)");
     }
+
+    [Fact]
+    public void ANewBookTakesTheBookLevelReleasedParametersWhoseSaveTheLicenceRefuses()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_RELEASEPARAMETER; INSERT INTO T_BAS_RELEASEPARAMETER (FID, FOBJECTTYPEID, FPUBCLASSID, FISACCTBOOK) VALUES ('t64r2', 'BAS_LightAnalyzeTest', 'BOS', '0')");
+        Assert.True((bool)Program.Call("ISystemParameterService", "InitParametersByAcctBook", new JArray(9164, 9191)));
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_RELEASEPARAMETER (FID, FOBJECTTYPEID, FPUBCLASSID, FISACCTBOOK) VALUES ('t64r1', 'BOS_PlatformConfig', 'BOS', '1')");
+        var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("ISystemParameterService", "InitParametersByAcctBook", new JArray(9164, 9191)));
+        Assert.StartsWith("The licence does not allow the operation Save of BOS_PlatformConfig", e.InnerException.Message);
+    }
 }

@@ -22,4 +22,19 @@ public class TaxSyncTests
         Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO = 'TX52B'", 0L));
         Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BAS_TAXADMINISTRATION WHERE FID = 5201 AND FTIME > now()", 0L));
     }
+
+    [Fact]
+    public void WithTheInvoiceCloudSetUpAPlanWhoseTaxPlugInCannotBeMadeLogsTheRouteItsTypeNames()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_INVOICECLOUDCONFIG; DELETE FROM T_BAS_TAXADMINPLUGIN; DELETE FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO = 'TX52C';"
+            + " DELETE FROM T_BAS_EXCUTECYCLE4TAX WHERE FID = 5203; DELETE FROM T_BAS_TAXADMINISTRATION WHERE FID IN (5201, 5202, 5203);"
+            + " INSERT INTO T_BAS_INVOICECLOUDCONFIG (FDBID) VALUES ('" + ctx.DBId + "');"
+            + " INSERT INTO T_BAS_TAXADMINPLUGIN (FID, FOBJECTTYPEID, FTAXTYPE, FSTART, FPLUGIN) VALUES ('t52p', ' ', '2', '1', 'Acme.NoSuchTaxPlugIn, Acme');"
+            + " INSERT INTO T_BAS_EXCUTECYCLE4TAX (FID, FUNIT, FEXECUTETIME, FREPEATINTERVALDAY) VALUES (5203, '1', now() - interval '1 day', 1);"
+            + " INSERT INTO T_BAS_TAXADMINISTRATION (FID, FBILLNO, FNAME, FTAXTYPE, FSYNCCYCLE, FTIME) VALUES (5203, 'TX52C', 'due', '2', 5203, NULL)");
+        // A plan naming no bill type looks its plug-in up under the blank type the service gives it.
+        Program.Call("TaxSyncService", "Run", JArray.Parse("[{Id:'s52'}]"));
+        Assert.Equal("解析插件Acme.NoSuchTaxPlugIn, Acme的结果：解析插件失败",
+            DBUtils.ExecuteScalar<string>(ctx, "SELECT FEXCUTEREMARKS FROM T_BAS_SYNINVOICEEXECUTION WHERE FBILLNO = 'TX52C' AND FEXCUTESTATUS = '1'", null));
+    }
 }
