@@ -84,6 +84,11 @@ public class BaseServicesTests
         {
             Program.Call("IApplicationInitializationService", "InitializeHtml5MainConsole", new JArray(ctx.DBId));
             Program.Call("IApplicationInitializationService", "Initialize", new JArray(ctx.DBId, "http://127.0.0.1:9/k3cloud/"));
+            // The warm-up runs on a task of its own; the other tests' threads may end meanwhile, so its log is awaited.
+            for (int i = 0; i < 600 && !System.IO.File.ReadAllText(log).Contains("Intialize Metadata End"); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
         }
         finally
         {
