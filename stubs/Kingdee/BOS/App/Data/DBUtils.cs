@@ -41,6 +41,9 @@ namespace Kingdee.BOS.App.Data
         // Oracle's <sequence>.NEXTVAL [FROM DUAL] is nextval('<sequence>').
         private static readonly Regex NextvalRegex = new Regex(@"\b(\w+)\.NEXTVAL\b(\s+FROM\s+DUAL\b)?", RegexOptions.IgnoreCase);
 
+        // SQL Server's SELECT alias = value that selects from no table (SELECT FIsExist = 1 WHERE EXISTS(...)): SELECT value AS alias.
+        private static readonly Regex SelectAliasRegex = new Regex(@"^(\s*SELECT)\s+(\w+)\s*=\s*(\d+)\s+(?=WHERE\b)", RegexOptions.IgnoreCase);
+
         private static readonly Regex TimestampRegex = new Regex(@"\{ts\s*'([^']*)'\s*\}", RegexOptions.IgnoreCase);
 
         // DATEDIFF(n, a, b): the bare date part becomes a string for the datediff function of db/00_functions.sql; DATEDIFF(a, b) names no part.
@@ -993,6 +996,7 @@ namespace Kingdee.BOS.App.Data
             }
             sql = DeleteRegex.Replace(sql, "DELETE FROM ");
             sql = InsertRegex.Replace(sql, "INSERT INTO ");
+            sql = SelectAliasRegex.Replace(sql, "$1 $3 AS $2 ");
             sql = TimestampRegex.Replace(sql, "TIMESTAMP '$1'");
             sql = DateDiffRegex.Replace(sql, "datediff('$1',");
             sql = ExistsCardinalityRegex.Replace(sql, "EXISTS ($1");
