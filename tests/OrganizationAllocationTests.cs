@@ -78,7 +78,7 @@ public class OrganizationAllocationTests
     [Fact]
     public void TheCreateOrgsOfADepartmentAreTheOrganisations()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 8790; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8790;"
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_BDCTRLPOLICY WHERE FBASEDATATYPEID = 'BD_Department'; DELETE FROM T_ORG_ORGANIZATIONS_L WHERE FORGID = 8790; DELETE FROM T_ORG_ORGANIZATIONS WHERE FORGID = 8790;"
             + " INSERT INTO T_ORG_ORGANIZATIONS (FORGID, FNUMBER, FPARENTID, FFORBIDSTATUS, FDOCUMENTSTATUS) VALUES (8790, 'T87-ORG', 0, 'A', 'C');"
             + " INSERT INTO T_ORG_ORGANIZATIONS_L (FORGID, FLOCALEID, FNAME) VALUES (8790, 2052, '分部')");
         var orgs = (DynamicObject[])Program.Call("IOrganizationService", "GetCreateOrg", new JArray("BD_Department", ""));
