@@ -126,6 +126,11 @@ namespace Kingdee.BOS.App.Core
         }
         public void StopAutoAllocatePlan(Context ctx, long planPKID)
         {
+            // 禁用调度计划
+            string formId = string.Format("ORG_AUTOALLOCATEPLAN_{0}", planPKID);
+            DBUtils.Execute(ctx, "delete from t_bas_scheduleinfo where FSCHEDULEID = @FSCHEDULEID", new SqlParam("@FSCHEDULEID", KDDbType.AnsiString, formId));
+            DBUtils.Execute(ctx, "delete from T_BAS_SCHEDULETYPE where FSCHEDULETYPEID = @FSCHEDULETYPEID", new SqlParam("@FSCHEDULETYPEID", KDDbType.AnsiString, formId));
+            DBUtils.Execute(ctx, "delete from T_BAS_SCHEDULETYPE_L where FSCHEDULETYPEID = @FSCHEDULETYPEID", new SqlParam("@FSCHEDULETYPEID", KDDbType.AnsiString, formId));
         }
         #endregion 启动、停止作业
 

@@ -39,6 +39,19 @@ public class OrganizationAllocationTests
     }
 
     [Fact]
+    public void AStoppedPlanLeavesNoSchedule()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCATEPLAN WHERE FID = 8756; DELETE FROM T_BAS_ALLOCATECPLANCYCLE WHERE FID = 8766; DELETE FROM T_BAS_ALLOCATECPLANCYCLEDAY WHERE FID = 8766;"
+            + " INSERT INTO T_ORG_AUTOALLOCATEPLAN (FID, FALLOCATECYCLE, FSTATUS) VALUES (8756, 8766, 'R');"
+            + " INSERT INTO T_BAS_ALLOCATECPLANCYCLE (FID, FUNIT, FBEGINTIME, FENDTIME, FEXECUTETIME) VALUES (8766, '1', '2026-01-01', '2099-01-01', '2026-01-01 02:00');"
+            + " INSERT INTO T_BAS_ALLOCATECPLANCYCLEDAY (FENTRYID, FID, FDAY) VALUES (87661, 8766, 2)");
+        Program.Call("IOrganizationService", "StartAutoAllocatePlan", new JArray(8756));
+        Program.Call("IOrganizationService", "StopAutoAllocatePlan", new JArray(8756));
+        Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT (SELECT COUNT(*) FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'ORG_AUTOALLOCATEPLAN_8756')"
+            + " + (SELECT COUNT(*) FROM T_BAS_SCHEDULETYPE WHERE FSCHEDULETYPEID = 'ORG_AUTOALLOCATEPLAN_8756')", -1L));
+    }
+
+    [Fact]
     public void TheScheduledPlanLoadsItsBaseDataSequenceAndRunsWithoutSchemes()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCATEPLAN WHERE FID = 8752; DELETE FROM T_ORG_AUTOALLOCPLANENTRY WHERE FID = 8752; DELETE FROM T_ORG_AUTOALLOCINFO WHERE FID = 8753;"
