@@ -19,7 +19,7 @@ namespace Kingdee.BOS.App.Core
 
         public string SaveScheme(Context ctx, SchemeEntity scheme)
         {
-            if (scheme.SchemeID != null)
+            if (string.IsNullOrWhiteSpace(scheme.SchemeID))
             {
                 scheme.SchemeID = SequentialGuid.NewGuid().ToString();
             }
@@ -40,6 +40,7 @@ namespace Kingdee.BOS.App.Core
                 new List<SqlParam>() { schemeIdPar, formIdPar, schemeNamePar, userIdPar, isDefaultPar });
 
             tagSqlList.Add(schemeSql);
+            DBUtils.ExecuteBatch(ctx, tagSqlList);
 
             return scheme.SchemeID;
         }

@@ -29,4 +29,12 @@ public class CommonFilterTests
         Assert.Equal("FNumber = 'A'", scheme.FilterSetting);
         Assert.False(scheme.IsDefault);
     }
+
+    [Fact]
+    public void ANewSchemeGetsAnIdAndIsStored()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_FILTERSCHEME WHERE FFORMID = 'T79_NEW'");
+        string id = (string)Program.Call("ICommonFilterService", "SaveScheme", JArray.Parse("[{'FormID':'T79_NEW','Name':'Saved','UserID':1}]"));
+        Assert.Equal(id + "|Saved", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSCHEMEID || '|' || FSCHEMENAME FROM T_BAS_FILTERSCHEME WHERE FFORMID = 'T79_NEW'", null));
+    }
 }
