@@ -36,10 +36,10 @@ public class BusinessFlowStateTests
     [Fact]
     public void TrackedAmountsAreSummedPerSourceLeavingOutRowsWithoutATarget()
     {
-        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_ST_BFTEST (s1_Id bigint, s1_FAmount decimal(23,10), s2_CId bigint); DELETE FROM T_ST_BFTEST;"
-            + " INSERT INTO T_ST_BFTEST VALUES (1001, 10, 501), (1001, 5, 502), (1002, 7, 503), (1002, 100, NULL)");
+        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_ST_BFAMOUNT (s1_Id bigint, FAmount decimal(23,10), s2_CId bigint); DELETE FROM T_ST_BFAMOUNT;"
+            + " INSERT INTO T_ST_BFAMOUNT VALUES (1001, 10, 501), (1001, 5, 502), (1002, 7, 503), (1002, 100, NULL)");
         var rows = ((System.Collections.IEnumerable)Program.Call("ConvertService", "GetStateLinkAmount",
-            JArray.Parse("[{Key:'s1',Parent:{TableName:'T_ST_BFTEST'}},{Key:'s2'},[1001,1002]]"))).Cast<DynamicObject>().ToList();
+            JArray.Parse("[{Key:'s1',Parent:{TableName:'T_ST_BFAMOUNT'}},{Key:'s2'},[1001,1002]]"))).Cast<DynamicObject>().ToList();
         Assert.Equal(new[] { "1001:15", "1002:7" }, rows.Select(r => r["SId"] + ":" + Convert.ToDecimal(r["FAmount"]).ToString("0")).OrderBy(s => s));
     }
 

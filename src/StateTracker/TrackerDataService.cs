@@ -156,7 +156,7 @@ namespace Kingdee.BOS.App.Core.StateTracker
             string tableName = sourceState.Parent.TableName;
 
             //从这两个状态的关联记录中找到累计数量
-            string sql = string.Format(@"Select {0}_Id SId, sum({0}_FAmount) FAmount 
+            string sql = string.Format(@"Select {0}_Id SId, sum(FAmount) FAmount 
                                          From {1} 
                                          Where {2}_CId is not null And {0}_Id in ({3}) 
                                          Group by {0}_Id", sourceState.Key, tableName, targetState.Key, string.Join<long>(",", sourceIds));
