@@ -34,6 +34,15 @@ public class StateTrackerTests
     }
 
     [Fact]
+    public void TracingATargetRowUpItsStateDiagramFindsTheSourceRowItDrewOn()
+    {
+        Program.Call("IStateTrackerApplyService", "Save", Target(93601, 4));
+        var result = (Kingdee.BOS.Core.DynamicForm.TrackOperationResult)Program.Call("TrackService", "Track", JArray.Parse("[['BillNode',{FormKey:'BOS_TestStTgt',LinkIds:['93611']}],'Track',null,false,true]"));
+        var source = System.Linq.Enumerable.Single(((Kingdee.BOS.BusinessEntity.BillTrack.BillTrackData)result.DataObject[0]).Nodes, n => n.FormKey == "BOS_TestStSrc");
+        Assert.Equal("93412,93511", System.Linq.Enumerable.Single(source.NodeData, r => r.StateKey == "s1").DataDetails[0].LinkCId);
+    }
+
+    [Fact]
     public void SavingATargetSplitsTheSourcesTrackedAmountAndDeletingItJoinsItAgain()
     {
         Program.Call("IStateTrackerApplyService", "Save", Target(93601, 4));

@@ -25,4 +25,14 @@ public class TrackServiceTests
         BillNode node = ((BillTrackData)Assert.Single(((TrackOperationResult)result).DataObject)).Nodes.Single();
         Assert.Equal("BOS_TestBill|100001", node.FormKey + "|" + string.Join(",", node.LinkIds));
     }
+
+    [Fact]
+    public void TracingASourceRowByItsLinksFindsTheTargetRowDrawingOnIt()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(TrackServiceTests).Assembly.CodeBase).LocalPath);
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestPush.sql")));
+        var result = (TrackOperationResult)Program.Call("TrackService", "TrackLinkCopy", JArray.Parse("[['BillNode',{'FormKey':'BOS_TestBill','LinkIds':['100011'],'LinkEntry':'FEntity'}],'Track','BOS_TestBill',true]"));
+        BillNode target = ((BillTrackData)Assert.Single(result.DataObject)).Nodes.Single(n => n.IsLinkCopy);
+        Assert.Equal("BOS_TestTgtBill|93351", target.FormKey + "|" + string.Join(",", target.LinkIds));
+    }
 }

@@ -1234,7 +1234,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             //源单据的关联关系
             LinkEntity linkEntity = businessInfo.GetForm().LinkSet.LinkEntitys.FirstOrDefault();
             //往上追查，entryKey定位的出口不匹配，则跳过这个表的查询
-            if (!StringUtils.EqualsIgnoreCase(expandNode.LinkEntry, linkEntity.ParentEntityKey))
+            if (linkEntity == null || !StringUtils.EqualsIgnoreCase(expandNode.LinkEntry, linkEntity.ParentEntityKey))
             {
                 return collection;
             }

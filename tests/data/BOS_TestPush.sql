@@ -168,3 +168,6 @@ INSERT INTO T_BF_WRITEBACKRULE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVER
 <CloseCheckFormula>FJoinQty &gt;= FQty</CloseCheckFormula><EntityCloseFieldKey>FRowClose</EntityCloseFieldKey><EntityCloseFieldSuccesStatus>B</EntityCloseFieldSuccesStatus><EntityCloseFieldFailStatus>A</EntityCloseFieldFailStatus></Rule></WriteBackRuleMetadata>')
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_BF_WRITEBACKRULECUST (FID, FFORBIDSTATUS) VALUES ('BOS_TestTgtBill-WB', 'A') ON CONFLICT DO NOTHING;
+-- Tracing the push: target row 93351 drew on source row 100011 by the default rule (its link row and the rule's look-up row).
+INSERT INTO T_META_CONVERTLOOKUP (FID, FRULEID, FSOURCEFORMID, FTARGETFORMID) VALUES ('BOS_TestBill-BOS_TestTgtBill', 'BOS_TestBill-BOS_TestTgtBill', 'BOS_TestBill', 'BOS_TestTgtBill') ON CONFLICT DO NOTHING;
+INSERT INTO T_TEST_TGTBILLENTRY_LK (FLINKID, FENTRYID, FRULEID, FSTABLENAME, FSBILLID, FSID) VALUES (93361, 93351, 'BOS_TestBill-BOS_TestTgtBill', 'T_TEST_BILLENTRY', 100001, 100011) ON CONFLICT DO NOTHING;

@@ -15,7 +15,8 @@ namespace Kingdee.BOS.BusinessEntity.BillTrack
         {
             this.Id = Guid.NewGuid().ToString();
             this.LinkIds = new List<string>();
-            this.NodeData = new List<StateRouteData>();
+            // A node starts with one route of no diagram, which tracing fills in (its table, or the routes of the form's trackers).
+            this.NodeData = new List<StateRouteData> { new StateRouteData() };
         }
 
         public string Id { get; set; }
@@ -50,9 +51,11 @@ namespace Kingdee.BOS.BusinessEntity.BillTrack
             set { base.Parent = value; }
         }
 
+        // A route added to a node is still to be traced across its state diagram.
         public StateRouteData AddStateRouteData(string tableId, string stateKey, string stateTrackDiagramKey)
         {
             StateRouteData data = StateRouteData.Create(tableId, stateKey, stateTrackDiagramKey);
+            data.IsCrossStateDiagram = true;
             this.NodeData.Add(data);
             return data;
         }
