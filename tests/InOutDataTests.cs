@@ -106,4 +106,13 @@ public class InOutDataTests
         new Kingdee.BOS.App.Core.InOutDataService().ImportDataToTempTable(ctx, new[] { doc }, meta);
         Assert.Equal("T56-1/C", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNUMBER || '/' || FDOCUMENTSTATUS FROM D_T_BD_DEPARTMENT"));
     }
+
+    [Fact]
+    public void ABillsTextsGoIntoTheTempTablesAsGivenAndItsDateMayBeLeftOut()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(InOutDataTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        Program.Call("InOutDataService", "ImportDataToTempTable", JArray.Parse("[[{FBillNo:'T56-B',FDocumentStatus:'A',FNote:'n56',FEntity:[{FMaterialName:'m56',FQty:1,FRowClose:'A'}]}],'BOS_TestBill',1,0]"));
+        Assert.Equal("n56|m56", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNOTE || '|' || e.FMATERIALNAME FROM D_T_TEST_BILL h JOIN D_T_TEST_BILLENTRY e ON e.FID = h.FID WHERE h.FBILLNO = 'T56-B'", null));
+    }
 }

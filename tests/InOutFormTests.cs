@@ -51,6 +51,13 @@ public class InOutFormTests
     }
 
     [Fact]
+    public void TheImportTemplateWithoutGroupsHasASheetForEachEntity()
+    {
+        var template = (DataSet)Program.Call("IInOutDataService", "GetImportTemplateNoGroup", new JArray("BOS_TestBill"));
+        Assert.Equal(new[] { "测试单据#单据头(FBillHead)", "测试单据#明细(FEntity)" }, template.Tables.Cast<DataTable>().Select(t => t.TableName));
+    }
+
+    [Fact]
     public void QueriesAndReportSourcesReadTheBillsThroughTheirForm()
     {
         var rows = (DynamicObjectCollection)Program.Call("IQueryService", "GetDynamicObjectCollection",

@@ -15,13 +15,13 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <EntryEntity><Id>FEntity</Id><Key>FEntity</Key><Name>明细</Name><ElementType>35</ElementType><TableName>T_TEST_BILLENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName><SeqFieldKey>FSeq</SeqFieldKey></EntryEntity>
 <BillNoField><Id>FBillNo</Id><Key>FBillNo</Key><Name>单据编号</Name><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLNO</FieldName><PropertyName>BillNo</PropertyName></BillNoField>
 <BillStatusField><Id>FDocumentStatus</Id><Key>FDocumentStatus</Key><Name>单据状态</Name><ElementType>10</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDOCUMENTSTATUS</FieldName><PropertyName>DocumentStatus</PropertyName></BillStatusField>
-<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName></DateField>
-<TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName></TextField>
-<TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName><MustInput>1</MustInput></TextField>
+<DateField><Id>FDate</Id><Key>FDate</Key><Name>日期</Name><ElementType>22</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDATE</FieldName><PropertyName>Date</PropertyName><FieldType>61</FieldType></DateField>
+<TextField><Id>FNote</Id><Key>FNote</Key><Name>备注</Name><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNOTE</FieldName><PropertyName>Note</PropertyName><Editlen>255</Editlen></TextField>
+<TextField><Id>FMaterialName</Id><Key>FMaterialName</Key><Name>物料名称</Name><ElementType>1</ElementType><EntityKey>FEntity</EntityKey><FieldName>FMATERIALNAME</FieldName><PropertyName>MaterialName</PropertyName><Editlen>255</Editlen><MustInput>1</MustInput></TextField>
 <QtyField><Id>FQty</Id><Key>FQty</Key><Name>数量</Name><ElementType>20</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY</FieldName><PropertyName>Qty</PropertyName></QtyField>
 <BillStatusField><Id>FRowClose</Id><Key>FRowClose</Key><Name>行关闭</Name><ElementType>10</ElementType><EntityKey>FEntity</EntityKey><FieldName>FROWCLOSE</FieldName><PropertyName>RowClose</PropertyName></BillStatusField>
 <DecimalField><Id>FJoinQty</Id><Key>FJoinQty</Key><Name>关联数量</Name><ElementType>3</ElementType><EntityKey>FEntity</EntityKey><FieldName>FJOINQTY</FieldName><PropertyName>JoinQty</PropertyName></DecimalField>
 </Elements></BusinessInfo>
-<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><ElementType>100</ElementType></FormAppearance><EntryEntityAppearance><Id>FEntity</Id><Key>FEntity</Key><ElementType>35</ElementType></EntryEntityAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT (FID) DO UPDATE SET FKERNELXML = EXCLUDED.FKERNELXML;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME, FKERNELXMLLANG) VALUES ('BOS_TestBill', 2052, '测试单据', NULL) ON CONFLICT DO NOTHING;
