@@ -98,6 +98,23 @@ public class PreInsertDataTests
             "SELECT string_agg(FPERMISSIONOBJECTID || '/' || FPERMISSIONITEMID, ',' ORDER BY FPERMISSIONITEMID) FROM T_SEC_PERMISSIONITEMSYN WHERE FBASEOBJECTTYPEID = 'T23_BASE'"));
     }
 
+    // A derived form stores what it changes over its base's elements (its form element keeps the base's id).
+    [Fact]
+    public void TheUnconfiguredPermissionItemOfADerivedFormsOperationIsGenerated()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(PreInsertDataTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql"))
+            + "; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T23_DERIVED'; DELETE FROM T_SEC_OBJECTTYPEPERMISSION WHERE FOBJECTTYPEID = 'T23_DERIVED'; DELETE FROM T_SEC_PERMISSIONOBJECTENTRY WHERE FITEMID = 'T23_PO2';"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FINHERITPATH, FBASEOBJECTID, FKERNELXML) VALUES ('T23_DERIVED', 100, 'BOS', '1', '1', 0, ',BOS_TestBill,', 'BOS_TestBill',"
+            + " '<FormMetadata><Id>T23_DERIVED</Id><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements><Form><Id>BOS_TestBill</Id><PermissionObjectId>T23_PO2</PermissionObjectId>"
+            + "<FormOperations><FormOperation><Id>Audit</Id><PermissionItemId>pi-audit</PermissionItemId></FormOperation></FormOperations></Form></Elements></BusinessInfo></FormMetadata>');"
+            + " INSERT INTO T_SEC_OBJECTTYPEPERMISSION (FOBJECTTYPEID, FPERMISSIONOBJECTID) VALUES ('T23_DERIVED', 'T23_PO2');"
+            + " INSERT INTO T_SEC_PERMISSIONOBJECTENTRY (FENTRYID, FITEMID, FPERMISSIONITEMID) VALUES ('t23pe1', 'T23_PO2', 'pi-view')");
+        var sync = (Kingdee.BOS.Core.Metadata.PreInsertData.Permission.PermissionItemSync)Assert.Single(new SyncPermissionItemService().Generate(ctx, new FormMetadata { Id = "BOS_TestBill", ModelTypeId = 100 }, 0));
+        var permissionObject = Assert.Single(sync.PermissionObjects);
+        Assert.Equal("T23_PO2:pi-audit", permissionObject.Id + ":" + Assert.Single(permissionObject.items).Id);
+    }
+
     [Fact]
     public void AFormsCodeRulesAreExportedWithTheirSegmentsOrTheirNamesInTheLocale()
     {
