@@ -89,6 +89,14 @@ public class ValidationTests
         Assert.Contains("不符合正确的邮件格式", error.Message);
     }
 
+    [Fact]
+    public void TextFieldsNotMatchingTheRulesPatternAreRefused()
+    {
+        var result = Run("FLT_V3r", "Save", "<RegexValidation><Id>R</Id><Key>R</Key><Express>FBillHead:FNote</Express><RegexPattern>^[A-Z]{2}[0-9]+$</RegexPattern></RegexValidation>",
+            "[{'FBillNo':'A','FNote':'AB12','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'ab-12','FEntity':[{'FMaterialName':'M'}]}]");
+        Assert.Equal(1, Assert.Single(result.ValidationErrors).DataEntityIndex);
+    }
+
     // The precondition is evaluated per row by the server-side form model (DynamicFormModelProxy).
     [Fact]
     public void ARuleChecksOnlyTheRowsMeetingItsPrecondition()
