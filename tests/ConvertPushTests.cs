@@ -41,9 +41,11 @@ public class ConvertPushTests
     public void AFieldTheRuleDoesNotMapTakesItsDefaultValue()
     {
         var result = (ConvertOperationResult)Program.Call("IConvertService", "PushByRuleKey", JArray.Parse(
-            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
-        // The target's date defaults to GETDATE(), the user's date.
-        Assert.Equal(((DateTime)Program.Call("ITimeService", "GetUserDateTime", new JArray())).Date, result.TargetDataEntities.Single().DataEntity["Date"]);
+            "[{'SourceFormId':'BOS_TestBill','TargetFormId':'BOS_TestTgtBill','RuleKey':'BOS_TestBill-BOS_TestTgtBill-One','SelectedRows':[{'PrimaryKeyValue':'100001','EntryPrimaryKeyValue':'100011','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'},"
+            + "{'PrimaryKeyValue':'100002','EntryPrimaryKeyValue':'100021','EntryEntityKey':'FEntity','FormID':'BOS_TestBill'}]}]"));
+        // Each target's date defaults to GETDATE(), the user's date.
+        DateTime today = ((DateTime)Program.Call("ITimeService", "GetUserDateTime", new JArray())).Date;
+        Assert.Equal(new object[] { today, today }, result.TargetDataEntities.Select(t => t.DataEntity["Date"]));
     }
 
     [Fact]

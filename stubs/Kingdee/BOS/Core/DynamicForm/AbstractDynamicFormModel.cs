@@ -20,6 +20,9 @@ namespace Kingdee.BOS.Core.DynamicForm
 
         private int _initiLevel;
 
+        // The bills created while initialising, which get their default values when it ends.
+        private readonly List<DynamicObject> _initiDataObjects = new List<DynamicObject>();
+
         public Context Context { get; private set; }
 
         public BusinessInfo BusinessInfo { get; private set; }
@@ -50,7 +53,7 @@ namespace Kingdee.BOS.Core.DynamicForm
             this._initiLevel++;
         }
 
-        // Closing the outermost initialisation fills the head fields still empty with their default values.
+        // Closing the outermost initialisation fills the head fields still empty with their default values, on each bill it made.
         public void EndIniti()
         {
             if (this._initiLevel > 0)
@@ -59,6 +62,14 @@ namespace Kingdee.BOS.Core.DynamicForm
             }
             if (this._initiLevel == 0 && this.DataObject != null)
             {
+                DynamicObject current = this.DataObject;
+                foreach (DynamicObject dataObject in this._initiDataObjects.Where(o => o != current))
+                {
+                    this.DataObject = dataObject;
+                    this.FillDefaultValues();
+                }
+                this._initiDataObjects.Clear();
+                this.DataObject = current;
                 this.FillDefaultValues();
             }
         }
@@ -75,6 +86,10 @@ namespace Kingdee.BOS.Core.DynamicForm
             if (this._initiLevel == 0)
             {
                 this.FillDefaultValues();
+            }
+            else
+            {
+                this._initiDataObjects.Add(this.DataObject);
             }
         }
 
