@@ -122,7 +122,7 @@ public class UserServiceTests
     }
 
     [Fact]
-    public void APhoneFindsItsUserAndAResetWritesANewSaltedHash()
+    public void APhoneFindsItsUserAndAResetWritesANewSaltedHashThatVerifies()
     {
         User(96101, "acc96101", "old", "salt-96101");
         DBUtils.Execute(ctx, "UPDATE T_SEC_USER SET FPHONE = '13996101000' WHERE FUSERID = 96101");
@@ -130,6 +130,7 @@ public class UserServiceTests
         Assert.True(((ResultInfo)Program.Call("UserService", "ResetUserPassword", new JArray(96101, "Abc#12345x"))).Successful);
         Assert.Equal(ConfidentialDataSecurityUtil.GenVSecurityPW("Abc#12345x", "salt-96101"),
             DBUtils.ExecuteScalar<string>(ctx, "SELECT FPASSWORD FROM T_SEC_USER WHERE FUSERID = 96101", null));
+        Assert.True(Verify(96101, "Abc#12345x", false).Successful);
     }
 
     [Fact]

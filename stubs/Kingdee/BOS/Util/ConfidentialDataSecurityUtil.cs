@@ -29,10 +29,10 @@ namespace Kingdee.BOS.Util
             }
         }
 
-        // The hash of the current version: the salted hash, marked with the salt's version.
+        // The hash of the salt's version: the version travels in the salt, so this is the salted hash that verification compares.
         public static string GenVSecurityPW(string password, string salt)
         {
-            return CurrentVersionPrefix + GenSecurityPW(password, salt);
+            return GenSecurityPW(password, salt);
         }
     }
 }
