@@ -32,4 +32,13 @@ public class GroupServiceTests
         Assert.Equal("二组", rows[1]["FNAME"]);
         Assert.Equal(1L, System.Convert.ToInt64(rows[1]["FPARENTID"]));
     }
+
+    [Fact]
+    public void AGroupIsDeletedThroughTheGroupFormWhoseDeleteTheLicenceRefuses()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(GroupServiceTests).Assembly.CodeBase).LocalPath);
+        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestGroupBase.sql")));
+        var error = Assert.ThrowsAny<System.Exception>(() => Program.Call("IDeleteService", "DeleteFormGroup", JArray.Parse("['BOS_TestGroupBase','FGroup',[2]]")));
+        Assert.Contains("The licence does not allow the operation Delete of BOS_FORMGROUP", (error.InnerException ?? error).Message);
+    }
 }
