@@ -4,7 +4,7 @@ INSERT INTO T_META_LOOKUPCLASS (FFORMID, FID, FTABLENAME, FPKFIELDNAME, FPKFIELD
  ('BOS_FORMGROUP', 'BOS_FORMGROUP', 'T_BAS_FORMGROUP', 'FID', 2, 'FNUMBER', 'FNAME', 1)
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_FORMGROUP', 400, 'BOS', '1', '1', 0,
-'<FormMetadata><Id>BOS_FORMGROUP</Id><Name>分组</Name><ModelTypeId>400</ModelTypeId><BusinessInfo><Elements>
+'<FormMetadata><Id>BOS_FORMGROUP</Id><Name>分组</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_FORMGROUP</Id><Key>BOS_FORMGROUP</Key><Name>分组</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey></Form>
 <HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_FORMGROUP</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
 <TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
