@@ -112,7 +112,10 @@ public class InOutDataTests
     {
         string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(InOutDataTests).Assembly.CodeBase).LocalPath);
         DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
-        Program.Call("InOutDataService", "ImportDataToTempTable", JArray.Parse("[[{FBillNo:'T56-B',FDocumentStatus:'A',FNote:'n56',FEntity:[{FMaterialName:'m56',FQty:1,FRowClose:'A'}]}],'BOS_TestBill',1,0]"));
+        // A copy of the test bill: the import points the form it loads at the temp tables, in the process's cache.
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T56_Bill'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML)"
+            + " SELECT 'T56_Bill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, REPLACE(FKERNELXML, 'BOS_TestBill', 'T56_Bill') FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'");
+        Program.Call("InOutDataService", "ImportDataToTempTable", JArray.Parse("[[{FBillNo:'T56-B',FDocumentStatus:'A',FNote:'n56',FEntity:[{FMaterialName:'m56',FQty:1,FRowClose:'A'}]}],'T56_Bill',1,0]"));
         Assert.Equal("n56|m56", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNOTE || '|' || e.FMATERIALNAME FROM D_T_TEST_BILL h JOIN D_T_TEST_BILLENTRY e ON e.FID = h.FID WHERE h.FBILLNO = 'T56-B'", null));
     }
 }
