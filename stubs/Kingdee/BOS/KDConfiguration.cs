@@ -21,9 +21,14 @@ namespace Kingdee.BOS
             get { return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None); }
         }
 
+        // Read from this domain's configuration file: under Mono a web request reloads ConfigurationManager's settings from the
+        // process's own program, which in a test runner is not the tests' file.
+        private static readonly Lazy<Configuration> Settings = new Lazy<Configuration>(() => ConfigurationManager.OpenMappedExeConfiguration(
+            new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None));
+
         public static string GetValue(string key)
         {
-            return ConfigurationManager.AppSettings[key];
+            return Settings.Value.AppSettings.Settings[key]?.Value;
         }
 
         public string GetAppSettingItemValue(string key)
