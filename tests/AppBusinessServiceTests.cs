@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
@@ -20,18 +19,6 @@ public class AppBusinessServiceTests
 {
     private readonly Context ctx = Program.Start();
     private static readonly string Dir = Path.GetDirectoryName(new Uri(typeof(AppBusinessServiceTests).Assembly.CodeBase).LocalPath);
-
-    // What the operation's Excute does after its licence check: the services' context, a new result and the run.
-    private static IOperationResult Behind(AbstractOprerationService op, DynamicObject[] dataEntities)
-    {
-        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        Type t = typeof(AbstractOprerationService);
-        t.GetProperty("DataEntities").SetValue(op, dataEntities);
-        t.GetMethod("InitAppBusinessServiceContext", Any).Invoke(op, null);
-        t.GetProperty("OperationResult").SetValue(op, t.GetMethod("CreateOperationResult", Any).Invoke(op, null));
-        t.GetMethod("DoExcete", Any).Invoke(op, null);
-        return op.OperationResult;
-    }
 
     private BusinessInfo Form(string id, string sql)
     {
@@ -56,7 +43,7 @@ public class AppBusinessServiceTests
                 + "<RealSourceFormId>" + source + "</RealSourceFormId><TargetFormId>BOS_TestTgtBill</TargetFormId><ConvertRuleKey>T39_Rule</ConvertRuleKey></AutoPushBusinessServiceMeta></AppBusinessService>"));
             var op = new DoNothing(ctx);
             op.Initialize(bill, "Audit");
-            Exception e = Assert.ThrowsAny<Exception>(() => Behind(op, new BusinessDataReader(ctx).Load(new object[] { 100001L }, bill.GetDynamicObjectType())));
+            Exception e = Assert.ThrowsAny<Exception>(() => Licence.Behind(op, new BusinessDataReader(ctx).Load(new object[] { 100001L }, bill.GetDynamicObjectType())));
             return e.InnerException ?? e;
         };
         Assert.Contains("The licence does not allow the operation Save of BOS_TestTgtBill", audit("T39_Bill", "T39_Bill").Message);
@@ -94,7 +81,7 @@ public class AppBusinessServiceTests
         save.Initialize(baseData, "Save");
         var saved = new DynamicObject(baseData.GetDynamicObjectType());
         saved["Id"] = 4001L;
-        Assert.True(Behind(save, new[] { saved }).IsSuccess);
+        Assert.True(Licence.Behind(save, new[] { saved }).IsSuccess);
         using (var cache = new DataEntityCacheManager(ctx, type))
         {
             Assert.False(cache.TryGetFromCache(4001L, out left));

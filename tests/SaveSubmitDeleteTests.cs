@@ -1,14 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.BusinessEntity.BillTrack;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Orm;
+using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The bill operation services (save and audit, submit, status change, delete, tracking) on the test bill, as the host calls them.
+// The bill operation services (save and audit, submit, status change, delete, system parameters, tracking) on the test bill, as the host
+// calls them: each stops at the licence check, and its operation then begins behind it.
 public class SaveSubmitDeleteTests
 {
     private readonly Context ctx = Program.Start();
@@ -16,44 +23,82 @@ public class SaveSubmitDeleteTests
     public SaveSubmitDeleteTests()
     {
         string dir = Path.GetDirectoryName(new Uri(typeof(SaveSubmitDeleteTests).Assembly.CodeBase).LocalPath);
-        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")));
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")) + "; DELETE FROM T_TEST_BILLENTRY WHERE FID IN (SELECT FID FROM T_TEST_BILL WHERE FBILLNO LIKE 'SSD%');"
+            + " DELETE FROM T_TEST_BILL WHERE FBILLNO LIKE 'SSD%'");
     }
 
-    private static string Refusal(string service, string method, string args)
+    private static Action Refused(string service, string method, string args)
     {
-        var refused = Assert.ThrowsAny<Exception>(() => Program.Call(service, method, JArray.Parse(args)));
-        return (refused.InnerException ?? refused).Message;
+        return () =>
+        {
+            var refused = Assert.ThrowsAny<Exception>(() => Program.Call(service, method, JArray.Parse(args)));
+            Assert.Contains("The licence does not allow the operation", (refused.InnerException ?? refused).Message);
+        };
     }
 
-    [Fact]
-    public void SavingAndAuditingInOneGoStopsAtTheLicenceCheck()
+    private string Bills()
     {
-        Assert.Contains("licence does not allow the operation Save", Refusal("SaveService", "SaveAndAudit", "['BOS_TestBill',[{'FBillNo':'A','FEntity':[{'FMaterialName':'M1','FQty':1}]}],null,'Save']"));
-    }
-
-    [Fact]
-    public void SubmittingTakesTheOperationsStatusItemAndStopsAtTheLicenceCheck()
-    {
-        Assert.Contains("licence does not allow the operation Submit", Refusal("SubmitService", "Submit", "['BOS_TestBill',[100001],'Submit',null]"));
-        Assert.Contains("未定义状态转换项", Refusal("SubmitService", "Submit", "['BOS_TestBill',[100001],'Save',null]"));
+        return string.Join(";", DBUtils.ExecuteDataSet(ctx, "SELECT b.FBILLNO, b.FDOCUMENTSTATUS, e.FMATERIALNAME, e.FQTY FROM T_TEST_BILL b LEFT JOIN T_TEST_BILLENTRY e ON e.FID = b.FID"
+            + " WHERE b.FBILLNO LIKE 'SSD%' ORDER BY 1, 3").Tables[0].Rows.Cast<System.Data.DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2] + " " + Convert.ToDecimal(r[3] is DBNull ? 0 : r[3]).ToString("0")));
     }
 
     [Fact]
-    public void StoringASystemParameterStopsAtTheLicenceCheck()
+    public void SavedBillsAreWrittenWithTheirEntriesUnlessTheFormsRuleRefusesThemAndDeletedBillsGo()
     {
-        Assert.Contains("licence does not allow the operation Save of BOS_PlatformConfig", Refusal("ISystemParameterService", "Save", "['BOS_PlatformConfig',{},0,0,false]"));
+        IOperationResult saved = Licence.Behind(ctx, "BOS_TestBill", "Save", Refused("SaveService", "Save", "['BOS_TestBill',[{'FBillNo':'SSD1','FDocumentStatus':'A','FEntity':[{'FMaterialName':'M1','FQty':1}]},"
+            + "{'FBillNo':'SSD2','FDocumentStatus':'A','FEntity':[{'FMaterialName':'M2','FQty':2},{'FMaterialName':'M3','FQty':3}]},{'FBillNo':'SSD3','FDocumentStatus':'A','FEntity':[{'FQty':4}]}],null,'']"), new Save(ctx));
+        // The third bill has a row without material: its rule (stated twice, by the operation and by the field) refuses it.
+        Assert.All(saved.ValidationErrors, e => Assert.Equal(2, e.DataEntityIndex));
+        Assert.Contains("字段“物料名称”是必填项", saved.ValidationErrors.First().Message);
+        Assert.Equal("SSD1 A M1 1;SSD2 A M2 2;SSD2 A M3 3", Bills());
+        object[] ids = saved.OperateResult.Select(r => r.PKValue).ToArray();
+        IOperationResult deleted = Licence.Behind(ctx, "BOS_TestBill", "Delete", Refused("DeleteService", "Delete", "['BOS_TestBill',[" + string.Join(",", ids) + "],null,'Delete']"),
+            Licence.Operation(ctx, "Delete"), ids);
+        Assert.True(deleted.IsSuccess);
+        Assert.Equal("", Bills());
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_BILLENTRY WHERE FID IN (" + string.Join(",", ids) + ")", -1));
     }
 
     [Fact]
-    public void AuditingABillsStatusStopsAtTheLicenceCheck()
+    public void SubmittedBillsGoToStatusBAndAnAuditedOneToC()
     {
-        Assert.Contains("licence does not allow the operation Audit", Refusal("SetStatusService", "SetBillStatus", "['BOS_TestBill',[{'Key':100001,'Value':0}],[],'Audit',null]"));
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (93601, 93602); INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93601, 'SSD1', 'A'), (93602, 'SSD2', 'A')");
+        Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Submit", Refused("SubmitService", "Submit", "['BOS_TestBill',[93601,93602],'Submit',null]"), new Submit(ctx), 93601L, 93602L).IsSuccess);
+        Assert.Equal("SSD1 B  0;SSD2 B  0", Bills());
+        Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Audit", Refused("SetStatusService", "SetBillStatus", "['BOS_TestBill',[{'Key':93601,'Value':0}],null,'Audit',null]"),
+            new SetStatus(ctx), 93601L).IsSuccess);
+        Assert.Equal("SSD1 C  0;SSD2 B  0", Bills());
+    }
+
+    // Saving, submitting and auditing share one transaction: the bills saved behind the check are handed to the submit, whose refusal undoes the save.
+    public class SaveBehind : SaveService
+    {
+        public override IOperationResult Save(Context ctx, BusinessInfo info, DynamicObject[] dataEntities, OperateOption option = null, string operationNumber = "")
+        {
+            return Licence.Behind(ctx, info.GetForm().Id, "Save", () => Assert.ThrowsAny<KDException>(() => base.Save(ctx, info, dataEntities, option, operationNumber)), new Save(ctx));
+        }
     }
 
     [Fact]
-    public void DeletingBillsStopsAtTheLicenceCheck()
+    public void SavingAndAuditingInOneGoHandsTheSavedBillsOnWithinOneTransaction()
     {
-        Assert.Contains("licence does not allow the operation Delete", Refusal("DeleteService", "Delete", "['BOS_TestBill',[100001],null,'Delete']"));
+        BusinessInfo info = ((FormMetadata)new MetaDataService().Load(ctx, "BOS_TestBill", true)).BusinessInfo;
+        var bill = new DynamicObject(info.GetDynamicObjectType());
+        bill["BillNo"] = "SSD1";
+        bill["DocumentStatus"] = "A";
+        var refused = Assert.ThrowsAny<KDException>(() => new SaveBehind().SaveAndAudit(ctx, info, new[] { bill }, null, "Save"));
+        Assert.StartsWith("The licence does not allow the operation Submit of BOS_TestBill", refused.Message);
+        Assert.Equal("", Bills());
+    }
+
+    [Fact]
+    public void AStoredSystemParameterIsWrittenAsXmlForItsOrganisationAndBook()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FACCTBOOKID = 9904");
+        Assert.True(Licence.Behind(ctx, "BOS_PlatformConfig", "Save", Refused("ISystemParameterService", "Save", "['BOS_PlatformConfig',{'UploadWhiteList':'txt'},0,9904,false]"),
+            new SysParaSave(ctx) { ParameterObjId = "BOS_PlatformConfig", AcctBookId = 9904 }).IsSuccess);
+        Assert.Contains("<UploadWhiteList>txt</UploadWhiteList>", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPARAMETERS FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FORGID = 0 AND FACCTBOOKID = 9904", null));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FACCTBOOKID = 9904");
     }
 
     [Fact]
