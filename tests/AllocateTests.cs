@@ -56,6 +56,57 @@ public class AllocateTests
         Assert.Contains("operation Allocate of T9_Dept", refused.InnerException.Message);
     }
 
+    public class DraftBehind : DraftService
+    {
+        public override IOperationResult Draft(Context ctx, BusinessInfo info, DynamicObject[] dataObject, OperateOption option, string operationNumber = "")
+        {
+            return Licence.Behind(ctx, info.GetForm().Id, "TempSave", () => Assert.ThrowsAny<KDException>(() => base.Draft(ctx, info, dataObject, option, operationNumber)), new Draft(ctx));
+        }
+    }
+
+    public class DeleteBehind : DeleteService
+    {
+        public override IOperationResult Delete(Context ctx, BusinessInfo info, object[] Ids, OperateOption option, string operationNumber = "")
+        {
+            return Licence.Behind(ctx, info.GetForm().Id, "Delete", () => Assert.ThrowsAny<KDException>(() => base.Delete(ctx, info, Ids, option, operationNumber)), Licence.Operation(ctx, "Delete"), Ids);
+        }
+    }
+
+    // Behind the licence check, the test base data (tests/data/BOS_TestAllocBase.sql, as T9_AllocBase with its allocation operations) of org 1
+    // is allocated to org 9920, as the allocate service prepares it: its copy is drafted there through the draft service (beginning behind the
+    // check for this call) and linked to it; cancelling deletes the copy through the delete service.
+    [Fact]
+    public void AnAllocatedCopyIsDraftedInTheTargetOrgWithItsLinkAndCancellingDeletesIt()
+    {
+        string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(AllocateTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestAllocBase.sql")).Replace("BOS_TestAllocBase", "T9_AllocBase").Replace("'tab-", "'t9b-")
+            .Replace("</FormOperation></FormOperations>", "</FormOperation><FormOperation><Id>Allocate</Id><Key>Allocate</Key><Operation>Allocate</Operation><OperationId>35</OperationId></FormOperation>"
+            + "<FormOperation><Id>CancelAllocate</Id><Key>CancelAllocate</Key><Operation>CancelAllocate</Operation><OperationId>36</OperationId></FormOperation></FormOperations>")
+            + "; DELETE FROM T_TEST_ALLOCBASE WHERE FID = 2; DELETE FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FFORMID = 'T9_AllocBase'");
+        BusinessInfo info = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "T9_AllocBase", true)).BusinessInfo;
+        System.Func<string, object[], AbstractOprerationService> operation = (name, args) =>
+        {
+            AbstractOprerationService op = Licence.Operation(ctx, name, args);
+            op.GetType().GetProperty("AllocateTableName").SetValue(op, "T_ORG_BASEDATAALLOCATEENTRY");
+            op.Initialize(info, name);
+            return op;
+        };
+        var allocate = new AllocateParameter(info, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.Allocate, "Allocate") { DestOrgId = 9920, PkId = new List<object> { 1L } };
+        AbstractOprerationService allocation = operation("Allocate", new object[] { InheritType.OrgType, allocate });
+        var copies = (List<DynamicObject>)allocation.GetType().GetMethod("GetAllocatedOfbs").Invoke(allocation, new object[] { new BusinessDataReader(ctx).Load(new object[] { 1L }, info.GetDynamicObjectType(), true) });
+        allocation.GetType().GetMethod("CreateMasterIdField").Invoke(allocation, new object[] { info, ctx });
+        Assert.True(Licence.With(typeof(IDraftService), typeof(DraftBehind), () => Licence.Behind(allocation, copies.ToArray())).IsSuccess);
+        DataRow copy = DBUtils.ExecuteDataSet(ctx, "SELECT a.FID, a.FMASTERID, a.FNOTE, e.FSOURCEID, e.FDESTORGID FROM T_TEST_ALLOCBASE a JOIN T_ORG_BASEDATAALLOCATEENTRY e ON e.FDESTID = a.FID::text"
+            + " WHERE a.FUSEORGID = 9920 AND e.FFORMID = 'T9_AllocBase'").Tables[0].Rows.Cast<DataRow>().Single();
+        Assert.Equal("1 note changed 1 9920", copy[1] + " " + copy[2] + " " + copy[3] + " " + copy[4]);
+
+        var cancel = new AllocateParameter(info, ",BOS_OrgControlBDModel,", 1, BOSEnums.Enu_AllocateType.CancelAllocate, "CancelAllocate") { DestOrgId = 9920, PkId = new List<object> { 1L } };
+        AbstractOprerationService cancelling = operation("CancelAllocate", new object[] { cancel });
+        var allocated = (DynamicObject[])cancelling.GetType().GetMethod("GetAllocatedOfbs").Invoke(cancelling, new object[] { new BusinessDataReader(ctx).Load(new object[] { 1L }, info.GetDynamicObjectType()) });
+        Assert.True(Licence.With(typeof(IDeleteService), typeof(DeleteBehind), () => Licence.Behind(cancelling, allocated)).IsSuccess);
+        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_TEST_ALLOCBASE WHERE FID = " + copy[0], -1));
+    }
+
     [Fact]
     public void ADepartmentABillRefersToIsFoundNotYetAllocatedToTheTargetOrg()
     {

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
 using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
@@ -35,10 +38,28 @@ public static class Licence
         return op.OperationResult;
     }
 
-    // An operation class of the library that only its services make (Delete, Allocate ...), made with the context.
-    public static AbstractOprerationService Operation(Context ctx, string name)
+    // An operation class of the library that only its services make (Delete, Allocate ...), made with the context (and `args`).
+    public static AbstractOprerationService Operation(Context ctx, string name, params object[] args)
     {
-        return (AbstractOprerationService)Activator.CreateInstance(typeof(Save).Assembly.GetType("Kingdee.BOS.App.Core." + name, true), ctx);
+        return (AbstractOprerationService)Activator.CreateInstance(typeof(Save).Assembly.GetType("Kingdee.BOS.App.Core." + name, true), new object[] { ctx }.Concat(args).ToArray());
+    }
+
+    // Runs `call` with the program's service of `contract` resolved to `own`, a test's service whose operation begins behind the check,
+    // where an operation that runs behind it hands its work on to that service.
+    public static T With<T>(Type contract, Type own, Func<T> call)
+    {
+        ServiceFactory.GetService<ITimeService>(null);
+        var services = (Dictionary<Type, Type>)typeof(ServiceFactory).GetField("implementations", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Type program = services[contract];
+        services[contract] = own;
+        try
+        {
+            return call();
+        }
+        finally
+        {
+            services[contract] = program;
+        }
     }
 
     // A test's own plug-in of one form's operation, registered while a job runs: it keeps what the job's code handed that operation.
