@@ -1,6 +1,10 @@
 using Kingdee.BOS;
+using System.Data;
+using System.Linq;
 using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 // IUserParameterService's plain string path (save, load, load as XML, delete) on the PostgreSQL database of host/App.config.
@@ -31,13 +35,21 @@ public class UserParameterTests
     }
 
     [Fact]
-    public void SavingAParameterObjectGoesThroughTheSaveOperationWhichStopsAtTheLicence()
+    public void AParameterObjectIsStoredByKeyOrAsANewRowByItsSaveOperationBehindTheLicence()
     {
         // The test bill (tests/data/BOS_TestBill.sql) stands as the parameter form; by key the refusal comes back, by id an empty id.
         string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(UserParameterTests).Assembly.CodeBase).LocalPath);
-        Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
-        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserParameterService", "Save", Newtonsoft.Json.Linq.JArray.Parse("['BOS_TestBill',{'FNote':'p'},'t63_Param',9406,'k1']")));
-        Assert.Contains("operation Save of BOS_TestBill", refused.InnerException.Message);
-        Assert.Equal("", Program.Call("IUserParameterService", "Save", Newtonsoft.Json.Linq.JArray.Parse("['BOS_TestBill',{'FNote':'p'},'t63_Param','',9406]")));
+        DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")) + "; DELETE FROM T_BAS_USERPARAMETER WHERE FUSERID = 9406 AND FPARAMETEROBJID LIKE 't63%'");
+        Licence.Behind(ctx, "BOS_TestBill", "Save", () => Assert.Contains("operation Save of BOS_TestBill", Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserParameterService", "Save",
+            JArray.Parse("['BOS_TestBill',{'FNote':'p1'},'t63_Param',9406,'k1']"))).InnerException.Message), new UserParaByKeySave(ctx) { ParameterObjId = "t63_Param", UserId = 9406, Key = "k1" });
+        var byId = Licence.Operation(ctx, "UserParaByIdSave");
+        System.Action<string, object> set = (name, value) => byId.GetType().GetProperty(name).SetValue(byId, value);
+        set("ParameterObjId", "t63_Id");
+        set("UserId", 9406L);
+        set("Id", "");
+        Licence.Behind(ctx, "BOS_TestBill", "Save", () => Assert.Equal("", Program.Call("IUserParameterService", "Save", JArray.Parse("['BOS_TestBill',{'FNote':'p2'},'t63_Id','',9406]"))), byId);
+        Assert.Equal("t63_Id  p2;t63_Param k1 p1", string.Join(";", DBUtils.ExecuteDataSet(ctx, "SELECT FPARAMETEROBJID, FKEY, FPARAMETERS FROM T_BAS_USERPARAMETER WHERE FUSERID = 9406 AND FPARAMETEROBJID LIKE 't63%' ORDER BY 1")
+            .Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + System.Xml.Linq.XElement.Parse((string)r[2]).Element("Note")?.Value)));
+        Assert.Equal(byId.GetType().GetProperty("ReturnId").GetValue(byId), DBUtils.ExecuteScalar<string>(ctx, "SELECT FID FROM T_BAS_USERPARAMETER WHERE FPARAMETEROBJID = 't63_Id'", null));
     }
 }
