@@ -20,7 +20,7 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         public override void OnAddValidators(AddValidatorsEventArgs e)
         {
-            e.Validators.Add(new CheckCanDeleteTVRelationValidator());
+            e.Validators.Add(new CheckCanDeleteTVRelationValidator() { EntityKey = this.BusinessInfo.Entrys[0].Key });
 
         }
         /// <summary>

@@ -101,6 +101,29 @@ public class SaveSubmitDeleteTests
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig' AND FACCTBOOKID = 9904");
     }
 
+    // A tree-model form (T10_Tree): node 93631 spans 1..6 of the tree's relation table with its children 93632 (2..3) and 93633 (4..5).
+    [Fact]
+    public void DeletingATreeNodeClosesItsGapInTheRelationTableAndANodeWithChildrenIsKept()
+    {
+        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_TEST_TREE (FID bigint PRIMARY KEY, FNUMBER varchar(80), FPARENTID bigint, FLEVEL int);"
+            + " CREATE TABLE IF NOT EXISTS T_TEST_TREE_L (FPKID bigint PRIMARY KEY, FID bigint, FLOCALEID int, FNAME varchar(80)); CREATE TABLE IF NOT EXISTS T_TEST_TREE_TVRELATION (FID bigint, FLEFT int, FRIGHT int);"
+            + " DELETE FROM T_TEST_TREE; DELETE FROM T_TEST_TREE_L; DELETE FROM T_TEST_TREE_TVRELATION; INSERT INTO T_TEST_TREE VALUES (93631, 'N1', 0, 1), (93632, 'N2', 93631, 2), (93633, 'N3', 93631, 2);"
+            + " INSERT INTO T_TEST_TREE_L VALUES (93631, 93631, 2052, '根'); INSERT INTO T_TEST_TREE_TVRELATION VALUES (93631, 1, 6), (93632, 2, 3), (93633, 4, 5);"
+            + " DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T10_Tree'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('T10_Tree', 100, 'BOS', '1', '1', 0,"
+            + " '<FormMetadata><Id>T10_Tree</Id><ModelTypeId>100</ModelTypeId><BusinessInfo><Elements><Form><Id>T10_Tree</Id><Key>T10_Tree</Key><ElementType>100</ElementType><PkFieldName>FID</PkFieldName>"
+            + "<NumberFieldKey>FNumber</NumberFieldKey><UseTreeModel>true</UseTreeModel><FormOperations><FormOperation><Id>Delete</Id><Key>Delete</Key><Operation>Delete</Operation><OperationId>3</OperationId>"
+            + "<OperationName>删除</OperationName></FormOperation></FormOperations></Form><HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_TEST_TREE</TableName>"
+            + "<EntryPkFieldName>FID</EntryPkFieldName></HeadEntity><BillNoField><Id>FNumber</Id><Key>FNumber</Key><ElementType>8</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName>"
+            + "<PropertyName>Number</PropertyName></BillNoField><IntegerField><Id>FParentID</Id><Key>FParentID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FPARENTID</FieldName>"
+            + "<PropertyName>ParentID</PropertyName></IntegerField></Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>T10_Tree</Id>"
+            + "<Key>T10_Tree</Key><ElementType>100</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')");
+        IOperationResult deleted = Licence.Behind(ctx, "T10_Tree", "Delete", Refused("DeleteService", "Delete", "['T10_Tree',[93631,93632],null,'Delete']"), Licence.Operation(ctx, "Delete"), 93631L, 93632L);
+        Assert.Contains("具有下级节点, 禁止删除", Assert.Single(deleted.ValidationErrors).Message);
+        Assert.Equal("93631 1 4;93633 2 3", string.Join(";", DBUtils.ExecuteDataSet(ctx, "SELECT FID, FLEFT, FRIGHT FROM T_TEST_TREE_TVRELATION ORDER BY FID").Tables[0].Rows.Cast<System.Data.DataRow>()
+            .Select(r => string.Join(" ", r.ItemArray))));
+        Assert.Equal("93631,93633", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',' ORDER BY FID) FROM T_TEST_TREE", null));
+    }
+
     [Fact]
     public void TrackingANodeWithoutLinksFindsNoBills()
     {

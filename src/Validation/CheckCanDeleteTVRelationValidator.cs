@@ -105,7 +105,7 @@ namespace Kingdee.BOS.App.Core.Validation
                          "E1",
                          string.Format(ResManager.LoadKDString("'{0}'具有下级节点, 禁止删除;", "002002030002068", SubSystemType.BOS), d.Name),
                          strBillNo,
-                         (ErrorLevel)Validation.LevelId));
+                         Level));
                 }
             }
         }
