@@ -1,7 +1,9 @@
 using Kingdee.BOS;
 using Kingdee.BOS.App.Core;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
 using Kingdee.BOS.BusinessEntity;
+using Kingdee.BOS.Cache;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,10 +25,19 @@ public class BasePlatTests
     }
 
     [Fact]
-    public void TheAdminOnlySwitchIsSavedThroughItsFormAndStopsAtTheLicence()
+    public void TheAdminOnlySwitchIsStoredThroughItsParameterFormBehindTheLicence()
     {
-        var result = (ResultInfo)Program.Call("IBasePlatService", "SetOnlyAdminLogin", new JArray(true));
-        Assert.False(result.Successful);
-        Assert.Contains("licence", result.Message);
+        IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
+        try
+        {
+            Licence.Behind(ctx, "BD_BasePlatform", "Save", () => Assert.Contains("licence", ((ResultInfo)Program.Call("IBasePlatService", "SetOnlyAdminLogin", new JArray(true))).Message),
+                new SysParaSave(ctx) { ParameterObjId = "BD_BasePlatform" });
+            Assert.True(((BasePlatSystemParamInfo)Program.Call("IBasePlatService", "GetBasePlatSysParam", new JArray())).IsStartOnlyAdminLogin);
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BD_BasePlatform'");
+            cache.ClearRegion();
+        }
     }
 }
