@@ -7,7 +7,7 @@ using Kingdee.BOS.Core.Cvp.Mk;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// CvpMkService.GetMkRule on the rule rows of db/30_cvpmk.sql.
+// CvpMkService (field masking) on the rule rows of db/30_cvpmk.sql and its field form, whose saves begin behind the licence check.
 public class CvpMkTests
 {
     private readonly Context ctx = Program.Start();
@@ -30,14 +30,18 @@ public class CvpMkTests
     }
 
     [Fact]
-    public void AFieldsSchemeIsSavedThroughItsFormAndItsMaskTypeStopsAtTheLicence()
+    public void AFieldsSchemeIsSavedThroughItsFormAndItsMaskTypeAndNewFieldsBehindTheLicence()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMKFIELDS WHERE FID = 'mf22'; DELETE FROM T_BOS_CVPMKSCHEME WHERE FID = 'mf22';"
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_CVPMKFIELDS WHERE FID = 'mf22' OR FOBJECTID = 'T22_FORM'; DELETE FROM T_BOS_CVPMKSCHEME WHERE FID = 'mf22';"
             + " INSERT INTO T_BOS_CVPMKFIELDS (FID, FMKTYPE, FOBJECTID, FFIELDKEY) VALUES ('mf22', 'mt0', 'T22_FORM', 'FPHONE'); INSERT INTO T_BOS_CVPMKSCHEME (FENTRYID, FID) VALUES (2201, 'mf22')");
         Assert.True((bool)Program.Call("ICvpMkService", "SaveMkScheme", JArray.Parse("[[{\"Id\":\"mf22\",\"FormId\":\"T22_FORM\",\"MkForm\":\"1\",\"MkExport\":\"0\",\"MkPrint\":\"1\",\"MkWebAPI\":\"0\"}]]")));
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FMKFORM FROM T_BOS_CVPMKSCHEME WHERE FID = 'mf22'", null));
-        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpMkService", "SaveFieldMkType", JArray.Parse("[{\"mf22\":\"mt22\"}]")));
-        Assert.Contains("licence", refused.GetBaseException().Message);
-        Assert.Equal("mt0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FMKTYPE FROM T_BOS_CVPMKFIELDS WHERE FID = 'mf22'", null));
+        foreach (string[] call in new[] { new[] { "SaveFieldMkType", "[{\"mf22\":\"mt22\"}]" }, new[] { "SaveMkFieldSet", "[{\"FormId\":\"T22_FORM\",\"MkTypeId\":\"mt22\",\"FieldKeys\":[\"FPHONE\",\"FEMAIL\"]}]" } })
+        {
+            Licence.Behind(ctx, "BOS_CVPMkFieldModel", "Save", () => Assert.Contains("licence", Assert.ThrowsAny<System.Exception>(() => Program.Call("ICvpMkService", call[0], JArray.Parse(call[1]))).GetBaseException().Message),
+                new Kingdee.BOS.App.Core.Save(ctx));
+        }
+        // The stored field takes its new mask type; of the fields set, only the one not yet stored is added.
+        Assert.Equal("FEMAIL mt22,FPHONE mt22", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FFIELDKEY || ' ' || FMKTYPE, ',' ORDER BY FFIELDKEY) FROM T_BOS_CVPMKFIELDS WHERE FOBJECTID = 'T22_FORM'", null));
     }
 }
