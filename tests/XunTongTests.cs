@@ -124,6 +124,33 @@ public class XunTongTests
         }
     }
 
+    // Both settings saves of the chat platform store its parameter row through its form, beginning behind the licence check.
+    [Fact]
+    public void TheTeamsSettingsAndItsLightAppPushAreStoredInThePlatformsParameterRow()
+    {
+        try
+        {
+            Config(false);
+            Licence.Behind(ctx, "BOS_XunTongConfig", "Save", () => Assert.StartsWith("The licence does not allow the operation Save of BOS_XunTongConfig",
+                (string)Call("IYunZhiJiaService", "SaveYZJConfig", new JObject { ["EID"] = "1001", ["IsConfig"] = true, ["IsSendMsg"] = true })["Message"]),
+                new Kingdee.BOS.App.Core.SysParaSave(ctx) { ParameterObjId = "BOS_XunTongConfig" });
+            JToken team = Call("IYunZhiJiaService", "GetYunZhiJiaInfo");
+            Assert.Equal("1001", (string)team["EID"]);
+            Assert.True((bool)team["IsSendMsg"]);
+            Licence.Behind(ctx, "BOS_XunTongConfig", "Save", () => Assert.StartsWith("The licence does not allow the operation Save of BOS_XunTongConfig",
+                (string)Call("IThirdPartySystemService", "SaveMobileStandardsIntegrationConfig", new JObject { ["SendLightAppMsg"] = true, ["ResendLightAppMsg"] = false, ["ResendLightAppMsgTimeLimit"] = 5 })["Message"]),
+                new Kingdee.BOS.App.Core.SysParaSave(ctx) { ParameterObjId = "BOS_XunTongConfig" });
+            JToken push = Call("IThirdPartySystemService", "GetMobileStandardsIntegrationConfig");
+            Assert.Equal("True False 5", push["SendLightAppMsg"] + " " + push["ResendLightAppMsg"] + " " + push["ResendLightAppMsgTimeLimit"]);
+            Assert.Equal("1001", (string)Call("IYunZhiJiaService", "GetYunZhiJiaInfo")["EID"]);
+            Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_XunTongConfig'", 0));
+        }
+        finally
+        {
+            Config(false);
+        }
+    }
+
     [Fact]
     public void ABillTypeIsRegisteredWithTheFlowCentreOnlyWithAToken()
     {

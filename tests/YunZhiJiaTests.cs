@@ -33,7 +33,6 @@ public class YunZhiJiaTests
     }
 
     [Theory]
-    [InlineData("IYunZhiJiaService", "SaveYZJConfig", "[{EID:'1001',IsConfig:true,IsSendMsg:true}]", "Message", "The licence does not allow the operation Save of BOS_XunTongConfig")]
     [InlineData("IYunZhiJiaService", "Initialize", "[]", "Message", "没有找到许可文件")]
     [InlineData("IYunZhiJiaService", "UpdateYunZhiJiaUserMap", "[]", "Message", "云之家是手工配置的")]
     [InlineData("IYunZhiJiaService", "UpdateYunZhiJiaUserMap", "[[{UserId:1,Phone:'13800000000'}]]", "Message", "Cannot Get The YunZhiJiaConfig")]
