@@ -60,14 +60,21 @@ public class WeiXinTests
     }
 
     [Fact]
-    public void BindingsAreFoundEitherWayAndChangingThemStopsAtTheLicence()
+    public void BindingsAreFoundEitherWayAndAreSavedAndDeletedThroughTheirFormBehindTheLicence()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WXUSERMAP WHERE FID = 4401; INSERT INTO T_BAS_WXUSERMAP (FID, FACCID, FBUSSID, FOPENID, FUSERID) VALUES (4401, 'T44', '5', 'o44', 44)");
-        JArray Binding(string openId, string userId) => new JArray(new JObject { ["AppID"] = "T44", ["OpenID"] = openId, ["UserID"] = userId, ["AgentID"] = "5" });
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WXUSERMAP WHERE FID = 4401 OR FACCID = 'T44'; INSERT INTO T_BAS_WXUSERMAP (FID, FACCID, FBUSSID, FOPENID, FUSERID) VALUES (4401, 'T44', '5', 'o44', 44)");
+        // Bindings of an enterprise account (type 1), which keep its agent id.
+        JArray Binding(string openId, string userId) => new JArray(new JObject { ["AppID"] = "T44", ["OpenID"] = openId, ["UserID"] = userId, ["AgentID"] = "5", ["OfficialAccType"] = 1 });
         Assert.Equal("44", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o44", null)));
         Assert.Equal("o44", Program.Call("IUserWeiXinService", "GetWXUserMapByUserId", Binding(null, "44")));
         Assert.Equal("", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("", null)));
-        var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserWeiXinService", "SaveWXUserMapping", Binding("o45", "45")));
-        Assert.Contains("licence", (refused.InnerException ?? refused).Message);
+        System.Action Refused(string method, JArray binding) => () => Assert.Contains("licence", Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserWeiXinService", method, binding)).InnerException.Message);
+        // A new open id is bound anew, a bound one is bound to its new user.
+        Licence.Behind(ctx, "BOS_WXUser", "Save", Refused("SaveWXUserMapping", Binding("o45", "45")), new Kingdee.BOS.App.Core.Save(ctx));
+        Licence.Behind(ctx, "BOS_WXUser", "Save", Refused("SaveWXUserMapping", Binding("o44", "46")), new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Equal("o44 46,o45 45", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FOPENID || ' ' || FUSERID, ',' ORDER BY FOPENID) FROM T_BAS_WXUSERMAP WHERE FACCID = 'T44'", null));
+        Licence.Behind(ctx, "BOS_WXUser", "Delete", Refused("DeleteWXUserMapping", Binding("o44", "46")), Licence.Operation(ctx, "Delete"), 4401L);
+        Assert.Equal("", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o44", null)));
+        Assert.Equal("45", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o45", null)));
     }
 }
