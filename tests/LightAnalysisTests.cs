@@ -31,7 +31,7 @@ public class LightAnalysisTests
     }
 
     [Fact]
-    public void TheStoredSettingsMakeTheConfigAndSavingIsRefusedByTheLicence()
+    public void TheStoredSettingsMakeTheConfigAndNewHostsAreStoredOverThemBehindTheLicence()
     {
         IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
         cache.ClearRegion();
@@ -43,8 +43,10 @@ public class LightAnalysisTests
             var config = (DynamicObject)Program.Call("ILightAnalysisService", "GetQingConfig", new JArray());
             Assert.Equal("http://127.0.0.1:9/qing", config["FUrl"]);
             Assert.Equal("http://127.0.0.1:9/data", (string)Program.Call("ILightAnalysisService", "GetQingDataUrl", new JArray()));
-            var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("ILightAnalysisService", "SaveQingHostUrl", new JArray("http://127.0.0.1:8/q", "https://127.0.0.1:8/q")));
-            Assert.Contains("licence", refused.InnerException.Message);
+            Licence.Behind(ctx, "BAS_LightAnalyzeTest", "Save", () => Assert.Contains("licence", Assert.ThrowsAny<System.Exception>(() => Program.Call("ILightAnalysisService", "SaveQingHostUrl",
+                new JArray("http://127.0.0.1:8/q", "https://127.0.0.1:8/q"))).InnerException.Message), new Kingdee.BOS.App.Core.SysParaSave(ctx) { ParameterObjId = "BAS_LightAnalyzeTest" });
+            config = (DynamicObject)Program.Call("ILightAnalysisService", "GetQingConfig", new JArray());
+            Assert.Equal("http://127.0.0.1:8/q https://127.0.0.1:8/q http://127.0.0.1:9/data", config["FUrl"] + " " + config["FUrlHttps"] + " " + config["FDataQingUrl"]);
         }
         finally
         {
