@@ -72,7 +72,11 @@ public class WarnRunTests
     [Fact]
     public void ATestRunBuildsTheMessagesAndIsRecordedWhenTheirSaveIsRefused()
     {
-        Program.Call("IWarnService", "TestRun", JArray.Parse("['tr-p1',[99501]]"));
+        // Behind the licence check the messages built, one a bill under one merged message, are stored with their texts.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNINSIDEMESSAGE WHERE FID IN (SELECT FID FROM T_BAS_WARNINSIDEMESSAGE_L WHERE FTITLE = '单据待审'); DELETE FROM T_BAS_WARNINSIDEMESSAGE_L WHERE FTITLE = '单据待审'");
+        Licence.Behind(ctx, "BAS_WARNINSIDEMESSAGE", "Save", () => Program.Call("IWarnService", "TestRun", JArray.Parse("['tr-p1',[99501]]")), new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Equal(DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_TEST_BILL", 0) + " 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT COUNT(1) || ' ' || COUNT(DISTINCT m.FMESSAGEID) FROM T_BAS_WARNINSIDEMESSAGE m"
+            + " JOIN T_BAS_WARNINSIDEMESSAGE_L l ON l.FID = m.FID AND l.FLOCALEID = 2052 WHERE l.FTITLE = '单据待审'", null));
         string info = DBUtils.ExecuteScalar<string>(ctx, "SELECT FEXECUTEINFO FROM T_BAS_WARNEXECUTERESULT WHERE FWARNID = 'tr-p1'", "");
         Assert.Contains("Save of BAS_WARNINSIDEMESSAGE", info);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNMERGEMESSAGE WHERE FWARNID = 'tr-p1'", -1));
@@ -93,9 +97,10 @@ public class WarnRunTests
             + " INSERT INTO T_BAS_WARNOBJECT (FID, FNUMBER, FMODIFYDATE) SELECT 'tr-' || FID, FID, TIMESTAMP '2999-01-01' FROM T_META_OBJECTTYPE WHERE FMODELTYPEID = 1300;"
             + " UPDATE T_BAS_WARNOBJECT SET FMODIFYDATE = TIMESTAMP '2000-01-01' WHERE FNUMBER = 'TR_Object'");
         int kept = DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%'", -1) - 1;
-        Assert.True(((Kingdee.BOS.BusinessEntity.ResultInfo)Program.Call("IWarnService", "ExecuteWarnObjectSyncTask", new JArray())).Successful);
-        // The stale entry is deleted; the save of its rebuilt entry stops at the licence check, which is only logged.
-        Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FNUMBER = 'TR_Object'", -1));
+        // The stale entry is deleted and its rebuilt entry saved, behind the licence check (whose refusal the sync only logs).
+        Licence.Behind(ctx, "BAS_WarnObject", "Save", () => Assert.True(((Kingdee.BOS.BusinessEntity.ResultInfo)Program.Call("IWarnService", "ExecuteWarnObjectSyncTask", new JArray())).Successful),
+            new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Equal("TR_Object", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FNUMBER, ',') FROM T_BAS_WARNOBJECT WHERE FNUMBER = 'TR_Object' AND FID NOT LIKE 'tr-%' AND FMODIFYDATE > TIMESTAMP '2000-01-01'", null));
         Assert.Equal(kept, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%'", -1));
     }
 }
