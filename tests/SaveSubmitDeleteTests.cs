@@ -60,14 +60,24 @@ public class SaveSubmitDeleteTests
     }
 
     [Fact]
-    public void SubmittedBillsGoToStatusBAndAnAuditedOneToC()
+    public void SubmittedBillsGoToStatusBAnAuditedOneToCAndAClosedRowToB()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (93601, 93602); INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93601, 'SSD1', 'A'), (93602, 'SSD2', 'A')");
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILL WHERE FID IN (93601, 93602); INSERT INTO T_TEST_BILL (FID, FBILLNO, FDOCUMENTSTATUS) VALUES (93601, 'SSD1', 'A'), (93602, 'SSD2', 'A');"
+            + " DELETE FROM T_TEST_BILLENTRY WHERE FENTRYID IN (936011, 936012); INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (936011, 93601, 1, 'M1', 1), (936012, 93601, 2, 'M2', 2)");
         Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Submit", Refused("SubmitService", "Submit", "['BOS_TestBill',[93601,93602],'Submit',null]"), new Submit(ctx), 93601L, 93602L).IsSuccess);
-        Assert.Equal("SSD1 B  0;SSD2 B  0", Bills());
+        Assert.Equal("SSD1 B M1 1;SSD1 B M2 2;SSD2 B  0", Bills());
         Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Audit", Refused("SetStatusService", "SetBillStatus", "['BOS_TestBill',[{'Key':93601,'Value':0}],null,'Audit',null]"),
             new SetStatus(ctx), 93601L).IsSuccess);
-        Assert.Equal("SSD1 C  0;SSD2 B  0", Bills());
+        Assert.Equal("SSD1 C M1 1;SSD1 C M2 2;SSD2 B  0", Bills());
+        // The test bill as SSD_Bill, with an operation closing entry rows: only the row named is closed.
+        string dir = Path.GetDirectoryName(new Uri(typeof(SaveSubmitDeleteTests).Assembly.CodeBase).LocalPath);
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'SSD_Bill'; DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'SSD_Bill';" + File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql"))
+            .Replace("BOS_TestBill", "SSD_Bill").Replace("<FormOperation><Id>Delete</Id>", "<FormOperation><Id>RowClose</Id><Key>RowClose</Key><Operation>RowClose</Operation><OperationId>31</OperationId>"
+            + "<OperationName>行关闭</OperationName><Parmeter type=\"StatusConvertItem\"><ConvertStatusKey>FRowClose</ConvertStatusKey><ConvertStatusValue>B</ConvertStatusValue></Parmeter></FormOperation><FormOperation><Id>Delete</Id>"));
+        var rows = new List<KeyValuePair<object, object>> { new KeyValuePair<object, object>(93601L, 936011L) };
+        Assert.True(Licence.Behind(ctx, "SSD_Bill", "RowClose", Refused("SetStatusService", "SetBillStatus", "['SSD_Bill',[{'Key':93601,'Value':936011}],null,'RowClose',null]"),
+            new SetEntryStatus(ctx) { PkEntryIds = rows }, 93601L).IsSuccess);
+        Assert.Equal("936011 B,936012 A", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FENTRYID || ' ' || FROWCLOSE, ',' ORDER BY FENTRYID) FROM T_TEST_BILLENTRY WHERE FID = 93601", null));
     }
 
     // Saving, submitting and auditing share one transaction: the bills saved behind the check are handed to the submit, whose refusal undoes the save.
