@@ -48,7 +48,7 @@ public static class Licence
     // where an operation that runs behind it hands its work on to that service.
     public static T With<T>(Type contract, Type own, Func<T> call)
     {
-        ServiceFactory.GetService<ITimeService>(null);
+        ServiceFactory.GetService<ITimeService>(null); // the factory fills its map on first use
         var services = (Dictionary<Type, Type>)typeof(ServiceFactory).GetField("implementations", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         Type program = services[contract];
         services[contract] = own;
