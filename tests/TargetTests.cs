@@ -71,7 +71,7 @@ public class TargetTests
         info.GetForm().FormOperations.Add(new FormOperation { Operation = "Save", OperationId = FormOperation.Operation_Save });
         var save = new Kingdee.BOS.App.Core.Save(ctx);
         save.Initialize(info, "Save", OperateOption.Create());
-        Assert.True(AppBusinessServiceTests.Behind(save, dataEntities.ToArray()).IsSuccess);
+        Assert.True(Licence.Behind(save, dataEntities.ToArray()).IsSuccess);
     }
 
     [Fact]
