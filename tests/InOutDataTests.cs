@@ -108,14 +108,15 @@ public class InOutDataTests
     }
 
     [Fact]
-    public void ABillsTextsGoIntoTheTempTablesAsGivenAndItsDateMayBeLeftOut()
+    public void ABillsTextsGoIntoTheTempTablesAsGivenAndItsDateOrTextsMayBeLeftOut()
     {
         string dir = System.IO.Path.GetDirectoryName(new Uri(typeof(InOutDataTests).Assembly.CodeBase).LocalPath);
         DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestBill.sql")));
         // A copy of the test bill: the import points the form it loads at the temp tables, in the process's cache.
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T56_Bill'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML)"
             + " SELECT 'T56_Bill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, REPLACE(FKERNELXML, 'BOS_TestBill', 'T56_Bill') FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'");
-        Program.Call("InOutDataService", "ImportDataToTempTable", JArray.Parse("[[{FBillNo:'T56-B',FDocumentStatus:'A',FNote:'n56',FEntity:[{FMaterialName:'m56',FQty:1,FRowClose:'A'}]}],'T56_Bill',1,0]"));
+        Program.Call("InOutDataService", "ImportDataToTempTable", JArray.Parse("[[{FBillNo:'T56-B',FDocumentStatus:'A',FNote:'n56',FEntity:[{FMaterialName:'m56',FQty:1,FRowClose:'A'}]},{FBillNo:'T56-C',FDocumentStatus:'A',FEntity:[{FQty:2,FRowClose:'A'}]}],'T56_Bill',1,0]"));
         Assert.Equal("n56|m56", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNOTE || '|' || e.FMATERIALNAME FROM D_T_TEST_BILL h JOIN D_T_TEST_BILLENTRY e ON e.FID = h.FID WHERE h.FBILLNO = 'T56-B'", null));
+        Assert.Equal("|", DBUtils.ExecuteScalar<string>(ctx, "SELECT h.FNOTE || '|' || e.FMATERIALNAME FROM D_T_TEST_BILL h JOIN D_T_TEST_BILLENTRY e ON e.FID = h.FID WHERE h.FBILLNO = 'T56-C'", null));
     }
 }

@@ -77,4 +77,14 @@ public class WeiXinTests
         Assert.Equal("", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o44", null)));
         Assert.Equal("45", Program.Call("IUserWeiXinService", "GetWXUserMapByOpenId", Binding("o45", null)));
     }
+
+    // A standard account's binding keeps no agent id: the form's unset text is saved empty, as its column's default.
+    [Fact]
+    public void AStandardAccountsBindingIsSavedWithoutAnAgentBehindTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WXUSERMAP WHERE FACCID = 'T44S'");
+        var binding = new JArray(new JObject { ["AppID"] = "T44S", ["OpenID"] = "o47", ["UserID"] = "47", ["AgentID"] = "5", ["OfficialAccType"] = 0 });
+        Licence.Behind(ctx, "BOS_WXUser", "Save", () => Assert.ThrowsAny<System.Exception>(() => Program.Call("IUserWeiXinService", "SaveWXUserMapping", binding)), new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Equal("o47 47 ''", DBUtils.ExecuteScalar<string>(ctx, "SELECT FOPENID || ' ' || FUSERID || ' ''' || FBUSSID || '''' FROM T_BAS_WXUSERMAP WHERE FACCID = 'T44S'", null));
+    }
 }

@@ -230,9 +230,10 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             get { return typeof(string); }
         }
 
+        // An unset text is empty, as its column's default (NOT NULL DEFAULT '') and the code's cleared texts have it.
         internal virtual void RegisterDynamicProperty(DynamicObjectType entityType)
         {
-            this.DynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName, this.ValueType, null, false, new SimplePropertyAttribute { Alias = this.FieldName });
+            this.DynamicProperty = entityType.RegisterSimpleProperty(this.PropertyName, this.ValueType, this.ValueType == typeof(string) ? string.Empty : null, false, new SimplePropertyAttribute { Alias = this.FieldName });
         }
     }
 }
