@@ -97,6 +97,14 @@ public class ValidationTests
         Assert.Equal(1, Assert.Single(result.ValidationErrors).DataEntityIndex);
     }
 
+    [Fact]
+    public void ARulesPatternMayBeGivenInItsExpression()
+    {
+        var result = Run("FLT_V3j", "Save", "<RegexValidation><Id>R</Id><Key>R</Key><Express>{\"Expression\":\"FBillHead:FNote\",\"RegexPattern\":\"^[A-Z]{2}[0-9]+$\"}</Express></RegexValidation>",
+            "[{'FBillNo':'A','FNote':'AB12','FEntity':[{'FMaterialName':'M'}]},{'FBillNo':'B','FNote':'ab-12','FEntity':[{'FMaterialName':'M'}]}]");
+        Assert.Equal(1, Assert.Single(result.ValidationErrors).DataEntityIndex);
+    }
+
     // The precondition is evaluated per row by the server-side form model (DynamicFormModelProxy).
     [Fact]
     public void ARuleChecksOnlyTheRowsMeetingItsPrecondition()

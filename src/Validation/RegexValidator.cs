@@ -57,6 +57,10 @@ namespace Kingdee.BOS.App.Core.Validation
             {
                 entityAndFieldMap = KDObjectConverter.DeserializeObject<WrappedObject>(Validation.Express);
             }
+            if (entityAndFieldMap != null && !string.IsNullOrWhiteSpace(entityAndFieldMap.RegexPattern))
+            {
+                RegexPattern = entityAndFieldMap.RegexPattern;
+            }
             if (entityAndFieldMap != null && !string.IsNullOrWhiteSpace(entityAndFieldMap.Expression))
             {
                 entityAndFields = entityAndFieldMap.Expression.Split(';');
