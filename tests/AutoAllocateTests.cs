@@ -38,7 +38,7 @@ public class AutoAllocateTests
     {
         Program.Call("IOrganizationService", "ExcuteAutoAllocateSolution", JArray.Parse("[['ORG_AutoAllocInfo',{'FObjectTypeID':'BD_Department','FNumber':'S34','FLName':'方案34',"
             + "'AutoALLOCATINFO':[{'FAutoFilterID':'t34none','FCreateOrgID':8791,'FAllocateOrgID':8792}]}]]"));
-        Assert.StartsWith("S|方案34|-|没有可以分配的数据", Log("S34"));
+        Assert.StartsWith("S|方案34|/|没有可以分配的数据", Log("S34"));
         Assert.Contains("filter id :t34none not exits and allocate name is 乙", Log("S34"));
     }
 

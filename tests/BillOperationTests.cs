@@ -79,7 +79,7 @@ public class BillOperationTests
             Refusal(() => Program.Call("IDraftService", "Draft", JArray.Parse("['BOS_TestBill',[{'FBillNo':'BOP1','FDocumentStatus':'A','FEntity':[{'FQty':1}]}],null,'Draft']")))), new Draft(ctx));
         // A draft is written as it is: its row has no material, which the save's rule would refuse.
         Assert.True(drafted.IsSuccess);
-        Assert.Equal("A 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT b.FDOCUMENTSTATUS || ' ' || e.FQTY::int FROM T_TEST_BILL b JOIN T_TEST_BILLENTRY e ON e.FID = b.FID WHERE b.FBILLNO = 'BOP1' AND e.FMATERIALNAME IS NULL", null));
+        Assert.Equal("A 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT b.FDOCUMENTSTATUS || ' ' || e.FQTY::int FROM T_TEST_BILL b JOIN T_TEST_BILLENTRY e ON e.FID = b.FID WHERE b.FBILLNO = 'BOP1' AND e.FMATERIALNAME = ''", null));
         Assert.Contains("operation Submit of BOS_TestBill", Refusal(() => Program.Call("IDoNothingService", "DoNothing", JArray.Parse("['BOS_TestBill',[100001],'Submit',null]"))));
         Assert.Equal("没有数据需要处理。", Refusal(() => Program.Call("IDoNothingService", "DoNothingWithDataEntity", JArray.Parse("['BOS_TestBill',[],'Submit',null]"))));
     }

@@ -28,7 +28,7 @@ public class BusinessDataServiceTests
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLTYPE WHERE FBILLTYPEID IN ('t21bt', 't21none'); INSERT INTO T_BAS_BILLTYPE (FBILLTYPEID) VALUES ('t21bt')");
         Assert.True((bool)Program.Call("IBusinessDataService", "SaveBillTypePara", JArray.Parse("['BOS_TestBill','t21bt',{'FNote':'t21 note'}]")));
         Assert.Equal("t21 note", ((DynamicObject)Program.Call("IBusinessDataService", "LoadBillTypePara", JArray.Parse("['BOS_TestBill','t21bt',false]")))["Note"]);
-        Assert.Null(((DynamicObject)Program.Call("IBusinessDataService", "LoadBillTypePara", JArray.Parse("['BOS_TestBill','t21none',false]")))["Note"]);
+        Assert.Equal("", ((DynamicObject)Program.Call("IBusinessDataService", "LoadBillTypePara", JArray.Parse("['BOS_TestBill','t21none',false]")))["Note"]);
         Assert.False((bool)Program.Call("IBusinessDataService", "SaveBillTypePara", JArray.Parse("['BOS_TestBill','t21none',{'FNote':'x'}]")));
     }
 
