@@ -39,7 +39,8 @@ public class StateTrackerTests
         Program.Call("IStateTrackerApplyService", "Save", Target(93601, 4));
         var result = (Kingdee.BOS.Core.DynamicForm.TrackOperationResult)Program.Call("TrackService", "Track", JArray.Parse("[['BillNode',{FormKey:'BOS_TestStTgt',LinkIds:['93611']}],'Track',null,false,true]"));
         var source = System.Linq.Enumerable.Single(((Kingdee.BOS.BusinessEntity.BillTrack.BillTrackData)result.DataObject[0]).Nodes, n => n.FormKey == "BOS_TestStSrc");
-        Assert.Equal("93412,93511", System.Linq.Enumerable.Single(source.NodeData, r => r.StateKey == "s1").DataDetails[0].LinkCId);
+        // The node found holds the one route it was found on (no blank route before it).
+        Assert.Equal("93412,93511", System.Linq.Enumerable.Single(source.NodeData).DataDetails[0].LinkCId);
     }
 
     [Fact]

@@ -56,6 +56,8 @@ namespace Kingdee.BOS.BusinessEntity.BillTrack
         {
             StateRouteData data = StateRouteData.Create(tableId, stateKey, stateTrackDiagramKey);
             data.IsCrossStateDiagram = true;
+            // The blank route a node starts with is the one tracing fills in: it gives way to the first route added.
+            this.NodeData.RemoveAll(r => r.TableId == null && r.StateKey == null && r.DataDetails.Count == 0);
             this.NodeData.Add(data);
             return data;
         }
