@@ -6,6 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Drivers;
 using Kingdee.BOS.Orm.Metadata;
@@ -449,10 +450,9 @@ namespace Kingdee.BOS.Orm
                     List<LocaleValue> values = texts.Select(t => t.GetValue(item) as LocaleValue).ToList();
                     foreach (int lcid in values.Where(v => v != null).SelectMany(v => v.Keys).Distinct().ToList())
                     {
-                        object max = DBUtils.ExecuteScalar(this.Context, "SELECT MAX(FPKID) FROM " + table);
                         List<SqlParam> parameters = new List<SqlParam>
                         {
-                            new SqlParam("@FPKID", DbType.Int64, (max == null || max is DBNull ? 100000L : Convert.ToInt64(max)) + 1),
+                            new SqlParam("@FPKID", DbType.Int64, NextId(table)),
                             Param("@PK", pk, key),
                             new SqlParam("@FLOCALEID", DbType.Int32, lcid)
                         };
@@ -520,9 +520,18 @@ namespace Kingdee.BOS.Orm
                 {
                     return Guid.NewGuid().ToString();
                 }
-                object max = DBUtils.ExecuteScalar(this.Context, "SELECT MAX(" + pk.Alias + ") FROM " + TableName(dt));
-                long next = (max == null || max is DBNull ? 100000L : Convert.ToInt64(max)) + 1;
-                return Convert.ChangeType(next, type);
+                return Convert.ChangeType(NextId(TableName(dt)), type);
+            }
+
+            // A new number of a table's rows comes from the table's sequence, through which the program (its SequenceReader) numbers them too:
+            // a MAX + 1 would give again a number the sequence has handed out or will hand out, and two saves at once the same number. It is
+            // asked outside the save's transaction, where the reader makes a missing sequence and then reads it on a connection of its own.
+            private long NextId(string table)
+            {
+                using (new KDTransactionScope(System.Transactions.TransactionScopeOption.Suppress))
+                {
+                    return ServiceFactory.GetService<IDBService>(this.Context).GetSequenceInt64(this.Context, table, 1).First();
+                }
             }
 
             private static bool IsEmpty(object key)
