@@ -69,8 +69,11 @@ public class AutoAllocateTests
             + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FCREATEORGID, FUSEORGID, FDOCUMENTSTATUS) VALUES (87911, 'T36D', 87911, 8791, 8791, 'C');"
             + " INSERT INTO T_ORG_BDCTRLPOLICY (FPOLICYID, FBASEDATATYPEID, FCREATEORGID) VALUES ('t36p', 'BD_Department', 8791);"
             + " INSERT INTO T_ORG_BDCTRLTORGENTRY (FTARGETORGENTRYID, FPOLICYID, FTARGETORGID, FISFORBIDDEN) VALUES ('t36p1', 't36p', 8792, '0')");
+        // The department's policies as the process keeps them (an earlier run may have kept none) are read again.
+        Program.Call("OrganizationService", "ClearBDControlPolicyCache", new JArray(8791, "BD_Department"));
         var refused = Assert.ThrowsAny<System.Exception>(() => Program.Call("OrganizationService", "Run", new JArray(new JObject { ["ScheduleId"] = "ORG_AUTOALLOCATEPLAN_8756" })));
         Assert.Contains("licence does not allow the operation Allocate of BD_Department", refused.InnerException.Message);
         DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID = 87911; DELETE FROM T_ORG_BDCTRLPOLICY WHERE FPOLICYID = 't36p'; DELETE FROM T_ORG_BDCTRLTORGENTRY WHERE FPOLICYID = 't36p'");
+        Program.Call("OrganizationService", "ClearBDControlPolicyCache", new JArray(8791, "BD_Department"));
     }
 }

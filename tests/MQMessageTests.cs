@@ -44,5 +44,10 @@ public class MQMessageTests
         Assert.Equal("A" + ctx.UserId + ":" + msg.ServiceType, stored);
         msg.ServiceType = "No.Such.Service, Nowhere";
         Assert.True(service.ExcuteMessageService(ctx, msg));
+        // A service that cannot be made is kept the same way, by the work the call left in the background, which ends before the next test.
+        stored = null;
+        for (int i = 0; i < 50 && stored == null; i++, System.Threading.Thread.Sleep(100))
+            stored = DBUtils.ExecuteScalar<string>(ctx, "SELECT FSERVICETYPE FROM T_BOS_EXCEPTIONMQSTORE WHERE FSERVICETYPE = 'No.Such.Service, Nowhere'");
+        Assert.Equal(msg.ServiceType, stored);
     }
 }
