@@ -20,10 +20,11 @@ public class SaveSubmitDeleteTests
 {
     private readonly Context ctx = Program.Start();
 
+    // Entry rows of no bill (test data seeded under a key another bill had taken) would join the bills saved here under their new keys.
     public SaveSubmitDeleteTests()
     {
         string dir = Path.GetDirectoryName(new Uri(typeof(SaveSubmitDeleteTests).Assembly.CodeBase).LocalPath);
-        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")) + "; DELETE FROM T_TEST_BILLENTRY WHERE FID IN (SELECT FID FROM T_TEST_BILL WHERE FBILLNO LIKE 'SSD%');"
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestBill.sql")) + "; DELETE FROM T_TEST_BILLENTRY WHERE FID IN (SELECT FID FROM T_TEST_BILL WHERE FBILLNO LIKE 'SSD%') OR FID NOT IN (SELECT FID FROM T_TEST_BILL);"
             + " DELETE FROM T_TEST_BILL WHERE FBILLNO LIKE 'SSD%'");
     }
 
