@@ -26,9 +26,14 @@ namespace Kingdee.BOS
         private static readonly Lazy<Configuration> Settings = new Lazy<Configuration>(() => ConfigurationManager.OpenMappedExeConfiguration(
             new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None));
 
+        internal static KeyValueConfigurationCollection AppSettings
+        {
+            get { return Settings.Value.AppSettings.Settings; }
+        }
+
         public static string GetValue(string key)
         {
-            return Settings.Value.AppSettings.Settings[key]?.Value;
+            return AppSettings[key]?.Value;
         }
 
         public string GetAppSettingItemValue(string key)

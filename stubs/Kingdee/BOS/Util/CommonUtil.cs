@@ -1,7 +1,6 @@
 // Stand-in for the platform's Kingdee.BOS.Util.CommonUtil: the server's settings and paths.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 
@@ -11,13 +10,13 @@ namespace Kingdee.BOS.Util
     {
         public static string GetTypeKeyConfig(string key)
         {
-            return ConfigurationManager.AppSettings[key];
+            return KDConfiguration.GetValue(key);
         }
 
         // The settings of the running program, by key.
         public static Dictionary<string, string> GetTypeConfig(Type type)
         {
-            return ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
+            return KDConfiguration.AppSettings.AllKeys.ToDictionary(k => k, k => KDConfiguration.AppSettings[k].Value);
         }
 
         public static string GetPathParent(string path)
