@@ -266,7 +266,7 @@ namespace Kingdee.BOS.App.Core
             OrganizationInfo org = null;
             // 获取有权限的组织
             List<OrganizationInfo> orgNumbers = this.GetUsedOrganizations(ctx, userId);
-            if (orgNumbers == null) return org;
+            if (orgNumbers == null || orgNumbers.Count == 0) return org;
             // 先获取最后一次选择的组织
             string loginorgid = ServiceFactory.GetUserParameterService(ctx).Load(ctx, "LoginOrgValue", userId, "");
             if (string.IsNullOrWhiteSpace(loginorgid))

@@ -29,6 +29,8 @@ public class OrganizationPolicyTests
         var org = Assert.Single(orgs);
         Assert.Equal(7600, org.ID);
         Assert.Equal(new List<long> { 1, 2 }, org.FunctionIds);
+        // A user with no organisation has no default one.
+        Assert.Null(Program.Call("IOrganizationService", "GetDefaultOrganizations", new JArray(7699)));
     }
 
     [Fact]
