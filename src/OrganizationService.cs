@@ -332,7 +332,7 @@ namespace Kingdee.BOS.App.Core
             var depMeta = new MetadataXmlReader(ctx).Load("ORG_Affiliation", true, true, false, 0, false);
             var depBusInfo = ((FormMetadata)depMeta).BusinessInfo;
             BusinessDataReader reader = new BusinessDataReader(ctx);
-            var dep = (Affiliation)reader.LoadSingle(affiliationId, depBusInfo.GetDynamicObjectType());
+            var dep = (Affiliation)reader.LoadSingle(affiliationId, depBusInfo.GetDynamicObjectType(), true);
             var query1 = dep.AffiliationEntrys.AsParallel().Where(p => p.OrgId == orgId || p.ParentOrgId == orgId);
             var result = query1.Count() > 0;
             if (!result)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
@@ -53,10 +54,11 @@ public class OrganizationTests
     public void AffiliationsAndOrganisationFunctionsAreReadThroughTheirForms()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_ORG_AFFILIATION WHERE FAFFILIATIONID = 71; DELETE FROM T_ORG_AFFILIATIONENTRY WHERE FAFFILIATIONID = 71; DELETE FROM T_ORG_ORGFUNC WHERE FID IN (71, 72);"
-            + " INSERT INTO T_ORG_AFFILIATION (FAFFILIATIONID) VALUES (71); INSERT INTO T_ORG_AFFILIATIONENTRY (FENTRYID, FAFFILIATIONID, FORGID, FPARENTORGID) VALUES (711, 71, 7101, 7100);"
+            + " INSERT INTO T_ORG_AFFILIATION (FAFFILIATIONID) VALUES (71); INSERT INTO T_ORG_AFFILIATIONENTRY (FENTRYID, FAFFILIATIONID, FORGID, FPARENTORGID) VALUES (711, 71, 7101, 7100), (712, 71, 7104, 7101), (713, 71, 7102, 7100);"
             + " INSERT INTO T_ORG_ORGFUNC (FID, FNUMBER, FNAME) VALUES (71, 'T7F1', '销售'), (72, 'T7F2', '采购')");
-        Assert.Equal(7101L, ((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7101, 71)))[0]);
-        Assert.Empty((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7102, 71)));
+        // An organisation and all its descendants in the affiliation, read through its referenced organisations.
+        Assert.Equal(new long[] { 7100, 7101, 7102, 7104 }, ((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7100, 71))).OrderBy(id => id));
+        Assert.Empty((List<long>)Program.Call("IOrganizationService", "GetOrgsInAffiliation", new JArray(7103, 71)));
         var funcs = (List<Kingdee.BOS.BusinessEntity.Organizations.OrgFuncs>)Program.Call("IOrganizationService", "GetOrgFuncsInfo", new JArray());
         Assert.Contains(funcs, f => f.Number == "T7F2" && f.Name == "采购");
     }
