@@ -95,3 +95,21 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 </Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_WarnDetailShowSet</Id><Key>BAS_WarnDetailShowSet</Key><ElementType>200</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_WarnDetailShowSet', 2052, '预警信息展示设置') ON CONFLICT DO NOTHING;
+
+-- Login time-limit rules, applied to users through T_SEC_TIMELIMITRULEAPPLY of 30_timelimitrule.sql (IPasswordPolicyService.VerifyPassword
+-- loads them by FRULEID): the organisation a rule holds for, its kind (0 every day, 1 a calendar range, 2 the days of the week given as
+-- "1,2,3" with Sunday 0) and its start and end time.
+CREATE TABLE IF NOT EXISTS T_SEC_TIMELIMITRULE (FRULEID bigint PRIMARY KEY, FORGID bigint NOT NULL DEFAULT 0, FLIMITTYPE int NOT NULL DEFAULT 0,
+    FSTARTTIME timestamp, FENDTIME timestamp, FDAYOFWEEKS varchar(50));
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('SEC_TimeLimitRule', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>SEC_TimeLimitRule</Id><Name>登录时段策略</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
+<Form><Id>SEC_TimeLimitRule</Id><Key>SEC_TimeLimitRule</Key><Name>登录时段策略</Name><ElementType>400</ElementType><PkFieldName>FRULEID</PkFieldName></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_SEC_TIMELIMITRULE</TableName><EntryPkFieldName>FRULEID</EntryPkFieldName></HeadEntity>
+<IntegerField><Id>FORGID</Id><Key>FORGID</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgID</PropertyName></IntegerField>
+<IntegerField><Id>FLIMITTYPE</Id><Key>FLIMITTYPE</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FLIMITTYPE</FieldName><PropertyName>LimitType</PropertyName></IntegerField>
+<DateTimeField><Id>FSTARTTIME</Id><Key>FSTARTTIME</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSTARTTIME</FieldName><PropertyName>StartTime</PropertyName></DateTimeField>
+<DateTimeField><Id>FENDTIME</Id><Key>FENDTIME</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENDTIME</FieldName><PropertyName>EndTime</PropertyName></DateTimeField>
+<TextField><Id>FDAYOFWEEKS</Id><Key>FDAYOFWEEKS</Key><ElementType>1</ElementType><Editlen>50</Editlen><EntityKey>FBillHead</EntityKey><FieldName>FDAYOFWEEKS</FieldName><PropertyName>DayOfWeeks</PropertyName></TextField>
+</Elements></BusinessInfo><LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>SEC_TimeLimitRule</Id><Key>SEC_TimeLimitRule</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('SEC_TimeLimitRule', 2052, '登录时段策略') ON CONFLICT DO NOTHING;

@@ -55,11 +55,13 @@ public class PasswordPolicyTests
     }
 
     [Fact]
-    public void TheRightPasswordLogsInUnderAStoredPolicyWhenNoTimeRuleAppliesToTheUser()
+    public void TheRightPasswordLogsInUnderAStoredPolicyOnlyWithinTheTimeRuleOfTheUsersOrganisation()
     {
         IKCacheManager cache = KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey());
         cache.ClearRegion();
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 8651; DELETE FROM T_SEC_TIMELIMITRULEAPPLY WHERE FUSERID = 8651; INSERT INTO T_SEC_USER (FUSERID, FNAME) VALUES (8651, 'p51');"
+            + " DELETE FROM T_SEC_USERORG WHERE FUSERID = 8651; INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (86511, 8651, 8651);"
+            + " DELETE FROM T_SEC_TIMELIMITRULE WHERE FRULEID = 8651; INSERT INTO T_SEC_TIMELIMITRULE (FRULEID, FORGID, FLIMITTYPE, FSTARTTIME, FENDTIME) VALUES (8651, 8651, 1, now() - interval '3 day', now() - interval '2 day');"
             + " DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'; INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS)"
             + " VALUES ('SEC_PasswordPolicy', 0, 0, 0, '<SEC_PasswordPolicy><MinLength>6</MinLength><CharTypes>1,2</CharTypes></SEC_PasswordPolicy>')");
         long userId = ctx.UserId;
@@ -69,7 +71,13 @@ public class PasswordPolicyTests
             Program.Call("IPasswordPolicyService", "SetUserValidDate", new JArray(8651, "Abcd1234", "0", ""));
             var user = DBUtils.ExecuteDynamicObject(ctx, "SELECT FPASSWORD, FMEMO FROM T_SEC_USER WHERE FUSERID = 8651")[0];
             JObject given = new JObject { ["FUserID"] = 8651, ["FName"] = "p51", ["FPassword"] = (string)user["FPASSWORD"], ["FMEMO"] = (string)user["FMEMO"], ["FISLOCK"] = "0" };
-            Assert.Equal(Kingdee.BOS.Authentication.LoginResultType.Successful, ((Kingdee.BOS.Authentication.LoginResult)Program.Call("IPasswordPolicyService", "VerifyPassword", new JArray("Abcd1234", given))).LoginResultType);
+            Kingdee.BOS.Authentication.LoginResult Verify() => (Kingdee.BOS.Authentication.LoginResult)Program.Call("IPasswordPolicyService", "VerifyPassword", new JArray("Abcd1234", given));
+            Assert.Equal(Kingdee.BOS.Authentication.LoginResultType.Successful, Verify().LoginResultType);
+            // The login has made the user the session's, so the rule of the user's organisation applies: outside its dates the login is refused.
+            DBUtils.Execute(ctx, "INSERT INTO T_SEC_TIMELIMITRULEAPPLY (FUSERID, FRULEID) VALUES (8651, 8651)");
+            Assert.Contains("超出控制时段", Verify().Message);
+            DBUtils.Execute(ctx, "UPDATE T_SEC_TIMELIMITRULE SET FENDTIME = now() + interval '1 day' WHERE FRULEID = 8651");
+            Assert.Equal(Kingdee.BOS.Authentication.LoginResultType.Successful, Verify().LoginResultType);
         }
         finally
         {
