@@ -100,7 +100,7 @@ public class XunTongTests
     [Fact]
     public void ANoticeReachesThePushServerOnlyOnceTheTeamIsConfiguredAndSendingIsOn()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_BAS_YUNZHIJIAERRLOGREC; DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2441; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2441, 'x24c', 2441)");
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_YUNZHIJIAERRORLOG; DELETE FROM T_BAS_YUNZHIJIAERRLOGREC; DELETE FROM T_BAS_YUNZHIJIALOGRECEIVER WHERE FUSERID = 2441; DELETE FROM T_SEC_XTUSERMAP WHERE FID = 2441; INSERT INTO T_SEC_XTUSERMAP (FID, FOPENID, FUSERID) VALUES (2441, 'x24c', 2441)");
         var message = new JObject { ["Users"] = new JArray("2441"), ["Title"] = "t", ["Text"] = "hello", ["PubAcctCode"] = "XT-24", ["PubAcctKey"] = "k24" };
         try
         {
@@ -119,6 +119,8 @@ public class XunTongTests
             Assert.Contains("unreachable", (string)sent["Msg"]);
             // The failed send's receivers are logged with it.
             Assert.Equal("x24c", DBUtils.ExecuteScalar<string>(ctx, "SELECT r.FOPENID FROM T_BAS_YUNZHIJIAERRLOGREC r JOIN T_BAS_YUNZHIJIAERRORLOG l ON l.FID = r.FID WHERE r.FUSERID = 2441", ""));
+            // With IsLogAllXTMessage on (tests/App.config) the send is logged in full with its receivers, though the reply has no body.
+            Assert.Equal("x24c", DBUtils.ExecuteScalar<string>(ctx, "SELECT r.FOPENID FROM T_BAS_YUNZHIJIALOGRECEIVER r JOIN T_BAS_YUNZHIJIALOG l ON l.FID = r.FID WHERE r.FUSERID = 2441 AND l.FISSUCCESS = 0", ""));
         }
         finally
         {
