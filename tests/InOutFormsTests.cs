@@ -48,5 +48,12 @@ public class InOutFormsTests
         service.ExecuteUpdate(ctx, info, true);
         Assert.Equal("N1,N2", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FNUMBER, ',' ORDER BY FNUMBER) FROM T_BAS_NETWORKCTRLOBJECT WHERE FMETAOBJECTID = 'BOS_NetworkCtrlMutex' AND FTYPE = 8"));
         Assert.Equal("t31n1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNETCTRLID FROM T_BAS_NETWORKCTRLMUTEX WHERE FID = 't31m'"));
+
+        // Named only in 2052: a pass of 1033 gives both definitions without a row id, and the import writes them no 1033 row.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_NETWORKCTRLOBJECT_L WHERE FID LIKE 't31%'; INSERT INTO T_BAS_NETWORKCTRLOBJECT_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('t31l', 't31n1', 2052, '保存锁')");
+        var names = (NetWorkCtrlInfo_L)Assert.Single(service.Generate(ctx, form, 1033));
+        Assert.Equal(new[] { "t31n1", "t31n2" }, names.Items.Where(n => n.PkId == null && n.NetCtrlName == null).Select(n => n.Id).OrderBy(s => s));
+        service.ExecuteUpdate(ctx, names, true);
+        Assert.Equal(0L, DBUtils.ExecuteScalar(ctx, "SELECT COUNT(*) FROM T_BAS_NETWORKCTRLOBJECT_L WHERE FID LIKE 't31%' AND FLOCALEID = 1033"));
     }
 }

@@ -60,8 +60,8 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                         netWorkCtrlObject_L = new NetworkCtrlObject_L();
                         netWorkCtrlObject_L.LocaleId = iLocaleId;
                         netWorkCtrlObject_L.Id = netCtrlObj["Id"].ToString();
-                        netWorkCtrlObject_L.NetCtrlName = ((Kingdee.BOS.LocaleValue)netCtrlObj["Name"])[iLocaleId].ToString();
-                        netWorkCtrlObject_L.Description = ((Kingdee.BOS.LocaleValue)netCtrlObj["Description"])[iLocaleId].ToString();
+                        netWorkCtrlObject_L.NetCtrlName = ((Kingdee.BOS.LocaleValue)netCtrlObj["Name"])[iLocaleId];
+                        netWorkCtrlObject_L.Description = ((Kingdee.BOS.LocaleValue)netCtrlObj["Description"])[iLocaleId];
                         sql = string.Empty;
                         if (!string.IsNullOrWhiteSpace(netWorkCtrlObject_L.Id))
                         { 
