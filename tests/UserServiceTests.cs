@@ -160,13 +160,13 @@ public class UserServiceTests
     public void ASignetGoesThroughTheUserFormsSaveWhichTheLicenceRefusesAndBehindItIsStoredAndReadBack()
     {
         User(96011, "u96011", "", "");
-        var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("UserService", "UpdateSignetImage", new JArray(96011, "iVBORw0KGgo=", "")));
-        Assert.StartsWith("The licence does not allow the operation Save of SEC_User", e.InnerException.Message);
-        // Behind the check the save writes the user as UpdateSignetImage leaves it.
-        Kingdee.BOS.Orm.DataEntity.DynamicObject user = Kingdee.BOS.Contracts.ServiceFactory.GetViewService(ctx).Load(ctx, "SEC_User", null,
-            Kingdee.BOS.Core.Metadata.OQLFilter.CreateHeadEntityFilter("FUserId=96011"))[0];
-        user["Fsignet"] = new byte[] { 1, 2, 3 };
-        new Kingdee.BOS.App.Core.BusinessDataWriter(ctx).Save(new[] { user });
+        // Behind the check the save writes the user as UpdateSignetImage built it: the signet's bytes and path.
+        Licence.Behind(ctx, "SEC_User", "Save", () =>
+        {
+            var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("UserService", "UpdateSignetImage", new JArray(96011, "AQID", "s96011.png")));
+            Assert.StartsWith("The licence does not allow the operation Save of SEC_User", e.InnerException.Message);
+        }, new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Equal("s96011.png", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSIGNETPATH FROM T_SEC_USER WHERE FUSERID = 96011", null));
         var signet = (Kingdee.BOS.Orm.DataEntity.DynamicObject)Program.Call("UserService", "GetSignetImage", new JArray(96011));
         Assert.Equal(new byte[] { 1, 2, 3 }, signet["FSIGNET"]);
     }
