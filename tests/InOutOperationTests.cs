@@ -18,7 +18,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// InOutDataService's jobs on the test bill (tests/data/BOS_TestBill.sql): bills imported through an operation (which stops at the licence),
+// InOutDataService's jobs on the test bill (tests/data/BOS_TestBill.sql): bills imported, or staged and read back, and saved behind the licence check,
 // data-migration tables cleared, custom upgrade plug-ins run by type name, and the tree numbering plug-in that save and import register.
 public class InOutOperationTests
 {
@@ -32,16 +32,36 @@ public class InOutOperationTests
         bill = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_TestBill", true)).BusinessInfo;
     }
 
-    [Fact]
-    public void ImportedBillsAreSavedThroughTheOperationWhichStopsAtTheLicence()
+    private string Bills(string like)
     {
-        var set = new ExtendedDataEntitySet();
-        DynamicObject row = new DynamicObject(bill.GetDynamicObjectType());
-        row["BillNo"] = "T55-1";
-        set.Parse(new[] { row }, bill);
-        Exception e = Assert.ThrowsAny<Exception>(() => new InOutDataService().ImportData(set, bill, ctx, "", null));
-        Assert.Contains("operation Save of BOS_TestBill", e.Message);
-        Assert.Equal("业务对象元数据不能为空！", Assert.ThrowsAny<Exception>(() => new InOutDataService().ImportData(set, null, ctx, "Save", null)).Message);
+        return DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(b.FBILLNO || ' ' || b.FDOCUMENTSTATUS || ' ' || COALESCE(e.FMATERIALNAME, ''), ',' ORDER BY b.FBILLNO, e.FSEQ)"
+            + " FROM T_TEST_BILL b LEFT JOIN T_TEST_BILLENTRY e ON e.FID = b.FID WHERE b.FBILLNO LIKE @L", null, new SqlParam("@L", KDDbType.String, like));
+    }
+
+    [Fact]
+    public void ImportedBillsAndStagedOnesAreSavedWithTheirEntriesBehindTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILLENTRY WHERE FID IN (SELECT FID FROM T_TEST_BILL WHERE FBILLNO LIKE 'T55-%'); DELETE FROM T_TEST_BILL WHERE FBILLNO LIKE 'T55-%'");
+        Action import = () => Assert.Contains("operation Save of BOS_TestBill", Assert.ThrowsAny<Exception>(() => Program.Call("IInOutDataService", "ImportData",
+            JArray.Parse("[[{FBillNo:'T55-1',FDocumentStatus:'A',FEntity:[{FMaterialName:'m1',FQty:1},{FMaterialName:'m2',FQty:2}]},{FBillNo:'T55-2',FDocumentStatus:'A'}],'BOS_TestBill',null,'',null]"))).GetBaseException().Message);
+        Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Save", import, new Save(ctx)).IsSuccess);
+        Assert.Equal("T55-1 A m1,T55-1 A m2,T55-2 A ", Bills("T55-%"));
+        Assert.Equal("业务对象元数据不能为空！", Assert.ThrowsAny<Exception>(() => new InOutDataService().ImportData(new ExtendedDataEntitySet(), null, ctx, "Save", null)).Message);
+
+        // Staged in the temp tables of a copy of the form, then read from them into new bills of the form, saved in one batch; an audited bill is saved as a draft first.
+        var io = (Kingdee.BOS.App.Core.InputOutput.InputOutputLib)ServiceFactory.GetService<IInOutDataService>(ctx);
+        FormMetadata temp = (FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "BOS_TestBill", false);
+        DynamicObject staged = new DynamicObject(temp.BusinessInfo.GetDynamicObjectType());
+        staged["BillNo"] = "T55-S";
+        staged["DocumentStatus"] = "C";
+        var row = new DynamicObject(temp.BusinessInfo.GetEntity("FEntity").DynamicObjectType);
+        row["MaterialName"] = "ms";
+        ((DynamicObjectCollection)staged["FEntity"]).Add(row);
+        temp = io.BuildTempTable(ctx, new[] { staged }, temp);
+        var page = new ImportDataFromTempTableEventArg { Meta = bill, TempMeta = temp.BusinessInfo, PageIndex = 0, PageSize = 10, IsBatch = true };
+        Assert.True(Licence.Behind(ctx, "BOS_TestBill", "Save", () => Assert.Contains("operation Save", ((DataMigrationOperationResult)io.ImportDataFromTempTable(ctx, page)).Description),
+            new Save(ctx)).IsSuccess);
+        Assert.Equal("T55-S A ms", Bills("T55-S"));
     }
 
     [Fact]
