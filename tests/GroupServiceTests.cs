@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using Xunit;
 
-// IGroupService: the base-data groups a user may see; without a group field (or any permitted group) there are none to read.
+// IGroupService: the base-data groups a user may see; without a group field (or any permitted group) there are none to read. IDeleteService deletes a group.
 public class GroupServiceTests
 {
     private readonly Context ctx = Program.Start();
@@ -34,11 +34,14 @@ public class GroupServiceTests
     }
 
     [Fact]
-    public void AGroupIsDeletedThroughTheGroupFormWhoseDeleteTheLicenceRefuses()
+    public void AGroupIsDeletedThroughTheGroupFormBehindTheLicence()
     {
         string dir = System.IO.Path.GetDirectoryName(new System.Uri(typeof(GroupServiceTests).Assembly.CodeBase).LocalPath);
         Kingdee.BOS.App.Data.DBUtils.Execute(ctx, System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "data", "BOS_TestGroupBase.sql")));
-        var error = Assert.ThrowsAny<System.Exception>(() => Program.Call("IDeleteService", "DeleteFormGroup", JArray.Parse("['BOS_TestGroupBase','FGroup',[2]]")));
-        Assert.Contains("The licence does not allow the operation Delete of BOS_FORMGROUP", (error.InnerException ?? error).Message);
+        System.Action job = () => Assert.Contains("The licence does not allow the operation Delete of BOS_FORMGROUP",
+            Assert.ThrowsAny<System.Exception>(() => Program.Call("IDeleteService", "DeleteFormGroup", JArray.Parse("['BOS_TestGroupBase','FGroup',[2]]"))).GetBaseException().Message);
+        Assert.True(Licence.Behind(ctx, "BOS_FORMGROUP", "Delete", job, Licence.Operation(ctx, "Delete"), 2L).IsSuccess);
+        Assert.Equal("1,3|1,3", Kingdee.BOS.App.Data.DBUtils.ExecuteScalar<string>(ctx, "SELECT (SELECT string_agg(FID::text, ',' ORDER BY FID) FROM T_BOS_TESTGROUP) || '|'"
+            + " || (SELECT string_agg(FID::text, ',' ORDER BY FID) FROM T_BOS_TESTGROUP_L)", null));
     }
 }
