@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.CommonFilter;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// ICommonFilterService reading a form's filter schemes and one scheme's settings, as the host resolves and calls it.
+// ICommonFilterService reading, publishing and deleting a form's filter schemes, as the host resolves and calls it.
 public class CommonFilterTests
 {
     private readonly Context ctx = Program.Start();
@@ -52,5 +52,39 @@ public class CommonFilterTests
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_FILTERSCHEME WHERE FFORMID = 'T79_NEW'");
         string id = (string)Program.Call("ICommonFilterService", "SaveScheme", JArray.Parse("[{'FormID':'T79_NEW','Name':'Saved','UserID':1}]"));
         Assert.Equal(id + "|Saved", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSCHEMEID || '|' || FSCHEMENAME FROM T_BAS_FILTERSCHEME WHERE FFORMID = 'T79_NEW'", null));
+    }
+
+    // A test's plug-in of the scheme's delete: the quick views of the scheme left when the job hands the scheme to that delete, within the job's transaction.
+    public class QuickViewsAtDelete : Kingdee.BOS.Core.DynamicForm.PlugIn.AbstractOperationServicePlugIn
+    {
+        public static string Left;
+
+        public override void OnPrepareOperationServiceOption(Kingdee.BOS.Core.DynamicForm.PlugIn.Args.OnPrepareOperationServiceEventArgs e)
+        {
+            Left = DBUtils.ExecuteScalar<string>(Context, "SELECT COUNT(*) || '/' || (SELECT COUNT(*) FROM T_BAS_QUICKVIEWSCHEME_L l JOIN T_BAS_QUICKVIEWSCHEME q ON q.FID = l.FID"
+                + " WHERE q.FSCHEMEID = 't36d') FROM T_BAS_QUICKVIEWSCHEME WHERE FSCHEMEID = 't36d'", null);
+        }
+    }
+
+    [Fact]
+    public void ADeletedSchemeGoesWithItsQuickViewsBehindTheLicence()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_QUICKVIEWSCHEME_L WHERE FID IN (SELECT FID FROM T_BAS_QUICKVIEWSCHEME WHERE FSCHEMEID = 't36d'); DELETE FROM T_BAS_QUICKVIEWSCHEME WHERE FSCHEMEID = 't36d';"
+            + " DELETE FROM T_BAS_FILTERSCHEME WHERE FSCHEMEID = 't36d'; DELETE FROM T_BAS_FILTERSCHEME_L WHERE FSCHEMEID = 't36d';"
+            + " INSERT INTO T_BAS_FILTERSCHEME (FSCHEMEID, FFORMID, FSCHEMENAME) VALUES ('t36d', 'T36_DEL', 'Gone'); INSERT INTO T_BAS_FILTERSCHEME_L (FPKID, FSCHEMEID, FDESCRIPTION) VALUES ('t36dl', 't36d', 'gone');"
+            + " DELETE FROM T_META_OPERATESERVICEPLUGIN WHERE FID = 990036; INSERT INTO T_META_OPERATESERVICEPLUGIN (FID, FFORMID, FOPERATENUMBER, FPLUGINCLASS) VALUES (990036, 'BOS_FilterScheme', 'Delete', @C)",
+            new SqlParam("@C", KDDbType.String, typeof(QuickViewsAtDelete).AssemblyQualifiedName));
+        Program.Call("ICommonFilterService", "PublishScheme", JArray.Parse("[{SchemeID:'t36d',Name:'Gone',FormID:'T36_DEL'},false]"));
+        QuickViewsAtDelete.Left = null;
+        System.Action job = () =>
+        {
+            Assert.Contains("operation Delete of BOS_FilterScheme", Assert.ThrowsAny<System.Exception>(() => Program.Call("ICommonFilterService", "DeleteScheme", new JArray("t36d"))).GetBaseException().Message);
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OPERATESERVICEPLUGIN WHERE FID = 990036");
+        };
+        Assert.True(Licence.Behind(ctx, "BOS_FilterScheme", "Delete", job, Licence.Operation(ctx, "Delete"), "t36d").IsSuccess);
+        // The quick view was removed first, in the transaction that the refusal undid; behind the check the scheme goes with its texts.
+        Assert.Equal("0/0", QuickViewsAtDelete.Left);
+        Assert.Equal("1|0|0", DBUtils.ExecuteScalar<string>(ctx, "SELECT (SELECT COUNT(*) FROM T_BAS_QUICKVIEWSCHEME WHERE FSCHEMEID = 't36d') || '|' || (SELECT COUNT(*) FROM T_BAS_FILTERSCHEME"
+            + " WHERE FSCHEMEID = 't36d') || '|' || (SELECT COUNT(*) FROM T_BAS_FILTERSCHEME_L WHERE FSCHEMEID = 't36d')", null));
     }
 }
