@@ -2,7 +2,11 @@ using System.Collections.Generic;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.App.Host;
+using Kingdee.BOS.App.Core;
 using Kingdee.BOS.Cache;
+using Kingdee.BOS.Contracts;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -54,13 +58,43 @@ public class SystemParameterTests
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERORG WHERE FENTITYID IN (6711, 6712)");
     }
 
-    [Fact]
-    public void ANewBookTakesTheBookLevelReleasedParametersWhoseSaveTheLicenceRefuses()
+    // The program's parameter service whose Save begins behind the licence check, as the jobs hand each parameter object to it.
+    public class SaveBehind : SystemParameterService
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_RELEASEPARAMETER; INSERT INTO T_BAS_RELEASEPARAMETER (FID, FOBJECTTYPEID, FPUBCLASSID, FISACCTBOOK) VALUES ('t64r2', 'BAS_LightAnalyzeTest', 'BOS', '0')");
+        public override IOperationResult Save(Context ctx, BusinessInfo info, DynamicObject obj, long orgId, long acctBookId, bool ignoreWarning, long acctpolicyId = 0, string operationNumber = "")
+        {
+            return Licence.Behind(ctx, info.GetForm().Id, "Save", () => Assert.ThrowsAny<KDException>(() => base.Save(ctx, info, obj, orgId, acctBookId, ignoreWarning, acctpolicyId, operationNumber)),
+                new SysParaSave(ctx) { ParameterObjId = info.GetForm().Id, OrgId = orgId, AcctBookId = acctBookId, AcctpolicyID = acctpolicyId });
+        }
+    }
+
+    // Behind the check (the saves of SaveBehind): an org's rows are copied to the other target orgs, and a new book takes the book-level
+    // released parameters from the data centre's row (here the global one it falls back to).
+    [Fact]
+    public void CopiedOrgsAndANewBookTakeTheirParametersWhoseSaveTheLicenceRefusesFromTheHost()
+    {
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'; INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS) VALUES"
+            + " ('BOS_PlatformConfig', 9164, 0, 0, '<BOS_PlatformConfig><UploadWhiteList>src</UploadWhiteList></BOS_PlatformConfig>'),"
+            + " ('BOS_PlatformConfig', 0, 0, 0, '<BOS_PlatformConfig><UploadWhiteList>tpl</UploadWhiteList></BOS_PlatformConfig>');"
+            + " DELETE FROM T_BAS_RELEASEPARAMETER; INSERT INTO T_BAS_RELEASEPARAMETER (FID, FOBJECTTYPEID, FPUBCLASSID, FISACCTBOOK) VALUES ('t64r2', 'BAS_LightAnalyzeTest', 'BOS', '0')");
         Assert.True((bool)Program.Call("ISystemParameterService", "InitParametersByAcctBook", new JArray(9164, 9191)));
         DBUtils.Execute(ctx, "INSERT INTO T_BAS_RELEASEPARAMETER (FID, FOBJECTTYPEID, FPUBCLASSID, FISACCTBOOK) VALUES ('t64r1', 'BOS_PlatformConfig', 'BOS', '1')");
         var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("ISystemParameterService", "InitParametersByAcctBook", new JArray(9164, 9191)));
         Assert.StartsWith("The licence does not allow the operation Save of BOS_PlatformConfig", e.InnerException.Message);
+        e = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("ISystemParameterService", "CopyTo", JArray.Parse("[9164,[9164,9165,9166]]")));
+        Assert.StartsWith("The licence does not allow the operation Save of BOS_PlatformConfig", e.InnerException.Message);
+        try
+        {
+            Licence.With(typeof(ISystemParameterService), typeof(SaveBehind), () => Program.Call("ISystemParameterService", "CopyTo", JArray.Parse("[9164,[9164,9165,9166]]")));
+            Assert.True((bool)Licence.With(typeof(ISystemParameterService), typeof(SaveBehind), () => Program.Call("ISystemParameterService", "InitParametersByAcctBook", new JArray(9164, 9191))));
+            Assert.Equal("0/0 tpl;9164/0 src;9164/9191 tpl;9165/0 src;9166/0 src", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FORGID || '/' || FACCTBOOKID || ' '"
+                + " || substring(FPARAMETERS from '<UploadWhiteList>(.*)</UploadWhiteList>'), ';' ORDER BY FORGID, FACCTBOOKID) FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'", null));
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_PlatformConfig'; DELETE FROM T_BAS_RELEASEPARAMETER");
+            KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
+        }
     }
 }
