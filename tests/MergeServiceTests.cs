@@ -12,7 +12,8 @@ using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Merging split bills back into their originals (root-mz 7) on the split test bill (tests/data/BOS_TestSplitBill.sql).
+// Merging split bills back into their originals (root-mz 7) on the split test bill (tests/data/BOS_TestSplitBill.sql): the service adds
+// the split rows back, then its merge operation (behind the licence check) saves the originals and deletes the split records.
 public class MergeServiceTests
 {
     private readonly Context ctx = Program.Start();
@@ -24,7 +25,7 @@ public class MergeServiceTests
     }
 
     [Fact]
-    public void SplitRowsAddBackToTheirOriginalBeforeTheLicenceRefusesTheMerge()
+    public void SplitRowsAddBackToTheirOriginalWhichTheMergeSavesAndTheSplitRecordIsDeleted()
     {
         Exception refused = Assert.ThrowsAny<Exception>(() => Program.Call("MergeService", "Merge",
             JArray.Parse("['BOS_TestSplitBill',[{'Id':8802,'FEntity':[{'Id':88021,'FQty':3,'FCtrlQty':3,'SrcEntityDisa':'8801_88011'}]}],{},'']")));
@@ -42,5 +43,13 @@ public class MergeServiceTests
         Assert.Same(split, Assert.Single(map[original]));
         // The original row it was split from takes the split row's quantity back (7 + 3); the other row keeps its own.
         Assert.Equal("10,5", string.Join(",", ((DynamicObjectCollection)original["FEntity"]).Select(r => Convert.ToDecimal(r["Qty"]).ToString("0"))));
+
+        // The merge operation, made as the service makes it, begins behind the check on the original: its rows are written with the
+        // quantities added back, and the split record it was handed is deleted with its rows.
+        var merge = new Merge(ctx);
+        merge.Initialize(info, "Merge", option);
+        Assert.True(Licence.Behind(merge, new[] { original }).IsSuccess);
+        Assert.Equal("8801;88011=10;88012=5", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(r, ';' ORDER BY r) FROM (SELECT FID::text r FROM T_TEST_SPLITBILL WHERE FID IN (8801, 8802)"
+            + " UNION ALL SELECT FENTRYID || '=' || FQTY::int FROM T_TEST_SPLITBILLENTRY WHERE FID IN (8801, 8802)) x", null));
     }
 }
