@@ -53,7 +53,7 @@ namespace Kingdee.BOS.App.Core
 
             FormMetadata srcBillMetadata = metaService.Load(bosCtx, baseId, true) as FormMetadata;
 
-            IAllocateService allocateService = new AllocateService();
+            IAllocateService allocateService = ServiceHelper.GetService<IAllocateService>();
             Entity entity = srcBillMetadata.BusinessInfo.RootTable.Entity;
             BusinessInfo businessInfo = srcBillMetadata.BusinessInfo;
             Form formInfo = businessInfo.GetForm();
