@@ -69,6 +69,16 @@ public class ValidationTests
         Assert.Equal(0, error.DataEntityIndex);
         Assert.Contains("[FLT001]在当前系统中已经被使用", error.Message);
     }
+    // A new bill's rows are compared among themselves, then through a session temp table that the ORM fills with them against the stored rows.
+    [Fact]
+    public void EntryRowsOfANewBillRepeatingAFieldCombinationAreRefused()
+    {
+        var result = Run("FLT_V6k", "Save", "<CompositePKValidation><Id>Pk</Id><Key>Pk</Key><EntityKey>FEntity</EntityKey><Express>FEntity:FMaterialName;FEntity:FQty</Express></CompositePKValidation>",
+            "[{'FBillNo':'A','FEntity':[{'Seq':1,'FMaterialName':'M','FQty':1},{'Seq':2,'FMaterialName':'M','FQty':1},{'Seq':3,'FMaterialName':'M','FQty':2}]}]");
+        Assert.Equal(2, result.ValidationErrors.Count);
+        Assert.All(result.ValidationErrors, e => Assert.Contains("[在单据内]明细的1,2行中 物料名称+数量值重复", e.Message));
+    }
+
     [Fact]
     public void EntryRowsWithoutARequiredFieldAreRefused()
     {

@@ -520,6 +520,14 @@ namespace Kingdee.BOS.Orm
                 {
                     return Guid.NewGuid().ToString();
                 }
+                // A session's temporary table (listed in T_BAS_TEMPORARYTABLENAME) is dropped with its rows and has no sequence: its rows are
+                // numbered after its largest key, so that no sequence is made for it (nor left behind when it is dropped).
+                SqlParam table = new SqlParam("@T", DbType.String, TableName(dt).ToUpperInvariant());
+                if (Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, "SELECT COUNT(1) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = @T", table)) > 0)
+                {
+                    object max = DBUtils.ExecuteScalar(this.Context, "SELECT MAX(" + pk.Alias + ") FROM " + TableName(dt));
+                    return Convert.ChangeType((max == null || max is DBNull ? 0L : Convert.ToInt64(max)) + 1, type);
+                }
                 return Convert.ChangeType(NextId(TableName(dt)), type);
             }
 
