@@ -257,7 +257,7 @@ public class ValidationTests
     public void DeletingLookupEntriesThatAMaterialOrAuxiliaryDimensionDataUseIsRefused()
     {
         // The lookup entries' form of db/ with the reference check on Delete; entries 1 and 2 of type flt_t (an auxiliary property's value source):
-        // 1 is a value of a material enabling the property, 2 is in the property's dimension data; entry 3 is of a type no property uses.
+        // 1 is a value of a material enabling the property, 2 is in the property's dimension data; entry 3, of the same type, is in neither.
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'FLT_V11a'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML)"
             + " SELECT 'FLT_V11a', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, REPLACE(REPLACE(FKERNELXML, 'BOS_ASSISTANTDATA_DETAIL', 'FLT_V11a'), '</Form>', '<FormOperations><FormOperation><Id>Delete</Id><Key>Delete</Key>"
             + "<Operation>Delete</Operation><OperationId>3</OperationId><Validations><AssistantDataRefValidation><Id>Ref</Id><Key>Ref</Key></AssistantDataRefValidation></Validations></FormOperation></FormOperations></Form>')"
@@ -266,8 +266,8 @@ public class ValidationTests
             + " DELETE FROM T_BAS_ASSISTANTDATAENTRY_L WHERE FENTRYID LIKE 'flt_%'; DELETE FROM T_BD_FLEXAUXPROPERTY WHERE FID = 911; DELETE FROM T_BD_FLEXAUXPROPERTY_L WHERE FID = 911;"
             + " DELETE FROM T_BD_MATERIALAUXPTY WHERE FENTRYID = 911; DELETE FROM T_BD_MATERIAL_L WHERE FPKID = 911; DELETE FROM T_BD_AUXPTYVALUE WHERE FAUXPTYVALUEID = 911;"
             + " DELETE FROM T_BD_AUXPTYVALUEENTITY WHERE FENTRYID = 911; ALTER TABLE T_BD_FLEXSITEMDETAILV ADD COLUMN IF NOT EXISTS FF911 varchar(36); DELETE FROM T_BD_FLEXSITEMDETAILV WHERE FID = 911;"
-            + " INSERT INTO T_BAS_ASSISTANTDATA (FID) VALUES ('flt_t'), ('flt_u'); INSERT INTO T_BAS_ASSISTANTDATA_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('9111', 'flt_t', 2052, '颜色');"
-            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID) VALUES ('flt_a1', 'flt_t'), ('flt_a2', 'flt_t'), ('flt_a3', 'flt_u');"
+            + " INSERT INTO T_BAS_ASSISTANTDATA (FID) VALUES ('flt_t'); INSERT INTO T_BAS_ASSISTANTDATA_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('9111', 'flt_t', 2052, '颜色');"
+            + " INSERT INTO T_BAS_ASSISTANTDATAENTRY (FENTRYID, FID) VALUES ('flt_a1', 'flt_t'), ('flt_a2', 'flt_t'), ('flt_a3', 'flt_t');"
             + " INSERT INTO T_BAS_ASSISTANTDATAENTRY_L (FPKID, FENTRYID, FLOCALEID, FDATAVALUE) VALUES ('9112', 'flt_a1', 2052, '红'), ('9113', 'flt_a2', 2052, '蓝'), ('9114', 'flt_a3', 2052, '大');"
             + " INSERT INTO T_BD_FLEXAUXPROPERTY (FID, FFLEXNUMBER, FVALUETYPE, FVALUESOURCE) VALUES (911, 'FF911', '1', 'flt_t'); INSERT INTO T_BD_FLEXAUXPROPERTY_L (FID, FLOCALEID, FNAME) VALUES (911, 2052, '颜色属性');"
             + " INSERT INTO T_BD_MATERIALAUXPTY VALUES (911, 912, 911, '1'); INSERT INTO T_BD_MATERIAL_L VALUES (911, 912, 2052, '螺丝');"

@@ -135,12 +135,12 @@ namespace Kingdee.BOS.App.Core.Validation
                             while (reader.Read())
                             {
                                 // Every returned row is checked against every collected column; a
-                                // non-blank value in a column flags the entry that owns that
-                                // column.
+                                // column holding an entry's own id flags that entry (entries of one
+                                // lookup type share the column).
                                 foreach (var tp in lst)
                                 {
                                     errDbValue = DBReaderUtils.GetString(reader, tp.Item3);
-                                    if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(errDbValue))
+                                    if (StringUtils.EqualsIgnoreCase(errDbValue, tp.Item2))
                                     {
                                         dctEntryIdErrorMap[tp.Item2] = string.Format(ResManager.LoadKDString("辅助资料【{0}】被启用的辅助属性【{1}】维度数据引用", "002002030033020", SubSystemType.BD, new object[0]),
                                             tp.Item5, tp.Item4);
@@ -198,7 +198,7 @@ namespace Kingdee.BOS.App.Core.Validation
                                 foreach (var tp in lst)
                                 {
                                     errFflexNumber = DBReaderUtils.GetString(reader, tp.Item3);
-                                    if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(errFflexNumber))
+                                    if (StringUtils.EqualsIgnoreCase(errFflexNumber, tp.Item2))
                                     {
                                         dctEntryIdErrorMap[tp.Item2] = string.Format(ResManager.LoadKDString("辅助资料【{0}】被启用的核算维度【{1}】维度数据引用", "002002030033022", SubSystemType.BD, new object[0]),
                                             tp.Item5, tp.Item4);
