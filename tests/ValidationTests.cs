@@ -116,14 +116,15 @@ public class ValidationTests
     }
 
     [Fact]
-    public void EntryQuantitiesOutOfTheFieldsRangeAreRefused()
+    public void EntryQuantitiesAndDatesOutOfTheFieldsRangeAreRefused()
     {
-        var result = Run("FLT_V5", "Save", "<DecimalScopeValidation><Id>Scope</Id><Key>Scope</Key><EntityKey>FEntity</EntityKey><FieldKey>FQty</FieldKey></DecimalScopeValidation>",
-            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M','FQty':5},{'FMaterialName':'M','FQty':12}]}]",
-            "<PropertyName>Qty</PropertyName>", "<PropertyName>Qty</PropertyName><MinDataScope>1</MinDataScope><MaxDataScope>10</MaxDataScope>");
-        ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
-        Assert.Equal(1, error.RowIndex);
-        Assert.Contains("第【2】行分录字段数量输入数值超出限定范围[1---10]", error.Message);
+        var result = Run("FLT_V5", "Save", "<DecimalScopeValidation><Id>Scope</Id><Key>Scope</Key><EntityKey>FEntity</EntityKey><FieldKey>FQty</FieldKey></DecimalScopeValidation>"
+            + "<DateScopeValidation><Id>Date</Id><Key>Date</Key><EntityKey>FBillHead</EntityKey><FieldKey>FDate</FieldKey></DateScopeValidation>",
+            "[{'FBillNo':'A','FDate':'2024-06-30','FEntity':[{'FMaterialName':'M','FQty':5},{'FMaterialName':'M','FQty':12}]},{'FBillNo':'B','FDate':'2025-01-02','FEntity':[{'FMaterialName':'M','FQty':1}]}]",
+            "<PropertyName>Qty</PropertyName>", "<PropertyName>Qty</PropertyName><MinDataScope>1</MinDataScope><MaxDataScope>10</MaxDataScope>",
+            "<PropertyName>Date</PropertyName>", "<PropertyName>Date</PropertyName><MinDateScope>2024-01-01</MinDateScope><MaxDateScope>2024-12-31</MaxDateScope>");
+        Assert.Equal(new[] { "0 单据体实体【明细】第【2】行分录字段数量输入数值超出限定范围[1---10]", "1 字段日期输入日期超出限定范围[2024-01-01---2024-12-31]" },
+            result.ValidationErrors.Select(e => e.DataEntityIndex + " " + e.Message).OrderBy(m => m).ToArray());
     }
 
     [Fact]

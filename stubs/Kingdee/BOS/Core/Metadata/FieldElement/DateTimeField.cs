@@ -21,5 +21,20 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         }
 
         public bool IsUseRegion { get; set; }
+
+        // The field's limits, as date text (a number's MaxDataScope/MinDataScope do not hold dates); blank leaves that side open.
+        public string MaxDateScope { get; set; }
+
+        public string MinDateScope { get; set; }
+
+        public override string GetMaxDataScope()
+        {
+            return this.MaxDateScope;
+        }
+
+        public override string GetMinDataScope()
+        {
+            return this.MinDateScope;
+        }
     }
 }

@@ -200,12 +200,12 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
             return (this.FunctionControl & 4) != 0;
         }
 
-        public string GetMaxDataScope()
+        public virtual string GetMaxDataScope()
         {
             return this.MaxDataScope.ToString();
         }
 
-        public string GetMinDataScope()
+        public virtual string GetMinDataScope()
         {
             return this.MinDataScope.ToString();
         }
