@@ -127,6 +127,31 @@ public class ValidationTests
             result.ValidationErrors.Select(e => e.DataEntityIndex + " " + e.Message).OrderBy(m => m).ToArray());
     }
 
+    // A base-data form with a rule of each kind: languages, a field list, one ticked row, a unique code (a stored one, in a batch), no repeat in a bill.
+    [Fact]
+    public void RulesOfLanguagesFieldListsTickedRowsCodesAndRepeatsAreRun()
+    {
+        var languages = ctx.UseLanguageIds;
+        ctx.UseLanguageIds = new System.Collections.Generic.List<int> { 2052, 1033 };
+        try
+        {
+            var result = Run("FLT_V2x", "Save", "<MustInputAllMultiLangValidation><Id>L</Id><Key>L</Key><EntityKey>FBillHead</EntityKey><FieldKey>FNote</FieldKey></MustInputAllMultiLangValidation>"
+                + "<MustInputValidator><Id>F</Id><Key>F</Key><Express>FBillHead:FDate</Express></MustInputValidator><SelectARowAtLeastValidation><Id>S</Id><Key>S</Key><Express>FEntity:FPick</Express></SelectARowAtLeastValidation>"
+                + "<BaseDataNumberValidation><Id>N</Id><Key>N</Key></BaseDataNumberValidation><FieldBillRepeatValidation><Id>R</Id><Key>R</Key><Express>FEntity:FMaterialName</Express></FieldBillRepeatValidation>",
+                "[{'FBillNo':'FLT001','FNote':{'2052':'x'},'FEntity':[{'FMaterialName':'M','FPick':true},{'FMaterialName':'M'}]},{'FBillNo':'FLT009','FDate':'2024-01-01','FEntity':[{'FMaterialName':'M'},{'FMaterialName':'N'}]}]",
+                "<ElementType>100</ElementType><PkFieldName>", "<ElementType>400</ElementType><PkFieldName>", "<TextField><Id>FNote</Id>", "<MultiLangTextField><Id>FNote</Id>",
+                "<Editlen>255</Editlen></TextField>\n<TextField><Id>FMaterialName", "<Editlen>255</Editlen><MustInputAllMultiLang>true</MustInputAllMultiLang></MultiLangTextField>\n<TextField><Id>FMaterialName",
+                "<QtyField>", "<CheckBoxField><Id>FPick</Id><Key>FPick</Key><Name>选中</Name><EntityKey>FEntity</EntityKey><FieldName>FPICK</FieldName><PropertyName>Pick</PropertyName></CheckBoxField><QtyField>");
+            Assert.Equal(new[] { "0 E1 字段“备注”所有语言必录, 请填写其它语言。", "0 E20 单据头实体【单据头】，【日期】字段必录", "0 E5 单据编号为\"FLT001\"的测试单据,单据编号唯一",
+                "0 E5 第1行与第2行，字段物料名称的值M重复，请检查。", "0 E5 第2行与第1行，字段物料名称的值M重复，请检查。", "1 E10 字段[选中]的值有且只能有一个处于选中状态。" },
+                result.ValidationErrors.Select(e => e.DataEntityIndex + " " + e.Id + " " + e.Message).OrderBy(m => m, StringComparer.Ordinal).ToArray());
+        }
+        finally
+        {
+            ctx.UseLanguageIds = languages;
+        }
+    }
+
     [Fact]
     public void EntryRowsDifferingInAFieldAreRefusedOncePerBill()
     {

@@ -261,8 +261,8 @@ namespace Kingdee.BOS.App.Core.Validation
                     tableFieldType = "(FNUMBER VARCHAR(255), FPKID int)";
                 }
 
-                // The name handed back for the session table is used in the join; the bulk insert
-                // below still targets the template name in tableName.
+                // The name handed back for the session table is used in the join, and the bulk
+                // insert copies the rows into it by dt's name (its SQL names the template).
                 string realTableName = DBUtils.CreateSessionTemplateTable(this.Context, tableName, tableFieldType);
                 dt.TableName = realTableName;
 

@@ -425,14 +425,15 @@ namespace Kingdee.BOS.App.Data
             BulkInserts(ctx, string.Empty, string.Empty, table);
         }
 
-        // insertSql names each column as @<column>; without it the rows go to table.TableName. createSql runs first.
+        // A bulk copy: the rows go to table.TableName by column name; insertSql, naming each column as @<column>, serves a table without a name
+        // (a session table's rows go to the name it was given, DBUtils.CreateSessionTemplateTable). createSql runs first.
         public static void BulkInserts(Context ctx, string insertSql, string createSql, DataTable table)
         {
             if (!string.IsNullOrWhiteSpace(createSql))
             {
                 Execute(ctx, createSql);
             }
-            if (string.IsNullOrWhiteSpace(insertSql))
+            if (string.IsNullOrWhiteSpace(insertSql) || !string.IsNullOrWhiteSpace(table.TableName))
             {
                 List<DataColumn> columns = table.Columns.Cast<DataColumn>().ToList();
                 insertSql = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table.TableName,
