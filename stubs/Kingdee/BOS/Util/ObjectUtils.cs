@@ -165,7 +165,7 @@ namespace Kingdee.BOS.Util
                 Type type = value.GetType();
                 if (type.IsPrimitive || type.IsEnum || value is string || value is decimal || value is DateTime || value is Guid
                     || value is Delegate || value is MemberInfo || value is Pointer || value is IntPtr
-                    || value is MarshalByRefObject || value is CriticalFinalizerObject || value is CultureInfo || value is System.Text.Encoding)
+                    || value is MarshalByRefObject || value is CriticalFinalizerObject || value is CultureInfo || value is CompareInfo || value is System.Text.Encoding)
                 {
                     return value;
                 }
