@@ -1,5 +1,5 @@
--- The tax administration plans that the invoice-cloud sync schedule runs (TaxSyncService), their execution cycles and the
--- execution log it saves, stored as the metadata service stores a form; their table names are chosen, the code names none.
+-- The tax administration plans that the invoice-cloud sync schedule runs (TaxSyncService), their execution cycles, the
+-- taxpayers and the execution log it saves, stored as the metadata service stores a form; their table names are chosen, the code names none.
 -- T_BAS_INVOICECLOUDCONFIG holds the data centre the invoice-cloud integration was set up for.
 CREATE TABLE IF NOT EXISTS T_BAS_INVOICECLOUDCONFIG (FDBID varchar(100) PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS T_BAS_TAXADMINISTRATION (FID bigint PRIMARY KEY);
@@ -10,6 +10,28 @@ ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FOBJECTTYPEID varch
 ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FSYNCCYCLE bigint NOT NULL DEFAULT 0;
 ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FTIME timestamp;
 ALTER TABLE T_BAS_TAXADMINISTRATION ADD COLUMN IF NOT EXISTS FBILLSTATUS char(1) NOT NULL DEFAULT 'A';
+-- A plan's organisations, each with its taxpayer (BAS_TaxNumber: the invoice cloud's client id, secret and file key for it).
+CREATE TABLE IF NOT EXISTS T_BAS_TAXADMINORGENTRY (FENTRYID bigint PRIMARY KEY, FID bigint NOT NULL DEFAULT 0, FORGID int NOT NULL DEFAULT 0, FTAXPAYERID bigint NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS T_BAS_TAXNUMBER (FID bigint PRIMARY KEY, FNUMBER varchar(100), FNAME varchar(255), FTAXNUMBER varchar(100), FORGKEY bigint NOT NULL DEFAULT 0,
+ FCLIENTID varchar(255), FSECRETTEXT varchar(255), FENCRYPTKEY varchar(255));
+INSERT INTO T_META_LOOKUPCLASS (FFORMID, FID, FTABLENAME, FPKFIELDNAME, FPKFIELDTYPE, FNUMBERFIELDNAME, FNAMEFIELDNAME) VALUES
+ ('BAS_TaxNumber', 'BAS_TaxNumber', 'T_BAS_TAXNUMBER', 'FID', 2, 'FNUMBER', 'FNAME')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_TaxNumber', 400, 'BOS', '1', '1',
+'<FormMetadata><Id>BAS_TaxNumber</Id><Name>发票云税号</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
+<Form><Id>BAS_TaxNumber</Id><Key>BAS_TaxNumber</Key><Name>发票云税号</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FNumber</NumberFieldKey><NameFieldKey>FName</NameFieldKey></Form>
+<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_TAXNUMBER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>
+<TextField><Id>FNumber</Id><Key>FNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNUMBER</FieldName><PropertyName>Number</PropertyName></TextField>
+<TextField><Id>FName</Id><Key>FName</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FNAME</FieldName><PropertyName>Name</PropertyName></TextField>
+<TextField><Id>FTaxNumber</Id><Key>FTaxNumber</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTAXNUMBER</FieldName><PropertyName>FTaxNumber</PropertyName></TextField>
+<IntegerField><Id>FOrgKey</Id><Key>FOrgKey</Key><ElementType>2</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FORGKEY</FieldName><PropertyName>FOrgKey</PropertyName></IntegerField>
+<TextField><Id>FClientId</Id><Key>FClientId</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FCLIENTID</FieldName><PropertyName>FClientId</PropertyName></TextField>
+<TextField><Id>FSecretText</Id><Key>FSecretText</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSECRETTEXT</FieldName><PropertyName>FSecretText</PropertyName></TextField>
+<TextField><Id>FEncryptKey</Id><Key>FEncryptKey</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FENCRYPTKEY</FieldName><PropertyName>FEncryptKey</PropertyName></TextField>
+</Elements></BusinessInfo>
+<LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_TaxNumber</Id><Key>BAS_TaxNumber</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
+ON CONFLICT DO NOTHING;
+INSERT INTO T_META_OBJECTTYPE_L (FID, FLOCALEID, FNAME) VALUES ('BAS_TaxNumber', 2052, '发票云税号') ON CONFLICT DO NOTHING;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_TaxAdministration', 400, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_TaxAdministration</Id><Name>涉税数据同步方案</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_TaxAdministration</Id><Key>BAS_TaxAdministration</Key><Name>涉税数据同步方案</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
@@ -21,6 +43,9 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <BaseDataField><Id>FSyncCycle</Id><Key>FSyncCycle</Key><ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FSYNCCYCLE</FieldName><PropertyName>FSyncCycle</PropertyName></BaseDataField>
 <DateTimeField><Id>FTIME</Id><Key>FTIME</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FTIME</FieldName><PropertyName>FTIME</PropertyName></DateTimeField>
 <TextField><Id>FBillStatus</Id><Key>FBillStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FBILLSTATUS</FieldName><PropertyName>FBillStatus</PropertyName></TextField>
+<EntryEntity><Id>TaxOrgEntry</Id><Key>TaxOrgEntry</Key><ElementType>35</ElementType><TableName>T_BAS_TAXADMINORGENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></EntryEntity>
+<BaseDataField><Id>FOrgId</Id><Key>FOrgId</Key><ElementType>13</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FORGID</FieldName><PropertyName>FOrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID></BaseDataField>
+<BaseDataField><Id>FTaxpayerID</Id><Key>FTaxpayerID</Key><ElementType>13</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FTAXPAYERID</FieldName><PropertyName>FTaxpayerID</PropertyName><LookUpObjectID>BAS_TaxNumber</LookUpObjectID><RefPropertyKeys><RefPropertyElement><Id>FTaxNumber</Id><Key>FTaxNumber</Key></RefPropertyElement><RefPropertyElement><Id>FOrgKey</Id><Key>FOrgKey</Key></RefPropertyElement></RefPropertyKeys></BaseDataField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_TaxAdministration</Id><Key>BAS_TaxAdministration</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;
@@ -56,6 +81,9 @@ ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTEMETHOR cha
 ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTETIME timestamp;
 ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTESTATUS char(1);
 ALTER TABLE T_BAS_SYNINVOICEEXECUTION ADD COLUMN IF NOT EXISTS FEXCUTEREMARKS varchar(2000);
+-- What each organisation's file came to.
+CREATE TABLE IF NOT EXISTS T_BAS_SYNINVOICEEXECENTRY (FENTRYID bigint PRIMARY KEY, FID bigint NOT NULL DEFAULT 0, FORGID int NOT NULL DEFAULT 0, FTAXPAYERID bigint NOT NULL DEFAULT 0,
+ FSTATUS char(1), FMESSAGE varchar(2000));
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BAS_SynInvoiceExecution', 400, 'BOS', '1', '1',
 '<FormMetadata><Id>BAS_SynInvoiceExecution</Id><Name>涉税数据同步执行情况</Name><ModelTypeId>400</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BAS_SynInvoiceExecution</Id><Key>BAS_SynInvoiceExecution</Key><Name>涉税数据同步执行情况</Name><ElementType>400</ElementType><PkFieldName>FID</PkFieldName></Form>
@@ -69,6 +97,11 @@ INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERS
 <DateTimeField><Id>FExcuteTime</Id><Key>FExcuteTime</Key><ElementType>4</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCUTETIME</FieldName><PropertyName>FExcuteTime</PropertyName></DateTimeField>
 <TextField><Id>FExcuteStatus</Id><Key>FExcuteStatus</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCUTESTATUS</FieldName><PropertyName>FExcuteStatus</PropertyName></TextField>
 <TextField><Id>FExcuteRemarks</Id><Key>FExcuteRemarks</Key><ElementType>1</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FEXCUTEREMARKS</FieldName><PropertyName>FExcuteRemarks</PropertyName></TextField>
+<EntryEntity><Id>TaxOrgEntry</Id><Key>TaxOrgEntry</Key><ElementType>35</ElementType><TableName>T_BAS_SYNINVOICEEXECENTRY</TableName><EntryPkFieldName>FENTRYID</EntryPkFieldName></EntryEntity>
+<IntegerField><Id>FOrgId</Id><Key>FOrgId</Key><ElementType>2</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FORGID</FieldName><PropertyName>FOrgId_Id</PropertyName></IntegerField>
+<IntegerField><Id>FTaxpayerID</Id><Key>FTaxpayerID</Key><ElementType>2</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FTAXPAYERID</FieldName><PropertyName>FTaxpayerID_Id</PropertyName></IntegerField>
+<TextField><Id>FStatus</Id><Key>FStatus</Key><ElementType>1</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FSTATUS</FieldName><PropertyName>Status</PropertyName></TextField>
+<TextField><Id>FMessage</Id><Key>FMessage</Key><ElementType>1</ElementType><EntityKey>TaxOrgEntry</EntityKey><FieldName>FMESSAGE</FieldName><PropertyName>FMessage</PropertyName></TextField>
 </Elements></BusinessInfo>
 <LayoutInfos><LayoutInfo><Id>_Default</Id><Key>_Default</Key><Appearances><FormAppearance><Id>BAS_SynInvoiceExecution</Id><Key>BAS_SynInvoiceExecution</Key><ElementType>400</ElementType></FormAppearance></Appearances></LayoutInfo></LayoutInfos></FormMetadata>')
 ON CONFLICT DO NOTHING;

@@ -333,7 +333,7 @@ namespace Kingdee.BOS.App.Core.TaxManagement
         {
             foreach (TaxData data in datas.TaxDataList)
             {
-                if (!string.IsNullOrWhiteSpace(data.FilePath))
+                if (data != null && !string.IsNullOrWhiteSpace(data.FilePath))
                 {
                     try
                     {

@@ -22,6 +22,9 @@ namespace Kingdee.BOS.Core.Metadata
 
         private bool _typesBuilt;
 
+        // A sub-info's fields (".FA.FB"), which name its type's extension too, so the data-entity cache keeps apart objects of a form's other shapes.
+        private string _subFields;
+
         public bool IsRuntime { get; set; }
 
         public string DTONS { get; set; }
@@ -275,6 +278,7 @@ namespace Kingdee.BOS.Core.Metadata
                 copy.Entity = field.Entity == null ? null : copies[field.Entity];
                 sub.Add(copy);
             }
+            sub._subFields = string.Concat(fields.Select(f => "." + f.Key).OrderBy(k => k, StringComparer.Ordinal));
             return sub;
         }
 
@@ -341,8 +345,8 @@ namespace Kingdee.BOS.Core.Metadata
                 {
                     head.DynamicObjectType.RegisterSimpleProperty(ConvertElement.ConvertTakeHelper.PropertyName, typeof(ConvertElement.ConvertTakeDataInfo), null, false, new Kingdee.BOS.Orm.DataEntity.DbIgnoreAttribute());
                 }
-                // The form's id names the type's extension, which the data-entity cache keys its region by.
-                head.DynamicObjectType.ExtendName = form == null ? head.Key : form.Id;
+                // The form's id (and a sub-info's fields) names the type's extension, which the data-entity cache keys its region by.
+                head.DynamicObjectType.ExtendName = form == null ? head.Key : form.Id + this._subFields;
                 this._typesBuilt = true;
             }
             return head.DynamicObjectType;
