@@ -250,12 +250,15 @@ namespace Kingdee.BOS.Orm
                 bool extraKey = parentKeyColumn != null && !columns.Any(c => c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
                 // A row that declares its parent's key column and holds no value there takes its parent's key.
                 ISimpleProperty keyColumn = parentKeyColumn == null ? null : columns.FirstOrDefault(c => c != pk && c.Alias.Equals(parentKeyColumn, StringComparison.OrdinalIgnoreCase));
+                // Whether the table is a session's temporary one (listed in T_BAS_TEMPORARYTABLENAME), asked once, when a row first needs a key.
+                Lazy<bool> temporary = new Lazy<bool>(() => Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, "SELECT COUNT(1) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = @T",
+                    new SqlParam("@T", DbType.String, TableName(dt).ToUpperInvariant()))) > 0);
                 foreach (object item in items)
                 {
                     object key = pk.GetValue(item);
                     if (IsEmpty(key))
                     {
-                        key = NewKey(dt, pk);
+                        key = NewKey(dt, pk, temporary);
                         pk.SetValue(item, key);
                     }
                     DataEntityBase entity = item as DataEntityBase;
@@ -513,17 +516,16 @@ namespace Kingdee.BOS.Orm
                     .SelectMany(p => Columns(p.ComplexPropertyType).Select(c => Tuple.Create(p, c))).ToList();
             }
 
-            private object NewKey(IDataEntityType dt, ISimpleProperty pk)
+            private object NewKey(IDataEntityType dt, ISimpleProperty pk, Lazy<bool> temporary)
             {
                 Type type = Nullable.GetUnderlyingType(pk.PropertyType) ?? pk.PropertyType;
                 if (type == typeof(string) || type == typeof(object))
                 {
                     return Guid.NewGuid().ToString();
                 }
-                // A session's temporary table (listed in T_BAS_TEMPORARYTABLENAME) is dropped with its rows and has no sequence: its rows are
-                // numbered after its largest key, so that no sequence is made for it (nor left behind when it is dropped).
-                SqlParam table = new SqlParam("@T", DbType.String, TableName(dt).ToUpperInvariant());
-                if (Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, "SELECT COUNT(1) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME = @T", table)) > 0)
+                // A session's temporary table is dropped with its rows and has no sequence: its rows are numbered after its largest key, so
+                // that no sequence is made for it (nor left behind when it is dropped).
+                if (temporary.Value)
                 {
                     object max = DBUtils.ExecuteScalar(this.Context, "SELECT MAX(" + pk.Alias + ") FROM " + TableName(dt));
                     return Convert.ChangeType((max == null || max is DBNull ? 0L : Convert.ToInt64(max)) + 1, type);
