@@ -2,6 +2,10 @@
 CREATE TABLE IF NOT EXISTS T_TEST_BILL (FID bigint PRIMARY KEY, FBILLNO varchar(80), FDOCUMENTSTATUS char(1), FDATE timestamp, FNOTE varchar(255), FCREATORID bigint, FCREATEDATE timestamp);
 CREATE TABLE IF NOT EXISTS T_TEST_BILLENTRY (FENTRYID bigint PRIMARY KEY, FID bigint, FSEQ int, FMATERIALNAME varchar(255), FQTY decimal(23,10));
 ALTER TABLE T_TEST_BILLENTRY ADD COLUMN IF NOT EXISTS FJOINQTY decimal(23,10) DEFAULT 0, ADD COLUMN IF NOT EXISTS FROWCLOSE char(1) DEFAULT 'A';
+-- Keys drawn for new bills and rows start above the fixed ones of BOS_TestPush.sql (100001 ...), which the floor of the sequences would
+-- otherwise hand out first to a bill saved before that file is loaded.
+CREATE SEQUENCE IF NOT EXISTS z_test_bill START 200001;
+CREATE SEQUENCE IF NOT EXISTS z_test_billentry START 200001;
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML) VALUES ('BOS_TestBill', 100, 'BOS', '1', '1', 0,
 '<FormMetadata><Id>BOS_TestBill</Id><Name>测试单据</Name><ModelTypeId>100</ModelTypeId><SubSystemId>BOS</SubSystemId><BusinessInfo><Elements>
 <Form><Id>BOS_TestBill</Id><Key>BOS_TestBill</Key><Name>测试单据</Name><ElementType>100</ElementType><PkFieldName>FID</PkFieldName><NumberFieldKey>FBillNo</NumberFieldKey><DocumentStatusFieldKey>FDocumentStatus</DocumentStatusFieldKey>
