@@ -77,6 +77,11 @@ public class ValidationTests
             "[{'FBillNo':'A','FEntity':[{'Seq':1,'FMaterialName':'M','FQty':1},{'Seq':2,'FMaterialName':'M','FQty':1},{'Seq':3,'FMaterialName':'M','FQty':2}]}]");
         Assert.Equal(2, result.ValidationErrors.Count);
         Assert.All(result.ValidationErrors, e => Assert.Contains("[在单据内]明细的1,2行中 物料名称+数量值重复", e.Message));
+        // A new bill's row repeating a stored one, on the form's save (begun behind the licence check), which keys the rows before it validates them.
+        DBUtils.Execute(ctx, "DELETE FROM T_TEST_BILLENTRY WHERE FID = 803; INSERT INTO T_TEST_BILLENTRY (FENTRYID, FID, FSEQ, FMATERIALNAME, FQTY) VALUES (8031, 803, 1, 'Q', 7)");
+        result = Licence.Behind(ctx, "FLT_V6k", "Save", () => Assert.Contains("The licence does not allow the operation", Assert.ThrowsAny<Exception>(() => Program.Call("SaveService", "Save",
+            JArray.Parse("['FLT_V6k',[{'FBillNo':'B','FEntity':[{'Seq':1,'FMaterialName':'Q','FQty':7}]}],null,'']"))).InnerException.Message), new Kingdee.BOS.App.Core.Save(ctx));
+        Assert.Contains("第【1】行物料名称+数量在系统中出现重复", Assert.Single(result.ValidationErrors).Message);
     }
 
     [Fact]
