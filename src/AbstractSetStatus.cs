@@ -544,6 +544,10 @@ namespace Kingdee.BOS.App.Core
                             this.OperationResult.ValidationErrors.Add(new ValidationErrorInfo(string.Empty, entryId.ToString(), 0, 0, entryId.ToString(), message, string.Empty, ErrorLevel.Warning));
                             return;
                         }
+                        if (entryObj == null)
+                        {
+                            continue;
+                        }
 
                         // Read before SetBillStatus so that entryStatusValue is the row's status
                         // prior to conversion, which the non-IsAllCompass head rule relies on.
@@ -834,9 +838,9 @@ namespace Kingdee.BOS.App.Core
             StatusItem statusItem = null;
             if (Paras != null)
             {
-                // A non-null Paras is assumed to hold at least one element; the element is read
-                // without a count check.
-                opertype = Paras[0].ToString();
+                // The first element is read only when present; an empty list leaves no status item.
+                if (Paras.Count > 0)
+                    opertype = Paras[0].ToString();
 
                 if (opertype == "0")
                     statusItem = StatusField.StatusItems.Where(m => m.StatusValue == this.ConvertItem.RejectStatusValue).FirstOrDefault();
