@@ -35,12 +35,14 @@ namespace Kingdee.BOS.App.Core
             {
                 try
                 {
-                    // If the value does not parse, TryParse sets monthCount to 0. The cutoff then
-                    // becomes now, so every log started before this run is selected.
-                    int.TryParse(jsonObj["monthCount"].ToString(), out monthCount);
-                    // The catch below also covers a missing "monthCount" key. In that case
-                    // isSetCleanLog keeps its default of true.
+                    // The flag is read first, because a missing "monthCount" key throws below.
                     jsonObj.TryGetValue<bool>("isSetCleanLog", true, out isSetCleanLog);
+                    // If the value does not parse, monthCount keeps its default of three months.
+                    int parsedMonthCount;
+                    if (int.TryParse(jsonObj["monthCount"].ToString(), out parsedMonthCount))
+                    {
+                        monthCount = parsedMonthCount;
+                    }
                 }
                 catch (Exception)
                 {
