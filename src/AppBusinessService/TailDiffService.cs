@@ -230,6 +230,10 @@ namespace Kingdee.BOS.App.Core.AppBusinessService
             this.AddQueryField(bInfo, paramter, defaultPolicy, tailDiffPolicy);
 
             Entity entity = bInfo.GetEntryEntity(defaultPolicy.SourceEntryKey);
+            if (entity == null)
+            {
+                return null;
+            }
             // The "<entity>_<pk>" form is the same alias AddQueryField uses for the entry key, so
             // the filter and the selected column refer to the same field.
             string field = entity.Key + "_" + entity.EntryPkFieldName;
