@@ -40,14 +40,14 @@ namespace Kingdee.BOS.App.Core
             {
                 // Only locales with non-blank text are compared, so a blank translation never
                 // counts as a duplicate.
-                HashSet<int> locales = new HashSet<int>();
+                Dictionary<int, string> locales = new Dictionary<int, string>();
                 StringBuilder sbSql = new StringBuilder();
                 foreach (DynamicObject multiLanguage in multiLanguageTexts)
                 {
                     dataValueO = multiLanguage["DataValue"];
                     if (dataValueO != null && !string.IsNullOrWhiteSpace(dataValueO.ToString()))
                     {
-                        locales.Add(Convert.ToInt32(multiLanguage["LocaleId"]));
+                        locales[Convert.ToInt32(multiLanguage["LocaleId"])] = dataValueO.ToString();
                         sbSql.AppendFormat("(t_l.FLOCALEID={0}) OR", multiLanguage["LocaleId"]);
                     }
                 }
@@ -66,7 +66,8 @@ namespace Kingdee.BOS.App.Core
                 {
                     // The result is 2 when the matching row has forbid status "B" and 1 otherwise.
                     // When several rows match, the last row read sets the result.
-                    if (dataValueO.Equals(Convert.ToString(dr["FDATAVALUE"])) && locales.Contains(Convert.ToInt32(dr["FLOCALEID"])))
+                    string localeValue;
+                    if (locales.TryGetValue(Convert.ToInt32(dr["FLOCALEID"]), out localeValue) && localeValue.Equals(Convert.ToString(dr["FDATAVALUE"])))
                     {
                         if (dr["FFORBIDSTATUS"].Equals("B"))
                         {
@@ -82,14 +83,16 @@ namespace Kingdee.BOS.App.Core
             }
 
             StringBuilder sqlBuilder = new StringBuilder();
+            List<SqlParam> paramList = new List<SqlParam>();
             foreach (DynamicObject multiLanguage in multiLanguageTexts)
             {
                 dataValueO = multiLanguage["DataValue"];
                 if (dataValueO != null && !string.IsNullOrWhiteSpace(dataValueO.ToString()))
                 {
                     sqlBuilder.AppendFormat(
-                        " (tbdl.FDATAVALUE = @dataValue AND tbdl.FLOCALEID = {0}) OR",
-                        multiLanguage["LocaleId"]);
+                        " (tbdl.FDATAVALUE = @dataValue{1} AND tbdl.FLOCALEID = {0}) OR",
+                        multiLanguage["LocaleId"], paramList.Count);
+                    paramList.Add(new SqlParam("@dataValue" + paramList.Count, KDDbType.String, dataValueO));
                 }
             }
 
@@ -109,9 +112,9 @@ namespace Kingdee.BOS.App.Core
                                                                                 LEFT JOIN T_BAS_ASSISTANTDATAENTRY_L tbdl
                                                                                 ON tbd.FEntryID = tbdl.FEntryID WHERE tbd.FFORBIDSTATUS <> '{0}' AND tbdl.FEntryID <> '{1}' AND ( {2} ) AND tbd.FID = '{3}' )",
                 "B", entryId.Replace("'", "''"), sqlStr, fId.Replace("'", "''"));
-            // Both queries share this one parameter. It holds the DataValue last read in the loop
-            // above.
-            SqlParam dataValue = new SqlParam("@dataValue", KDDbType.String, dataValueO);
+            // Both queries share these parameters. Each holds the DataValue of one locale read in
+            // the loop above.
+            SqlParam[] dataValue = paramList.ToArray();
             // The result is 0 for no duplicate, 1 when a duplicate is not status "B", and 2 when
             // duplicates exist only among "B" entries.
             if (DBUtils.ExecuteScalar<int>(ctx, sql.Trim(), 0, dataValue) > 0)
