@@ -47,8 +47,8 @@ namespace Kingdee.BOS.App.Core.BASData
         /// empty table gives NULL, which reads back as an empty string.
         /// </summary>
         private const string selectSql = "SELECT SUM(isnull(FSTAMP,0)) FROM {0}";
-        private const string insertSql = "INSERT INTO {0} (FID, FNUMBER, FLEVELNO, FPARENTID, FORDER, FCREATEDATE, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATORID, FSTAMP) value(@FID, @FNUMBER, @FLEVELNO, @FPARENTID, @FORDER, @FCREATEDATE, @FDOCUMENTSTATUS, @FFORBIDSTATUS, @FCREATORID, @FSTAMP)";
-        private const string insertSql_L = "INSERT INTO {0} (FPKID, FID, FLOCALEID, FNAME, FREMARK) value(@FPKID, @FID, @FLOCALEID, @FNAME, @FREMARK)";
+        private const string insertSql = "INSERT INTO {0} (FID, FNUMBER, FLEVELNO, FPARENTID, FORDER, FCREATEDATE, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATORID, FSTAMP) VALUES(@FID, @FNUMBER, @FLEVELNO, @FPARENTID, @FORDER, @FCREATEDATE, @FDOCUMENTSTATUS, @FFORBIDSTATUS, @FCREATORID, @FSTAMP)";
+        private const string insertSql_L = "INSERT INTO {0} (FPKID, FID, FLOCALEID, FNAME, FREMARK) VALUES(@FPKID, @FID, @FLOCALEID, @FNAME, @FREMARK)";
         private const string delSql = "DELETE FROM {0}";
 
         /// <summary>
@@ -81,9 +81,13 @@ namespace Kingdee.BOS.App.Core.BASData
             {
                 return;
             }
-            // On any remote or parse error this is an empty array. The tables below are still
-            // cleared, so a failure here can leave them empty after commit.
+            // On any remote or parse error this is null and the local tables are left as they
+            // are.
             JSONArray mainInfo = GetIndustryFromCDP(ctx);
+            if (mainInfo == null)
+            {
+                return;
+            }
 
             // Delete and reinsert share one transaction so readers never see a half-replaced list;
             // any exception before Complete rolls back both tables.
@@ -101,8 +105,7 @@ namespace Kingdee.BOS.App.Core.BASData
 
 
         /// <summary>
-        /// Swallows every error and returns an empty array, so callers cannot tell failure from an
-        /// empty list.
+        /// Swallows every error and returns null, so callers can tell failure from an empty list.
         /// </summary>
         private JSONArray GetIndustryFromCDP(Context ctx)
         {
@@ -115,7 +118,7 @@ namespace Kingdee.BOS.App.Core.BASData
             }
             catch
             {
-                return new JSONArray();
+                return null;
             }
 
         }
@@ -142,6 +145,10 @@ namespace Kingdee.BOS.App.Core.BASData
                 return;
             }
             JSONArray mainInfo = GetDomainFromCDP(ctx);
+            if (mainInfo == null)
+            {
+                return;
+            }
 
             using (KDTransactionScope transactionScope = new KDTransactionScope(TransactionScopeOption.Required))
             {
@@ -167,7 +174,7 @@ namespace Kingdee.BOS.App.Core.BASData
             }
             catch
             {
-                return new JSONArray();
+                return null;
             }
 
         }
