@@ -64,8 +64,8 @@ namespace Kingdee.BOS.App.Core
                 if (reslutVal.Length > 0)
                 {
                     // Only a found key is cached, so misses are queried again on later calls.
-                    CacheUtil.SetCache(ctx.DBId, GetType().FullName, KEY, reslutVal[0]);
-                    return reslutVal[0];
+                    CacheUtil.SetCache(ctx.DBId, GetType().FullName, KEY, reslutVal[0]["Id"]);
+                    return reslutVal[0]["Id"];
                 }
             }
             // When nothing is found, the result is 0 for integer keys and an empty string for
@@ -1165,9 +1165,8 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                         }
                     }
                 }
-                // The list is cached even when empty. The instance in the cache is the same one
-                // filtered below, so removing excepted items here also removes them from the
-                // cached list for later callers.
+                // The list is cached even when empty. Excepted items are removed below from a
+                // copy, so the cached list stays whole for later callers.
                 CacheUtil.SetCache(ctx.DBId, GetType().FullName, KEY, listReference);
             }
             // Returns null, not an empty list, when no form references this base data. Callers
@@ -1179,6 +1178,8 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
 
             if (exceptItems.IsEmpty())
                 return listReference;
+
+            listReference = new List<BaseDataRefItem>(listReference);
 
             bool isException = false;
             //符合条件的都删除
