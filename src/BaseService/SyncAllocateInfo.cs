@@ -147,7 +147,7 @@ namespace Kingdee.BOS.App.Core.BaseService
                     Logger.Info("同步分配数据", "正在同步:第" + curIndex + "条");
                     UpdateDestOrgData(formId, rowlist.ToArray(), ctx, allocateId, reStartTime, syncCount, usedTime, curIndex, ref preResult);
                     // preResult is read right after each call; if UpdateDestOrgData returns early
-                    // without saving it stays null and GetFailCountFromResult throws on null.
+                    // without saving it stays null and GetFailCountFromResult counts no failures.
                     failCount += GetFailCountFromResult(preResult);
                     preResult = null;
                     rowlist.Clear();
@@ -384,6 +384,10 @@ namespace Kingdee.BOS.App.Core.BaseService
         private int GetFailCountFromResult(IOperationResult result)
         {
             int failCount = 0;
+            if (result == null)
+            {
+                return failCount;
+            }
             HashSet<int> hasFailDataEntityIndex = new HashSet<int>();
             foreach (ValidationErrorInfo info in result.ValidationErrors)
             {
