@@ -91,9 +91,9 @@ namespace Kingdee.BOS.App.Core.BaseService
             if (statusField == null)
                 return operateField;
 
-            // opType is compared as-is against each StatusValue, so it must already be a raw
-            // status value; if none matches, the date, operator and clear settings stay unset.
-            operateField.UpdateFobidStatusValue = opType;
+            // opType is compared against each StatusValue, with the operation name "Enable" taken
+            // as "A"; if none matches, the date, operator and clear settings stay unset.
+            operateField.UpdateFobidStatusValue = opType == "Enable" ? "A" : opType;
 
             var items = statusField.StatusItems;
             foreach (var item in items)
