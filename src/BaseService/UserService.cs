@@ -448,10 +448,10 @@ WHERE r.FUSERID = @FUSERID";
             SqlParam phoneParam = new SqlParam("@FPHONE", KDDbType.AnsiString, phone ?? string.Empty);
             var config = ServiceFactory.GetUserXunTongService(ctx).GetUserOperationConfig(ctx);
             // With phone encryption on, the lookup goes through the FPHONE_SHA column using the
-            // encrypted value instead of the plain FPHONE column.
+            // SHA-256 hash of the phone instead of the plain FPHONE column.
             if (config.UserPhoneEncry)
             {
-                phone = ObjectUtils.GetString(new FieldEncryptionHelper(ctx).Encryption(phone, true));
+                phone = AesEncrypUtils.GetSha256Hash(phone ?? string.Empty);
                 sql = "SELECT FUSERID FROM T_SEC_USER WHERE FPHONE_SHA=@FPHONE_SHA";
                 phoneParam = new SqlParam("@FPHONE_SHA", KDDbType.AnsiString, phone);
             }
