@@ -1518,10 +1518,9 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
             for (int i = 0; i <= maxFlowNum / CalculateCount; i++)
             {
                 List<decimal> batchAllFlowNo = GetBatchAllFlowNo(maxFlowNum, batchStart, CalculateCount, project);
-                // The start is advanced by CalculateCount and not by CalculateCount *
-                // FlowIncrement. Windows therefore line up with the candidate list only when the
-                // increment is 1.
-                batchStart += CalculateCount;
+                // The start is advanced by CalculateCount * FlowIncrement, so each window begins
+                // right after the last candidate of the previous one.
+                batchStart += CalculateCount * project.FlowIncrement;
                 if (batchAllFlowNo.Count == 0)
                 {
                     continue;
