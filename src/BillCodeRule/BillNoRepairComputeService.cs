@@ -257,7 +257,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
             {
                 while (rd.Read())
                 {
-                    if (rd["FCODEID"] == null || rd["FRULEID"] == null || rd["FBILLFORMID"] == null || rd["FNUMMAX"] == null || rd["FBYVALUE"] == null || rd["FBILLNOTEMPLATE"] == null)
+                    if (rd["FCODEID"] == null || rd["FRULEID"] == null || rd["FBILLFORMID"] == null || rd["FNUMMAX"] == null || rd["FNUMMAX"] is DBNull || rd["FBYVALUE"] == null || rd["FBILLNOTEMPLATE"] == null)
                     {
                         continue;
                     }
