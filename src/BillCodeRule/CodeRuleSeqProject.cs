@@ -304,6 +304,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
                         flowCodeByValue.Append(fieldResult["FlowCodeByValue"]);
                         break;
                     case CodeRuleProjectType.LongText:
+                    case CodeRuleProjectType.Text2:
                         GetTextFieldValue(dataEntity, dr, ref fieldResult, false);
                         flowCodeByValue.Append(fieldResult["FlowCodeByValue"]);
                         break;
@@ -361,6 +362,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
         {
             string tempValue = null;
             var dicFieldResult = new Dictionary<string, object>();
+            dicFieldResult["NumberValue"] = string.Empty;
             switch (fieldType)
             {
                 case CodeRuleProjectType.Number:
@@ -1277,7 +1279,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
                 {
                     // outDy is the object that owns dp, which may be an entry row or a nested
                     // object rather than controlDy.
-                    baseData = dp.GetValue(outDy).ToString();
+                    baseData = Convert.ToString(dp.GetValue(outDy));
                 }
             }
 
@@ -1570,6 +1572,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
                     dataObj = businessDataReader.LoadSingle(srcBaseDataID,
                         btField.RefFormDynamicObjectType,
                         false);
+                    actualDy = dataObj as DynamicObject;
                 }
 
                 // 视图单据类型字段单独处理
