@@ -1414,8 +1414,8 @@ namespace Kingdee.BOS.App.Core
             {
                 ruleId = drs[0]["FRULEID"].ToString();
             }
-            // newRuleID is not reset for each entity. A bill-type rule chosen for one entity
-            // carries over to later entities that have no rule of their own.
+            // newRuleID is reset for each entity, so an entity whose bill type has no rule of
+            // its own uses the default rule.
             string newRuleID = ruleId;
             bool isNewSimulation = false;
             int index = 0;
@@ -1429,6 +1429,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(specifiedCodeRule))
                 {
+                    newRuleID = ruleId;
                     if (billTypeField != null)
                     {
                         string ruleId2 = GetCodeRuleByBillType(billTypeField, dataobj);
