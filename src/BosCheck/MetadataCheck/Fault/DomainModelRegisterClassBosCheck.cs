@@ -270,11 +270,9 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Fault
 				"Kingdee.BOS.Mobile.PlugIn.MobileViewPlugInProxy,Kingdee.BOS.Mobile",
 				"Kingdee.BOS.DomainModelDesigner.View.MobileDesigner,Kingdee.BOS.DomainModelDesigner",
 				"Kingdee.BOS.App.Core.MetaServicePlugIn.MobileMetaServicePlugIn,Kingdee.BOS.App.Core");
-			// This view default has no assembly part after the comma, so a registration that
-			// includes the assembly name will not match and is reported.
 			this.AddDefaultRegisterClass(1600,
 				"Kingdee.BOS.Model.WNReport.WNReportModel,Kingdee.BOS.Model",
-				"Kingdee.BOS.Web.WNReport.WNReportView",
+				"Kingdee.BOS.Web.WNReport.WNReportView,Kingdee.BOS.Web",
 				"Kingdee.BOS.Web.WNReport.WNReportController,Kingdee.BOS.Web",
 				"Kingdee.BOS.Core.WNReport.PlugIn.WNReportModelPlugInProxy,Kingdee.BOS.Core",
 				"Kingdee.BOS.Core.WNReport.PlugIn.WNReportViewPlugInProxy,Kingdee.BOS.Core",
