@@ -56,6 +56,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 						if (!entity.SplitTables.IsEmpty())
 						{
 							tableNames.AddRange(entity.SplitTables.Select(o => mainTableName + "_" + o.Suffix.ToUpperInvariant()));
+							tableNames.AddRange(entity.SplitTables.Select(o => mainTableName + "_" + o.Suffix.ToUpperInvariant() + "_L"));
 						}
 						var sql = string.Format("SELECT COLUMN_NAME,DATA_TYPE,DATA_LENGTH,TABLE_NAME FROM KSQL_USERCOLUMNS WHERE KSQL_COL_TABNAME IN ({0})",
 							string.Join(",", tableNames.Select(o => "'" + o.Replace("'", "''") + "'")));
