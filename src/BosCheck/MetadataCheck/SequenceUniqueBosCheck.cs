@@ -370,7 +370,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 				long maxFID = 0;
 				while (reader.Read())
 				{
-					long fid = Convert.ToInt64(reader[0].ToString());
+					long fid = reader.IsDBNull(0) ? 0L : Convert.ToInt64(reader[0].ToString());
 					var tableName = reader.GetString(1);
 					var pKName = reader.GetString(2);
 					var formName = reader.GetString(4);
