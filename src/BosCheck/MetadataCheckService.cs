@@ -535,8 +535,12 @@ WHERE a.FID=@FID");
 			}
 			finally
 			{
-				// The final status depends only on whether any error text was gathered.
-				if (errorMsg.Length == 0)
+				// A cancelled task stays Cancel; otherwise the final status depends only on whether any error text was gathered.
+				if (ctx.IsCancellationRequested())
+				{
+					this.UpdateCheckTaskStatus(ctx.Context, ctx.TaskId, BosCheckInfo.BosCheckTaskStatus.Cancel);
+				}
+				else if (errorMsg.Length == 0)
 				{
 					this.UpdateCheckTaskStatus(ctx.Context, ctx.TaskId, BosCheckInfo.BosCheckTaskStatus.Done);
 				}
