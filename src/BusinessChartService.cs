@@ -69,7 +69,7 @@ namespace Kingdee.BOS.App.Core
                 for (int i = 0; i < coll.Count; i++)
                 {
                     string formId = coll[i]["FDATASOURCEOBJECT"].ToString();
-                    if (canViewIdList.Contains(formId))
+                    if (canViewIdList.Contains(formId, StringComparer.OrdinalIgnoreCase))
                     {
                         index++;
                         // FSEQ is renumbered 1..n over the visible charts only. A chart the user
@@ -157,8 +157,8 @@ namespace Kingdee.BOS.App.Core
             List<BusinessObject> allObjects = authorisedObjService.GetAuthorisedObjectTypes(ctx, "6e44119a58cb4a8e86f6c385e14a17ad");
             // This branch is only reached for the administrator. The result is limited to the
             // listed system subsystems plus the warning subsystem, so administrator charts on
-            // forms in other subsystems are dropped. Ids are lower-cased, so comparisons against
-            // FDATASOURCEOBJECT are case-sensitive against the lowered form.
+            // forms in other subsystems are dropped. Ids are lower-cased, so callers compare them
+            // with FDATASOURCEOBJECT without regard to case.
             if (ctx.UserId == FormConst.AdministratorID)
             {
                 //管理员显示全部的图表，包含隐藏功能的，以及系统设置和数据中心，云监控功能的图标
@@ -345,7 +345,7 @@ namespace Kingdee.BOS.App.Core
                 //获取图表数据的FDATASOURCEOBJECT
                 string fdatasourceid = existsObjects[i]["FDATASOURCEOBJECT_Id"].ToString();
                 //如果不在允许查看的列表中，则删除
-                if (!canViewIdList.Contains(fdatasourceid))
+                if (!canViewIdList.Contains(fdatasourceid, StringComparer.OrdinalIgnoreCase))
                 {
                     existsObjects.RemoveAt(i);
                     i--;
