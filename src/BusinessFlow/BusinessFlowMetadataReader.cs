@@ -257,13 +257,12 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         /// <returns></returns>
         internal bool IsFlowUsed(string procDefId)
         {
-            // The RIGHT OUTER JOIN keeps only rows that have a publish entry, and the WHERE on A
-            // drops the unmatched ones. So in effect this counts published versions of the flow;
-            // the lookup join changes the count but not whether it is zero.
+            // Counts versions of the flow that are either referenced as a sub-flow by another
+            // flow or have a publish entry.
             string sql = @"SELECT COUNT(1) FROM T_BF_DEFVERSION A 
  LEFT OUTER JOIN T_BF_DEFVERSIONLOOKUP B ON A.FID = B.FOBJECTTYPEID AND B.FNODETYPE = '1' 
-RIGHT OUTER JOIN  T_BF_PUBLISHENTRY C ON A.FID = C.FBFVERSIONID 
-WHERE A.FPROCDEFID = @FPROCDEFID
+ LEFT OUTER JOIN  T_BF_PUBLISHENTRY C ON A.FID = C.FBFVERSIONID 
+WHERE A.FPROCDEFID = @FPROCDEFID AND (B.FOBJECTTYPEID IS NOT NULL OR C.FBFVERSIONID IS NOT NULL)
 ";
             int cnt = DBUtils.ExecuteScalar<int>(Context, sql, 0, new SqlParam("FPROCDEFID", DbType.AnsiString, procDefId));
 
