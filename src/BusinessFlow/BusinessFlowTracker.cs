@@ -1592,9 +1592,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             {
                 foreach (BusinessEntity.BusinessFlow.Row<T> row in sheet.Rows)
                 {
-                    string fid = row.FId;
-                    // Flow ids are collected as keys to remove duplicates. A null FId would throw
-                    // ArgumentNullException here.
+                    string fid = row.FId ?? string.Empty;
+                    // Flow ids are collected as keys to remove duplicates. A null FId is stored
+                    // as empty and skipped below.
                     newTime[fid] = null;
                 }
             }
