@@ -940,8 +940,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
         private void CreateSourceAmountRows(List<Field> writeBackFields, DynamicObject linkEntityRow, Kingdee.BOS.BusinessEntity.BusinessFlow.Row<Kingdee.BOS.BusinessEntity.BusinessFlow.Id> row)
         {
-            // Field maps are cached per rule Id; a link row without a rule Id gives a null key,
-            // which the dictionary lookup does not accept.
+            // Field maps are cached per rule Id; a link row without a rule Id gets no field maps.
             string ruleId = linkEntityRow["RuleId"] as string;
             List<Tuple<Field, string>> writeOutAmounts = LoadWBFieldMaps(ruleId, writeBackFields);
             foreach (Tuple<Field, string> item in writeOutAmounts)
@@ -1105,6 +1104,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         protected List<Tuple<Field, string>> LoadWBFieldMaps(string ruleId, List<Field> writebackFields)
         {
             List<Tuple<Field, string>> ruleFixedFlds = null;
+            if (ruleId == null)
+            {
+                return new List<Tuple<Field, string>>();
+            }
             // The cached list is also returned for rules that could not be read or have no link
             // policy, so each rule is loaded at most once.
             if (_dctWBFieldMaps.TryGetValue(ruleId, out ruleFixedFlds))
