@@ -876,7 +876,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     }
                 }
                 dicTbNumberId = dicTbNumberIdNext;
-                if (dicTbNumberId.Count > 0)
+                if (dicRouteIdXTracker.Count > 0)
                 {
                     masterids.Clear();
                     otherrouteinst.Clear();
