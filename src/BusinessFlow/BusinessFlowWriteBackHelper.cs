@@ -880,15 +880,15 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
         #region 格式化规则执行
         /// <summary>
-        /// When the single source row is in the same table as the row's source, only the value is
-        /// stored, for example "12.5". Otherwise the table and entity id come first, for example
+        /// When the single source row has the same table and entity id as the row's source, only
+        /// the value is stored, for example "12.5". Otherwise the table and entity id come first, for example
         /// "T_X;1001;12.5". RFormatRValueInfo tells the two forms apart by the ';'.
         /// </summary>
         private string FormatRValueInfo(WRule<T> rule, Row<T> sRow)
         {
             string val = Convert.ToString(rule.SRs[0].Val);
             {
-                if (rule.SRs[0].SId.Tbl == sRow.SId.Tbl)
+                if (rule.SRs[0].SId.Tbl == sRow.SId.Tbl && rule.SRs[0].SId.EId == sRow.SId.EId)
                 {
                     return val;
                 }
