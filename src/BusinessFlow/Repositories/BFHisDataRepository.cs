@@ -3406,6 +3406,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
             // Zero ids are removed, and duplicates are collapsed below.
             allEntryIds.RemoveAll(x => x == 0);
             List<long> remainIds = allEntryIds.Distinct().ToList();
+            if (remainIds.Count == 0)
+            {
+                return pushedIds;
+            }
 
             using (var sessionScope = new SessionScope())
             {
