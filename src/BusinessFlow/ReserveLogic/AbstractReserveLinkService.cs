@@ -1041,7 +1041,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic
 
         /// <summary>
         /// Climbs the parent chain until it reaches a planning-run document. If none is found, it
-        /// returns the topmost node rather than null, so null comes back only when srcNode is null.
+        /// returns null.
         /// </summary>
         protected RouteTreeNode GetRealSrcBillNode(RouteTreeNode srcNode)
         {
@@ -1063,7 +1063,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic
                 return srcNode;
             }
 
-            RouteTreeNode realSrcNode = srcNode;
+            RouteTreeNode realSrcNode = null;
 
             if (srcNode.ParentNode != null)
             {
