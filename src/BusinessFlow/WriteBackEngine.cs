@@ -851,7 +851,6 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         SRowDistributeHis histDistRecord = SearchSourceDataEntity(hsRow.SId.EId);
                         if (histDistRecord != null)
                         {
-                            histDistRecord.RollBackValue += hsRow.Val;
                             hsRow.SourceDataEntity = histDistRecord.RowDataEntity;
                         }
                     }
@@ -876,7 +875,6 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         SRowDistributeHis histDistRecord = SearchSourceDataEntity(delRow.SId.EId);
                         if (histDistRecord != null)
                         {
-                            histDistRecord.RollBackValue += delRow.Val;
                             delRow.SourceDataEntity = histDistRecord.RowDataEntity;
                         }
                     }
