@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
 {
@@ -316,9 +317,11 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
                 {
                     if (StringUtils.EqualsIgnoreCase(variableName, oldParam))
                     {
-                        // string.Replace is plain text and case-sensitive, so it changes every
-                        // occurrence of the key, including inside longer names that contain it.
-                        result = result.Replace(oldParam, replaceParam);
+                        // Every whole occurrence of the key, in any case, is replaced at once;
+                        // longer names that contain it are left alone.
+                        string pattern = @"(?<![\w.])" + Regex.Escape(oldParam) + @"(?![\w.])";
+                        result = Regex.Replace(result, pattern, m => replaceParam, RegexOptions.IgnoreCase);
+                        break;
                     }
                 }
             }
