@@ -151,16 +151,16 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
                 AddField(plusFields, item);
 
                 Field field = SourceBusinessInfo.GetField(item.ControlFieldKey);      // 单位
-                // A quantity field with no unit field, or a unit with no rate field, stops the
-                // scan, so later matching quantity fields are not added to the read list.
+                // A quantity field with no unit field, or a unit with no rate field, skips only
+                // the remaining related fields of that quantity field; the scan goes on.
                 if (field == null)
-                    break;
+                    continue;
                 AddField(fields, field);
 
 
                 Field field2 = SourceBusinessInfo.GetField(field.ControlFieldKey);     // 单位对应折算率
                 if (field2 == null)
-                    break;
+                    continue;
                 AddField(fields, field2);
             }
         }
