@@ -76,11 +76,12 @@ namespace Kingdee.BOS.App.Core
                 {
                     operationResult = service.Delete(base.Context, BusinessInfo, lstPk.ToArray());
                     UpdateOperationResult(operationResult);
-                    // When the delete returns no successful entities the batch is kept rather than
-                    // cleared, so those keys stay in the list and are sent again with the next
-                    // flush or the final delete.
+                    // When the delete returns no successful entities the batch is still cleared
+                    // and the current key starts the next batch.
                     if ((operationResult).SuccessDataEnity == null)
                     {
+                        lstPk.Clear();
+                        lstPk.Add(info.DestId);
                         continue;
                     }
                     lstPk.Clear();
@@ -403,7 +404,7 @@ namespace Kingdee.BOS.App.Core
                 {
                     string inSql = StringUtils.GetSqlWithCardinality(destIds.Count, "@IDS", 2, false);
                     builder.AppendLine("WHERE EXISTS (" + inSql + " where T1.FDetailObjectId = b.FID)");
-                    paramList.Add(new SqlParam("@IDS", KDDbType.AnsiString, destIds.ToArray()));
+                    paramList.Add(new SqlParam("@IDS", KDDbType.udt_varchartable, destIds.ToArray()));
                 }
                 HashSet<string> result = new HashSet<string>();
                 using (IDataReader reader = DBUtils.ExecuteReader(ctx, builder.ToString(), paramList))
@@ -554,6 +555,7 @@ string.Format(ResManager.LoadKDString("编码为“{1}”的{2}在组织“{0}�
                             _allocateObjDic[dataEntity.DataEntity],
                         string.Format(ResManager.LoadKDString("编码为“{0}”的{1}存在正在同步中的数据，不能取消分配", "002002030033430", SubSystemType.BOS, new object[0]), dataEntity.DataEntity[numberFied], formCaption), caption, paraDic, ErrorLevel.FatalError);
                         validateContext.AddError(dataEntity.DataEntity, validationErrorInfo);
+                        _allocateList.Remove(targetAllocateObj);
                         continue;
                     }
                     else
