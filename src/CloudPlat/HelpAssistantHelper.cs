@@ -34,12 +34,12 @@ namespace Kingdee.BOS.App.Core.CloudPlat
                 // The status must be read before the delete below, or the enabled/disabled setting
                 // of the earlier copy is lost and the new copy falls back to "A".
                 var status = GetOldInfoStatus(ctx, tmpFId);
-                // The old copy is deleted before the new one is inserted, in separate batches. If
-                // the insert fails or is skipped by validation, the document is left with no
-                // stored copy at all.
-                DeleteOldInfo(ctx, tmpFId);
                 //执行新增操作
                 InsertNewInfo(ctx, status, helpInfo);
+                // The old copy is deleted only after a new copy has been stored, so a failed or
+                // skipped insert keeps the earlier copy.
+                if (tmpFId != 0 && HasNewInfo(ctx, fId, tmpFId))
+                    DeleteOldInfo(ctx, tmpFId);
 
             }
 
@@ -78,6 +78,17 @@ namespace Kingdee.BOS.App.Core.CloudPlat
             // values both default to "A". A new document therefore always gets a status.
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(str)) str = "A";
             return str;
+        }
+        /// <summary>
+        /// 是否已存在内码不同于老数据的新数据
+        /// </summary>
+        static bool HasNewInfo(Context ctx, long yyId, long oldFid)
+        {
+            string sql = string.Format("SELECT FID FROM  {0} WHERE FYYID=@FYYID AND FID<>@FID ", HelpAssistantHelper.BOS_HELPASSISTANTINFO);
+            using (IDataReader dr = DBUtils.ExecuteReader(ctx, sql, new SqlParam("@FYYID", KDDbType.Int64, yyId), new SqlParam("@FID", KDDbType.Int64, oldFid)))
+            {
+                return dr.Read();
+            }
         }
         /// <summary>
         /// 获取老数据的内码,没有则返回0
@@ -132,9 +143,8 @@ namespace Kingdee.BOS.App.Core.CloudPlat
             }
             catch (Exception e)
             {
-                // Errors are only logged. The caller still goes on to insert, so a failed delete
-                // can leave two copies with the same FYYID, and GetOldInfoPKID then reads
-                // whichever row comes first.
+                // Errors are only logged, so a failed delete leaves two copies with the same
+                // FYYID, and GetOldInfoPKID then reads whichever row comes first.
                 Logger.Error("BOS DeleteOldInfo:", e.Message, e);
             }
 
@@ -302,7 +312,7 @@ namespace Kingdee.BOS.App.Core.CloudPlat
                 foreach (DetailInfo de in details)
                 {
                     // 图片先转成2进制
-                    byte[] pic = Convert.FromBase64String(de.Pic);
+                    byte[] pic = de.Pic == null ? null : Convert.FromBase64String(de.Pic);
                     List<SqlParam> parameters = new List<SqlParam>();
 
                     parameters.Add(new SqlParam("@FENTRYID", KDDbType.Int64, entryId));
