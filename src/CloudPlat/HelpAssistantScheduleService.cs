@@ -15,6 +15,7 @@ namespace Kingdee.BOS.App.Core.CloudPlat
     public class HelpAssistantScheduleService : IScheduleService
     {
         const string type = "HelpAssistantLastTime";
+        string syncStartTime;
         /// <summary>
         /// Any failure is logged and swallowed, so a failed run does not raise into the scheduler.
         /// The next run retries from the stored last time.
@@ -43,6 +44,7 @@ namespace Kingdee.BOS.App.Core.CloudPlat
         }
         void UpdateHelpAssistInfo(Context ctx, HelpAssistantRequestInfo request)
         {
+            syncStartTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var result = new CloudPlatService().UpdateHelpAssistInfo(ctx, request);
             if (result.code == 200)
             {
@@ -74,7 +76,7 @@ namespace Kingdee.BOS.App.Core.CloudPlat
             LastSyncConfig config = new LastSyncConfig();
             // Local server time, second precision, as a string. The next run sends it back as
             // IncreDate.
-            config.SyncTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            config.SyncTime = syncStartTime ?? System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var userParam = KDObjectConverter.SerializeObject(config);
             // User id -1 stores one shared record for all users rather than one per user.
             new UserParameterService().Save(ctx, type, -1, userParam, "UserParameter", true);
