@@ -199,7 +199,7 @@ namespace Kingdee.BOS.App.Core.CloudPlat
                 }
 
                 // The left joins return one row per detail. A header with no entries gives null
-                // ids, and long.Parse then fails into the catch.
+                // entry ids, and such a row only fills the header.
                 string sql = $@"SELECT INFO.FID,FNAME,FNUMBER,FSUBSYSID,FOBJECTID,FVALIDDATE,FTITLE,FTYPE,FLINKTYPE,FHELPBOOK,FURL,FTEXTTITLE,FTAG,FPIC,ENTY.FENTRYID,INFO.FISSYSPRESET FROM T_BAS_HELPASSISTANTINFO INFO
                            LEFT JOIN T_BAS_HELPASSISTANTENTRY ENTY ON INFO.FID=ENTY.FID
                            LEFT JOIN T_BAS_HELPASSISTANTDETAIL DETAIL ON ENTY.FENTRYID=DETAIL.FENTRYID Where INFO.FID={helpId} ";
@@ -224,7 +224,8 @@ namespace Kingdee.BOS.App.Core.CloudPlat
                         var textTitle = DBReaderUtils.GetString(reader, "FTEXTTITLE");
                         var tag = DBReaderUtils.GetString(reader, "FTAG");
                         var pic = "";
-                        var entryId = long.Parse(DBReaderUtils.GetString(reader, "FENTRYID"));
+                        var entryIdText = DBReaderUtils.GetString(reader, "FENTRYID");
+                        var entryId = ObjectUtils.IsNullOrEmptyOrWhiteSpace(entryIdText) ? 0L : long.Parse(entryIdText);
                         if (reader["FPIC"] is byte[])
                         {
                             var buff = reader["FPIC"] as byte[];
@@ -250,6 +251,10 @@ namespace Kingdee.BOS.App.Core.CloudPlat
                             newHelpInfo.ObjectId = objectId;
                             newHelpInfo.validDate = validDate;
                             newHelpInfo.IsSysSet = ObjectUtils.GetString(reader["FISSYSPRESET"]) == "1" ? true : false;
+                        }
+                        if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entryIdText))
+                        {
+                            continue;
                         }
                         // Rows are grouped into contents by entry id, so several detail rows of
                         // one entry share a single content.
