@@ -69,7 +69,7 @@ namespace Kingdee.BOS.App.Core
             var reqParms = new JSONObject();
             reqParms.Put("userToken", GetUserToken(userToken));
             reqParms.Put("parameters", parameters);
-            return SendRequest(hosturl, string.Format("params={0}", reqParms));
+            return SendRequest(hosturl, string.Format("params={0}", HttpUtility.UrlEncode(reqParms.ToString(), Encoding.UTF8)));
         }
 
         private ResultInfo SendRequest(string url, string data)
