@@ -95,7 +95,7 @@ namespace Kingdee.BOS.App.Core
             sbSQL.AppendLine(String.Format(" FROM {0} a LEFT JOIN {1} b ON (a.FId = b.FId AND b.FLocaleId = {2})", "T_MDL_FILTERCONDITION",
                "T_MDL_FILTERCONDITION_L", ctx.UserLocale.LCID));
 
-            filter = StringUtils.JoinFilterString(filter, " A.FINPUTCTLTYPE <> -1 OR LENGTH(A.FCLASSNAME) > 0 ", "AND");
+            filter = StringUtils.JoinFilterString(filter, existFlag == 1 ? " A.FINPUTCTLTYPE <> -1 OR LENGTH(A.FCLASSNAME) > 0 " : " A.FINPUTCTLTYPE <> -1 ", "AND");
             if (filter != null && filter != "")
             {
                 sbSQL.AppendLine("Where " + filter);
