@@ -151,7 +151,8 @@ namespace Kingdee.BOS.App.Core
             }
             ViewService viewService = new ViewService();
             // 先判断当前用户发布数量是否达到限制
-            var filter = OQLFilter.CreateHeadEntityFilter($"(FUserID={ctx.UserId} OR FUSERID=-1) AND FISH5DataCard='1' AND (FENABLE='1' OR FENABLE IS NULL)");
+            string dataCardFilter = IsH5DataCard ? "FISH5DataCard='1'" : "(FISH5DataCard<>'1' OR FISH5DataCard IS NULL)";
+            var filter = OQLFilter.CreateHeadEntityFilter($"(FUserID={ctx.UserId} OR FUSERID=-1) AND {dataCardFilter} AND (FENABLE='1' OR FENABLE IS NULL)");
             var quickScheme = viewService.Load(ctx, "BOS_QuickViewScheme", SelectorItemInfo.CreateItems("FFORMID", "FSeq"),filter);
             // 发布到IPaaS开发平台时，校验发布数量
             if (!IsH5DataCard)
