@@ -135,7 +135,7 @@ namespace Kingdee.BOS.App.Core.Convertible.BatchRequest
                     // Relies on _srcMutilLanguageType having been set by GetMultlLanguageObjs for
                     // this same group.
                     var langId = int.Parse(this._srcMutilLanguageType.FLocaleId.GetValue(langObj).ToString());//多语言Id
-                    var value = langObj[tuple.Item1.FieldName].ToString();//面向对象多语言文本字段的值
+                    var value = Convert.ToString(langObj[tuple.Item1.FieldName]);//面向对象多语言文本字段的值
                     locale.Add(new KeyValuePair<int, string>(langId, value));
                 }
                 // The value is built from every language row matching the key, so one target field
@@ -178,7 +178,11 @@ namespace Kingdee.BOS.App.Core.Convertible.BatchRequest
                 }
             }
 
-            // With no valid keys, this string is empty and the condition becomes "IN ()".
+            // With no valid keys there is nothing to query.
+            if (allEntityPks.Count == 0)
+            {
+                return new DynamicObject[0];
+            }
             string entityIDsStr = string.Join(",", allEntityPks.ToArray());
 
             //拼接SQL条件
