@@ -42,11 +42,11 @@ namespace Kingdee.BOS.App.Core.Convertible.BusinessService
             {
                 return info.Entrys[0];
             }
-            // A bracketed left side such as "[FQty] " loses its first and last characters.
-            // Trailing spaces therefore need trimming before this point, or the wrong character is
-            // removed.
+            // A bracketed left side such as "[FQty] " is trimmed first, so its first and last
+            // characters are the brackets that are removed.
             if (sFields[0].TrimStart().StartsWith("["))
             {
+                sFields[0] = sFields[0].Trim();
                 sFields[0] = sFields[0].Substring(1, sFields[0].Length - 2);
             }
             string sRFieldKey = sFields[0].Trim();
