@@ -523,7 +523,7 @@ namespace Kingdee.BOS.App.Core.Convertible.BusinessService
                     }
 
                     // 2.计算调整的税额
-                    taxAmount *= (1 + taxBenchMarkCorrValue);
+                    taxAmount *= (1 + (taxBenchMarkCorrValue / 100));
 
                     // This reads the amount that Compute wrote into the same row just before this
                     // method runs. That amount, not a user value, is the input the tolerance band
