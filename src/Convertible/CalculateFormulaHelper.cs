@@ -44,8 +44,9 @@ namespace Kingdee.BOS.App.Core.Convertible
             {
                 if (sFields[0].TrimStart().StartsWith("["))
                 {
-                    // Strips the first and last characters of a bracketed left side, so
-                    // "[FNOTSTDRATE] " with a trailing space is cut wrongly.
+                    // Trims surrounding spaces, then strips the first and last characters
+                    // of a bracketed left side, so "[FNOTSTDRATE] " becomes "FNOTSTDRATE".
+                    sFields[0] = sFields[0].Trim();
                     sFields[0] = sFields[0].Substring(1, sFields[0].Length - 2);
                 }
                 resultKey = sFields[0];
