@@ -311,7 +311,7 @@ namespace Kingdee.BOS.App.Core.Convertible
                 List<NodeElement> targetNodes = SearchTargetNodes(flows, flow, targetFormId);
                 List<LineElement> sourceLines = new List<LineElement>();
                 SearchSourceLines(flow, sourceFormId, targetNodes, out sourceLines);
-                if (targetNodes.Count == 0 || sourceLines.Count == 0)
+                if (targetNodes == null || targetNodes.Count == 0 || sourceLines.Count == 0)
                 {
                     continue;
                 }
@@ -848,7 +848,7 @@ namespace Kingdee.BOS.App.Core.Convertible
                         int localeId;
                         string formName = string.Empty;
 
-                        if (Int32.TryParse(rule["FLOCALEID"].ToString(), out localeId))
+                        if (Int32.TryParse(Convert.ToString(rule["FLOCALEID"]), out localeId))
                         {
                             formName = rule["NAME"] == null ? string.Empty : rule["NAME"].ToString();
                         }
