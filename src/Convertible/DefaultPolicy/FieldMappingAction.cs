@@ -194,7 +194,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 
 				if (dt == null)
 				{
-					return;
+					continue;
 				}
 
 				foreach (var item in entityMappings)
@@ -283,7 +283,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 								}
 								// Each distinct primary key contributes one value; repeated source
 								// rows that share a key keep the value of the first row seen.
-								return rowSums.Values.Average();
+								return rowSums.Values.Sum();
 							};
 							break;
 						case ValueConvertMode.DistinctCount:
@@ -858,7 +858,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 			{
 				foreach (var take in _lstNoTake)
 				{
-					if (take.DynamicObj != null)
+					if (take.DynamicObj != null && take.UseOrg != null)
 					{
 						var org = take.UseOrg.DynamicProperty.GetValue(take.DynamicObj) as DynamicObject;
 						if (org != null)
@@ -876,7 +876,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 
                     int idx = 1;
                     foreach (var g in group) {
-                        var orgName = g.First().UseOrg.Name.ToString();
+                        var orgName = Convert.ToString(g.First().UseOrg?.Name);
                         var fNumber = string.Join(",", g.Select(x => x.TakeFieldNumber).ToArray());
                         var msg = string.Format("{0}. {1}在[{2}]下存在物料未分配：{3}", idx, orgName, g.Key,fNumber);
 
