@@ -393,8 +393,9 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 
 			var sourceObjs = entryExtEntity[ConvertHelper.ConvSourceExtKey] as List<DynamicObject>;
 			// Only the first source row's flow id is used; if the target row has no source rows,
-			// FirstOrDefault yields null and the flow id is read from null.
-			srcFlowId = Convert.ToString(_srcBFFieldProperty.GetValueFast(sourceObjs.FirstOrDefault()));
+			// the flow id is left empty.
+			var firstSourceObj = sourceObjs.FirstOrDefault();
+			srcFlowId = firstSourceObj == null ? string.Empty : Convert.ToString(_srcBFFieldProperty.GetValueFast(firstSourceObj));
 			var selectedLine = GetSelectedLine(srcFlowId);
 			string targetFlowId = selectedLine.FlowId;
 			srcLineId = selectedLine.LineId;
