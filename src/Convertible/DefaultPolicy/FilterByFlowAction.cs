@@ -141,7 +141,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
             // The list shown to the user starts with the empty value, matching the first term of
             // the clause.
             ids.Add(ResManager.LoadKDString("空值", "002002030025294", SubSystemType.CONVERT));
-            foreach (var item in DictFlows)
+            foreach (var item in DictFlows ?? new Dictionary<FlowElement, List<LineElement>>())
             {
                 sb.Append("OR").Append(this.BuildFilterByFlowId(bfField, item.Key.Id));
                 // Falls back to the flow Id when the flow has no name; duplicate names are listed
