@@ -198,7 +198,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
                             _TargetEntryExtentedDataEntity["_Convert_IsNewEntity_"] = true;
                             _TargetEntryExtentedDataEntityList.Add(_TargetEntryExtentedDataEntity);
                             // SourcePackageIndex is incremented before any sub-entry rows are
-                            // built, so those rows carry the parent's index plus one.
+                            // built, so those rows subtract one to get the parent's index.
                             SourcePackageIndex++;
 
                             #region 如果存在二级分录，则对二级分录originalEntries的参照关系
@@ -232,7 +232,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
                                         var _SubEntityDataObject = ModelProxy.GetEntityDataObject(_TargetSubEntryEntry, _TargetSubEntryRowIndex);
                                         // Sub-entry rows are numbered from 0 within each parent
                                         // row.
-                                        ExtendedDataEntity _TargetSubEntryExtentedDataObjectEntity = new ExtendedDataEntity(_SubEntityDataObject, i, SourcePackageIndex, _TargetSubEntryRowIndex, string.Empty);
+                                        ExtendedDataEntity _TargetSubEntryExtentedDataObjectEntity = new ExtendedDataEntity(_SubEntityDataObject, i, SourcePackageIndex - 1, _TargetSubEntryRowIndex, string.Empty);
                                         _TargetSubEntryExtentedDataObjectEntity[ConvertHelper.ConvSourceExtKey] = ConvertHelper.GetDataObjList(_SubEntryDataGroupItem);
                                         //增加标记为是动新增数据,在Parser生成的SQL里标记
                                         _TargetSubEntryExtentedDataObjectEntity["_Convert_IsNewEntity_"] = true;
