@@ -187,7 +187,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
             // the target type. These ids take priority over any positive mapping below.
             List<BillTypeMapElement> billTypeMaps = Configuration.GetCanDrawBillTypeMap(
                 TargetBillTypeId, ref canDrawAll, ref cannotDrawAnyOne, ref srcTypeIds);
-            if (canDrawAll || cannotDrawAnyOne)
+            if (cannotDrawAnyOne)
             {
                 return supportedBillTypes;
             }
@@ -209,6 +209,10 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
                 string srcBillTypeId = GetBillTypeId(item);
                 if (srcTypeIds.Contains(srcBillTypeId) ) {
                     cannotSelectedSourceTypes.Add(item);
+                    continue;
+                }
+                if (canDrawAll)
+                {
                     continue;
                 }
                 //最精确的可选
