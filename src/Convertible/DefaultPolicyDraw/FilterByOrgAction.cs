@@ -169,8 +169,8 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
         /// </summary>
         private string BuildBizOrgFilter(OrgField sourceOrgFld, OrgField sourceBizOrgFld)
         {
-            string orgBizRelWay = sourceOrgFld.OrgBizRelWay;
-            string orgBizRelType = sourceOrgFld.OrgBizRel;
+            string orgBizRelWay = sourceBizOrgFld.OrgBizRelWay;
+            string orgBizRelType = sourceBizOrgFld.OrgBizRel;
             StringBuilder sb = new StringBuilder();
             // Way "2" follows the business relation forward from the target org to its related
             // orgs; any other value follows it backward. Both branches also accept the target org
