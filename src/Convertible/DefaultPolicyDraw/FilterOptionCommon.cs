@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ConvertElement;
@@ -186,7 +187,10 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
                     {
                         // Date values use the ODBC timestamp escape, for example {TS '2020-01-31
                         // 00:00:00'}.
-                        filter = string.Format(" {0} = ", ((Element)sourceField).Key) + "{TS '" + EscapeSqlValue(fvalue) + "'}";
+                        string tsValue = fvalue is DateTime
+                            ? ((DateTime)fvalue).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                            : EscapeSqlValue(fvalue);
+                        filter = string.Format(" {0} = ", ((Element)sourceField).Key) + "{TS '" + tsValue + "'}";
                     }
                     else
                     {
