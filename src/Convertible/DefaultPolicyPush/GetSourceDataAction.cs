@@ -317,6 +317,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                 builder.AppendLine(countMessage);
 
                 string defaultFilter = countParemeter.FilterClauseWihtKey;
+                var originalFilter = QueryBuilderParemeter.FilterClauseWihtKey;
                 var seq = 1;
                 var ftDefault = FilterDescList.FirstOrDefault(item => item.IsDefualt);
                 foreach (var filterItem in FilterDescList)
@@ -328,9 +329,9 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                             continue;
                         }
 
-                        // This overwrites the shared QueryBuilderParemeter filter and does not
-                        // restore it; SortSourceData and the OnGetSourceData event later read the
-                        // same instance.
+                        // This overwrites the shared QueryBuilderParemeter filter; it is restored
+                        // after the loop because SortSourceData and the OnGetSourceData event later
+                        // read the same instance.
                         QueryBuilderParemeter.FilterClauseWihtKey = defaultFilter;
                     }
                     else
@@ -352,6 +353,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                     }
                 }
 
+                QueryBuilderParemeter.FilterClauseWihtKey = originalFilter;
                 ConvertTakeData = ConvertTakeHelper.AddTakeFail(ConvertTakeData, TakeFailType.BillCountNoMatch, builder.ToString());
                 _allCount = selectCount;
             }
