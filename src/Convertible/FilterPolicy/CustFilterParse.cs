@@ -116,7 +116,7 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
             if (filter.IndexOf("<>") > 0)
             {
                 string strDateLeft = keyValue[0].Trim();
-                return "(" + strDateLeft + " < {TS '" + strDate + " 00:00:00'}) OR (" + strDateLeft + " > {TS '" + strDate + " 23:59:59'})";
+                return "((" + strDateLeft + " < {TS '" + strDate + " 00:00:00'}) OR (" + strDateLeft + " > {TS '" + strDate + " 23:59:59'}))";
             }
             // Strictly before the day means before its 00:00:00.
             if (filter.IndexOf("<") > 0)
