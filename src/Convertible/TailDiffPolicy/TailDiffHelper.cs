@@ -94,12 +94,10 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                 // Rows settled within this conversion never reach here.
                 Dictionary<long, List<long>> dicSTIds = GetHisLinkIds(ctx, lstIds, sTableDefine, tTableDefine, tsData);
                 // If no earlier conversion links exist, the pending rows cannot be settled. The
-                // method returns early, which also skips the header total refresh and the record
-                // text written below.
-                if (dicSTIds.Count == 0)
+                // history handling is skipped, while the header total refresh and the record
+                // text written below still run.
+                if (dicSTIds.Count > 0)
                 {
-                    return;
-                }
                 List<string> lstEntryStr = new List<string>();
                 // The key has the form "<entity key>_<entry pk name>". It is used as the property
                 // name to load the historical target rows, and to match them back to ids in
@@ -188,6 +186,7 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                     {
                         tailDiff2.Rows.Remove(row2);
                     }
+                }
                 }
             }
             if (SummaryDiffs.Count > 0)
