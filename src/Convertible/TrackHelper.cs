@@ -476,10 +476,12 @@ namespace Kingdee.BOS.App.Core.Convertible
         }
 
         /// <summary>
-        /// This is a process-wide cache shared by all callers without locking, keyed by table
+        /// This is a process-wide cache shared by all callers under a lock, keyed by table
         /// number. It is never evicted.
         /// </summary>
         private static Dictionary<string, TableDefine> TableNumberDefine = new Dictionary<string, TableDefine>();
+
+        private static readonly object TableNumberDefineLock = new object();
 
         /// <summary>
         /// 判断是否创建新节点
@@ -941,9 +943,8 @@ namespace Kingdee.BOS.App.Core.Convertible
 
                     if (onlyDirectLinkBill == false)
                     {
-                        // This recursive call passes the same expandNode, so it repeats the same
-                        // query instead of moving up a level.
-                        UpTrackLinkCopyBills(ctx, expandNode, expandBillTrackData, targetNode, onlyDirectLinkBill, calCanExpand);
+                        // This recursive call continues from the new link node, one level up.
+                        UpTrackLinkCopyBills(ctx, linkNode, expandBillTrackData, targetNode, onlyDirectLinkBill, calCanExpand);
                     }
                 }
             }
@@ -1008,9 +1009,8 @@ namespace Kingdee.BOS.App.Core.Convertible
                     expandNode.CanExpand = false;
                     if (onlyFindDirectLinkBill == false)
                     {
-                        // This recursive call also passes the same expandNode, so it repeats the
-                        // same queries.
-                        DownTrackLinkCopyBills(ctx, expandNode, expandBillTrackData, targetNode, onlyFindDirectLinkBill, calCanExpand);
+                        // This recursive call continues from the new link node, one level down.
+                        DownTrackLinkCopyBills(ctx, linkNode, expandBillTrackData, targetNode, onlyFindDirectLinkBill, calCanExpand);
                     }
                 }
             }
@@ -1242,8 +1242,8 @@ namespace Kingdee.BOS.App.Core.Convertible
             //源单据的关联关系的业务对象
             Entity entity = businessInfo.GetEntity(linkEntity.ParentEntityKey);
             List<string> sourceTableNumbers = new List<string>();
-            // Without a source form, sourceTableNumbers stays empty and the filter becomes IN
-            // (''). A target form limits the results to the tables of that form's entries.
+            // Without a source form, sourceTableNumbers stays empty and no source table filter
+            // is applied. A target form limits the results to the tables of that form's entries.
             if (!string.IsNullOrEmpty(srcFormId))
             {
 
@@ -1266,6 +1266,7 @@ namespace Kingdee.BOS.App.Core.Convertible
                 }
             }
 
+            string tableFilter = sourceTableNumbers.Count > 0 ? string.Format("FSTABLENAME IN ('{0}')", string.Join("','", sourceTableNumbers)) : "FSTABLENAME IS NOT NULL";
             string linkIDField = entity.EntryPkFieldName;
             string filterSql = string.Empty;
             SqlParam sqlParam = null;
@@ -1273,16 +1274,16 @@ namespace Kingdee.BOS.App.Core.Convertible
             string linkIdString = string.Join(",", linkIdArray.Select(id => Convert.ToInt64(id)));
             if (linkIdArray.Length == 1)
             {
-                filterSql = string.Format("SELECT FSTABLENAME, FSBILLID, FSID from {0} WHERE FSTABLENAME IN ('{1}') and  {2}  = {3}", tableName, string.Join("','", sourceTableNumbers), linkIDField, linkIdString);
+                filterSql = string.Format("SELECT FSTABLENAME, FSBILLID, FSID from {0} WHERE {1} and  {2}  = {3}", tableName, tableFilter, linkIDField, linkIdString);
             }
             else if (linkIdArray.Length < 10)
             {
-                filterSql = string.Format("SELECT FSTABLENAME, FSBILLID, FSID from {0} WHERE FSTABLENAME IN ('{1}') and  {2} IN({3})", tableName, string.Join("','", sourceTableNumbers), linkIDField, linkIdString);
+                filterSql = string.Format("SELECT FSTABLENAME, FSBILLID, FSID from {0} WHERE {1} and  {2} IN({3})", tableName, tableFilter, linkIDField, linkIdString);
             }
             else
             {
                 string linkString = StringUtils.GetSqlWithCardinality(linkIdArray.Distinct().Count(), "@FTID");
-                filterSql = string.Format("SELECT a.FSTABLENAME, a.FSBILLID, a.FSID from {0} a INNER JOIN " + linkString + " t1 on a.{2} = t1.FID WHERE a.FSTABLENAME IN ('{1}')", tableName, string.Join("','", sourceTableNumbers), linkIDField);
+                filterSql = string.Format("SELECT a.FSTABLENAME, a.FSBILLID, a.FSID from {0} a INNER JOIN " + linkString + " t1 on a.{2} = t1.FID WHERE a.{1}", tableName, tableFilter, linkIDField);
                 sqlParam = new SqlParam("@FTID", DbType.Int64, linkIdArray);
             }
             if (sqlParam == null)
@@ -1301,23 +1302,26 @@ namespace Kingdee.BOS.App.Core.Convertible
         /// </summary>
         private static TableDefine GetTableDefineByTableNumber(Context ctx, string tableNumber)
         {
-            // The cache is a static field that is never reset and is read without locking. The
+            // The cache is a static field that is never reset and is accessed under a lock. The
             // null check only guards re-creation.
-            if (TableNumberDefine == null)
-            {
-                TableNumberDefine = new Dictionary<string, TableDefine>();
-            }
             TableDefine return_tableDefine = null;
+            lock (TableNumberDefineLock)
+            {
+                if (TableNumberDefine == null)
+                {
+                    TableNumberDefine = new Dictionary<string, TableDefine>();
+                }
 
-            if (TableNumberDefine.ContainsKey(tableNumber) && TableNumberDefine[tableNumber] != null)
-            {
-                return_tableDefine = TableNumberDefine[tableNumber];
-            }
-            else
-            {
-                BusinessFlowMetadataService bfms = new BusinessFlowMetadataService();
-                return_tableDefine = bfms.LoadTableDefine(ctx, tableNumber);
-                TableNumberDefine[tableNumber] = return_tableDefine;
+                if (TableNumberDefine.ContainsKey(tableNumber) && TableNumberDefine[tableNumber] != null)
+                {
+                    return_tableDefine = TableNumberDefine[tableNumber];
+                }
+                else
+                {
+                    BusinessFlowMetadataService bfms = new BusinessFlowMetadataService();
+                    return_tableDefine = bfms.LoadTableDefine(ctx, tableNumber);
+                    TableNumberDefine[tableNumber] = return_tableDefine;
+                }
             }
             return return_tableDefine;
         }
