@@ -303,13 +303,14 @@ namespace Kingdee.BOS.App.Core
                 }
             }
             // Resetting the old defaults and setting the new one happen in a single transaction.
-            // Note that this reset is not filtered by form.
+            // The reset is limited to the layouts of this form.
             using (var trans = new KDTransactionScope(TransactionScopeOption.Required)) {
                 // 如果要保存为默认方案的话，先把该用户下该单据的其他默认方案取消
-                string sql = string.Format("UPDATE {0} SET FISDEFAULT=@FISDEFAULT WHERE FUSERID=@FUSERID AND FIsApplyAllType=@FIsApplyAllType",
+                string sql = string.Format("UPDATE {0} SET FISDEFAULT=@FISDEFAULT WHERE FFormID=@FFormID AND FUSERID=@FUSERID AND FIsApplyAllType=@FIsApplyAllType",
                     "T_BAS_BillFormParameter");
                 List<SqlParam> param = new List<SqlParam>();
                 param.Add(new SqlParam("@FISDEFAULT", KDDbType.String, "0"));
+                param.Add(new SqlParam("@FFormID", KDDbType.String, info.GetForm().Id));
                 param.Add(new SqlParam("@FUSERID", KDDbType.Int64, ctx.UserId));
                 param.Add(new SqlParam("@FIsApplyAllType", KDDbType.String, isApplyAllType ? "1" : "0"));
                 if (!isApplyAllType && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(billTypeId)) {
