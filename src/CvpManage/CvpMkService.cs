@@ -140,7 +140,8 @@ namespace Kingdee.BOS.App.Core.CvpManage
             });
             if (lstObjects.Count > 0)
             {
-                ServiceFactory.GetSaveService(ctx).Save(ctx, meta.BusinessInfo, lstObjects.ToArray());
+                IOperationResult result = ServiceFactory.GetSaveService(ctx).Save(ctx, meta.BusinessInfo, lstObjects.ToArray());
+                return result.IsSuccess;
             }
             // Returns true even when every key already existed and nothing was saved.
             return true;
