@@ -168,7 +168,10 @@ namespace Kingdee.BOS.App.Core.CvpManage
                     // 生成根密钥
                     string strKey = Guid.NewGuid().ToString().Replace("-", "").Substring(0, 10);
                     string str;
-                    CreateCvpPartFile(CvpUtils.CvpMode1Wapper(strKey, kitsfkey, null), out str);
+                    if (!CreateCvpPartFile(CvpUtils.CvpMode1Wapper(strKey, kitsfkey, null), out str))
+                    {
+                        throw new KDException("SaveCvpInfo", "创建分段密钥文件失败");
+                    }
                     jsonArray.Add(str);
                     tempRoot += strKey;
                 }
@@ -185,7 +188,10 @@ namespace Kingdee.BOS.App.Core.CvpManage
 
                 string tempData = CvpUtils.CvpMode1Wapper(cvpDataInfo, tempRoot, iv);
                 string tempFileName;
-                CreateCvpPartFile(tempData, out tempFileName);
+                if (!CreateCvpPartFile(tempData, out tempFileName))
+                {
+                    throw new KDException("SaveCvpInfo", "创建分段密钥文件失败");
+                }
                 json["CvpFile"] = tempFileName;
                 json["Files"] = jsonArray;
                 ctrJson = JsonUtil.Serialize(json, true);
@@ -699,12 +705,12 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                         activateForm.FormId = formId;
                         activateForm.MetaData = ms.Load(ctx, formId, true) as FormMetadata;
                         activateForm.Items = new List<CvpActivateFieldItem>();
-                        view.Forms.Add(activateForm);
                         if (activateForm.MetaData == null)
                         {
                             continue;
                         }
                         activateForm.FormName = activateForm.MetaData.Name;
+                        view.Forms.Add(activateForm);
                     }
 
                     var field = activateForm.MetaData.BusinessInfo.GetField(fieldItem.FieldKey);
@@ -991,6 +997,8 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 while (reader.Read())
                 {
                     cvpTables[ObjectUtils.GetString(reader["FTABLENAME"])] = ObjectUtils.GetString(reader["FCVPTABLENAME"]);
+                    // The language table of an entity is encrypted into the language table of its shadow table.
+                    cvpTables[ObjectUtils.GetString(reader["FTABLENAME"]) + "_L"] = ObjectUtils.GetString(reader["FCVPTABLENAME"]) + "_L";
                 }
             }
 
@@ -1415,7 +1423,7 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 }
                 if (!ExistsFieldInTableSchema(tableSchema, field.FieldName) && !String.IsNullOrEmpty(field.FieldName))
                 {
-                    batchSQL.Add(new SqlObject(string.Format("ALTER TABLE {0} ADD {1} NVARCHAR(1000);", tableName, field.FieldName), new List<SqlParam>()));
+                    batchSQL.Add(new SqlObject(string.Format("ALTER TABLE {0} ADD {1} {2};", tableName, field.FieldName, GetCvpFieldType(field)), new List<SqlParam>()));
                 }
             }
 
@@ -1933,8 +1941,15 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
             //遍历批量数据时，排序与加密的主键保持一致，因在升级某类字段时如果升级失败一半，下次就算从0开始，默认未经过加密的统统加密
             //保证按主键顺序升级分批升级一直进行
             para.OrderByClauseWihtKey = string.Format(@" {0} ASC ", formInfo.PkFieldName);
-            DynamicObject[] datas = reader.LoadForCvp(info, para);
-            CvpUtils.StopUseCvp = false;
+            DynamicObject[] datas;
+            try
+            {
+                datas = reader.LoadForCvp(info, para);
+            }
+            finally
+            {
+                CvpUtils.StopUseCvp = false;
+            }
             if (datas.Length == 0)
             {
                 return;
@@ -2000,7 +2015,7 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                             AddUpdateRow(ctx, dataTable, dataTableOld, pkFieldName, fieldName, cvpInfo, fldVal, pkId);
                         }
 
-                        var cvpTable = cvpTables[initTableName];
+                        var cvpTable = cvpTables[field.Suffix.IsNullOrEmptyOrWhiteSpace() ? initTableName : field.Entity.TableName];
                         BatchSqlParam sqlParam = new BatchSqlParam(cvpTable, dataTable, "");
                         sqlParam.AddSetExpression(fieldName, KDDbType.String, fieldName);
                         sqlParam.AddWhereExpression(pkFieldName, formInfo.GetPkFieldType() == typeof(string) ? KDDbType.String : KDDbType.Int64, pkFieldName, "");
