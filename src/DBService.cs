@@ -416,8 +416,8 @@ namespace Kingdee.BOS.App.Core
 			Dictionary<string, DbTableIndex> dictionary2 = new Dictionary<string, DbTableIndex>(StringComparer.OrdinalIgnoreCase);
 			Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			// Index rows are grouped by index name alone, across all requested tables. Each later
-			// row for the same name appends its column to Fields directly, with nothing placed
-			// between the names. The table an index is filed under is the one on its first row.
+			// row for the same name appends its column to Fields, with a comma placed between
+			// the names. The table an index is filed under is the one on its first row.
 			foreach (DataRow row in dataTable2.Rows)
 			{
 				string text3 = Convert.ToString(row["index_name"]);
@@ -431,7 +431,7 @@ namespace Kingdee.BOS.App.Core
 				}
 				else
 				{
-					dictionary2[text3].Fields += Convert.ToString(row["index_key"]);
+					dictionary2[text3].Fields += "," + Convert.ToString(row["index_key"]);
 				}
 				if (!dictionary3.ContainsKey(text3))
 				{
