@@ -162,11 +162,12 @@ end;
                 return;
             }
             int n = 0;
-            while (n < beforedyTables.Count - 1)
+            do
             {
                 IDBService dbService = ServiceFactory.GetDBService(ctx);
                 dbService.Execute(ctx, ContructBatchSQL(beforedyTables, ref n));
             }
+            while (n < beforedyTables.Count - 1);
             var tablenanmesStr = string.Join(",", tableNames);
             Logger.Info("重建表索引", $"表名集合：{tablenanmesStr}");
         }
