@@ -349,6 +349,18 @@ namespace Kingdee.BOS.App.Core.DataBase
                 }
 
             }
+            if (sb.Length > 0)
+            {
+                if (bDialect)
+                {
+                    lstScript.Add(_dialect + sb.ToString());
+                }
+                else
+                {
+                    lstScript.Add(sb.ToString());
+                }
+                sb.Clear();
+            }
             sr.Close();
             try
             {
