@@ -77,12 +77,6 @@ namespace Kingdee.BOS.App.Core.DataTemplate
         public void Save(Context ctx, DynamicObject obj)
         {
             BillDataTemplate billDataTemplate = new BillDataTemplate(obj);
-            // The name check runs only when Id is already set. A new template gets its key later,
-            // in AutoSetPrimaryKey, so its name is not checked here.
-            if (!ObjectUtils.IsNullOrEmpty(billDataTemplate.Id))
-            {
-                CheckName(ctx, billDataTemplate);
-            }
             using (KDTransactionScope ts = new KDTransactionScope(TransactionScopeOption.Required))
             {
                 // Clearing the other defaults happens in the same transaction as the save, so the
@@ -103,6 +97,8 @@ namespace Kingdee.BOS.App.Core.DataTemplate
                 // Assigns a key only when one is missing, which is why it comes after the
                 // default-clearing update.
                 reader.AutoSetPrimaryKey(new DynamicObject[] { billDataTemplate }, obj.DynamicObjectType);
+                // The name check runs once every template, new or existing, has a key.
+                CheckName(ctx, billDataTemplate);
 
                 BusinessDataWriter writer = new BusinessDataWriter(ctx);
                 writer.Save(new DynamicObject[] { billDataTemplate });
@@ -142,7 +138,7 @@ namespace Kingdee.BOS.App.Core.DataTemplate
         }
 
         /// <summary>
-        /// Both updates run as one batch: every template for the form is cleared, then the chosen
+        /// Both updates run as one batch: every template of the user for the form is cleared, then the chosen
         /// one is set.
         /// </summary>
         public void SetDefaultDataTemplate(Context ctx, string pkValue, string formId)
@@ -151,8 +147,8 @@ namespace Kingdee.BOS.App.Core.DataTemplate
             List<SqlObject> sqlList = new List<SqlObject>();
             sqlList.Add(
                 new SqlObject(
-                    string.Format("UPDATE {0} SET FISDEFAULT='0' WHERE FFORMID=@FFORMID;", "T_BAS_BillDataTemplate"),
-                    new SqlParam("@FFORMID", KDDbType.AnsiString, formId)));
+                    string.Format("UPDATE {0} SET FISDEFAULT='0' WHERE FFORMID=@FFORMID AND FUSERID=@FUSERID;", "T_BAS_BillDataTemplate"),
+                    new List<SqlParam> { new SqlParam("@FFORMID", KDDbType.AnsiString, formId), new SqlParam("@FUSERID", KDDbType.Int64, ctx.UserId) }));
 
             List<SqlParam> paramList = new List<SqlParam>();
             paramList.Add(new SqlParam("@FFORMID", KDDbType.AnsiString, formId));
