@@ -439,14 +439,14 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         /// <param name="field">字段</param>
         /// <param name="flexObj">辅助资料数据</param>
-        /// <returns>辅助资料有值或暂存时返回true</returns>
+        /// <returns>辅助资料有值时返回true</returns>
         private bool FlexFieldValidate(RelatedFlexGroupField field, DynamicObject flexObj)
         {
             // Temporary saves skip the required check, so a null value on a required field is
             // simply ignored.
             if ("TempSave".Equals(this._oper))
             {
-                return true;
+                return flexObj != null;
             }
             if (flexObj == null)
             {
