@@ -68,9 +68,9 @@ namespace Kingdee.BOS.App.Core.Globalization.Tax
                 // rules whose UseOrg equals the main business organisation qualify.
                 if (isNotIsolationOrg || p.UseOrg == param.MainBusinessOrg)
                 {
-                    // Both bounds are inclusive. A rule stored without a start or end date gets
-                    // DateTime.MinValue from ConvertToTaxRule, so a missing end date means dtNow
-                    // can never fall inside the range.
+                    // Both bounds are inclusive. A rule stored without a start date gets
+                    // DateTime.MinValue and one without an end date gets DateTime.MaxValue from
+                    // ConvertToTaxRule, so a missing end date leaves the range open.
                     if (dtNow >= p.StartDate && dtNow <= p.EndDate)
                     {
                         return param.TaxType == p.TaxType;
@@ -234,7 +234,7 @@ namespace Kingdee.BOS.App.Core.Globalization.Tax
             returnValue.StartDate = obj["StartDate"] == null ?
                 DateTime.MinValue : (DateTime)(obj["StartDate"]);//生效日期
             returnValue.EndDate = obj["EndDate"] == null ?
-                DateTime.MinValue : (DateTime)(obj["EndDate"]);//失效日期
+                DateTime.MaxValue : (DateTime)(obj["EndDate"]);//失效日期
             returnValue.UseOrg = int.Parse(obj["UseOrgId_Id"].ToString());
             // Any value other than BD_TaxRate, compared case-insensitively, makes the rule a
             // tax-group rule.
