@@ -148,17 +148,17 @@ namespace Kingdee.BOS.App.Core
         /// <param name="objs"></param>
         protected override void ExecuteOperatinTransaction(DynamicObject[] objs)
         {
-            // The service result replaces OperationResult, so the ImportDataOperationResult set up
-            // in Excute is no longer the stored result.
+            // The service result is merged into OperationResult, so the ImportDataOperationResult set up
+            // in Excute stays the stored result.
             if (IsTempStor)
             {
                 DraftService _draftService = new DraftService();
-                this.OperationResult = _draftService.Draft(base.Context, this.BusinessInfo, objs, this.Option, "");
+                OperationResultExt.MergeResult(this.OperationResult, _draftService.Draft(base.Context, this.BusinessInfo, objs, this.Option, ""));
             }
             else
             {
                 SaveService _saveService = new SaveService();
-                this.OperationResult = _saveService.Save(base.Context, this.BusinessInfo, objs, this.Option, "");
+                OperationResultExt.MergeResult(this.OperationResult, _saveService.Save(base.Context, this.BusinessInfo, objs, this.Option, ""));
             }
         }
 
