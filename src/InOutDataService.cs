@@ -338,15 +338,16 @@ namespace Kingdee.BOS.App.Core
                 {
                     IOperationResult r = service.Save(ctx, realBusinessInfo, ndys, option, "");
                     //表临时（基础资料）批量插入时可能出问题，半成功半成功、新基础资料不会被插入
-                    if (TempCacheBaseDataPools.ContainsKey(ndy.DynamicObjectType.Name) && billField != null)
+                    string poolKey = GetSavedDataPoolKey(ndy);
+                    if (TempCacheBaseDataPools.ContainsKey(poolKey) && billField != null)
                     {
                         var fw = realBusinessInfo.RootTable.Entity.Fields.Where(o => o is BaseDataField && ((o as BaseDataField).RefFormDynamicObjectType.Name).Equals(ndy.DynamicObjectType.Name));
                         BaseDataField baseDataField = fw.FirstOrDefault(p => p is BaseDataField) as BaseDataField;
                         // Only codes not yet pooled are added, so the first saved record for a
                         // code wins and Add never throws on a duplicate key.
-                        if (baseDataField != null && !TempCacheBaseDataPools[ndy.DynamicObjectType.Name].ContainsKey(billField.DynamicProperty.GetValue(ndy).ToString()))
+                        if (baseDataField != null && !TempCacheBaseDataPools[poolKey].ContainsKey(billField.DynamicProperty.GetValue(ndy).ToString()))
                         {
-                            TempCacheBaseDataPools[ndy.DynamicObjectType.Name].Add(billField.DynamicProperty.GetValue(ndy).ToString(), ndy);
+                            TempCacheBaseDataPools[poolKey].Add(billField.DynamicProperty.GetValue(ndy).ToString(), ndy);
                             // Later rows in the same page may reference the record just saved, so
                             // their base data fields are resolved again now that it is in the
                             // pool. Rows before t are not revisited.
@@ -368,11 +369,16 @@ namespace Kingdee.BOS.App.Core
                         //先判断是否要审核再决定禁用
                         if (ndy.DynamicObjectType.Properties.ContainsKey(ForbidStatus))
                         {
-                            // For records marked to be disabled, SubmitBill runs only the Forbid
-                            // operation. Submit and audit are skipped on this path.
+                            // For records marked to be disabled, submit and audit run first, and
+                            // the Forbid operation follows once they succeed.
                             if (dyTargetForbidStatus.Where(p => p.Key.Equals(ndy)).Count() > 0)
                             {
-                                r = SubmitBill(ctx, realBusinessInfo, ss, ndys.ToArray(), ForbidStatus_B);//禁用
+                                r = SubmitBill(ctx, realBusinessInfo, ss, ndys.ToArray(), AuditStatus_C);//提交，审核
+                                if (r.IsSuccess)
+                                {
+                                    ndy[ForbidStatus] = ForbidStatus_B;
+                                    r = SubmitBill(ctx, realBusinessInfo, ss, ndys.ToArray(), ForbidStatus_B);//禁用
+                                }
                             }
                             else
                             {
@@ -486,13 +492,14 @@ namespace Kingdee.BOS.App.Core
             foreach (DynamicObject ndy in arrayLists)
             {
                 #region 回写数据到已迁移的基础资料缓存
-                if (TempCacheBaseDataPools.ContainsKey(ndy.DynamicObjectType.Name) && billField != null)
+                string poolKey = GetSavedDataPoolKey(ndy);
+                if (TempCacheBaseDataPools.ContainsKey(poolKey) && billField != null)
                 {
                     var fw = realBusinessInfo.RootTable.Entity.Fields.Where(o => o is BaseDataField && ((o as BaseDataField).RefFormDynamicObjectType.Name).Equals(ndy.DynamicObjectType.Name));
                     BaseDataField baseDataField = fw.FirstOrDefault(p => p is BaseDataField) as BaseDataField;
-                    if (baseDataField != null && !TempCacheBaseDataPools[ndy.DynamicObjectType.Name].ContainsKey(billField.DynamicProperty.GetValue(ndy).ToString()))
+                    if (baseDataField != null && !TempCacheBaseDataPools[poolKey].ContainsKey(billField.DynamicProperty.GetValue(ndy).ToString()))
                     {
-                        TempCacheBaseDataPools[ndy.DynamicObjectType.Name].Add(billField.DynamicProperty.GetValue(ndy).ToString(), ndy);
+                        TempCacheBaseDataPools[poolKey].Add(billField.DynamicProperty.GetValue(ndy).ToString(), ndy);
 
                     }
                 } 
@@ -1134,6 +1141,7 @@ namespace Kingdee.BOS.App.Core
             if (ctx.IsMultiOrg && !string.IsNullOrEmpty(bf.LookUpObject.OrgFieldName) && !string.IsNullOrEmpty(this.userOrgId) && bf.LookUpObject.StrategyType != Enu_BaseDataStrategyType.UserAllTimeOrg && bf.LookUpObject.StrategyType != Enu_BaseDataStrategyType.AllTimeOrg)
             {
                 sb.Append(" And " + string.Format("{0} ='{1}'", bf.LookUpObject.OrgFieldName, EscapeSqlLiteral(this.userOrgId)));
+                entityKey += "_" + this.userOrgId;
             }
 
             QueryBuilderParemeter bod = new QueryBuilderParemeter()
@@ -1176,6 +1184,20 @@ namespace Kingdee.BOS.App.Core
                 bod.TableName = (bf as GroupField).TableName;
             }
             return GetDynmaicFromCachePool(ctx, bf.RefFormDynamicObjectType, bod, entityKey, refDoKey, refName, propertyitems);
+        }
+
+        /// <summary>
+        /// The pool a saved record goes back to: the one of its use organization when the look-ups
+        /// were pooled by organization, else the one of its type.
+        /// </summary>
+        private string GetSavedDataPoolKey(DynamicObject ndy)
+        {
+            string poolKey = ndy.DynamicObjectType.Name;
+            if (ndy.DynamicObjectType.Properties.ContainsKey("UseOrgId_Id") && TempCacheBaseDataPools.ContainsKey(poolKey + "_" + ndy["UseOrgId_Id"]))
+            {
+                poolKey += "_" + ndy["UseOrgId_Id"];
+            }
+            return poolKey;
         }
 
         /// <summary>
