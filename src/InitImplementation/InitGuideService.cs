@@ -42,8 +42,8 @@ namespace Kingdee.BOS.App.Core.InitImplementation
         }
 
         /// <summary>
-        /// Reads the guide status for one organization. If the guide row is missing or its status
-        /// is blank, the guide and its steps are created, and "0" is returned.
+        /// Reads the guide status for one organization. If the guide row is missing, the guide and
+        /// its steps are created, and "0" is returned. A blank status also returns "0".
         /// </summary>
         public string GetGuideStatus(Context ctx, string guideFormId,int orgID=1)
         {
@@ -55,10 +55,14 @@ namespace Kingdee.BOS.App.Core.InitImplementation
                 };
             string value = DBUtils.ExecuteScalar<string>(ctx,sql,string.Empty,param);
 
-            // A blank status is handled the same way as a missing row, so this branch runs an
-            // insert.
+            // A blank status returns "0". The insert runs only when the guide row is missing.
             if (string.IsNullOrWhiteSpace(value))
             {
+                sql = "SELECT COUNT(*) FROM T_BAS_INITGUIDE WHERE FGUIDEFORMID=@FGUIDEFORMID AND FORGID=@FORGID";
+                if (DBUtils.ExecuteScalar<int>(ctx, sql, 0, param) > 0)
+                {
+                    return "0";
+                }
                 List<string> sqls = new List<string>();
                 string innerSql=string.Empty;
                 // The steps are read with the default organization 1, so a new guide for any
@@ -197,15 +201,16 @@ namespace Kingdee.BOS.App.Core.InitImplementation
             if (ctx.IsMultiOrg)
             {
                 List<string> sqls = new List<string>();
-                sql = @"SELECT COUNT(*) FROM T_BAS_INITGUIDEBASICDATA D INNER JOIN T_BAS_INITGUIDE G ON G.FID=D.FGUIDEID WHERE FORGID=@FORGID";
+                sql = @"SELECT COUNT(*) FROM T_BAS_INITGUIDEBASICDATA D INNER JOIN T_BAS_INITGUIDE G ON G.FID=D.FGUIDEID WHERE FORGID=@FORGID AND G.FGUIDEFORMID=@FGUIDEFORMID";
                 SqlParam[] param = new SqlParam[]
                 {
-                    new SqlParam("@FORGID",KDDbType.Int64,orgID)
+                    new SqlParam("@FORGID",KDDbType.Int64,orgID),
+                    new SqlParam("@FGUIDEFORMID",KDDbType.AnsiString,guideFormId)
                 };
                 int initGuideBasicDataCount=DBUtils.ExecuteScalar<int>(ctx, sql, 0,param);
-                // The count covers every guide of the organization, not just this guideFormId. If
-                // any basic data rows exist for the organization, the code refreshes the existing
-                // rows and does not clone the template.
+                // The count covers only this guideFormId for the organization. If any basic data
+                // rows exist for it, the code refreshes the existing rows and does not clone the
+                // template.
                 if (initGuideBasicDataCount > 0)
                 {
                     this.UpdateBasicData(ctx, forms, guideFormId,orgID);
