@@ -320,7 +320,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             #region 主业务组织检查
             // Overwriting an existing record must not move it to another main organization, so the
             // row's organization number is compared with the stored one, ignoring case.
-            if (NeedCheckMainOrg(buildResult.Entry, mainOrgField, entityObj))
+            if (NeedCheckMainOrg(buildResult.Entry, mainOrgField, entityObj) && buildResult.CurrentRow.Row.Table.Columns.Contains(mainOrgField.Key))
             {
                 string mainOrgValue = Convert.ToString(buildResult.CurrentRow.Row[mainOrgField.Key]);
                 DynamicObject mainOrgObj = mainOrgField.DynamicProperty.GetValue(entityObj) as DynamicObject;
