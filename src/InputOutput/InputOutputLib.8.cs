@@ -324,7 +324,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     // written from the sub-object.
                     if (!(field is Kingdee.BOS.Core.Metadata.FieldElement.LotField || field is BaseDataTextField))
                     {
-                        if (data.NameProperty != null)
+                        if (data.NameProperty != null && subObj[data.NameProperty.PropertyName] != null)
                         {
                             strName = subObj[(field as Kingdee.BOS.Core.Metadata.FieldElement.BaseDataField).NameProperty.PropertyName].ToString();
                         }
