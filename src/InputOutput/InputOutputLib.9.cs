@@ -109,6 +109,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 						index++;
 					}
 				}
+				index--;
 			}
 			else
 			{
