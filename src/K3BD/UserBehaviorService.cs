@@ -174,9 +174,8 @@ namespace Kingdee.BOS.App.Core.K3BD
             List<UserSearchInfo> infos = new List<UserSearchInfo>();
             try
             {
-                // Only source type 0 rows are read here. No ORDER BY is given, so the row order is
-                // whatever the database returns.
-                string topnsql = "SELECT FCONSOLEDETAILID,FFORMID,FSUBSYSID,FTOPCLASSID FROM T_SEC_USERLATELYSEARCH WHERE FUSERID=@FUSERID AND FSOURCETYPE=0";
+                // Only source type 0 rows are read here, newest search date first.
+                string topnsql = "SELECT FCONSOLEDETAILID,FFORMID,FSUBSYSID,FTOPCLASSID FROM T_SEC_USERLATELYSEARCH WHERE FUSERID=@FUSERID AND FSOURCETYPE=0 ORDER BY FSEARCHDATE DESC";
                 using (IDataReader reader = DBUtils.ExecuteReader(ctx, topnsql, new SqlParam("@FUSERID", KDDbType.Int32, ctx.UserId)))
                 {
                     while (reader.Read())
