@@ -39,7 +39,10 @@ namespace Kingdee.BOS.App.Core
 
 				if (!source.IsEmpty<DynamicObject>())
 				{
-					this.InsertTVRelationTable(source.ToArray<DynamicObject>());
+					foreach (DynamicObject dataEntity in source.ToArray<DynamicObject>())
+					{
+						this.InsertTVRelationTable(new DynamicObject[] { dataEntity });
+					}
 				}
 
 				IEnumerable<DynamicObject> source2 = from p in e.DataEntitys
@@ -48,7 +51,10 @@ namespace Kingdee.BOS.App.Core
 
 				if (!source2.IsEmpty<DynamicObject>())
 				{
-					this.MoveTVRelation(source2.ToArray<DynamicObject>());
+					foreach (DynamicObject dataEntity in source2.ToArray<DynamicObject>())
+					{
+						this.MoveTVRelation(new DynamicObject[] { dataEntity });
+					}
 				}
 			}
 		}
@@ -132,8 +138,7 @@ namespace Kingdee.BOS.App.Core
 			if (array.Length > 0)
 			{
 				Convert.ToInt64(array[0]["FLEFT"]);
-				// num3 is the old parent's right value. Together with num2 it decides whether the
-				// subtree moves toward lower numbers or higher ones.
+				// num3 is the old parent's right value.
 				num3 = Convert.ToInt64(array[0]["FRIGHT"]);
 			}
 			array = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(text)));
@@ -162,41 +167,10 @@ namespace Kingdee.BOS.App.Core
 					num2 = 1L;
 				}
 			}
-			// If the new parent's right value is below the old parent's, the subtree moves to
-			// lower numbers. Nodes between the new parent's left and the subtree are counted.
-			if (num2 < num3)
-			{
-				text3 = string.Format("SELECT ISNULL(COUNT(1), 0) FROM {0} WHERE FLEFT > {1} AND FLEFT < {2}", new object[]
-				{
-					text2,
-					num,
-					num4
-				});
-			}
-			else
-			{
-				// Otherwise the subtree moves to higher numbers, and nodes between the subtree's
-				// end and the new parent's right are counted.
-				text3 = string.Format("SELECT ISNULL(COUNT(1), 0) FROM {0} WHERE FLEFT > {1} AND FLEFT < {2}", new object[]
-				{
-					text2,
-					num5,
-					num2
-				});
-			}
-			dataTable = DBUtils.ExecuteDataSet(base.Context, text3).Tables[0];
-			long num6 = 0L;
-			if (dataTable != null && dataTable.Rows.Count > 0)
-			{
-				// Each counted node is assumed to take two numbers. The extra 1 gives the offset
-				// that is added to every left/right value inside the subtree.
-				num6 = Convert.ToInt64(dataTable.Rows[0][0]) * 2L + 1L;
-			}
-			if (num2 < num3)
-			{
-				// A leftward move needs a negative offset.
-				num6 = -num6;
-			}
+			// If the new parent's right value is below the subtree's left value, the subtree moves to
+			// lower numbers and starts just after the new parent's left value. Otherwise it moves to
+			// higher numbers and ends just below the new parent's right value.
+			long num6 = (num2 < num4) ? (num + 1L - num4) : (num2 - num5 - 1L);
 			long num7 = num4 + num6;
 			long num8 = num5 + num6;
 			// num9 is the subtree width. For example, left 4 and right 9 give a width of 6, which
@@ -209,7 +183,7 @@ namespace Kingdee.BOS.App.Core
 			list.Add(new SqlObject(text3, new List<SqlParam>()));
 			text3 = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT WHERE FRIGHT >= {1} AND FRIGHT <= {2}", text2, num4, num5);
 			list.Add(new SqlObject(text3, new List<SqlParam>()));
-			if (num2 < num3)
+			if (num2 < num4)
 			{
 				// On a leftward move, the nodes from the subtree's new start up to its old start
 				// move right by the subtree width.
