@@ -67,9 +67,9 @@ namespace Kingdee.BOS.App.Core
             // one-element batch.
             var objects = new DynamicObject[] { obj };
             OperateOption operateOption = OperateOption.Create();
-            // SetIgnoreWarning(false) runs whatever ignoreWarning the caller passed, so warnings
-            // from the save still apply.
-            operateOption.SetIgnoreWarning(false);
+            // SetIgnoreWarning runs whatever ignoreWarning the caller passed, so warnings
+            // from the save apply only when it is false.
+            operateOption.SetIgnoreWarning(ignoreWarning);
 
             AbstractSave save = new SysParaSave(ctx);
             save.Initialize(info, fo.Operation, operateOption);
@@ -80,9 +80,9 @@ namespace Kingdee.BOS.App.Core
             IOperationResult result = save.Excute(objects);
 
 
-            // Only a save at organisation 0 pushes the controlled fields down; saves for a
+            // Only a successful save at organisation 0 pushes the controlled fields down; saves for a
             // specific organisation never trigger the push.
-            if (orgId == 0)
+            if (orgId == 0 && result.IsSuccess)
             {
                 SynFieldValue(ctx, info, obj, parameterObjId);
             }
@@ -457,9 +457,9 @@ namespace Kingdee.BOS.App.Core
         public Dictionary<string, object> GetParamterWithConfig(Context ctx, long orgId, long acctBookId, string parameterObjId, Dictionary<string, string> paramNameConfigKeyMapList, long acctpolicyID = 0)
         {
             var resultList = new Dictionary<string, object>();
-            // The existence check always uses accounting policy 0, while the value read below uses
-            // acctpolicyID, so the two can look at different rows.
-            var existParams = IsParamterXMLExist(ctx, orgId, acctBookId, parameterObjId, paramNameConfigKeyMapList.Keys.ToList(), 0);
+            // The existence check uses the same acctpolicyID as the value read below, so the two
+            // look at the same row.
+            var existParams = IsParamterXMLExist(ctx, orgId, acctBookId, parameterObjId, paramNameConfigKeyMapList.Keys.ToList(), acctpolicyID);
             foreach (var item in existParams)
             {
                 if (item.Value)
