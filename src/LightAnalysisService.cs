@@ -260,8 +260,8 @@ namespace Kingdee.BOS.App.Core
 				// With a forwarded scheme, web ports are mapped to the analytics ports: http or
 				// :80 becomes :1800, and https or :443 becomes :1950. The https check runs second,
 				// so it wins when the scheme is https but the port is :80. With no forwarded
-				// scheme, the port is always forced to :1800, which overrides PublishPort and the
-				// request port computed above.
+				// scheme, only :80 and :443 are mapped, so PublishPort and the request port
+				// computed above are otherwise kept.
 				if (!string.IsNullOrEmpty(text5))
 				{
 					if (StringUtils.EqualsIgnoreCase(text5, "http") || text3 == ":80")
@@ -279,7 +279,14 @@ namespace Kingdee.BOS.App.Core
 				}
 				else
 				{
-					text3 = ":1800";
+					if (text3 == ":80")
+					{
+						text3 = ":1800";
+					}
+					if (text3 == ":443")
+					{
+						text3 = ":1950";
+					}
 				}
 				qingHostUrl = string.Format("{0}://{1}{2}{3}", new object[]
 				{
