@@ -97,12 +97,12 @@ namespace Kingdee.BOS.App.Core
 
         public DynamicObjectCollection GetData(Context ctx, string tableName, int startRow, int endRow, string orderInfo = null)
         {
-            return this.GetData(ctx, tableName, startRow, endRow, null, null);
+            return this.GetData(ctx, tableName, startRow, endRow, null, orderInfo);
         }
 
         public DynamicObjectCollection GetData(Context ctx, List<SqlParam> sqlParams, string tableName, int startRow, int endRow, string orderInfo = null)
         {
-            return this.GetData(ctx, sqlParams, tableName, startRow, endRow, null, null);
+            return this.GetData(ctx, sqlParams, tableName, startRow, endRow, null, orderInfo);
         }
 
         public DynamicObjectCollection GetData(Context ctx, string tableName, int startRow, int endRow, DynamicObjectType dt, string orderInfo = null)
@@ -328,7 +328,7 @@ namespace Kingdee.BOS.App.Core
                         }
                         item.cls = "parentnode";
                         item.parentid = DBReaderUtils.GetValue<string>(reader, "FParentID");
-                        item.children = null;
+                        item.children = new List<TreeNode>();
                         dictionary.Add(item.id, item);
                     }
                 }
