@@ -56,9 +56,10 @@ namespace Kingdee.BOS.App.Core
                 long userId = ObjectUtils.Object2Int64(extendedDataEntity.DataEntity["FUserId_Id"], 0);
                 int wfSendAccount = ObjectUtils.Object2Int(extendedDataEntity.DataEntity["FWFSendAccount_Id"], 0);
 
-                // Any existing row for the same user and send account is reported, including the
-                // row being saved again.
-                if (this.IsExists(userId, wfSendAccount))
+                long id = ObjectUtils.Object2Int64(extendedDataEntity.DataEntity["Id"], 0);
+                // Any other existing row for the same user and send account is reported; the
+                // row being saved again is not counted.
+                if (this.IsExists(userId, wfSendAccount, id))
                 {
                     var errorInfo = new ValidationErrorInfo("Id", identifier, extendedDataEntity.DataEntityIndex, extendedDataEntity.DataEntityIndex, identifier, errMsg, errMsg);
                     validateContext.AddError(extendedDataEntity.DataEntity, errorInfo);
@@ -66,12 +67,12 @@ namespace Kingdee.BOS.App.Core
             }
         }
 
-        private bool IsExists(long userId, int wfSendAccount)
+        private bool IsExists(long userId, int wfSendAccount, long id)
         {
-            string sql = @"SELECT FID FROM T_BAS_MAILSENDACCOUNT WHERE FUSERID=@FUSERID AND FWFSENDACCOUNT=@FWFSENDACCOUNT";
+            string sql = @"SELECT FID FROM T_BAS_MAILSENDACCOUNT WHERE FUSERID=@FUSERID AND FWFSENDACCOUNT=@FWFSENDACCOUNT AND FID<>@FID";
 
             // An FID of 0 or no row reads as not existing.
-            return DBUtils.ExecuteScalar<int>(this.Context, sql, 0, new SqlParam("FUSERID", KDDbType.Int64, userId), new SqlParam("FWFSENDACCOUNT", KDDbType.Int32, wfSendAccount)) > 0;
+            return DBUtils.ExecuteScalar<int>(this.Context, sql, 0, new SqlParam("FUSERID", KDDbType.Int64, userId), new SqlParam("FWFSENDACCOUNT", KDDbType.Int32, wfSendAccount), new SqlParam("FID", KDDbType.Int64, id)) > 0;
         }
     }
 }
