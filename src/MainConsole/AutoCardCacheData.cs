@@ -312,10 +312,19 @@ namespace Kingdee.BOS.App.Core.MainConsole
                     schemaId = cardItem.SchemaId;
                 }
                 // The context's UserId is switched to the card owner so the row count is taken for
-                // that user. The change stays on the shared context for the rest of this run.
+                // that user. The original value is put back once the count is taken.
+                var originalUserId = ctx.UserId;
                 ctx.UserId = cardItem.UserId;
-                 //当前平台和网控台的快捷方案还是有区别，暂时只考虑取方案中的FormId和FormSchemaId字段构造弹性域，再获取数据总行数
-                int rowCount = GetListRowCount(ctx, schemas[0]["FormId_Id"].ToString(), schemaId);
+                int rowCount;
+                try
+                {
+                    //当前平台和网控台的快捷方案还是有区别，暂时只考虑取方案中的FormId和FormSchemaId字段构造弹性域，再获取数据总行数
+                    rowCount = GetListRowCount(ctx, schemas[0]["FormId_Id"].ToString(), schemaId);
+                }
+                finally
+                {
+                    ctx.UserId = originalUserId;
+                }
                 //值对象ID为当前快捷方案的ID值、viceText即为总数
                 result = new JSONObject();
                 result["id"] = schemas[0]["Id"];
