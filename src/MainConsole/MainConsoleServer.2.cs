@@ -45,7 +45,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
                 from T_SEC_USERLATELYSEARCH ru 
 				inner join t_meta_objectType h on h.fid=ru.FFORMID
                 left join t_meta_consoleDetail a on ru.FCONSOLEDETAILID=a.FDETAILFUNCID 
-                left join t_meta_consoleDetail_L b on ru.FCONSOLEDETAILID=b.FDETAILFUNCID
+                left join t_meta_consoleDetail_L b on ru.FCONSOLEDETAILID=b.FDETAILFUNCID and b.FLOCALEID={0}
                 left join t_meta_consoleDetail_L b2 on ru.FCONSOLEDETAILID = b2.FDETAILFUNCID and b2.FLOCALEID = 2052
 				left join t_meta_consoleSubFunc c on a.fsubfuncid = c.fsubfuncid
 				inner join t_meta_consoleSubFunc_L d on c.FSubFuncID = d.Fsubfuncid  and d.FLOCALEID={0}
@@ -53,7 +53,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
                 INNER JOIN T_META_SUBSYSTEM S ON c.FSUBSYSTEMID=S.FID 
                 INNER JOIN T_META_SUBSYSTEM_L SL on S.FID=SL.FID and SL.FLOCALEID={0}
                 INNER JOIN T_META_TOPCLASS_L tc ON S.FTOPCLASSID=tc.FTOPCLASSID and tc.FLOCALEID={0}
-                where b.FLOCALEID={0} and ru.FSOURCETYPE=0 and ru.FUSERID={1} and (b.fname is not null or b2.fname is not null) order by isrecentmenu desc,SEARCHDATE desc, Fnumber  ", ctx.UserLocale.LCID.ToString(), ctx.UserId);
+                where ru.FSOURCETYPE=0 and ru.FUSERID={1} and (b.fname is not null or b2.fname is not null) order by isrecentmenu desc,SEARCHDATE desc, Fnumber  ", ctx.UserLocale.LCID.ToString(), ctx.UserId);
 			//移动端菜单包含全部
 			string mobileMenu = @"select a.FVisible,a.fDetailfuncid as fid, a.fsubfuncid as fnodeparent, 2 as fnodeLevel, 
                 case when b.fname is null then b2.fname else b.fname end fname, a.Fnumber as FNUMBER,
