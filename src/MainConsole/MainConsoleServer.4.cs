@@ -76,7 +76,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
                         // "yyyyMM" keys from the first pass. Six-character values such as "202411"
                         // pass through unchanged.
                         yearMonth = monthhh.Length == 5 ? monthhh.Insert(4, "0") : monthhh;                        
-                        minutes = (int)Math.Ceiling(Convert.ToInt32(row["Duration"].ToString()) * 1.0 / 60);
+                        minutes = Convert.ToInt32(row["Duration"].ToString());
                         //月最大值720分钟
                         minutes = minutes > 720 ? 720 : minutes;
                         durationOnLine[yearMonth] = minutes as int? ?? 0;
