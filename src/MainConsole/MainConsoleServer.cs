@@ -210,7 +210,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
                 // excluded.
                 sql = String.Format(
                         @"select -1 as FVisible,a.fsubfuncid as fid, '0' as fnodeparent, 
-                1 as fnodeLevel,case when b.fname is null then b2.fname else b.fname end fname, a.Fnumber as fnumber ,a.fseq,'*' as fobjectid,'*' as fpermissionitemid,N'' AS FCUSTOMPARAMS,' ' as FAuthPMObjectTypeid,-1 as FModelTypeID
+                1 as fnodeLevel,case when b.fname is null then b2.fname else b.fname end fname, a.Fnumber as fnumber ,a.fseq,'*' as fobjectid,'*' as fpermissionitemid,N'' AS FCUSTOMPARAMS,' ' as FAuthPMObjectTypeid,-1 as FModelTypeID,0 as ishasfuncion
                 from {0} a left join {1} b
                 on a.FSubFuncID = b.Fsubfuncid and b.flocaleid = @flocaleid
                 left join {1} b2 on a.FSubFuncID = b2.FSubFuncID and b2.flocaleid = {4}
@@ -218,7 +218,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
                 and (b.fname is not null or b2.fname is not null)                
                 union
                 select a.FVisible,a.fDetailfuncid as fid,a.fsubfuncid as fnodeparent, 2 as fnodeLevel, case when b.fname is null then b2.fname else b.fname end fname,a.Fnumber as fnumber,a.fseq,
-                a.fobjectid,a.fpermissionitemid,a.FCUSTOMPARAMS,a.FAuthPMObjectTypeid,h.FModelTypeID
+                a.fobjectid,a.fpermissionitemid,a.FCUSTOMPARAMS,a.FAuthPMObjectTypeid,h.FModelTypeID,0 as ishasfuncion
                 from {2} a left join {3} b
                 on a.FDetailFuncID = b.FDetailfuncid and b.flocaleid = @flocaleid
                 left join {3} b2 on a.FDetailFuncID = b2.FDetailfuncid and b2.flocaleid = {4}
