@@ -79,16 +79,15 @@ namespace Kingdee.BOS.App.Core
                             DisassemblyQtyField disaField = field as DisassemblyQtyField;
                             string disaCntlFldAction = disaField.DisassemblyControlFieldAction;
                             Field disaActionField = info.GetField(disaCntlFldAction);
-                            // Head and sub-head quantities are overwritten with the split's
-                            // control-field value, not added, so with several splits of one
-                            // original the last one wins.
+                            // Head and sub-head quantities accumulate: the split's control-field
+                            // value is added to the original's quantity.
                             if (entity is HeadEntity  || entity is SubHeadEntity)
                             {
                                 DynamicObject draHeadDy = srcDy[entityKey] as DynamicObject;
                                 DynamicObject disHeadDy = targetDy[entityKey] as DynamicObject;
                                 decimal disContriValue = Convert.ToDecimal(disaActionField.DynamicProperty.GetValue(draHeadDy));
                                 decimal disQtyValue = Convert.ToDecimal(field.DynamicProperty.GetValue(disHeadDy));
-                                field.DynamicProperty.SetValue(disHeadDy, disContriValue);
+                                field.DynamicProperty.SetValue(disHeadDy, disContriValue + disQtyValue);
                             }
                             else
                             {
@@ -99,6 +98,10 @@ namespace Kingdee.BOS.App.Core
                                     decimal draQty = Convert.ToDecimal(disaActionField.DynamicProperty.GetValue(draEntryDy));
                                     // SrcEntityDisa is read as "<original id>_<original entry
                                     // id>"; a value without an underscore throws at arrBt[1].
+                                    if (draEntryDy["SrcEntityDisa"] == null)
+                                    {
+                                        continue;
+                                    }
                                     string bt = draEntryDy["SrcEntityDisa"].ToString();
                                     string[] arrBt = bt.Split('_').ToArray();
                                     string OldEntryId = arrBt[1];
@@ -160,7 +163,10 @@ namespace Kingdee.BOS.App.Core
                         {
                             disaKeyParents = new List<DynamicObject>();
                         }
-                        disaKeyParents.Add(srcDy);
+                        if (!disaKeyParents.Contains(srcDy))
+                        {
+                            disaKeyParents.Add(srcDy);
+                        }
                         copySrcDic[srcEntityDisaValue.ToString()] = disaKeyParents;
                         // One link per record is enough to group it, so the remaining fields are
                         // skipped.
@@ -189,7 +195,10 @@ namespace Kingdee.BOS.App.Core
                                     disaKeyParents = new List<DynamicObject>();
                                     copySrcDic[btValueStr.ToString()] = disaKeyParents;
                                 }
-                                disaKeyParents.Add(srcDy);
+                                if (!disaKeyParents.Contains(srcDy))
+                                {
+                                    disaKeyParents.Add(srcDy);
+                                }
 
                                 // The first linked entry decides the group; a record whose entries
                                 // point to different originals is filed under the first only.
