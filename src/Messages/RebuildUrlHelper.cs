@@ -31,7 +31,7 @@ namespace Kingdee.BOS.App.Core.Messages
             // as one query value.
             string base64Url = Convert.ToBase64String(HttpUtility.UrlDecodeToBytes(url));
             string pathAndQuery = HttpUtility.UrlEncode(url.Replace(cloudServiceHost, ""), System.Text.Encoding.UTF8);
-            string p = string.Format("originalurl={0}&pathandquery={1}&appid={2}&push={3}", base64Url, pathAndQuery, appId, 1);
+            string p = string.Format("originalurl={0}&pathandquery={1}&appid={2}&push={3}", HttpUtility.UrlEncode(base64Url), pathAndQuery, appId, 1);
             var managerUrl = Contracts.ServiceFactory.GetService<IThirdPartySystemService>(ctx).GetManagerUrl(ctx);
             // With no manager URL configured, the link comes back unchanged.
             if (managerUrl != null)
