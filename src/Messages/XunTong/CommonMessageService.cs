@@ -755,7 +755,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             rs.error = result.error;
             // The result's data is converted to text for the caller, so callers receive a string
             // regardless of its original type.
-            rs.data = result.data.ToString();
+            rs.data = result.data != null ? result.data.ToString() : null;
             return rs;
         }
 
