@@ -246,10 +246,9 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                     messageModel = MessageModelEnum.Image;
                 }
                 //专业版支持业务中心私有化部署
-                if (_xunTongConfig["FIsPrivate"] != null)
+                if (_isPrivate)
                 {
-                    bool isSupportPirvate = false;
-                    bool.TryParse(_xunTongConfig["FIsPrivate"].ToString(), out isSupportPirvate);
+                    bool isSupportPirvate = _isPrivate;
                     if (isSupportPirvate && message.Todo == 1)
                     {
                         content.Add("todoPriStatus", "undo");
