@@ -218,6 +218,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                 {
                     string SendInfo = string.Empty;
                     bool IsSuccess = true;
+                    bool resent = false;
                     // The state is checked per receiver; SendInfo keeps only the last receiver's
                     // check text, which becomes the error info of the row.
                     foreach (string ss in users)
@@ -239,10 +240,11 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                                 {
                                     msg.isSuccess = IsSuccess;
                                 }
-                                else
+                                else if (!resent)
                                 {
                                     // IsBackMsg marks the resend so SaveXunTongLogInfo does not
                                     // write a second send log for it.
+                                    resent = true;
                                     msg.IsBackMsg = true;
                                     XunTongErrorLogService errService = new XunTongErrorLogService(ctx);
                                     errService.XuntongRepeatSendMessage(ctx, msg);
