@@ -313,8 +313,12 @@ namespace Kingdee.BOS.App.Core.Messages
 
             XTSendResult gerreceiveresult = GetReceiveUsers(ctx, message);
             // SendMsgByNewWay receives sendResult rather than gerreceiveresult, so the receiver
-            // lookup only converts message.Users in place. Its own failure does not stop this
-            // method.
+            // lookup only converts message.Users in place. Its own failure is returned before
+            // any status change is sent.
+            if (!gerreceiveresult.IsSuccess)
+            {
+                return gerreceiveresult;
+            }
             bool isUnifiedProcess = XunTongMsgHelper.SendMsgByNewWay(ctx, message, sendResult, appId);
             if (!sendResult.IsSuccess)
             {
