@@ -303,9 +303,8 @@ namespace Kingdee.BOS.App.Core.MetaChange
 		/// <returns></returns>
 		public List<Kingdee.BOS.Core.Objects.Metadata.MetaChangeModel> AnalysisConflictList(List<MetaChangeModel> allChanges)
 		{
-			// One result entry is added for every input model, including allChanges[0] compared
-			// with itself. So the output count always equals the input count once there are at
-			// least two models.
+			// One result entry is added for every input model after allChanges[0]. So the output
+			// count is one less than the input count once there are at least two models.
 			List<MetaChangeModel> conflictList = new List<MetaChangeModel>();
 			// With fewer than two change sets there is nothing to compare, so an empty list is
 			// returned rather than null.
@@ -329,7 +328,7 @@ namespace Kingdee.BOS.App.Core.MetaChange
 				}
 				baseChangeDic[key] = item;
 			}
-			for (int i = 0; i < allChanges.Count; i++)
+			for (int i = 1; i < allChanges.Count; i++)
 			{
 				MetaChangeModel compareChange = allChanges[i];
 				Dictionary<string, ElementChangeModel> compareDic = new Dictionary<string, ElementChangeModel>();
@@ -354,7 +353,7 @@ namespace Kingdee.BOS.App.Core.MetaChange
 					if (compareDic.ContainsKey(key.Key))
 					{
 						// A change is recorded when IsMetaChangeModelEqual returns false. That
-						// covers two cases: both values null, or both non-null and different
+						// covers two cases: exactly one value null, or both non-null and different
 						// ignoring case.
 						if (!IsMetaChangeModelEqual(key.Value, compareDic[key.Key]))
 						{
@@ -369,19 +368,19 @@ namespace Kingdee.BOS.App.Core.MetaChange
 
 		private bool IsMetaChangeModelEqual(ElementChangeModel baseObj, ElementChangeModel curObj)
 		{
-			// Both null returns false. Exactly one null returns true. Otherwise the values are
+			// Both null returns true. Exactly one null returns false. Otherwise the values are
 			// compared as strings, ignoring case, so "True" and "true" count as equal.
 			if (baseObj.BaseValue == null && curObj.Value == null)
 			{
-				return false;
+				return true;
 			}
 			else if (baseObj.BaseValue == null && curObj.Value != null)
 			{
-				return true;
+				return false;
 			}
 			else if (baseObj.BaseValue != null && curObj.Value == null)
 			{
-				return true;
+				return false;
 			}
 			else
 			{
