@@ -744,14 +744,14 @@ namespace Kingdee.BOS.App.Core
         }
 
         /// <summary>
-        /// Form info is cached per area and form id. A form with no row is cached with an empty
+        /// Form info is cached per area, form id and locale. A form with no row is cached with an empty
         /// name, empty package id and model type 0, so later calls do not hit the database again.
         /// </summary>
         public FormInfo GetFormInfoByFormId(Context ctx, string formId)
         {
             string areaCacheKey = ctx.GetAreaCacheKey();
             string scopeKey = "MetaDataService";
-            string formInfocachekey = formId + "_FormInfo";
+            string formInfocachekey = formId + "_" + ctx.UserLocale.LCID + "_FormInfo";
             var cache = CacheUtil.GetCache(areaCacheKey, scopeKey, formInfocachekey);
             var objFormInfo = cache as FormInfo;
             if (objFormInfo != null)
@@ -1222,11 +1222,14 @@ WHERE l.FOBJECTID=@FOBJECTID ORDER BY l.FCREATETIME DESC";
         public string GetMetadataLogDetail(Context ctx, int pkId, int objectType)
         {
             // For object types 1 and 3 outside LCID 2052, the XML is stored per language, so the
-            // PK is looked up in the localized table by FPKID. Every other case reads the main
+            // PK is looked up in the localized table by FPKID. Other types outside LCID 2052 read
+            // the main row whose localized FPKID is the PK, and LCID 2052 reads the main
             // table by FID. A pk from GetMetadataLog must therefore be used with the same
             // objectType and locale.
             string sql = (objectType == 1 || objectType == 3) && ctx.UserLocale.LCID != 2052 ?//表单元模型xml为多语言
                 "SELECT FKERNELXMLLANG AS XML FROM T_BAS_METADATALOG_L WHERE FPKID=@PK" :
+                ctx.UserLocale.LCID != 2052 ?
+                "SELECT l.FKERNELXML AS XML FROM T_BAS_METADATALOG l INNER JOIN T_BAS_METADATALOG_L ll ON l.FID=ll.FID WHERE ll.FPKID=@PK" :
                 "SELECT FKERNELXML AS XML FROM T_BAS_METADATALOG WHERE FID=@PK";
 
             var sqlParams = new List<SqlParam>() {new SqlParam("@PK", KDDbType.Int32, pkId)};
@@ -1379,7 +1382,7 @@ WHERE l.FOBJECTID=@FOBJECTID ORDER BY l.FCREATETIME DESC";
 
             // The base form is loaded with bRuntime false, and each extension below is loaded the
             // same way, so both sides of the comparison are read in the same mode.
-            var metaData = Load(ctx, formId, false) as FormMetadata;
+            var metaData = Load(ctx, para.BaseObjectId, false) as FormMetadata;
             if (metaData == null)
             {
                 return null;
