@@ -63,18 +63,18 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             return pkType;
         }
         /// <summary>
-        /// These columns are added as NOT NULL with no default, so the ALTER may be rejected when
-        /// the table already holds rows. FSID is always INT here, whatever the parent key type.
+        /// These columns are added as NOT NULL with a default of 0, so existing rows are filled.
+        /// FSID is always INT here, whatever the parent key type.
         /// </summary>
         internal static void GenAlertLinkTableSQL(DataTable tableSchema, string tableName, ref List<SqlObject> batchSQL)
         {
             if (!ExistsFieldInTableSchema(tableSchema, "FSTABLEID"))
             {
-                AddField(tableName, "FSTABLEID INT NOT NULL", ref batchSQL);
+                AddField(tableName, "FSTABLEID INT NOT NULL DEFAULT(0)", ref batchSQL);
             }
             if (!ExistsFieldInTableSchema(tableSchema, "FSID"))
             {
-                AddField(tableName, "FSID INT NOT NULL", ref batchSQL);
+                AddField(tableName, "FSID INT NOT NULL DEFAULT(0)", ref batchSQL);
             }
         }
         /// <summary>
