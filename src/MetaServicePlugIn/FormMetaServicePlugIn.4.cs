@@ -314,7 +314,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                     val.Value = defaultBillTypeInfo["Id"].ToString();
                     billTypeFiled.DefValue = val;
                 }
-                billTypeFiled.BillTypeInfo = ret.ToList();
+                billTypeFiled.BillTypeInfo = ret != null ? ret.ToList() : new List<DynamicObject>();
                 // The field's current DefValue is cached together with the list, so a later cache
                 // hit restores the same default.
                 SetBillTypeToCache(metaVer, businessInfo.GetForm().Id, billTypeFiled.BillTypeInfo, billTypeFiled.DefValue);
