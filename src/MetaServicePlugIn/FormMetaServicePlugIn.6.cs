@@ -353,9 +353,19 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 // FuncId carries over from the in-memory items.
                 ObjectFuncInterfaces funcInterfaces = (ObjectFuncInterfaces)enumDataReader.LoadSingle(sourceObjForm.Id, OrmUtils.GetDataEntityType(typeof(ObjectFuncInterfaces)));
                 enumDataReader = null;
+                if (funcInterfaces == null)
+                {
+                    var funcDataType = OrmUtils.GetDataEntityType(typeof(ObjectFuncInterfaces));
+                    funcInterfaces = (ObjectFuncInterfaces)funcDataType.CreateInstance();
+                    funcDataType.PrimaryKey.SetValue(funcInterfaces, sourceObjForm.Id);
+                }
 
                 foreach (var item in sourceObjForm.FuncInterfaces.Items)
                 {
+                    if (funcInterfaces.Items.Any(p => object.Equals(p.FuncId, item.FuncId)))
+                    {
+                        continue;
+                    }
                     ObjectFuncInterfaceItem funcItem = new ObjectFuncInterfaceItem();
                     funcItem.FuncId = item.FuncId;
                     funcItem.EntryId = SequentialGuid.NewGuid().ToString();
