@@ -229,7 +229,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                     // From each combined field, only its first lookup-typed sub-field is added;
                     // any later lookup sub-fields are not linked here.
                     Field refField = combinedField.CombinedInfo.Fields.Where(bf => bf is ILookUpField).FirstOrDefault();
-                    if (refField != null)
+                    if (refField != null && ((ILookUpField)refField).LookUpObject != null)
                     {
                         fieldList.Add(refField);
                     }
@@ -243,8 +243,8 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 {
                     //外部的属性，或自身的属性是基础资料类型
                     lookUpField = item as ILookUpField;
-                    // A combined sub-field is assumed to have a non-null LookUpObject, since that
-                    // is dereferenced here without a check.
+                    // Every field here, combined sub-fields included, has a non-null LookUpObject,
+                    // so it is dereferenced here without a check.
                     string tmpFormId = lookUpField.LookUpObject.FormId;
                     if (item is AssistantField)
                     {
