@@ -404,7 +404,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             // adds "fname" under the field's lowercased key. Text with no '=' or with several '='
             // adds nothing.
             string[] splits = express.Split('=');
-            if (splits.Length == 2)
+            if (field != null && splits.Length == 2)
             {
                 string value = splits[1].Trim();
                 // With exactly one dot, the part after it is taken. Otherwise the first segment is
