@@ -82,7 +82,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         /// <summary>
         /// Keys read here must match the ones GetResourceData writes for a name to round-trip; the
-        /// state and link suffixes used here are "BillName" and "PathName".
+        /// state and link suffixes used here are "StateName" and "LinkName".
         /// </summary>
         private void LoadResource(StateTrackerElement tracker, ResourceData resource, int localeId)
         {
@@ -91,13 +91,13 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
             foreach (var state in tracker.States)
             {
-                resKey = GetResKey("1", state.Id, "BillName");
+                resKey = GetResKey("1", state.Id, "StateName");
                 state.Name[localeId] = resource.GetResourceValue(resKey);
             }
 
             foreach (var link in tracker.Links)
             {
-                resKey = GetResKey("1", link.Id, "PathName");
+                resKey = GetResKey("1", link.Id, "LinkName");
                 link.Name[localeId] = resource.GetResourceValue(resKey);
             }
         }
