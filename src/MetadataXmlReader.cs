@@ -718,7 +718,10 @@ namespace Kingdee.BOS.App.Core
 					}
 					else if (MetadataProviderFactory.FromProvider(id))
 					{
-						this.LoadEmbedRefObject(id, null, runtime, getBaseObject, modeltypeId, isLoadSubObject, abstractBusinessMetadata, metaDataLoadService);
+						lock (abstractBusinessMetadata)
+						{
+							this.LoadEmbedRefObject(id, null, runtime, getBaseObject, modeltypeId, isLoadSubObject, abstractBusinessMetadata, metaDataLoadService);
+						}
 						result = abstractBusinessMetadata;
 					}
 					else
