@@ -167,6 +167,7 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
                 else if (fids.Length < 500)
                 {
                     string sqlWithCardinality = StringUtils.GetSqlWithCardinality(fids.Length, "@FBILLID", 2, true);
+                    sqlParam.Add(new SqlParam("@FBILLID", KDDbType.udt_varchartable, fids));
                     querySql += string.Format(" INNER JOIN {0} T1 ON (T1.FID = t0.FBILLID) WHERE T0.FOBJECTTYPEID = @FOBJECTTYPEID AND T0.FWBRuleId = @FWBRuleId ", sqlWithCardinality);
                 }
                 else
