@@ -775,37 +775,13 @@ namespace Kingdee.BOS.App.Core
                     fright = 1;
                 }
             }
-            // This branch condition decides direction and must match the conditions at 738 and
-            // 755. If only one of them changes, the counted span and the applied shift disagree.
-            if (fright < ppkfright)
-            {
-                // Counts the nodes lying between the new parent's left value and the moved node's
-                // left value. That span is what the subtree jumps over when it moves down.
-                strSql=string.Format("SELECT ISNULL(COUNT(1), 0) FROM {0} WHERE FLEFT > {1} AND FLEFT < {2}", strTVRelation, fleft, edfleft);
-            }
-            else
-            {
-                // Counts the nodes between the moved subtree's right value and the new parent's
-                // right value. That span is what the subtree jumps over when it moves up.
-                strSql = string.Format("SELECT ISNULL(COUNT(1), 0) FROM {0} WHERE FLEFT > {1} AND FLEFT < {2}", strTVRelation, edfright, fright);
-            }
-            dtRelationDt = DBUtils.ExecuteDataSet(ctx, strSql).Tables[0];
-
+            // When the new parent's right value is below the moved node's left value, the subtree
+            // moves toward lower numbers, just after the new parent's left value, so the shift is
+            // negative. Otherwise it moves toward higher numbers, just before the new parent's
+            // right value. Example: a subtree at 2..3 moved under a following sibling at 4..7
+            // shifts by 3, to 5..6, while the sibling becomes 2..7.
             //临时变量，避免定位时被搬走的部分影响
-            long leftrowNum=0;
-
-            if (dtRelationDt!=null && dtRelationDt.Rows.Count>0)
-            {
-                // Each node in the counted span holds two numbers, so the shift is count*2+1.
-                // Example: 3 nodes give a shift of 7.
-                leftrowNum=Convert.ToInt64(dtRelationDt.Rows[0][0])*2+1;
-            }
-            // When the new parent's right value is below the old parent's, the subtree moves
-            // toward lower numbers, so the shift is negative.
-            if (fright < ppkfright)
-            {
-                leftrowNum = -leftrowNum;
-            }
+            long leftrowNum = fright < edfleft ? fleft + 1 - edfleft : fright - 1 - edfright;
             long tempedfromleft = edfleft + leftrowNum;
             long tempedfromright = edfright + leftrowNum;
             //分支结构要替换的差值
@@ -824,7 +800,7 @@ namespace Kingdee.BOS.App.Core
             // negated here along with every descendant's.
             strSql = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT WHERE FRIGHT >= {1} AND FRIGHT <= {2}", strTVRelation, edfleft, edfright);
             sqlList.Add(new SqlObject(strSql, new List<SqlParam>()));
-            if (fright < ppkfright)
+            if (fright < edfleft)
             {
                 // Opens room below the old position. Nodes from the target start up to the
                 // subtree's old left value move up by the subtree width.
