@@ -92,11 +92,11 @@ namespace Kingdee.BOS.App.Core
             }
             else
             {
-                // In the CONNECT BY form, FREPORTTYPE is applied only in START WITH, so deeper
-                // levels are not filtered by report type the way the CTE branch filters them.
+                // In the CONNECT BY form, FREPORTTYPE is applied in both START WITH and CONNECT BY, so
+                // deeper levels are filtered by report type the way the CTE branch filters them.
                 sql = string.Format(@"/*dialect*/SELECT s.FEMPINFOID,LEVELPOST,O.FENTRYID AS OPERATORID
                         FROM ( SELECT FPOSTID,FSUPERIORPOST,level AS LEVELPOST FROM T_ORG_POSTREPORTLINE     
-                        CONNECT BY PRIOR  FPOSTID =FSUPERIORPOST
+                        CONNECT BY PRIOR  FPOSTID =FSUPERIORPOST AND FREPORTTYPE='{1}'
                           START WITH FSUPERIORPOST IN ({0}) AND FREPORTTYPE='{1}') D
                        INNER JOIN T_BD_STAFF S ON D.FPOSTID = S.FPOSTID inner join T_BD_OPERATORENTRY O ON S.FSTAFFID=O.FSTAFFID AND S.FDOCUMENTSTATUS = 'C' AND S.FFORBIDSTATUS = 'A'"
               , postCodes, (reportType ?? string.Empty).Replace("'", "''"));
