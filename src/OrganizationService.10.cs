@@ -294,19 +294,19 @@ namespace Kingdee.BOS.App.Core
                 {
                     result.needAllocate = false;
                     string message = string.Format(ResManager.LoadKDString("物料编码{0}在源组织下单据状态不是【已审核】，不能进行分配操作。", "002002030041963", SubSystemType.BOS, new object[0]), item.Value);
-                    result.dicErrorMessages.Add(item.Key, message);
+                    if (!result.dicErrorMessages.ContainsKey(item.Key)) result.dicErrorMessages.Add(item.Key, message);
                 }
                 if (checkInfos.DestOrgForbidNumbers.Contains(item.Value))
                 {
                     result.needAllocate = false;
                     string message = string.Format(ResManager.LoadKDString("物料编码{0}在当前主业务组织下已存在，但状态为【禁用】，无法粘贴。", "002002000021876", SubSystemType.BOS, new object[0]), item.Value);
-                    result.dicErrorMessages.Add(item.Key, message);
+                    if (!result.dicErrorMessages.ContainsKey(item.Key)) result.dicErrorMessages.Add(item.Key, message);
                 }
                 if (checkInfos.DestOrgNotAuditNumbers.Contains(item.Value))
                 {
                     result.needAllocate = false;
                     string message = string.Format(ResManager.LoadKDString("物料编码{0}在当前业务组织下已存在，但单据状态不是【已审核】，无法粘贴。", "002002000021877", SubSystemType.BOS, new object[0]), item.Value);
-                    result.dicErrorMessages.Add(item.Key, message);
+                    if (!result.dicErrorMessages.ContainsKey(item.Key)) result.dicErrorMessages.Add(item.Key, message);
                 }
             }
             // Status errors are reported before missing numbers are looked for. A forbidden row
@@ -339,7 +339,7 @@ namespace Kingdee.BOS.App.Core
                 {
                     if (materialNumbers.Contains(number))
                     {
-                        materialNumbers.Remove(number);
+                        materialNumbers.RemoveAll(n => n == number);
                     }
                 }
             }
@@ -423,7 +423,7 @@ namespace Kingdee.BOS.App.Core
             paramList.Add(new SqlParam("@FFORMID", KDDbType.AnsiString, formId));
             string cardinalitySql = StringUtils.GetSqlWithCardinality(ids.Count(), "@IDS", 2, false);
             HashSet<string> result = new HashSet<string>();
-            string querySql = string.Format("SELECT DISTINCT FSourceId FROM {0} T0 WHERE EXISTS (" + cardinalitySql + " WHERE b.FID=T0.FSourceId) and FFORMID = @FFORMID ", "T_ORG_BASEDATAALLOCATEENTRY");
+            string querySql = string.Format("SELECT DISTINCT FSourceId FROM {0} T0 WHERE EXISTS (" + cardinalitySql + " WHERE b.FID=T0.FSourceId) and FFORMID = @FFORMID ", string.IsNullOrWhiteSpace(tableName) ? "T_ORG_BASEDATAALLOCATEENTRY" : tableName);
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, querySql, paramList))
             {
                 while (reader.Read())
@@ -470,7 +470,7 @@ namespace Kingdee.BOS.App.Core
             paramList.Add(new SqlParam("@FFORMID", KDDbType.AnsiString, formId));
             string cardinalitySql = StringUtils.GetSqlWithCardinality(ids.Count(), "@IDS", 2, false);
             HashSet<string> result = new HashSet<string>();
-            string querySql = string.Format("SELECT DISTINCT FDestId FROM {0} T0 WHERE EXISTS (" + cardinalitySql + " WHERE b.FID=T0.FDestId) and FFORMID = @FFORMID ", "T_ORG_BASEDATAALLOCATEENTRY");
+            string querySql = string.Format("SELECT DISTINCT FDestId FROM {0} T0 WHERE EXISTS (" + cardinalitySql + " WHERE b.FID=T0.FDestId) and FFORMID = @FFORMID ", string.IsNullOrWhiteSpace(tableName) ? "T_ORG_BASEDATAALLOCATEENTRY" : tableName);
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, querySql, paramList))
             {
                 while (reader.Read())
