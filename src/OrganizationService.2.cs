@@ -251,8 +251,7 @@ namespace Kingdee.BOS.App.Core
 
             DBUtils.Execute(ctx, createTmpTableSql);
             DataTable orgTable = PrepareDataTable(ctx, tempTable);
-            // GetDatas returns null for an empty dictionary, so an empty useOrgDic would fail in
-            // the foreach below.
+            // GetDatas returns an empty array for an empty dictionary, so no rows are loaded.
             object[][] datas = GetDatas(orgTable, useOrgDic);
             orgTable.BeginLoadData();
 
@@ -300,6 +299,7 @@ namespace Kingdee.BOS.App.Core
                 }
             }
 
+            dbService.DeleteTemporaryTableName(ctx, new string[] { tempTable });
             return useOrgLockFields;
         }
 
@@ -307,7 +307,7 @@ namespace Kingdee.BOS.App.Core
         {
             if (useOrgDic.Count == 0)
             {
-                return null;
+                return new object[0][];
             }
             int count = 0;
             foreach (long createOrgId in useOrgDic.Keys)
