@@ -495,10 +495,9 @@ namespace Kingdee.BOS.App.Core
         {
             //获取sql语句
             string tableRelation = StringUtils.GetSqlWithCardinality(orgId.Distinct().Count(), "@FPARENTID", 1);
-            // Only enabled children (status 'A') are counted, and a parent is returned only when
-            // it has more than one of them. A parent with exactly one enabled child is not
-            // returned.
-            string sql = @" SELECT FPARENTID FROM T_ORG_ORGANIZATIONS WHERE EXISTS ( " + tableRelation + @"  WHERE b.FID=FPARENTID) AND FForbidStatus = 'A' GROUP BY FPARENTID HAVING COUNT (*) > 1";
+            // Only enabled children (status 'A') are counted, and a parent is returned when
+            // it has at least one of them.
+            string sql = @" SELECT FPARENTID FROM T_ORG_ORGANIZATIONS WHERE EXISTS ( " + tableRelation + @"  WHERE b.FID=FPARENTID) AND FForbidStatus = 'A' GROUP BY FPARENTID HAVING COUNT (*) > 0";
             List<long> result = new List<long>();
             using (var rd = DBUtils.ExecuteReader(ctx, sql, new SqlParam("@FPARENTID", KDDbType.udt_inttable, orgId.ToArray())))
             {
