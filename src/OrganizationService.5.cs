@@ -537,7 +537,11 @@ namespace Kingdee.BOS.App.Core
                             logAllocateRunStatus = "P";
                         }
                     }
-                    // saveRes is used here outside the null check above. Each validation error
+                    if (saveRes == null)
+                    {
+                        continue;
+                    }
+                    // A batch with no result adds no detail rows. Each validation error
                     // becomes one failed detail row, and its title and remark are cut to 500 and
                     // 2000 characters.
                     foreach (ValidationErrorInfo errorInfo in saveRes.ValidationErrors)
