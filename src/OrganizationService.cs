@@ -370,7 +370,7 @@ namespace Kingdee.BOS.App.Core
             string strSql = " SELECT TOP 2 1 FROM T_ORG_ORGANIZATIONS WHERE FPARENTID = @FPARENTID AND FFORBIDSTATUS = 'A' ";
             SqlParam[] sqlParams = new SqlParam[] { new SqlParam("@FPARENTID", DbType.Int64, orgId) };
             var dataObjColl = DBUtils.ExecuteDynamicObject(ctx, strSql, null, null, CommandType.Text, sqlParams);
-            if (dataObjColl.Count > 1)
+            if (dataObjColl.Count > 0)
             {
                 return true;
             }
