@@ -18,9 +18,9 @@ namespace Kingdee.BOS.App.Core.Parameter
         public static string GetProfileValue(Context ctx,string category, long orgId, long accountBookId, string key, long acctPolicyId, long acctSystemId)
         {
             string result;
-            // The cache key holds only the key, so category, org, account book, policy and system
-            // values that differ still share one cached entry per database.
-            string cacheKey = "SystemProfile_" + key;
+            // The cache key holds the category, org, account book, key, policy and system values,
+            // so each distinct row has its own cached entry per database.
+            string cacheKey = "SystemProfile_" + category + "|" + orgId + "|" + accountBookId + "|" + key + "|" + acctPolicyId + "|" + acctSystemId;
             object cacheValue = CacheUtil.GetCache(ctx.DBId, "Kingdee.BOS.App.Core.Parameter", cacheKey);
             if (cacheValue != null)
             {
