@@ -642,7 +642,7 @@ namespace Kingdee.BOS.App.Core
         {
             // 重新装载密码策略,目的是停止IsLock 参数"高级参数"-"允许N次登录失败后锁定帐号"=0时候计数
             PasswordPolicy _policy = GetInitPolicy(ctx);
-            if (_policy.EnableErrorLock == false)
+            if (_policy == null || _policy.EnableErrorLock == false)
                 return;
 
             user.ErrorCount++;
@@ -769,9 +769,9 @@ namespace Kingdee.BOS.App.Core
         /// <returns>true表示允许登录</returns>
         private bool CheckTimeLimitRule(Context ctx, User user)
         {
-            // The exemption tests ctx.UserId, the session's user id, not user.UserID.
+            // The exemption tests user.UserID, not ctx.UserId, the session's user id.
             // VerifyPassword only sets ctx.UserId after this check.
-            if (ctx.UserId == FormConst.AdministratorID)
+            if (user.UserID == FormConst.AdministratorID)
                 return true;
 
             string sqlApply = "SELECT FRULEID FROM T_SEC_TIMELIMITRULEAPPLY WHERE FUSERID={0}";
@@ -838,7 +838,7 @@ namespace Kingdee.BOS.App.Core
         /// <returns></returns>
         private bool CheckUserIsLockPolicy(Context ctx, PasswordPolicy _policy, User user, LoginResult verifyPassword)
         {
-            if (_policy.EnableErrorLock && user.IsLock)
+            if (_policy != null && _policy.EnableErrorLock && user.IsLock)
             {
                 if (_policy.EnableAutoUnlock)
                 {
@@ -910,7 +910,7 @@ namespace Kingdee.BOS.App.Core
         /// <returns></returns>
         private bool CheckPasswordPolicy(Context ctx, PasswordPolicy _policy, User user, LoginResult verifyPassword)
         {
-            if (ctx.UserId == FormConst.AdministratorID)
+            if (ctx.UserId == FormConst.AdministratorID || _policy == null)
                 return true;
 
             if (_policy.EnableValid && user.PwdValidDate != DateTime.MinValue) //启用了密码有效期 + 该用户的日期不是最小值
@@ -1081,8 +1081,8 @@ namespace Kingdee.BOS.App.Core
             LoginResult verifyPassword = new LoginResult();
             PasswordPolicy _policy = GetInitPolicy(ctx);
             #region 锁定
-            // A null policy reaches this call without a guard, so every step up to VerifyPWPolity
-            // reads _policy directly.
+            // A null policy is passed on; the steps before VerifyPWPolity skip their policy rules
+            // when it is null.
             if (!CheckUserIsLockPolicy(ctx, _policy, user, verifyPassword))
                 return verifyPassword;
             #endregion
