@@ -13,9 +13,8 @@ namespace Kingdee.BOS.App.Core.PathService
         /// <returns></returns>
         public string GetAppServerAssemblyPath()
         {
-            // MapPath resolves "Bin" against the current request's application, so this only works
-            // while HttpContext.Current is set.
-            return HttpContext.Current.Server.MapPath("Bin");
+            // Resolves "Bin" against the application's physical root, independent of the current request.
+            return System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, "Bin");
         }
 
         /// <summary>
