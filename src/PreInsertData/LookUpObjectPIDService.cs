@@ -80,9 +80,8 @@ namespace Kingdee.BOS.App.Core.PreInsertData
             if (!string.IsNullOrEmpty(formInfo.UseOrgFieldKey)
                 && businessInfo.GetField(formInfo.UseOrgFieldKey) != null)
             {
-                // This stores the field key itself, not the column name taken from the field as is
-                // done for number and name.
-                insertData.OrgFieldName = formInfo.UseOrgFieldKey;
+                // This stores the column name taken from the field, as is done for number and name.
+                insertData.OrgFieldName = businessInfo.GetField(formInfo.UseOrgFieldKey).FieldName;
             }
             if (!string.IsNullOrEmpty(formInfo.NameFieldKey) && businessInfo.GetField(formInfo.NameFieldKey) != null)
             {
