@@ -181,26 +181,25 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                 // entry rows are deleted and it is saved again from shipped data.
                 DynamicObject[] permissionObjDynamics = GetPermissionObjectData(ctx, paramObject.Id);
                 FormMetadata permissionObjMeta = GetFormMetadata(ctx, FormIdConst.SEC_PermissionObject);
-                if (!ListUtils.IsEmpty(permissionObjDynamics))
-                {
-                    SqlParam param = new SqlParam("@FITEMID", System.Data.DbType.AnsiString, paramObject.Id);
-                    using (KDTransactionScope scope = new KDTransactionScope(TransactionScopeOption.Required))
-                    {
-                        // Header and entry rows are deleted together in one transaction so no
-                        // entry rows are left without their header.
-                        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PermissionObject WHERE FITEMID =@FITEMID", param);
-                        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PermissionObjectEntry WHERE FITEMID =@FITEMID", param);
-                        scope.Complete();
-                    }
-                }
-
                 // A null build result stops here, before the merge below is reached.
                 DynamicObject dynamic = pObject.BuildDynamicObject(permissionObjMeta.BusinessInfo.GetDynamicObjectType());
                 if (dynamic == null)
                 {
                     return this._results;
                 }
-                service.Save(ctx, new DynamicObject[] { dynamic });
+                using (KDTransactionScope scope = new KDTransactionScope(TransactionScopeOption.Required))
+                {
+                    if (!ListUtils.IsEmpty(permissionObjDynamics))
+                    {
+                        SqlParam param = new SqlParam("@FITEMID", System.Data.DbType.AnsiString, paramObject.Id);
+                        // Header and entry rows are deleted together in one transaction so no
+                        // entry rows are left without their header.
+                        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PermissionObject WHERE FITEMID =@FITEMID", param);
+                        DBUtils.Execute(ctx, "DELETE FROM T_SEC_PermissionObjectEntry WHERE FITEMID =@FITEMID", param);
+                    }
+                    service.Save(ctx, new DynamicObject[] { dynamic });
+                    scope.Complete();
+                }
             }
 
             // This merge also runs after a full rebuild; the reload then finds every item already
@@ -208,7 +207,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
             paramObject = pObject as PermissionObject;
 
             //单据存在，操作新增
-            if (!StringUtils.IsEmpty(paramObject.Id))
+            if (paramObject != null && !StringUtils.IsEmpty(paramObject.Id))
             {
                 DynamicObject[] permissionObjDynamics = GetPermissionObjectData(ctx, paramObject.Id);
                 if (!ListUtils.IsEmpty(permissionObjDynamics))
