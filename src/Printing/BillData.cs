@@ -293,9 +293,9 @@ namespace Kingdee.BOS.App.Core.Printing
                         }
                         else
                         {
-                            // Any other source field type prints as empty text, not as its raw
-                            // value.
-                            value = "";
+                            // Any other source field type prints its raw value, or empty text
+                            // when the value is null.
+                            value = value ?? "";
                         }
                     }
                 }
