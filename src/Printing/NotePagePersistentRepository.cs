@@ -258,14 +258,14 @@ namespace Kingdee.BOS.App.Core.Printing
             string[] taskIdParams = taskIdList.ToArray();
             StringBuilder sql = new StringBuilder("SELECT FEntryId AS FTaskId, Max(FSeq) as FSeq FROM T_BOS_PRINTTASKDETAIL TPage ");
             List<SqlParam> inputParams = new List<SqlParam>();
-            // A single id uses a plain equality filter. Between 2 and 499 ids are joined through a
+            // A single id uses a plain equality filter. Two or more ids are joined through a
             // generated table parameter, so the SQL text does not grow with the list.
             if (taskIdParams.Length == 1)
             {
                 sql.Append(" WHERE FENTRYID=@FENTRYID");
                 inputParams.Add(new SqlParam("@FENTRYID", KDDbType.StringNVarChar, taskIdList[0]));
             }
-            else if (taskIdParams.Length < 500)
+            else
             {
                 string paramName = "@FID";
                 string sqlWithCardinality = StringUtils.GetSqlWithCardinality(taskIdParams.Length, paramName, 2);
