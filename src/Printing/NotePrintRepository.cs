@@ -24,7 +24,7 @@ namespace Kingdee.BOS.App.Core.Printing
         private Dictionary<string, string> AllTmeplateObj;
         private IDynamicFormView dynamicFormView;
         /// <summary>
-        /// The view is built on first use and then reused for later calls on this repository. It
+        /// The view is built on first use and then reused until the form metadata is loaded again. It
         /// stays null while FormMetadata is null, or when the factory fails.
         /// </summary>
         private IDynamicFormView DynamicFormView
@@ -77,6 +77,7 @@ namespace Kingdee.BOS.App.Core.Printing
             // This field is set once per request and read later by FormId, CreateView and
             // CopyAndPreparePrintData, so it must be loaded before any item is processed.
             FormMetadata = new MetaDataService().Load(Ctx, pageGenerateParam.FormId, true) as FormMetadata;
+            dynamicFormView = null;
             if (FormMetadata == null || FormMetadata.BusinessInfo == null || FormMetadata.BusinessInfo.GetForm() == null)
             {
                 return new ResultInfo<List<JSONObject>>(string.Format("MetaData is Null(FormId is {0})", pageGenerateParam.FormId), null, false);
