@@ -383,7 +383,7 @@ namespace Kingdee.BOS.App.Core.Printing
             // row with a null task id.
             string qrySql = @"SELECT T.FID,TL.FPRINTTASKID FROM T_BOS_MoveRptBookPrint T
 LEFT JOIN T_BOS_MoveRptBookEntry TL ON T.FID = TL.FID
-WHERE FCREATEDATE < @FCREATEDATE  AND FCLEARSTATUS = 1";
+WHERE FCREATEDATE < @FCREATEDATE  AND FCLEARSTATUS <> '1'";
 
             SqlParam para = new SqlParam("@FCREATEDATE", KDDbType.DateTime, clearData);
             List<int> delFIDs = new List<int>( );
