@@ -519,7 +519,7 @@ namespace Kingdee.BOS.App.Core.Printing
             {
                 OnlyPrintOnceByFilter = settingInfo.PrintFirstFilter,
                 SuccessResult = this.GetDefaultValidation(ctx, printRequest),
-                CurFormTemplateIdSet = GetTemplatesByFormId(ctx, printRequest.BillBusinessInfo.GetForm().Id),
+                CurFormTemplateIdSet = GetTemplatesByFormId(ctx, printRequest.BillBusinessInfo.GetForm().Id) ?? new Dictionary<string, string>(),
                 ErrMessageBuilder = new StringBuilder()
             };
             // In advanced mode every enabled setting is tried against the same id list. With
