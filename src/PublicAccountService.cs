@@ -84,8 +84,8 @@ namespace Kingdee.BOS.App.Core
         public void UpdateAccountKey(Context ctx)
         {
             // Has no WHERE clause, so every account row loses its key, id and status, not just
-            // one. The encrypted key column is left as it is.
-            string sql= "UPDATE T_BAS_PUBLICACCOUNT SET FACCOUNTKEY='' , FACCOUNTID='' ,FSTATUS=0";
+            // one. The encrypted key column is cleared as well.
+            string sql= "UPDATE T_BAS_PUBLICACCOUNT SET FACCOUNTKEY='' , FACCOUNTKEYENCRP=' ' , FACCOUNTID='' ,FSTATUS=0";
 
             DBUtils.Execute(ctx, sql);
         }
