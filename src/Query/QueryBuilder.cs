@@ -271,9 +271,9 @@ namespace Kingdee.BOS.App.Core.Query
                             }
                             else if (sField == null && fieldKeyPair.Value is SelectorRefItemInfo)
                             {
-                                // This passes the outer expression's key, not the variable's key,
+                                // This passes the variable's own key, not the outer expression's key,
                                 // to BuildRefSelectField.
-                                sField = BuildRefSelectField(fieldKeyPair.Value as SelectorRefItemInfo, key);
+                                sField = BuildRefSelectField(fieldKeyPair.Value as SelectorRefItemInfo, fieldKeyPair.Value.GetSelectFieldKey());
                             }
                             if (sField == null)
                             {
