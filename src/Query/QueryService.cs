@@ -183,6 +183,11 @@ namespace Kingdee.BOS.App.Core.Query
 			{
 				tmpSqlParams.AddRange(para.SqlParams);
 			}
+			object lookUpField = null;
+			if (para.CustomParams != null && para.CustomParams.ContainsKey("LookUpField"))
+			{
+				lookUpField = para.CustomParams["LookUpField"];
+			}
 
 			//先通过编码或多个名称查询
 			var first = ExecuteQuickLookupQuery(ctx, queryInfo, para, paramList, form, filter, topNum, searchNumber);
@@ -199,9 +204,16 @@ namespace Kingdee.BOS.App.Core.Query
 			//当topnum还有剩余时，如果编码与名称不一样，则需再过滤一次条件为not in 才查询出来的一系列
 			if (!string.IsNullOrWhiteSpace(number) && !string.IsNullOrWhiteSpace(name) && !StringUtils.EqualsIgnoreCase(number, name) && !string.IsNullOrWhiteSpace(para.KeyWord))
 			{
-				para.SqlParams.Clear();
-				para.SqlParams.AddRange(tmpSqlParams);
+				if (para.SqlParams != null)
+				{
+					para.SqlParams.Clear();
+					para.SqlParams.AddRange(tmpSqlParams);
+				}
 				para.FilterClauseWihtKey = filterNormal;
+				if (lookUpField != null)
+				{
+					para.CustomParams["LookUpField"] = lookUpField;
+				}
 				var searchNumberType = nameDbPrefix+$"'{kw}' and {number} not like " + numberDbPrefix + $"'{para.KeyWord}' )";
 				filter = $"( {nameFilter} Like " + searchNumberType;
 				var second = this.ExecuteQuickLookupQuery(ctx, queryInfo, para, cloneParamList, form, filter, topNum - first.Count, searchNumber);
@@ -307,7 +319,7 @@ namespace Kingdee.BOS.App.Core.Query
 					sbIsuSelect.Append(" SELECT ");
 
 					string defaultAdditionalFilter = "";
-					if (((Dictionary<string, object>)para.CustomParams).ContainsKey("_RECENTSELECTBASEDATA_"))
+					if (para.CustomParams != null && ((Dictionary<string, object>)para.CustomParams).ContainsKey("_RECENTSELECTBASEDATA_"))
 					{
 						defaultAdditionalFilter = ObjectUtils.GetString(para.CustomParams["_RECENTSELECTBASEDATA_"]);
 					}
@@ -612,7 +624,7 @@ namespace Kingdee.BOS.App.Core.Query
 			{
 				sb.Append(" ORDER BY ").Append(oQuery.SQLOrderBy);
 			}
-			var first = this.RetutnQuickData(ctx, para, paramList, oQuery, sb, this.QuickDataCanUseCache(queryInfo), singleOrgQueryConddialect);
+			var first = this.RetutnQuickData(ctx, para, paramList, oQuery, sb, this.QuickDataCanUseCache(queryInfo) && !para.StopCache, singleOrgQueryConddialect);
 
 			var result = new DynamicObjectCollection(first.DynamicCollectionItemPropertyType);
 			for (int i = para.start.Value - 1; i < first.Count; i++)
@@ -688,10 +700,15 @@ namespace Kingdee.BOS.App.Core.Query
 			string sql = oQuery.ToSqlQueryString();
 			sql = DbQueryUtils.OptimizeSelectSQL(ctx, sql, para.IsParallelQeury);
 			DynamicObjectCollection queryCollection;
-			if (paramList == null)
+			List<SqlParam> paramListFull = new List<SqlParam>();
+			if (para.SqlParams != null)
+				paramListFull.AddRange(para.SqlParams);
+			if (paramList != null)
+				paramListFull.AddRange(paramList);
+			if (paramListFull.Count == 0)
 				queryCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dyType);
 			else
-				queryCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dyType, null, CommandType.Text, paramList.ToArray());
+				queryCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dyType, null, CommandType.Text, paramListFull.ToArray());
 			IDbDriver driver = new OLEDbDriver(ctx);
 			LoadReferenceObjectManager loader = new CachedLoadReferenceObjectManager(ctx, dyType, driver, false);
 			loader.Load(queryCollection.ToArray());
@@ -752,7 +769,16 @@ namespace Kingdee.BOS.App.Core.Query
 		{
 			QueryObject oQuery = this.GetQueryObject(ctx, para);
 			string sql = oQuery.ToSqlQueryString();
-			DataTable dt = DBUtils.ExecuteDataSet(ctx, sql, paramList).Tables[0];
+			List<SqlParam> paramListFull = paramList;
+			if (para.SqlParams != null && para.SqlParams.Count > 0)
+			{
+				paramListFull = new List<SqlParam>(para.SqlParams);
+				if (paramList != null)
+				{
+					paramListFull.AddRange(paramList);
+				}
+			}
+			DataTable dt = DBUtils.ExecuteDataSet(ctx, sql, paramListFull).Tables[0];
 			return dt;
 		}
 
