@@ -78,7 +78,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
         public bool TryGetIsEnabledOnOpreaction(string operactionCode, WarnOperationEvent operationEvent, out bool isEnabledWarn)
         {
             isEnabledWarn = false;
-            string strCacheKey = GetIsEnabledWarnKey(operactionCode);
+            string strCacheKey = GetIsEnabledWarnKey(operactionCode + "_" + operationEvent);
             object objCache = GetCache(strCacheKey);
             if (objCache == null)
             {
@@ -91,7 +91,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
 
         public bool IsEnabledOnOpreaction(string operactionCode, WarnOperationEvent operationEvent)
         {
-            string strCacheKey = GetIsEnabledWarnKey(operactionCode);
+            string strCacheKey = GetIsEnabledWarnKey(operactionCode + "_" + operationEvent);
             object objCache = GetCache(strCacheKey);
             // Missing entry reads as disabled, same as the whole-object flag.
             if (objCache == null)
@@ -108,9 +108,8 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
         /// <param name="isEnabledWarn"></param>
         public void SetIsEnabledOnOpreaction(string operactionCode, WarnOperationEvent operationEvent, bool isEnabledWarn)
         {
-            // Overwrites the flag for every event of this operation because the event is not in
-            // the key.
-            string strCacheKey = GetIsEnabledWarnKey(operactionCode);
+            // The event is part of the key, so each event of this operation keeps its own flag.
+            string strCacheKey = GetIsEnabledWarnKey(operactionCode + "_" + operationEvent);
             SetCache(strCacheKey, isEnabledWarn);
         }
 
@@ -136,7 +135,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
 
         protected string GetIsEnabledWarnKey(string operactionCode)
         {
-            // Operation keys look like "IsEnabledWarn_Save"; the whole-object key is plain
+            // Operation keys look like "IsEnabledWarn_Save_Before"; the whole-object key is plain
             // "IsEnabledWarn", so they never collide.
             return string.Format("IsEnabledWarn_{0}", operactionCode);
         }
