@@ -77,20 +77,27 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.MQ
             while (_running)
             {
                 MessageItem messageItem = null;
-                if (_warnMessageQueue.Count > 0)
+                try
                 {
-                    messageItem = _warnMessageQueue.Dequeue();
-                    // A concurrent dequeue can still return null here after the Count check.
-                    IWarnMessageReciver messageReceiver = new MessageReceiverFactory().Create(messageItem.ItemType);
-                    if (messageReceiver != null)
+                    if (_warnMessageQueue.Count > 0)
                     {
-                        MessageReceivedEventArgs e = new MessageReceivedEventArgs() 
-                        { 
-                            Context = messageItem.Context,
-                            MessageItem = messageItem
-                        };
-                        messageReceiver.MessageReceived(e);
+                        messageItem = _warnMessageQueue.Dequeue();
+                        // A concurrent dequeue can still return null here after the Count check.
+                        IWarnMessageReciver messageReceiver = new MessageReceiverFactory().Create(messageItem.ItemType);
+                        if (messageReceiver != null)
+                        {
+                            MessageReceivedEventArgs e = new MessageReceivedEventArgs() 
+                            { 
+                                Context = messageItem.Context,
+                                MessageItem = messageItem
+                            };
+                            messageReceiver.MessageReceived(e);
+                        }
                     }
+                }
+                catch (System.Exception ex)
+                {
+                    Kingdee.BOS.Log.Logger.Error("BOS", ex.Message, ex);
                 }
 
                 Thread.Sleep(300);
