@@ -303,7 +303,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 return result;
             }
 
-            // An empty array passes this check, but datas[0] below then throws for zero documents.
+            // An empty array passes this check; the batch parser then receives warn data with no row.
             if (ctx == null || StringUtils.IsEmpty(strObjectTypeId) || datas == null || StringUtils.IsEmpty(operationCode))
             {
                 throw new ArgumentException("the parameter is empty or null.");
@@ -320,7 +320,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
             WarnParseResult warnParseResult = parser.Parse(ctx, new BatchWarnParseInfo()
             {
                 ObjectTypeId = strObjectTypeId,
-                WarnData = new RLWarnDynamicObject(datas[0]),
+                WarnData = new RLWarnDynamicObject(datas.Length > 0 ? datas[0] : null),
                 Model = MessageChanelModel.Local,
                 OperationCode = operationCode,
                 OperationEvent = operationEvent,
