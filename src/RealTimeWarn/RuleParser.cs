@@ -96,7 +96,9 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
             List<RegularConditionModel> comCdtModelList, List<RegularConditionModel> tarCdtModelList)
         {
             // 1、先检查普通过滤条件
-            bool isSatisfyCom = this.CheckRegularComCondition(ctx, comCdtModelList, warnRuleParseInfo);
+            bool hasTarCdt = tarCdtModelList != null && tarCdtModelList.Count > 0;
+            bool isSatisfyCom = (!hasTarCdt || (comCdtModelList != null && comCdtModelList.Count > 0))
+                && this.CheckRegularComCondition(ctx, comCdtModelList, warnRuleParseInfo);
             if (isSatisfyCom)
             {
                 // 只需要满足1个条件
