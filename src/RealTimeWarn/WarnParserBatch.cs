@@ -138,8 +138,16 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 // stop the rules after it.
                 if (ruleParserResult.IsWarning)
                 {
-                    this.SendWarnMessage(ctx, warnParseInfo, rule, ruleParserResult);
-                    RecordRTWarnExecuteRst(ctx, warnParseInfo, rule, RuleExecuteStatus.SendMessage);
+                    try
+                    {
+                        this.SendWarnMessage(ctx, warnParseInfo, rule, ruleParserResult);
+                        RecordRTWarnExecuteRst(ctx, warnParseInfo, rule, RuleExecuteStatus.SendMessage);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("BAS", string.Format("Send Message Error:{0}", ex.Message), ex);
+                        RecordRTWarnExecuteRst(ctx, warnParseInfo, rule, RuleExecuteStatus.SendMessageError, "Send Message Error:" + ex.Message);
+                    }
 
                 }else
                 {
