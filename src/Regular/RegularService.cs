@@ -27,11 +27,11 @@ namespace Kingdee.BOS.App.Core.Regular
             // If no row matches, an empty model is returned rather than null, with RegularId left
             // unset; callers cannot tell a missing rule from one with blank fields.
             RegularModel model = new RegularModel();
-            // The locale filter sits in WHERE on the joined table, so a rule with no name row in
-            // the user's locale yields no row at all, despite the LEFT JOIN.
+            // The locale filter sits in the join clause, so a rule with no name row in the
+            // user's locale still yields a row, with an empty name.
             string sql = @"
  SELECT T0.FREGULARNUMBER, T0.FREGULAROBJECT, T0.FSUBSYSID, T0.FCOMCONDITIONID, T0.FTARCONDITIONID, T0.FCHOSECONDITION, T1.FREGULARNAME FROM T_BAS_REGULATION T0
- LEFT JOIN T_BAS_REGULATION_L T1 ON T0.FID=T1.FID WHERE T0.FID=@FID AND T1.FLocaleID=@FLocaleID ";
+ LEFT JOIN T_BAS_REGULATION_L T1 ON T0.FID=T1.FID AND T1.FLocaleID=@FLocaleID WHERE T0.FID=@FID ";
             List<SqlParam> parameters = new List<SqlParam>
             {
                 new SqlParam("@FID", KDDbType.AnsiString,regularId),
