@@ -75,12 +75,13 @@ namespace Kingdee.BOS.App.Core.Report
         }
 
         /// <summary>
-        /// Only _parameter is replaced; _filter and _businessInfo keep the values from the
+        /// _parameter and _filter are replaced; _businessInfo keeps the value from the
         /// constructor.
         /// </summary>
         public void SetParameter(ReportServiceParameter parameter)
         {
             _parameter = parameter;
+            _filter = parameter.RptFilterParams;
         }
 
 		/// <summary>
