@@ -1653,7 +1653,7 @@ namespace Kingdee.BOS.App.Core
                 reValue.SendResultId = Convert.ToInt32(results["errid"]);
                 if (reValue.SendResultId != (int)API_ErrorType.Success)
                 {
-                    reValue.SendResultMessage = results["error"];
+                    reValue.SendResultMessage = !results.ContainsKey("err") ? string.Empty : results["err"];
                     if (reValue.SendResultId == (int)API_ErrorType.LoginError)
                     {
                         reValue.SendResultMessage = ResManager.LoadKDString("维那多账号或密码错误，请重新输入。", "002002000005301", SubSystemType.BOS);
@@ -1687,7 +1687,7 @@ namespace Kingdee.BOS.App.Core
                 reValue.SendResultId = Convert.ToInt32(results["errid"]);
                 if (reValue.SendResultId != (int)API_ErrorType.Success)
                 {
-                    reValue.SendResultMessage = results["error"];
+                    reValue.SendResultMessage = !results.ContainsKey("err") ? string.Empty : results["err"];
                     if (reValue.SendResultId == (int)API_ErrorType.LoginError)
                     {
                         reValue.SendResultMessage = ResManager.LoadKDString("维那多账号或密码错误，请重新输入。", "002002000005301", SubSystemType.BOS);
@@ -1715,7 +1715,20 @@ namespace Kingdee.BOS.App.Core
                 SequenceReader reader = new SequenceReader(ctx);
                 List<SqlObject> sqlObjectLst = new List<SqlObject>();
                 int[] fids = reader.GetSequence<int>("T_BAS_SMSSENDINFO", smsResult.PhoneInfos.Count).ToArray();
-                if (smsResult.PhoneInfos.Count() == 1)
+                if (smsResult.result == null)
+                {
+                    var fee = GetSMScount(ctx, ObjectUtils.GetString(smsResult.MsgContent));
+                    for (int i = 0; i < smsResult.PhoneInfos.Count; i++)
+                    {
+                        if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(smsResult.PhoneInfos[i].Phone))
+                        {
+                            continue;
+                        }
+                        SqlObject smSqlObject = AddSqlString(ctx, smsResult, fids[i], smsResult.PhoneInfos[i].Phone, fee, ObjectUtils.GetString(smsResult.PhoneInfos[i].ReceiverName));
+                        sqlObjectLst.Add(smSqlObject);
+                    }
+                }
+                else if (smsResult.PhoneInfos.Count() == 1)
                 {
                     var cloudresult = (CloudSMSSingleResultInfo)smsResult.result;
                     if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(smsResult.PhoneInfos[0].Phone))
