@@ -258,19 +258,19 @@ namespace Kingdee.BOS.App.Core
             {
                 string procName = "";
                 string processName = "";
-                if (sqlDataSource.SQL.Trim().ToLowerInvariant().IndexOf("execute") != -1)
+                if (sqlDataSource.SQL.Trim().ToLowerInvariant().StartsWith("execute"))
                 {
                     processName = "execute";
                 }
-                else if (sqlDataSource.SQL.Trim().ToLowerInvariant().IndexOf("exec") != -1)
+                else if (sqlDataSource.SQL.Trim().ToLowerInvariant().StartsWith("exec"))
                 {
                     processName = "exec";
                 }
-                if (sqlDataSource.SQL.Trim().ToLowerInvariant().IndexOf("call") != -1)
+                if (sqlDataSource.SQL.Trim().ToLowerInvariant().StartsWith("call"))
                 {
                     processName = "call";
                 }
-                procName = sqlDataSource.SQL.Trim().ToLowerInvariant().Replace(processName, "").Trim();
+                procName = sqlDataSource.SQL.Trim().ToLowerInvariant().Substring(processName.Length).Trim();
                 if (procName.IndexOf('(') != -1)
                 {
                     procName = procName.Substring(0, procName.IndexOf('('));
