@@ -285,8 +285,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         }
 
                         sbData.AppendFormat("<{0}>", col.Name.ToUpperInvariant());
-                        // Only FNAME is escaped for XML. The other values are written as they are,
-                        // so a '<' or '&' in them makes FormatXML fail.
+                        // FNAME and the other values are escaped for XML before they are written.
                         if (col.Name.ToUpperInvariant() == "FNAME")
                         {
                             string strValResult = strVal.ToString();
@@ -295,15 +294,15 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         }
                         else
                         {
-                            sbData.Append(strVal.ToString());
+                            sbData.Append(HandleXmlSpecialChar(strVal.ToString()));
                         }
                         sbData.AppendFormat("</{0}>", col.Name.ToUpperInvariant());
                     }
 
                     // 缓存XML数据
                     StringBuilder sbXmlData = new StringBuilder();
-                    // sbXmlData is created once per row and never cleared, so each append below
-                    // copies every earlier XmlData block of the same row again.
+                    // sbXmlData is created once per row and cleared after each block is copied
+                    // out below.
                     foreach (var xmlData in xmlDatas)
                     {
                         if (xmlData.Key.EqualsIgnoreCase("FKERNELXMLLANG")
@@ -326,6 +325,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         // These blocks are collected outside the reader loop and so also span all
                         // rows.
                         sbxmlDataValue.AppendLine(sbXmlData.ToString());
+                        sbXmlData.Clear();
                     }
                 }
 
