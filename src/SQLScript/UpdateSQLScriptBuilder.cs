@@ -129,7 +129,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 int index = 0;
                 StringBuilder sbOutFields = new StringBuilder();
                 // 生成UpdateSql
-                sbOutFields.Append("UPDATE   ").Append(strTableName).Append(" SET");
+                sbOutFields.Append("UPDATE   ").Append(strTableName).Append(" SET ");
 
                 foreach (DataRow row in dt.Rows)
                 {
@@ -163,20 +163,15 @@ namespace Kingdee.BOS.App.Core.SQLScript
 
                 while (reader.Read())
                 {
-                    // Each row repeats the UPDATE header with its {n} placeholders still unfilled,
-                    // then a VALUES list in column order.
-                    sbScript.Append(strSQL);
-                    sbOutFields = new StringBuilder();
-                    sbOutFields.Append("VALUES (");
+                    // Each row repeats the UPDATE header with its {n} placeholders filled from the
+                    // row's values, indexed by reader ordinal.
+                    string[] values = new string[reader.FieldCount];
                     foreach (Column col in columns)
                     {
                         string xmlValue = "";
-                        sbOutFields.Append(this.GetStr(dbType, strTableName, col, reader, ref xmlValue)).Append(",");
+                        values[col.Index] = this.GetStr(dbType, strTableName, col, reader, ref xmlValue);
                     }
-                    string valuesSql = sbOutFields.ToString();
-                    // 去掉最后一个逗号
-                    valuesSql = valuesSql.Substring(0, valuesSql.Length - 1) + ") ";
-                    sbScript.Append(valuesSql);
+                    sbScript.Append(string.Format(strSQL, values));
                     sbScript.Append(";\r\n");
                 }
                 // 释放记录集
