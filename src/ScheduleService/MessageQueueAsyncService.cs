@@ -111,7 +111,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService
             {
                 myQueue = MessageQueue.Create(queue_name, true);
                 myQueue.SetPermissions("SYSTEM", MessageQueueAccessRights.FullControl);
-                myQueue.SetPermissions("Everyone", MessageQueueAccessRights.FullControl);
+                myQueue.SetPermissions(System.Security.Principal.WindowsIdentity.GetCurrent().Name, MessageQueueAccessRights.FullControl);
                 var entry = new Trustee() { Name = "Administrators", TrusteeType = TrusteeType.Group };
                 var ace = new MessageQueueAccessControlEntry(entry, MessageQueueAccessRights.FullControl);
                 myQueue.SetPermissions(ace);
