@@ -51,7 +51,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService.PaaS
             });
             task.Start();
             // Only runs when the task faults; each aggregated exception's inner exception is
-            // logged, so a fault with no inner exception logs a null cause.
+            // logged, or the exception itself when it has no inner exception.
             task.ContinueWith(task1 =>
             {
                 if (task1.Exception == null || task1.Exception.InnerExceptions == null)
@@ -60,7 +60,7 @@ namespace Kingdee.BOS.App.Core.ScheduleService.PaaS
                 }
                 foreach (Exception innerException in task1.Exception.InnerExceptions)
                 {
-                    Logger.Error("K3CloudJob", "RunScheduleContinueWith", innerException.InnerException);
+                    Logger.Error("K3CloudJob", "RunScheduleContinueWith", innerException.InnerException ?? innerException);
                 }
             }, TaskContinuationOptions.OnlyOnFaulted);
         }
