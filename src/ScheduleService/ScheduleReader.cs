@@ -203,8 +203,8 @@ namespace Kingdee.BOS.App.Core.ScheduleService
             const string sql = @"SELECT SINFO.FPROGRESS
                     FROM T_BAS_SCHEDULEINFO SINFO 
                     INNER JOIN T_BAS_SCHEDULETYPE STYPE ON SINFO.FSCHEDULETYPEID = STYPE.FSCHEDULETYPEID 
-                    WHERE SINFO.FSCHEDULETYPEID=@FSCHEDULETYPEID";
-            var sqlparams = new List<SqlParam>() { new SqlParam("@FSCHEDULETYPEID", DbType.AnsiString, scheduleId) };
+                    WHERE SINFO.FSCHEDULEID=@FSCHEDULEID";
+            var sqlparams = new List<SqlParam>() { new SqlParam("@FSCHEDULEID", DbType.AnsiString, scheduleId) };
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, sql, sqlparams))
             {
                 // The progress is 0 when no row matches. With several rows, the last one read is
