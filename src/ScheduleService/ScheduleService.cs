@@ -535,14 +535,14 @@ namespace Kingdee.BOS.App.Core.ScheduleService
         }
         private DateTime GetRecursiveNextTime(DateTime nextTime, int intervalMonth)
         {
-            // This returns the last step that is still at or before now, not the first one after
-            // it. For example, with a monthly schedule at 1 Jan and now at 15 Mar, it walks 1 Feb
-            // and then 1 Mar, and returns 1 Mar because 1 Apr is after now. The recursion depth
+            // This returns the first step that is after now. For example, with a monthly schedule
+            // at 1 Jan and now at 15 Mar, it walks 1 Feb, 1 Mar and then 1 Apr, and returns 1 Apr
+            // because it is after now. The recursion depth
             // grows by one for each missed step.
             DateTime tmpTime = nextTime.AddMonths(intervalMonth);
             if (tmpTime > DateTime.Now)
             {
-                return nextTime;
+                return tmpTime;
             }
             else
             {
@@ -685,10 +685,10 @@ namespace Kingdee.BOS.App.Core.ScheduleService
                         message.Content = extraMsg;
                         message.SenderId = ctx.UserId;
                         message.ObjectTypeId = "BOS_SCHEDULETYPE";
-                        // This lambda calls Split without the null check used above, so a config
-                        // with a null MsgTypes would throw here. Receivers that do not convert to
+                        // This lambda uses the same null check as above, so a config with an
+                        // empty MsgTypes is skipped. Receivers that do not convert to
                         // a number become 0.
-                        var msgReceivers = lstConfig.Where(x => x.MsgTypes.Split(splitStr).Any(y => y == msgTypeKey)).Select(x => ObjectUtils.Object2Int64(x.MsgReceiver, 0)).ToArray();
+                        var msgReceivers = lstConfig.Where(x => !string.IsNullOrEmpty(x.MsgTypes) && x.MsgTypes.Split(splitStr).Any(y => y == msgTypeKey)).Select(x => ObjectUtils.Object2Int64(x.MsgReceiver, 0)).ToArray();
                         BOSBasicPlatformMessageService.SendSimpleMessage(ctx, BPMsgSourceNumber.BSBDTask, new List<Message>() { message }, msgReceivers);
                     }
                 }
