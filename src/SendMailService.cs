@@ -2072,7 +2072,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(billTypeId))
             {
                 // 如果是取简单套打方案，先遍历获取有values有值且key值存在的作为简单套打方案
-                for (int i = 0; i < setting.Count - 1; i++)
+                for (int i = 0; i < setting.Count; i++)
                 {
                     var item = setting[i] as Dictionary<string, object>;
                     if (item != null && item.ContainsKey("value")
@@ -2087,7 +2087,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
             else
             {
                 // 如果是取要导出的每张单据的套打方案时，判断单据类型是否匹配，如果匹配则作为当前单据的套打方案
-                for (int i = 0; i < setting.Count - 1; i++)
+                for (int i = 0; i < setting.Count; i++)
                 {
                     var item = setting[i] as Dictionary<string, object>;
                     if (item != null && Convert.ToString(item["key"]).Equals(billTypeId))
