@@ -58,9 +58,8 @@ namespace Kingdee.BOS.App.Core
                     {
                         return ((object)n.DataEntity["Id"]).ToString() == subEntryId;
                     }));
-                    // FirstOrDefault returns null when no row of the status entity has this id, so
-                    // the DataEntity check only holds when every id in pkSubEntryIds matches a
-                    // loaded row.
+                    // FirstOrDefault returns an empty entry whose DataEntity is null when no row of
+                    // the status entity has this id, so such ids are skipped.
                     if (data.DataEntity != null)
                     {
                         ((object)((Field)this.StatusField).DynamicProperty.GetValue(data.DataEntity)).ToString();
@@ -141,8 +140,8 @@ namespace Kingdee.BOS.App.Core
                     text = string.Format(ResManager.LoadKDString("{0}为“{1}”的{2}，", "002002030007981", SubSystemType.BOS, new object[0]), this.BillNoFiled.Name, value, this.BusinessInfo.GetForm().Name);
                 }
             }
-            // sbRowInfo is never cleared, so each call appends to the text of earlier rows and
-            // later messages also carry the row paths of earlier rows.
+            // sbRowInfo is cleared first, so each message carries only this row's path.
+            this.sbRowInfo.Clear();
             this.BuildRowInfo(data, this.StatusField.Entity);
             return string.Format("{0}{1},{2}", text, this.sbRowInfo.ToString(), message).Trim();
         }
