@@ -293,8 +293,9 @@ LEFT JOIN T_ORG_POST T1 ON T0.FPOSTID=T1.FPOSTID";
                                 inner join t_sec_user usr on usr.FLINKOBJECT=staff.FPERSONID 
                                  and staff.FPOSTID=@FPOSTID
                                 inner join T_SEC_USERORG usrorg on usrorg.FORGID=staff.FUSEORGID and usrorg.FUSERID=usr.FUSERID
-                                inner join T_SEC_USERROLEMAP usrrole on usrrole.FENTITYID =usrorg.FENTITYID ";
+                                inner join T_SEC_USERROLEMAP usrrole on usrrole.FENTITYID =usrorg.FENTITYID and usrrole.FROLEID=@FROLEID ";
                 List<SqlParam> paramters = new List<SqlParam>();
+                paramters.Add(new SqlParam("@FROLEID", KDDbType.Int32, roleId));
                 paramters.Add(new SqlParam("@FPOSTID", KDDbType.Int32, postId)); 
                 using (IDataReader reader = DBUtils.ExecuteReader(ctx, strSQL, paramters))
                 {
@@ -523,6 +524,7 @@ LEFT JOIN T_ORG_POST T1 ON T0.FPOSTID=T1.FPOSTID";
                        
                     }
                 }
+                resultInfo.Successful = true;
 
             }
             catch (Exception ex)
@@ -532,7 +534,6 @@ LEFT JOIN T_ORG_POST T1 ON T0.FPOSTID=T1.FPOSTID";
 
                 Logger.Error("BOS GetGroupAppByRoleId", ex.Message, ex);
             }
-            resultInfo.Successful = true;
             resultInfo.Result = list;
             return resultInfo;
         }
@@ -717,12 +718,14 @@ LEFT JOIN T_ORG_POST T1 ON T0.FPOSTID=T1.FPOSTID";
 
                 string strSQL = @"select distinct usrorg.FUSERID from T_SEC_USERORG usrorg
                              inner join T_SEC_USERROLEMAP usrrol on usrorg.FENTITYID=usrrol.FENTITYID
-                             inner join T_BOS_ROLEPERMISSIONMAP rolper on usrrol.FROLEID=rolper.froleid  and rolper.FFORBIDSTATUS='A'
-                             where usrrol.FROLEID=@RoleID and rolper.fappgroup like '%@GroupApp%'  and rolper.froleid!=@RoleID";
+                             inner join T_SEC_USERORG usrorg2 on usrorg2.FUSERID=usrorg.FUSERID
+                             inner join T_SEC_USERROLEMAP usrrol2 on usrorg2.FENTITYID=usrrol2.FENTITYID
+                             inner join T_BOS_ROLEPERMISSIONMAP rolper on usrrol2.FROLEID=rolper.froleid  and rolper.FFORBIDSTATUS='A'
+                             where usrrol.FROLEID=@RoleID and rolper.fappgroup like @GroupApp  and rolper.froleid!=@RoleID";
 
                 List<SqlParam> paramters = new List<SqlParam>();
                 paramters.Add(new SqlParam("@RoleID",KDDbType.Int64, RoleId));
-                paramters.Add(new SqlParam("@GroupApp", KDDbType.AnsiString, GroupApp));
+                paramters.Add(new SqlParam("@GroupApp", KDDbType.AnsiString, "%" + GroupApp + "%"));
 
                 using (IDataReader reader = DBUtils.ExecuteReader(ctx, strSQL, paramters))
                 {
