@@ -69,6 +69,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.DataEntities
             }
             set
             {
+                _statesHashCodeCache = null;
                 // Copies values into the existing state sub-object instead of replacing it, so
                 // other references to that sub-object see the change.
                 DynamicObject dataEntity = (DynamicObject)state.StateProperty.GetValue(this.DataEntity);
@@ -117,6 +118,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.DataEntities
         // 标记状态标识无效
         public void MarkIsInvalid()
         {
+            _statesHashCodeCache = null;
             foreach (DynamicProperty prop in this._dt.StatesProperties)
             {
                 DbIdentifier stateVal = new DbIdentifier((DynamicObject)prop.GetValue(this.DataEntity));
@@ -132,6 +134,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.DataEntities
         // 清空行上指定状态标识的值
         public void ClearStateValue(IEnumerable<BusinessStateElement> states)
         {
+            _statesHashCodeCache = null;
             foreach (BusinessStateElement se in states)
             {
                 // Writes through a view on the live state sub-object, so the row itself is
@@ -151,8 +154,7 @@ namespace Kingdee.BOS.App.Core.StateTracker.DataEntities
         {
             get
             {
-                // Computed once and then reused. Any later change to a state leaves the cached
-                // value stale.
+                // Computed once and then reused until a state is changed through this row.
                 if (!_statesHashCodeCache.HasValue)
                 {
                     _statesHashCodeCache = GetStatesHashCode();
