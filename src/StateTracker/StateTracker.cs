@@ -549,8 +549,8 @@ namespace Kingdee.BOS.App.Core.StateTracker
                     dict.Add(stateTrackerRow, stateTrackerRow);
                 }
             }
-            // Rows whose net amount is zero are left out of the result, and so are never passed on
-            // to be saved.
+            // Rows whose net amount is zero are left out of the result; a stored one is then
+            // deleted on save, as its id is in the snapshot but not among the rows.
             rows.Clear();
             foreach (var value in dict.Values)
             {
@@ -745,14 +745,19 @@ namespace Kingdee.BOS.App.Core.StateTracker
                 {
                     if (arRow.States.Count == _lastArRow.States.Count && _lastMigrationInfo.SourceStates.Contains(end))
                     {
+                        bool sameStates = true;
                         for (int i = 0; i < arRow.States.Count; i++)
                         {
                             if (arRow.States[i].State != _lastArRow.States[i].State)
                             {
+                                sameStates = false;
                                 break;
                             }
                         }
-                        return _lastMigrationInfo;
+                        if (sameStates)
+                        {
+                            return _lastMigrationInfo;
+                        }
                     }
                 }
             }
