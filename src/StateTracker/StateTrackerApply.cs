@@ -108,6 +108,11 @@ namespace Kingdee.BOS.App.Core.StateTracker
                 CreatePlugInProxy(item, dataObjects);
                 tracker.EventsProxy = _EventsProxy;
 
+                if (IsCancelStateTrackerApply(item, dataObjects))
+                {
+                    continue;
+                }
+
                 var sheets = new ArticulationSheetCollection<DefaultDbIdentifier>();
 
                 foreach (var dataObject in dataObjects)
