@@ -68,7 +68,8 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
                 }
                 AddFieldElement(lstFields, this.CurrSourceViewState.WriteBackFieldKey);
                 AddFieldElement(lstFields, this.CurrSourceViewState.ViewFieldKey);
-                AddFieldElement(lstFields, ControlField.ControlFieldKey);
+                if (ControlField != null)
+                    AddFieldElement(lstFields, ControlField.ControlFieldKey);
             }
 
             return lstFields.ToArray();
@@ -188,9 +189,9 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
             // use the entry close field.
             Field thisCloseField = entityData.DataEntity.Parent == null ? this.CloseField : this.EntryCloseField;
             bool isActiveRow = Convert.ToBoolean(entityData[IsAvailableData_PropertyKey]);
-            // Rows that are not active keep their stored close state. Their quantities are not
-            // recalculated.
-            if (!isActiveRow)
+            // Rows that are not active keep their stored close state when a close field exists.
+            // Their quantities are not recalculated.
+            if (!isActiveRow && thisCloseField != null)
             {
                 //当行为关闭行时，不进行计算,返回原值
                 char beforeValue = entityData.DataEntity.GetDynamicObjectItemValue<char>(thisCloseField.PropertyName, 'A');
