@@ -113,12 +113,11 @@ namespace Kingdee.BOS.App.Core
                         if (tempObjs.DataObject != null && tempObjs.DataObject.Length > 0)
                         {
                             DynamicObject[] submitObjs = objs;
-                            // Pairs each "Z"-status input object with the reloaded saved copy by
-                            // Id and keeps the input object, not the saved one, dropping any Id
-                            // that appears in a validation error; only drafts are resubmitted
-                            // here, so "A"/"D" objects that were saved do not pass through this
-                            // step.
-                            DynamicObject[] bllRelObjs = ((IEnumerable<DynamicObject>)submitObjs).Where((p => p[this.StatusField.PropertyName].Equals((object)"Z"))).SelectMany(p => tempObjs.DataObject, (p, n) => new { p, n }).Where(a => (a.p["Id"].ToString() == a.n["Id"].ToString() && !listErrorIds.Contains(a.n["Id"].ToString())))
+                            // Pairs each input object queued for saving with the reloaded saved
+                            // copy by Id and keeps the input object, not the saved one, dropping
+                            // any Id that appears in a validation error; saved "A"/"D" objects
+                            // pass through this step along with drafts.
+                            DynamicObject[] bllRelObjs = ((IEnumerable<DynamicObject>)submitObjs).Where((p => tempSaveIds.Contains(p["Id"]))).SelectMany(p => tempObjs.DataObject, (p, n) => new { p, n }).Where(a => (a.p["Id"].ToString() == a.n["Id"].ToString() && !listErrorIds.Contains(a.n["Id"].ToString())))
                               .Select(a => a.p).ToArray();//找到要提交的单据
                             dyObjs.AddRange(bllRelObjs);
                         }
