@@ -84,20 +84,28 @@ namespace Kingdee.BOS.App.Core
                     // An entity with a single row is left untouched, even if its id is empty.
                     if (dataEntityDataObject.Count > 1)
                     {
+                        HashSet<string> usedIds = new HashSet<string>(dataEntityDataObject
+                            .Where(o => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(o["Id"]) && o["Id"].ToString() != "0")
+                            .Select(o => o["Id"].ToString()));
                         foreach (DynamicObject obj2 in dataEntityDataObject) {
                             if (entity.PkFieldType == typeof(int) || entity.PkFieldType == typeof(long))
                             {
                                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj2["Id"]) || obj2["Id"].ToString() == "0")
                                 {
+                                    while (usedIds.Contains(num.ToString())) num++;
                                     obj2["Id"] = num;
+                                    usedIds.Add(num.ToString());
                                 }
                             }
                             else if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj2["Id"]) || obj2["Id"].ToString() == "0")
                             {
+                                while (usedIds.Contains(num.ToString())) num++;
                                 obj2["Id"] = num.ToString();
+                                usedIds.Add(num.ToString());
                             }
                             // The counter advances for every row, including rows that keep their
-                            // id, so an assigned id always equals the row position.
+                            // id, so an assigned id equals the row position unless another row
+                            // already holds that value.
                             num++;
                         }
                     }
