@@ -78,7 +78,7 @@ namespace Kingdee.BOS.App.Core.Target
                     StringBuilder builder=new StringBuilder();
                     // Status 2 marks the setting as taken; only an update touching exactly one row
                     // counts as a successful claim.
-                    builder.Append("UPDATE T_BAS_TARGETSETTING SET FSTATUS='2' WHERE FID=@FID");
+                    builder.Append("UPDATE T_BAS_TARGETSETTING SET FSTATUS='2' WHERE FID=@FID AND FSTATUS<>'2'");
 
                     List<SqlParam> list = new List<SqlParam>()
                     {
@@ -101,10 +101,15 @@ namespace Kingdee.BOS.App.Core.Target
             if (runSchedule.Status == TargetEnums.TargetScheduleStatus.Runing)
             {
                 // A run still marked Runing two hours after its execute time is treated as stuck
-                // and allowed to run again, without changing its status here.
+                // and reset to not executed, so a later check can claim it again.
                 if ((runSchedule.ExecuteTime.AddHours(2)) <= DateTime.Now)
                 {
-                    return true;
+                    List<SqlParam> resetList = new List<SqlParam>()
+                    {
+                        new SqlParam("@FID", KDDbType.AnsiString, targetid)
+                    };
+                    DBUtils.Execute(this.Context, "UPDATE T_BAS_TARGETSETTING SET FSTATUS='0' WHERE FID=@FID AND FSTATUS='2'", resetList);
+                    return false;
                 }
 
             }
