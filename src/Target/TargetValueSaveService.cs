@@ -7,8 +7,10 @@ using Kingdee.BOS.Core.Target;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.App.Data;
 using System.Collections.Generic;
 using System.Linq;
+using System.Transactions;
 
 namespace Kingdee.BOS.App.Core.Target
 {
@@ -57,12 +59,18 @@ namespace Kingdee.BOS.App.Core.Target
                 string targetId = targetValueList[0].FTargetId;
                 //删除原数据
                 var targetService = ServiceHelper.GetService<ITargetService>();
-                // Delete runs before save and they are separate calls, so a failing save leaves
-                // the indicator with no stored values.
-                targetService.DeleteTargetValue(Context, targetId);
-                //保存新数据
-                List<DynamicObject> dynamicObjectList = CreateTargetValueDyObj(targetValueList);
-                ServiceHelper.GetService<ISaveService>().Save(Context, TargetValueBusinessInfo, dynamicObjectList.ToArray(), null, "");
+                // Delete and save run in one transaction, so a failing save keeps the old values.
+                using (KDTransactionScope trans = new KDTransactionScope(TransactionScopeOption.Required))
+                {
+                    targetService.DeleteTargetValue(Context, targetId);
+                    //保存新数据
+                    List<DynamicObject> dynamicObjectList = CreateTargetValueDyObj(targetValueList);
+                    var result = ServiceHelper.GetService<ISaveService>().Save(Context, TargetValueBusinessInfo, dynamicObjectList.ToArray(), null, "");
+                    if (result == null || result.IsSuccess)
+                    {
+                        trans.Complete();
+                    }
+                }
             }
         }
         /// <summary>
