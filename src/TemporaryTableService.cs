@@ -366,12 +366,23 @@ namespace Kingdee.BOS.App.Core
             {
                 try
                 {
-                    // Rows are written only on SQL Server. On any other database type, no insert
-                    // is made here and the method still returns true.
+                    // Rows are bulk inserted on SQL Server. On any other database type, each row
+                    // is inserted with its own statement.
                     if (ctx.DatabaseType == DatabaseType.SqlServer)
                     {
                         //sqlserver 改用批量插入
                         DBUtils.BulkInserts(ctx, sql, "", table);
+                    }
+                    else
+                    {
+                        foreach (string itemName in lstTableNames)
+                        {
+                            List<SqlParam> parameters = new List<SqlParam>();
+                            parameters.Add(new SqlParam("@FTABLENAME", DbType.AnsiString, itemName));
+                            parameters.Add(new SqlParam("@FUSERTOKEN", DbType.AnsiString, ctx.UserToken));
+                            parameters.Add(new SqlParam("@FUSERTRANSACTIONID", DbType.AnsiString, GetUserTransactionId(ctx)));
+                            DBUtils.Execute(ctx, sql, parameters);
+                        }
                     }
                     tscope.Complete();
                 }
