@@ -27,7 +27,7 @@ namespace Kingdee.BOS.App.Core
         /// Once FHeadSourceId is filled, the next run sees it as non-blank and no longer queues
         /// that destination for entry relinking.
         /// </summary>
-        private const string updateBasedataAllocate = @" update {0} set FHeadSourceId = FSourceId where FFormId = @FFormId AND EXISTS (SELECT 1 FROM TABLE(fn_StrSplit(@IDS, ',',2)) B WHERE B.FID=FSourceId) ";
+        private const string updateBasedataAllocate = @" update {0} set FHeadSourceId = FSourceId where FFormId = @FFormId AND EXISTS (SELECT 1 FROM TABLE(fn_StrSplit(@IDS, ',',2)) B WHERE B.FID=FSourceId) AND EXISTS (SELECT 1 FROM TABLE(fn_StrSplit(@DESTIDS, ',',2)) C WHERE C.FID=FDestId) ";
 
         public void Run(Context ctx, Kingdee.BOS.Core.Schedule schedule)
         {
@@ -176,7 +176,8 @@ namespace Kingdee.BOS.App.Core
                 List<SqlParam> sqlParams = new List<SqlParam>
                     {
                         new SqlParam("@FFormId", DbType.String, businessInfo.GetForm().Id),
-                        new SqlParam("@IDS", KDDbType.udt_varchartable, loadPks.ToArray())
+                        new SqlParam("@IDS", KDDbType.udt_varchartable, loadPks.ToArray()),
+                        new SqlParam("@DESTIDS", KDDbType.udt_varchartable, needRepairRecords.ToArray())
                     };
                 DBUtils.Execute(Context, updateSql, sqlParams);
             }
@@ -226,10 +227,14 @@ namespace Kingdee.BOS.App.Core
                 foreach (var targetObj in _destrecords)
                 {
                     valueSetter.DestObj = targetObj;
-                    // This indexer assumes every loaded destination has an entry in
-                    // DestIdEntryIdMap, which holds only destinations whose source object was
-                    // found.
-                    valueSetter.EntryId = DestIdEntryIdMap[targetObj["Id"].ToString()];
+                    // DestIdEntryIdMap holds only destinations whose source object was found;
+                    // other loaded destinations are skipped here.
+                    string entryId;
+                    if (!DestIdEntryIdMap.TryGetValue(targetObj["Id"].ToString(), out entryId))
+                    {
+                        continue;
+                    }
+                    valueSetter.EntryId = entryId;
                     // All destinations are loaded together, so each one is matched against the
                     // current source's destination list before values are copied.
                     if (destRecords.Exists(destId => StringUtils.EqualsIgnoreCase(destId, targetObj[pk].ToString())))
