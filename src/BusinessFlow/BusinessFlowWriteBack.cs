@@ -317,7 +317,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             if (!_dctFlowLines.TryGetValue(flowKey, out lineElement))
             {
                 FlowElement flow = null;
-                if (this._dctFlows.TryGetValue(row.FId, out flow))
+                if (row.FId != null && this._dctFlows.TryGetValue(row.FId, out flow))
                 {
                     flow.TryGetLine(row.LId, ref lineElement);
                 }
