@@ -91,7 +91,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             }
             idsTb.EndLoadData();
 
-            string sql = string.Format("INSERT INTO {0} (FID) value (@FID)", tempTableName);
+            string sql = string.Format("INSERT INTO {0} (FID) VALUES (@FID)", tempTableName);
             // The index is built after the bulk insert, so it is built once instead of being
             // maintained row by row.
             DBUtils.BulkInserts(ctx, sql, string.Empty, idsTb);
@@ -130,7 +130,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             }
             idsTb.EndLoadData();
 
-            string sql = string.Format("INSERT INTO {0} (FID) value (@FID)", tempTableName);
+            string sql = string.Format("INSERT INTO {0} (FID) VALUES (@FID)", tempTableName);
             DBUtils.BulkInserts(ctx, sql, string.Empty, idsTb);
             DBUtils.CreateSessionTemplateTableIndex(ctx, string.Format("CREATE INDEX IDX_{0} ON {1}(FID) ", tableName, tempTableName));
             return tempTableName;
