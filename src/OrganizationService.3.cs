@@ -163,7 +163,7 @@ namespace Kingdee.BOS.App.Core
                 dt.EndLoadData();
 
                 var sqlStr = string.Format(
-                    "INSERT INTO {0} (FFORMID, FSOURCEID, FDESTORGID) value (@FFORMID, @FSOURCEID, @FDESTORGID)",
+                    "INSERT INTO {0} (FFORMID, FSOURCEID, FDESTORGID) VALUES (@FFORMID, @FSOURCEID, @FDESTORGID)",
                     allocateTable);
 
                 DBUtils.BulkInserts(ctx, sqlStr, string.Empty, dt);
