@@ -29,4 +29,18 @@ public class AllocateLogCleanTests
         Assert.Equal("7702", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',') FROM T_ORG_AUTOALLOCLOGDETAIL", ""));
         Assert.Equal("77022", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FAUTOALLOCLOGDETAILID::text, ',') FROM T_ORG_AUTOALLOCLOGDETAIL_L", ""));
     }
+
+    // Switched off without a month count, nothing goes; a month count that is no number keeps the three months.
+    [Theory]
+    [InlineData("{\"isSetCleanLog\":false}", "7701,7702")]
+    [InlineData("{\"monthCount\":\"x\"}", "7702")]
+    public void TheParameterWithoutAValidMonthCountKeepsItsLogs(string parameter, string kept)
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_ORG_AUTOALLOCLOGINFO; DELETE FROM T_BAS_USERPARAMETER WHERE FPARAMETEROBJID = 'AutoAllocLogBackupCount';"
+            + " INSERT INTO T_BAS_USERPARAMETER (FID, FKEY, FUSERID, FPARAMETEROBJID, FPARAMETERS) VALUES ('t77p', '', -1, 'AutoAllocLogBackupCount', '" + parameter + "');"
+            + " INSERT INTO T_ORG_AUTOALLOCLOGINFO (FID, FSTARTTIME) VALUES (7701, now() - interval '4 months'), (7702, now() - interval '1 month')");
+        KCacheManagerFactory.Instance.GetCacheManager(UserParameterUtils.RuturnUserParameterRegion(), ctx.GetDBCacheKey()).ClearRegion();
+        Program.Call("AllocateLogCleanService", "Run", new JArray(new JObject()));
+        Assert.Equal(kept, DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',' ORDER BY FID) FROM T_ORG_AUTOALLOCLOGINFO", ""));
+    }
 }

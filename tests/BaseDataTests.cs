@@ -94,5 +94,8 @@ public class BaseDataTests
         Assert.Equal(1, sameName("Red"));
         Assert.Equal(2, sameName("Blue"));
         Assert.Equal(0, sameName("Green"));
+        // Each locale's text is compared with that locale's rows.
+        Assert.Equal(1, (int)Program.Call("IAssistantDataService", "IsExistSameName",
+            JArray.Parse("[['BOS_ASSISTANTDATA_DETAIL',{FId:'t18-type',MultiLanguageText:[{LocaleId:2052,DataValue:'Red'},{LocaleId:1033,DataValue:'Scarlet'}]}]]")));
     }
 }
