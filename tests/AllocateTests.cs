@@ -202,5 +202,8 @@ public class AllocateTests
         var refs = (List<BaseDataRefResult>)Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902,9999],'System.Int64',null,-1]"));
         Assert.Equal("9902", Assert.Single(refs).Id.ToString());
         Assert.Contains("resultCount=0", Assert.ThrowsAny<System.Exception>(() => Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902],'System.Int64',null,0]"))).InnerException.Message);
+        // A call that leaves this reference out does not leave it out for the next caller.
+        Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902],'System.Int64',[{ObjectTypeId:'BOS_ObjectType',RefObjectTypeId:'BD_Department',TableName:'T_BD_DEPARTMENT',FieldName:'FMASTERID'}],-1]"));
+        Assert.Equal("9902", Assert.Single((List<BaseDataRefResult>)Program.Call("IBaseDataService", "CheckBaseDataRefInfo", JArray.Parse("['BD_Department',[9902],'System.Int64',null,-1]"))).Id.ToString());
     }
 }
