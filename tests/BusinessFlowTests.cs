@@ -70,6 +70,17 @@ public class BusinessFlowTests
         Assert.Equal("BFT1V2", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FID, ',') FROM T_BF_DEFVERSION WHERE FPROCDEFID = 'BFT1' AND FISDEFAULT = '1'", ""));
     }
 
+    // A flow whose version another flow takes as a sub-flow is in use though not published.
+    [Fact]
+    public void AFlowIsInUseWhenAnotherFlowTakesItAsASubFlow()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BF_DEFVERSION WHERE FPROCDEFID IN ('BFT3', 'BFT4'); DELETE FROM T_BF_DEFVERSIONLOOKUP WHERE FENTRYID = 'BFT3L';"
+            + " INSERT INTO T_BF_DEFVERSION (FID, FPROCDEFID) VALUES ('BFT3V1', 'BFT3'), ('BFT4V1', 'BFT4');"
+            + " INSERT INTO T_BF_DEFVERSIONLOOKUP (FENTRYID, FID, FOBJECTTYPEID, FNODETYPE) VALUES ('BFT3L', 'BFT4V1', 'BFT3V1', '1')");
+        Assert.True((bool)Program.Call("BusinessFlowMetadataService", "IsFlowUsed", new JArray("BFT3")));
+        Assert.False((bool)Program.Call("BusinessFlowMetadataService", "IsFlowUsed", new JArray("BFT4")));
+    }
+
     [Fact]
     public void FavouritesAreAddedOnceForTheUser()
     {
