@@ -72,7 +72,7 @@ namespace Kingdee.BOS.App.Core.Convertible.BusinessService
             }
             if (sFields[0].TrimStart().StartsWith("["))
             {
-                sFields[0] = sFields[0].Substring(1, sFields[0].Length - 2);
+                sFields[0] = sFields[0].Trim().Substring(1, sFields[0].Trim().Length - 2);
             }
             string sRFieldKey = sFields[0].Trim();
             object value = GetValue(e.Context, e.BusinessInfo, e.DataEntitySet, e.DataEntity, e.Entity, formula, sRFieldKey);
