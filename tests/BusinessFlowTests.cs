@@ -44,6 +44,8 @@ public class BusinessFlowTests
         var pushed = (System.Collections.IEnumerable)Program.Call("IBusinessFlowDataService", "BillIsPush",
             JArray.Parse("['PUR_PurchaseOrder','FPOOrderEntry',{'1001':[11],'1002':[12]},null]"));
         Assert.Equal(new object[] { 1001L }, pushed.Cast<object>().ToArray());
+        // A bill whose entry ids are all zero has no link to look up.
+        Assert.Empty((System.Collections.IEnumerable)Program.Call("IBusinessFlowDataService", "BillIsPush", JArray.Parse("['PUR_PurchaseOrder','FPOOrderEntry',{'1003':[0]},null]")));
     }
 
     [Fact]

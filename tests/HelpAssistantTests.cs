@@ -57,5 +57,11 @@ public class HelpAssistantTests
         Assert.True((bool)help["Successful"]);
         Assert.Equal("guide", (string)help["Result"]["Contents"][0]["CTitle"]);
         Assert.Equal("http://127.0.0.1/h", (string)help["Result"]["Contents"][0]["Details"][0]["Url"]);
+        // A help header without entries comes back alone.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_HELPASSISTANTINFO WHERE FID = 8813; INSERT INTO T_BAS_HELPASSISTANTINFO (FID, FYYID, FNAME, FSUBSYSID, FHELPTYPE, FFORBIDSTATUS, FDOCUMENTSTATUS) VALUES (8813, '8814', 'bare', 'T8SYS3', '系统', 'A', 'C')");
+        var bare = JToken.FromObject(Program.Call("IHelpAssistantService", "GetHelpAssistInfo", new JArray(new JObject { ["HelpType"] = 0, ["subsystemId"] = "T8SYS3" })));
+        Assert.True((bool)bare["Successful"]);
+        Assert.Equal("bare", (string)bare["Result"]["Name"]);
+        Assert.Empty(bare["Result"]["Contents"]);
     }
 }
