@@ -23,11 +23,12 @@ namespace Kingdee.BOS.App.Core.DataBase.IndexRebuild
                 int i = 0;
                 // ContructBatchSQL moves i to the last index it added. The loop ends once i
                 // reaches Count - 1.
-                while (i < dyTables.Count - 1)
+                do
                 {
                     IDBService dbService = ServiceFactory.GetDBService(ctx);
                     dbService.Execute(ctx, ContructBatchSQL(dyTables, ref i));
                 }
+                while (i < dyTables.Count - 1);
 
             }
             TimeSpan tmSpan = DateTime.Now - dtBegin;
