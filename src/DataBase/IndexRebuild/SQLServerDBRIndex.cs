@@ -25,13 +25,14 @@ namespace Kingdee.BOS.App.Core.DataBase.IndexRebuild
                 int BeginNum = 0;
                 // BeginNum is the last index already put into a batch; the loop ends once the
                 // final row has been included.
-                while (BeginNum < dyTable.Count - 1)
+                do
                 {
                     //构造批量执行的SQL
                     string strSQL = ContructBatchSQL(dyTable, ref BeginNum);
                     IDBService dbservice = ServiceFactory.GetDBService(ctx);
                     dbservice.Execute(ctx, strSQL);
                 }
+                while (BeginNum < dyTable.Count - 1);
             }
             TimeSpan tmSpan = DateTime.Now - dtBegin;
             Logger.Info("Schedule", WriteLog(ctx, tmSpan));
