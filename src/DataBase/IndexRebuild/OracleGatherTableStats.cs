@@ -27,7 +27,7 @@ namespace Kingdee.BOS.App.Core.DataBase.IndexRebuild
                 string strSQL = string.Empty;
                 // BeginNum holds the last index put into a batch, so the loop stops once the final
                 // row (Count - 1) has been included.
-                while (BeginNum < dyTable.Count - 1)
+                do
                 {
                     //构造批量执行的SQL
                     strSQL = ContructBatchSQL(dyTable, ref BeginNum);
@@ -36,6 +36,7 @@ namespace Kingdee.BOS.App.Core.DataBase.IndexRebuild
                     IDBService dbservice = ServiceFactory.GetDBService(ctx);
                     dbservice.Execute(ctx, strSQL);
                 }
+                while (BeginNum < dyTable.Count - 1);
             }
             TimeSpan tmSpan = DateTime.Now - dtBegin;
             Logger.Info("Schedule", WriteLog(ctx, tmSpan));
