@@ -454,7 +454,7 @@ namespace Kingdee.BOS.App.Core
 			Dictionary<string, DbTableKey> dictionary4 = new Dictionary<string, DbTableKey>(StringComparer.OrdinalIgnoreCase);
 			Dictionary<string, string> dictionary5 = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			// Key rows are merged the same way as index rows: grouped by key_name, later key_field
-			// values appended, and the table taken from the first row.
+			// values appended after a comma, and the table taken from the first row.
 			foreach (DataRow row2 in dataTable3.Rows)
 			{
 				string text5 = Convert.ToString(row2["key_name"]);
@@ -468,7 +468,7 @@ namespace Kingdee.BOS.App.Core
 				}
 				else
 				{
-					dictionary4[text5].Fields += Convert.ToString(row2["key_field"]);
+					dictionary4[text5].Fields += "," + Convert.ToString(row2["key_field"]);
 				}
 				if (!dictionary5.ContainsKey(text5))
 				{
