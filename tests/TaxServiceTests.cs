@@ -62,7 +62,7 @@ public class TaxServiceTests
 
         TaxRule rule = new TaxService().ConvertToTaxRule(bill);
         Assert.Equal("330", rule.Id);
-        Assert.Equal(DateTime.MinValue, rule.EndDate);
+        Assert.Equal(DateTime.MaxValue, rule.EndDate);
         Assert.Equal(TaxType.TaxRate, rule.TaxType);
         Assert.Equal(ResultFromType.customer, rule.ResultFromType);
         Assert.Equal(new[] { "7", "8" }, rule.TaxMixIds);
