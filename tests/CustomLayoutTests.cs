@@ -35,4 +35,13 @@ public class CustomLayoutTests
         Assert.Contains("其他人共享", (shared.InnerException ?? shared).Message);
         Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_BILLFORMPARAMETER WHERE FID IN ('t9l1', 't9l2')", 0));
     }
+
+    [Fact]
+    public void SettingADefaultLayoutLeavesTheDefaultsOfTheUsersOtherFormsAlone()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLFORMPARAMETER WHERE FID IN ('t9d1', 't9d2');"
+            + " INSERT INTO T_BAS_BILLFORMPARAMETER (FID, FFORMID, FUSERID, FISDEFAULT) VALUES ('t9d1', 'SEC_User', " + ctx.UserId + ", '0'), ('t9d2', 't9_form2', " + ctx.UserId + ", '1')");
+        Program.Call("ICustomLayoutService", "SetDefaultLayout", new JArray("t9d1", "SEC_User"));
+        Assert.Equal("t9d1,t9d2", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',' ORDER BY FID) FROM T_BAS_BILLFORMPARAMETER WHERE FID IN ('t9d1', 't9d2') AND FISDEFAULT = '1'", null));
+    }
 }
