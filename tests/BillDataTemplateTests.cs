@@ -24,4 +24,13 @@ public class BillDataTemplateTests
         var refused = Assert.Throws<TargetInvocationException>(() => Program.Call("IBillDataTemplateService", "Delete", new JArray("2361", new JObject())));
         Assert.IsType<NotSupportedException>(refused.InnerException);
     }
+
+    [Fact]
+    public void SettingADefaultTemplateLeavesTheDefaultOfAnotherUser()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_BILLDATATEMPLATE WHERE FID IN (2371, 2372);"
+            + " INSERT INTO T_BAS_BILLDATATEMPLATE VALUES (2371, 'T23_SHARED', " + ctx.UserId + ", '0', 'a'), (2372, 'T23_SHARED', " + (ctx.UserId + 1) + ", '1', 'b')");
+        Program.Call("IBillDataTemplateService", "SetDefaultDataTemplate", new JArray("2371", "T23_SHARED"));
+        Assert.Equal("2371,2372", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID::text, ',' ORDER BY FID) FROM T_BAS_BILLDATATEMPLATE WHERE FID IN (2371, 2372) AND FISDEFAULT = '1'"));
+    }
 }
