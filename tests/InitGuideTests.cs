@@ -28,5 +28,9 @@ public class InitGuideTests
         service.SetGuideStepStatus(ctx, "G96901", "s2", "1", 2);
         Assert.Equal("1", service.GetGuideSteps(ctx, "G96901", 2).Single(s => s.StepId == "s2").Status);
         Assert.Equal("1", service.GetGuideSteps(ctx, "G96901", 1).Single(s => s.StepId == "s1").Status);
+        // A guide row with a blank status reads as "0" and gets no second row.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_INITGUIDE SET FSTATUS = '' WHERE FGUIDEFORMID = 'G96901' AND FORGID = 1");
+        Assert.Equal("0", Program.Call("IInitGuideService", "GetGuideStatus", new JArray("G96901", 1)));
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BAS_INITGUIDE WHERE FGUIDEFORMID = 'G96901' AND FORGID = 1", 0));
     }
 }
