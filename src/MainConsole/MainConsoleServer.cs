@@ -442,10 +442,10 @@ namespace Kingdee.BOS.App.Core.MainConsole
             from T_SEC_USERLATELYSEARCH ru 
 			inner join t_meta_objectType h on h.fid=ru.FFORMID
             left join t_meta_consoleDetail a on ru.FCONSOLEDETAILID=a.FDETAILFUNCID 
-            left join t_meta_consoleDetail_L b on ru.FCONSOLEDETAILID=b.FDETAILFUNCID
-            left join t_meta_consoleDetail_L b2 on ru.FCONSOLEDETAILID = b2.FDETAILFUNCID and b2.FLOCALEID = @FLOCALEID
+            left join t_meta_consoleDetail_L b on ru.FCONSOLEDETAILID=b.FDETAILFUNCID and b.FLOCALEID=@FLOCALEID
+            left join t_meta_consoleDetail_L b2 on ru.FCONSOLEDETAILID = b2.FDETAILFUNCID and b2.FLOCALEID = 2052
             left join T_META_CONSOLESUBFUNC c on a.FSubFuncID = c.FSubFuncID
-            where b.FLOCALEID=@FLOCALEID {1} and ru.FUSERID=@FUSERID and (b.fname is not null or b2.fname is not null) and {2} order by SEARCHDATE desc, Fnumber",
+            where ru.FUSERID=@FUSERID {1} and (b.fname is not null or b2.fname is not null) and {2} order by SEARCHDATE desc, Fnumber",
                 ishasofenfun ? $"(select count(fid) from {"T_BAS_FUNCTION"} where fcreatorid={ctx.UserId} and (FSUBFUNCID=a.FDETAILFUNCID OR a.FDETAILFUNCID LIKE 'QingAnalysis-%')) as ishasfuncion" : "0 as ishasfuncion",
                 sourceTypes != null && sourceTypes.Length > 0 ? $"and FSOURCETYPE IN({string.Join(",", sourceTypes.Select(t => (int)t))})" : string.Empty,
                 ctx.ClientType == ClientType.Html ? "a.fhtmlstatus ='1'" : "a.fstatus ='1'");
