@@ -185,7 +185,7 @@ public class DataLayerDialectTests
             + " INSERT INTO T_BAS_USERLOGINSTATISTICS (FID, FUSERID, FLOGINTIME, FLOGOFFTIME) VALUES (7801, @u, @m + interval '1 day', @m + interval '1 day 2 hours'), (7802, @u, @m + interval '2 days', @m + interval '2 days 30 minutes')",
             new SqlParam("@u", KDDbType.Int64, ctx.UserId), new SqlParam("@m", KDDbType.DateTime, month));
         var online = (Dictionary<string, int>)Program.Call("IMainConsoleServer", "GetDurationOnLineCurUser", new JArray(3));
-        Assert.Equal(3, online[month.ToString("yyyyMM")]);
+        Assert.Equal(150, online[month.ToString("yyyyMM")]);
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_USERLOGINMONTH WHERE FUSERID = @u; DELETE FROM T_BAS_USERLOGINSTATISTICS WHERE FUSERID = @u", new SqlParam("@u", KDDbType.Int64, ctx.UserId));
     }
 
