@@ -75,7 +75,7 @@ public class YunZhiJiaTests
     public void AMessageLinkIsRebuiltOnTheDefaultPortalWhenTheMobileCloudIsUnreachable()
     {
         string url = (string)Program.Call("RebuildUrlHelper", "RebuildUrl", new JArray("https://cloud.example", "10681", "http://erp/k3cloud/mobile/a.html?x=1", false));
-        Assert.StartsWith("https://portal.example/mobile/index.html?originalurl=aHR0cDovL2VycC9rM2Nsb3VkL21vYmlsZS9hLmh0bWw/eD0x&", url);
+        Assert.StartsWith("https://portal.example/mobile/index.html?originalurl=aHR0cDovL2VycC9rM2Nsb3VkL21vYmlsZS9hLmh0bWw%2feD0x&", url);
         Assert.EndsWith("&appid=10681&push=1", url);
         Assert.Equal("", Program.Call("RebuildUrlHelper", "RebuildUrl", new JArray("https://cloud.example", "10681", "", false)));
     }
