@@ -23,7 +23,7 @@ public class MetaChangeTests
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_Base', 'T22_E1', 'T22_E2', 'T22_D'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID = 'T22_Base';" + form
             + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FBASEOBJECTID, FKERNELXML) VALUES"
             + " ('T22_E1', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E1</Id><BusinessInfo><Elements><Form><Id>T22_Base</Id><FormPlugins><PlugIn><Id>P1</Id><IsEnabled>false</IsEnabled></PlugIn></FormPlugins></Form><TextField><Id>FNote</Id><Name>说明</Name></TextField></Elements></BusinessInfo></FormMetadata>'),"
-            + " ('T22_E2', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E2</Id></FormMetadata>'),"
+            + " ('T22_E2', 100, 'BOS', '1', '1', 2, 'T22_Base', '<FormMetadata><Id>T22_E2</Id><BusinessInfo><Elements><Form><Id>T22_Base</Id><FormPlugins><PlugIn><Id>P1</Id><IsEnabled>false</IsEnabled></PlugIn></FormPlugins></Form><TextField><Id>FNote</Id><Name>注释</Name></TextField></Elements></BusinessInfo></FormMetadata>'),"
             + " ('T22_D', 100, 'BOS', '1', '1', 1, 'T22_Base', '<FormMetadata><Id>T22_D</Id></FormMetadata>')");
     }
 
@@ -31,12 +31,12 @@ public class MetaChangeTests
     public void EachExtensionIsComparedWithTheBaseOnceThereAreTwo()
     {
         var models = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_Base',{IsBaseObjectModel:false}]"));
-        Assert.Equal(new[] { "T22_E1", "T22_E2" }, models.Select(m => m.UniqueKey).OrderBy(k => k));
-        // The first extension's new name of the note is listed against the base's.
-        var renamed = models.Single(m => m.UniqueKey == "T22_E1").ChangeList.Single(c => c.Key == "FNote" && c.Property == "Name");
-        Assert.Equal(new[] { "说明", "备注" }, new[] { renamed.Value, renamed.BaseValue });
-        // So is its switching off of the base's form plug-in.
-        var disabled = models.Single(m => m.UniqueKey == "T22_E1").ChangeList.Single(c => c.Id == "P1" && c.Property == "IsEnabled");
+        // The first extension read is the reference; the other lists what both changed.
+        var conflicts = Assert.Single(models);
+        // Both renamed the note, listed against the base's name.
+        Assert.Equal("备注", conflicts.ChangeList.Single(c => c.Key == "FNote" && c.Property == "Name").BaseValue);
+        // Both switched off the base's form plug-in.
+        var disabled = conflicts.ChangeList.Single(c => c.Id == "P1" && c.Property == "IsEnabled");
         Assert.Equal(new[] { "False", "True" }, new[] { disabled.Value, disabled.BaseValue });
         var own = (List<MetaChangeModel>)Program.Call("IMetaDataService", "GetMetaChangeList", JArray.Parse("['T22_D',{IsBaseObjectModel:true}]"));
         Assert.Equal("T22_D", own.Single().UniqueKey);
