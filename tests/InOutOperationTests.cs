@@ -109,9 +109,24 @@ public class InOutOperationTests
         plugIn.SetContext(ctx, tree, tree.GetForm().GetOperation("Save"), OperateOption.Create());
         DynamicObject node = new DynamicObject(tree.GetDynamicObjectType());
         node["Id"] = 6201L;
-        plugIn.EndOperationTransaction(new EndOperationTransactionArgs(new[] { node }));
+        DynamicObject node2 = new DynamicObject(tree.GetDynamicObjectType());
+        node2["Id"] = 6202L;
+        plugIn.EndOperationTransaction(new EndOperationTransactionArgs(new[] { node, node2 }));
         Assert.Equal(3, DBUtils.ExecuteScalar<int>(ctx, "SELECT FLEFT FROM T_TEST_BILL_TVRelation WHERE FID = '6201'", 0));
         Assert.Equal(4, DBUtils.ExecuteScalar<int>(ctx, "SELECT FRIGHT FROM T_TEST_BILL_TVRelation WHERE FID = '6201'", 0));
-        DBUtils.Execute(ctx, "DROP TABLE T_TEST_BILL_TVRelation");
+        // The second new node of the same save is numbered too.
+        Assert.Equal(5, DBUtils.ExecuteScalar<int>(ctx, "SELECT FLEFT FROM T_TEST_BILL_TVRelation WHERE FID = '6202'", 0));
+
+        // A stored node moved under its later sibling ends inside it, the numbering kept whole.
+        DBUtils.Execute(ctx, "ALTER TABLE T_TEST_BILL ADD COLUMN IF NOT EXISTS FPARENTID bigint; DELETE FROM T_TEST_BILL WHERE FID = 6211; INSERT INTO T_TEST_BILL (FID, FPARENTID) VALUES (6211, 1);"
+            + " DELETE FROM T_TEST_BILL_TVRelation; INSERT INTO T_TEST_BILL_TVRelation VALUES ('1', 1, 8), ('6211', 2, 3), ('6212', 4, 5), ('6213', 6, 7)");
+        DynamicObject moved = new DynamicObject(tree.GetDynamicObjectType());
+        moved["Id"] = 6211L;
+        moved["ParentId"] = node2;
+        node2["Id"] = 6212L;
+        moved.DataEntityState.FromDatabase = true;
+        plugIn.EndOperationTransaction(new EndOperationTransactionArgs(new[] { moved }));
+        Assert.Equal("1:1-8 6211:3-4 6212:2-5 6213:6-7", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID || ':' || FLEFT || '-' || FRIGHT, ' ' ORDER BY FID) FROM T_TEST_BILL_TVRelation", null));
+        DBUtils.Execute(ctx, "DROP TABLE T_TEST_BILL_TVRelation; DELETE FROM T_TEST_BILL WHERE FID = 6211");
     }
 }
