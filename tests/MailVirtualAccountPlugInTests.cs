@@ -51,7 +51,12 @@ public class MailVirtualAccountPlugInTests
         pairs[0]["FWFSendAccount_Id"] = 1101;
         pairs[1]["FUserId_Id"] = 1101L;
         pairs[1]["FWFSendAccount_Id"] = 1102;
-        var entities = new[] { new ExtendedDataEntity(pairs[0], 0, 0), new ExtendedDataEntity(pairs[1], 1, 0) };
+        // The stored pair saved again is not a duplicate of itself.
+        var again = new DynamicObject(type);
+        again["Id"] = "1101";
+        again["FUserId_Id"] = 1101L;
+        again["FWFSendAccount_Id"] = 1101;
+        var entities = new[] { new ExtendedDataEntity(pairs[0], 0, 0), new ExtendedDataEntity(pairs[1], 1, 0), new ExtendedDataEntity(again, 2, 0) };
         var validateContext = new ValidateContext(Kingdee.BOS.Core.DynamicForm.Enum_TimingPoint.InOperation, info, null, "Save", false);
         validators[0].Initialize(entities, validateContext, ctx);
         validators[0].Validate(entities, validateContext, ctx);
