@@ -21,6 +21,8 @@ public class ListDataTests
         Assert.Equal(3, Program.Call("IListDataServices", "GetRowCount", new JArray("TMP_T70_LIST")));
         var page = (DynamicObjectCollection)Program.Call("IListDataServices", "GetData", new JArray("TMP_T70_LIST", 2, 3, null));
         Assert.Equal(new[] { "a2", "a3" }, page.Select(r => (string)r["FID"]).ToArray());
+        // A page in a given order is cut from that order.
+        Assert.Equal("a3", ((DynamicObjectCollection)Program.Call("IListDataServices", "GetData", new JArray("TMP_T70_LIST", 1, 1, "FNAME DESC")))[0]["FID"]);
         Assert.Equal(2, ((DataTable)Program.Call("IListDataServices", "FastLocate", new JArray("TMP_T70_LIST", "FNAME", "'y'"))).Rows[0][0]);
         Program.Call("IListDataServices", "DeleteTableRows", JArray.Parse("['TMP_T70_LIST','FID',['a1','a3']]"));
         Assert.Equal(new object[] { "a2" }, (object[])Program.Call("IListDataServices", "GetIds", new JArray("TMP_T70_LIST", "FID")));
