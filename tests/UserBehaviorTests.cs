@@ -67,6 +67,9 @@ public class UserBehaviorTests
         Assert.Equal("t4_menu", only.ConsoleDetailId);
         Assert.Equal("BD_B", only.FormId);
         Assert.Equal("c1", only.TopClassId);
+        // The newest search comes first.
+        DBUtils.Execute(ctx, "INSERT INTO T_SEC_USERLATELYSEARCH (FID, FCONSOLEDETAILID, FUSERID, FSEARCHDATE, FSOURCETYPE) VALUES ('t4n', 't4_new', " + ctx.UserId + ", now() + INTERVAL '1 day', 0)");
+        Assert.Equal("t4_new", service.GetTopSearch(ctx)[0].ConsoleDetailId);
     }
 
     [Fact]
