@@ -1209,10 +1209,10 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
             (save as SysParaSave).AcctpolicyID = acctpolicyId;
             IOperationResult result = save.Excute(objects);
 
-            if (orgId == 0)
+            if (orgId == 0 && result.IsSuccess)
             {
-                // As in the other overload, only a save at organisation 0 pushes the controlled
-                // fields down.
+                // As in the other overload, only a successful save at organisation 0 pushes the
+                // controlled fields down.
                 SynFieldValue(ctx, info, obj, parameterObjId);
             }
             return result;
