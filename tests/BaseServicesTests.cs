@@ -130,11 +130,18 @@ public class BaseServicesTests
     }
 
     [Fact]
-    public void TheHostNameIsTheMachinesAndTheBinPathNeedsAWebRequest()
+    public void TheHostNameIsTheMachinesAndTheBinPathIsUnderTheApplicationsRootWithoutARequest()
     {
         Assert.Equal(System.Environment.MachineName, Program.Call("IPathService", "GetAppServerHostName", new JArray()));
-        var e = Assert.Throws<TargetInvocationException>(() => Program.Call("IPathService", "GetAppServerAssemblyPath", new JArray()));
-        Assert.IsType<System.NullReferenceException>(e.InnerException);
+        System.AppDomain.CurrentDomain.SetData(".appPath", "/srv/app/");
+        try
+        {
+            Assert.Equal(System.IO.Path.Combine("/srv/app/", "Bin"), Program.Call("IPathService", "GetAppServerAssemblyPath", new JArray()));
+        }
+        finally
+        {
+            System.AppDomain.CurrentDomain.SetData(".appPath", null);
+        }
     }
 
     [Fact]

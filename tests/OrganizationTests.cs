@@ -38,8 +38,9 @@ public class OrganizationTests
         var subs = (List<long>)Program.Call("IOrganizationService", "GetSubOrgIds", new JArray(7100));
         Assert.Equal(new List<long> { 7101, 7102 }, subs);
         Assert.True((bool)Program.Call("IOrganizationService", "HasSubOrg", new JArray(7100)));
-        // One enabled child is not enough: the check asks for more than one row.
-        Assert.False((bool)Program.Call("IOrganizationService", "HasSubOrg", new JArray(7101)));
+        // One enabled child is enough; an organisation with none has no sub-organisation.
+        Assert.True((bool)Program.Call("IOrganizationService", "HasSubOrg", new JArray(7101)));
+        Assert.False((bool)Program.Call("IOrganizationService", "HasSubOrg", new JArray(7104)));
     }
 
     [Fact]
