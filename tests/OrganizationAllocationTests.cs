@@ -101,11 +101,14 @@ public class OrganizationAllocationTests
     [Fact]
     public void PastedMaterialsAreCheckedForPolicyAndStatusInTheMainOrg()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BD_MATERIAL WHERE FMATERIALID IN (8801, 8802);"
-            + " INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATEORGID, FUSEORGID) VALUES (8801, 8801, 'M87-1', 'C', 'A', 1, 1), (8802, 8802, 'M87-2', 'A', 'A', 1, 1)");
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_MATERIAL WHERE FMATERIALID IN (8801, 8802, 8803);"
+            + " INSERT INTO T_BD_MATERIAL (FMATERIALID, FMASTERID, FNUMBER, FDOCUMENTSTATUS, FFORBIDSTATUS, FCREATEORGID, FUSEORGID) VALUES (8801, 8801, 'M87-1', 'C', 'A', 1, 1), (8802, 8802, 'M87-2', 'A', 'A', 1, 1), (8803, 8803, 'M87-3', 'A', 'B', 1, 1)");
         var own = JObject.FromObject(Program.Call("IOrganizationService", "NeedAllocateMaterial", JArray.Parse("[{'a':'M87-1','b':'M87-2'},1]")));
         Assert.Equal(new[] { "b" }, ((JObject)own["dicErrorMessages"]).Properties().Select(p => p.Name).ToArray());
         Assert.Contains("不是【已审核】", (string)own["dicErrorMessages"]["b"]);
+        // A material both forbidden and not audited gets one message.
+        var both = JObject.FromObject(Program.Call("IOrganizationService", "NeedAllocateMaterial", JArray.Parse("[{'c':'M87-3'},1]")));
+        Assert.Contains("禁用", (string)both["dicErrorMessages"]["c"]);
         var other = JObject.FromObject(Program.Call("IOrganizationService", "NeedAllocateMaterial", JArray.Parse("[{'a':'M87-1'},8790]")));
         Assert.Contains("缺少分配到当前组织的基础资料控制策略", (string)other["dicErrorMessages"]["a"]);
     }

@@ -78,6 +78,10 @@ public class PasswordPolicyTests
             Assert.Contains("超出控制时段", Verify().Message);
             DBUtils.Execute(ctx, "UPDATE T_SEC_TIMELIMITRULE SET FENDTIME = now() + interval '1 day' WHERE FRULEID = 8651");
             Assert.Equal(Kingdee.BOS.Authentication.LoginResultType.Successful, Verify().LoginResultType);
+            // With no policy stored, the login is refused for that reason.
+            DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'SEC_PasswordPolicy'");
+            cache.ClearRegion();
+            Assert.Equal("系统没有定义密码策略，请联系管理员。", Verify().Message);
         }
         finally
         {
