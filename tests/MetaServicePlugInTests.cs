@@ -64,6 +64,17 @@ public class MetaServicePlugInTests
     }
 
     [Fact]
+    public void AFormsFunctionInterfacesAreStoredWhenNoneAreYet()
+    {
+        Form("T22_F6", "T_TEST_BILL");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTFUNCINTERFACEENTRY WHERE FID = 'T22_F6'; DELETE FROM T_META_OBJECTFUNCINTERFACE WHERE FID = 'T22_F6'");
+        var meta = (FormMetadata)new MetaDataService().Load(ctx, "T22_F6", false);
+        meta.BusinessInfo.GetForm().FuncInterfaces = new Kingdee.BOS.Core.Metadata.FormElement.ObjectFuncInterfaces { Items = { new Kingdee.BOS.Core.Metadata.FormElement.ObjectFuncInterfaceItem { FuncId = 7 } } };
+        new MetaDataService().Save(ctx, meta);
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTFUNCINTERFACEENTRY WHERE FID = 'T22_F6' AND FFUNCID = 7", 0));
+    }
+
+    [Fact]
     public void APrintTemplateNamedAsAnotherOfTheSameFormIsNotSaved()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T22_NoteA', 'T22_NoteB'); DELETE FROM T_META_OBJECTTYPE_L WHERE FID IN ('T22_NoteA', 'T22_NoteB');"
