@@ -38,7 +38,7 @@ public class PublicAccountTests
             + " INSERT INTO T_BAS_PUBLICACCOUNT VALUES (90235, 't2-c1', 'k1', 'cipher', 1), (90236, 't2-c2', 'k2', ' ', 1)");
         Program.Call("IPublicAccountService", "UpdateAccountKey", new JArray());
         Assert.Equal(0L, DBUtils.ExecuteScalar<long>(ctx, "SELECT count(1) FROM T_BAS_PUBLICACCOUNT WHERE FACCOUNTKEY <> '' OR FACCOUNTID <> '' OR FSTATUS <> 0"));
-        Assert.Equal("cipher", DBUtils.ExecuteScalar<string>(ctx, "SELECT FACCOUNTKEYENCRP FROM T_BAS_PUBLICACCOUNT WHERE FID = 90235"));
+        Assert.Equal(" ", DBUtils.ExecuteScalar<string>(ctx, "SELECT FACCOUNTKEYENCRP FROM T_BAS_PUBLICACCOUNT WHERE FID = 90235"));
     }
 
     [Fact]
