@@ -802,7 +802,16 @@ namespace Kingdee.BOS.App.Core.Query
 				sqlStr = oQuery.ToSqlQueryString();
 			}
 			sqlStr = DbQueryUtils.OptimizeSelectSQL(ctx, sqlStr, para.IsParallelQeury);
-			DataTable dt = DBUtils.ExecuteDataSet(ctx, sqlStr, paramList).Tables[0];
+			List<SqlParam> paramListFull = paramList;
+			if (para.SqlParams != null && para.SqlParams.Count > 0)
+			{
+				paramListFull = new List<SqlParam>(para.SqlParams);
+				if (paramList != null)
+				{
+					paramListFull.AddRange(paramList);
+				}
+			}
+			DataTable dt = DBUtils.ExecuteDataSet(ctx, sqlStr, paramListFull).Tables[0];
 			return dt;
 		}
 
