@@ -263,7 +263,15 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 {
                     // A send is attempted only when the rule condition is met. Success or failure
                     // of the send decides which status is recorded.
-                    var sendResult =  this.SendWarnMessage(ctx, warnParseInfo, rule, result);
+                    MessageSendResultInfo sendResult;
+                    try
+                    {
+                        sendResult = this.SendWarnMessage(ctx, warnParseInfo, rule, result);
+                    }
+                    catch (Exception ex)
+                    {
+                        sendResult = new MessageSendResultInfo { Message = ex.Message };
+                    }
                     //有满足条件且成功发送的消息，记录到预警方案的执行结果中
                     if (sendResult.IsSuccessed)
                     {
