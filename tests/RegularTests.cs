@@ -19,7 +19,7 @@ public class RegularTests
     }
 
     [Fact]
-    public void RuleModelIsReadInTheUserLocaleAndEmptyWithoutAName()
+    public void RuleModelIsReadInTheUserLocaleWithAnEmptyNameWithoutOne()
     {
         var model = (RegularModel)Program.Call("IRegularService", "GetRegularModel", new JArray { "t2-r1" });
         Assert.Equal("t2-r1", model.RegularId);
@@ -28,7 +28,7 @@ public class RegularTests
         Assert.Equal(12, model.SubSysid);
         Assert.Equal("AND", model.ChoseCondition);
         var noName = (RegularModel)Program.Call("IRegularService", "GetRegularModel", new JArray { "t2-r2" });
-        Assert.Null(noName.RegularId);
+        Assert.Equal("t2-r2/R002/", noName.RegularId + "/" + noName.RegularNumber + "/" + noName.RegularName);
     }
 
     [Fact]
