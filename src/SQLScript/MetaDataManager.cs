@@ -261,13 +261,12 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         {
                             continue;
                         }
-                        // For a primary key the raw value goes into the attribute without
-                        // escaping.
+                        // A primary key value goes into the attribute escaped for XML.
                         object strVal = reader.GetValue(col.Index);
 
                         if (primaryKeys.Contains(col.Name))
                         {
-                            sbPk.AppendFormat("<Column Name= \"{0}\" Value = \"{1}\" Type = \"{2}\"/>", col.Name.ToUpperInvariant(), strVal, col.Type);
+                            sbPk.AppendFormat("<Column Name= \"{0}\" Value = \"{1}\" Type = \"{2}\"/>", col.Name.ToUpperInvariant(), HandleXmlSpecialChar(strVal.ToString()), col.Type);
                         }
 
                         string xmlValue = string.Empty;
