@@ -78,7 +78,7 @@ public class SQLScriptTests
         var xml = (Dictionary<string, string>)Call("GetBusinessObjectMetaData", "BOS_BillMultiView", new JArray());
         Assert.Equal(new[] { "metaData", "metaData2052" }, xml.Keys);
         Assert.Contains("<Column Name=\"FID\" Value=\"BOS_BillMultiView\" Type=\"VARCHAR\" />", xml["metaData"]);
-        Assert.Contains("<FormMetadata>", xml["metaData"]);
+        Assert.Contains("<FKERNELXML>&lt;FormMetadata&gt;", xml["metaData"]);
         Assert.Contains("<Column Name=\"FLOCALEID\" Value=\"2052\" Type=\"INT\" />", xml["metaData2052"]);
         Assert.Equal("", Call("GetBusinessDataXMLScript", "NoSuchType", null));
     }
