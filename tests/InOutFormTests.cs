@@ -72,6 +72,14 @@ public class InOutFormTests
             FilterClauseWihtKey = "exists (" + Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(2, "@FID", 1, false) + " where b.FID = t0.FID)"
         }, new List<SqlParam> { new SqlParam("@FID", KDDbType.udt_inttable, new[] { 2392L, 1L }) });
         Assert.Equal("T23-2", Assert.Single(byIds)["FBillNo"]);
+        var table = new Kingdee.BOS.App.Core.Query.QueryService().GetDataTable(ctx, new Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter
+        {
+            FormId = "BOS_TestBill",
+            SelectItems = Kingdee.BOS.Core.Metadata.SelectorItemInfo.CreateItems("FBillNo"),
+            FilterClauseWihtKey = "FBillNo = @BillNo",
+            SqlParams = new List<SqlParam> { new SqlParam("@BillNo", KDDbType.String, "T23-2") }
+        });
+        Assert.Equal("T23-2", Assert.Single(table.Rows.Cast<DataRow>())[0]);
         var missing = Assert.Throws<System.Reflection.TargetInvocationException>(() => Program.Call("IQueryService", "GetDynamicObjectCollection", JArray.Parse("[{'FormId':'BOS_TestBill'}, null]")));
         Assert.IsType<ArgumentNullException>(missing.InnerException);
 

@@ -52,6 +52,7 @@ public class PrintTests
 
         var totals = (ResultInfo<DynamicObjectCollection>)Print("GetTaskPageTotalCount", new List<string> { "T23-P1", "T23-NONE" });
         Assert.Equal(3, Convert.ToInt32(Assert.Single(totals.Result)["FSeq"]));
+        Assert.Empty(((ResultInfo<DynamicObjectCollection>)Print("GetTaskPageTotalCount", Enumerable.Range(0, 500).Select(i => "T23-N" + i).ToList())).Result);
         Assert.True(((ResultInfo)Print("DeletePageData", (object)new[] { info })).Successful);
         Assert.Equal("0", Scalar("SELECT COUNT(*) FROM T_BOS_PRINTTASKDETAIL WHERE FENTRYID = 'T23-P1'"));
 

@@ -28,7 +28,10 @@ public class ScheduleCleanupTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_BACKAPPTASK WHERE FID LIKE 'T5%';"
             + " INSERT INTO T_BOS_BACKAPPTASK (FID, FCREATEDATE) VALUES ('T5OLD', NOW() - INTERVAL '4 days'), ('T5NULL', NULL), ('T5NEW', NOW() - INTERVAL '2 days')");
+        DBUtils.Execute(ctx, "DELETE FROM T_BOS_MOVERPTBOOKPRINT WHERE FID = 9051; INSERT INTO T_BOS_MOVERPTBOOKPRINT (FID, FCREATEDATE) VALUES (9051, NOW() - INTERVAL '8 days')");
         Program.Call("ClearBackAppTaskSchedule", "Run", new JArray(new JObject()));
         Assert.Equal("T5NEW", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FID, ',') FROM T_BOS_BACKAPPTASK WHERE FID LIKE 'T5%'", ""));
+        // A move-report booklet older than seven days has its pages cleared and is marked so.
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT FCLEARSTATUS FROM T_BOS_MOVERPTBOOKPRINT WHERE FID = 9051", -1));
     }
 }

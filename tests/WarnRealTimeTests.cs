@@ -35,6 +35,8 @@ public class WarnRealTimeTests
     public void AnOperationIsOnOnlyWhereAnAuditedSchemeHasAnEnabledRuleTriggeredByIt()
     {
         Assert.True(Enabled("TW_Order", "SAVE"));
+        // The rule fires after the save only: the flag of the event before it is its own.
+        Assert.False((bool)Program.Call("IRealTimeWarnService", "IsEnabledWarn", new JArray("TW_Order", "SAVE", 1)));
         Assert.False(Enabled("TW_Order", "DELETE"));
         Assert.True(Enabled("TW_Order", new JArray("DELETE", "SAVE")));
         Assert.False(Enabled("TW_Order", new JArray()));
@@ -105,6 +107,9 @@ public class WarnRealTimeTests
         var results = (List<WarnResult>)Program.Call("IRealTimeWarnService", "ExecuteWarnBatch", new JArray("BOS_TestBill", new JArray(), new JArray("SAVE"), new JArray("99101"), 0));
         Assert.True(Assert.Single(results).IsWarning);
         Assert.StartsWith("tw-r3:", Records());
+        // After a delete the documents no longer reload; the batch still runs on their keys.
+        var deleted = (List<WarnResult>)Program.Call("IRealTimeWarnService", "ExecuteWarnBatch", new JArray("BOS_TestBill", new JArray(), new JArray("SAVE"), new JArray("99109"), 0));
+        Assert.True(Assert.Single(deleted).IsWarning);
         Assert.Empty((List<WarnResult>)Program.Call("IRealTimeWarnService", "ExecuteWarnBatch", new JArray("TW_None", null, new JArray("SAVE"), new JArray("1"), 0)));
     }
 
