@@ -77,7 +77,7 @@ namespace Kingdee.BOS.App.Core.Messages
                 {
                     foreach (var ex in task1.Exception.InnerExceptions)
                     {
-                        Logger.Error("ExcuteMessageService", "执行消息队列处理程序失败", ex.InnerException);
+                        Logger.Error("ExcuteMessageService", "执行消息队列处理程序失败", ex.InnerException ?? ex);
                     }
                 }
             }, TaskContinuationOptions.NotOnRanToCompletion);
