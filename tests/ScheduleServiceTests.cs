@@ -59,6 +59,14 @@ public class ScheduleServiceTests
         Service().RunSchedule(ctx, Service().GetSchedule(ctx, "sv_min"));
         Assert.Equal(due.AddMinutes(180), Row("sv_min").Item2);
     }
+    [Fact]
+    public void ALateMonthlyScheduleMovesOnToItsFirstStepAfterNow()
+    {
+        // Monthly, due about 100 days ago: the next run lies after now, one month step at most away.
+        Insert("sv_mon", Plugin, "0", 3, 1, "", -144000);
+        Service().RunSchedule(ctx, Service().GetSchedule(ctx, "sv_mon"));
+        Assert.InRange(Row("sv_mon").Item2, DateTime.Now, DateTime.Now.AddMonths(1));
+    }
 
     [Fact]
     public void AScheduleAlreadyClaimedIsNotRunAgainAndKeepsItsRow()
