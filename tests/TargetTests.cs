@@ -57,6 +57,15 @@ public class TargetTests
     }
 
     [Fact]
+    public void NewValuesWhoseSaveIsRefusedLeaveTheStoredValuesOfTheIndicator()
+    {
+        // The save stops at its licence check; the values it was to replace stay.
+        Assert.Throws<KDException>(() => new TargetValueSaveService(ctx).Save(new List<TargetValue> { new TargetValue { FTargetId = "TGT1", FTargetDimen = "TGD1",
+            FBelongObject = "TGOBJ", FTargetDimenValue = "100003", FValue = "77", FCreateTime = DateTime.Now } }));
+        Assert.Equal("TGV1,TGV2", DBUtils.ExecuteScalar<string>(ctx, "SELECT STRING_AGG(FID, ',' ORDER BY FID) FROM T_BAS_TARGETVALUE WHERE FID LIKE 'TG%' AND FTARGETID = 'TGT1'", ""));
+    }
+
+    [Fact]
     public void AManualRunOfAnIndicatorWithoutScheduleFails()
     {
         var result = (ResultInfo)Program.Call("ITargetService", "ManualRun", JArray.Parse("['TGT2']"));
