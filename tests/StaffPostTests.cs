@@ -52,6 +52,16 @@ public class StaffPostTests
     }
 
     [Fact]
+    public void UsersOfAPostAskedWithARoleCarryOnlyThatRole()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 90335; DELETE FROM T_SEC_USERORG WHERE FENTITYID = 90335; DELETE FROM T_SEC_USERROLEMAP WHERE FENTRYID IN (90335, 90336);"
+            + " INSERT INTO T_BD_STAFF (FSTAFFID, FNUMBER, FPOSTID, FPERSONID, FFORBIDSTATUS, FUSEORGID) VALUES (90305, 'S5', 9035, 705, 'A', 1); INSERT INTO T_SEC_USER (FUSERID, FLINKOBJECT) VALUES (90335, 705);"
+            + " INSERT INTO T_SEC_USERORG (FENTITYID, FUSERID, FORGID) VALUES (90335, 90335, 1); INSERT INTO T_SEC_USERROLEMAP (FENTRYID, FENTITYID, FROLEID) VALUES (90335, 90335, 11), (90336, 90335, 12)");
+        var links = (ResultInfo<List<UserRoleLink>>)Program.Call("IStaffPostAboutService", "GetUserRoleByPostId", new JArray { 11, 9035 });
+        Assert.Equal(11L, Assert.Single(Assert.Single(links.Result).RoleList).RoleId);
+    }
+
+    [Fact]
     public void UsersWithOrgDataFilterAreListed()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BOS_USERPERMISSFILTER WHERE FUSERID = 90321; INSERT INTO T_BOS_USERPERMISSFILTER (FUSERID) VALUES (90321)");
