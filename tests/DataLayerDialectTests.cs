@@ -58,6 +58,14 @@ public class DataLayerDialectTests
     }
 
     [Fact]
+    public void SeveralTemporaryTableNamesAreEachRegisteredForTheCleanup()
+    {
+        string names = "'" + string.Join("','", TemporaryTableUtil.CreateTemporaryTableName(ctx, 2)) + "'";
+        Assert.Equal(2, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN (" + names + ")", -1));
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_TEMPORARYTABLENAME WHERE FTABLENAME IN (" + names + ")");
+    }
+
+    [Fact]
     public void TheOracleNoticeQueryKeepsTheNewestPublishedNoticesWithTheirFirstThirtyCharacters()
     {
         // ROWNUM over an unaliased ordered subquery, SUBSTR from 0.
