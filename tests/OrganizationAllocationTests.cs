@@ -14,10 +14,10 @@ public class OrganizationAllocationTests
 
     public OrganizationAllocationTests()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT_L WHERE FDEPTID IN (8701, 8702); DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID IN (8701, 8702);"
+        DBUtils.Execute(ctx, "DELETE FROM T_BD_DEPARTMENT_L WHERE FDEPTID IN (8701, 8702); DELETE FROM T_BD_DEPARTMENT WHERE FDEPTID IN (8701, 8702, 8703);"
             + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FCREATEORGID, FUSEORGID) VALUES (8701, 'D87', 8701, 1, 1), (8702, 'D87-OLD', 8701, 1, 8790);"
             + " INSERT INTO T_BD_DEPARTMENT_L (FDEPTID, FLOCALEID, FNAME) VALUES (8701, 2052, '研发'), (8702, 2052, '旧名');"
-            + " DELETE FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FENTRYID = 't87';"
+            + " DELETE FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FENTRYID IN ('t87', 't88');"
             + " INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FTABLENAME, FHEADSOURCEID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID, FALLOCATEID)"
             + " VALUES ('t87', 'BD_Department', 'T_BD_DEPARTMENT', '8701', '8701', '8702', 1, 8790, 'X')");
     }
@@ -76,6 +76,17 @@ public class OrganizationAllocationTests
         Program.Call("UpdateAllocatedDataService", "Run", new JArray(new JObject { ["ScheduleId"] = "t87" }));
         Assert.Equal("D87|研发|C", DBUtils.ExecuteScalar<string>(ctx, "SELECT d.FNUMBER || '|' || l.FNAME || '|' || e.FALLOCATEID FROM T_BD_DEPARTMENT d"
             + " JOIN T_BD_DEPARTMENT_L l ON l.FDEPTID = d.FDEPTID JOIN T_ORG_BASEDATAALLOCATEENTRY e ON e.FDESTID = '8702' WHERE d.FDEPTID = 8702", null));
+    }
+
+    [Fact]
+    public void APendingCopyWhoseSourceIsGoneLeavesTheOthersOfItsBatchToBeDone()
+    {
+        DBUtils.Execute(ctx, "UPDATE T_ORG_BASEDATAALLOCATEENTRY SET FALLOCATEID = ' ' WHERE FALLOCATEID IN ('X', 'Y') AND FENTRYID <> 't87';"
+            + " INSERT INTO T_BD_DEPARTMENT (FDEPTID, FNUMBER, FMASTERID, FCREATEORGID, FUSEORGID) VALUES (8703, 'D87-GONE', 8709, 1, 8790);"
+            + " INSERT INTO T_ORG_BASEDATAALLOCATEENTRY (FENTRYID, FFORMID, FTABLENAME, FHEADSOURCEID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID, FALLOCATEID)"
+            + " VALUES ('t88', 'BD_Department', 'T_BD_DEPARTMENT', '8709', '8709', '8703', 1, 8790, 'X')");
+        Program.Call("UpdateAllocatedDataService", "Run", new JArray(new JObject { ["ScheduleId"] = "t87" }));
+        Assert.Equal("D87|C", DBUtils.ExecuteScalar<string>(ctx, "SELECT d.FNUMBER || '|' || e.FALLOCATEID FROM T_BD_DEPARTMENT d JOIN T_ORG_BASEDATAALLOCATEENTRY e ON e.FDESTID = '8702' WHERE d.FDEPTID = 8702", null));
     }
 
     [Fact]
