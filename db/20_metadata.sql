@@ -223,7 +223,8 @@ ON CONFLICT DO NOTHING;
 -- The function interfaces a form implements (FormMetaServicePlugIn reads and saves them through the ORM).
 CREATE TABLE IF NOT EXISTS T_META_OBJECTFUNCINTERFACE (FID varchar(100) PRIMARY KEY);
 CREATE TABLE IF NOT EXISTS T_META_OBJECTFUNCINTERFACEENTRY (FENTRYID varchar(100) PRIMARY KEY);
-ALTER TABLE T_META_OBJECTFUNCINTERFACEENTRY ADD COLUMN IF NOT EXISTS FID varchar(100);
+-- An entry goes with the row of its form, which the plug-in deletes by id before it saves them anew.
+ALTER TABLE T_META_OBJECTFUNCINTERFACEENTRY ADD COLUMN IF NOT EXISTS FID varchar(100) REFERENCES T_META_OBJECTFUNCINTERFACE (FID) ON DELETE CASCADE;
 ALTER TABLE T_META_OBJECTFUNCINTERFACEENTRY ADD COLUMN IF NOT EXISTS FFUNCID bigint NOT NULL DEFAULT 0;
 
 -- Fields of a form hidden in a single-organisation data centre (FormMetaServicePlugIn.SingleOrgContext).

@@ -72,6 +72,9 @@ public class MetaServicePlugInTests
         meta.BusinessInfo.GetForm().FuncInterfaces = new Kingdee.BOS.Core.Metadata.FormElement.ObjectFuncInterfaces { Items = { new Kingdee.BOS.Core.Metadata.FormElement.ObjectFuncInterfaceItem { FuncId = 7 } } };
         new MetaDataService().Save(ctx, meta);
         Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTFUNCINTERFACEENTRY WHERE FID = 'T22_F6' AND FFUNCID = 7", 0));
+        // Saved again with the interfaces it was loaded with, the form keeps one entry of each.
+        new MetaDataService().Save(ctx, (FormMetadata)new MetaDataService().Load(ctx, "T22_F6", false));
+        Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_META_OBJECTFUNCINTERFACEENTRY WHERE FID = 'T22_F6' AND FFUNCID = 7", 0));
     }
 
     [Fact]
