@@ -849,7 +849,7 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
             {
                 // Each released book-level parameter is read from the data-centre organisation and
                 // preset book, then saved as the starting values for the new book.
-                dv_ReleaseParameter = this.Load(ctx, Convert.ToInt64(Kingdee.BOS.Core.FormConst.DataCenterOrgID), Convert.ToInt64(FormConst.PreAcctBookID), rp.ObjectTypeId_Id);
+                dv_ReleaseParameter = this.Load(ctx, Convert.ToInt64(Kingdee.BOS.Core.FormConst.DataCenterOrgID), Convert.ToInt64(FormConst.PreAcctBookID), rp.ObjectTypeId_Id, 0, false);
                 fi_Model = ((FormMetadata)_metaDataService.Load(ctx, rp.ObjectTypeId_Id, true)).BusinessInfo;
                 if (dv_ReleaseParameter != null)
                 {
