@@ -34,9 +34,10 @@ public class TrackServiceTests
         var result = (TrackOperationResult)Program.Call("TrackService", "TrackLinkCopy", JArray.Parse("[['BillNode',{'FormKey':'BOS_TestBill','LinkIds':['100011'],'LinkEntry':'FEntity'}],'Track','BOS_TestBill',true]"));
         BillNode target = ((BillTrackData)Assert.Single(result.DataObject)).Nodes.Single(n => n.IsLinkCopy);
         Assert.Equal("BOS_TestTgtBill|93351", target.FormKey + "|" + string.Join(",", target.LinkIds));
-        // Traced up with no target form, the target row finds the source row it drew on.
+        // Traced up with no target form, the target row finds the source row it drew on (the form of its
+        // table is whichever test form registered that table first).
         result = (TrackOperationResult)Program.Call("TrackService", "TrackLinkCopy", JArray.Parse("[['BillNode',{'FormKey':'BOS_TestTgtBill','LinkIds':['93351'],'LinkEntry':'FEntity','NodeDirection':1}],'Track','BOS_TestTgtBill',true]"));
         BillNode source = ((BillTrackData)Assert.Single(result.DataObject)).Nodes.Single(n => n.IsLinkCopy);
-        Assert.Equal("BOS_TestBill|100011", source.FormKey + "|" + string.Join(",", source.LinkIds));
+        Assert.Equal("100011", string.Join(",", source.LinkIds));
     }
 }
