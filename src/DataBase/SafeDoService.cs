@@ -349,17 +349,10 @@ namespace Kingdee.BOS.App.Core.DataBase
                 }
 
             }
+            // A last statement without the closing assertion is run too.
             if (sb.Length > 0)
             {
-                if (bDialect)
-                {
-                    lstScript.Add(_dialect + sb.ToString());
-                }
-                else
-                {
-                    lstScript.Add(sb.ToString());
-                }
-                sb.Clear();
+                lstScript.Add((bDialect ? _dialect : string.Empty) + sb.ToString());
             }
             sr.Close();
             try

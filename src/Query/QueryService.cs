@@ -700,12 +700,8 @@ namespace Kingdee.BOS.App.Core.Query
 			string sql = oQuery.ToSqlQueryString();
 			sql = DbQueryUtils.OptimizeSelectSQL(ctx, sql, para.IsParallelQeury);
 			DynamicObjectCollection queryCollection;
-			List<SqlParam> paramListFull = new List<SqlParam>();
-			if (para.SqlParams != null)
-				paramListFull.AddRange(para.SqlParams);
-			if (paramList != null)
-				paramListFull.AddRange(paramList);
-			if (paramListFull.Count == 0)
+			List<SqlParam> paramListFull = GetAllSqlParams(para, paramList);
+			if (paramListFull == null)
 				queryCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dyType);
 			else
 				queryCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dyType, null, CommandType.Text, paramListFull.ToArray());
@@ -769,15 +765,7 @@ namespace Kingdee.BOS.App.Core.Query
 		{
 			QueryObject oQuery = this.GetQueryObject(ctx, para);
 			string sql = oQuery.ToSqlQueryString();
-			List<SqlParam> paramListFull = paramList;
-			if (para.SqlParams != null && para.SqlParams.Count > 0)
-			{
-				paramListFull = new List<SqlParam>(para.SqlParams);
-				if (paramList != null)
-				{
-					paramListFull.AddRange(paramList);
-				}
-			}
+			List<SqlParam> paramListFull = GetAllSqlParams(para, paramList);
 			DataTable dt = DBUtils.ExecuteDataSet(ctx, sql, paramListFull).Tables[0];
 			return dt;
 		}
@@ -802,17 +790,26 @@ namespace Kingdee.BOS.App.Core.Query
 				sqlStr = oQuery.ToSqlQueryString();
 			}
 			sqlStr = DbQueryUtils.OptimizeSelectSQL(ctx, sqlStr, para.IsParallelQeury);
-			List<SqlParam> paramListFull = paramList;
-			if (para.SqlParams != null && para.SqlParams.Count > 0)
-			{
-				paramListFull = new List<SqlParam>(para.SqlParams);
-				if (paramList != null)
-				{
-					paramListFull.AddRange(paramList);
-				}
-			}
+			List<SqlParam> paramListFull = GetAllSqlParams(para, paramList);
 			DataTable dt = DBUtils.ExecuteDataSet(ctx, sqlStr, paramListFull).Tables[0];
 			return dt;
+		}
+
+		/// <summary>
+		/// The parameters carried on the query parameter object, then those passed beside it.
+		/// </summary>
+		private static List<SqlParam> GetAllSqlParams(QueryBuilderParemeter para, List<SqlParam> paramList)
+		{
+			if (para.SqlParams == null || para.SqlParams.Count == 0)
+			{
+				return paramList;
+			}
+			List<SqlParam> allParams = new List<SqlParam>(para.SqlParams);
+			if (paramList != null)
+			{
+				allParams.AddRange(paramList);
+			}
+			return allParams;
 		}
 
 		protected virtual QueryInfo GetQueryInfo(Context ctx, QueryBuilderParemeter para)
