@@ -412,7 +412,7 @@ where a.fcreatorid={3} AND a.FSUBFUNCID LIKE 'QingAnalysis-%' and s.FSUBSYSTEMID
             int lcid = 0;
             foreach (var item in meteFunsCollection)
             {
-                var tempRow = UserOftenFuns.First(x => x["FSubFuncId_Id"].ToString() == item["FSubFuncId_Id"].ToString());
+                var tempRow = UserOftenFuns.First(x => (x["FSubFuncId_Id"] ?? "").ToString() == item["FSubFuncId_Id"].ToString());
 
                 if (int.TryParse((item["FLOCALEID"] ?? "").ToString(), out lcid))
                 {
@@ -601,11 +601,11 @@ where a.fcreatorid={3} AND a.FSUBFUNCID LIKE 'QingAnalysis-%' and s.FSUBSYSTEMID
         {
             string sql = string.Format("select fid from {1} where FSUBFUNCID in ('{0}') and FCREATORID={2}", EscapeSqlList(detailfunids), "T_BAS_FUNCTION", ctx.UserId);
 
-            string fId = DBUtils.ExecuteScalar<string>(ctx, sql, "");
+            string[] fIds = DBUtils.ExecuteDynamicObject(ctx, sql).Select(x => Convert.ToString(x["FID"])).Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
 
-            if (!string.IsNullOrWhiteSpace(fId))
+            if (fIds.Length > 0)
             {
-                DeleteOftenFunc(ctx, new string[] { fId });
+                DeleteOftenFunc(ctx, fIds);
             }
         }
 
@@ -742,9 +742,9 @@ where a.fcreatorid={3} AND a.FSUBFUNCID LIKE 'QingAnalysis-%' and s.FSUBSYSTEMID
             //查询当前用户的常用功能中未使用过的最小排序
             StringBuilder sbSql = new StringBuilder();
             sbSql.AppendFormat(@"select 
-                case when not exists(select * from {0} where FSEQ=1 and FCreatorid={1}) and a.FCLOUDTYPE = '{2}' then 1
+                case when not exists(select * from {0} where FSEQ=1 and FCreatorid={1} and FCLOUDTYPE = '{2}') then 1
                 else (select MIN(FSEQ) from {0} a  
-                where not exists(select * from {0} b where b.FSEQ=a.FSEQ+1 and a.FCreatorid=b.FCreatorid) and a.FCreatorid={1})+1  and a.FCLOUDTYPE = '{2}'
+                where not exists(select * from {0} b where b.FSEQ=a.FSEQ+1 and a.FCreatorid=b.FCreatorid and b.FCLOUDTYPE=a.FCLOUDTYPE) and a.FCreatorid={1} and a.FCLOUDTYPE = '{2}')+1
                 end", "T_BAS_CloudAppItem", ctx.UserId, EscapeSqlValue(CloudAppType));
 
             int seq = DBUtils.ExecuteScalar<int>(ctx, sbSql.ToString(), 1);//为了适应全局上下文
