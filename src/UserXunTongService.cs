@@ -619,7 +619,7 @@ namespace Kingdee.BOS.App.Core
 
             // The dictionary maps openId to phone, and the phone values are the ones queried.
             string strInnerWhile = StringUtils.GetSqlWithCardinality(openIDAndPhoneList.Values.Distinct().Count(), "@FPHONE", 2, true);
-            paramList.Add(new SqlParam("@FPHONE", KDDbType.AnsiString, openIDAndPhoneList.Values.Distinct()));
+            paramList.Add(new SqlParam("@FPHONE", KDDbType.udt_varchartable, openIDAndPhoneList.Values.Distinct().ToArray()));
 
             List<EncryptFieldInfo> encryptFieldInfoList = new UserService().SetIsNeedEncry(ctx, new List<string>() { "FPHONE" });
 
@@ -650,10 +650,16 @@ namespace Kingdee.BOS.App.Core
                     {
                         userMapInfo = new UserMapInfo();
                         userMapInfo.UserId = reader.GetInt32(0);
-                        userMapInfo.Phone = reader.GetString(1);
+                        string phone = reader.GetString(1);
+                        if (userOptionConfig.UserPhoneEncry)
+                        {
+                            string phoneSHA = phone;
+                            phone = openIDAndPhoneList.Values.FirstOrDefault(v => !string.IsNullOrEmpty(v) && AesEncrypUtils.GetSha256Hash(v) == phoneSHA) ?? phoneSHA;
+                        }
+                        userMapInfo.Phone = phone;
                         // When several openIds share a phone, the first matching dictionary entry
                         // provides the openId.
-                        userMapInfo.OpenId = openIDAndPhoneList.Where(a => a.Value == reader.GetString(1)).FirstOrDefault().Key;
+                        userMapInfo.OpenId = openIDAndPhoneList.Where(a => a.Value == phone).FirstOrDefault().Key;
                         userMapInfoList.Add(userMapInfo);
                     }
                 }
@@ -1679,6 +1685,7 @@ WHERE  b.FPHONE!=' ' and b.FPHONE is not null and EXISTS ({0} WHERE b.FID=a.FUSE
         private XunTongUserResult CheckForbiddenUser(Context ctx, ref List<PersonInfo> personListSelect)
         {
             XunTongUserResult result = new XunTongUserResult();
+            result.success = true;
             // Only status "1" counts as enabled.
             List<PersonInfo> personListS = personListSelect.Where(p => p.status == "1").ToList();
             if (personListS.Count < personListSelect.Count)
