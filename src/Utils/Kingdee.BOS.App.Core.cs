@@ -419,12 +419,16 @@ namespace Kingdee.BOS.App.Core.Utils
                                                             continue;
                                                         }
                                                         if (((BaseDataField)field).NameProperty != null && StringUtils.EqualsIgnoreCase(lastKey1, ((BaseDataField)field).NameProperty.Key))
+                                                        {
                                                             objectList.Add(dynamicObject[((BaseDataField)field).NameProperty.PropertyName]);
+                                                            continue;
+                                                        }
                                                         if (((BaseDataField)field).NumberProperty != null && StringUtils.EqualsIgnoreCase(lastKey1, ((BaseDataField)field).NumberProperty.Key))
                                                         {
                                                             objectList.Add(dynamicObject[((BaseDataField)field).NumberProperty.PropertyName]);
                                                             continue;
                                                         }
+                                                        objectList.Add((object)null);
                                                         continue;
                                                     default:
                                                         objectList.Add((object)obj.ToString());
