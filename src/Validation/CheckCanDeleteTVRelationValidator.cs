@@ -59,9 +59,9 @@ namespace Kingdee.BOS.App.Core.Validation
             // The self-join on the parent field pairs every child row (a) with its parent (b), so
             // each result row is a child of a selected id.
             sb.AppendLine(string.Format("Inner join {0}  b on (a.{1} = b.{2} ) ", eNo, parenFieldtName, pkFieldName));
-            // The child's name comes from the _L table in the user's locale. A child with no row
-            // in that locale is left out, and then its parent passes this check.
-            sb.AppendLine(string.Format("Inner join {0}_L c on (b.{1} = c.{1} AND c.FLocaleID = {2}) ", eNo,
+            // The name shown is the parent's (b), from the _L table in the user's locale. A parent
+            // with no name in that locale is still kept, so it still fails this check.
+            sb.AppendLine(string.Format("Left join {0}_L c on (b.{1} = c.{1} AND c.FLocaleID = {2}) ", eNo,
                 pkFieldName,
                 ctx.UserLocale.LCID));
             sb.AppendLine(string.Format(" WHERE b.{0} IN (", pkFieldName) + ids + ")");
