@@ -301,13 +301,13 @@ namespace Kingdee.BOS.App.Core.Validation.EntryEntity
                                         // An assistant or base data group value is an id. The
                                         // display text comes from the first row in this bill whose
                                         // "_Id" property matches it.
-                                        var valObj = groupDataentities.Where(p => p[groupField.PropertyName + "_Id"].ToString() == currentGroupFieldValue.ToString()).FirstOrDefault();
-                                        gFieldKeyValue = ((DynamicObject)valObj[groupField.PropertyName])[tempField.SrcDisplayFieldName].ToString();
+                                        var valObj = groupDataentities.Where(p => Convert.ToString(p[groupField.PropertyName + "_Id"]) == currentGroupFieldValue.ToString()).Select(p => p[groupField.PropertyName] as DynamicObject).FirstOrDefault();
+                                        gFieldKeyValue = valObj == null ? currentGroupFieldValue.ToString() : Convert.ToString(valObj[tempField.SrcDisplayFieldName]);
                                     }
                                     else if (groupField is BaseDataField)//基础资料
                                     {
-                                        var valObj = groupDataentities.Where(p => p[groupField.PropertyName + "_Id"].ToString() == currentGroupFieldValue.ToString()).FirstOrDefault();
-                                        gFieldKeyValue = ((DynamicObject)valObj[groupField.PropertyName])["Name"].ToString();
+                                        var valObj = groupDataentities.Where(p => Convert.ToString(p[groupField.PropertyName + "_Id"]) == currentGroupFieldValue.ToString()).Select(p => p[groupField.PropertyName] as DynamicObject).FirstOrDefault();
+                                        gFieldKeyValue = valObj == null ? currentGroupFieldValue.ToString() : Convert.ToString(valObj["Name"]);
                                     }
                                     else
                                     {
@@ -665,13 +665,11 @@ namespace Kingdee.BOS.App.Core.Validation.EntryEntity
                 }
                 else
                 {
-                    // With locale fields, the group column is taken and grouped from the locale
-                    // table, filtered to the current LCID.
-                    strSql.AppendLine(string.Format(" select {3}.{0}, sum({2}.{1}) as {4} \r\nfrom {2} ",
+                    // With locale fields, the group column is taken and grouped from the temp
+                    // table, which already holds the row's text value.
+                    strSql.AppendLine(string.Format(" select {2}.{0}, sum({2}.{1}) as {4} \r\nfrom {2} ",
                         groupField.FieldName, sumField.FieldName, dataItem.TempEntityTableName, dataItem.TempEntityLocaleTableName, sumField.PropertyName));
-                    strSql.AppendLine(string.Format(" inner join {0} on {1} ", dataItem.TempEntityLocaleTableName, dataItem.LocaleFieldJoinCondition));
-                    strSql.Append(string.Format("where 1=1 {0} {1} ", string.IsNullOrWhiteSpace(dataItem.FieldWhereCondition) ? string.Empty : " AND ", dataItem.FieldWhereCondition));
-                    strSql.AppendLine(string.Format(" group by {1}.{0} ", groupField.FieldName, dataItem.TempEntityLocaleTableName));
+                    strSql.AppendLine(string.Format(" group by {1}.{0} ", groupField.FieldName, dataItem.TempEntityTableName));
 
                 }
                 strSql.AppendLine(";");
