@@ -73,7 +73,7 @@ namespace Kingdee.BOS.App.Core.Validation.EntryEntity
                 else
                 {
                     // Clears an earlier "E10" error on this field once the count is right.
-                    validateContext.RemoveError(dataEntities, Validation.DisplayToFieldKey, 0, "E10");
+                    validateContext.RemoveError(itemArray, Validation.DisplayToFieldKey, 0, "E10");
                 }
             }
         }
