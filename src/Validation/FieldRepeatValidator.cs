@@ -213,8 +213,8 @@ namespace Kingdee.BOS.App.Core.Validation
                         continue;
                     }
                     // What is stored here is the deferred result function, not the outcome.
-                    // Validate casts and reads this slot as a RepeatResult directly, so it only
-                    // holds an in-batch result or null.
+                    // Validate invokes it to read the RepeatResult, so the slot holds an in-batch
+                    // result, this function or null.
                     row[CustomField_IsRepeated] = (Func<object>)validateContext.BatchRequest.RegisterRequest(new FieldRepeatRequestObject
                     {
                         TableName = entity.TableName,
@@ -457,7 +457,8 @@ namespace Kingdee.BOS.App.Core.Validation
             {
                 string strNewValue = "";
                 ValidationErrorInfo errInfo = null;
-                RepeatResult result = (RepeatResult)thisEntry[CustomField_IsRepeated];
+                object repeated = thisEntry[CustomField_IsRepeated];
+                RepeatResult result = repeated is Func<object> ? (RepeatResult)((Func<object>)repeated).Invoke() : (RepeatResult)repeated;
                 if (result != null)
                 {
                     field = validateContext.BusinessInfo.GetField(this.Validation.FieldKey);
