@@ -48,7 +48,7 @@ namespace Kingdee.BOS.App.Core.Validation
                 _businessInfo = ((FormMetadata)service.Load(ctx, validateContext.BusinessInfo.GetForm().Id, true)).BusinessInfo;
             }
 
-            _formOperation = validateContext.BusinessInfo.GetForm().GetOperation(validateContext.OperationNumber);
+            _formOperation = validateContext.BusinessInfo?.GetForm().GetOperation(validateContext.OperationNumber);
             if (_formOperation != null)
             {
                 //这里只针对删除和保存操作处理
@@ -105,6 +105,9 @@ namespace Kingdee.BOS.App.Core.Validation
                     dctDataEntities[id] = dataEntity;
                 }
             }
+
+            if (dctDataEntities.Count == 0)
+                return;
 
             LinkTableSet linkEntitys = _businessInfo.GetForm().LinkSet;
 
