@@ -350,11 +350,11 @@ namespace Kingdee.BOS.App.Core.Validation
 										abstractValidator.EntityKey = field.Entity.Key;
 										AbstractValidator abstractValidator2 = abstractValidator;
 										ExtendedDataEntity[] array = dictExtendedDatas.FindByEntityKey(abstractValidator.EntityKey);
-										// Rows are linked to their document by comparing the "Id"
-										// values, so each document is checked only against its own
+										// Rows are linked to their document through the row's head
+										// object, so each document is checked only against its own
 										// bill type's rules.
 										abstractValidator2.DataEntities = (from p in array
-										where p.DataEntity["Id"].Equals(dynamicObject["Id"])
+										where object.ReferenceEquals(DynamicFormModelHelper.GetHeadDataObject(p.DataEntity), dynamicObject)
 										select p).ToArray<ExtendedDataEntity>();
 										list.Add(abstractValidator);
 									}
