@@ -111,7 +111,7 @@ namespace Kingdee.BOS.App.Core
             }
             else
             {
-                typeStr = " int DEFAULT(0) NOT NULL ";
+                typeStr = type == EnumPkFieldType.Int32 ? " int DEFAULT(0) NOT NULL " : " bigint DEFAULT(0) NOT NULL ";
             }
             // The IF NOT EXISTS guard keeps the ALTER harmless if another process added the column
             // between the check above and this statement.
@@ -584,12 +584,12 @@ namespace Kingdee.BOS.App.Core
                 // reference by organization below.
                 case 3://不分配
 
-                    this.SetObjValue(billInfo.DObj, emtryDynamicObject, field);
+                    this.SetEmptyValue(billInfo.DObj, emtryDynamicObject, field);
                     break;
                 case 2://固定值
                     if (StringUtils.IsEmpty(config.DefaultValue))
                     {
-                        this.SetObjValue(billInfo.DObj, emtryDynamicObject, field);
+                        this.SetEmptyValue(billInfo.DObj, emtryDynamicObject, field);
                     }
                     else
                     {
