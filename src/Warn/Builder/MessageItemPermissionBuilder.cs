@@ -206,7 +206,7 @@ namespace Kingdee.BOS.App.Core.Warn.Builder
                 // it; rows where no entity is produced are dropped.
                 var mobileMessage = CreateMoblieMessage();
                 MessageEntityExt messageExt = CreateMessageEntity(variableDic, rowData, mobileMessage);
-                var messageEntity = messageExt.MessageEntity;
+                var messageEntity = messageExt?.MessageEntity;
                 if (messageExt == null || messageEntity == null)
                 {
                     continue;
