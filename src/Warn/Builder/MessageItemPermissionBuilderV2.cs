@@ -191,7 +191,7 @@ namespace Kingdee.BOS.App.Core.Warn.Builder
 
                 var mobileMessage = CreateMoblieMessage();
                 MessageEntityExt messageExt = CreateMessageEntity(variableDic, rowData, mobileMessage);
-                var messageEntity = messageExt.MessageEntity;
+                var messageEntity = messageExt?.MessageEntity;
                 if (messageExt == null || messageEntity == null)
                 {
                     continue;
