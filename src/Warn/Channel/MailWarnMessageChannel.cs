@@ -307,10 +307,10 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
         private string CreateMailTitle(Context ctx, DynamicObject paramObj, SendWarnMessage item)
         {
             string mergeTitle = item["FMERGETITLE_L"].ToString();
-            // The data-centre prefix is added only when FMailHeadShowDcName is not "True"
-            // (case-insensitive), which is the reverse of what the name suggests.
+            // The data-centre prefix is added only when FMailHeadShowDcName is "True"
+            // (case-insensitive).
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(ctx.DataCenterName)
-                && !StringUtils.EqualsIgnoreCase(Convert.ToString(paramObj["FMailHeadShowDcName"]), "True"))
+                && StringUtils.EqualsIgnoreCase(Convert.ToString(paramObj["FMailHeadShowDcName"]), "True"))
             {
                 // 将账套名称放在预警消息最前面，格式为：
                 // 【账套名称】信用风险：存货积压预警(XXXX)
