@@ -47,6 +47,10 @@ namespace Kingdee.BOS.App.Core.Warn.Data
             IDataManager dataManager = DataManagerUtils.GetDataManager((IDataEntityType)type, dbDriver, null);
             object[] array = pkArray.Distinct<object>().ToArray<object>();
             DynamicObject[] array2 = DataManagerUtils.ToArray<DynamicObject>(dataManager.Read(array, null));
+            if (loadReferenceData)
+            {
+                ServiceHelper.GetService<IDBService>().LoadReferenceObject(ctx, array2, type, false);
+            }
             return array2;
         }
 
