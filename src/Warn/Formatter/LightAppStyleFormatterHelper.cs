@@ -46,6 +46,7 @@ namespace Kingdee.BOS.App.Core.Warn.Formatter
             else if (ctx.LogLocale != null)
                 locale = ctx.LogLocale.LCID;
             string key = string.Format("{0}_{1}", locale, displayField.WarnVariableType.ToString());
+            lock (_dicFormatters)
             if (!_dicFormatters.ContainsKey(key))
             {
 
