@@ -303,7 +303,9 @@ namespace Kingdee.BOS.App.Core.Warn
                 {
                     // Values are compared as strings in a DataTable expression. Single quotes are
                     // doubled so a value like O'Brien stays one literal.
-                    matrix.Add(string.Format(" AND {0} = '{1}' ", strkeyA, Convert.ToString(b).Replace("'", "''")));
+                    matrix.Add(b == null || b is DBNull
+                        ? string.Format(" AND {0} IS NULL ", strkeyA)
+                        : string.Format(" AND {0} = '{1}' ", strkeyA, Convert.ToString(b).Replace("'", "''")));
                 }
             }
             else
@@ -314,7 +316,9 @@ namespace Kingdee.BOS.App.Core.Warn
                     {
                         // Each earlier condition string is extended with one more field. For
                         // example, 2 values of A and 3 values of B give 6 conditions.
-                        matrix.Add(string.Format(" {0} AND {1} = '{2}' ", a, strKeyB, Convert.ToString(b).Replace("'", "''")));
+                        matrix.Add(b == null || b is DBNull
+                            ? string.Format(" {0} AND {1} IS NULL ", a, strKeyB)
+                            : string.Format(" {0} AND {1} = '{2}' ", a, strKeyB, Convert.ToString(b).Replace("'", "''")));
                     }
                 }
 
