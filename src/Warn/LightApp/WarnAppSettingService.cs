@@ -428,11 +428,11 @@ WHERE T.FID=@FID";
                 new SqlParam("@FTITLE", KDDbType.String, title),
                 new SqlParam("@FLOCALEID", KDDbType.Int32,  2052)
             };
-            // The update path matches on FID alone, so it touches every language row of the
-            // setting and sets each one to locale 2052.
-            if (this.CheckLange(ctx, fid) > 0)
+            // The update path matches on FID and locale 2052, so only the 2052 language row of the
+            // setting is touched.
+            if (this.CheckLange(ctx, fid, 2052) > 0)
             {
-                sqlStr = "update T_BAS_WARNAPPSETTING_L set FTITLE=@FTITLE,FLOCALEID=@FLOCALEID where FID=@FID";
+                sqlStr = "update T_BAS_WARNAPPSETTING_L set FTITLE=@FTITLE where FID=@FID and FLOCALEID=@FLOCALEID";
             }
             else
             {
