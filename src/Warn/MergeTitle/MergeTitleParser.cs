@@ -108,7 +108,7 @@ namespace Kingdee.BOS.App.Core.Warn.MergeTitle
 
             // Only the row count is supplied here; "{WarnResult.BillCount}" is left as it stands
             // in this path.
-            variableValues.Set("{WarnResult.Count}", warnMessage.WarnObjectDataCollection.Rows.Count());
+            variableValues.Set("{WarnResult.Count}", warnMessage.WarnObjectDataCollection.Rows.Count().ToString());
             string strMergeTitle = warnMessage.MergeTileValue;
             // 替换变量
             strMergeTitle = ReplaceVariableValue(variableValues, strMergeTitle);
