@@ -68,6 +68,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
                         runResult.MessageCode = "BAS_YWJK_SOLUTION_RUN_TIMEOUT";
                         runResult.Message = string.Format(ResManager.LoadKDString("业务监控执行失败：{0}", "002002030024345", SubSystemType.BOS), msg);
                     }
+                    Thread.ResetAbort();
                 }
                 // The return below ends the handler without rethrowing, so later scheduled tasks
                 // keep running.
