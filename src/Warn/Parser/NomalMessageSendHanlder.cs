@@ -241,8 +241,11 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
             {
                 title_L = new LocaleValue(dataMessageEntity.Title, ParsingContext.LCID);
                 content_L = new LocaleValue(dataMessageEntity.Content, ParsingContext.LCID);
-                warnMessageItem.MessageEntity_L.Title = title_L;
-                warnMessageItem.MessageEntity_L.Content = content_L;
+                if (warnMessageItem.MessageEntity_L != null)
+                {
+                    warnMessageItem.MessageEntity_L.Title = title_L;
+                    warnMessageItem.MessageEntity_L.Content = content_L;
+                }
             }
 
             if (title_L != null)
