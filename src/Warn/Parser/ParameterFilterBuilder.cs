@@ -330,7 +330,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser {
                     // upper-cased; only the first matching select field is used when several share
                     // the same table key and field name.
                     var queryField = queryInfo.SelectFields
-                        .Where(o => string.Format("{0}{1}.{2}{3}", "{", o.EntityTable.Key.ToUpperInvariant(), o.FieldName.ToUpperInvariant(), "}") == clause.ToUpperInvariant()).ToList();
+                        .Where(o => o.EntityTable != null && string.Format("{0}{1}.{2}{3}", "{", o.EntityTable.Key.ToUpperInvariant(), o.FieldName.ToUpperInvariant(), "}") == clause.ToUpperInvariant()).ToList();
 
                     if(queryField.Count > 0 && queryField.First() != null) {
                         // Replace swaps every occurrence of the token, so a token repeated in the
