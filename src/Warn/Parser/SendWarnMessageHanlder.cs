@@ -146,9 +146,9 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
                         var sendWarnMessage = CreateUserSendWarnMessage(userWarnMessage.UserId, itemsGroup.WarnMsgItems, mergeTitleInfo);
                         sendWarnMessage["FUserMsgGroupID"] = msgGroupID;//处理使用该分组ID
                         sendWarnMessageCollection.Add(sendWarnMessage);
-                        // Holds only the count of the last group handled, not a total; it sizes
+                        // Holds the largest group count seen, not a total; it sizes
                         // the shared detail group ids.
-                        detialMsgCount = itemsGroup.WarnMsgItems.Count;
+                        detialMsgCount = Math.Max(detialMsgCount, itemsGroup.WarnMsgItems.Count);
                     }
                 }
                 else
@@ -160,7 +160,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
                     var sendWarnMessage = CreateUserSendWarnMessage(userWarnMessage.UserId, userWarnMessage.GetMessageItems(), mergeTitleInfo);
                     sendWarnMessage["FUserMsgGroupID"] = msgGroupID;//处理使用该分组ID
                     sendWarnMessageCollection.Add(sendWarnMessage);
-                    detialMsgCount = userWarnMessage.GetMessageItems().Count;
+                    detialMsgCount = Math.Max(detialMsgCount, userWarnMessage.GetMessageItems().Count);
                 }
             }
             SetDetailMsgGroupId(sendWarnMessageCollection, detialMsgCount);
