@@ -76,8 +76,11 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
                     // returned.
                     if (!this.UserWarnDataPrimayValue.IsAllRowData && isExistsField)
                     {
-                        // The field is read with ToString, so a null value throws.
-                        string userId = dyObject[userIdFieldKey].ToString();
+                        // The field is read with ToString; rows with a null value are skipped.
+                        object userIdValue = dyObject[userIdFieldKey];
+                        if (userIdValue == null)
+                            continue;
+                        string userId = userIdValue.ToString();
                         if (!this.UserWarnDataPrimayValue.Contians(userId))
                             continue;
                     }
