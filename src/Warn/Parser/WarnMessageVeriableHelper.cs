@@ -281,7 +281,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
                     WarnMessageVeriable veriable;
                     // Two-part variables are unique by entity and field name, ignoring case; a
                     // later "{head.fqty}" is dropped when "{Head.FQty}" was already taken.
-                    if (arr.Length == 2 && variables.Count(x => x.EntityKey.ToUpperInvariant() == arr[0].ToUpperInvariant() && x.FiledName.ToUpperInvariant() == arr[1].ToUpperInvariant()) == 0)
+                    if (arr.Length == 2 && variables.Count(x => x.EntityKey != null && x.EntityKey.ToUpperInvariant() == arr[0].ToUpperInvariant() && x.FiledName.ToUpperInvariant() == arr[1].ToUpperInvariant()) == 0)
                     {
                         veriable = new WarnMessageVeriable { EntityKey = arr[0], FiledName = arr[1] };
                         variables.Add(veriable);
