@@ -93,7 +93,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
         {
             // Caller values get a WarnVariableField built from the key alone, so their FormField
             // is not set, unlike values read from the row.
-            var variableValues = _customVariableValues.ToDictionary(c => c.Key, c => new WarnVariableFieldValue(new WarnVariableField(c.Key), c.Value));
+            var variableValues = _customVariableValues.ToDictionary(c => c.Key, c => c.Value);
             VariableValueReader reader = new VariableValueReader();
             if (_lcid.HasValue) reader.SetLCID(_lcid.Value);
 
