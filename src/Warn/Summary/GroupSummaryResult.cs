@@ -49,9 +49,12 @@ namespace Kingdee.BOS.App.Core.Warn.Summary
 
             // Summary values come first, then group values. With no SummaryArithmetic,
             // SummaryResult stays null and this loop cannot run.
-            foreach (var field in this.SummaryResult)
+            if (this.SummaryResult != null)
             {
-                fieldValues.Add(new WarnVariableFieldValue(field.WarnVariableField,field.Value));
+                foreach (var field in this.SummaryResult)
+                {
+                    fieldValues.Add(new WarnVariableFieldValue(field.WarnVariableField,field.Value));
+                }
             }
             foreach (var field in this.GroupFieldValues)
             {
@@ -71,9 +74,12 @@ namespace Kingdee.BOS.App.Core.Warn.Summary
             // share a variable name, and neither must two summary fields.
             Dictionary<string, string> fieldKeyValues = new Dictionary<string,string>();
 
-            foreach (var field in this.SummaryResult)
+            if (this.SummaryResult != null)
             {
-                fieldKeyValues.Add(field.WarnVariableField.Field,field.ValueString);
+                foreach (var field in this.SummaryResult)
+                {
+                    fieldKeyValues.Add(field.WarnVariableField.Field,field.ValueString);
+                }
             }
 
             foreach (var field in this.GroupFieldValues)
