@@ -52,8 +52,8 @@ namespace Kingdee.BOS.App.Core.Warn.Task
                 Logger.Info("BUSWARN", string.Format("WarnHistoryDataClearTask is not valid time. clearTime:{0}, next time:{1}", warnClearRuleSetting.ClearTime, warnClearRuleSetting.NextTime));
                 return;
             }
-            // The finally block releases the lock even when locking failed or another run holds
-            // it, because it runs after every return in this try.
+            // The finally block releases the lock only when this run took it.
+            bool isLocked = false;
             try
             {
                 //try lock
@@ -63,6 +63,7 @@ namespace Kingdee.BOS.App.Core.Warn.Task
 
                     return; //跳过
                 }
+                isLocked = true;
 
                 Logger.Info("BUSWARN", "WarnHistoryDataClearTask Start.");
                 //使用预警数据清理执行清理任务
@@ -96,7 +97,10 @@ namespace Kingdee.BOS.App.Core.Warn.Task
             }
             finally
             {
-                this.TryUnLock();
+                if (isLocked)
+                {
+                    this.TryUnLock();
+                }
             }
         }
 
