@@ -57,11 +57,11 @@ namespace Kingdee.BOS.App.Core.Warn.TitleProvier
                     foreach (DynamicObject dynamicObject in dynamicObjectCollection)
                     {
 
-                        // The cast and the ToString calls throw if a field is null.
+                        // The cast throws if the default flag is null; null text fields become empty.
                         bool isDefault = (bool)dynamicObject["ISDEFAULT"];
-                        contact = dynamicObject["CONTACT"].ToString();
-                        tel = dynamicObject["OFFICEPHONE"].ToString();
-                        mobile = dynamicObject["MOBILEPHONE"].ToString();
+                        contact = Convert.ToString(dynamicObject["CONTACT"]);
+                        tel = Convert.ToString(dynamicObject["OFFICEPHONE"]);
+                        mobile = Convert.ToString(dynamicObject["MOBILEPHONE"]);
                         //找默认值
                         if (isDefault)
                         {
