@@ -59,8 +59,8 @@ namespace Kingdee.BOS.App.Core.Warn.TitleProvier
 
                         bool isDefault = (bool)dynamicObject["IsDefault"];
                         contact = dynamicObject["Contact"].ToString();
-                        tel     = dynamicObject["Tel"].ToString();
-                        mobile  = dynamicObject["Mobile"].ToString();
+                        tel     = Convert.ToString(dynamicObject["Tel"]);
+                        mobile  = Convert.ToString(dynamicObject["Mobile"]);
                         //找默认值
                         if (isDefault)
                         {
