@@ -37,17 +37,22 @@ namespace Kingdee.BOS.App.Core.Warn.Variable
             {
                 var billStatusField = wsField.FormField as BillStatusField;
                 object value = warnRowData[wsField.FormField.Key];
+                // The stored value is compared as a string with StatusValue; a null or unmatched
+                // value gives empty text.
+                var statusItem = value == null ? null : billStatusField.StatusItems.FirstOrDefault(x => x.StatusValue == value.ToString());
                 // With a language set, the status name for that language is chosen. Otherwise the
                 // whole multilingual name object is returned.
-                if (this._lcid!=null)
+                if (statusItem == null)
                 {
-                    // First throws when no status item has the stored value. The stored value is
-                    // compared as a string with StatusValue.
-                    val = billStatusField.StatusItems.First(x => x.StatusValue == value.ToString()).StatusName[this._lcid.Value];
+                    val = string.Empty;
+                }
+                else if (this._lcid!=null)
+                {
+                    val = statusItem.StatusName[this._lcid.Value];
                 }
                 else
                 {
-                    val = billStatusField.StatusItems.First(x => x.StatusValue == value.ToString()).StatusName;
+                    val = statusItem.StatusName;
                 }
                 return true;
             }
