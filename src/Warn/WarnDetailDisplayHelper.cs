@@ -50,11 +50,10 @@ namespace Kingdee.BOS.App.Core.Warn
 							temp = temp.TrimEnd('0');
 							temp = temp.TrimEnd('.');
 						}
-						// A whole number beyond int range fails TryParse and is shown as 0; a
-						// failed decimal parse likewise gives 0.
-						if (temp.IndexOf(".") < 0)
+						// A whole number beyond int range is kept as a decimal; a
+						// failed decimal parse gives 0.
+						if (temp.IndexOf(".") < 0 && int.TryParse(temp, out intResult))
 						{
-							int.TryParse(temp, out intResult);
 							fieldValue = intResult;
 						}
 						else
