@@ -324,12 +324,12 @@ namespace Kingdee.BOS.App.Core.Warn
                 {
                     Dictionary<string, string> variables = CreateVariableValues(e, row);
                     messageEntity = null;
+                    WarnMobileMessage warnMobileMessage = null;
                     foreach (IMember user in GetInsideMessageReceiverIds(e.WarnMessage, variables))
                     {
-                        // Unlike the bill path, each receiver here gets its own mobile message
-                        // instance.
-                        WarnMobileMessage warnMobileMessage = null;
-                        if (e.WarnMessage.IsSendMobileMessage)
+                        // As in the bill path, all receivers of the same data row share one
+                        // mobile message instance.
+                        if (e.WarnMessage.IsSendMobileMessage && warnMobileMessage == null)
                         {
                             warnMobileMessage = new WarnMobileMessage(e.WarnMessage.MobileStyles) { Title = e.WarnMessage.MobileTitle, Content = e.WarnMessage.MobileContent, IsMobileStyleByAppSelf = e.WarnMessage.IsMobileStyleByAppSelf };
                         }
