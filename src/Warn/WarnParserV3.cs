@@ -1256,7 +1256,7 @@ namespace Kingdee.BOS.App.Core.Warn
 
 		/// <summary>
 		/// Collects message receivers and mail receivers. The test user ids are used only when
-		/// there is no receiver list.
+		/// the receiver list is missing or empty.
 		/// </summary>
 		private List<IMember> GetAllWanrMessageReceviers(WarnMessage warnMessage)
 		{
@@ -1270,7 +1270,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				list.AddRange(messageSetting.MailAddReceivers.Receivers);
 			}
-			if (messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null)
+			if (messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null || messageSetting.Receivers.Receivers.Count == 0)
 			{
 				if (this.TestUserids != null)
 				{
