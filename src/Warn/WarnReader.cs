@@ -315,9 +315,8 @@ WHERE
                 case ExecuteIntervalUnit.Daily://执行区间类型为天数
                     warnSchedule.ExecuteInterval = Convert.ToInt32(reader["FREPEATINTERVALDAY"]);
                     warnSchedule.ExecuteTime = AnalyseExecuteTime(warnSchedule.WarnCycleExecuteTime, Convert.ToDateTime(reader["FEXECUTETIME"]));
-                    // The test is inverted: IsExecuteOneTime is true when FISEXECUTEONETIME is
-                    // anything other than "1".
-                    warnSchedule.IsExecuteOneTime = (reader["FISEXECUTEONETIME"] ?? "").ToString() != "1";
+                    // IsExecuteOneTime is true only when FISEXECUTEONETIME is "1".
+                    warnSchedule.IsExecuteOneTime = (reader["FISEXECUTEONETIME"] ?? "").ToString() == "1";
                     // Empty daily interval, start or end values fall back to the current local
                     // time.
                     warnSchedule.IntervalTime = (reader["FINTERVALTIME"].ToString() ?? "") == "" ? DateTime.Now : Convert.ToDateTime(reader["FINTERVALTIME"]);
