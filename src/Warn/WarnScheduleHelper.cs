@@ -70,9 +70,8 @@ namespace Kingdee.BOS.App.Core.Warn
         /// <returns></returns>
         private DateTime GetNextExecuteTime(Schedule schedule, DateTime executeTime)
         {
-            // The cast succeeds only for WarnSchedule; a plain Schedule makes the loop throw on
-            // DateTimeNow.
-            WarnSchedule warnSchedule = schedule as WarnSchedule;
+            // A plain Schedule is wrapped so that DateTimeNow can be read in the loop.
+            WarnSchedule warnSchedule = schedule as WarnSchedule ?? new WarnSchedule(schedule);
             DateTime dtNext = executeTime;
             do
             {
