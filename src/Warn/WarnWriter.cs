@@ -144,6 +144,10 @@ namespace Kingdee.BOS.App.Core.Warn
         public void SendInsideMessage(WarnMessage warnMessage, WarnSchedule warnSchedule, WarnHelper warnHelper, List<string> sumItems)
         {
             Dictionary<long, List<WarnMessageItem>> mergeMsgList = GetMergeMessageList(warnMessage, warnSchedule, warnHelper.IsDataSourceReport);
+            if (mergeMsgList == null)
+            {
+                return;
+            }
             // 保存日志方法
             RecordInsideMessage(warnMessage, warnSchedule, warnHelper, mergeMsgList, null, sumItems,null, warnHelper.IsDataSourceReport);
         }
@@ -709,10 +713,11 @@ namespace Kingdee.BOS.App.Core.Warn
                 // The update is conditional so it works as a claim. When several machines race for
                 // the same schedule, only the one whose update changes the row gets a count of 1
                 // and runs it. The rest get 0 and skip.
-                sql.Append("UPDATE T_BAS_WarnSolution SET  FSTATUS=2  WHERE FID=@FID AND FEXECUTETIME <= @FEXECUTETIME");
+                sql.Append("UPDATE T_BAS_WarnSolution SET  FSTATUS=2  WHERE FID=@FID AND FSTATUS=@FSTATUS AND FEXECUTETIME <= @FEXECUTETIME");
                 var paramAlready = new List<SqlParam>
                 {
                     new SqlParam("@FID",KDDbType.STRING,fid),
+                    new SqlParam("@FSTATUS", DbType.Int64, (int)db_schedule.Status),
                     new SqlParam("@FEXECUTETIME",KDDbType.DATETIME,systemTime)
                 };
                 var retCount = DBUtils.Execute(Context, sql.ToString(), paramAlready);
