@@ -450,6 +450,7 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
             else
             {
                 result.Message = ResManager.LoadKDString("没有此种类型的密钥", "002002030032253", SubSystemType.BOS);
+                return result;
             }
             result.Successful = true;
             return result;
@@ -847,12 +848,16 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
                     if (!info.KeyInfo.IsNullOrEmpty() && !this.GetYZJSecret(info.KeyInfo, keyInfo).IsNullOrEmpty())
                     {
                         var emm = this.GetGroupAccessToken(ctx, keyInfo);
-                        // A failed token request leaves success true but data null, so callers
-                        // must also check data.
+                        // A failed token request is reported as a failure with the token error.
                         if (emm.success)
                         {
                             access = new OpenYunZhiJiaHelper(info.EID, emm.data.accessToken, "https://workspace.example");
                             helper.data = access;
+                        }
+                        else
+                        {
+                            helper.success = false;
+                            helper.error = emm.error;
                         }
 
                     }
