@@ -1046,12 +1046,13 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
         private Dictionary<string, long> GetUserIdByPhone(Context ctx, List<string> UserPhoneList)
         {
             // The RIGHT JOIN returns one row per input value. Phones with no matching user come
-            // back with a null FUSERID, which TryParse turns into 0, so such keys map to user id
-            // 0. The first user found for a duplicate key wins.
+            // back with a null FUSERID and are skipped. The first user found for a duplicate key
+            // wins.
             var phonesTVP = StringUtils.GetSqlWithCardinality(UserPhoneList.Distinct().Count(), "@FPHONE", 2, true);
             var sql = string.Format(@"select  A.FUSERID,B.FID as FPHONE  from T_SEC_USER A RIGHT JOIN {0} B ON A.FPHONE=B.FID", phonesTVP);
             var parameters = new List<SqlParam>();
             var phoneDict = new Dictionary<string, long>();
+            var shaPhoneDict = new Dictionary<string, string>();
 
             // 加密存储，查询创建 Sha256，做对比查询
             UserOptionConfig userConfig = ServiceFactory.GetUserXunTongService(ctx).GetUserOperationConfig(ctx);
@@ -1059,6 +1060,10 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
             {
                 // 转换密文
                 List<string> phoneShaList = GetPhoneSHA(UserPhoneList.Distinct().ToList());
+                foreach (string p in UserPhoneList.Distinct())
+                {
+                    shaPhoneDict[p.GetSha256Hash()] = p;
+                }
                 phonesTVP = StringUtils.GetSqlWithCardinality(UserPhoneList.Distinct().Count(), "@FPHONE_SHA", 2, true);
                 sql = string.Format(@"select  A.FUSERID,B.FID as FPHONE  from T_SEC_USER A RIGHT JOIN {0} B ON A.FPHONE_SHA=B.FID", phonesTVP);
                 parameters.Add(new SqlParam("@FPHONE_SHA", KDDbType.udt_varchartable, phoneShaList.ToArray()));
@@ -1077,7 +1082,12 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
                     string strUserId = DBReaderUtils.GetString(reader, "FUSERID");
                     long.TryParse(strUserId, out userId);
                     string phone = DBReaderUtils.GetString(reader, "FPHONE");
-                    if (!phoneDict.ContainsKey(phone))
+                    string plainPhone;
+                    if (shaPhoneDict.TryGetValue(phone, out plainPhone))
+                    {
+                        phone = plainPhone;
+                    }
+                    if (!string.IsNullOrWhiteSpace(strUserId) && !phoneDict.ContainsKey(phone))
                     {
                         phoneDict.Add(phone, userId);
                     }
@@ -1122,7 +1132,7 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
 
 
                     string email = DBReaderUtils.GetString(reader, "FEMAIL");
-                    if (!emailDict.ContainsKey(email))
+                    if (!string.IsNullOrWhiteSpace(strUserId) && !emailDict.ContainsKey(email))
                     {
                         emailDict.Add(email, userId);
                     }
