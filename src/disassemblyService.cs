@@ -77,7 +77,7 @@ namespace Kingdee.BOS.App.Core
                 fieldEntryCount = listFieldsEntry.Count;
             }
             List<DynamicObject> toDelForDisa = new List<DynamicObject>();
-            List<DynamicObject> toDelSrcEntry = new List<DynamicObject>();
+            Dictionary<DynamicObject, DynamicObjectCollection> toDelSrcEntry = new Dictionary<DynamicObject, DynamicObjectCollection>();
             foreach (var item in listFields)
             {
 
@@ -93,9 +93,9 @@ namespace Kingdee.BOS.App.Core
 
                     diaQty = Convert.ToDecimal(disassemblyQtyField.GetFieldValue(DataEntity));
                     controlQty = Convert.ToDecimal(disassemblyControlFieldAction.GetFieldValue(DataEntity));
-                    // The head split needs requested <= control. For example, with requested 3 and
+                    // The head split needs a non-zero request <= control. For example, with requested 3 and
                     // control 10, the copy gets 3 and the original keeps 7.
-                    if (diaQty <= controlQty)
+                    if (diaQty != 0 && diaQty <= controlQty)
                     {
                         isCanDisaOperationHead = true;
 
@@ -158,7 +158,7 @@ namespace Kingdee.BOS.App.Core
                             // keeps no zero-quantity remainder line.
                             if (diaQty == controlQty)
                             {
-                                toDelSrcEntry.Add(entryItem);
+                                toDelSrcEntry[entryItem] = items;
                             }
                         }
                         else
@@ -180,20 +180,20 @@ namespace Kingdee.BOS.App.Core
                         }
                         toDelForDisa.Clear();
                     }
-                    //剔除已全部拆出的源行
-                    if (toDelSrcEntry.Count > 0)
-                    {
-                        foreach (var delItem in toDelSrcEntry)
-                        {
-                            if (items.Contains(delItem))
-                            {
-                                items.Remove(delItem);
-                            }
-                        }
-                        toDelSrcEntry.Clear();
-                    }
 
                 }
+            }
+            //剔除已全部拆出的源行
+            if (toDelSrcEntry.Count > 0)
+            {
+                foreach (var delItem in toDelSrcEntry)
+                {
+                    if (delItem.Value.Contains(delItem.Key))
+                    {
+                        delItem.Value.Remove(delItem.Key);
+                    }
+                }
+                toDelSrcEntry.Clear();
             }
             // The original is returned only if at least one field was split; otherwise the list
             // holds just the copy.
