@@ -20,12 +20,14 @@ public class UserOftenFuncTests
             + " (8303, " + ctx.UserLocale.LCID + ", 'C')");
         var apps = (DataTable)Program.Call("IUserOftenFuncService", "GetCurrentCloudAppList", new JArray("1"));
         Assert.Equal(new object[] { "B", "A" }, new[] { apps.Rows[0]["FNAME"], apps.Rows[1]["FNAME"] });
+        Assert.Equal(3, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeqForCloud", new JArray("1")));
         Program.Call("IUserOftenFuncService", "EditCloudApp", new JArray("A2", "/a2", "8301"));
         Program.Call("IUserOftenFuncService", "DeleteCloudApp", new JArray { new JArray(8302) });
         apps = (DataTable)Program.Call("IUserOftenFuncService", "GetCurrentCloudAppList", new JArray("1"));
         Assert.Equal(1, apps.Rows.Count);
         Assert.Equal("A2", apps.Rows[0]["FNAME"]);
         Assert.Equal("/a2", apps.Rows[0]["FAPPPATH"]);
+        Assert.Equal(1, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeqForCloud", new JArray("1")));
     }
 
     [Fact]
@@ -33,8 +35,10 @@ public class UserOftenFuncTests
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_FUNCTION WHERE FCREATORID = " + ctx.UserId);
         Assert.Equal(1, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeq", new JArray()));
-        DBUtils.Execute(ctx, "INSERT INTO T_BAS_FUNCTION (FID, FSEQ, FCREATORID) VALUES (8311, 1, " + ctx.UserId + "), (8312, 2, " + ctx.UserId + "), (8313, 4, " + ctx.UserId + ")");
+        DBUtils.Execute(ctx, "INSERT INTO T_BAS_FUNCTION (FID, FSEQ, FCREATORID, FSUBFUNCID) VALUES (8311, 1, " + ctx.UserId + ", 't83a'), (8312, 2, " + ctx.UserId + ", 't83b'), (8313, 4, " + ctx.UserId + ", 't83c')");
         Assert.Equal(3, (int)Program.Call("IUserOftenFuncService", "GetMinUnUsedSeq", new JArray()));
+        Program.Call("IUserOftenFuncService", "DeleteCurUserOftenByDetailFucId", new JArray("t83a','t83b"));
+        Assert.Equal(8313, DBUtils.ExecuteScalar<int>(ctx, "SELECT SUM(FID) FROM T_BAS_FUNCTION WHERE FID BETWEEN 8311 AND 8313", 0));
     }
 
     [Fact]
