@@ -108,5 +108,23 @@ public class BillOperationTests
         Assert.Equal("BOP4 936211 6 ;BOP4 936212 0 ;BOP4 4 93621_936211", string.Join(";", DBUtils.ExecuteDataSet(ctx, "SELECT b.FBILLNO, e.FENTRYID, e.FQTY::int, e.FSRCENTITYDISA FROM T_TEST_SPLITBILL b"
             + " JOIN T_TEST_SPLITBILLENTRY e ON e.FID = b.FID WHERE b.FID = 93621 OR e.FSRCENTITYDISA LIKE '93621%' ORDER BY e.FSRCENTITYDISA, e.FENTRYID").Tables[0].Rows.Cast<DataRow>()
             .Select(r => r[0] + " " + (r[3].ToString() == "" ? r[1] + " " : "") + r[2] + " " + r[3])));
+
+        // With a second split quantity in the entry, a row that the first moves in full still pairs with its own copy row.
+        DBUtils.Execute(ctx, File.ReadAllText(Path.Combine(dir, "data", "BOS_TestSplitBill.sql")).Replace("BOS_TestSplitBill", "BOP_Split2").Replace("<QtyField>",
+            "<DisassemblyQtyField><Id>FQty2</Id><Key>FQty2</Key><ElementType>41</ElementType><EntityKey>FEntity</EntityKey><FieldName>FQTY2</FieldName><PropertyName>Qty2</PropertyName>"
+            + "<DisassemblyControlFieldAction>FCtrlQty2</DisassemblyControlFieldAction></DisassemblyQtyField><QtyField><Id>FCtrlQty2</Id><Key>FCtrlQty2</Key><ElementType>20</ElementType>"
+            + "<EntityKey>FEntity</EntityKey><FieldName>FCTRLQTY2</FieldName><PropertyName>CtrlQty2</PropertyName></QtyField><QtyField>"));
+        info = ((FormMetadata)new MetaDataService().Load(ctx, "BOP_Split2", true)).BusinessInfo;
+        bill = new DynamicObject(info.GetDynamicObjectType());
+        bill["Id"] = 93631L;
+        foreach (var values in new[] { new object[] { 936311L, 4m, 4m, 1m, 5m }, new object[] { 936312L, 2m, 5m, 2m, 3m } })
+        {
+            var row = new DynamicObject(info.GetEntity("FEntity").DynamicObjectType);
+            row["Id"] = values[0]; row["Qty"] = values[1]; row["CtrlQty"] = values[2]; row["Qty2"] = values[3]; row["CtrlQty2"] = values[4];
+            ((DynamicObjectCollection)bill["FEntity"]).Add(row);
+        }
+        split = (List<DynamicObject>)typeof(DisassemblyService).GetMethod("DisassemblyDataEntity", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new DisassemblyService(), new object[] { info, bill });
+        Assert.Equal("4 1 93631_936311;2 2 93631_936312", string.Join(";", ((DynamicObjectCollection)split[0]["FEntity"]).Select(r => (int)(decimal)r["Qty"] + " " + (int)(decimal)r["Qty2"] + " " + r["SrcEntityDisa"])));
+        Assert.Equal("936312 3 1", string.Join(";", ((DynamicObjectCollection)bill["FEntity"]).Select(r => r["Id"] + " " + (int)(decimal)r["Qty"] + " " + (int)(decimal)r["Qty2"])));
     }
 }
