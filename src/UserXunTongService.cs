@@ -645,8 +645,8 @@ namespace Kingdee.BOS.App.Core
             {
                 while (reader.Read())
                 {
-                    // Rows with a blank value in the second column get no mapping.
-                    if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(ObjectUtils.GetString(reader.GetValue(1))))
+                    // Rows with no user or a blank value in the second column get no mapping.
+                    if (!reader.IsDBNull(0) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(ObjectUtils.GetString(reader.GetValue(1))))
                     {
                         userMapInfo = new UserMapInfo();
                         userMapInfo.UserId = reader.GetInt32(0);
