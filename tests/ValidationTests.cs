@@ -58,6 +58,9 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal("801", error.BillPKID);
         Assert.Equal("不允许删除已经下推的数据行", error.Message);
+        // On Save, new bills alone (no key yet) have no pushed rows to check, whichever table the form links first.
+        Assert.Empty(Run("FLT_V12s", "Save", "<IsPushValidation><Id>P</Id><Key>P</Key></IsPushValidation>", "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M'}]}]",
+            "<FormOperations>", "<LinkSet><LinkEntitys><LinkEntity><Id>L</Id><Key>L</Key><ParentEntityKey>FEntity</ParentEntityKey></LinkEntity></LinkEntitys></LinkSet><FormOperations>").ValidationErrors);
     }
 
     [Fact]
