@@ -286,6 +286,10 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal("901", error.BillPKID);
         Assert.Equal("'节点一'具有下级节点, 禁止删除;", error.Message);
+        // A parent with no name in the user's language is refused as well.
+        DBUtils.Execute(ctx, "INSERT INTO T_FLT_TREE VALUES (904, 'T4', 0), (905, 'T5', 904)");
+        result = (IOperationResult)Program.Call("OperationService", "Validate", JArray.Parse("['FLT_V11',[904],'Delete',0,null]"));
+        Assert.Equal("904", Assert.Single(result.ValidationErrors).BillPKID);
     }
     [Fact]
     public void DeletingLookupEntriesThatAMaterialOrAuxiliaryDimensionDataUseIsRefused()
