@@ -218,6 +218,13 @@ public class ValidationTests
         ValidationErrorInfo error = Assert.Single(result.ValidationErrors);
         Assert.Equal(1, error.DataEntityIndex);
         Assert.Equal("数量合计: 实体明细【数量】列合计不满足条件！", error.Message);
+        // Grouped by an empty base-data field and by a multi-language text of an unsaved bill.
+        DBUtils.Execute(ctx, "CREATE TABLE IF NOT EXISTS T_TEST_BILLENTRY_L (FPKID serial PRIMARY KEY, FENTRYID bigint, FLOCALEID int, FMATERIALNAME varchar(255))");
+        result = Run("FLT_V9g", "Save", "<MulRowSumValidation><Id>S1</Id><Key>S1</Key><Description>S1</Description><Express>FENTRYITEM=FEntity,FOPERATE=8,FGROUPCOLUMN=FOrgId,FSUMCOLUMN=FQty,FCOMPAREVALUE=10</Express></MulRowSumValidation>"
+            + "<MulRowSumValidation><Id>S2</Id><Key>S2</Key><Description>S2</Description><Express>FENTRYITEM=FEntity,FOPERATE=8,FGROUPCOLUMN=FMaterialName,FSUMCOLUMN=FQty,FCOMPAREVALUE=10</Express></MulRowSumValidation>",
+            "[{'FBillNo':'A','FEntity':[{'FMaterialName':'M','FQty':6},{'FMaterialName':'M','FQty':7}]}]", "<TextField><Id>FMaterialName", "<MultiLangTextField><Id>FMaterialName", "<MustInput>1</MustInput></TextField>", "</MultiLangTextField>",
+            "<QtyField>", "<BaseDataField><Id>FOrgId</Id><Key>FOrgId</Key><Name>组织</Name><EntityKey>FEntity</EntityKey><FieldName>FORGID</FieldName><PropertyName>OrgId</PropertyName><LookUpObjectID>ORG_Organizations</LookUpObjectID></BaseDataField><QtyField>");
+        Assert.Equal(new[] { "S1: 实体明细【数量】列, 按【组织】列值【 】合计不满足条件！", "S2: 实体明细【数量】列, 按【物料名称】列值【M】合计不满足条件！" }, result.ValidationErrors.Select(e => e.Message).OrderBy(m => m).ToArray());
     }
 
     [Fact]
