@@ -169,9 +169,7 @@ namespace Kingdee.BOS.App.Core.Warn.Builder
 				//每行数据，生成一个消息实体，包含了值，以及生成超链接（该超链接生成时，需要有关联表的主键ID值，消息体的信息部分除外）
 
 				MessageEntityExt messageEntity = CreateMessageEntity(variables, rowData, mobileMessage);
-				// This reads MessageEntity before messageEntity is null-checked, so the check
-				// below only guards entity.
-				MessageEntity entity = messageEntity.MessageEntity;
+				MessageEntity entity = messageEntity?.MessageEntity;
 
 				if (messageEntity != null && entity != null)
 				{
