@@ -101,6 +101,10 @@ public class WarnLightAppTests
         Program.Call("IWarnAppSettingService", "AddGetWarnAppTitle", new JArray("逾期订单", head.Id));
         var setting = (WarnLightAppSetting)Program.Call("IWarnAppSettingService", "GetWarnLightAppSettingBySoluctionId", new JArray("tl-p2"));
         Assert.Equal("逾期订单", setting.Title);
+        // A new title replaces the 2052 one; the setting's title in another language stays.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNAPPSETTING_L WHERE FPKID = 7712; INSERT INTO T_BAS_WARNAPPSETTING_L (FPKID, FID, FLOCALEID, FTITLE) VALUES (7712, " + head.Id + ", 1033, 'Overdue')");
+        Program.Call("IWarnAppSettingService", "AddGetWarnAppTitle", new JArray("超期订单", head.Id));
+        Assert.Equal("1033:Overdue,2052:超期订单", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FLOCALEID || ':' || FTITLE, ',' ORDER BY FLOCALEID) FROM T_BAS_WARNAPPSETTING_L WHERE FID = " + head.Id, null));
         Assert.Equal(0, Program.Call("IWarnAppSettingService", "GetLightAppFidBySoluctionId", new JArray("tl-none")));
 
         Assert.True(((ResultInfo)Program.Call("IWarnAppSettingService", "DeleteWarnAppSettingByWarnId", new JArray("tl-p2"))).Successful);
