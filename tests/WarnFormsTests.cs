@@ -46,6 +46,12 @@ public class WarnFormsTests
         var refusal = Record.Exception(() => channel.Send(ctx, message));
         Assert.Equal("t31msg", record["FidMsgID"]);
         Assert.Contains("OnlyViewVerifier", refusal?.ToString() ?? "saved");
+        // A record's data holds the plan's display fields, a mapped whole amount beyond the int range as it is.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_WARNDISPLAYMAIN WHERE FID = 99131; DELETE FROM T_BAS_WARNDISPLAYENTRY WHERE FID = 99131;"
+            + " INSERT INTO T_BAS_WARNDISPLAYMAIN (FID, FWARNID) VALUES (99131, 't31'); INSERT INTO T_BAS_WARNDISPLAYENTRY (FENTRYID, FID, FSEQ, FFIELDKEY) VALUES (99132, 99131, 1, 'A.FAmount')");
+        var values = new Kingdee.BOS.Core.Warn.VariableValueDictionary();
+        values.Set("{A.FAmount}_Value", 3000000000.00m);
+        Assert.Equal(3000000000m, Kingdee.BOS.App.Core.Warn.WarnDetailDisplayHelper.GetDisplayFieldKeyValue(values, ctx, "t31")["FAmount"]);
     }
 
     [Fact]
