@@ -90,6 +90,21 @@ public class WarnRunTests
     }
 
     [Fact]
+    public void AReceiversMessagesSplitByAGroupFieldKeepThoseWithoutAValue()
+    {
+        // The old parser splits each receiver's merged message by the plan's group fields (WarnWriter.SendInsideMessage).
+        var table = new System.Data.DataTable();
+        table.Columns.Add("FDEPT");
+        table.Rows.Add("D1");
+        table.Rows.Add(DBNull.Value);
+        table.Rows.Add("D1");
+        var items = table.Rows.Cast<System.Data.DataRow>().Select(r => new Kingdee.BOS.Core.Warn.Message.WarnMessageItem { ReportDataRow = r }).ToList();
+        var split = new Kingdee.BOS.App.Core.Warn.GroupByMergeTitle(new Kingdee.BOS.Core.Warn.Message.WarnMessage(), new WarnSchedule(), new List<string> { "{TR.FDept}" })
+            .ToSplitAndSave(new Dictionary<long, List<Kingdee.BOS.Core.Warn.Message.WarnMessageItem>> { { 99501, items } }, true);
+        Assert.Equal(new[] { 2, 1 }, split[99501].Select(g => g.Count));
+    }
+
+    [Fact]
     public void TheSyncRebuildsOnlyRegistryEntriesOlderThanTheirWarnForm()
     {
         DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPE SET FMODIFYDATE = LOCALTIMESTAMP WHERE FMODELTYPEID = 1300 AND FMODIFYDATE IS NULL;"
