@@ -299,6 +299,7 @@ namespace Kingdee.BOS.App.Core.Warn
                     List<SelectField> selectfields =
                         queryInfo.SelectFields.Where(o =>
                         {
+                            if (o.EntityTable == null) return false;
                             string strCompare = string.Format("{0}{1}.{2}{3}", "{", o.EntityTable.Key.ToUpperInvariant(), o.FieldName.ToUpperInvariant(), "}");
                             return strCompare == filterFieldName.ToUpperInvariant();
                         }).ToList();

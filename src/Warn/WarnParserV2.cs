@@ -742,7 +742,7 @@ namespace Kingdee.BOS.App.Core.Warn
 				// placeholder's table is not yet selected, it is added so the replaced column
 				// resolves.
 				List<SelectField> list2 = (from o in queryInfo.SelectFields
-				where "{" + o.EntityTable.Key.ToUpperInvariant() + "." + o.FieldName.ToUpperInvariant() + "}" == placeholder.ToUpperInvariant()
+				where o.EntityTable != null && "{" + o.EntityTable.Key.ToUpperInvariant() + "." + o.FieldName.ToUpperInvariant() + "}" == placeholder.ToUpperInvariant()
 				select o).ToList<SelectField>();
 				if (list2.Count > 0 && list2.First<SelectField>() != null)
 				{
