@@ -635,7 +635,7 @@ namespace Kingdee.BOS.App.Core.Warn
 
                         // Two parts give an entity and field pair; duplicates are found by
                         // comparing both without regard to case.
-                        if (arr.Length == 2 && ((containsVeriables.Where(x => x.EntityKey.ToUpperInvariant() == arr[0].ToUpperInvariant() && x.FiledName.ToUpperInvariant() == arr[1].ToUpperInvariant()).ToList()).Count == 0))
+                        if (arr.Length == 2 && ((containsVeriables.Where(x => x.EntityKey != null && x.EntityKey.ToUpperInvariant() == arr[0].ToUpperInvariant() && x.FiledName.ToUpperInvariant() == arr[1].ToUpperInvariant()).ToList()).Count == 0))
                         {
                             WarnMessageVeriable variable = new WarnMessageVeriable { EntityKey = arr[0], FiledName = arr[1] };
                             containsVeriables.Add(variable);
