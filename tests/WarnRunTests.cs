@@ -105,6 +105,22 @@ public class WarnRunTests
     }
 
     [Fact]
+    public void MessageVariablesAreParsedAndReadOnRowsLackingAValue()
+    {
+        // A report text with a one-part variable before a two-part one gives both.
+        Assert.Equal(2, Kingdee.BOS.App.Core.Warn.Parser.WarnMessageVeriableHelper.GetVeriablesListFromString("{FQty} / {FBillHead.FQty}", true).Count);
+        // A row without a document status reads as empty text.
+        var table = new System.Data.DataTable();
+        table.Columns.Add("FDocumentStatus");
+        table.Rows.Add(DBNull.Value);
+        var status = new Kingdee.BOS.Core.Metadata.FieldElement.BillStatusField { Key = "FDocumentStatus" };
+        status.StatusItems.Add(new Kingdee.BOS.Core.Metadata.StatusElement.StatusItem { StatusValue = "A", StatusName = new LocaleValue("创建", 2052) });
+        object text;
+        Assert.True(Kingdee.BOS.App.Core.Warn.Variable.VariableValueReaderFactrory.Create().TryGetDisplayValue(new Kingdee.BOS.Core.Warn.Message.WarnRowDataRow(table.Rows[0]), new WarnVariableField(status), out text));
+        Assert.Equal("", text);
+    }
+
+    [Fact]
     public void TheSyncRebuildsOnlyRegistryEntriesOlderThanTheirWarnForm()
     {
         DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPE SET FMODIFYDATE = LOCALTIMESTAMP WHERE FMODELTYPEID = 1300 AND FMODIFYDATE IS NULL;"
