@@ -909,7 +909,7 @@ namespace Kingdee.BOS.App.Core.Warn
 		}
 
 		/// <summary>
-		/// Test user ids stand in as receivers only when no normal receiver list is configured;
+		/// Test user ids stand in as receivers only when the normal receiver list is missing or empty;
 		/// mail receivers are always added.
 		/// </summary>
 		private List<IMember> GetAllWanrMessageReceviers(WarnMessage warnMessage)
@@ -924,7 +924,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				list.AddRange(messageSetting.MailAddReceivers.Receivers);
 			}
-			if ((messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null) && this.TestUserids != null)
+			if ((messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null || messageSetting.Receivers.Receivers.Count == 0) && this.TestUserids != null)
 			{
 				List<IMember> collection = (from c in this.TestUserids
 				select new UserMember
