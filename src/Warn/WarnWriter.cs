@@ -119,6 +119,10 @@ namespace Kingdee.BOS.App.Core.Warn
                 // then recorded on its own with a fresh one-entry dictionary, so every group gets
                 // its own merged header.
                 Dictionary<long, List<WarnMessageItem>> dictMergeMsgList = GetMergeMessageList(warnMessage, warnSchedule, warnHelper.IsDataSourceReport);
+                if (dictMergeMsgList == null)
+                {
+                    return;
+                }
                 GroupByMergeTitle gwmt = new GroupByMergeTitle(warnMessage, warnSchedule, groupByItems);
                 Dictionary<long, List<List<WarnMessageItem>>> dictionary = gwmt.ToSplitAndSave(dictMergeMsgList, warnHelper.IsDataSourceReport);
                 Dictionary<long, List<WarnMessageItem>> cloneWarnMsgList = new Dictionary<long, List<WarnMessageItem>>();
