@@ -51,7 +51,8 @@ public class WarnPlanTests
         Program.Call("WarnScheduleService", "RunSchedule", new JArray(new JObject { ["ScheduleId"] = "10007_tw-p1" }));
         var row = Plan("tw-p1");
         Assert.Equal(0, row.Item1);
-        Assert.InRange(row.Item2, DateTime.Now, DateTime.Now.AddDays(1));
+        // Run once a day (FISEXECUTEONETIME 1): the next run is the next day at the cycle time.
+        Assert.Equal(DateTime.Today.AddDays(1).AddHours(8), row.Item2);
     }
 
     [Fact]
