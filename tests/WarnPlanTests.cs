@@ -153,6 +153,12 @@ public class WarnPlanTests
         Assert.Equal("tw-dnew,tw-dold", Kept());
 
         service.Save(ctx, "WarnClearRuleSettingKey", -1, new WarnClearRuleSetting { IsEnabled = true, LastMonth = 3, ClearTime = DateTime.Now.AddMinutes(-10) }.ToJsonString(), "", false);
+        // While another run holds the lock nothing is cleared and that run keeps its lock.
+        service.Save(ctx, "WarnClearRuleTaskKey", -1, new WarnClearRuleTaskInfo { TaskId = "other", TaskState = 1, LockTime = DateTime.Now }.ToJsonString(), "", false);
+        Program.Call("IWarnService", "ExecuteDataClearTask", new JArray());
+        Assert.Equal("tw-dnew,tw-dold", Kept());
+        Assert.Equal("other", WarnClearRuleTaskInfo.Deserialize(service.Load(ctx, "WarnClearRuleTaskKey", -1, "")).TaskId);
+        service.Save(ctx, "WarnClearRuleTaskKey", -1, new WarnClearRuleTaskInfo().ToJsonString(), "", false);
         Program.Call("IWarnService", "ExecuteDataClearTask", new JArray());
         Assert.Equal("tw-dnew", Kept());
         var setting = WarnClearRuleSetting.Deserialize(service.Load(ctx, "WarnClearRuleSettingKey", -1, ""));

@@ -67,6 +67,9 @@ public class WarnRunTests
         Assert.False(over.IsSuccessful);
         Assert.Contains("Save of BAS_WarnExecRemind", over.Message);
         Assert.Equal(0, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNEXECREMIND WHERE FWARNBILLNO = 'TRP1'", -1));
+        // A receiver setting whose members resolve to none: the test users stand in.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_WARNMESSAGESET SET FRECEIVERVALUE = 'tr-r1' WHERE FID = 'tr-m1'");
+        Assert.StartsWith("【检测正常】\n接收人：2个", DryRun(1000).Message);
     }
 
     [Fact]
