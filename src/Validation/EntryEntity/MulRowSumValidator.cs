@@ -658,20 +658,10 @@ namespace Kingdee.BOS.App.Core.Validation.EntryEntity
             {
                 Field groupField = GetField(this.EntityKey, groupColumnKey, validateContext.BusinessInfo);
 
-                if (!dataItem.HasLocaleField)
-                {
-                    strSql.AppendLine(string.Format(" select {0}, sum({1}) as {3} \r\nfrom {2} group by {0} "
-                        , groupField.FieldName, sumField.FieldName, dataItem.TempEntityTableName, sumField.PropertyName));
-                }
-                else
-                {
-                    // With locale fields, the group column is taken and grouped from the temp
-                    // table, which already holds the row's text value.
-                    strSql.AppendLine(string.Format(" select {2}.{0}, sum({2}.{1}) as {4} \r\nfrom {2} ",
-                        groupField.FieldName, sumField.FieldName, dataItem.TempEntityTableName, dataItem.TempEntityLocaleTableName, sumField.PropertyName));
-                    strSql.AppendLine(string.Format(" group by {1}.{0} ", groupField.FieldName, dataItem.TempEntityTableName));
-
-                }
+                // A locale field is grouped from the temp table too, which already holds the row's
+                // text value.
+                strSql.AppendLine(string.Format(" select {0}, sum({1}) as {3} \r\nfrom {2} group by {0} "
+                    , groupField.FieldName, sumField.FieldName, dataItem.TempEntityTableName, sumField.PropertyName));
                 strSql.AppendLine(";");
             }
             return strSql.ToString();
