@@ -624,6 +624,7 @@ namespace Kingdee.BOS.App.Core
             List<EncryptFieldInfo> encryptFieldInfoList = new UserService().SetIsNeedEncry(ctx, new List<string>() { "FPHONE" });
 
             string strSQL = "SELECT FUSERID ,FPHONE FROM T_SEC_USER A RIGHT JOIN " + strInnerWhile + " B ON A.FPHONE=B.FID";
+            Dictionary<string, string> phoneBySHA = new Dictionary<string, string>();
 
             //判断手机号是否加密
             UserOptionConfig userOptionConfig = ServiceFactory.GetUserXunTongService(ctx).GetUserOperationConfig(ctx);
@@ -639,6 +640,8 @@ namespace Kingdee.BOS.App.Core
                 //加密
                 var phoneSHAList = new YunZhiJiaService().GetPhoneSHA(openIDAndPhoneList.Values.Distinct().ToList());
                 paramList.Add(new SqlParam("@FPHONE_SHA", KDDbType.udt_varchartable, phoneSHAList.Distinct()));
+                // The rows carry the hash; each is read back as the phone it was made from.
+                phoneBySHA = openIDAndPhoneList.Values.Distinct().Where(v => !string.IsNullOrEmpty(v)).ToDictionary(v => v.GetSha256Hash());
             }
 
             using (IDataReader reader = DBExtendUtils.ExecuteReader(ctx, strSQL, paramList, encryptFieldInfoList))
@@ -651,10 +654,10 @@ namespace Kingdee.BOS.App.Core
                         userMapInfo = new UserMapInfo();
                         userMapInfo.UserId = reader.GetInt32(0);
                         string phone = reader.GetString(1);
-                        if (userOptionConfig.UserPhoneEncry)
+                        string plainPhone;
+                        if (phoneBySHA.TryGetValue(phone, out plainPhone))
                         {
-                            string phoneSHA = phone;
-                            phone = openIDAndPhoneList.Values.FirstOrDefault(v => !string.IsNullOrEmpty(v) && AesEncrypUtils.GetSha256Hash(v) == phoneSHA) ?? phoneSHA;
+                            phone = plainPhone;
                         }
                         userMapInfo.Phone = phone;
                         // When several openIds share a phone, the first matching dictionary entry

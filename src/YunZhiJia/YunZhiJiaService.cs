@@ -1060,10 +1060,7 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
             {
                 // 转换密文
                 List<string> phoneShaList = GetPhoneSHA(UserPhoneList.Distinct().ToList());
-                foreach (string p in UserPhoneList.Distinct())
-                {
-                    shaPhoneDict[p.GetSha256Hash()] = p;
-                }
+                shaPhoneDict = UserPhoneList.Distinct().ToDictionary(p => p.GetSha256Hash());
                 phonesTVP = StringUtils.GetSqlWithCardinality(UserPhoneList.Distinct().Count(), "@FPHONE_SHA", 2, true);
                 sql = string.Format(@"select  A.FUSERID,B.FID as FPHONE  from T_SEC_USER A RIGHT JOIN {0} B ON A.FPHONE_SHA=B.FID", phonesTVP);
                 parameters.Add(new SqlParam("@FPHONE_SHA", KDDbType.udt_varchartable, phoneShaList.ToArray()));
