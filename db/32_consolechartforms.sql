@@ -1,4 +1,4 @@
--- Forms the console, chart, filter-scheme and parameter services load by id (issue 32), in their plainest working form: the fields
+-- Forms the console, chart, filter-scheme and parameter services load by id, in their plainest working form: the fields
 -- their code reads and writes, stored as the metadata service stores a form.
 -- The sub-systems (IBusinessDataService.GetConsoleSubSystem, NetworkCtrlService): each reads as a SubSystem with its name.
 INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_SubSystem', 200, 'BOS', '1', '1',

@@ -1,4 +1,4 @@
--- Tables the invoice-cloud and CDP syncs read and write (issue 32).
+-- Tables the invoice-cloud and CDP syncs read and write.
 -- The tax plug-in of each bill type and tax kind (TaxSyncService): its filter, lock and class.
 CREATE TABLE IF NOT EXISTS T_BAS_TAXADMINPLUGIN (FID varchar(36) PRIMARY KEY);
 ALTER TABLE T_BAS_TAXADMINPLUGIN ADD COLUMN IF NOT EXISTS FOBJECTTYPEID varchar(100);

@@ -13,7 +13,7 @@ using Kingdee.BOS.Orm.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Form business services (base.md 39, 40) as an operation runs them: its Excute refuses at the licence check before it prepares
+// Form business services as an operation runs them: its Excute refuses at the licence check before it prepares
 // them, so these runs begin behind it, with the steps Excute takes after the check, on test forms whose operation names the service.
 public class AppBusinessServiceTests
 {

@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.DynamicForm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Base services as the host resolves and calls them (base.md 5, 13, 14, 20, 21, 33, 41, 55, 57, 70): the user licence sync,
+// Base services as the host resolves and calls them: the user licence sync,
 // phone encryption, field-encryption views and keys, the message queue, the tail-difference service, warm-up, the cloud's industry lists and paths.
 public class BaseServicesTests
 {

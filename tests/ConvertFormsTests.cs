@@ -5,8 +5,8 @@ using Kingdee.BOS.Cache;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Expression functions reading the business-flow system parameters (db/31_convertforms.sql, convert.md 26) and the floating unit-conversion
-// check on the unit forms of db/31_unitforms.sql (convert.md 28).
+// Expression functions reading the business-flow system parameters (db/31_convertforms.sql) and the floating unit-conversion
+// check on the unit forms of db/31_unitforms.sql.
 public class ConvertFormsTests
 {
     private readonly Context ctx = Program.Start();

@@ -6,7 +6,7 @@ using Kingdee.BOS.Core.Deploy;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IDeployMetaService loading and saving deployed write-back and conversion rules in their tables, as the host calls it (base.md 49).
+// IDeployMetaService loading and saving deployed write-back and conversion rules in their tables, as the host calls it.
 public class DeployMetaTests
 {
     private readonly Context ctx = Program.Start();

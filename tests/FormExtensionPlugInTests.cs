@@ -6,7 +6,7 @@ using Kingdee.BOS.Core.Metadata;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// A form's extension plug-ins (T_META_FORMMETASERVICEPLUGIN) as the metadata load runs them through its plug-in proxy (base.md 42: SamplePlugIn).
+// A form's extension plug-ins (T_META_FORMMETASERVICEPLUGIN) as the metadata load runs them through its plug-in proxy (SamplePlugIn).
 public class FormExtensionPlugInTests
 {
     private readonly Context ctx = Program.Start();

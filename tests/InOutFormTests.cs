@@ -187,7 +187,7 @@ public class InOutFormTests
         DBUtils.Execute(ctx, "UPDATE T_META_OBJECTTYPEVIEW SET FCOMPUTERINFO = 'changed' WHERE FID = 'T23_VIEW'");
         views.ExecuteUpdate(ctx, view, true);
         Assert.Equal("pc", DBUtils.ExecuteScalar<string>(ctx, "SELECT FCOMPUTERINFO FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'"));
-        // Written back as generated, the view's XML is wrapped for the pre-insert file: the row goes, so that the form's metadata still exports (job 59).
+        // Written back as generated, the view's XML is wrapped for the pre-insert file: the row goes, so that the form's metadata still exports.
         DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPEVIEW WHERE FID = 'T23_VIEW'");
 
         var permissions = new ObjectTypePermissionPIDService();

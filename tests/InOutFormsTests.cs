@@ -9,7 +9,7 @@ using Kingdee.BOS.Core.Metadata.PreInsertData.FilterScheme;
 using Kingdee.BOS.Core.Metadata.PreInsertData.NetWorkCtrl;
 using Xunit;
 
-// The pre-insert data that an import re-saves through the forms db/31_inoutforms.sql ships (inout.md 16, 19).
+// The pre-insert data that an import re-saves through the forms db/31_inoutforms.sql ships.
 public class InOutFormsTests
 {
     private readonly Context ctx = Program.Start();

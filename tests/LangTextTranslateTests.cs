@@ -8,7 +8,7 @@ using Kingdee.BOS.App.Core.Language;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// LangTextTranslateService.GetMulLangVersion, called on the class as the host resolves it (it takes two contexts), and its Save (base.md 60, 61).
+// LangTextTranslateService.GetMulLangVersion, called on the class as the host resolves it (it takes two contexts), and its Save.
 public class LangTextTranslateTests
 {
     private readonly Context ctx = Program.Start();

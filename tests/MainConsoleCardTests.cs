@@ -6,7 +6,7 @@ using Kingdee.BOS.DataEntity.KDH5Card;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (messages.md 68, 71-73, 76, 77, 79; the layout forms of db/31_consoleforms.sql).
+// IMainConsoleServer's menu checks and H5 cards, and the card-cache schedule, as the host resolves and calls them (the layout forms of db/31_consoleforms.sql).
 public class MainConsoleCardTests
 {
     private readonly Context ctx = Program.Start();

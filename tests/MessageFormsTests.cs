@@ -8,7 +8,7 @@ using Kingdee.BOS.Core.Objects.WeiXin;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The message jobs that read the forms db/31_messageforms.sql ships (messages.md 17, 45, 47, 55).
+// The message jobs that read the forms db/31_messageforms.sql ships.
 public class MessageFormsTests
 {
     private readonly Context ctx = Program.Start();

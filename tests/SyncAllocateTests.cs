@@ -6,7 +6,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Allocation sync (base.md 5, 6) as the host calls it, of changes and of forbidding, and its scheduled retry, on the test base data allocated to another organisation (tests/data/BOS_TestAllocBase.sql).
+// Allocation sync as the host calls it, of changes and of forbidding, and its scheduled retry, on the test base data allocated to another organisation (tests/data/BOS_TestAllocBase.sql).
 public class SyncAllocateTests
 {
     private readonly Context ctx = Program.Start();
@@ -34,7 +34,7 @@ public class SyncAllocateTests
             Assert.Equal("The licence does not allow the operation Save of BOS_TestAllocBase: no licence server is reachable.", e.InnerException.Message);
         }, new Kingdee.BOS.App.Core.Save(ctx));
         Assert.Equal("note changed, memo of 9920, A", Copy());
-        // The allocation link got its head source before the copy, and the run stays pending in the log for the scheduled retry (job 6).
+        // The allocation link got its head source before the copy, and the run stays pending in the log for the scheduled retry.
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FHEADSOURCEID FROM T_ORG_BASEDATAALLOCATEENTRY WHERE FENTRYID = 'tab-1'", null));
         Assert.Equal("2 I 9920", DBUtils.ExecuteScalar<string>(ctx, "SELECT i.FEXCUTETYPE || ' ' || d.FDETAILSTATUS || ' ' || d.FALLOCATEORGID FROM T_ORG_AUTOALLOCLOGINFO i"
             + " JOIN T_ORG_AUTOALLOCLOGDETAIL d ON d.FID = i.FID WHERE i.FOBJECTTYPEID = 'BOS_TestAllocBase' AND d.FDETAILOBJECTID = '2'", null));

@@ -9,7 +9,7 @@ using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// ITaxService (base.md 56): a tax rule bill as the view service loads it becomes the TaxRule that GetResult matches.
+// ITaxService: a tax rule bill as the view service loads it becomes the TaxRule that GetResult matches.
 public class TaxServiceTests
 {
     private static DynamicObject Determinant(string numberName, string number)

@@ -13,7 +13,7 @@ using Kingdee.BOS.Core.TaxManagement;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The invoice-cloud sync schedule (TaxSyncService.Run, base.md 52) as the host runs it, on the plans, cycles and log of db/31_taxforms.sql.
+// The invoice-cloud sync schedule (TaxSyncService.Run) as the host runs it, on the plans, cycles and log of db/31_taxforms.sql.
 public class TaxSyncTests
 {
     private readonly Context ctx = Program.Start();

@@ -5,7 +5,7 @@ using Kingdee.BOS.App.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// The chat platform's cloud-facing jobs (messages.md 16, 19-34, 37-39, 49-51, 61) as the host resolves and calls them,
+// The chat platform's cloud-facing jobs as the host resolves and calls them,
 // with no team configured: each ends at its outside host's unreachable answer, the licence's refusal or its own check.
 public class YunZhiJiaTests
 {
