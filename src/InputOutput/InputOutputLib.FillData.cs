@@ -59,50 +59,50 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         businessInfo.Entrys.Where(
                             p => (p.ElementType == 35 || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
 
-                    foreach (var entityEntry1 in entrys)
+                    foreach (var detailEntity in entrys)
                     {
-                        DynamicObjectCollection entitys = (DynamicObjectCollection)collection[index][entityEntry1.EntryName];
+                        DynamicObjectCollection entitys = (DynamicObjectCollection)collection[index][detailEntity.EntryName];
                         // Sub-detail entities nested under this detail. Their rows link to the
                         // detail line's Id.
                         var subList =
                               businessInfo.Entrys.Where(p => p is SubEntryEntity && ((SubEntryEntity)p).ParentEntityKey ==
-                              entityEntry1.Key && p.ElementType != 2);
+                              detailEntity.Key && p.ElementType != 2);
                         var iCount = entitys.Count();
                         for (var i = 0; i < iCount; i++)
                         {
-                            var tableName1 = InputOutputHelper.GetTableName(entityEntry1);
-                            DataTable dataTable1 = dataSet.Tables[tableName1];
-                            if (dataTable1 != null)
+                            var detailTableName = InputOutputHelper.GetTableName(detailEntity);
+                            DataTable detailTable = dataSet.Tables[detailTableName];
+                            if (detailTable != null)
                             {
-                                var newRow1 = dataTable1.NewRow();
-                                for (int u = 0; u < dataTable1.Columns.Count; u++)
+                                var detailRow = detailTable.NewRow();
+                                for (int u = 0; u < detailTable.Columns.Count; u++)
                                 {
-                                    var name1 = InputOutputHelper.GetFieldKey(dataTable1.Columns[u].ColumnName);
-                                    var element = businessInfo.GetElement(name1);
+                                    var fieldKey = InputOutputHelper.GetFieldKey(detailTable.Columns[u].ColumnName);
+                                    var element = businessInfo.GetElement(fieldKey);
                                     if (element != null && !(element is Entity))
                                     {
                                         var field = element as Field;
-                                        FillRowData(newRow1, field, entitys[i], isControl, uuid, ref u);
+                                        FillRowData(detailRow, field, entitys[i], isControl, uuid, ref u);
                                     }
                                 }
 
                                 // A row is kept only when at least one cell holds a non-blank
                                 // string. Cells set by FillRowData with non-string values do not
                                 // count, so a line that has only numbers or dates is dropped.
-                                var hasValue = newRow1.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
+                                var hasValue = detailRow.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
                                 if (hasValue)
                                 {
                                     // Links the detail row to its header through the header's Id
                                     // column, and writes the line's own Id when the object has
                                     // one.
-                                    newRow1[uiParentKey] = collection[index]["Id"];
+                                    detailRow[uiParentKey] = collection[index]["Id"];
                                     DynamicProperty dynamicProperty;
                                     entitys[i].DynamicObjectType.Properties.TryGetValue("Id", out dynamicProperty);
                                     if (dynamicProperty != null)
                                     {
-                                        newRow1[entityEntry1.Key] = entitys[i]["Id"];
+                                        detailRow[detailEntity.Key] = entitys[i]["Id"];
                                     }
-                                    dataTable1.Rows.Add(newRow1);
+                                    detailTable.Rows.Add(detailRow);
                                 }
 
                                 //取物料明细对应的子实体列表
@@ -110,36 +110,36 @@ namespace Kingdee.BOS.App.Core.InputOutput
                                 {
                                     var dynamicObjectCollection = (DynamicObjectCollection)entitys[i][entryEntity.EntryName];
                                     var count = dynamicObjectCollection.Count();
-                                    var tableName2 = InputOutputHelper.GetTableName(entryEntity);
-                                    DataTable dataTable2 = dataSet.Tables[tableName2];
-                                    if (dataTable2 != null)
+                                    var subTableName = InputOutputHelper.GetTableName(entryEntity);
+                                    DataTable subTable = dataSet.Tables[subTableName];
+                                    if (subTable != null)
                                     {
                                         for (var d = 0; d < count; d++)
                                         {
-                                            var newRow2 = dataTable2.NewRow();
-                                            for (var a2 = 0; a2 < dataTable2.Columns.Count; a2++)
+                                            var subRow = subTable.NewRow();
+                                            for (var j = 0; j < subTable.Columns.Count; j++)
                                             {
-                                                var name2 = InputOutputHelper.GetFieldKey(dataTable2.Columns[a2].ColumnName);
-                                                var element2 = businessInfo.GetElement(name2);
-                                                if (element2 != null && !(element2 is Entity))
+                                                var fieldKey = InputOutputHelper.GetFieldKey(subTable.Columns[j].ColumnName);
+                                                var element = businessInfo.GetElement(fieldKey);
+                                                if (element != null && !(element is Entity))
                                                 {
-                                                    var field = element2 as Field;
-                                                    FillRowData(newRow2, field, dynamicObjectCollection[d],
-                                                        isControl, uuid, ref a2);
+                                                    var field = element as Field;
+                                                    FillRowData(subRow, field, dynamicObjectCollection[d],
+                                                        isControl, uuid, ref j);
                                                 }
                                             }
 
-                                            var hasValue2 =
-                                                newRow2.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
-                                            if (hasValue2)
+                                            var subRowHasValue =
+                                                subRow.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
+                                            if (subRowHasValue)
                                             {
                                                 // A sub-detail row points to its parent detail line
                                                 // through that parent entity's column name, then
                                                 // carries its own Id under the sub-entity key.
                                                 string parentKey =  InputOutputHelper.GetEntityColName(formId, ((SubEntryEntity)entryEntity).ParentEntity);
-                                                newRow2[parentKey] = entitys[i]["Id"];
-                                                newRow2[entryEntity.Key] = dynamicObjectCollection[d]["Id"];
-                                                dataTable2.Rows.Add(newRow2);
+                                                subRow[parentKey] = entitys[i]["Id"];
+                                                subRow[entryEntity.Key] = dynamicObjectCollection[d]["Id"];
+                                                subTable.Rows.Add(subRow);
                                             }
                                         }
                                     }
@@ -162,30 +162,30 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         // record is exported, and an empty collection writes no row.
                         if (subHeadEntity == null || subHeadEntity.Count == 0) continue;
                         var subHeadEntityRow = subHeadEntity[0];
-                        var tableName3 = InputOutputHelper.GetTableName(item);
-                        DataTable dataTable3 = dataSet.Tables[tableName3];
-                        if (dataTable3 != null)
+                        var subHeadTableName = InputOutputHelper.GetTableName(item);
+                        DataTable subHeadTable = dataSet.Tables[subHeadTableName];
+                        if (subHeadTable != null)
                         {
-                            var newRow1 = dataTable3.NewRow();
-                            for (int u = 0; u < dataTable3.Columns.Count; u++)
+                            var subHeadRow = subHeadTable.NewRow();
+                            for (int u = 0; u < subHeadTable.Columns.Count; u++)
                             {
-                                var name1 = InputOutputHelper.GetFieldKey(dataTable3.Columns[u].ColumnName);
-                                var element = businessInfo.GetElement(name1);
+                                var fieldKey = InputOutputHelper.GetFieldKey(subHeadTable.Columns[u].ColumnName);
+                                var element = businessInfo.GetElement(fieldKey);
                                 if (element != null && !(element is Entity))
                                 {
                                     var field = element as Field;
-                                    FillRowData(newRow1, field, subHeadEntityRow, isControl, uuid, ref u);
+                                    FillRowData(subHeadRow, field, subHeadEntityRow, isControl, uuid, ref u);
                                 }
                             }
-                            var hasValue = newRow1.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
+                            var hasValue = subHeadRow.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
                             if (hasValue)
                             {
                                 // Extension sheets put the record Id in column 0 and the owning
                                 // document Id in column 1. This depends on that column order in
                                 // the table layout.
-                                newRow1[0] = subHeadEntityRow["Id"];
-                                newRow1[1] = collection[index]["Id"];
-                                dataTable3.Rows.Add(newRow1);
+                                subHeadRow[0] = subHeadEntityRow["Id"];
+                                subHeadRow[1] = collection[index]["Id"];
+                                subHeadTable.Rows.Add(subHeadRow);
                             }
                         }
                     }
@@ -247,8 +247,8 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     }
                     //获取该实体明细列表，副实体&&单据头明细
                     var entrys = businessInfo.Entrys.Where(p => p is SubHeadEntity);
-                    var flag = false;
-                    foreach (var entityEntry1 in entrys)
+                    var keyEntryHasLines = false;
+                    foreach (var subHeadEntity in entrys)
                     {
                         // Finds the column named after the extension entity's key in the header
                         // sheet, and fills from there until the split column. Because of the check
@@ -258,7 +258,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         var columnIndex = 0;
                         for (int i = 0; i < dataTable.Columns.Count; i++)
                         {
-                            if (dataTable.Columns[i].ColumnName == entityEntry1.Key)
+                            if (dataTable.Columns[i].ColumnName == subHeadEntity.Key)
                             {
                                 columnIndex = i;
                                 break;
@@ -270,11 +270,11 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         }
                         // Extension records are read as a collection, and only the first record is
                         // merged into the header row.
-                        var entitys = collection[index][entityEntry1.EntryName] as DynamicObjectCollection;
+                        var entitys = collection[index][subHeadEntity.EntryName] as DynamicObjectCollection;
                         if (entitys != null && entitys.Count != 0)
                         {
                             var entity = entitys[0];
-                            var tableName1 = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(entityEntry1)));
+                            var subHeadTableName = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(subHeadEntity)));
                             if (dataTable != null)
                             {
                                 for (int u = columnIndex; u < dataTable.Columns.Count; u++)
@@ -282,8 +282,8 @@ namespace Kingdee.BOS.App.Core.InputOutput
                                     if (IsSpiltCol(dataTable.Columns[u].ColumnName.ToString()))
                                         break;
 
-                                    var name1 = InputOutputHelper.GetFieldKey(dataTable.Columns[u].ColumnName);
-                                    var element = businessInfo.GetElement(name1);
+                                    var fieldKey = InputOutputHelper.GetFieldKey(dataTable.Columns[u].ColumnName);
+                                    var element = businessInfo.GetElement(fieldKey);
 
                                     if (element != null)
                                     {
@@ -292,7 +292,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                                             // The column named after the extension entity itself
                                             // takes the Id of its record, so the record can be
                                             // matched on import.
-                                            newRow[((Entity)entityEntry1).Key] = entity["Id"];
+                                            newRow[((Entity)subHeadEntity).Key] = entity["Id"];
                                         }
                                         else
                                         {
@@ -307,29 +307,29 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     var entrys2 = businessInfo.Entrys.Where(p =>
                         (p.ElementType == 35 || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
 
-                    foreach (var entityEntry1 in entrys2)
+                    foreach (var detailEntity in entrys2)
                     {
                         // The first detail entity marked IsKeyEntry == 1. Its lines go into the
                         // header sheet, one row per line, not into a sheet of their own.
-                        var actBillStatus = entrys2.FirstOrDefault(p => ((EntryEntity)p).IsKeyEntry == 1);
-                        DynamicObjectCollection entitys = (DynamicObjectCollection)collection[index][entityEntry1.EntryName];
+                        var keyEntry = entrys2.FirstOrDefault(p => ((EntryEntity)p).IsKeyEntry == 1);
+                        DynamicObjectCollection entitys = (DynamicObjectCollection)collection[index][detailEntity.EntryName];
                         var subList =
                               businessInfo.Entrys.Where(p => p is SubEntryEntity && ((SubEntryEntity)p).ParentEntityKey ==
-                              entityEntry1.Key && p.ElementType != 2);
+                              detailEntity.Key && p.ElementType != 2);
                         var iCount = entitys.Count();
                         for (var i = 0; i < iCount; i++)
                         {
                             var columnIndex = 0;
-                            DataTable dataTable1;
-                            if (!ObjectUtils.IsNullOrEmpty(actBillStatus) && entityEntry1.Key == actBillStatus.Key)
+                            DataTable detailTable;
+                            if (!ObjectUtils.IsNullOrEmpty(keyEntry) && detailEntity.Key == keyEntry.Key)
                             {
-                                flag = true;
-                                dataTable1 = dataTable;
-                                for (int i1 = 0; i1 < dataTable.Columns.Count; i1++)
+                                keyEntryHasLines = true;
+                                detailTable = dataTable;
+                                for (int j = 0; j < dataTable.Columns.Count; j++)
                                 {
-                                    if (dataTable.Columns[i1].ColumnName == actBillStatus.Key)
+                                    if (dataTable.Columns[j].ColumnName == keyEntry.Key)
                                     {
-                                        columnIndex = i1;
+                                        columnIndex = j;
                                         break;
                                     }
                                 }
@@ -344,16 +344,16 @@ namespace Kingdee.BOS.App.Core.InputOutput
                             }
                             else
                             {
-                                var tableName1 = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(entityEntry1)));
-                                dataTable1 = dataSet.Tables[tableName1];
+                                var detailTableName = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(detailEntity)));
+                                detailTable = dataSet.Tables[detailTableName];
                             }
 
-                            if (dataTable1 != null)
+                            if (detailTable != null)
                             {
-                                DataRow newRow1 = null;
-                                if (!ObjectUtils.IsNullOrEmpty(actBillStatus) && entityEntry1.Key == actBillStatus.Key)
+                                DataRow detailRow = null;
+                                if (!ObjectUtils.IsNullOrEmpty(keyEntry) && detailEntity.Key == keyEntry.Key)
                                 {
-                                    newRow1 = dataTable.NewRow();
+                                    detailRow = dataTable.NewRow();
                                     // Only the first key-detail row takes a copy of every header
                                     // cell. Later rows keep the header columns empty, so on import
                                     // one header is followed by continuation lines.
@@ -361,54 +361,54 @@ namespace Kingdee.BOS.App.Core.InputOutput
                                     {
                                         foreach (DataColumn col in dataTable.Columns)
                                         {
-                                            newRow1[col.ColumnName] = newRow[col.ColumnName];
+                                            detailRow[col.ColumnName] = newRow[col.ColumnName];
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    newRow1 = dataTable1.NewRow();
+                                    detailRow = detailTable.NewRow();
                                 }
-                                for (int u = columnIndex; u < dataTable1.Columns.Count; u++)
+                                for (int u = columnIndex; u < detailTable.Columns.Count; u++)
                                 {
-                                    if (IsSpiltCol(dataTable1.Columns[u].ColumnName.ToString()))
+                                    if (IsSpiltCol(detailTable.Columns[u].ColumnName.ToString()))
                                         break;
 
-                                    var name1 = InputOutputHelper.GetFieldKey(dataTable1.Columns[u].ColumnName);
-                                    var element = businessInfo.GetElement(name1);
+                                    var fieldKey = InputOutputHelper.GetFieldKey(detailTable.Columns[u].ColumnName);
+                                    var element = businessInfo.GetElement(fieldKey);
                                     if (element != null && !(element is Entity))
                                     {
                                         var field = element as Field;
-                                        FillRowData(newRow1, field, entitys[i], isControl, uuid, ref u);
+                                        FillRowData(detailRow, field, entitys[i], isControl, uuid, ref u);
                                     }
                                 }
 
-                                var hasValue = newRow1.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
+                                var hasValue = detailRow.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
                                 if (hasValue)
                                 {
-                                    if (flag && entityEntry1.Key == actBillStatus.Key)
+                                    if (keyEntryHasLines && detailEntity.Key == keyEntry.Key)
                                     {
                                         // Only the first merged row gets the document Id. Later
                                         // key-detail rows stay unlinked in the header column, so
                                         // they read as lines of the same header.
                                         if (i < 1)
                                         {
-                                            newRow1[uiParentKey] = collection[index]["Id"];
+                                            detailRow[uiParentKey] = collection[index]["Id"];
                                         }
                                     }
                                     else
                                     {
-                                        newRow1[uiParentKey] = collection[index]["Id"];
+                                        detailRow[uiParentKey] = collection[index]["Id"];
                                     }
 
                                     DynamicProperty dynamicProperty;
                                     entitys[i].DynamicObjectType.Properties.TryGetValue("Id", out dynamicProperty);
                                     if (dynamicProperty != null)
                                     {
-                                        newRow1[entityEntry1.Key] = entitys[i]["Id"];
+                                        detailRow[detailEntity.Key] = entitys[i]["Id"];
                                     }
 
-                                    dataTable1.Rows.Add(newRow1);
+                                    detailTable.Rows.Add(detailRow);
                                 }
 
                                 //取物料明细对应的子实体列表
@@ -416,33 +416,33 @@ namespace Kingdee.BOS.App.Core.InputOutput
                                 {
                                     var dynamicObjectCollection = (DynamicObjectCollection)entitys[i][entryEntity.EntryName];
                                     var count = dynamicObjectCollection.Count();
-                                    var tableName2 = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(entryEntity)));
-                                    DataTable dataTable2 = dataSet.Tables[tableName2];
-                                    if (dataTable2 != null)
+                                    var subTableName = TableNameToSheetName(string.Format("{0}#{1}", formName, InputOutputHelper.GetTableName(entryEntity)));
+                                    DataTable subTable = dataSet.Tables[subTableName];
+                                    if (subTable != null)
                                     {
                                         for (var d = 0; d < count; d++)
                                         {
-                                            var newRow2 = dataTable2.NewRow();
-                                            for (var a2 = 0; a2 < dataTable2.Columns.Count; a2++)
+                                            var subRow = subTable.NewRow();
+                                            for (var j = 0; j < subTable.Columns.Count; j++)
                                             {
-                                                var name2 = InputOutputHelper.GetFieldKey(dataTable2.Columns[a2].ColumnName);
-                                                var element2 = businessInfo.GetElement(name2);
-                                                if (element2 != null && !(element2 is Entity))
+                                                var fieldKey = InputOutputHelper.GetFieldKey(subTable.Columns[j].ColumnName);
+                                                var element = businessInfo.GetElement(fieldKey);
+                                                if (element != null && !(element is Entity))
                                                 {
-                                                    var field = element2 as Field;
-                                                    FillRowData(newRow2, field, dynamicObjectCollection[d],
-                                                        isControl, uuid, ref a2);
+                                                    var field = element as Field;
+                                                    FillRowData(subRow, field, dynamicObjectCollection[d],
+                                                        isControl, uuid, ref j);
                                                 }
                                             }
 
-                                            var hasValue2 =
-                                                newRow2.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
-                                            if (hasValue2)
+                                            var subRowHasValue =
+                                                subRow.ItemArray.Any(p => !string.IsNullOrWhiteSpace(p as string));
+                                            if (subRowHasValue)
                                             {
                                                 string parentKey = InputOutputHelper.GetEntityColName(formId, ((SubEntryEntity)entryEntity).ParentEntity);
-                                                newRow2[parentKey] = entitys[i]["Id"];
-                                                newRow2[entryEntity.Key] = dynamicObjectCollection[d]["Id"];
-                                                dataTable2.Rows.Add(newRow2);
+                                                subRow[parentKey] = entitys[i]["Id"];
+                                                subRow[entryEntity.Key] = dynamicObjectCollection[d]["Id"];
+                                                subTable.Rows.Add(subRow);
                                             }
                                         }
                                     }
@@ -452,8 +452,8 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     }
                     // Once a key detail has produced a row, that row already carries the header
                     // values, so newRow is not added. If a key detail has no lines, or none of its
-                    // rows hold a value, flag stays false and the plain header row is added.
-                    if (!flag)
+                    // rows hold a value, keyEntryHasLines stays false and the plain header row is added.
+                    if (!keyEntryHasLines)
                     {
                         dataTable.Rows.Add(newRow);
                     }
