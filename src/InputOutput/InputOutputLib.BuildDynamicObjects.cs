@@ -63,15 +63,15 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				{
 					row[field.Key] = "***";
 				}
-				string columnName2 = InputOutputHelper.GetColumnName(field, "Text");
-				if (row.Table.Columns.Contains(columnName2))
+				string textColumnName = InputOutputHelper.GetColumnName(field, "Text");
+				if (row.Table.Columns.Contains(textColumnName))
 				{
-					row[columnName2] = "***";
+					row[textColumnName] = "***";
 				}
-				string columnName3 = InputOutputHelper.GetColumnName(field, "Name");
-				if (row.Table.Columns.Contains(columnName3))
+				string nameColumnName = InputOutputHelper.GetColumnName(field, "Name");
+				if (row.Table.Columns.Contains(nameColumnName))
 				{
-					row[columnName3] = "***";
+					row[nameColumnName] = "***";
 				}
 				index++;
 			}
@@ -89,23 +89,23 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				BusinessInfo relateFlexBusinessInfo = relatedFlexGroupField.RelateFlexBusinessInfo;
 				// A flexible-dimension field has one column per dimension field. "FOpCode" is
 				// excluded here and takes no column in this count.
-				foreach (Kingdee.BOS.Core.Metadata.FieldElement.Field item in relateFlexBusinessInfo.GetFieldList())
+				foreach (Kingdee.BOS.Core.Metadata.FieldElement.Field flexField in relateFlexBusinessInfo.GetFieldList())
 				{
-					if (item.Key.EqualsIgnoreCase("FOpCode"))
+					if (flexField.Key.EqualsIgnoreCase("FOpCode"))
 					{
 						continue;
 					}
-					if (item is BaseDataField)
+					if (flexField is BaseDataField)
 					{
 						// A base data dimension has code and Name columns, so it takes two
 						// positions in the index.
-						row[InputOutputHelper.GetFlexColumnName(field, item)] = "***";
-						row[InputOutputHelper.GetFlexColumnName(field, item, "Name")] = "***";
+						row[InputOutputHelper.GetFlexColumnName(field, flexField)] = "***";
+						row[InputOutputHelper.GetFlexColumnName(field, flexField, "Name")] = "***";
 						index += 2;
 					}
 					else
 					{
-						row[InputOutputHelper.GetFlexColumnName(field, item)] = "***";
+						row[InputOutputHelper.GetFlexColumnName(field, flexField)] = "***";
 						index++;
 					}
 				}
@@ -123,8 +123,8 @@ namespace Kingdee.BOS.App.Core.InputOutput
 		/// </summary>
 		private bool IsSpiltCol(string colKey)
 		{
-			string[] array = colKey.Split('*', '*');
-			if (array.Length > 1 && array[1] == "Split")
+			string[] segments = colKey.Split('*', '*');
+			if (segments.Length > 1 && segments[1] == "Split")
 			{
 				return true;
 			}
@@ -144,17 +144,17 @@ namespace Kingdee.BOS.App.Core.InputOutput
 
 		private string GetFormatString(Kingdee.BOS.Core.Metadata.FieldElement.Field field)
 		{
-			string text = string.Empty;
+			string formatString = string.Empty;
 			if (!ObjectUtils.IsNullOrEmpty(_layOutInfo))
 			{
 				FieldAppearance fieldAppearance = _layOutInfo.GetFieldAppearance(field.Key);
 				if (!ObjectUtils.IsNullOrEmpty(fieldAppearance))
 				{
 					// Blank or whitespace formats become "", so callers never get null.
-					text = (ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldAppearance.DisplayFormatString) ? "" : fieldAppearance.DisplayFormatString);
+					formatString = (ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldAppearance.DisplayFormatString) ? "" : fieldAppearance.DisplayFormatString);
 				}
 			}
-			return text;
+			return formatString;
 		}
 
 		/// <summary>
@@ -164,31 +164,29 @@ namespace Kingdee.BOS.App.Core.InputOutput
 		/// </summary>
 		private static bool GetIsExportGroupField(Context ctx, BusinessInfo businessInfo)
 		{
-			bool globalIsExportGroup = GetGlobalIsExportGroup(ctx);
-			if (!globalIsExportGroup)
+			if (!GetGlobalIsExportGroup(ctx))
 			{
 				return false;
 			}
 			// The parameter key uses the hash of the upper-cased form id, so the same form maps to
 			// the same key whatever the id's casing.
 			string regValue = new UserParameterService().Load(ctx, "ExportSetting" + businessInfo.GetForm().Id.ToUpperInvariant().GetHashCode(), ctx.UserId);
-			JSONArray jSONArray = new JSONArray(regValue);
-			string valuebyKey = GetValuebyKey(jSONArray, "exportGroup");
-			if (string.IsNullOrWhiteSpace(valuebyKey))
+			JSONArray exportSettings = new JSONArray(regValue);
+			string exportGroup = GetValuebyKey(exportSettings, "exportGroup");
+			if (string.IsNullOrWhiteSpace(exportGroup))
 			{
 				return true;
 			}
-			return Convert.ToBoolean(valuebyKey);
+			return Convert.ToBoolean(exportGroup);
 		}
 
 		private static bool GetGlobalIsExportGroup(Context ctx)
 		{
 			SystemParameterService systemParameterService = new SystemParameterService();
-			string text = "DenyExportGroup";
 			// Only a stored true for "DenyExportGroup" disables grouping. A null value leaves
 			// grouping allowed.
-			object paramter = systemParameterService.GetParamter(ctx, 0L, 0L, "BOS_PlatformConfig", text);
-			if (paramter != null && Convert.ToBoolean(paramter))
+			object denyExportGroup = systemParameterService.GetParamter(ctx, 0L, 0L, "BOS_PlatformConfig", "DenyExportGroup");
+			if (denyExportGroup != null && Convert.ToBoolean(denyExportGroup))
 			{
 				return false;
 			}
@@ -204,12 +202,12 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			}
 			for (int i = 0; i < jsonArray.Count; i++)
 			{
-				Dictionary<string, object> dictionary = jsonArray[i] as Dictionary<string, object>;
+				Dictionary<string, object> setting = jsonArray[i] as Dictionary<string, object>;
 				// Each array item must be a dictionary with "key" and "value" entries. The first
 				// item whose key matches wins.
-				if (dictionary["key"] != null && dictionary["key"].ToString() == key)
+				if (setting["key"] != null && setting["key"].ToString() == key)
 				{
-					result = ObjectUtils.Object2String(dictionary["value"]);
+					result = ObjectUtils.Object2String(setting["value"]);
 					break;
 				}
 			}
@@ -226,16 +224,16 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			{
 				return inputData;
 			}
-			List<AbstractCvpMkService> value;
-			if (!dicService.TryGetValue(mkType, out value))
+			List<AbstractCvpMkService> mkServices;
+			if (!dicService.TryGetValue(mkType, out mkServices))
 			{
 				// A type with no rules is never cached, so its rule is looked up again on every
 				// call.
 				CvpMkRuleInfo mkRule = new CvpMkService().GetMkRule(_cxt, mkType);
 				if (mkRule != null && mkRule.MkRules != null && mkRule.MkRules.Count > 0)
 				{
-					value = CvpMkServiceContainer.GetCvpMkServices(mkRule.MkRules);
-					dicService.TryAdd(mkType, value);
+					mkServices = CvpMkServiceContainer.GetCvpMkServices(mkRule.MkRules);
+					dicService.TryAdd(mkType, mkServices);
 				}
 			}
 			// The usage log is queued at most once per instance, on the first masking call, even
@@ -245,9 +243,9 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				_isUploadLog = true;
 				WriteMkLog();
 			}
-			if (value != null && value.Count > 0)
+			if (mkServices != null && mkServices.Count > 0)
 			{
-				return value.Aggregate(inputData, (object current, AbstractCvpMkService s) => s.Execute(current));
+				return mkServices.Aggregate(inputData, (object current, AbstractCvpMkService s) => s.Execute(current));
 			}
 			return inputData;
 		}
@@ -266,20 +264,20 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				IOSLogService service = ServiceFactory.GetService<IOSLogService>(_cxt);
 				if (service.IsOpen(_cxt, LogType.UserBehavior, 188))
 				{
-					string text = _cxt.CurrentUserTimeZone.UtcOffset.ToString();
-					UserBehaviorLog value = new UserBehaviorLog(188, _cxt.KDPassportId)
+					string utcOffset = _cxt.CurrentUserTimeZone.UtcOffset.ToString();
+					UserBehaviorLog behaviorLog = new UserBehaviorLog(188, _cxt.KDPassportId)
 					{
 						ErpUserName = _cxt.UserName,
 						GSessionId = _cxt.Gsid,
 						GDCID = _cxt.GDCID,
 						DBID = _cxt.DBId,
 						DBName = _cxt.DataCenterName,
-						TimeZone = (text.StartsWith("-") ? text : ("+" + text)),
+						TimeZone = (utcOffset.StartsWith("-") ? utcOffset : ("+" + utcOffset)),
 						ProductVersion = productVersion,
 						OperateType = CvpMkShowType.Application.ToString(),
 						PrePageId = ""
 					};
-					service.Put(_cxt, value);
+					service.Put(_cxt, behaviorLog);
 				}
 			}, delegate(AsynResult ar)
 			{
@@ -297,7 +295,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 		/// </summary>
 		public ExtendedDataEntitySet BuildDynamicFromDataSet(Context ctx, InputOutputParameter parameter, ref IOperationResult result)
 		{
-			Dictionary<string, RelateRowData> dictionary = BuildRelateData(parameter, result);
+			Dictionary<string, RelateRowData> relateRows = BuildRelateData(parameter, result);
 			if (result.OperateResult.Count > 0)
 			{
 				return null;
@@ -306,7 +304,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			_allowDefineOrgList = InputOutputHelper.GetAllowDefineOrgList(info, ctx);
 			using (new MyTimer(ResManager.LoadKDString("生成内码与编码的映射表 耗时 ={0} ms", "002002030007810", SubSystemType.BASE)))
 			{
-				_numAndIDMapList = InputOutputHelper.GetIdAndNumMapList(ctx, parameter, dictionary, ref result, out _mainOrgField, out _orgMap);
+				_numAndIDMapList = InputOutputHelper.GetIdAndNumMapList(ctx, parameter, relateRows, ref result, out _mainOrgField, out _orgMap);
 			}
 			if (result.OperateResult.Count > 0)
 			{
@@ -317,19 +315,19 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				_flexDicList = InputOutputHelper.InitFlexMap(parameter.Info, ctx);
 			}
 			ExtendedDataEntitySet extendedDataEntitySet = new ExtendedDataEntitySet();
-			Dictionary<string, List<ExtendedDataEntity>> dictionary2 = new Dictionary<string, List<ExtendedDataEntity>>();
+			Dictionary<string, List<ExtendedDataEntity>> entitiesByKey = new Dictionary<string, List<ExtendedDataEntity>>();
 			InputBuildParameter buildParameter = new InputBuildParameter
 			{
 				ctx = ctx,
-				Ids = dictionary.Keys.ToArray(),
-				extendedDataEntitySet = dictionary2,
+				Ids = relateRows.Keys.ToArray(),
+				extendedDataEntitySet = entitiesByKey,
 				InputOuputParameter = parameter
 			};
 			using (new MyTimer(ResManager.LoadKDString("构造对应业务对象的实体 耗时 ={0} ms", "002002030007816", SubSystemType.BASE)))
 			{
-				foreach (string item in dictionary.Keys)
+				foreach (string rowId in relateRows.Keys)
 				{
-					RelateRowData relateRowData = dictionary[item];
+					RelateRowData relateRowData = relateRows[rowId];
 					if (!CanCreatObject(info, relateRowData.Row))
 					{
 						string formatMessage = MessageFormat.NoDefineRightMsg(relateRowData.Row.Table.TableName, Convert.ToString(relateRowData.Row[0]));
@@ -344,9 +342,9 @@ namespace Kingdee.BOS.App.Core.InputOutput
 					buildParameter.BuildRole.EndInit();
 				}
 			}
-			foreach (KeyValuePair<string, List<ExtendedDataEntity>> item2 in dictionary2)
+			foreach (KeyValuePair<string, List<ExtendedDataEntity>> keyAndEntities in entitiesByKey)
 			{
-				extendedDataEntitySet.AddExtendedDataEntities(item2.Key, item2.Value.ToArray());
+				extendedDataEntitySet.AddExtendedDataEntities(keyAndEntities.Key, keyAndEntities.Value.ToArray());
 			}
 			return extendedDataEntitySet;
 		}
@@ -375,23 +373,23 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				_mainOrgId = null;
 				if (_mainOrgField != null && _orgMap != null)
 				{
-					string value = Convert.ToString(row[_mainOrgField.Key]);
-					_mainOrgId = IdAndNumberConvertLib.GetOrgId(_orgMap, value);
+					string mainOrgNumber = Convert.ToString(row[_mainOrgField.Key]);
+					_mainOrgId = IdAndNumberConvertLib.GetOrgId(_orgMap, mainOrgNumber);
 				}
 			}
 			if (FillSingalEntryData(ctx, buildParameter, buildResultWrapper))
 			{
 				ExtendedDataEntity entityObjExtend = buildResultWrapper.EntityObjExtend;
-				List<ExtendedDataEntity> value2 = null;
-				if (buildParameter.extendedDataEntitySet.TryGetValue(entity.Key, out value2))
+				List<ExtendedDataEntity> entities = null;
+				if (buildParameter.extendedDataEntitySet.TryGetValue(entity.Key, out entities))
 				{
-					value2.Add(entityObjExtend);
+					entities.Add(entityObjExtend);
 				}
 				else
 				{
-					value2 = new List<ExtendedDataEntity>();
-					value2.Add(entityObjExtend);
-					buildParameter.extendedDataEntitySet.Add(entity.Key, value2);
+					entities = new List<ExtendedDataEntity>();
+					entities.Add(entityObjExtend);
+					buildParameter.extendedDataEntitySet.Add(entity.Key, entities);
 				}
 			}
 			foreach (RelateRowData childRow in relateRow.ChildRows)
@@ -407,37 +405,37 @@ namespace Kingdee.BOS.App.Core.InputOutput
 		/// </summary>
 		private bool FillSingalEntryData(Context ctx, InputBuildParameter parameter, BuildResultWrapper buildResult)
 		{
-			int num;
+			int firstFieldColumn;
 			bool result = false;
 			DataRow row = buildResult.CurrentRow.Row;
 			DataTable table = row.Table;
 			Entity entry = buildResult.Entry;
-			int num2 = table.Rows.IndexOf(row);
-			IOperationResult result2 = buildResult.Result;
-			object obj = row[0];
-			num = ((entry.ElementType == 34) ? 1 : 2);
+			int rowIndex = table.Rows.IndexOf(row);
+			IOperationResult operationResult = buildResult.Result;
+			object seq = row[0];
+			firstFieldColumn = ((entry.ElementType == 34) ? 1 : 2);
 			// A blank sequence number stops this row and reports it. Its child rows are still
 			// visited by the caller.
-			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj))
+			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(seq))
 			{
 				string entryInfo = $"{entry.Name}({entry.Key})";
-				string formatMessage = string.Format(ResManager.LoadKDString("实体{0}第{1}行存在非法序号的序号", "002002030007822", SubSystemType.BASE), entryInfo, num2);
-				InputOutputHelper.AddErrOperationResult(formatMessage, ResManager.LoadKDString("非法序号", "002002030007825", SubSystemType.BASE), result2);
+				string formatMessage = string.Format(ResManager.LoadKDString("实体{0}第{1}行存在非法序号的序号", "002002030007822", SubSystemType.BASE), entryInfo, rowIndex);
+				InputOutputHelper.AddErrOperationResult(formatMessage, ResManager.LoadKDString("非法序号", "002002030007825", SubSystemType.BASE), operationResult);
 				buildResult.SucussStatue = false;
 				return result;
 			}
-			DynamicObject andCheckObj = GetAndCheckObj(buildResult, parameter.mainOrgField, parameter.BuildRole, num2, obj);
+			DynamicObject andCheckObj = GetAndCheckObj(buildResult, parameter.mainOrgField, parameter.BuildRole, rowIndex, seq);
 			if (andCheckObj == null)
 			{
 				return result;
 			}
-			ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(andCheckObj, buildResult.HeadIndex, num2);
-			extendedDataEntity["Index"] = obj;
+			ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(andCheckObj, buildResult.HeadIndex, rowIndex);
+			extendedDataEntity["Index"] = seq;
 			buildResult.EntityObjExtend = extendedDataEntity;
 			// Columns are matched to fields by key, ignoring case. Only import-controlled or
 			// required fields are set. Setters may advance i across the extra columns a field
 			// spans.
-			for (int i = num; i < table.Columns.Count; i++)
+			for (int i = firstFieldColumn; i < table.Columns.Count; i++)
 			{
 				string columnName = table.Columns[i].ColumnName;
 				string key = InputOutputHelper.GetFieldKey(columnName);
@@ -519,7 +517,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			ItemClassTypeField itemClassTypeField = field as ItemClassTypeField;
 			string value = Convert.ToString(wrapper.CurrentRow.Row[index]);
 			string tableName = InputOutputHelper.GetTableName(wrapper.Entry);
-			object obj = wrapper.EntityObjExtend["Index"];
+			object seq = wrapper.EntityObjExtend["Index"];
 			DynamicObject dataEntity = wrapper.EntityObjExtend.DataEntity;
 			// A blank value leaves the field unset. An unknown type name is reported and the field
 			// is not set.
@@ -531,7 +529,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 				select p).FirstOrDefault();
 				if (lookUpObject == null)
 				{
-					string formatMessage = MessageFormat.illegalTypeMsg(tableName, obj, field.Name);
+					string formatMessage = MessageFormat.illegalTypeMsg(tableName, seq, field.Name);
 					InputOutputHelper.AddErrOperationResult(formatMessage, ResManager.LoadKDString("多类别基础资料", "002002030007774", SubSystemType.BASE), wrapper.Result);
 				}
 				else
@@ -544,7 +542,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 		private void SetFlexValue(Kingdee.BOS.Core.Metadata.FieldElement.Field field, BuildResultWrapper buildWrapper, InputBuildParameter parameter, ref int index)
 		{
 			DynamicObject dataEntity = buildWrapper.EntityObjExtend.DataEntity;
-			object obj = buildWrapper.EntityObjExtend["Index"];
+			object seq = buildWrapper.EntityObjExtend["Index"];
 			BusinessInfo info = buildWrapper.Info;
 			DataRow row = buildWrapper.CurrentRow.Row;
 			RelatedFlexGroupField relatedFlexGroupField = field as RelatedFlexGroupField;
@@ -554,63 +552,63 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			BOSDynamicRow bOSDynamicRow = new BOSDynamicRow(dataEntity, buildWrapper.Entry.Key, info);
 			// A flexible-dimension value needs its related base data field to be set first.
 			// Without it the field is skipped.
-			if (!bOSDynamicRow.TryGetMember(relatedBaseDataFlexGroupField, out object value))
+			if (!bOSDynamicRow.TryGetMember(relatedBaseDataFlexGroupField, out object baseDataValue))
 			{
 				return;
 			}
 			BaseDataField baseDataField = info.GetField(relatedBaseDataFlexGroupField) as BaseDataField;
-			dynamic val = value;
-			DynamicObject dynamicObject = val.ActiveObject as DynamicObject;
+			dynamic baseData = baseDataValue;
+			DynamicObject baseDataObject = baseData.ActiveObject as DynamicObject;
 			// The map call moves index across the flex columns it reads, even if the field is left
 			// unset afterwards.
-			Dictionary<Kingdee.BOS.Core.Metadata.FieldElement.Field, string> dictionary = InputOutputHelper.InitFlexMap(field, ref index, row, relateFlexBusinessInfo);
-			if (dictionary.Count == 0 || dynamicObject == null)
+			Dictionary<Kingdee.BOS.Core.Metadata.FieldElement.Field, string> flexValues = InputOutputHelper.InitFlexMap(field, ref index, row, relateFlexBusinessInfo);
+			if (flexValues.Count == 0 || baseDataObject == null)
 			{
 				return;
 			}
-			DynamicObject[] array = _flexDicList[field];
-			DynamicObject dynamicObject2 = MathFlexObject(array, dictionary);
-			if (dynamicObject2 == null)
+			DynamicObject[] flexObjects = _flexDicList[field];
+			DynamicObject flexObject = MathFlexObject(flexObjects, flexValues);
+			if (flexObject == null)
 			{
-				string formatMessage = MessageFormat.NoFindMathFlexDataMsg(tableName, obj, field.Key);
+				string formatMessage = MessageFormat.NoFindMathFlexDataMsg(tableName, seq, field.Key);
 				InputOutputHelper.AddErrOperationResult(formatMessage, ResManager.LoadKDString("弹性域赋值", "002002030007828", SubSystemType.BASE), buildWrapper.Result);
 				return;
 			}
 			int period = -1;
 			int item = -1;
-			List<DynamicObject> inUseFlexItemInfo = baseDataField.Controller.GetInUseFlexItemInfo(parameter.ctx, info, relatedFlexGroupField, dynamicObject, "", ref period, ref item);
+			List<DynamicObject> inUseFlexItemInfo = baseDataField.Controller.GetInUseFlexItemInfo(parameter.ctx, info, relatedFlexGroupField, baseDataObject, "", ref period, ref item);
 			// The value is set only when the matched combination's dimensions fit the items in use
 			// for the selected base data. Otherwise it is dropped silently.
-			if (inUseFlexItemInfo != null && inUseFlexItemInfo.Count > 0 && CheckFlexDimension(dictionary, inUseFlexItemInfo))
+			if (inUseFlexItemInfo != null && inUseFlexItemInfo.Count > 0 && CheckFlexDimension(flexValues, inUseFlexItemInfo))
 			{
-				relatedFlexGroupField.DynamicProperty.SetValue(dataEntity, dynamicObject2);
-				relatedFlexGroupField.RefIDDynamicProperty.SetValue(dataEntity, dynamicObject2["Id"]);
+				relatedFlexGroupField.DynamicProperty.SetValue(dataEntity, flexObject);
+				relatedFlexGroupField.RefIDDynamicProperty.SetValue(dataEntity, flexObject["Id"]);
 			}
 		}
 
 		private void SetBillTypeFieldValue(BillTypeField field, BuildResultWrapper wrapper, ref int index)
 		{
-			string value = Convert.ToString(wrapper.CurrentRow.Row[index]);
+			string billTypeNumber = Convert.ToString(wrapper.CurrentRow.Row[index]);
 			string tableName = InputOutputHelper.GetTableName(wrapper.Entry);
-			string value2 = Convert.ToString(wrapper.EntityObjExtend["Index"]);
+			string seq = Convert.ToString(wrapper.EntityObjExtend["Index"]);
 			DynamicObject dataEntity = wrapper.EntityObjExtend.DataEntity;
 			// The bill type takes two columns, number and name. Only the number is read, and index
 			// moves past the name column.
 			index++;
-			if (!string.IsNullOrWhiteSpace(value))
+			if (!string.IsNullOrWhiteSpace(billTypeNumber))
 			{
 				List<DynamicObject> billTypeInfo = field.BillTypeInfo;
-				DynamicObject dynamicObject = (from p in billTypeInfo
-				where p["Number"].ToString().EqualsIgnoreCase(value)
+				DynamicObject billType = (from p in billTypeInfo
+				where p["Number"].ToString().EqualsIgnoreCase(billTypeNumber)
 				select p).FirstOrDefault();
-				if (dynamicObject == null)
+				if (billType == null)
 				{
-					string formatMessage = MessageFormat.NoFindBillTypeDataMsg(tableName, value2, field.Key, value);
+					string formatMessage = MessageFormat.NoFindBillTypeDataMsg(tableName, seq, field.Key, billTypeNumber);
 					InputOutputHelper.AddErrOperationResult(formatMessage, ResManager.LoadKDString("单据类型字段赋值", "002002030007831", SubSystemType.BASE), wrapper.Result);
 				}
 				else
 				{
-					field.RefIDDynamicProperty.SetValue(dataEntity, dynamicObject["Id"]);
+					field.RefIDDynamicProperty.SetValue(dataEntity, billType["Id"]);
 				}
 			}
 		}
