@@ -368,7 +368,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			};
 			// The header entity, element type 34, resets the main organization id from the row's
 			// main org column. Child rows built after it then use that value.
-			if (entity.ElementType == 34)
+			if (entity.ElementType == MetaDataType.Head)
 			{
 				_mainOrgId = null;
 				if (_mainOrgField != null && _orgMap != null)
@@ -413,7 +413,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 			int rowIndex = table.Rows.IndexOf(row);
 			IOperationResult operationResult = buildResult.Result;
 			object seq = row[0];
-			firstFieldColumn = ((entry.ElementType == 34) ? 1 : 2);
+			firstFieldColumn = ((entry.ElementType == MetaDataType.Head) ? 1 : 2);
 			// A blank sequence number stops this row and reports it. Its child rows are still
 			// visited by the caller.
 			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(seq))

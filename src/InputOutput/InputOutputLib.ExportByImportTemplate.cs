@@ -580,14 +580,14 @@ namespace Kingdee.BOS.App.Core.InputOutput
 					// The element type decides the key columns. Type 34 gets only the first entry
 					// key. Entries and subentries get their own key plus the key of their parent,
 					// which is the first entry for types 38, 35, 48 and 80.
-					if (entity.ElementType == 34)
+					if (entity.ElementType == MetaDataType.Head)
 						table.Columns.Add(entityColName);
 					else if (entity.ElementType == 38)
 					{
 						table.Columns.Add(entity.Key);
 						table.Columns.Add(entityColName);
 					}
-					else if (entity.ElementType == 35)
+					else if (entity.ElementType == MetaDataType.EntryEntity)
 					{
 						table.Columns.Add(entity.Key);
 						table.Columns.Add(entityColName);

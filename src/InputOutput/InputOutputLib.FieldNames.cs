@@ -33,7 +33,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             // and type 35 only when flagged as the key entry. A type-35 element is cast to
             // EntryEntity, so it must be one.
             List<Entity> keyBoDYList = businessInfo.Entrys.Where(p => p.ElementType == 38 ||
-              (p.ElementType == 35 && ((EntryEntity)p).IsKeyEntry == 1)).ToList();
+              (p.ElementType == MetaDataType.EntryEntity && ((EntryEntity)p).IsKeyEntry == 1)).ToList();
             foreach (DataTable dataTable in dataSet.Tables)
             {
                 DataRow newKeyRow = dataTable.NewRow();
@@ -305,7 +305,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             // than restarting for each table.
             int index = 0;
             List<Entity> keyBoDYList = businessInfo.Entrys.Where(p => p.ElementType == 38 ||
-               (p.ElementType == 35 && ((EntryEntity)p).IsKeyEntry == 1)).ToList();
+               (p.ElementType == MetaDataType.EntryEntity && ((EntryEntity)p).IsKeyEntry == 1)).ToList();
             foreach (DataTable dataTable in dataSet.Tables)
             {
                 DataRow newKeyRow = dataTable.NewRow();

@@ -355,7 +355,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
         {
             // Checks only records loaded from the database whose entity element type is 34, and
             // only when the form has a main organization field.
-            return mainOrgField != null && EntityObj.DataEntityState.FromDatabase && Entity.ElementType == 34;
+            return mainOrgField != null && EntityObj.DataEntityState.FromDatabase && Entity.ElementType == MetaDataType.Head;
         }
         #endregion
 

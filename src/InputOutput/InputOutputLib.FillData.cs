@@ -57,7 +57,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     //获取该实体明细列表，副实体&&单据头明细
                     var entrys =
                         businessInfo.Entrys.Where(
-                            p => (p.ElementType == 35 || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
+                            p => (p.ElementType == MetaDataType.EntryEntity || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
 
                     foreach (var detailEntity in entrys)
                     {
@@ -305,7 +305,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         }
                     }
                     var entrys2 = businessInfo.Entrys.Where(p =>
-                        (p.ElementType == 35 || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
+                        (p.ElementType == MetaDataType.EntryEntity || p.ElementType == 48 || p.ElementType == 80) && p.EntityType != 2);
 
                     foreach (var detailEntity in entrys2)
                     {

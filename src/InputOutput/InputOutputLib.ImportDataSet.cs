@@ -46,7 +46,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             System.Data.DataTable dt = ds.Tables[0];
             // Element type 34 marks the bill header. FirstOrDefault yields null when no such entry
             // exists, and that null is passed on to AddEntityToExportData.
-            var rootEntry = businessInfo.Entrys.Where(p => p.ElementType == 34).FirstOrDefault();
+            var rootEntry = businessInfo.Entrys.Where(p => p.ElementType == MetaDataType.Head).FirstOrDefault();
             AddEntityToExportData(ref dt, rootEntry, businessInfo, ctx, ref splitNum);
             // The table is named after the header only after its columns are added. The sheet name
             // joins the form name and the header table name with '#'.
@@ -128,12 +128,12 @@ namespace Kingdee.BOS.App.Core.InputOutput
                 userConfigData = (JSONObject)configData;//强制转换成JSON对象
             }
             //单据头列
-            var dbEntry = businessInfo.Entrys.Where(p => p.ElementType == 34).FirstOrDefault();
+            var dbEntry = businessInfo.Entrys.Where(p => p.ElementType == MetaDataType.Head).FirstOrDefault();
             // When a key detail entry exists, it is put last in the order. Its columns then come
             // after every other section that shares the first sheet.
-            var keyEntry = businessInfo.Entrys.Where(p => p.ElementType == 35 && (p as EntryEntity).IsKeyEntry == 1).FirstOrDefault();
+            var keyEntry = businessInfo.Entrys.Where(p => p.ElementType == MetaDataType.EntryEntity && (p as EntryEntity).IsKeyEntry == 1).FirstOrDefault();
             //与单据头共用一张表的单元：描述单元、关键表体
-            var entity = businessInfo.Entrys.Where(p => p.ElementType == 38 || (p.ElementType == 35 && (p as EntryEntity).IsKeyEntry == 1)).ToList();
+            var entity = businessInfo.Entrys.Where(p => p.ElementType == 38 || (p.ElementType == MetaDataType.EntryEntity && (p as EntryEntity).IsKeyEntry == 1)).ToList();
 
             int splitNum = 0;
             List<Entity> targetEntitys = new List<Entity>();
@@ -143,13 +143,13 @@ namespace Kingdee.BOS.App.Core.InputOutput
                 targetEntitys.Add(dbEntry);
                 // The remaining entries are sorted by tab index in the layout, so their sheet and
                 // column order matches the form.
-                targetEntitys.AddRange(businessInfo.Entrys.Where(p => p.ElementType != 34 && p.EntityType != EntityType.Special && p.Key != keyEntry.Key).OrderBy(p => layOutInfo.GetEntityAppearance(p.Key).Tabindex).ToList());
+                targetEntitys.AddRange(businessInfo.Entrys.Where(p => p.ElementType != MetaDataType.Head && p.EntityType != EntityType.Special && p.Key != keyEntry.Key).OrderBy(p => layOutInfo.GetEntityAppearance(p.Key).Tabindex).ToList());
                 targetEntitys.Add(keyEntry);
             }
             else
             {
                 targetEntitys.Add(dbEntry);
-                targetEntitys.AddRange(businessInfo.Entrys.Where(p => p.ElementType != 34 && p.EntityType != EntityType.Special).OrderBy(p => layOutInfo.GetEntityAppearance(p.Key).Tabindex).ToList());
+                targetEntitys.AddRange(businessInfo.Entrys.Where(p => p.ElementType != MetaDataType.Head && p.EntityType != EntityType.Special).OrderBy(p => layOutInfo.GetEntityAppearance(p.Key).Tabindex).ToList());
             }
 
             foreach (var x in targetEntitys)
@@ -211,7 +211,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     // The leading columns depend on the element type. Separate sheets get a pair
                     // made of the entry key and the parent's key column, so imported rows can be
                     // linked back to their parent.
-                    if (x.ElementType == 34)
+                    if (x.ElementType == MetaDataType.Head)
                     {
                         //单据头
                         dt.Columns.Add(entityColName);
@@ -222,7 +222,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         dt.Columns.Add(string.Format($"*Split*{splitNum}"));
                         dt.Columns.Add(x.Key);
                     }
-                    else if (x.ElementType == 35)
+                    else if (x.ElementType == MetaDataType.EntryEntity)
                     {
                         //表体
                         if (!ObjectUtils.IsNullOrEmpty(entity) && entity.Contains(x))
@@ -335,7 +335,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             Field field = new Field();
             Field field2 = new Field();
 
-            if (entity.ElementType == 34)
+            if (entity.ElementType == MetaDataType.Head)
             {
                 // For the header, the column is the bill key column passed in by the caller, not
                 // the entity key.

@@ -59,7 +59,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             }
 
             // 单据体
-            var entries = info.Entrys.Where(p => p.ElementType == 35).Select(p => p as EntryEntity);
+            var entries = info.Entrys.Where(p => p.ElementType == MetaDataType.EntryEntity).Select(p => p as EntryEntity);
             foreach (var entry in entries)
             {
                 var dt = tables.FirstOrDefault(p => StringUtils.EqualsIgnoreCase(InputOutputHelper.GetEntityKeyFromTableName(p.TableName), entry.Key));
