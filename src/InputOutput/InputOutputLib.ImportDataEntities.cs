@@ -159,17 +159,17 @@ namespace Kingdee.BOS.App.Core.InputOutput
                  {
                      AddEntityToImportData(ref dt, x, businessInfo, ctx, mainOrg, isUserConfig, jsUserConfigData, ref splitNum);
                      //获取当前单据体上引用的子单据体
-                     List<Entity> item = businessInfo.Entrys.Where(y => y is SubEntryEntity && ((SubEntryEntity)y).ParentEntity.EntryName == x.EntryName && y.EntityType != MdEntityType.BILLVIEWENTRYENTITYTYPEID).ToList();
-                     if (item != null && item.Count() > 0)
+                     List<Entity> subEntries = businessInfo.Entrys.Where(y => y is SubEntryEntity && ((SubEntryEntity)y).ParentEntity.EntryName == x.EntryName && y.EntityType != MdEntityType.BILLVIEWENTRYENTITYTYPEID).ToList();
+                     if (subEntries != null && subEntries.Count() > 0)
                      {
-                         item.ForEach(z =>
+                         subEntries.ForEach(z =>
                          {
                              AddEntityToImportData(ref dt, z, businessInfo, ctx, mainOrg, isUserConfig, jsUserConfigData, ref splitNum);
                              //获取当前单据体上引用的子单据体
-                             List<Entity> item2 = businessInfo.Entrys.Where(y => y is SubEntryEntity && ((SubEntryEntity)y).ParentEntity.EntryName == z.EntryName && y.EntityType != MdEntityType.BILLVIEWENTRYENTITYTYPEID).ToList();
-                             if (item2 != null && item2.Count() > 0)
+                             List<Entity> nestedSubEntries = businessInfo.Entrys.Where(y => y is SubEntryEntity && ((SubEntryEntity)y).ParentEntity.EntryName == z.EntryName && y.EntityType != MdEntityType.BILLVIEWENTRYENTITYTYPEID).ToList();
+                             if (nestedSubEntries != null && nestedSubEntries.Count() > 0)
                              {
-                                 item2.ForEach(sz =>
+                                 nestedSubEntries.ForEach(sz =>
                                  {
                                      AddEntityToImportData(ref dt, sz, businessInfo, ctx, mainOrg, isUserConfig, jsUserConfigData, ref splitNum);
                                  });

@@ -330,10 +330,10 @@ namespace Kingdee.BOS.App.Core.InputOutput
         /// <param name="strFormId"></param>
         private void AddExtendColumnToFields(ref List<Field> fields, Entity entity, string strHeadEntryKey, string strFormId)
         {
-            // field2 stays without a key unless the entity is a sub-entry type that links to a
+            // parentKeyField stays without a key unless the entity is a sub-entry type that links to a
             // parent column. In that case no second column is added.
             Field field = new Field();
-            Field field2 = new Field();
+            Field parentKeyField = new Field();
 
             if (entity.ElementType == MetaDataType.Head)
             {
@@ -345,19 +345,19 @@ namespace Kingdee.BOS.App.Core.InputOutput
             {
                 field.Key = entity.Key;
                 var taxDetail = entity as TaxDetailSubEntryEntity;
-                field2.Key = InputOutputHelper.GetEntityColName(strFormId, taxDetail.ParentEntity);
+                parentKeyField.Key = InputOutputHelper.GetEntityColName(strFormId, taxDetail.ParentEntity);
             }
             else if (entity.ElementType == 60531)
             {
                 field.Key = entity.Key;
                 var snDetail = entity as SNSubEntryEntity;
-                field2.Key = InputOutputHelper.GetEntityColName(strFormId, snDetail.ParentEntity);
+                parentKeyField.Key = InputOutputHelper.GetEntityColName(strFormId, snDetail.ParentEntity);
             }
-            else if (entity.ElementType == 60502)
+            else if (entity.ElementType == MetaDataType.SubEntryEntity)
             {
                 field.Key = entity.Key;
                 var paraDetail = entity as SubEntryEntity;
-                field2.Key = InputOutputHelper.GetEntityColName(strFormId, paraDetail.ParentEntity);
+                parentKeyField.Key = InputOutputHelper.GetEntityColName(strFormId, paraDetail.ParentEntity);
 
             }
             else
@@ -366,9 +366,9 @@ namespace Kingdee.BOS.App.Core.InputOutput
             }
             fields.Add(field);
             // The null check is already covered by string.IsNullOrEmpty.
-            if (field2.Key != null && !string.IsNullOrEmpty(field2.Key))
+            if (parentKeyField.Key != null && !string.IsNullOrEmpty(parentKeyField.Key))
             {
-                fields.Add(field2);
+                fields.Add(parentKeyField);
             }
         }
         #endregion
