@@ -615,7 +615,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 						SNSubEntryEntity snEntity = entity as SNSubEntryEntity;
 						table.Columns.Add(InputOutputHelper.GetEntityColName(fid, snEntity.ParentEntity));
 					}
-					else if (entity.ElementType == 60502)
+					else if (entity.ElementType == MetaDataType.SubEntryEntity)
 					{
 						table.Columns.Add(entity.Key);
 						SubEntryEntity subEntity = entity as SubEntryEntity;

@@ -260,7 +260,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
                         var snDetail = x as SNSubEntryEntity;
                         dt.Columns.Add(InputOutputHelper.GetEntityColName(strFormId, snDetail.ParentEntity));
                     }
-                    else if (x.ElementType == 60502)
+                    else if (x.ElementType == MetaDataType.SubEntryEntity)
                     {
                         dt.Columns.Add(x.Key);
                         var paraDetail = x as SubEntryEntity;

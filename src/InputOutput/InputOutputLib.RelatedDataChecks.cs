@@ -71,7 +71,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
             }
 
             // 子单据体
-            var subEntries = info.Entrys.Where(p => p.ElementType == 60502).Select(p => p as SubEntryEntity);
+            var subEntries = info.Entrys.Where(p => p.ElementType == MetaDataType.SubEntryEntity).Select(p => p as SubEntryEntity);
             // Sub-entries run last so their parent entries are already in the map. If the parent's
             // table was absent, its rows get no parent and no message is raised.
             foreach (var subEntry in subEntries)
