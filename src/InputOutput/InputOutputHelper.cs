@@ -47,8 +47,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
         {
             // Field-level hiding only applies when the form joins field permission; otherwise an
             // empty map means nothing is hidden.
-            bool flag = IsJoinFieldPermission(businessInfo, ctx);
-            if (!flag)
+            if (!IsJoinFieldPermission(businessInfo, ctx))
             {
                 // 不启用，则隐藏功能无效
                 return new Dictionary<string, List<string>>();
@@ -60,8 +59,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
 
         internal static Dictionary<string, List<FieldAuthResult>> GetViewFieldList(DynamicObject[] objects, BusinessInfo businessInfo, Context ctx)
         {
-            bool flag = IsJoinFieldPermission(businessInfo, ctx);
-            if (!flag)
+            if (!IsJoinFieldPermission(businessInfo, ctx))
             {
                 // 不启用，则隐藏功能无效
                 return new Dictionary<string, List<FieldAuthResult>>();

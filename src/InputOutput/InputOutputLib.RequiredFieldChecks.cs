@@ -92,20 +92,20 @@ namespace Kingdee.BOS.App.Core.InputOutput
         /// </summary>
         private void CheckillegalField(BusinessInfo info, Field field, ref IOperationResult result, string columnName, string tableName) {
 
-            bool flag = false;
+            bool isIllegal = false;
             string message = string.Empty;
             if (MustImportField(info, field))
                 return;
             if (InputOutputHelper.NotExportField(field)) {
                 message = string.Format(ResManager.LoadKDString("页签{0}，{1}是禁止引入的字段类型，引入文件中不允许包含此列！", "002002030007864", SubSystemType.BOS), tableName, field.Name);
-                flag = true;
+                isIllegal = true;
             }
             if (!field.IsExportFieldTemplateControl()) {
                 message = string.Format(ResManager.LoadKDString("页签{0}，{1}的功能控制项，明确配置了不允许引入，引入文件中不允许包含此列！", "002002030007867", SubSystemType.BOS), tableName, field.Name);
-                flag = true;
+                isIllegal = true;
             }
 
-            if (flag) {
+            if (isIllegal) {
                 result.OperateResult.Add(new OperateResult() {
                     Name = ResManager.LoadKDString("模板合法性校验", "002002030001915", SubSystemType.BOS),
                     Message = message,
@@ -120,11 +120,11 @@ namespace Kingdee.BOS.App.Core.InputOutput
         /// do not fail the check.
         /// </summary>
         public void CheckErrField(Entity entry, DataTable dt, BusinessInfo businessInfo, ref IOperationResult result) {
-            int c2 = 2;
+            int firstDataColumn = 2;
             if (entry != null && entry.ElementType == SubDetailElementType) {
-                c2 = 1;
+                firstDataColumn = 1;
             }
-            for (int colIndex = c2; colIndex < dt.Columns.Count; colIndex++) {
+            for (int colIndex = firstDataColumn; colIndex < dt.Columns.Count; colIndex++) {
                 string columnName = dt.Columns[colIndex].ColumnName;
                 if (columnName == FormConst.ExcelRowIndex) {
                     continue;

@@ -104,9 +104,9 @@ namespace Kingdee.BOS.App.Core.InputOutput
 
                 string itemValue = Convert.ToString(obj[field.PropertyName]);
                 // An item value that matches no lookup entry leaves the cell null.
-                string text = itemClassTypeField.LookUpObjectList.Where(p => p.FormId.EqualsIgnoreCase(itemValue)).Select(p => p.Name).FirstOrDefault();
+                string typeName = itemClassTypeField.LookUpObjectList.Where(p => p.FormId.EqualsIgnoreCase(itemValue)).Select(p => p.Name).FirstOrDefault();
 
-                row[field.Key] = (object)text;
+                row[field.Key] = typeName;
                 return;
             }
 
