@@ -196,8 +196,8 @@ namespace Kingdee.BOS.App.Core.MainConsole
                     var groupobj = GetBusinessGroupObjByFormId(formBusinessList, dt.Rows[i]["FFORMID"]);
                     // A base card is cloned as the template, so formList must not be empty at this
                     // point or the index throws.
-                    var obj = (Kingdee.BOS.Orm.OrmUtils.Clone(formList[0],false,true)) as DynamicObject;
-                    var dynamicObject = (Kingdee.BOS.Orm.OrmUtils.Clone(obj["SubSystemId"] as DynamicObject,false, true)) as DynamicObject;
+                    var dataViewCard = (Kingdee.BOS.Orm.OrmUtils.Clone(formList[0],false,true)) as DynamicObject;
+                    var subSystem = (Kingdee.BOS.Orm.OrmUtils.Clone(dataViewCard["SubSystemId"] as DynamicObject,false, true)) as DynamicObject;
                     if (groupobj != null)
                     {
                         businessGroupobj = groupobj["SubSystemId"] as DynamicObject;
@@ -206,17 +206,17 @@ namespace Kingdee.BOS.App.Core.MainConsole
                     // those slots are removed below.
                     if (businessGroupobj != null)
                     {
-                        dynamicObject["Id"] = businessGroupobj["Id"];
-                        dynamicObject["Name"] = businessGroupobj["Name"];
-                        dynamicObject["TopClassId"] = businessGroupobj["TopClassId"] as DynamicObject;
-                        obj["Id"] = "BOS_H5DataViewCard";
-                        obj["Name"] = dt.Rows[i]["FNAME"];
+                        subSystem["Id"] = businessGroupobj["Id"];
+                        subSystem["Name"] = businessGroupobj["Name"];
+                        subSystem["TopClassId"] = businessGroupobj["TopClassId"] as DynamicObject;
+                        dataViewCard["Id"] = "BOS_H5DataViewCard";
+                        dataViewCard["Name"] = dt.Rows[i]["FNAME"];
                         // DevType carries the scheme row FID here so the caller can tell which
                         // saved scheme a data-view card stands for.
-                        obj["DevType"] = dt.Rows[i]["FID"];
-                        obj["SubSystemId"] = dynamicObject;
-                        obj["BaseObjectId_Id"] = dt.Rows[i]["FFORMID"];
-                        resultViews[i] = obj;
+                        dataViewCard["DevType"] = dt.Rows[i]["FID"];
+                        dataViewCard["SubSystemId"] = subSystem;
+                        dataViewCard["BaseObjectId_Id"] = dt.Rows[i]["FFORMID"];
+                        resultViews[i] = dataViewCard;
                     }
                 }
             }
@@ -581,10 +581,10 @@ namespace Kingdee.BOS.App.Core.MainConsole
             DateTime minusDay = DateUser.AddDays(-1);
             string strMinusDay = minusDay.ToString("yyyy-MM-dd");
 
-            string strSql2 = @" select A.FUSERID from T_BAS_H5USERLAYOUT A inner join  T_SEC_USER  U ON A.FUSERID=U.FUSERID
+            string selectLayoutUsers = @" select A.FUSERID from T_BAS_H5USERLAYOUT A inner join  T_SEC_USER  U ON A.FUSERID=U.FUSERID
                                 inner join (select FUSERID,max(FLOGINTIME) as FLOGINTIME from T_BAS_USERLOGINSTATISTICS  group by FUSERID ) as hotU on A.FUSERID=hotU.FUSERID ";
             strSql.Clear();
-            strSql.AppendFormat(strSql2);
+            strSql.AppendFormat(selectLayoutUsers);
             // All three queries exclude user 0, layout type 1 and users whose forbid status is
             // 'B'. Each lists users by their latest login, newest first.
             strSql.Append(" where A.FUSERID!=0 AND A.FLAYOUTTYPE!=1 AND U.FFORBIDSTATUS!='B' AND hotU.FLOGINTIME>= {ts'" + strMinusDay + "'} ");
@@ -592,7 +592,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
             sqls.Add(strSql.ToString());
 
             strSql.Clear();
-            strSql.Append(strSql2);
+            strSql.Append(selectLayoutUsers);
             // table2 and table3 split the older users at maxUserId, so each user falls into
             // exactly one of the two. This lets cache pre-filling resume after the highest id
             // already handled.
@@ -601,7 +601,7 @@ namespace Kingdee.BOS.App.Core.MainConsole
             sqls.Add(strSql.ToString());
 
             strSql.Clear();
-            strSql.Append(strSql2);
+            strSql.Append(selectLayoutUsers);
             strSql.Append(" where A.FUSERID!=0 AND A.FLAYOUTTYPE!=1 AND U.FFORBIDSTATUS!='B' AND A.FUSERID<=" + maxUserId + " AND hotU.FLOGINTIME< {ts'" + strMinusDay + "'} ");
             strSql.Append(" order by hotU.FLOGINTIME desc ; ");
             sqls.Add(strSql.ToString());

@@ -477,8 +477,8 @@ namespace Kingdee.BOS.App.Core.MainConsole
                             {
                                 string obid = Convert.ToString(dr["fobjectid"]);
 
-                                JSONObject item1 = new JSONObject();
-                                item1.Put("width", width);
+                                JSONObject nodeItem = new JSONObject();
+                                nodeItem.Put("width", width);
                                 string id = dr["fid"].ToString();
                                 // The same detail can appear many times in the search history.
                                 // Only its first, most recent row is kept, and only kept rows
@@ -487,16 +487,16 @@ namespace Kingdee.BOS.App.Core.MainConsole
                                 {
                                     var pId = dr["fnodeparent"].ToString();
 
-                                    item1.Put("id", id);
-                                    item1.Put("icon", "ListItem.png");
-                                    item1.Put("text", dr["fname"].ToString());
-                                    item1.Put("tooltip", dr["fnumber"].ToString() + " " + dr["fname"].ToString());
-                                    item1.Put("objectid", obid);
+                                    nodeItem.Put("id", id);
+                                    nodeItem.Put("icon", "ListItem.png");
+                                    nodeItem.Put("text", dr["fname"].ToString());
+                                    nodeItem.Put("tooltip", dr["fnumber"].ToString() + " " + dr["fname"].ToString());
+                                    nodeItem.Put("objectid", obid);
                                     if (ishasofenfun)
                                     {
-                                        item1.Put("ishasfuncion", Convert.ToInt32(dr["ishasfuncion"]) > 0 ? true : false);
+                                        nodeItem.Put("ishasfuncion", Convert.ToInt32(dr["ishasfuncion"]) > 0 ? true : false);
                                     }
-                                    nodeItems.Add(item1);
+                                    nodeItems.Add(nodeItem);
                                     arrays.Add(id);
                                     fetchedCount++;
                                 }
