@@ -233,31 +233,31 @@ namespace Kingdee.BOS.App.Core.KDWeibo
             {
                 Kingdee.Xuntong.Menu.PubMenuApi.yunzhijiaurl = KDConfiguration.Current.YunZhiJiaPathUrl;
                 backInfo = Kingdee.Xuntong.Menu.PubMenuApi.IsExistPubacc(mid.ToString(), pubName.ToString());
-                JSONObject result1 = KDObjectConverter.DeserializeObject<JSONObject>(backInfo);
+                JSONObject response = KDObjectConverter.DeserializeObject<JSONObject>(backInfo);
                 // Both "success" and "data" must be present. If "error" is also missing, the
                 // indexer's behaviour decides the outcome, and any throw lands in the catch.
-                if (!result1.ContainsKey("success") || !result1.ContainsKey("data"))
+                if (!response.ContainsKey("success") || !response.ContainsKey("data"))
                 {
-                    result.Message = string.Format(ResManager.LoadKDString("判断是否存在公共号：{0}", "002002000004558", SubSystemType.WEB), result1["error"]);
+                    result.Message = string.Format(ResManager.LoadKDString("判断是否存在公共号：{0}", "002002000004558", SubSystemType.WEB), response["error"]);
                     result.Resultcode = -1;
                     return result;
                 }
                 // "success" is compared as text, so only a literal false string counts as failure
                 // here.
-                if (result1["success"].ToString() == "false")
+                if (response["success"].ToString() == "false")
                 {
-                    result.Message = string.Format(ResManager.LoadKDString("判断是否存在公共号：{0}", "002002000004558", SubSystemType.WEB), result1["error"]);
+                    result.Message = string.Format(ResManager.LoadKDString("判断是否存在公共号：{0}", "002002000004558", SubSystemType.WEB), response["error"]);
                     result.Resultcode = -1;
                     return result;
                 }
-                JSONObject result2 = KDObjectConverter.DeserializeObject<JSONObject>(result1["data"].ToString());
-                foreach (var i in result2)
+                JSONObject responseData = KDObjectConverter.DeserializeObject<JSONObject>(response["data"].ToString());
+                foreach (var entry in responseData)
                 {
-                    if (i.Key == "existPubaccName")
+                    if (entry.Key == "existPubaccName")
                     {
                         // BackInfo holds the lower-cased existPubaccName value, e.g. "true". If
                         // the key is absent, BackInfo stays null while Resultcode is still 1.
-                        result.BackInfo = i.Value.ToString().ToLowerInvariant();
+                        result.BackInfo = entry.Value.ToString().ToLowerInvariant();
                         break;
                     }
                 }
