@@ -28,7 +28,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                 string filePath = XTUtils.GetKeyPath("App_Data");
                 // The key file name and the stored parameter name are the same string, FEID plus
                 // ".key", so for FEID "123" both are "123.key".
-                string cacheName = string.Format("{0}.key", ((object)xunTongConfig["FEID"]).ToString());
+                string cacheName = string.Format("{0}.key", xunTongConfig["FEID"].ToString());
                 filePath = Path.Combine(filePath, cacheName);
                 if (File.Exists(filePath))
                 {

@@ -314,14 +314,14 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                             // A reply that cannot be parsed is reported with its raw text in
                             // Message instead of throwing.
                             XTMsgState msgState = KDObjectConverter.DeserializeObject<XTMsgState>(stateResult.data);
-                            info = string.Format(ResManager.LoadKDString("获取消息状态成功!待办条数:{0} 已办条数:{1}", "002002030032719", SubSystemType.BOS, new object[0]), (object)msgState.undelCount, (object)msgState.dealCount);
+                            info = string.Format(ResManager.LoadKDString("获取消息状态成功!待办条数:{0} 已办条数:{1}", "002002030032719", SubSystemType.BOS, new object[0]), msgState.undelCount, msgState.dealCount);
                             result.Result = msgState;
                             result.Successful = true;
 
                         }
                         catch (Exception parseex)
                         {
-                            info = string.Format(ResManager.LoadKDString("获取消息状态失败,失败原因:{0}{1}返回信息{2}", "002002030032720", SubSystemType.BOS, new object[0]), (object)parseex.Message, Environment.NewLine, stateResult.data);
+                            info = string.Format(ResManager.LoadKDString("获取消息状态失败,失败原因:{0}{1}返回信息{2}", "002002030032720", SubSystemType.BOS, new object[0]), parseex.Message, Environment.NewLine, stateResult.data);
                         }
                     }
                     else
