@@ -81,13 +81,13 @@ namespace Kingdee.BOS.App.Core.InputOutput
                     subEntities.ForEach(z =>
                     {
                         AddEntityToExportData(ref dt, z, businessInfo, ctx, ref splitNum);
-                        var subEntities2 = businessInfo.Entrys.Where(sz => sz is SubEntryEntity &&
+                        var nestedSubEntities = businessInfo.Entrys.Where(sz => sz is SubEntryEntity &&
                                                        (sz as SubEntryEntity).ParentEntity.EntryName ==
                                                        z.EntryName && sz.EntityType != EntityType.Special)
                             .ToList();
-                        if (subEntities2 != null && subEntities2.Count() > 0)
+                        if (nestedSubEntities != null && nestedSubEntities.Count() > 0)
                         {
-                            subEntities2.ForEach(sz => AddEntityToExportData(ref dt, sz, businessInfo, ctx, ref splitNum));
+                            nestedSubEntities.ForEach(sz => AddEntityToExportData(ref dt, sz, businessInfo, ctx, ref splitNum));
                         }
                     });
                 }

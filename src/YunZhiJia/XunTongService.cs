@@ -310,9 +310,9 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
                 p.UserId = person.UserId;
                 if (yunzhijiaPerson.Exists(a => a.phone == person.Phone))
                 {
-                    var person1 = yunzhijiaPerson.SingleOrDefault(a => a.phone == person.Phone);
-                    p.OpenId = person1.openId;
-                    p.PhotoUrl = person1.photoUrl;
+                    var profile = yunzhijiaPerson.SingleOrDefault(a => a.phone == person.Phone);
+                    p.OpenId = profile.openId;
+                    p.PhotoUrl = profile.photoUrl;
                     p.UserType = "1";
                     p.Phone = person.Phone;
                     p.UserName = person.UserName;

@@ -71,8 +71,8 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             {
                 try
                 {
-                    string directory2 = "~" + PathUtils.GetServerPath(directory);
-                    dir = HttpContext.Current.Server.MapPath(directory2);
+                    string virtualPath = "~" + PathUtils.GetServerPath(directory);
+                    dir = HttpContext.Current.Server.MapPath(virtualPath);
                 }
                 catch
                 {
