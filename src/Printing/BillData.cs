@@ -368,8 +368,8 @@ namespace Kingdee.BOS.App.Core.Printing
                 if(baseField != null)
                 {
                     var parentData = this.Model.GetValue(baseField.Key, row) as DynamicObject;//父级基础资料数据包
-                    var timeDymicObject = this.Model.GetValue(basefield.Key, row) as DynamicObject;
-                    value = flexGroup.GetDisplayName((IDynamicFormView)null, timeDymicObject, baseField, parentData, (EnumDisplayNameSpecies)3, (RelatedFlexGroupFieldAppearance)null, (Dictionary<string, string>)null);
+                    var flexValue = this.Model.GetValue(basefield.Key, row) as DynamicObject;
+                    value = flexGroup.GetDisplayName(null, flexValue, baseField, parentData, (EnumDisplayNameSpecies)3, null, null);
                 }
             }
             return true;
