@@ -1879,20 +1879,20 @@ namespace Kingdee.BOS.App.Core.YunZhiJia
         /// <returns></returns>
         public Boolean IsStartUnifiedProcess(Context ctx)
         {
-            var flag = false;
+            var isStarted = false;
             var info = ServiceFactory.GetSystemParameterService(ctx).Load(
                 ctx, 0, 0, "BOS_XunTongConfig", 0, false);
 
             if (info == null)
             {
-                return flag;
+                return isStarted;
             }
             if (!info.Contains("StartYZJUnifiedProc"))
             {
-                return flag;
+                return isStarted;
             }
-            flag = ObjectUtils.Object2Bool(info["StartYZJUnifiedProc"]); ;
-            return flag;
+            isStarted = ObjectUtils.Object2Bool(info["StartYZJUnifiedProc"]); ;
+            return isStarted;
         }
         /// <summary>
         /// 初始化企业进度列表
