@@ -35,7 +35,7 @@ namespace Kingdee.BOS.App.Core.Utils
         public static List<DynamicObject> GetEntityDatas(Entity entity, DynamicObject billData)
         {
             if (billData == null)
-                return (List<DynamicObject>)null;
+                return null;
             if (entity is HeadEntity)
                 return new List<DynamicObject>()
           {
@@ -51,7 +51,7 @@ namespace Kingdee.BOS.App.Core.Utils
         {
           billData
         };
-            List<DynamicObject> dynamicObjectList = (List<DynamicObject>)null;
+            List<DynamicObject> dynamicObjectList = null;
             foreach (Entity current in entityChain)
             {
                 dynamicObjectList = DevReportUtils.GetSubEntityDatas(current, parentDatas);
@@ -80,52 +80,52 @@ namespace Kingdee.BOS.App.Core.Utils
             }
             catch
             {
-                return (DynamicObjectCollection)null;
+                return null;
             }
         }
 
         public static object GetFieldValue(Field field, DynamicObject obj)
         {
             if (obj == null)
-                return (object)null;
+                return null;
             try
             {
                 if (field is LargeTextField)
                 {
                     string fieldValue = field.GetFieldValue(obj) as string;
-                    object obj1 = ((LargeTextField)field).TagDynamicProperty.GetValue(obj);
-                    return (object)new Tuple<object, object>((object)fieldValue, obj1);
+                    object tagValue = ((LargeTextField)field).TagDynamicProperty.GetValue(obj);
+                    return new Tuple<object, object>(fieldValue, tagValue);
                 }
                 if (field is BasePropertyField)
                 {
                     BasePropertyField basePropertyField = (BasePropertyField)field;
-                    object key = (object)null;
+                    object displayValue = null;
                     if (((Field)basePropertyField).ControlField is BaseDataField controlField)
                     {
                         DynamicObject fieldValue = ((Field)controlField).GetFieldValue(obj) as DynamicObject;
                         if (fieldValue != null && basePropertyField.SrcDisplayFieldName != null)
                         {
-                            key = controlField.GetRefPropertyValue2(fieldValue, basePropertyField.SrcDisplayFieldName);
-                            if (key is DynamicObject)
+                            displayValue = controlField.GetRefPropertyValue2(fieldValue, basePropertyField.SrcDisplayFieldName);
+                            if (displayValue is DynamicObject)
                             {
-                                DynamicObject srcDynObj = (DynamicObject)key;
+                                DynamicObject srcDynObj = (DynamicObject)displayValue;
                                 DynamicProperty nameProperty = LocaleHelper.GetNameProperty(srcDynObj.DynamicObjectType);
-                                key = nameProperty == null ? (object)null : nameProperty.GetValue(srcDynObj);
+                                displayValue = nameProperty == null ? null : nameProperty.GetValue(srcDynObj);
                             }
                         }
                     }
-                    return key;
+                    return displayValue;
                 }
                 if (field is BaseDataField)
                     return field.DynamicProperty.GetValue(obj);
-                object obj2 = field.GetFieldValue(obj);
-                if (obj2 is LocaleValue)
-                    return (object)obj2.ToString();
-                return obj2;
+                object value = field.GetFieldValue(obj);
+                if (value is LocaleValue)
+                    return value.ToString();
+                return value;
             }
             catch
             {
-                return (object)null;
+                return null;
             }
         }
 
@@ -135,9 +135,9 @@ namespace Kingdee.BOS.App.Core.Utils
             entityList.Add((Entity)subEntryEntity);
             EntryEntity parentEntity = subEntryEntity.ParentEntity;
             entityList.Add((Entity)parentEntity);
-            while (parentEntity is SubEntryEntity subEntryEntity1)
+            while (parentEntity is SubEntryEntity parentSubEntry)
             {
-                parentEntity = subEntryEntity1.ParentEntity;
+                parentEntity = parentSubEntry.ParentEntity;
                 entityList.Add((Entity)parentEntity);
             }
             entityList.Reverse();
@@ -146,51 +146,50 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static string GetEntityBindingPath(Entity entity, BusinessInfo billBusiInfo)
         {
-            Entity entity1 = ((IEnumerable<Entity>)billBusiInfo.Entrys).FirstOrDefault((Func<Entity, bool>)(e => e is HeadEntity));
-            if (entity1 == null)
-                return (string)null;
+            Entity headEntity = ((IEnumerable<Entity>)billBusiInfo.Entrys).FirstOrDefault((Func<Entity, bool>)(e => e is HeadEntity));
+            if (headEntity == null)
+                return null;
             if (entity is HeadEntity)
                 return entity.TableName;
             if (entity is SubEntryEntity)
             {
                 List<Entity> entityChain = DevReportUtils.GetEntityChain((SubEntryEntity)entity);
-                string str = string.Join(".", entityChain.Select<Entity, string>((Func<Entity, string>)(c => string.Format("{0}_{1}", (object)"R", (object)c.TableName))));
-                return string.Format("{0}.{1}", (object)entity1.TableName, (object)str);
+                string subEntryPath = string.Join(".", entityChain.Select<Entity, string>((Func<Entity, string>)(c => string.Format("{0}_{1}", "R", c.TableName))));
+                return string.Format("{0}.{1}", headEntity.TableName, subEntryPath);
             }
-            return string.Format("{0}.{1}_{2}", (object)entity1.TableName, (object)"R", (object)entity.TableName);
+            return string.Format("{0}.{1}_{2}", headEntity.TableName, "R", entity.TableName);
         }
 
         public static string GetBdTableName(BaseDataField bdField, HeadEntity bdHeadEntity, Entity entity, BusinessInfo billBusiInfo)
         {
             string entityBindingPath = DevReportUtils.GetEntityBindingPath(entity, billBusiInfo);
             if (string.IsNullOrEmpty(entityBindingPath))
-                return (string)null;
-            string str1 = string.Format("{0}_{1}", (object)bdHeadEntity.TableName, (object)bdField.FieldName);
-            string str2 = string.Format("{0}_{1}", (object)entityBindingPath, (object)str1).Replace(".", "_");
-            return str2.ToUpperInvariant();
+                return null;
+            string bdFieldTableName = string.Format("{0}_{1}", bdHeadEntity.TableName, bdField.FieldName);
+            return string.Format("{0}_{1}", entityBindingPath, bdFieldTableName).Replace(".", "_").ToUpperInvariant();
         }
 
         public static List<DynamicObject> GetBdDatas(BaseDataField bdField, DynamicObject billData)
         {
             if (billData == null)
-                return (List<DynamicObject>)null;
+                return null;
             return ((IEnumerable<DynamicObject>)((IEnumerable<DynamicObject>)((IEnumerable<DynamicObject>)DevReportUtils.GetEntityDatas(((Field)bdField).Entity, billData).Select<DynamicObject, DynamicObject>((Func<DynamicObject, DynamicObject>)(e => DevReportUtils.GetFieldValue((Field)bdField, e) as DynamicObject)).Where<DynamicObject>((Func<DynamicObject, bool>)(e => e != null)).DistinctBy<DynamicObject, object>((Func<DynamicObject, object>)(e => e[0]))))).ToList<DynamicObject>();
         }
 
         public static List<DynamicObject> GetFullBdDatas(List<object> lstPK, BusinessDataReader reader, BusinessInfo bdBusinessInfo)
         {
             List<DynamicObject> dynamicObjectList = new List<DynamicObject>();
-            Dictionary<string, DynamicObject> dictionary = reader.Load(((IEnumerable<object>)lstPK.Where<object>((Func<object, bool>)(p => p != null)).DistinctBy<object, string>((Func<object, string>)(p => p.ToString()))).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>((Func<DynamicObject, string>)(d => d[0].ToString()));
+            Dictionary<string, DynamicObject> bdDatasByPk = reader.Load(((IEnumerable<object>)lstPK.Where<object>((Func<object, bool>)(p => p != null)).DistinctBy<object, string>((Func<object, string>)(p => p.ToString()))).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>((Func<DynamicObject, string>)(d => d[0].ToString()));
             foreach (object p in lstPK)
             {
                 if (p == null)
                 {
-                    dynamicObjectList.Add((DynamicObject)null);
+                    dynamicObjectList.Add(null);
                 }
                 else
                 {
                     string key = p.ToString();
-                    dynamicObjectList.Add(!dictionary.ContainsKey(key) ? (DynamicObject)null : dictionary[key]);
+                    dynamicObjectList.Add(!bdDatasByPk.ContainsKey(key) ? null : bdDatasByPk[key]);
                 }
             }
             return dynamicObjectList;
@@ -240,72 +239,72 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static void ParseBaseDataField(Context ctx, BaseDataField bdField, QueryInfo queryInfo, List<object> fieldDatas, MetadataXmlReader reader, Dictionary<string, Type> dicFieldType, Dictionary<string, List<object>> dicFieldValue, Dictionary<string, string> dicKey2Caption, Dictionary<string, string> dickey2FieldName)
         {
-            bool flag = fieldDatas == null;
-            FormMetadata loadService = (FormMetadata)reader.Load(bdField.LookUpObject.FormId, true, true, false, 0, false);
-            BusinessInfo businessInfo1 = loadService.BusinessInfo;
-            LayoutInfo layoutInfo = loadService.GetLayoutInfo();
-            List<DynamicObject> list = flag ? (List<DynamicObject>)null : fieldDatas.Select<object, DynamicObject>((Func<object, DynamicObject>)(d => d as DynamicObject)).ToList<DynamicObject>();
+            bool noFieldDatas = fieldDatas == null;
+            FormMetadata bdMetadata = (FormMetadata)reader.Load(bdField.LookUpObject.FormId, true, true, false, 0, false);
+            BusinessInfo bdBusinessInfo = bdMetadata.BusinessInfo;
+            LayoutInfo layoutInfo = bdMetadata.GetLayoutInfo();
+            List<DynamicObject> bdDatas = noFieldDatas ? null : fieldDatas.Select<object, DynamicObject>((Func<object, DynamicObject>)(d => d as DynamicObject)).ToList<DynamicObject>();
             if (!dicKey2Caption.ContainsKey(bdField.Key))
                 dicKey2Caption.Add(bdField.Key, bdField.Name[ctx.UserLocale.LCID]);
             if (!dickey2FieldName.ContainsKey(bdField.Key))
                 dickey2FieldName.Add(bdField.Key, bdField.Key);
             if (!dicFieldType.ContainsKey(bdField.Key))
                 dicFieldType.Add(bdField.Key, FormDBUtils.GetDatatableFieldType((Field)bdField));
-            if (!flag && !dicFieldValue.ContainsKey(bdField.Key))
+            if (!noFieldDatas && !dicFieldValue.ContainsKey(bdField.Key))
             {
-                List<object> objectList = ((IEnumerable<DynamicObject>)list).Select<DynamicObject, object>((Func<DynamicObject, object>)(b => b == null ? (object)null : b[0])).ToList<object>();
+                List<object> objectList = ((IEnumerable<DynamicObject>)bdDatas).Select<DynamicObject, object>((Func<DynamicObject, object>)(b => b == null ? null : b[0])).ToList<object>();
                 dicFieldValue.Add(bdField.Key, objectList);
             }
             if (!queryInfo.SelectRefFieldsMap.ContainsKey(bdField.Key))
                 return;
-            List<SelectField> selectField = queryInfo.SelectRefFieldsMap[bdField.Key];
-            foreach (SelectField selectField1 in selectField)
+            List<SelectField> refSelectFields = queryInfo.SelectRefFieldsMap[bdField.Key];
+            foreach (SelectField selectField in refSelectFields)
             {
-                if (!StringUtils.EqualsIgnoreCase(selectField1.FieldName, bdField.Key))
+                if (!StringUtils.EqualsIgnoreCase(selectField.FieldName, bdField.Key))
                 {
-                    string columnName = DevReportUtils.GetColumnName(selectField1.FieldName);
-                    if (!dicKey2Caption.ContainsKey(selectField1.Key))
+                    string columnName = DevReportUtils.GetColumnName(selectField.FieldName);
+                    if (!dicKey2Caption.ContainsKey(selectField.Key))
                     {
-                        string str = selectField1.Caption[ctx.UserLocale.LCID];
-                        if (selectField1 is SelectLookUpField selectLookUpField)
+                        string caption = selectField.Caption[ctx.UserLocale.LCID];
+                        if (selectField is SelectLookUpField selectLookUpField)
                         {
                             FieldAppearance fieldAppearance = layoutInfo.GetFieldAppearance(selectLookUpField.DispalyFieldName);
                             if (fieldAppearance != null)
-                                str = string.Format("{0}.{1}", (object)bdField.Name[ctx.UserLocale.LCID], (object)fieldAppearance.Caption[ctx.UserLocale.LCID]);
+                                caption = string.Format("{0}.{1}", bdField.Name[ctx.UserLocale.LCID], fieldAppearance.Caption[ctx.UserLocale.LCID]);
                         }
-                        dicKey2Caption.Add(selectField1.Key, str);
+                        dicKey2Caption.Add(selectField.Key, caption);
                     }
-                    if (!dickey2FieldName.ContainsKey(selectField1.Key))
-                        dickey2FieldName.Add(selectField1.Key, columnName);
-                    string lastKey = DevReportUtils.GetLastKey(selectField1.Key);
+                    if (!dickey2FieldName.ContainsKey(selectField.Key))
+                        dickey2FieldName.Add(selectField.Key, columnName);
+                    string lastKey = DevReportUtils.GetLastKey(selectField.Key);
                     if (!dicFieldType.ContainsKey(columnName))
                     {
-                        Field field = businessInfo1.GetField(lastKey);
+                        Field field = bdBusinessInfo.GetField(lastKey);
                         Type type;
                         if (field != null)
                             type = !(field is BaseDataField) ? FormDBUtils.GetDatatableFieldType(field) : typeof(string);
                         else
-                            type = FormDBUtils.GetDatatableFieldType(selectField1.FieldType);
+                            type = FormDBUtils.GetDatatableFieldType(selectField.FieldType);
                         if (StringUtils.EqualsIgnoreCase(lastKey, bdField.LookUpObject.MasterIdFieldName))
                             type = FormDBUtils.GetDatatableFieldType((Field)bdField);
                         dicFieldType.Add(columnName, type);
                     }
                     List<object> objectList = new List<object>();
-                    if (!flag && !dicFieldValue.ContainsKey(columnName))
+                    if (!noFieldDatas && !dicFieldValue.ContainsKey(columnName))
                     {
-                        foreach (DynamicObject dynamicObject in list)
+                        foreach (DynamicObject dynamicObject in bdDatas)
                         {
                             if (dynamicObject == null)
-                                objectList.Add((object)null);
+                                objectList.Add(null);
                             else if (!StringUtils.EqualsIgnoreCase(lastKey, bdField.LookUpObject.MasterIdFieldName))
                             {
                                 object refPropertyValue = bdField.GetRefPropertyValue((object)dynamicObject, lastKey);
                                 objectList.Add(refPropertyValue);
                             }
-                            else if (businessInfo1 != null && businessInfo1.GetForm().MasterIdDynamicProperty != null)
+                            else if (bdBusinessInfo != null && bdBusinessInfo.GetForm().MasterIdDynamicProperty != null)
                             {
-                                object obj = businessInfo1.GetForm().MasterIdDynamicProperty.GetValue((object)dynamicObject);
-                                objectList.Add(obj);
+                                object masterId = bdBusinessInfo.GetForm().MasterIdDynamicProperty.GetValue(dynamicObject);
+                                objectList.Add(masterId);
                             }
                             else
                                 objectList.Add(dynamicObject[FormConst.MASTER_ID]);
@@ -318,120 +317,119 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static void ParseFlexField(Context ctx, RelatedFlexGroupField flexField, QueryInfo queryInfo, List<object> fieldDatas, Dictionary<string, Type> dicFieldType, Dictionary<string, List<object>> dicFieldValue, Dictionary<string, string> dicKey2Caption, Dictionary<string, string> dickey2FieldName)
         {
-            bool flag = fieldDatas == null;
+            bool noFieldDatas = fieldDatas == null;
             if (!dickey2FieldName.ContainsKey(flexField.Key))
                 dickey2FieldName.Add(flexField.Key, flexField.FieldName);
             if (!dicKey2Caption.ContainsKey(flexField.Key))
                 dicKey2Caption.Add(flexField.Key, flexField.Name[ctx.UserLocale.LCID]);
             if (!dicFieldType.ContainsKey(flexField.Key))
                 dicFieldType.Add(flexField.Key, typeof(string));
-            if (!flag && !dicFieldValue.ContainsKey(flexField.Key))
+            if (!noFieldDatas && !dicFieldValue.ContainsKey(flexField.Key))
             {
                 List<object> objectList = new List<object>();
-                JSONArray jsonArray = (JSONArray)null;
-                List<Field> list = ((IEnumerable<Field>)flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>((Func<Field, int>)(p => p.Tabindex))).ToList<Field>();
+                JSONArray jsonArray = null;
+                List<Field> flexFields = ((IEnumerable<Field>)flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>((Func<Field, int>)(p => p.Tabindex))).ToList<Field>();
                 foreach (object fieldData in fieldDatas)
                 {
                     if (fieldData != null)
                     {
                         jsonArray = new JSONArray();
-                        foreach (Field field in list)
+                        foreach (Field field in flexFields)
                             flexField.GetBindSinleValue(field.Key, fieldData as DynamicObject, jsonArray, 0, false);
-                        string displayName = flexField.GetDisplayName((object)jsonArray, ";");
-                        objectList.Add((object)displayName);
+                        objectList.Add(flexField.GetDisplayName(jsonArray, ";"));
                     }
                     else
-                        objectList.Add((object)null);
+                        objectList.Add(null);
                 }
                 dicFieldValue.Add(flexField.Key, objectList);
             }
-            List<SelectField> selectField = queryInfo.SelectRefFieldsMap[flexField.Key];
-            foreach (SelectField selectField1 in selectField)
+            List<SelectField> refSelectFields = queryInfo.SelectRefFieldsMap[flexField.Key];
+            foreach (SelectField selectField in refSelectFields)
             {
-                if (!StringUtils.EqualsIgnoreCase(selectField1.FieldName, flexField.Key))
+                if (!StringUtils.EqualsIgnoreCase(selectField.FieldName, flexField.Key))
                 {
-                    string columnName = DevReportUtils.GetColumnName(selectField1.Key.Replace('.', '_'));
-                    SelectFlexField selectFlexField = selectField1 as SelectFlexField;
+                    string columnName = DevReportUtils.GetColumnName(selectField.Key.Replace('.', '_'));
+                    SelectFlexField selectFlexField = selectField as SelectFlexField;
                     if (selectFlexField != null && selectFlexField.IsDisplayProperty && !StringUtils.EqualsIgnoreCase("FOPCODE", selectFlexField.DispalyFieldName))
                     {
                         if (!dicFieldType.ContainsKey(columnName))
                             dicFieldType.Add(columnName, typeof(string));
-                        if (!dickey2FieldName.ContainsKey(selectField1.Key))
-                            dickey2FieldName.Add(selectField1.Key, columnName);
-                        if (!dicKey2Caption.ContainsKey(selectField1.Key))
-                            dicKey2Caption.Add(selectField1.Key, selectField1.Caption[ctx.UserLocale.LCID]);
-                        if (!flag && !dicFieldValue.ContainsKey(columnName))
+                        if (!dickey2FieldName.ContainsKey(selectField.Key))
+                            dickey2FieldName.Add(selectField.Key, columnName);
+                        if (!dicKey2Caption.ContainsKey(selectField.Key))
+                            dicKey2Caption.Add(selectField.Key, selectField.Caption[ctx.UserLocale.LCID]);
+                        if (!noFieldDatas && !dicFieldValue.ContainsKey(columnName))
                         {
                             List<object> objectList = new List<object>();
                             foreach (object fieldData in fieldDatas)
                             {
                                 if (fieldData == null)
                                 {
-                                    objectList.Add((object)null);
+                                    objectList.Add(null);
                                 }
                                 else
                                 {
-                                    if (!(selectField1 is SelectFlexLookUpField flexLookUpField))
+                                    if (!(selectField is SelectFlexLookUpField flexLookUpField))
                                     {
                                         JSONArray jsonArray = new JSONArray();
-                                        string lastKey = DevReportUtils.GetLastKey(selectField1.Key);
-                                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)lastKey))
+                                        string lastKey = DevReportUtils.GetLastKey(selectField.Key);
+                                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(lastKey))
                                         {
                                             flexField.GetBindSinleValue(lastKey, fieldData as DynamicObject, jsonArray, 0, false);
-                                            objectList.Add((object)flexField.GetDisplayName((object)jsonArray, ";"));
+                                            objectList.Add(flexField.GetDisplayName(jsonArray, ";"));
                                         }
                                         else
-                                            objectList.Add((object)null);
+                                            objectList.Add(null);
                                     }
                                     else if (flexLookUpField.LookUpField2 == null)
                                     {
-                                        objectList.Add((object)null);
+                                        objectList.Add(null);
                                     }
                                     else
                                     {
                                         Field field = (Field)flexLookUpField.LookUpField2;
                                         if (!((DynamicObject)fieldData).DynamicObjectType.Properties.ContainsKey(field.PropertyName))
                                         {
-                                            objectList.Add((object)null);
+                                            objectList.Add(null);
                                         }
                                         else
                                         {
-                                            object obj = ((DynamicObject)fieldData)[field.PropertyName];
-                                            if (obj == null)
+                                            object lookUpValue = ((DynamicObject)fieldData)[field.PropertyName];
+                                            if (lookUpValue == null)
                                             {
-                                                objectList.Add((object)null);
+                                                objectList.Add(null);
                                             }
                                             else
                                             {
                                                 switch (field)
                                                 {
                                                     case BaseDataField _:
-                                                        DynamicObject dynamicObject = (DynamicObject)obj;
+                                                        DynamicObject lookUpObject = (DynamicObject)lookUpValue;
                                                         if (((BaseDataField)field).NameProperty == null && ((BaseDataField)field).NumberProperty == null)
                                                         {
-                                                            objectList.Add((object)null);
+                                                            objectList.Add(null);
                                                             continue;
                                                         }
-                                                        string lastKey1 = DevReportUtils.GetLastKey(selectField1.Key);
-                                                        if (ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)lastKey1))
+                                                        string lastKey = DevReportUtils.GetLastKey(selectField.Key);
+                                                        if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(lastKey))
                                                         {
-                                                            objectList.Add((object)null);
+                                                            objectList.Add(null);
                                                             continue;
                                                         }
-                                                        if (((BaseDataField)field).NameProperty != null && StringUtils.EqualsIgnoreCase(lastKey1, ((BaseDataField)field).NameProperty.Key))
+                                                        if (((BaseDataField)field).NameProperty != null && StringUtils.EqualsIgnoreCase(lastKey, ((BaseDataField)field).NameProperty.Key))
                                                         {
-                                                            objectList.Add(dynamicObject[((BaseDataField)field).NameProperty.PropertyName]);
+                                                            objectList.Add(lookUpObject[((BaseDataField)field).NameProperty.PropertyName]);
                                                             continue;
                                                         }
-                                                        if (((BaseDataField)field).NumberProperty != null && StringUtils.EqualsIgnoreCase(lastKey1, ((BaseDataField)field).NumberProperty.Key))
+                                                        if (((BaseDataField)field).NumberProperty != null && StringUtils.EqualsIgnoreCase(lastKey, ((BaseDataField)field).NumberProperty.Key))
                                                         {
-                                                            objectList.Add(dynamicObject[((BaseDataField)field).NumberProperty.PropertyName]);
+                                                            objectList.Add(lookUpObject[((BaseDataField)field).NumberProperty.PropertyName]);
                                                             continue;
                                                         }
-                                                        objectList.Add((object)null);
+                                                        objectList.Add(null);
                                                         continue;
                                                     default:
-                                                        objectList.Add((object)obj.ToString());
+                                                        objectList.Add(lookUpValue.ToString());
                                                         continue;
                                                 }
                                             }
@@ -448,14 +446,14 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static void ParseLargeTextField(Context ctx, LargeTextField largeTextField, List<object> fieldDatas, Dictionary<string, Type> dicFieldType, Dictionary<string, List<object>> dicFieldValue, Dictionary<string, string> dicKey2Caption, Dictionary<string, string> dickey2FieldName)
         {
-            bool flag = fieldDatas == null;
+            bool noFieldDatas = fieldDatas == null;
             if (!dicKey2Caption.ContainsKey(largeTextField.Key))
                 dicKey2Caption.Add(largeTextField.Key, largeTextField.Name[ctx.UserLocale.LCID] + ResManager.LoadKDString("_标题", "002002000005099", SubSystemType.BOS, new object[0]));
             if (!dickey2FieldName.ContainsKey(largeTextField.Key))
                 dickey2FieldName.Add(largeTextField.Key, largeTextField.Key);
             if (!dicFieldType.ContainsKey(largeTextField.Key))
                 dicFieldType.Add(largeTextField.Key, typeof(string));
-            if (!flag && !dicFieldValue.ContainsKey(largeTextField.Key))
+            if (!noFieldDatas && !dicFieldValue.ContainsKey(largeTextField.Key))
             {
                 List<object> objectList = ((IEnumerable<object>)fieldDatas).Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item1)).ToList<object>();
                 dicFieldValue.Add(largeTextField.Key, objectList);
@@ -466,77 +464,75 @@ namespace Kingdee.BOS.App.Core.Utils
                 dickey2FieldName.Add(largeTextField.TagFieldName, largeTextField.TagFieldName);
             if (!dicFieldType.ContainsKey(largeTextField.TagFieldName))
                 dicFieldType.Add(largeTextField.TagFieldName, typeof(string));
-            if (flag || dicFieldValue.ContainsKey(largeTextField.TagFieldName))
+            if (noFieldDatas || dicFieldValue.ContainsKey(largeTextField.TagFieldName))
                 return;
-            List<object> objectList1 = ((IEnumerable<object>)fieldDatas).Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item2)).ToList<object>();
-            List<object> objectList2 = new List<object>();
-            foreach (object obj in objectList1)
+            List<object> tagValues = ((IEnumerable<object>)fieldDatas).Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item2)).ToList<object>();
+            List<object> tagTexts = new List<object>();
+            foreach (object tagValue in tagValues)
             {
-                if (obj == null)
-                    objectList2.Add((object)string.Empty);
-                else if (obj is byte[] bytes)
+                if (tagValue == null)
+                    tagTexts.Add(string.Empty);
+                else if (tagValue is byte[] bytes)
                 {
-                    string @string = Encoding.UTF8.GetString(bytes);
-                    objectList2.Add((object)@string);
+                    tagTexts.Add(Encoding.UTF8.GetString(bytes));
                 }
             }
-            dicFieldValue.Add(largeTextField.TagFieldName, objectList2);
+            dicFieldValue.Add(largeTextField.TagFieldName, tagTexts);
         }
 
         public static void ParseImageField(Context ctx, FileServerField fileSrvField, List<object> fieldDatas, Dictionary<string, Type> dicFieldType, Dictionary<string, List<object>> dicFieldValue, Dictionary<string, string> dicKey2Caption, Dictionary<string, string> dickey2FieldName)
         {
-            bool flag = fieldDatas == null;
+            bool noFieldDatas = fieldDatas == null;
             if (!dicKey2Caption.ContainsKey(fileSrvField.Key))
                 dicKey2Caption.Add(fileSrvField.Key, fileSrvField.Name[ctx.UserLocale.LCID]);
             if (!dickey2FieldName.ContainsKey(fileSrvField.Key))
                 dickey2FieldName.Add(fileSrvField.Key, fileSrvField.Key);
             if (!dicFieldType.ContainsKey(fileSrvField.Key))
                 dicFieldType.Add(fileSrvField.Key, typeof(byte[]));
-            if (flag)
+            if (noFieldDatas)
                 return;
-            Dictionary<string, byte[]> dictionary = new Dictionary<string, byte[]>();
-            List<string> list = fieldDatas.Select<object, string>((Func<object, string>)(d => Convert.ToString(d))).Where<string>((Func<string, bool>)(d => !ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)d))).Distinct<string>().ToList<string>();
-            if (list.Count > 0)
+            Dictionary<string, byte[]> imagesByKey = new Dictionary<string, byte[]>();
+            List<string> imageIds = fieldDatas.Select<object, string>((Func<object, string>)(d => Convert.ToString(d))).Where<string>((Func<string, bool>)(d => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(d))).Distinct<string>().ToList<string>();
+            if (imageIds.Count > 0)
             {
                 TaskFactory taskFactory = new TaskFactory();
                 List<Task<Dictionary<string, byte[]>>> tasks = new List<Task<Dictionary<string, byte[]>>>();
-                int num1 = (list.Count - 1) / 5 + 1;
-                int num2 = 1;
+                int batchSize = (imageIds.Count - 1) / 5 + 1;
+                int batchNo = 1;
                 List<string> rangeData;
-                for (rangeData = list.Skip<string>((num2 - 1) * num1).Take<string>(num1).ToList<string>(); rangeData.Count > 0; rangeData = list.Skip<string>((num2 - 1) * num1).Take<string>(num1).ToList<string>())
+                for (rangeData = imageIds.Skip<string>((batchNo - 1) * batchSize).Take<string>(batchSize).ToList<string>(); rangeData.Count > 0; rangeData = imageIds.Skip<string>((batchNo - 1) * batchSize).Take<string>(batchSize).ToList<string>())
                 {
-                    Task<Dictionary<string, byte[]>> task = taskFactory.StartNew<Dictionary<string, byte[]>>(new Func<object, Dictionary<string, byte[]>>(DevReportUtils.GetImageByte), (object)new Tuple<Context, List<string>>(ctx, rangeData));
+                    Task<Dictionary<string, byte[]>> task = taskFactory.StartNew<Dictionary<string, byte[]>>(new Func<object, Dictionary<string, byte[]>>(DevReportUtils.GetImageByte), new Tuple<Context, List<string>>(ctx, rangeData));
                     tasks.Add(task);
-                    ++num2;
+                    ++batchNo;
                 }
                 Task.WaitAll(tasks.ToArray());
                 foreach (Task<Dictionary<string, byte[]>> task in tasks)
                 {
                     foreach (KeyValuePair<string, byte[]> keyValuePair in task.Result)
                     {
-                        if (!dictionary.ContainsKey(keyValuePair.Key))
-                            dictionary.Add(keyValuePair.Key, keyValuePair.Value);
+                        if (!imagesByKey.ContainsKey(keyValuePair.Key))
+                            imagesByKey.Add(keyValuePair.Key, keyValuePair.Value);
                     }
                 }
             }
             List<object> objectList = new List<object>();
-            foreach (object idIn in fieldDatas)
+            foreach (object imageId in fieldDatas)
             {
-                if (idIn == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace((object)idIn.ToString()))
+                if (imageId == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(imageId.ToString()))
                 {
-                    objectList.Add((object)null);
+                    objectList.Add(null);
                 }
                 else
                 {
-                    string key = idIn.ToString().Trim();
-                    if (!dictionary.ContainsKey(key))
+                    string key = imageId.ToString().Trim();
+                    if (!imagesByKey.ContainsKey(key))
                     {
-                        objectList.Add((object)null);
+                        objectList.Add(null);
                     }
                     else
                     {
-                        byte[] numArray = dictionary[key];
-                        objectList.Add((object)numArray);
+                        objectList.Add(imagesByKey[key]);
                     }
                 }
             }
@@ -551,14 +547,13 @@ namespace Kingdee.BOS.App.Core.Utils
             if (!(pData is Tuple<Context, List<string>> tuple) || tuple.Item1 == null || tuple.Item2 == null || tuple.Item2.Count == 0)
                 return dictionary;
             Context ctx = tuple.Item1;
-            List<string> stringList = tuple.Item2;
-            foreach (string idIn in stringList)
+            List<string> imageIds = tuple.Item2;
+            foreach (string imageId in imageIds)
             {
-                string key = idIn.Trim();
+                string key = imageId.Trim();
                 if (!dictionary.ContainsKey(key))
                 {
-                    byte[] imageByte = DevReportUtils.GetImageByte(ctx, (object)key);
-                    dictionary.Add(key, imageByte);
+                    dictionary.Add(key, DevReportUtils.GetImageByte(ctx, key));
                 }
             }
             return dictionary;
@@ -595,7 +590,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 else
                     return DevReportUtils.GetFieldValue(ctrlField, entityData);
             }
-            return (object)null;
+            return null;
         }
 
         public static Type GetPKType(EnumPkFieldType type)
@@ -622,11 +617,11 @@ namespace Kingdee.BOS.App.Core.Utils
         public static List<Field> GetNeedFieldByBindCols(
           List<Field> fieldList, BusinessInfo info, string baseTableName, List<string> bingCols)
         {
-            List<string> list = info.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
+            List<string> selectKeys = info.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
             List<Field> fieldByBindCols = new List<Field>();
-            foreach (string key in list)
+            foreach (string key in selectKeys)
             {
-                string bindKey = string.Format("{0}.{1}", (object)baseTableName, (object)key);
+                string bindKey = string.Format("{0}.{1}", baseTableName, key);
                 Field field = fieldList.FirstOrDefault<Field>((Func<Field, bool>)(f => StringUtils.EqualsIgnoreCase(f.Key, key)));
                 if (bingCols.Any<string>((Func<string, bool>)(f => f.Contains(bindKey))) && field != null)
                     fieldByBindCols.Add(field);
@@ -640,20 +635,20 @@ namespace Kingdee.BOS.App.Core.Utils
         public static List<Field> GetNeedFieldsIncludeControlField(List<Field> fields, BusinessInfo busiInfo)
         {
             List<string> selectflds = busiInfo.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
-            List<Field> list1 = ((IEnumerable<Field>)(fields.Where(f => f.ControlField != null && f.ControlField.Entity.Seq <= f.Entity.Seq).Select(f => f.ControlField
+            List<Field> controlFields = ((IEnumerable<Field>)(fields.Where(f => f.ControlField != null && f.ControlField.Entity.Seq <= f.Entity.Seq).Select(f => f.ControlField
             ).Distinct())).ToList();
-            List<Field> list2 = fields.Union(list1).Distinct().ToList();
-            return list2.Where(f => selectflds.Contains(f.Key)).ToList();
+            List<Field> allFields = fields.Union(controlFields).Distinct().ToList();
+            return allFields.Where(f => selectflds.Contains(f.Key)).ToList();
         }
 
         public static byte[] GetImageByte(Context ctx, object value)
         {
             if (value == null)
-                return (byte[])null;
+                return null;
             try
             {
-                string str = value.ToString().Trim();
-                if (CacheUtil.GetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", str) is byte[] cache)
+                string cacheKey = value.ToString().Trim();
+                if (CacheUtil.GetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", cacheKey) is byte[] cache)
                     return cache;
                 if (Guid.TryParse(value.ToString(), out Guid _))
                 {
@@ -664,25 +659,25 @@ namespace Kingdee.BOS.App.Core.Utils
                         CTX = ctx
                     };
                     byte[] fileData = upDownloadService.GetFileData(pFileInfo);
-                    CacheUtil.SetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", str, (object)fileData);
+                    CacheUtil.SetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", cacheKey, fileData);
                     return fileData;
                 }
                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(value))
-                    return (byte[])null;
+                    return null;
                 Uri uri = new UriBuilder(value.ToString()).Uri;
                 if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-                    return (byte[])null;
+                    return null;
                 using (WebClient webClient = new WebClient())
                 {
-                    byte[] numArray = webClient.DownloadData(uri);
-                    CacheUtil.SetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", str, (object)numArray);
-                    return numArray;
+                    byte[] imageData = webClient.DownloadData(uri);
+                    CacheUtil.SetCache(ctx.GetAreaCacheKey(), "DevRpt_Cache_ImageRegion", cacheKey, imageData);
+                    return imageData;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Error("万能报表", "获取图片字段数据异常！", ex);
-                return (byte[])null;
+                return null;
             }
         }
 
