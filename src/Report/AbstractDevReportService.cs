@@ -166,7 +166,7 @@ namespace Kingdee.BOS.App.Core.Report
             {
                 // Element 0 of each DynamicObject is used as the primary key value. The same
                 // convention is used everywhere rows are keyed.
-                var pkValues = bdDatas.Select(b => (object)b[0]).ToList();
+                var pkValues = bdDatas.Select(b => b[0]).ToList();
                 dataDicts.Add(bdPkFieldName, pkValues);
             }
             QueryInfo queryInfo = businessinfo.GetQueryInfo();
@@ -432,14 +432,14 @@ namespace Kingdee.BOS.App.Core.Report
             }
             foreach (DynamicObject bd in bdDatas)
             {
-                var entity1 = DevReportUtils.GetEntityDatas(orgField1.Entity, bd);
-                var entity2 = DevReportUtils.GetEntityDatas(orgField2.Entity, bd);
-                if (entity1 == null || entity2 == null || entity1.Count == 0 || entity2.Count == 0)
+                var orgRows1 = DevReportUtils.GetEntityDatas(orgField1.Entity, bd);
+                var orgRows2 = DevReportUtils.GetEntityDatas(orgField2.Entity, bd);
+                if (orgRows1 == null || orgRows2 == null || orgRows1.Count == 0 || orgRows2.Count == 0)
                 {
                     continue;
                 }
-                var orgVal1 = DevReportUtils.GetFieldValue(orgField1, entity1[0]);
-                var orgVal2 = DevReportUtils.GetFieldValue(orgField2, entity2[0]);
+                var orgVal1 = DevReportUtils.GetFieldValue(orgField1, orgRows1[0]);
+                var orgVal2 = DevReportUtils.GetFieldValue(orgField2, orgRows2[0]);
                 if (orgVal1 == null || orgVal2 == null)
                 {
                     continue;
@@ -564,7 +564,7 @@ namespace Kingdee.BOS.App.Core.Report
             {
                 // The bill id is repeated on every entity row, so an entry table carries its
                 // header key as a foreign key.
-                var idVals = entityDatas.Select(r => (object)billData[0]).ToList();
+                var idVals = entityDatas.Select(r => billData[0]).ToList();
                 dataDicts.Add(pkFieldName, idVals);
             }
             // An entry whose own key differs from the bill key gets an extra column, named from
@@ -579,7 +579,7 @@ namespace Kingdee.BOS.App.Core.Report
                 }
                 if (!isEmptyBillData && !dataDicts.ContainsKey(masterIdCol))
                 {
-                    var idVals = entityDatas.Select(e => (object)e[0]).ToList();
+                    var idVals = entityDatas.Select(e => e[0]).ToList();
                     dataDicts.Add(masterIdCol, idVals);
                 }
             }
@@ -595,7 +595,7 @@ namespace Kingdee.BOS.App.Core.Report
                 }
                 if (!isEmptyBillData && !dataDicts.ContainsKey(subMasterIdCol))
                 {
-                    var idVals = entityDatas.Select(e => (object)((DynamicObject)e.Parent)[0]).ToList();
+                    var idVals = entityDatas.Select(e => ((DynamicObject)e.Parent)[0]).ToList();
                     dataDicts.Add(subMasterIdCol, idVals);
                 }
             }
@@ -681,7 +681,7 @@ namespace Kingdee.BOS.App.Core.Report
                 }
                 if (!isEmptyBillData && !dataDicts.ContainsKey(seqName))
                 {
-                    var idVals = entityDatas.Select(e => (object)entity.SeqDynamicProperty.GetValue(e)).ToList();
+                    var idVals = entityDatas.Select(e => entity.SeqDynamicProperty.GetValue(e)).ToList();
                     dataDicts.Add(seqName, idVals);
                 }
             }
@@ -905,12 +905,12 @@ namespace Kingdee.BOS.App.Core.Report
                         var bdFormId = bdField.LookUpObject.FormId;
                         var bdMetadata = reader.Load(bdFormId) as FormMetadata;
                         var businessinfo = bdMetadata.BusinessInfo;
-                        var bdIds = bd.Select(d => (object)d[0]).ToList();
+                        var bdIds = bd.Select(d => d[0]).ToList();
                         // The full objects are reloaded so that sub-heads and images are present.
                         // Duplicates are removed by id string, so each object is loaded and
                         // image-filled once.
                         var bds = DevReportUtils.GetFullBdDatas(bdIds, dataReader, businessinfo);
-                        imageBillDatas = bds.Where(d => d != null).DistinctBy(d => ((object)d[0]).ToString()).ToList();
+                        imageBillDatas = bds.Where(d => d != null).DistinctBy(d => d[0].ToString()).ToList();
                         SetImage(ctx, businessinfo, imageBillDatas, bindColList);
                     }
                     // With no references, imageBillDatas stays null. Do_BaseData then still
