@@ -1252,18 +1252,18 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
             }
 
             List<decimal> resultLstDecimal = new List<decimal>();
-            int num = 1;
+            int pickNo = 1;
             foreach (decimal no in batchAllFlowNo)
             {
-                if (num > getCount)
+                if (pickNo > getCount)
                 {
                     break;
                 }
                 // usedFlowNoList is a list, so each candidate costs a linear scan.
-                if (!usedFlowNoList.Contains(no) && num <= getCount)
+                if (!usedFlowNoList.Contains(no) && pickNo <= getCount)
                 {
                     resultLstDecimal.Add(no);
-                    num++;
+                    pickNo++;
                 }
             }
             return resultLstDecimal;
@@ -1295,16 +1295,16 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
                                     select new { no, match = searchTerm.Match(no) })
                                     .Where(a => a.match.Success)
                                     .Select(a => a.match.Value).ToArray();
-            var num = 1;
+            var pickNo = 1;
             List<decimal> resultLstDecimal = new List<decimal>();
             foreach (decimal curNo in batchAllFlowNo)
             {
                 string curNoStr = CreateFlowNo(curNo, project);
                 string curNoStrValue = project.NumberValue.Replace(project.PlaceHolder, curNoStr);
-                if (!mathchUsedNoList.Contains(curNoStrValue) && num <= getCount)
+                if (!mathchUsedNoList.Contains(curNoStrValue) && pickNo <= getCount)
                 {
                     resultLstDecimal.Add(curNo);
-                    num++;
+                    pickNo++;
                 }
             }
             return resultLstDecimal;
@@ -1742,22 +1742,22 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
             StringBuilder flowNoRule = new StringBuilder();
             if (seqField.FlowIncrement % 1 > 0)
             {
-                // num1 is meant as the increment's decimal place count. For example, 0.05 gives
+                // decimalPlaces is meant as the increment's decimal place count. For example, 0.05 gives
                 // LastIndexOf('5') - 1 = 3 - 1 = 2.
-                int num1 = seqField.FlowIncrement.ToString().LastIndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' }) - 1;
+                int decimalPlaces = seqField.FlowIncrement.ToString().LastIndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9' }) - 1;
                 flowNoRule.Append("((");
-                for (short i = 1; i < seqField.FlowLen - num1; i++)
+                for (short i = 1; i < seqField.FlowLen - decimalPlaces; i++)
                 {
                     flowNoRule.Append(seqField.FlowAddChar).Append("{").Append(i).Append("}");
-                    flowNoRule.Append(@"\d").Append("{").Append(seqField.FlowLen - num1 - 1 - i).Append("}");
+                    flowNoRule.Append(@"\d").Append("{").Append(seqField.FlowLen - decimalPlaces - 1 - i).Append("}");
                     flowNoRule.Append("|");
                 }
-                flowNoRule.Append(@"[1-9][0-9]").Append("{0,").Append(seqField.FlowLen - num1 - 1).Append("}");
+                flowNoRule.Append(@"[1-9][0-9]").Append("{0,").Append(seqField.FlowLen - decimalPlaces - 1).Append("}");
                 flowNoRule.Append("|");
-                flowNoRule.Append(@"\d").Append("{0,").Append(seqField.FlowLen - num1 - 1).Append("}[0]");
+                flowNoRule.Append(@"\d").Append("{0,").Append(seqField.FlowLen - decimalPlaces - 1).Append("}[0]");
                 flowNoRule.Append(")");
-                // The integer part may be followed by up to num1 decimals or by the end of input.
-                flowNoRule.Append(@"(\.\d{1,").Append(num1).Append("}|$))");
+                // The integer part may be followed by up to decimalPlaces decimals or by the end of input.
+                flowNoRule.Append(@"(\.\d{1,").Append(decimalPlaces).Append("}|$))");
             }
             else
             {
