@@ -316,10 +316,10 @@ namespace Kingdee.BOS.App.Core.DataBase
                 var line = sr.ReadLine().Trim();
                 if (line.EndsWith(strAssertion, StringComparison.InvariantCultureIgnoreCase)) //以去换行符后的字符串strAssertion结尾
                 {
-                    int num = line.LastIndexOf(strAssertion, StringComparison.InvariantCultureIgnoreCase);
-                    line = line.Remove(num);
-                    bool flag = line.StartsWith("--", StringComparison.InvariantCultureIgnoreCase) || line.StartsWith("/*", StringComparison.InvariantCultureIgnoreCase);
-                    if (!flag)
+                    int assertionIndex = line.LastIndexOf(strAssertion, StringComparison.InvariantCultureIgnoreCase);
+                    line = line.Remove(assertionIndex);
+                    bool isComment = line.StartsWith("--", StringComparison.InvariantCultureIgnoreCase) || line.StartsWith("/*", StringComparison.InvariantCultureIgnoreCase);
+                    if (!isComment)
                     {
                         sb.Append(line);
                         sb.Append("\n");
@@ -340,8 +340,8 @@ namespace Kingdee.BOS.App.Core.DataBase
                 }
                 else if (!string.IsNullOrEmpty(line))
                 {
-                    bool flag = line.StartsWith("--", StringComparison.InvariantCultureIgnoreCase) || line.StartsWith("/*", StringComparison.InvariantCultureIgnoreCase);
-                    if (!flag)
+                    bool isComment = line.StartsWith("--", StringComparison.InvariantCultureIgnoreCase) || line.StartsWith("/*", StringComparison.InvariantCultureIgnoreCase);
+                    if (!isComment)
                     {
                         sb.Append(line);
                         sb.Append("\n");
