@@ -134,54 +134,54 @@ namespace Kingdee.BOS.App.Core.PlugInProxy
         /// <summary>
         /// 查询条件的隔离组织是否存在不同
         /// </summary>
-        private bool EqualsIsolationOrg(Context ctx, List<long> list1, List<long> list2)
+        private bool EqualsIsolationOrg(Context ctx, List<long> cachedOrgList, List<long> queryOrgList)
         {
-            List<long> orgList1 = new List<long>();
-            List<long> orgList2 = new List<long>();
+            List<long> cachedOrgIds = new List<long>();
+            List<long> queryOrgIds = new List<long>();
 
             #region 如果两个值都是空的，在查询时是默认看当前组织的数据。
 
-            if (list1 == null
-                || list1.Count == 0)
+            if (cachedOrgList == null
+                || cachedOrgList.Count == 0)
             {
                 // Without a current organization an empty list stays empty and matches only
                 // another empty one.
                 if(ctx.CurrentOrganizationInfo != null)
                 {
-                    orgList1.Add(ctx.CurrentOrganizationInfo.ID);
+                    cachedOrgIds.Add(ctx.CurrentOrganizationInfo.ID);
                 }                
             }
             else
             {
-                orgList1.AddRange(list1);
+                cachedOrgIds.AddRange(cachedOrgList);
             }
 
-            if (list2 == null
-                || list2.Count == 0)
+            if (queryOrgList == null
+                || queryOrgList.Count == 0)
             {
                 if(ctx.CurrentOrganizationInfo != null)
                 {
-                    orgList2.Add(ctx.CurrentOrganizationInfo.ID);
+                    queryOrgIds.Add(ctx.CurrentOrganizationInfo.ID);
                 }               
             }
             else
             {
-                orgList2.AddRange(list2);
+                queryOrgIds.AddRange(queryOrgList);
             }
 
             #endregion
 
-            foreach (var item in orgList1)
+            foreach (var item in cachedOrgIds)
             {
-                if (!orgList2.Contains(item))
+                if (!queryOrgIds.Contains(item))
                 {
                     return false;
                 }
             }
 
-            foreach (var item in orgList2)
+            foreach (var item in queryOrgIds)
             {
-                if (!orgList1.Contains(item))
+                if (!cachedOrgIds.Contains(item))
                 {
                     return false;
                 }
