@@ -50,7 +50,7 @@ namespace Kingdee.BOS.App.Core.Utils
 				// or decimal; a null value here throws and falls back to defValue.
 				if (typeof(T).IsSubclassOf(typeof(ValueType)))
 				{
-					return (T)((object)Convert.ChangeType(value, typeof(T)));
+					return (T)Convert.ChangeType(value, typeof(T));
 				}
 				if (value == null)
 				{
@@ -58,7 +58,7 @@ namespace Kingdee.BOS.App.Core.Utils
 				}
 				// A reference-typed T must match the stored object's type exactly, otherwise the
 				// cast throws and defValue is returned.
-				return (T)((object)value);
+				return (T)value;
 			}
 			catch
 			{
@@ -89,13 +89,13 @@ namespace Kingdee.BOS.App.Core.Utils
 				object value = dynamicProperty.GetValue(dynamicObject);
 				if (typeof(T).IsSubclassOf(typeof(ValueType)))
 				{
-					result = (T)((object)Convert.ChangeType(value, typeof(T)));
+					result = (T)Convert.ChangeType(value, typeof(T));
 				}
 				else
 				{
 					// Unlike the string overload, a null value is returned as null here rather
 					// than replaced by defValue.
-					result = (T)((object)value);
+					result = (T)value;
 				}
 			}
 			catch
