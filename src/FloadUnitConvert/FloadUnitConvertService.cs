@@ -56,7 +56,7 @@ namespace Kingdee.BOS.App.Core.FloadUnitConvert
             if (sourceUnitGroup == targetUnitGroup)//同一个计量单位组里的同样支持浮动换算
             {
                 // ConvertType "1" marks a floating conversion.
-                if (((object)sourceUnitObj["ConvertType"]).ToString() == "1" || ((object)targetUnitObj["ConvertType"]).ToString() == "1")
+                if (sourceUnitObj["ConvertType"].ToString() == "1" || targetUnitObj["ConvertType"].ToString() == "1")
                 {
                     bret = true;
                 }
@@ -76,7 +76,7 @@ namespace Kingdee.BOS.App.Core.FloadUnitConvert
                     // A non-base unit is resolved to its group's base unit by looking up the unit
                     // whose number matches the group's base unit number.
                     var sourceUnitGroupObjs = viewSserceProvider.Load(ctx, new object[] { sourceUnitGroup }, unitGroupMetaData.BusinessInfo.GetDynamicObjectType());
-                    sourceBaseUnitNumber = ((object)sourceUnitGroupObjs[0]["BaseUnitNumber"]).ToString();
+                    sourceBaseUnitNumber = sourceUnitGroupObjs[0]["BaseUnitNumber"].ToString();
                     var parameter = new QueryBuilderParemeter();
                     parameter.BusinessInfo = unitMetaData.BusinessInfo;
                     // Single quotes are doubled before the number is placed in the filter.
@@ -93,7 +93,7 @@ namespace Kingdee.BOS.App.Core.FloadUnitConvert
                 else
                 {
                     var destUnitgroupObjs = viewSserceProvider.Load(ctx, new object[] { targetUnitGroup }, unitGroupMetaData.BusinessInfo.GetDynamicObjectType());
-                    destBaseUnitNumber = ((object)destUnitgroupObjs[0]["BaseUnitNumber"]).ToString();
+                    destBaseUnitNumber = destUnitgroupObjs[0]["BaseUnitNumber"].ToString();
                     var parameter = new QueryBuilderParemeter();
                     parameter.BusinessInfo = unitMetaData.BusinessInfo;
                     parameter.FilterClauseWihtKey = string.Format("FNUMBER = '{0}'", destBaseUnitNumber.Replace("'", "''"));
@@ -104,19 +104,19 @@ namespace Kingdee.BOS.App.Core.FloadUnitConvert
                 //----------------查询当前物料下，基本计量单位与源计量单位和目标计量单位的换算关系----------------
                 var metaData = serviceProvider.Load(ctx, "BD_MATERIALUNITCONVERT", true) as FormMetadata;
 
-                var parameter1 = new QueryBuilderParemeter();
-                parameter1.BusinessInfo = metaData.BusinessInfo;
+                var convertParameter = new QueryBuilderParemeter();
+                convertParameter.BusinessInfo = metaData.BusinessInfo;
                 // Either direction counts, so a base-A to base-B row matches as well as a base-B
                 // to base-A row. For example, material 10 with base units 1 and 2 matches a row
                 // with current 2 and destination 1.
-                parameter1.FilterClauseWihtKey = string.Format("FMATERIALID = {0} and ((FCURRENTUNITID = {1} and FDESTUNITID = {2}) or (FCURRENTUNITID = {2} and FDESTUNITID = {1}))",
+                convertParameter.FilterClauseWihtKey = string.Format("FMATERIALID = {0} and ((FCURRENTUNITID = {1} and FDESTUNITID = {2}) or (FCURRENTUNITID = {2} and FDESTUNITID = {1}))",
                     materialId,
                     baseUnitId,
                     destUnitId);
 
-                var objs1 = viewSserceProvider.Load(ctx, metaData.BusinessInfo.GetDynamicObjectType(), parameter1);
+                var convertRows = viewSserceProvider.Load(ctx, metaData.BusinessInfo.GetDynamicObjectType(), convertParameter);
                 // Only the first matching row is examined.
-                if (objs1 != null && objs1.Length > 0 && ((object)objs1[0]["ConvertType"]).ToString() == "1")
+                if (convertRows != null && convertRows.Length > 0 && convertRows[0]["ConvertType"].ToString() == "1")
                 {
                     bret = true;
                 }
