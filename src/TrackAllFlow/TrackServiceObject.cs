@@ -687,9 +687,9 @@ namespace Kingdee.BOS.App.Core.TrackAllFlow
             else
             {
                 string parameterName = "@FID";
-                string string1 = Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(count, parameterName, 1, false);
-                filter = $" EXISTS ( {string1} WHERE b.FID = {fldName} ))";
-                parameter = new SqlParam(parameterName, KDDbType.udt_inttable, (object)entryIds);
+                string cardinalitySql = Kingdee.BOS.Util.StringUtils.GetSqlWithCardinality(count, parameterName, 1, false);
+                filter = $" EXISTS ( {cardinalitySql} WHERE b.FID = {fldName} ))";
+                parameter = new SqlParam(parameterName, KDDbType.udt_inttable, entryIds);
             }
             return Tuple.Create(filter, parameter);
         }
