@@ -36,16 +36,14 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
                 BeginNetworkCtrl(request, repository);
                 return;
             }
-            BFNetworkCtrlObject[] array = repository.GetNetworkCtrlObjs(ids.ToArray());
+            BFNetworkCtrlObject[] heldObjects = repository.GetNetworkCtrlObjs(ids.ToArray());
             // Rows held by this same request id do not count as a conflict, so a request that
             // already holds its locks passes through.
-            bool flag = array.Any(t => !StringUtils.EqualsIgnoreCase(t.RequstId, request.RequstId));
-            if (flag)
+            if (heldObjects.Any(t => !StringUtils.EqualsIgnoreCase(t.RequstId, request.RequstId)))
             {
-                bool flag2 = TryBeginNetworkCtrlAgain(ctx, request, repository);
-                if (!flag2)
+                if (!TryBeginNetworkCtrlAgain(ctx, request, repository))
                 {
-                    string networkCtrlMessage = GetNetworkCtrlMessage(wbectx, array);
+                    string networkCtrlMessage = GetNetworkCtrlMessage(wbectx, heldObjects);
                     throw new KDNetCtrlConflictException(networkCtrlMessage);
                 }
             }
@@ -57,12 +55,12 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
         /// </summary>
         public bool CommitNetworkCtrl(Context ctx, BFNetworkCtrlRequest requst)
         {
-            string[] array = (from t in requst.NetworkCtrlResults
+            string[] netCtrlIds = (from t in requst.NetworkCtrlResults
                               select t.NetCtrlID).Distinct().ToArray();
-            if (array.Length > 0)
+            if (netCtrlIds.Length > 0)
             {
                 BFNetworkCtrlObjRepository repository = new BFNetworkCtrlObjRepository(ctx);
-                repository.Delete(array);
+                repository.Delete(netCtrlIds);
             }
             return true;
         }
@@ -203,7 +201,7 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
         /// </summary>
         private bool TryBeginNetworkCtrlAgain(Context ctx, BFNetworkCtrlRequest requst, BFNetworkCtrlObjRepository repository)
         {
-            int num = 0;
+            int pollCount = 0;
             List<string> networkCtrlIds = null;
             do
             {
@@ -214,8 +212,8 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
                     BeginNetworkCtrl(requst, repository);
                     return true;
                 }
-                num++;
-            } while (num < 5);
+                pollCount++;
+            } while (pollCount < 5);
             return false;
         }
         /// <summary>
