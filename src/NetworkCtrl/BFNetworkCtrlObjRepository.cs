@@ -66,15 +66,13 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
         public BFNetworkCtrlObject[] GetNetworkCtrlObjs(string filter)
         {
             IList list = _dataManager.Select(filter);
-            BFNetworkCtrlObject[] array = DataManagerUtils.ToArray<BFNetworkCtrlObject>(list);
-            return array;
+            return DataManagerUtils.ToArray<BFNetworkCtrlObject>(list);
         }
 
         public BFNetworkCtrlObject[] GetNetworkCtrlObjs(object[] ids)
         {
             IList list = _dataManager.Select(ids);
-            BFNetworkCtrlObject[] array = DataManagerUtils.ToArray<BFNetworkCtrlObject>(list);
-            return array;
+            return DataManagerUtils.ToArray<BFNetworkCtrlObject>(list);
         }
         private static readonly IDataEntityType NETWORKCTRLOBJ = OrmUtils.GetDataEntityType(typeof(BFNetworkCtrlObject));
         private IDataManager _dataManager;
