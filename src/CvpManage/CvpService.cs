@@ -167,12 +167,12 @@ namespace Kingdee.BOS.App.Core.CvpManage
                 {
                     // 生成根密钥
                     string strKey = Guid.NewGuid().ToString().Replace("-", "").Substring(0, 10);
-                    string str;
-                    if (!CreateCvpPartFile(CvpUtils.CvpMode1Wapper(strKey, kitsfkey, null), out str))
+                    string shortFileName;
+                    if (!CreateCvpPartFile(CvpUtils.CvpMode1Wapper(strKey, kitsfkey, null), out shortFileName))
                     {
                         throw new KDException("SaveCvpInfo", "创建分段密钥文件失败");
                     }
-                    jsonArray.Add(str);
+                    jsonArray.Add(shortFileName);
                     tempRoot += strKey;
                 }
                 tempRoot += CvpUtils.DeserializeFromBase64<string>("AAEAAAD/////AQAAAAAAAAAGAQAAAAw5ZmMzYWZmYmE0ODUL");
@@ -431,7 +431,7 @@ namespace Kingdee.BOS.App.Core.CvpManage
 
             List<CvpWhiteListItem> tempIsUsedFields = new List<CvpWhiteListItem>();
 
-            int num = 0;
+            int deletedCount = 0;
             foreach (var item in para.Items)
             {
                 var oldItem = whiteListView.Items.FirstOrDefault(a => a.Id.EqualsIgnoreCase(item.Id));
@@ -455,13 +455,13 @@ namespace Kingdee.BOS.App.Core.CvpManage
 
 
                 sqlObjs.Add(new SqlObject(deleteSql, new SqlParam("@FID", KDDbType.AnsiString, item.Id)));
-                num++;
+                deletedCount++;
             }
 
             DBUtils.ExecuteBatch(ctx, sqlObjs);
-            result.Message = string.Format(ResManager.LoadKDString("成功删除{0}条数据,失败{1}条", "0151515155404000022095"), num, para.Items.Count - num);
+            result.Message = string.Format(ResManager.LoadKDString("成功删除{0}条数据,失败{1}条", "0151515155404000022095"), deletedCount, para.Items.Count - deletedCount);
             result.Success = true;
-            if(num!= para.Items.Count)
+            if(deletedCount!= para.Items.Count)
             {
                 result.Message += ResManager.LoadKDString(",失败原因：", "0151515155404000022096");
                 if (tempSysPreFields.Count > 0)
@@ -473,7 +473,7 @@ namespace Kingdee.BOS.App.Core.CvpManage
                     result.Message += ResManager.LoadKDString("已启用不能删除：", "0151515155404000022098") + string.Join(",", tempIsUsedFields.Select(a => a.FieldCaption));
                 }
             }
-            result.Success = num > 0;
+            result.Success = deletedCount > 0;
             result.Message = result.Message.TrimEnd(new char[] { ',' });
             return result;
         }
@@ -1159,9 +1159,9 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 if (isCreate)
                 {
                     // 生成表名
-                    int num = 100;
+                    int triesLeft = 100;
                     bool firstTime = true;
-                    while (num-- > 0)
+                    while (triesLeft-- > 0)
                     {
                         if (!firstTime || tableName.IsNullOrEmptyOrWhiteSpace())
                         {
@@ -1173,7 +1173,7 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                         }
                         firstTime = false;
                     }
-                    if (num <= 0)
+                    if (triesLeft <= 0)
                     {
                         continue;
                     }
