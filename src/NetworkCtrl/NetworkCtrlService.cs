@@ -369,12 +369,12 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
                 // Any record held by another context marks the whole call as a conflict. The loop
                 // stops there, so description updates for the caller's own records after that
                 // point are skipped.
-                bool flag = false;
+                bool hasConflict = false;
                 foreach (var info in mInfos)
                 {
                     if (info.Token != ctx.ContextId)//非当前用户的
                     {
-                        flag = true;
+                        hasConflict = true;
                         break;
                     }
                     else // 当前用户的，考虑参数更新的情况
@@ -396,7 +396,7 @@ namespace Kingdee.BOS.App.Core.NetworkCtrl
                     var reposit = new NetWorkCtrlMInfoRepository(ctx);
                     reposit.Update(us.ToArray());
                 }
-                if (flag)
+                if (hasConflict)
                 {
                     result.StartSuccess = false;
                     result.ConflictUserName = GetConflictUserName(ctx, mInfos);
