@@ -174,11 +174,10 @@ namespace Kingdee.BOS.App.Core.K3BD
 
         private static string GetProdInstCode(Context ctx)
         {
-            System.Boolean flag;
+            bool isPublicCloud;
             ProductModelContainer productModel = ProductModelContainerFactory.TryGetCurrent(ctx);
-            flag = productModel.KDProduct.IsPublicCloud;
-            var prod_inst_code = productModel.KDProduct.K3CloudProductInstanceID;
-            return prod_inst_code;
+            isPublicCloud = productModel.KDProduct.IsPublicCloud;
+            return productModel.KDProduct.K3CloudProductInstanceID;
         }
 
         /// <summary>
