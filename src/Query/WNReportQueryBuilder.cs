@@ -125,7 +125,7 @@ namespace Kingdee.BOS.App.Core.Query
                         // 单据状态特殊处理
                         var billstatusField = field as BillStatusField;
                         var valuesql = new StringBuilder();
-                        foreach (StatusItem item2 in billstatusField.StatusItems)
+                        foreach (StatusItem statusItem in billstatusField.StatusItems)
                         {
                             if (valuesql.Length > 0)
                             {
@@ -134,7 +134,7 @@ namespace Kingdee.BOS.App.Core.Query
                             // Single quotes are doubled so that a name such as O'Neil becomes
                             // 'O''Neil' and stays one SQL literal. The rows are joined with UNION
                             // into an inline table of value and name pairs.
-                            valuesql.Append(" SELECT ").Append("'").Append(Convert.ToString(item2.StatusValue).Replace("'", "''")).Append("' As StatusValue,'").Append(item2.StatusName.ToString().Replace("'", "''")).Append("' As StatusName ");
+                            valuesql.Append(" SELECT ").Append("'").Append(Convert.ToString(statusItem.StatusValue).Replace("'", "''")).Append("' As StatusValue,'").Append(statusItem.StatusName.ToString().Replace("'", "''")).Append("' As StatusName ");
                         }
                         var fieldKey = RegisterProperty(item);
                         // Aliases are numbered by the current count, such as tBS0 and tBS1, so
