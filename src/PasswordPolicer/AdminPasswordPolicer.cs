@@ -37,10 +37,10 @@ namespace Kingdee.BOS.App.Core.PasswordPolicer
                 // counts as valid.
                 try
                 {
-                    ResultInfo info2 = policer.VerifyPassword(ctx, password);
-                    if (!info2.Successful)
+                    ResultInfo policyResult = policer.VerifyPassword(ctx, password);
+                    if (!policyResult.Successful)
                     {
-                        info.Message = info2.Message;
+                        info.Message = policyResult.Message;
                         info.Successful = false;
                         return info;
                     }
@@ -95,15 +95,15 @@ namespace Kingdee.BOS.App.Core.PasswordPolicer
                 return info;
             }
             PasswordPolicerFactory factory = new PasswordPolicerFactory();
-            IPasswordPolicer policer = factory.Create(PasswordPolicerType.LengthRequired);
-            if (policer != null)
+            IPasswordPolicer lengthPolicer = factory.Create(PasswordPolicerType.LengthRequired);
+            if (lengthPolicer != null)
             {
                 try
                 {
-                    ResultInfo info2 = policer.VerifyPassword(ctx, password);
-                    if (!info2.Successful)
+                    ResultInfo policyResult = lengthPolicer.VerifyPassword(ctx, password);
+                    if (!policyResult.Successful)
                     {
-                        info.Message = info2.Message;
+                        info.Message = policyResult.Message;
                         info.Successful = false;
                         return info;
                     }
@@ -113,22 +113,22 @@ namespace Kingdee.BOS.App.Core.PasswordPolicer
                     Logger.Error("BAS", "the admin user psd verify lenght is error.", exception);
                 }
             }
-            IPasswordPolicer policer2 = factory.Create(PasswordPolicerType.Normal);
-            if (policer2 != null)
+            IPasswordPolicer normalPolicer = factory.Create(PasswordPolicerType.Normal);
+            if (normalPolicer != null)
             {
                 try
                 {
-                    ResultInfo info3 = policer2.VerifyPassword(ctx, password);
-                    if (!info3.Successful)
+                    ResultInfo policyResult = normalPolicer.VerifyPassword(ctx, password);
+                    if (!policyResult.Successful)
                     {
-                        info.Message = info3.Message;
+                        info.Message = policyResult.Message;
                         info.Successful = false;
                         return info;
                     }
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Logger.Error("BAS", "the admin user psd verify charact is error.", exception2);
+                    Logger.Error("BAS", "the admin user psd verify charact is error.", exception);
                 }
             }
             return info;
