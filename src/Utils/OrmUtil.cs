@@ -33,11 +33,11 @@ namespace Kingdee.BOS.App.Core.Utils
 				DynamicProperty dynamicProperty = null;
 				// Property names are matched ignoring case, so "FName" and "fname" find the same
 				// property; the first match wins.
-				foreach (DynamicProperty dynamicProperty2 in dynamicObject.DynamicObjectType.Properties)
+				foreach (DynamicProperty property in dynamicObject.DynamicObjectType.Properties)
 				{
-					if (dynamicProperty2.Name.Equals(propertyName, StringComparison.InvariantCultureIgnoreCase))
+					if (property.Name.Equals(propertyName, StringComparison.InvariantCultureIgnoreCase))
 					{
-						dynamicProperty = dynamicProperty2;
+						dynamicProperty = property;
 						break;
 					}
 				}
@@ -112,11 +112,11 @@ namespace Kingdee.BOS.App.Core.Utils
 		{
 			// An unknown property name is ignored silently: nothing is set and no error is raised.
 			DynamicProperty dynamicProperty = null;
-			foreach (DynamicProperty dynamicProperty2 in dynamicObject.DynamicObjectType.Properties)
+			foreach (DynamicProperty property in dynamicObject.DynamicObjectType.Properties)
 			{
-				if (dynamicProperty2.Name.Equals(propertyName, StringComparison.InvariantCultureIgnoreCase))
+				if (property.Name.Equals(propertyName, StringComparison.InvariantCultureIgnoreCase))
 				{
-					dynamicProperty = dynamicProperty2;
+					dynamicProperty = property;
 					break;
 				}
 			}
@@ -131,8 +131,7 @@ namespace Kingdee.BOS.App.Core.Utils
 		/// </summary>
 		public static DynamicObject DeserializeFromString(Context ctx, string formid, string xml)
 		{
-			BusinessInfo businessInfo = OrmUtil.GetBusinessInfo(ctx, formid);
-			return OrmUtil.DeserializeFromString(businessInfo, xml);
+			return OrmUtil.DeserializeFromString(OrmUtil.GetBusinessInfo(ctx, formid), xml);
 		}
 
 		/// <summary>
@@ -143,8 +142,7 @@ namespace Kingdee.BOS.App.Core.Utils
 			IMetaDataService metaDataService = new MetaDataService();
 			// The loaded metadata is cast to FormMetadata, so a formid that loads other metadata
 			// throws InvalidCastException.
-			BusinessInfo businessInfo = ((FormMetadata)metaDataService.Load(ctx, formid, true)).BusinessInfo;
-			return businessInfo;
+			return ((FormMetadata)metaDataService.Load(ctx, formid, true)).BusinessInfo;
 		}
 
 		/// <summary>
@@ -171,8 +169,7 @@ namespace Kingdee.BOS.App.Core.Utils
 			QueryService queryService = new QueryService();
 			QueryBuilderParemeter queryBuilderParemeter = QueryUtil.BuilderQueryParam(pkName, lstPkId, lstFieldKey);
 			queryBuilderParemeter.FormId = formId;
-			DynamicObjectCollection dynamicObjectCollection = queryService.GetDynamicObjectCollection(ctx, queryBuilderParemeter, null);
-			return dynamicObjectCollection;
+			return queryService.GetDynamicObjectCollection(ctx, queryBuilderParemeter, null);
 		}
 	}
 }
