@@ -66,8 +66,8 @@ namespace Kingdee.BOS.App.Core.Utils
             foreach (DynamicObject dynamicObject in parentDatas)
             {
                 DynamicObjectCollection entityValue = DevReportUtils.GetEntityValue(entity, dynamicObject);
-                if (entityValue != null && ((Collection<DynamicObject>)entityValue).Count > 0)
-                    dynamicObjectList.AddRange((IEnumerable<DynamicObject>)entityValue);
+                if (entityValue != null && entityValue.Count > 0)
+                    dynamicObjectList.AddRange(entityValue);
             }
             return dynamicObjectList;
         }
@@ -100,9 +100,9 @@ namespace Kingdee.BOS.App.Core.Utils
                 {
                     BasePropertyField basePropertyField = (BasePropertyField)field;
                     object displayValue = null;
-                    if (((Field)basePropertyField).ControlField is BaseDataField controlField)
+                    if (basePropertyField.ControlField is BaseDataField controlField)
                     {
-                        DynamicObject fieldValue = ((Field)controlField).GetFieldValue(obj) as DynamicObject;
+                        DynamicObject fieldValue = controlField.GetFieldValue(obj) as DynamicObject;
                         if (fieldValue != null && basePropertyField.SrcDisplayFieldName != null)
                         {
                             displayValue = controlField.GetRefPropertyValue2(fieldValue, basePropertyField.SrcDisplayFieldName);
@@ -132,13 +132,13 @@ namespace Kingdee.BOS.App.Core.Utils
         public static List<Entity> GetEntityChain(SubEntryEntity subEntryEntity)
         {
             List<Entity> entityList = new List<Entity>();
-            entityList.Add((Entity)subEntryEntity);
+            entityList.Add(subEntryEntity);
             EntryEntity parentEntity = subEntryEntity.ParentEntity;
-            entityList.Add((Entity)parentEntity);
+            entityList.Add(parentEntity);
             while (parentEntity is SubEntryEntity parentSubEntry)
             {
                 parentEntity = parentSubEntry.ParentEntity;
-                entityList.Add((Entity)parentEntity);
+                entityList.Add(parentEntity);
             }
             entityList.Reverse();
             return entityList;
@@ -146,7 +146,7 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static string GetEntityBindingPath(Entity entity, BusinessInfo billBusiInfo)
         {
-            Entity headEntity = ((IEnumerable<Entity>)billBusiInfo.Entrys).FirstOrDefault((Func<Entity, bool>)(e => e is HeadEntity));
+            Entity headEntity = billBusiInfo.Entrys.FirstOrDefault((Func<Entity, bool>)(e => e is HeadEntity));
             if (headEntity == null)
                 return null;
             if (entity is HeadEntity)
@@ -173,13 +173,13 @@ namespace Kingdee.BOS.App.Core.Utils
         {
             if (billData == null)
                 return null;
-            return ((IEnumerable<DynamicObject>)((IEnumerable<DynamicObject>)((IEnumerable<DynamicObject>)DevReportUtils.GetEntityDatas(((Field)bdField).Entity, billData).Select<DynamicObject, DynamicObject>((Func<DynamicObject, DynamicObject>)(e => DevReportUtils.GetFieldValue((Field)bdField, e) as DynamicObject)).Where<DynamicObject>((Func<DynamicObject, bool>)(e => e != null)).DistinctBy<DynamicObject, object>((Func<DynamicObject, object>)(e => e[0]))))).ToList<DynamicObject>();
+            return DevReportUtils.GetEntityDatas(bdField.Entity, billData).Select<DynamicObject, DynamicObject>((Func<DynamicObject, DynamicObject>)(e => DevReportUtils.GetFieldValue(bdField, e) as DynamicObject)).Where<DynamicObject>((Func<DynamicObject, bool>)(e => e != null)).DistinctBy<DynamicObject, object>((Func<DynamicObject, object>)(e => e[0])).ToList<DynamicObject>();
         }
 
         public static List<DynamicObject> GetFullBdDatas(List<object> lstPK, BusinessDataReader reader, BusinessInfo bdBusinessInfo)
         {
             List<DynamicObject> dynamicObjectList = new List<DynamicObject>();
-            Dictionary<string, DynamicObject> bdDatasByPk = reader.Load(((IEnumerable<object>)lstPK.Where<object>((Func<object, bool>)(p => p != null)).DistinctBy<object, string>((Func<object, string>)(p => p.ToString()))).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>((Func<DynamicObject, string>)(d => d[0].ToString()));
+            Dictionary<string, DynamicObject> bdDatasByPk = reader.Load(lstPK.Where<object>((Func<object, bool>)(p => p != null)).DistinctBy<object, string>((Func<object, string>)(p => p.ToString())).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>((Func<DynamicObject, string>)(d => d[0].ToString()));
             foreach (object p in lstPK)
             {
                 if (p == null)
@@ -249,10 +249,10 @@ namespace Kingdee.BOS.App.Core.Utils
             if (!dickey2FieldName.ContainsKey(bdField.Key))
                 dickey2FieldName.Add(bdField.Key, bdField.Key);
             if (!dicFieldType.ContainsKey(bdField.Key))
-                dicFieldType.Add(bdField.Key, FormDBUtils.GetDatatableFieldType((Field)bdField));
+                dicFieldType.Add(bdField.Key, FormDBUtils.GetDatatableFieldType(bdField));
             if (!noFieldDatas && !dicFieldValue.ContainsKey(bdField.Key))
             {
-                List<object> objectList = ((IEnumerable<DynamicObject>)bdDatas).Select<DynamicObject, object>((Func<DynamicObject, object>)(b => b == null ? null : b[0])).ToList<object>();
+                List<object> objectList = bdDatas.Select<DynamicObject, object>((Func<DynamicObject, object>)(b => b == null ? null : b[0])).ToList<object>();
                 dicFieldValue.Add(bdField.Key, objectList);
             }
             if (!queryInfo.SelectRefFieldsMap.ContainsKey(bdField.Key))
@@ -286,7 +286,7 @@ namespace Kingdee.BOS.App.Core.Utils
                         else
                             type = FormDBUtils.GetDatatableFieldType(selectField.FieldType);
                         if (StringUtils.EqualsIgnoreCase(lastKey, bdField.LookUpObject.MasterIdFieldName))
-                            type = FormDBUtils.GetDatatableFieldType((Field)bdField);
+                            type = FormDBUtils.GetDatatableFieldType(bdField);
                         dicFieldType.Add(columnName, type);
                     }
                     List<object> objectList = new List<object>();
@@ -328,7 +328,7 @@ namespace Kingdee.BOS.App.Core.Utils
             {
                 List<object> objectList = new List<object>();
                 JSONArray jsonArray = null;
-                List<Field> flexFields = ((IEnumerable<Field>)flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>((Func<Field, int>)(p => p.Tabindex))).ToList<Field>();
+                List<Field> flexFields = flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>((Func<Field, int>)(p => p.Tabindex)).ToList<Field>();
                 foreach (object fieldData in fieldDatas)
                 {
                     if (fieldData != null)
@@ -455,7 +455,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 dicFieldType.Add(largeTextField.Key, typeof(string));
             if (!noFieldDatas && !dicFieldValue.ContainsKey(largeTextField.Key))
             {
-                List<object> objectList = ((IEnumerable<object>)fieldDatas).Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item1)).ToList<object>();
+                List<object> objectList = fieldDatas.Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item1)).ToList<object>();
                 dicFieldValue.Add(largeTextField.Key, objectList);
             }
             if (!dicKey2Caption.ContainsKey(largeTextField.TagFieldName))
@@ -466,7 +466,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 dicFieldType.Add(largeTextField.TagFieldName, typeof(string));
             if (noFieldDatas || dicFieldValue.ContainsKey(largeTextField.TagFieldName))
                 return;
-            List<object> tagValues = ((IEnumerable<object>)fieldDatas).Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item2)).ToList<object>();
+            List<object> tagValues = fieldDatas.Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item2)).ToList<object>();
             List<object> tagTexts = new List<object>();
             foreach (object tagValue in tagValues)
             {
@@ -570,8 +570,8 @@ namespace Kingdee.BOS.App.Core.Utils
                     if (ctrlField.Entity is SubHeadEntity)
                     {
                         DynamicObjectCollection entityValue = DevReportUtils.GetEntityValue(ctrlField.Entity, billData);
-                        if (entityValue != null && ((Collection<DynamicObject>)entityValue).Count > 0)
-                            return DevReportUtils.GetFieldValue(ctrlField, ((Collection<DynamicObject>)entityValue)[0]);
+                        if (entityValue != null && entityValue.Count > 0)
+                            return DevReportUtils.GetFieldValue(ctrlField, entityValue[0]);
                     }
                     else if (currentEntity is SubEntryEntity subEntryEntity)
                     {
@@ -581,7 +581,7 @@ namespace Kingdee.BOS.App.Core.Utils
                         {
                             if (StringUtils.EqualsIgnoreCase(entityChain[index].Id, ctrlField.Entity.Id))
                                 return DevReportUtils.GetFieldValue(ctrlField, fieldValue);
-                            fieldValue = ((DataEntityBase)fieldValue).Parent as DynamicObject;
+                            fieldValue = fieldValue.Parent as DynamicObject;
                             if (fieldValue == null)
                                 break;
                         }
@@ -688,7 +688,7 @@ namespace Kingdee.BOS.App.Core.Utils
 
         private static string GetLastKey(string fullKey)
         {
-            return ((IEnumerable<string>)fullKey.Split('.')).LastOrDefault<string>();
+            return fullKey.Split('.').LastOrDefault<string>();
         }
     }
 }
