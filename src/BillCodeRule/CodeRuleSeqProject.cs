@@ -1576,7 +1576,7 @@ namespace Kingdee.BOS.App.Core.BillCodeRule
                 }
 
                 // 视图单据类型字段单独处理
-                if (Businessinfo.GetForm().ElementType == 100)
+                if (Businessinfo.GetForm().ElementType == ElementTypes.ELEMENT_TYPE_BILLFORM)
                 {
                     var refBillFld =
                         Businessinfo.GetFieldList()

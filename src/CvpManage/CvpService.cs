@@ -1468,14 +1468,14 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 batchSQL.Add(new SqlObject(sql, new List<SqlParam>()));
 
                 //写入物理单据头单据主键到当前数据库表中
-                if (entity.ElementType == 34)
+                if (entity.ElementType == MetaDataType.Head)
                 {
                     sql = string.Format("ALTER TABLE {0} ADD {1} " + strPkType + " NOT NULL;", langTableName, form.PkFieldName);
                     batchSQL.Add(new SqlObject(sql, new List<SqlParam>()));
                 }
 
                 //写入物理列单据体行主键到当前数据库
-                if (entity.ElementType != 34 && !String.IsNullOrEmpty(entity.EntryPkFieldName))
+                if (entity.ElementType != MetaDataType.Head && !String.IsNullOrEmpty(entity.EntryPkFieldName))
                 {
                     sql = string.Format("ALTER TABLE {0} ADD {1} " + strPkType + " NOT NULL;", langTableName, entity.EntryPkFieldName);
                     batchSQL.Add(new SqlObject(sql, new List<SqlParam>()));
@@ -1488,7 +1488,7 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 //单据体主键
 
                 string fldPkId1 = String.Empty;
-                if (entity.ElementType == 34)
+                if (entity.ElementType == MetaDataType.Head)
                 {
                     fldPkId1 = form.PkFieldName;
                 }
@@ -1520,14 +1520,14 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
                 }
 
                 //写入物理单据头单据行主键到当前数据库表中
-                if (entity.ElementType == 34 && !ExistsFieldInTableSchema(oldTableSchema, form.PkFieldName))
+                if (entity.ElementType == MetaDataType.Head && !ExistsFieldInTableSchema(oldTableSchema, form.PkFieldName))
                 {
                     sql = string.Format("ALTER TABLE {0} ADD {1} " + strPkType + " NOT NULL;", langTableName, form.PkFieldName);
                     batchSQL.Add(new SqlObject(sql, new List<SqlParam>()));
                 }
 
                 //写入物理列单据体行主键到当前数据库
-                if (entity.ElementType != 34 && !ExistsFieldInTableSchema(oldTableSchema, entity.EntryPkFieldName))
+                if (entity.ElementType != MetaDataType.Head && !ExistsFieldInTableSchema(oldTableSchema, entity.EntryPkFieldName))
                 {
                     sql = string.Format("ALTER TABLE {0} ADD {1} " + strPkType + " NOT NULL;", langTableName, entity.EntryPkFieldName);
                     batchSQL.Add(new SqlObject(sql, new List<SqlParam>()));

@@ -572,7 +572,7 @@ namespace Kingdee.BOS.App.Core.Query
         /// <param name="ANDKey"></param>
         private void BuildSQLWhereIsShowApproved(ref StringBuilder sqlbuilder, ref string ANDKey)
         {
-            if (this.QueryInfo.Businessinfo.GetForm().ElementType == 400
+            if (this.QueryInfo.Businessinfo.GetForm().ElementType == ElementTypes.ELEMENT_TYPE_BASEFORM
                  && Para.IsShowApproved)
             {
                 Field status = this.QueryInfo.Businessinfo.GetBillStatusField();
@@ -593,7 +593,7 @@ namespace Kingdee.BOS.App.Core.Query
         /// <param name="ANDKey"></param>
         private void BuildSQLWhereIsShowUsed(ref StringBuilder sqlbuilder, ref string ANDKey)
         {
-            if (this.QueryInfo.Businessinfo.GetForm().ElementType == 400
+            if (this.QueryInfo.Businessinfo.GetForm().ElementType == ElementTypes.ELEMENT_TYPE_BASEFORM
                 && Para.IsShowUsed)
             {
                 Field forbidStatus = this.QueryInfo.Businessinfo.GetField("FFORBIDSTATUS");
@@ -615,7 +615,7 @@ namespace Kingdee.BOS.App.Core.Query
         /// <returns></returns>
         public string BuildSQLIsShowUsedForLook(string ANDKEY = " AND ")
         {
-            if (this.QueryInfo.Businessinfo.GetForm().ElementType == 400
+            if (this.QueryInfo.Businessinfo.GetForm().ElementType == ElementTypes.ELEMENT_TYPE_BASEFORM
                 && Para.IsShowUsed)
             {
                 Field forbidStatus = this.QueryInfo.Businessinfo.GetField("FFORBIDSTATUS");
