@@ -169,22 +169,22 @@ namespace Kingdee.BOS.App.Core.Warn
 					{
 						WarnMessageReceiverService warnMessageReceiverService = new WarnMessageReceiverService();
 						UserMemberReceiverCollection userMemberReceiverCollection = warnMessageReceiverService.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
-						int count = userMemberReceiverCollection.UserMembers.Count;
+						int receiverCount = userMemberReceiverCollection.UserMembers.Count;
 						// Default cap, used only when no send rule is configured.
-						int num = 10000;
+						int totalResultMaxNum = 10000;
 						if (parsingContext.WarnMessage.MessageSetting != null && parsingContext.WarnMessage.MessageSetting.SendMessageRule != null)
 						{
-							num = parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
+							totalResultMaxNum = parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
 						}
 						warnParseRunResult.Message = ResManager.LoadKDString("方案执行失败！", "002002030033050", SubSystemType.BASE, new object[0]);
 						// Worked example: 50 receivers with 300 messages each gives 15000, which
 						// is shown against a cap of 10000.
 						warnParseRunResult.Message += string.Format(ResManager.LoadKDString("\n原因：监控消息总条数超出了上限{0}（当前接收人有{1}个，每人有{2}条监控消息，消息总数{3}条）", "002002030033051", SubSystemType.BASE, new object[0]), new object[]
 						{
-							num,
-							count,
+							totalResultMaxNum,
+							receiverCount,
 							parsingContext.WarnMessage.WarnResulCount,
-							count * parsingContext.WarnMessage.WarnResulCount
+							receiverCount * parsingContext.WarnMessage.WarnResulCount
 						});
 						warnParseRunResult.Message += ResManager.LoadKDString("\n建议：调整监控方案的监控条件缩减监控的数据范围或减少接收人", "002002030033052", SubSystemType.BASE, new object[0]);
 					}
@@ -212,16 +212,16 @@ namespace Kingdee.BOS.App.Core.Warn
 					ex.StackTrace
 				});
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				warnParseRunResult.ExecuteStatus = WarnEnums.ExecuteStatus.SchduleDataError;
-				if (!new ExceptionProcessor().TryParseException(ex2, warnParseRunResult))
+				if (!new ExceptionProcessor().TryParseException(ex, warnParseRunResult))
 				{
 					warnParseRunResult.MessageCode = "BAS_YWJK_SOLUTION_RUN_ERROR";
 					warnParseRunResult.Message = ResManager.LoadKDString("业务监控执行失败：方案执行未知异常", "002002030031893", SubSystemType.BASE, new object[0]);
 					warnParseRunResult.Message_L = WarnParserHelper.LoadAllLanguageValue(this.Context, "业务监控执行失败：方案执行未知异常", "002002030031893");
 				}
-				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex2);
+				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex);
 			}
 			finally
 			{
@@ -245,21 +245,21 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					int totalResultMaxNum = parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
 					int warnResulCount = parsingContext.WarnMessage.WarnResulCount;
-					WarnMessageReceiverService warnMessageReceiverService2 = new WarnMessageReceiverService();
-					UserMemberReceiverCollection userMemberReceiverCollection2 = warnMessageReceiverService2.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
-					int count2 = userMemberReceiverCollection2.UserMembers.Count;
+					WarnMessageReceiverService warnMessageReceiverService = new WarnMessageReceiverService();
+					UserMemberReceiverCollection userMemberReceiverCollection = warnMessageReceiverService.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
+					int receiverCount = userMemberReceiverCollection.UserMembers.Count;
 					// This is the same per-user count times user count product that
 					// ParseCreateMessage checks against TotalResultMaxNum.
-					int num2 = warnResulCount * count2;
-					if (warnParseRunResult.IsSuccessful && totalResultMaxNum < num2 && parsingContext.IsHistorySolution)
+					int totalMessageCount = warnResulCount * receiverCount;
+					if (warnParseRunResult.IsSuccessful && totalResultMaxNum < totalMessageCount && parsingContext.IsHistorySolution)
 					{
 						warnParseRunResult.Message = ResManager.LoadKDString("方案执行成功!", "002002030033053", SubSystemType.BASE, new object[0]);
 						warnParseRunResult.Message += string.Format(ResManager.LoadKDString("\n提醒：监控消息总条数超出了上限{0}（当前接收人有{1}个，每人有{2}条监控消息，消息总数{3}条）", "002002030033054", SubSystemType.BASE, new object[0]), new object[]
 						{
 							totalResultMaxNum,
-							count2,
+							receiverCount,
 							warnResulCount,
-							num2
+							totalMessageCount
 						});
 						warnParseRunResult.Message += ResManager.LoadKDString("\n建议：监控方案设置不合理，建议调整监控方案的监控条件或接收人", "002002030033055", SubSystemType.BASE, new object[0]);
 					}
@@ -353,16 +353,16 @@ namespace Kingdee.BOS.App.Core.Warn
 					ex.StackTrace
 				});
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				warnParseRunResult.ExecuteStatus = WarnEnums.ExecuteStatus.SchduleDataError;
-				if (!new ExceptionProcessor().TryParseException(ex2, warnParseRunResult))
+				if (!new ExceptionProcessor().TryParseException(ex, warnParseRunResult))
 				{
 					warnParseRunResult.MessageCode = "BAS_YWJK_SOLUTION_RUN_ERROR";
 					warnParseRunResult.Message = ResManager.LoadKDString("业务监控启用失败：方案启用未知异常", "002002030033157", SubSystemType.BASE, new object[0]);
 					warnParseRunResult.Message_L = WarnParserHelper.LoadAllLanguageValue(this.Context, "业务监控启用失败：方案启用未知异常", "002002030033157");
 				}
-				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex2);
+				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex);
 			}
 			finally
 			{
@@ -385,10 +385,10 @@ namespace Kingdee.BOS.App.Core.Warn
 		{
 			WarnMessageReceiverService warnMessageReceiverService = new WarnMessageReceiverService();
 			UserMemberReceiverCollection userMemberReceiverCollection = warnMessageReceiverService.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
-			int count = userMemberReceiverCollection.UserMembers.Count;
+			int receiverCount = userMemberReceiverCollection.UserMembers.Count;
 			int warnResulCount = parsingContext.WarnMessage.WarnResulCount;
 			// Example: 120 per user times 90 receivers gives 10800 messages in total.
-			int num = warnResulCount * count;
+			int totalMessageCount = warnResulCount * receiverCount;
 			int totalResultMaxNum = parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
 			int resultMaxNum = parsingContext.WarnMessage.MessageSetting.SendMessageRule.ResultMaxNum;
 			if (resultMaxNum < warnResulCount)
@@ -398,12 +398,12 @@ namespace Kingdee.BOS.App.Core.Warn
 				runResult.Message += ResManager.LoadKDString("处理建议：\n1、调整监控方案的监控条件，缩减监控方案产生的消息量；\n", "002002030033147", SubSystemType.BASE, new object[0]);
 				runResult.Message += ResManager.LoadKDString("2、若确实需要接收大量监控消息，可以适当调整阀值（路径：消息设置-高级设置），但不能超过1W", "002002030033156", SubSystemType.BASE, new object[0]);
 			}
-			else if (totalResultMaxNum < num)
+			else if (totalResultMaxNum < totalMessageCount)
 			{
 				runResult.IsSuccessful = false;
-				runResult.Message = string.Format(ResManager.LoadKDString("启用失败：当前监控方案设置不合理，发现按此设置共产生监控明细消息条{0}条，超过阀值{1}，将会导致消息量庞大影响系统性能。\n", "002002030033146", SubSystemType.BASE, new object[0]), num, totalResultMaxNum);
+				runResult.Message = string.Format(ResManager.LoadKDString("启用失败：当前监控方案设置不合理，发现按此设置共产生监控明细消息条{0}条，超过阀值{1}，将会导致消息量庞大影响系统性能。\n", "002002030033146", SubSystemType.BASE, new object[0]), totalMessageCount, totalResultMaxNum);
 				runResult.Message += ResManager.LoadKDString("处理建议：\n1、调整监控方案的监控条件，缩减监控方案产生的消息量；\n", "002002030033147", SubSystemType.BASE, new object[0]);
-				runResult.Message += string.Format(ResManager.LoadKDString("2、在消息设置中，减少接收人数量（当前方案消息接收人有{0}个，建议不超过100人）\n", "002002030033148", SubSystemType.BASE, new object[0]), count);
+				runResult.Message += string.Format(ResManager.LoadKDString("2、在消息设置中，减少接收人数量（当前方案消息接收人有{0}个，建议不超过100人）\n", "002002030033148", SubSystemType.BASE, new object[0]), receiverCount);
 				runResult.Message += ResManager.LoadKDString("3、若确实需要接收大量监控消息，可以适当调整阀值（路径：消息设置-高级设置），但不能超过10W", "002002030033149", SubSystemType.BASE, new object[0]);
 			}
 			else
@@ -424,35 +424,35 @@ namespace Kingdee.BOS.App.Core.Warn
 		protected virtual ParsingContext OnCreateParsingContext(Kingdee.BOS.Context ctx, WarnSchedule warnSchedule)
 		{
 			string warnId = warnSchedule.WarnId;
-			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(ctx, warnSchedule.WarnObject);
-			BusinessInfo businessInfo = (formMetadata == null) ? null : formMetadata.BusinessInfo;
+			FormMetadata warnObjectMetadata = WarnParserHelper.GetFormMetadata(ctx, warnSchedule.WarnObject);
+			BusinessInfo warnObjectBusinessInfo = (warnObjectMetadata == null) ? null : warnObjectMetadata.BusinessInfo;
 			// businessInfo is null when the watched object's metadata is missing, and this
 			// dereference then throws. That lands in the generic error path.
-			WarnForm warnForm = businessInfo.GetForm() as WarnForm;
-			FormMetadata formMetadata2 = WarnParserHelper.GetFormMetadata(ctx, warnForm.DataSourceId);
-			FormMetadata formMetadata3 = WarnParserHelper.GetFormMetadata(ctx, "BAS_WarnSolution");
-			BusinessInfo businessInfo2 = formMetadata3.BusinessInfo;
-			this.WarnHelper = new WarnHelper(this.Context, businessInfo, formMetadata2, businessInfo2);
-			List<AbstractWarnServicePlugIn> list = this.CreateWarnServicePlugIns(businessInfo);
-			foreach (AbstractWarnServicePlugIn current in list)
+			WarnForm warnForm = warnObjectBusinessInfo.GetForm() as WarnForm;
+			FormMetadata dataSourceMetadata = WarnParserHelper.GetFormMetadata(ctx, warnForm.DataSourceId);
+			FormMetadata solutionMetadata = WarnParserHelper.GetFormMetadata(ctx, "BAS_WarnSolution");
+			BusinessInfo solutionBusinessInfo = solutionMetadata.BusinessInfo;
+			this.WarnHelper = new WarnHelper(this.Context, warnObjectBusinessInfo, dataSourceMetadata, solutionBusinessInfo);
+			List<AbstractWarnServicePlugIn> plugIns = this.CreateWarnServicePlugIns(warnObjectBusinessInfo);
+			foreach (AbstractWarnServicePlugIn plugIn in plugIns)
 			{
 				// Plug-ins have to receive the context and helper before any Fire* call on the
 				// proxy.
-				current.SetContext(this.Context, this.WarnHelper);
+				plugIn.SetContext(this.Context, this.WarnHelper);
 			}
 			WarnParserHelper.Debug("the warn service plugnin list count:{0}.the first type:{1}", new object[]
 			{
-				list.Count,
-				(list.Count > 0) ? list.FirstOrDefault<AbstractWarnServicePlugIn>().GetType().FullName : string.Empty
+				plugIns.Count,
+				(plugIns.Count > 0) ? plugIns.FirstOrDefault<AbstractWarnServicePlugIn>().GetType().FullName : string.Empty
 			});
 			WarnParserHelper.Debug("the warn schedule warnid '{0}' CreateWarnMessage.", new object[]
 			{
 				warnSchedule.WarnId
 			});
 			WarnMessage warnMessage = this.OnCreateWarnMessage(warnSchedule);
-			WarnSoultionData warnSoultionData = new WarnSoultionData(warnSchedule.ScheduleId, formMetadata3, formMetadata, formMetadata2);
+			WarnSoultionData warnSoultionData = new WarnSoultionData(warnSchedule.ScheduleId, solutionMetadata, warnObjectMetadata, dataSourceMetadata);
 			ParsingContext parsingContext = new ParsingContext(ctx, warnSoultionData, warnMessage, warnSchedule);
-			parsingContext.PlugInProxy = new WarnServicePlugInProxy(list);
+			parsingContext.PlugInProxy = new WarnServicePlugInProxy(plugIns);
 			if (!parsingContext.IsReportDataSource)
 			{
 				// Only form data sources have an organisation field. Report sources leave
@@ -464,7 +464,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			parsingContext.WarnDataFiledKeyValues = this.WarnHelper.WarnDataKeyValueFieldNames;
 			if (!parsingContext.IsReportDataSource)
 			{
-				string pkFieldName = formMetadata2.BusinessInfo.GetForm().PkFieldName;
+				string pkFieldName = dataSourceMetadata.BusinessInfo.GetForm().PkFieldName;
 				// The primary key must be among the key fields so that rows can be told apart and
 				// linked back to their records.
 				if (!parsingContext.WarnDataFiledKeyValues.Contains(pkFieldName))
@@ -474,18 +474,18 @@ namespace Kingdee.BOS.App.Core.Warn
 			}
 			// The merge title setting is normalized once, and the same text is written back to
 			// both the send rule and the message so they stay in sync.
-			string text = warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting;
-			text = MergeTitleUtil.SetMergeTitleInfo(parsingContext.MergeTitleInfo, text);
-			warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting = text;
-			warnMessage.MergeTileValue = text;
+			string mergeTitleSetting = warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting;
+			mergeTitleSetting = MergeTitleUtil.SetMergeTitleInfo(parsingContext.MergeTitleInfo, mergeTitleSetting);
+			warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting = mergeTitleSetting;
+			warnMessage.MergeTileValue = mergeTitleSetting;
 			LocaleValue localeValue = MergeTitleUtil.GetParseFormatMergeTitle(warnMessage.FormatMergeTitle);
 			warnMessage.FormatMergeTitle = localeValue;
 			ILightAppSettingProvider lightAppSettingProvider = LightAppSettingProviderFactory.Create();
 			parsingContext.WarnLightAppSetting = lightAppSettingProvider.GetWarnLightAppSetting(ctx, warnSchedule.WarnId);
-			int lCID = WarnParserHelper.GetLCID(ctx);
+			int lcid = WarnParserHelper.GetLCID(ctx);
 			parsingContext.VariableValueReader = VariableValueReaderFactrory.Create();
-			parsingContext.VariableValueReader.SetLCID(lCID);
-			DynamicObject warnSolutionData = WarnParserHelper.GetWarnSolutionData(this.Context, formMetadata3.BusinessInfo, warnId);
+			parsingContext.VariableValueReader.SetLCID(lcid);
+			DynamicObject warnSolutionData = WarnParserHelper.GetWarnSolutionData(this.Context, solutionMetadata.BusinessInfo, warnId);
 			parsingContext.WarnSolutionDynamicData = warnSolutionData;
 			bool isHistorySolution = false;
 			// A missing or unparsable flag is treated as a non-historical solution, which means
@@ -516,7 +516,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			}
 			warnMessage.FormatMergeTitle = warnMessageSetting.SendMessageRule.MergeTitleSetting_L;
 			warnMessage.MergeTileValue = warnMessageSetting.SendMessageRule.MergeTitleSetting;
-			string text = string.Empty;
+			string missingSettings = string.Empty;
 			// A missing receiver list is tolerated only when test user ids have been supplied.
 			if (warnMessageSetting.Receivers == null || warnMessageSetting.Receivers.Receivers == null || warnMessageSetting.Receivers.Receivers.Count == 0)
 			{
@@ -524,20 +524,20 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					// Each problem is prepended through "{0}", so all of the messages build up
 					// into a single text.
-					text = string.Format(ResManager.LoadKDString("{0}缺失接收人设置;", "002002030021241", SubSystemType.BASE, new object[0]), text);
+					missingSettings = string.Format(ResManager.LoadKDString("{0}缺失接收人设置;", "002002030021241", SubSystemType.BASE, new object[0]), missingSettings);
 				}
 			}
 			if (StringUtils.IsEmpty(warnMessageSetting.TitleSetting))
 			{
-				text = string.Format(ResManager.LoadKDString("{0}缺失主题设置;", "002002030013342", SubSystemType.BASE, new object[0]), text);
+				missingSettings = string.Format(ResManager.LoadKDString("{0}缺失主题设置;", "002002030013342", SubSystemType.BASE, new object[0]), missingSettings);
 			}
 			if (StringUtils.IsEmpty(warnMessageSetting.ContentSetting))
 			{
-				text = string.Format(ResManager.LoadKDString("{0}缺失正文设置。", "002002030013345", SubSystemType.BASE, new object[0]), text);
+				missingSettings = string.Format(ResManager.LoadKDString("{0}缺失正文设置。", "002002030013345", SubSystemType.BASE, new object[0]), missingSettings);
 			}
-			if (!StringUtils.IsEmpty(text))
+			if (!StringUtils.IsEmpty(missingSettings))
 			{
-				throw new KDException(WarnEnums.ExecuteStatus.Finished.ToString(), text);
+				throw new KDException(WarnEnums.ExecuteStatus.Finished.ToString(), missingSettings);
 			}
 			return warnMessage;
 		}
@@ -564,22 +564,22 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				throw new KDException(WarnEnums.ExecuteStatus.Cancel.ToString(), ResManager.LoadKDString("插件取消解析消息", "002002030021242", SubSystemType.BASE, new object[0]));
 			}
-			List<WarnMessageVeriable> list = this.ParseBeforeEventWarnMessageVeriableList(parsingContext, beforeParseWarnMessageEventArgs);
-			warnMessageVariablies.AddRange(list);
+			List<WarnMessageVeriable> keyFieldVariables = this.ParseBeforeEventWarnMessageVeriableList(parsingContext, beforeParseWarnMessageEventArgs);
+			warnMessageVariablies.AddRange(keyFieldVariables);
 			IWarnVeriableService service = ServiceHelper.GetService<IWarnVeriableService>();
 			List<WarnMessageVeriable> veriables = service.GetVeriables(this.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, warnMessageVariablies, new string[0]);
 			warnMessage.MessageVariablies = veriables;
-			List<WarnVariableField> list2 = WarnParserHelper.ConvertToWarnVariableField(veriables);
-			allVariableFieldCollection.AddRangeMegerFieldName(list2);
+			List<WarnVariableField> messageVariableFields = WarnParserHelper.ConvertToWarnVariableField(veriables);
+			allVariableFieldCollection.AddRangeMegerFieldName(messageVariableFields);
 			List<WarnMessageVeriable> warnDetailSetVariablies = this.GetWarnDetailSetVariablies(parsingContext);
-			List<WarnVariableField> list3 = WarnParserHelper.ConvertToWarnVariableField(warnDetailSetVariablies);
-			allVariableFieldCollection.AddRangeMegerFieldNameForDetailDisplay(list3);
+			List<WarnVariableField> detailVariableFields = WarnParserHelper.ConvertToWarnVariableField(warnDetailSetVariablies);
+			allVariableFieldCollection.AddRangeMegerFieldNameForDetailDisplay(detailVariableFields);
 			// Detail and card variables are added to the message variables only when their key is
 			// not already present, compared case-insensitively.
 			this.AddOtherMsgVariablies(veriables, warnDetailSetVariablies);
 			List<WarnMessageVeriable> warnCardSetVariablies = this.GetWarnCardSetVariablies(parsingContext);
-			List<WarnVariableField> list4 = WarnParserHelper.ConvertToWarnVariableField(warnCardSetVariablies);
-			allVariableFieldCollection.AddRangeMegerFieldNameForDetailDisplay(list4);
+			List<WarnVariableField> cardVariableFields = WarnParserHelper.ConvertToWarnVariableField(warnCardSetVariablies);
+			allVariableFieldCollection.AddRangeMegerFieldNameForDetailDisplay(cardVariableFields);
 			this.AddOtherMsgVariablies(veriables, warnCardSetVariablies);
 			WarnLightAppSetting warnLightAppSetting = parsingContext.WarnLightAppSetting;
 			if (warnLightAppSetting != null)
@@ -679,8 +679,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			this.AfterPaserResetWarnMessage(parsingContext.WarnMessage);
 			// An empty item list means no user ended up with a message, so the run fails with
 			// NoReceiver. The note explains the likely cause.
-			bool flag = parsingContext.WarnMessage.MessageEntityList == null || parsingContext.WarnMessage.MessageEntityList.Cast<object>().Count<object>() == 0;
-			if (flag)
+			if (parsingContext.WarnMessage.MessageEntityList == null || parsingContext.WarnMessage.MessageEntityList.Cast<object>().Count<object>() == 0)
 			{
 				WarnMessageReceiverService warnMessageReceiverService = new WarnMessageReceiverService();
 				UserMemberReceiverCollection userMemberReceiverCollection = warnMessageReceiverService.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
@@ -724,35 +723,35 @@ namespace Kingdee.BOS.App.Core.Warn
 		{
 			SendWarnMessageHanlder sendWarnMessageHanlder = new SendWarnMessageHanlder(parsingContext);
 			SendWarnMessageCollection sendWarnMessageCollection = sendWarnMessageHanlder.CreateSendMessage();
-			bool flag = this.SetIsSendEmailDxYzj();
-			Channel.IWarnMessageChannel warnMessageChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.KDMessage, parsingContext);
+			bool isSendEnabled = this.SetIsSendEmailDxYzj();
+			Channel.IWarnMessageChannel kdMessageChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.KDMessage, parsingContext);
 			// This send comes before WarnSendMessageCollection is set; the XunTong and later
 			// channels are called after it.
-			warnMessageChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
+			kdMessageChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			parsingContext.WarnSendMessageCollection = new MessageConvertor().Convert(sendWarnMessageCollection);
-			Channel.IWarnMessageChannel warnMessageChannel2 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.XunTongChannel, parsingContext);
-			warnMessageChannel2.Send(parsingContext.Context, parsingContext.WarnMessage);
-			Channel.IWarnMessageChannel warnMessageChannel3 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.NormalMessageBus, parsingContext);
-			warnMessageChannel3.Send(parsingContext.Context, parsingContext.WarnMessage);
-			if (parsingContext.IsSendEMailMsg && flag)
+			Channel.IWarnMessageChannel xunTongChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.XunTongChannel, parsingContext);
+			xunTongChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
+			Channel.IWarnMessageChannel messageBusChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.NormalMessageBus, parsingContext);
+			messageBusChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
+			if (parsingContext.IsSendEMailMsg && isSendEnabled)
 			{
-				Channel.IWarnMessageChannel warnMessageChannel4 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.Mail, parsingContext);
-				warnMessageChannel4.Send(parsingContext.Context, parsingContext.WarnMessage);
+				Channel.IWarnMessageChannel mailChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.Mail, parsingContext);
+				mailChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			}
-			if (parsingContext.WarnLightAppSetting != null && flag)
+			if (parsingContext.WarnLightAppSetting != null && isSendEnabled)
 			{
-				Channel.IWarnMessageChannel warnMessageChannel5 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.Link100, parsingContext);
-				warnMessageChannel5.Send(parsingContext.Context, parsingContext.WarnMessage);
+				Channel.IWarnMessageChannel lightAppChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.Link100, parsingContext);
+				lightAppChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			}
 			ResultInfo<WarnEnums.ExecuteStatus> resultInfo = null;
 			// SMS is sent only when the available SMS count covers every message. Otherwise it is
 			// skipped and reported as NoMobileMessageSendConfig.
-			if (parsingContext.IsSSendMobileMsg && parsingContext.MobileMsgNumber >= sendWarnMessageCollection.Count && flag)
+			if (parsingContext.IsSSendMobileMsg && parsingContext.MobileMsgNumber >= sendWarnMessageCollection.Count && isSendEnabled)
 			{
-				Channel.IWarnMessageChannel warnMessageChannel6 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.ShortMessage, parsingContext);
-				resultInfo = warnMessageChannel6.Send(parsingContext.Context, parsingContext.WarnMessage);
+				Channel.IWarnMessageChannel shortMessageChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.ShortMessage, parsingContext);
+				resultInfo = shortMessageChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			}
-			else if (parsingContext.IsSSendMobileMsg && parsingContext.MobileMsgNumber < sendWarnMessageCollection.Count && flag)
+			else if (parsingContext.IsSSendMobileMsg && parsingContext.MobileMsgNumber < sendWarnMessageCollection.Count && isSendEnabled)
 			{
 				resultInfo = new ResultInfo<WarnEnums.ExecuteStatus>
 				{
@@ -760,15 +759,15 @@ namespace Kingdee.BOS.App.Core.Warn
 					Result = WarnEnums.ExecuteStatus.NoMobileMessageSendConfig
 				};
 			}
-			if (flag)
+			if (isSendEnabled)
 			{
-				Channel.IWarnMessageChannel warnMessageChannel7 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.WeiXin, parsingContext);
-				warnMessageChannel7.Send(parsingContext.Context, parsingContext.WarnMessage);
+				Channel.IWarnMessageChannel weiXinChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.WeiXin, parsingContext);
+				weiXinChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			}
-			if (parsingContext.IsSendQywxddMsg && flag)
+			if (parsingContext.IsSendQywxddMsg && isSendEnabled)
 			{
-				Channel.IWarnMessageChannel warnMessageChannel8 = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.QyWeiXinAndDingtalks, parsingContext);
-				warnMessageChannel8.Send(parsingContext.Context, parsingContext.WarnMessage);
+				Channel.IWarnMessageChannel qyWeiXinDingTalkChannel = Channel.WarnMessageChannelFactory.Instance.Create(WarnMessageChannel.QyWeiXinAndDingtalks, parsingContext);
+				qyWeiXinDingTalkChannel.Send(parsingContext.Context, parsingContext.WarnMessage);
 			}
 			// An SMS failure is raised only after the remaining channels have been attempted.
 			if (resultInfo != null && !resultInfo.Successful)
@@ -777,7 +776,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			}
 			// When sending is disabled but external channels were requested, the run fails after
 			// the internal channels have already been sent.
-			if (!flag && (parsingContext.IsSSendMobileMsg || parsingContext.IsSendEMailMsg || parsingContext.IsSendQywxddMsg))
+			if (!isSendEnabled && (parsingContext.IsSSendMobileMsg || parsingContext.IsSendEMailMsg || parsingContext.IsSendQywxddMsg))
 			{
 				throw new KDException("IsDisableSendEmailDxYzj", "");
 			}
@@ -800,23 +799,23 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					string name = parsingContext.WarnSchedule.WarnName;
 					LocaleValue localeValue = sendWarnMessage["FMergeTitle_L"] as LocaleValue;
-					string text = string.Empty;
+					string mergeTitle = string.Empty;
 					if (localeValue != null)
 					{
-						text = string.Concat(localeValue.Values);
+						mergeTitle = string.Concat(localeValue.Values);
 						// The configured LCID forces the simplified Chinese title. Otherwise the
 						// title is all locale values concatenated.
 						if (KDConfiguration.Current.GetAppSettingItemValue("_warnXunTongMsLCID") == "2052")
 						{
-							text = localeValue[2052];
+							mergeTitle = localeValue[2052];
 						}
 					}
 					else
 					{
-						text = (sendWarnMessage["FMergeTitle"] as string);
+						mergeTitle = (sendWarnMessage["FMergeTitle"] as string);
 					}
 					string appFormId = XunTongMessageHanlder.CreateMessageLinkUrl(xunTongMessageHanlder.MobileCustomLightAppUrl, sendWarnMessage.Id, parsingContext.WarnSchedule.WarnObject);
-					xunTongMessageHanlder.SendXuntongMessage(this.Context, sendWarnMessage.UserId, name, text, appFormId);
+					xunTongMessageHanlder.SendXuntongMessage(this.Context, sendWarnMessage.UserId, name, mergeTitle, appFormId);
 				}
 			}
 		}
@@ -919,14 +918,14 @@ namespace Kingdee.BOS.App.Core.Warn
 					dataFilterOption = 3;
 				}
 			}
-			WarnMessageReceiverService warnMessageReceiverService2 = new WarnMessageReceiverService();
-			UserMemberReceiverCollection userMemberReceiverCollection2 = warnMessageReceiverService2.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
-			int count2 = userMemberReceiverCollection2.UserMembers.Count;
+			WarnMessageReceiverService receiverService = new WarnMessageReceiverService();
+			UserMemberReceiverCollection receiverCollection = receiverService.GeUserMemberReceiverCollection(parsingContext.Context, parsingContext.ReceiverMembers);
+			int receiverCount = receiverCollection.UserMembers.Count;
 			// Example: a cap of 10000, 200 per user and 60 users gives 12000. A reminder is saved,
 			// and non-historical solutions throw.
-			if (parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum < parsingContext.WarnMessage.WarnResulCount * count2)
+			if (parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum < parsingContext.WarnMessage.WarnResulCount * receiverCount)
 			{
-				this.SaveExecuteRemind(parsingContext, count2);
+				this.SaveExecuteRemind(parsingContext, receiverCount);
 				if (!parsingContext.IsHistorySolution)
 				{
 					throw new KDException(WarnEnums.ExecuteStatus.OutOfWarnMsgTotalNumber.ToString(), "");
@@ -946,8 +945,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				DataTable dataTable = Data.DBServiceHelper.LoadReportData(parsingContext.Context, parsingContext.WarnDataSourceBusinessInfo, (parsingContext.WcParseArgs as AfterRptWarnConditionParseArgs).Para);
 				args.WarnMessage.WarnObjectSysReportData = dataTable;
-				Dictionary<string, string> mapFields = new Dictionary<string, string>();
-				mapFields = parsingContext.WarnMessage.MapFields;
+				Dictionary<string, string> mapFields = parsingContext.WarnMessage.MapFields;
 				if (mapFields != null && mapFields.Count > 0)
 				{
 					args.WarnMessage.WarnObjectDataCollection = new WarnDataTable(dataTable, mapFields);
@@ -987,15 +985,15 @@ namespace Kingdee.BOS.App.Core.Warn
 			int result = 0;
 			if (warnObjectDynamicObjects != null)
 			{
-				List<string> list = new List<string>();
-				foreach (DynamicObject dynamicObject in warnObjectDynamicObjects)
+				List<string> billNos = new List<string>();
+				foreach (DynamicObject row in warnObjectDynamicObjects)
 				{
-					if (dynamicObject.Contains("FBILLNO") && !list.Contains(ObjectUtils.GetString(dynamicObject["FBILLNO"])))
+					if (row.Contains("FBILLNO") && !billNos.Contains(ObjectUtils.GetString(row["FBILLNO"])))
 					{
-						list.Add(ObjectUtils.GetString(dynamicObject["FBILLNO"]));
+						billNos.Add(ObjectUtils.GetString(row["FBILLNO"]));
 					}
 				}
-				result = list.Count;
+				result = billNos.Count;
 			}
 			return result;
 		}
@@ -1015,60 +1013,60 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				return;
 			}
-			List<WarnVariableField> list = (from c in parsingContext.AllVariableFieldCollection
+			List<WarnVariableField> multiLangFields = (from c in parsingContext.AllVariableFieldCollection
 			where c.FormField is MultiLangTextField && c.WarnVariableType != WarnVariableType.JsonField
 			select c).ToList<WarnVariableField>();
 			BusinessInfo warnDataSourceBusinessInfo = parsingContext.WarnDataSourceBusinessInfo;
-			if (list.Count < 1 || warnDataSourceBusinessInfo.RootTable == null || warnDataSourceBusinessInfo.RootTable.Entity == null)
+			if (multiLangFields.Count < 1 || warnDataSourceBusinessInfo.RootTable == null || warnDataSourceBusinessInfo.RootTable.Entity == null)
 			{
 				return;
 			}
 			// An empty primary key on the root table means there is no key to look up by, so the
 			// method returns.
-			string text = ObjectUtils.IsEmptyPrimaryKey(warnDataSourceBusinessInfo.RootTable) ? string.Empty : warnDataSourceBusinessInfo.RootTable.Entity.EntryPkFieldName;
-			if (StringUtils.IsEmpty(text))
+			string entryPkFieldName = ObjectUtils.IsEmptyPrimaryKey(warnDataSourceBusinessInfo.RootTable) ? string.Empty : warnDataSourceBusinessInfo.RootTable.Entity.EntryPkFieldName;
+			if (StringUtils.IsEmpty(entryPkFieldName))
 			{
 				return;
 			}
-			HashSet<object> hashSet = new HashSet<object>();
+			HashSet<object> pkValueSet = new HashSet<object>();
 			using (IEnumerator<WarnRowData> enumerator = parsingContext.WarnMessage.WarnObjectDataCollection.Rows.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					WarnRowData current = enumerator.Current;
+					WarnRowData row = enumerator.Current;
 					object pkValue = null;
-					if (current.TryGetValue(text, out pkValue) && !hashSet.Contains(pkValue))
+					if (row.TryGetValue(entryPkFieldName, out pkValue) && !pkValueSet.Contains(pkValue))
 					{
-						hashSet.Add(pkValue);
+						pkValueSet.Add(pkValue);
 					}
 				}
 			}
-			if (ListUtils.IsEmpty<object>(hashSet))
+			if (ListUtils.IsEmpty<object>(pkValueSet))
 			{
 				return;
 			}
 			try
 			{
 				DynamicObjectType dynamicObjectType = warnDataSourceBusinessInfo.GetDynamicObjectType();
-				DynamicDataDictionary dynamicDataDictionary = new DynamicDataDictionary(text, dynamicObjectType.PrimaryKey.Name);
-				List<object> list2 = hashSet.ToList<object>();
-				int num = 0;
+				DynamicDataDictionary dynamicDataDictionary = new DynamicDataDictionary(entryPkFieldName, dynamicObjectType.PrimaryKey.Name);
+				List<object> pkValueList = pkValueSet.ToList<object>();
+				int start = 0;
 				// Records are loaded in batches of 1000 keys. For example, 2500 keys are fetched
 				// in three calls: 1000, 1000 and 500.
-				int num2 = 1000;
-				int count = list2.Count;
-				while (num < count)
+				int batchSize = 1000;
+				int count = pkValueList.Count;
+				while (start < count)
 				{
-					int num3 = num2;
-					if (num + num3 > count)
+					int batchLength = batchSize;
+					if (start + batchLength > count)
 					{
-						num3 = count - num;
+						batchLength = count - start;
 					}
-					object[] pkValues = list2.GetRange(num, num3).ToArray();
+					object[] pkValues = pkValueList.GetRange(start, batchLength).ToArray();
 					DynamicObject[] srcList = ServiceFactory.GetViewService(parsingContext.Context).Load(parsingContext.Context, pkValues, dynamicObjectType);
 					dynamicDataDictionary.AddRange(from c in srcList
 					select new WarnRowDynamicObject(c));
-					num += num2;
+					start += batchSize;
 				}
 				parsingContext.WarnSourcePKData = dynamicDataDictionary;
 			}
@@ -1089,25 +1087,25 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		protected virtual List<WarnMessageVeriable> ParseBeforeEventWarnMessageVeriableList(ParsingContext parsingContext, BeforeParseWarnMessageEventArgs beforeParseWarnArgs)
 		{
-			List<WarnMessageVeriable> list = new List<WarnMessageVeriable>();
+			List<WarnMessageVeriable> variables = new List<WarnMessageVeriable>();
 			if (!parsingContext.IsReportDataSource)
 			{
 				using (List<string>.Enumerator enumerator = beforeParseWarnArgs.KeyValueFieldNames.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						string current = enumerator.Current;
-						string selectField = this.GetSelectField(parsingContext.WarnDataSourceBusinessInfo, current);
+						string keyFieldName = enumerator.Current;
+						string selectField = this.GetSelectField(parsingContext.WarnDataSourceBusinessInfo, keyFieldName);
 						if (StringUtils.IsEmpty(selectField))
 						{
-							throw new KDException(WarnEnums.ExecuteStatus.Cancel.ToString(), string.Format(ResManager.LoadKDString("传入的关键字段{0}不存在", "002002030021243", SubSystemType.BASE, new object[0]), current));
+							throw new KDException(WarnEnums.ExecuteStatus.Cancel.ToString(), string.Format(ResManager.LoadKDString("传入的关键字段{0}不存在", "002002030021243", SubSystemType.BASE, new object[0]), keyFieldName));
 						}
 						List<WarnMessageVeriable> veriablesListFromString = WarnMessageVeriableHelper.GetVeriablesListFromString(selectField, parsingContext.IsReportDataSource);
-						list.AddRange(veriablesListFromString);
+						variables.AddRange(veriablesListFromString);
 					}
 				}
 			}
-			return list;
+			return variables;
 		}
 
 		/// <summary>
@@ -1118,12 +1116,12 @@ namespace Kingdee.BOS.App.Core.Warn
 		{
 			List<WarnMessageVeriable> veriables = ServiceFactory.GetService<IWarnVeriableService>(parsingContext.Context).GetVeriables(parsingContext.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, null, (from c in parsingContext.WarnDataSourceBusinessInfo.Entrys
 			select c.Key).ToArray<string>());
-			List<WarnMessageVeriable> list = (from o in veriables
+			List<WarnMessageVeriable> seqVariables = (from o in veriables
 			where o.IsFSeq && warnVariableFields.Any((WarnNameVariableField ws) => StringUtils.EqualsIgnoreCase(ws.Key, o.Key))
 			select o).ToList<WarnMessageVeriable>();
-			foreach (WarnMessageVeriable current in list)
+			foreach (WarnMessageVeriable seqVariable in seqVariables)
 			{
-				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(current.EntityKey);
+				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(seqVariable.EntityKey);
 				if (queryInfo.GetSelectField(entity.SeqFieldKey) == null)
 				{
 					SelectField selectField = new SelectField();
@@ -1145,12 +1143,12 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private void AddFSeqToQyryInofo(ParsingContext parsingContext, WarnMessage warnMessage, QueryInfo queryInfo)
 		{
-			List<WarnMessageVeriable> list = (from o in warnMessage.MessageVariablies
+			List<WarnMessageVeriable> seqVariables = (from o in warnMessage.MessageVariablies
 			where o.IsFSeq
 			select o).ToList<WarnMessageVeriable>();
-			foreach (WarnMessageVeriable current in list)
+			foreach (WarnMessageVeriable seqVariable in seqVariables)
 			{
-				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(current.EntityKey);
+				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(seqVariable.EntityKey);
 				SelectField selectField = new SelectField();
 				selectField.FullFieldName = string.Format("{0}.{1}", entity.TableAlias, entity.SeqFieldKey);
 				selectField.FieldType = SqlStorageType.Sqlchar;
@@ -1171,16 +1169,16 @@ namespace Kingdee.BOS.App.Core.Warn
 		private WarnCondition CreateWarnCondition(ParsingContext parsingContext)
 		{
 			WarnForm warnForm = (WarnForm)parsingContext.WarnObjectBusinessInfo.GetForm();
-			string text = warnForm.ConditionForm;
-			if (StringUtils.IsEmpty(text))
+			string conditionFormId = warnForm.ConditionForm;
+			if (StringUtils.IsEmpty(conditionFormId))
 			{
-				text = "BAS_WarnCondition";
+				conditionFormId = "BAS_WarnCondition";
 			}
-			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(parsingContext.Context, text);
+			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(parsingContext.Context, conditionFormId);
 			WarnCondition warnCondition = new WarnCondition
 			{
 				Id = (parsingContext.WarnSchedule.WCPKId ?? ""),
-				DataRuleFormId = text,
+				DataRuleFormId = conditionFormId,
 				DataRuleTable = formMetadata.BusinessInfo.GetEntity(0).TableName,
 				PrimaryKey = formMetadata.BusinessInfo.GetForm().PkFieldName
 			};
@@ -1199,21 +1197,21 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private List<WarnMessageVeriable> GetWarnMessageVariablies(ParsingContext parsingContext, WarnMessage warnMessage)
 		{
-			LocaleValue localeValue = warnMessage.FormatMergeTitle;
-			if (localeValue == null)
+			LocaleValue formatMergeTitle = warnMessage.FormatMergeTitle;
+			if (formatMergeTitle == null)
 			{
-				localeValue = warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting_L;
+				formatMergeTitle = warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting_L;
 			}
 			LocaleValue formatTitle = warnMessage.MessageSetting.FormatTitle;
 			LocaleValue formatConent = warnMessage.MessageSetting.FormatConent;
-			List<WarnMessageVeriable> list = WarnMessageVeriableHelper.GetVeriablesListFromString(localeValue, parsingContext.IsReportDataSource);
-			List<WarnMessageVeriable> list2 = WarnMessageVeriableHelper.GetVeriablesListFromString(formatTitle, parsingContext.IsReportDataSource);
-			List<WarnMessageVeriable> list3 = WarnMessageVeriableHelper.GetVeriablesListFromString(formatConent, parsingContext.IsReportDataSource);
-			List<WarnMessageVeriable> list4 = new WarnMessageReceiverService().CreateWarnMessageVeriableList(parsingContext.ReceiverMembers, parsingContext.IsReportDataSource);
-			list = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(list, list2);
-			list = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(list, list3);
-			list.AddRange(list4);
-			return list;
+			List<WarnMessageVeriable> variables = WarnMessageVeriableHelper.GetVeriablesListFromString(formatMergeTitle, parsingContext.IsReportDataSource);
+			List<WarnMessageVeriable> titleVariables = WarnMessageVeriableHelper.GetVeriablesListFromString(formatTitle, parsingContext.IsReportDataSource);
+			List<WarnMessageVeriable> contentVariables = WarnMessageVeriableHelper.GetVeriablesListFromString(formatConent, parsingContext.IsReportDataSource);
+			List<WarnMessageVeriable> receiverVariables = new WarnMessageReceiverService().CreateWarnMessageVeriableList(parsingContext.ReceiverMembers, parsingContext.IsReportDataSource);
+			variables = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(variables, titleVariables);
+			variables = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(variables, contentVariables);
+			variables.AddRange(receiverVariables);
+			return variables;
 		}
 
 		/// <summary>
@@ -1261,31 +1259,31 @@ namespace Kingdee.BOS.App.Core.Warn
 		private List<IMember> GetAllWanrMessageReceviers(WarnMessage warnMessage)
 		{
 			WarnMessageSetting messageSetting = warnMessage.MessageSetting;
-			List<IMember> list = new List<IMember>();
+			List<IMember> receivers = new List<IMember>();
 			if (messageSetting.Receivers != null && messageSetting.Receivers.Receivers != null)
 			{
-				list.AddRange(messageSetting.Receivers.Receivers);
+				receivers.AddRange(messageSetting.Receivers.Receivers);
 			}
 			if (messageSetting.MailAddReceivers != null && messageSetting.MailAddReceivers.Receivers != null)
 			{
-				list.AddRange(messageSetting.MailAddReceivers.Receivers);
+				receivers.AddRange(messageSetting.MailAddReceivers.Receivers);
 			}
 			if (messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null || messageSetting.Receivers.Receivers.Count == 0)
 			{
 				if (this.TestUserids != null)
 				{
-					List<IMember> list2 = new List<IMember>();
-					foreach (long current in this.TestUserids)
+					List<IMember> testUsers = new List<IMember>();
+					foreach (long testUserId in this.TestUserids)
 					{
-						list2.Add(new UserMember
+						testUsers.Add(new UserMember
 						{
-							Id = current.ToString()
+							Id = testUserId.ToString()
 						});
 					}
-					list.AddRange(list2);
+					receivers.AddRange(testUsers);
 				}
 			}
-			return list;
+			return receivers;
 		}
 
 		/// <summary>
@@ -1308,21 +1306,21 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				return;
 			}
-			foreach (WarnNameVariableField current in parsingContext.WarnLightAppSetting.AllSummaryVariableFields)
+			foreach (WarnNameVariableField summaryField in parsingContext.WarnLightAppSetting.AllSummaryVariableFields)
 			{
-				foreach (string current2 in fields)
+				foreach (string fieldName in fields)
 				{
-					if (current.FormField != null)
+					if (summaryField.FormField != null)
 					{
-						if (current.FormField.Key.ToUpperInvariant() == current2.ToUpperInvariant() || current.FormField.PropertyName == current2.ToUpperInvariant())
+						if (summaryField.FormField.Key.ToUpperInvariant() == fieldName.ToUpperInvariant() || summaryField.FormField.PropertyName == fieldName.ToUpperInvariant())
 						{
-							((WarnVariableField)current).SelectFieldName = current2;
+							((WarnVariableField)summaryField).SelectFieldName = fieldName;
 							break;
 						}
 					}
-					if (current.FieldName == current2.ToUpperInvariant())
+					if (summaryField.FieldName == fieldName.ToUpperInvariant())
 					{
-						((WarnVariableField)current).SelectFieldName = current2;
+						((WarnVariableField)summaryField).SelectFieldName = fieldName;
 						break;
 					}
 				}
@@ -1340,16 +1338,16 @@ namespace Kingdee.BOS.App.Core.Warn
 			if (messageEntityList != null && userWarnMessageCollection != null)
 			{
 				List<string> messageIdList = userWarnMessageCollection.GetMessageIdList();
-				foreach (WarnMessageItem current in messageEntityList)
+				foreach (WarnMessageItem messageItem in messageEntityList)
 				{
-					if (messageIdList.Contains(current.Guid))
+					if (messageIdList.Contains(messageItem.Guid))
 					{
-						messageIdList.Remove(current.Guid);
+						messageIdList.Remove(messageItem.Guid);
 					}
 				}
-				foreach (string current2 in messageIdList)
+				foreach (string messageId in messageIdList)
 				{
-					userWarnMessageCollection.TryRemoveMesageById(current2);
+					userWarnMessageCollection.TryRemoveMesageById(messageId);
 				}
 			}
 		}
@@ -1357,17 +1355,17 @@ namespace Kingdee.BOS.App.Core.Warn
 		public void SetWarnVariaFormFiled(WarnSoultionData WarnSoultionData, List<WarnVariableField> fileds)
 		{
 			List<Field> fieldList = WarnSoultionData.DataSourceBusinessInfo.GetFieldList();
-			foreach (WarnVariableField current in fileds)
+			foreach (WarnVariableField variableField in fileds)
 			{
-				string key = current.Key;
+				string key = variableField.Key;
 				// A leading "{GROUP." prefix is dropped before matching. The original key and
 				// field name are still tried as well.
 				if (key.StartsWith("{GROUP."))
 				{
 					key = "{" + key.Substring("{GROUP.".Length);
 				}
-				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, current.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, current.FieldName));
-				current.FormField = field;
+				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.FieldName));
+				variableField.FormField = field;
 			}
 		}
 
@@ -1376,13 +1374,13 @@ namespace Kingdee.BOS.App.Core.Warn
 			List<Field> fieldList = WarnSoultionData.SolutionBusinessInfo.GetFieldList();
 			// Only variables that do not belong to the data source are resolved against the
 			// solution form.
-			List<WarnVariableField> list = (from c in fileds
+			List<WarnVariableField> solutionFields = (from c in fileds
 			where c.MessageVeriable != null && !c.MessageVeriable.IsBelongToWarnDataSource
 			select c).ToList<WarnVariableField>();
-			foreach (WarnVariableField current in list)
+			foreach (WarnVariableField variableField in solutionFields)
 			{
-				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, current.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, current.FieldName));
-				current.FormField = field;
+				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.FieldName));
+				variableField.FormField = field;
 			}
 		}
 
@@ -1392,102 +1390,100 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private List<WarnMessageVeriable> GetWarnDetailSetVariablies(ParsingContext parsingContext)
 		{
-			List<WarnMessageVeriable> list = new List<WarnMessageVeriable>();
+			List<WarnMessageVeriable> variables = new List<WarnMessageVeriable>();
 			WarnDisplayFieldCollection warnDisplayFieldByWarnID = ServiceHelper.GetService<Contracts.IWarnService>().GetWarnDisplayFieldByWarnID(parsingContext.Context, ObjectUtils.GetString(parsingContext.WarnSchedule.WarnId));
 			IWarnVeriableService service = ServiceHelper.GetService<IWarnVeriableService>();
-			foreach (WarnDisplayField current in warnDisplayFieldByWarnID)
+			foreach (WarnDisplayField displayField in warnDisplayFieldByWarnID)
 			{
-				if (current.FullKey.StartsWith("WS."))
+				if (displayField.FullKey.StartsWith("WS."))
 				{
-					List<WarnMessageVeriable> list2 = new List<WarnMessageVeriable>();
-					list2 = WarnMessageVeriableHelper.GetVeriablesListFromString("{" + current.FullKey + "}", parsingContext.IsReportDataSource);
-					List<WarnMessageVeriable> veriables = service.GetVeriables(this.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, list2, new string[0]);
+					List<WarnMessageVeriable> solutionVariables = WarnMessageVeriableHelper.GetVeriablesListFromString("{" + displayField.FullKey + "}", parsingContext.IsReportDataSource);
+					List<WarnMessageVeriable> veriables = service.GetVeriables(this.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, solutionVariables, new string[0]);
 					if (veriables.Count > 0)
 					{
-						list = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(list, veriables);
+						variables = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(variables, veriables);
 					}
 				}
 				else
 				{
 					WarnMessageVeriable item = new WarnMessageVeriable
 					{
-						Key = current.FullKey,
-						FiledName = current.Key
+						Key = displayField.FullKey,
+						FiledName = displayField.Key
 					};
-					list.Add(item);
+					variables.Add(item);
 				}
 			}
-			return list;
+			return variables;
 		}
 
 		private DynamicObject GetWarnSolutionDynamicData(ParsingContext parsingContext)
 		{
 			string pkFieldName = parsingContext.WarnSolutionBusinessInfo.GetForm().PkFieldName;
 			QueryInfo queryInfo = new QueryInfo(parsingContext.WarnSolutionBusinessInfo);
-			List<WarnMessageVeriable> list = (from x in parsingContext.WarnMessage.MessageVariablies
+			List<WarnMessageVeriable> solutionVariables = (from x in parsingContext.WarnMessage.MessageVariablies
 			where !x.IsBelongToWarnDataSource
 			select x).ToList<WarnMessageVeriable>();
 			List<WarnMessageVeriable> warnDetailSetVariablies = this.GetWarnDetailSetVariablies(parsingContext);
 			List<WarnMessageVeriable> warnCardSetVariablies = this.GetWarnCardSetVariablies(parsingContext);
 			if (warnDetailSetVariablies.Count > 0)
 			{
-				List<WarnMessageVeriable> list2 = (from x in warnDetailSetVariablies
+				List<WarnMessageVeriable> detailSolutionVariables = (from x in warnDetailSetVariablies
 				where !x.IsBelongToWarnDataSource
 				select x).ToList<WarnMessageVeriable>();
-				if (list2 != null && list2.Count > 0)
+				if (detailSolutionVariables != null && detailSolutionVariables.Count > 0)
 				{
-					list.AddRange(list2);
+					solutionVariables.AddRange(detailSolutionVariables);
 				}
 			}
 			if (warnCardSetVariablies.Count > 0)
 			{
-				List<WarnMessageVeriable> list3 = (from x in warnCardSetVariablies
+				List<WarnMessageVeriable> cardSolutionVariables = (from x in warnCardSetVariablies
 				where !x.IsBelongToWarnDataSource
 				select x).ToList<WarnMessageVeriable>();
-				if (list3 != null && list3.Count > 0)
+				if (cardSolutionVariables != null && cardSolutionVariables.Count > 0)
 				{
-					list.AddRange(list3);
+					solutionVariables.AddRange(cardSolutionVariables);
 				}
 			}
 			// Quotes are doubled so that the id can be embedded in the filter text.
 			string filterClauseWihtKey = pkFieldName + "='" + (parsingContext.WarnSchedule.WarnId ?? string.Empty).Replace("'", "''") + "'";
-			SqlBuilderParameter para = new ParameterFilterBuilder().CreateSqlFilterParam(queryInfo, list, filterClauseWihtKey);
-			DynamicObject[] array = Data.DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, queryInfo, para);
-			if (array.Length > 0)
+			SqlBuilderParameter para = new ParameterFilterBuilder().CreateSqlFilterParam(queryInfo, solutionVariables, filterClauseWihtKey);
+			DynamicObject[] rows = Data.DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, queryInfo, para);
+			if (rows.Length > 0)
 			{
-				return array[0];
+				return rows[0];
 			}
 			return null;
 		}
 
 		private List<WarnMessageVeriable> GetWarnCardSetVariablies(ParsingContext parsingContext)
 		{
-			List<WarnMessageVeriable> list = new List<WarnMessageVeriable>();
+			List<WarnMessageVeriable> variables = new List<WarnMessageVeriable>();
 			WarnCardSetFieldCollection warnCardSetFieldByWarnID = ServiceHelper.GetService<Contracts.IWarnService>().GetWarnCardSetFieldByWarnID(parsingContext.Context, ObjectUtils.GetString(parsingContext.WarnSchedule.WarnId));
 			IWarnVeriableService service = ServiceHelper.GetService<IWarnVeriableService>();
-			foreach (WarnCardSetField current in warnCardSetFieldByWarnID)
+			foreach (WarnCardSetField cardSetField in warnCardSetFieldByWarnID)
 			{
-				if (current.FullKey.StartsWith("WS."))
+				if (cardSetField.FullKey.StartsWith("WS."))
 				{
-					List<WarnMessageVeriable> list2 = new List<WarnMessageVeriable>();
-					list2 = WarnMessageVeriableHelper.GetVeriablesListFromString("{" + current.FullKey + "}", parsingContext.IsReportDataSource);
-					List<WarnMessageVeriable> veriables = service.GetVeriables(this.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, list2, new string[0]);
+					List<WarnMessageVeriable> solutionVariables = WarnMessageVeriableHelper.GetVeriablesListFromString("{" + cardSetField.FullKey + "}", parsingContext.IsReportDataSource);
+					List<WarnMessageVeriable> veriables = service.GetVeriables(this.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, solutionVariables, new string[0]);
 					if (veriables.Count > 0)
 					{
-						list = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(list, veriables);
+						variables = WarnMessageVeriableHelper.MegerVeriableListNotRepeat(variables, veriables);
 					}
 				}
 				else
 				{
 					WarnMessageVeriable item = new WarnMessageVeriable
 					{
-						Key = current.FullKey,
-						FiledName = current.Key
+						Key = cardSetField.FullKey,
+						FiledName = cardSetField.Key
 					};
-					list.Add(item);
+					variables.Add(item);
 				}
 			}
-			return list;
+			return variables;
 		}
 
 		/// <summary>
@@ -1538,8 +1534,8 @@ namespace Kingdee.BOS.App.Core.Warn
 			warnExecRemind["FWarnBillNo"] = parsingContext.WarnSchedule.WarnBillNo;
 			warnExecRemind["FWarnName"] = parsingContext.WarnSchedule.WarnName;
 			warnExecRemind["FExecuteTime"] = parsingContext.WarnSchedule.DateTimeNow;
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string note = string.Empty;
+			string advice = string.Empty;
 			OQLFilter oQLFilter = new OQLFilter
 			{
 				new OQLFilterHeadEntityItem
@@ -1548,15 +1544,15 @@ namespace Kingdee.BOS.App.Core.Warn
 					FilterString = string.Format("FID='{0}'", (parsingContext.WarnSchedule.WarnId ?? string.Empty).Replace("'", "''"))
 				}
 			};
-			DynamicObject[] array = ServiceHelper.GetService<Contracts.IViewService>().Load(this.Context, "BAS_WarnSolution", null, oQLFilter);
-			if (array.Count<DynamicObject>() > 0)
+			DynamicObject[] solutions = ServiceHelper.GetService<Contracts.IViewService>().Load(this.Context, "BAS_WarnSolution", null, oQLFilter);
+			if (solutions.Count<DynamicObject>() > 0)
 			{
-				int num = 0;
+				int userId = 0;
 				// The modifier is tried first. The creator is used only when the modifier id does
 				// not parse as an int.
-				if (int.TryParse(ObjectUtils.GetString(array[0]["FModifierId_Id"]), out num) || int.TryParse(ObjectUtils.GetString(array[0]["FCreatorId_Id"]), out num))
+				if (int.TryParse(ObjectUtils.GetString(solutions[0]["FModifierId_Id"]), out userId) || int.TryParse(ObjectUtils.GetString(solutions[0]["FCreatorId_Id"]), out userId))
 				{
-					warnExecRemind["FUserId_Id"] = num;
+					warnExecRemind["FUserId_Id"] = userId;
 				}
 				else
 				{
@@ -1566,8 +1562,8 @@ namespace Kingdee.BOS.App.Core.Warn
 			// The per-user overrun takes precedence in the note when both limits are exceeded.
 			if (parsingContext.WarnMessage.MessageSetting.SendMessageRule.ResultMaxNum < parsingContext.WarnMessage.WarnResulCount)
 			{
-				text = string.Format(ResManager.LoadKDString("每人接收监控消息条数超出了上限{0}（当前每人有{1}条监控消息）", "002002030032809", SubSystemType.BASE, new object[0]), parsingContext.WarnMessage.MessageSetting.SendMessageRule.ResultMaxNum, parsingContext.WarnMessage.WarnResulCount);
-				text2 = ResManager.LoadKDString("，原因：监控方案设置不合理，建议：调整监控方案监控条件", "002002030032810", SubSystemType.BASE, new object[0]);
+				note = string.Format(ResManager.LoadKDString("每人接收监控消息条数超出了上限{0}（当前每人有{1}条监控消息）", "002002030032809", SubSystemType.BASE, new object[0]), parsingContext.WarnMessage.MessageSetting.SendMessageRule.ResultMaxNum, parsingContext.WarnMessage.WarnResulCount);
+				advice = ResManager.LoadKDString("，原因：监控方案设置不合理，建议：调整监控方案监控条件", "002002030032810", SubSystemType.BASE, new object[0]);
 			}
 			else
 			{
@@ -1576,16 +1572,16 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					totalResultMaxNum = parsingContext.WarnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
 				}
-				text = string.Format(ResManager.LoadKDString("监控消息总条数超出了上限{0}（当前接收人有{1}个，每人有{2}条监控消息，消息总数{3}条）", "002002030033027", SubSystemType.BASE, new object[0]), new object[]
+				note = string.Format(ResManager.LoadKDString("监控消息总条数超出了上限{0}（当前接收人有{1}个，每人有{2}条监控消息，消息总数{3}条）", "002002030033027", SubSystemType.BASE, new object[0]), new object[]
 				{
 					totalResultMaxNum,
 					userCount,
 					parsingContext.WarnMessage.WarnResulCount,
 					userCount * parsingContext.WarnMessage.WarnResulCount
 				});
-				text2 = ResManager.LoadKDString("，原因：监控方案设置不合理，建议：调整监控方案监控条件或减少接收人", "002002030033143", SubSystemType.BASE, new object[0]);
+				advice = ResManager.LoadKDString("，原因：监控方案设置不合理，建议：调整监控方案监控条件或减少接收人", "002002030033143", SubSystemType.BASE, new object[0]);
 			}
-			warnExecRemind["FNote"] = text + text2;
+			warnExecRemind["FNote"] = note + advice;
 			ServiceHelper.GetService<Contracts.ISaveService>().Save(this.Context, businessInfo, new DynamicObject[]
 			{
 				warnExecRemind
@@ -1623,16 +1619,16 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					jSONArray = KDObjectConverter.DeserializeObject<JSONArray>(warnSqlRptCondition.Condition);
 				}
-				foreach (RptKeyWordField current in sysReportForm.SQLDataSource.KeyWordList)
+				foreach (RptKeyWordField keyWordField in sysReportForm.SQLDataSource.KeyWordList)
 				{
 					SQLFilterField field = new SQLFilterField();
-					field.Caption = current.Name;
-					field.IsAllowInput = current.IsAllowInput;
-					field.IsMultiSelect = current.IsMultiSelect;
-					field.KeyWord = current.KeyWord;
-					foreach (object current2 in jSONArray)
+					field.Caption = keyWordField.Name;
+					field.IsAllowInput = keyWordField.IsAllowInput;
+					field.IsMultiSelect = keyWordField.IsMultiSelect;
+					field.KeyWord = keyWordField.KeyWord;
+					foreach (object conditionItem in jSONArray)
 					{
-						JSONObject jSONObject = KDObjectConverter.DeserializeObject<JSONObject>(ObjectUtils.GetString(current2));
+						JSONObject jSONObject = KDObjectConverter.DeserializeObject<JSONObject>(ObjectUtils.GetString(conditionItem));
 						if (field.KeyWord == ObjectUtils.GetString(jSONObject["KeyWord"]))
 						{
 							SQLFilterRow item = new SQLFilterRow(field, ObjectUtils.GetString(jSONObject["Value"]), (string)field.Caption, false);
@@ -1648,8 +1644,7 @@ namespace Kingdee.BOS.App.Core.Warn
 					// table. A null or empty result gives an empty table.
 					if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(sqlReportQueryResult.TableName))
 					{
-						DataSet dataSet = null;
-						dataSet = Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(parsingContext.Context, string.Format("SELECT * FROM {0}", sqlReportQueryResult.TableName));
+						DataSet dataSet = Kingdee.BOS.App.Data.DBUtils.ExecuteDataSet(parsingContext.Context, string.Format("SELECT * FROM {0}", sqlReportQueryResult.TableName));
 						if (dataSet != null && dataSet.Tables.Count > 0)
 						{
 							dataTable = dataSet.Tables[0];
