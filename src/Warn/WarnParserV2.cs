@@ -161,13 +161,13 @@ namespace Kingdee.BOS.App.Core.Warn
 					ex.StackTrace
 				});
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				warnParseRunResult.ExecuteStatus = ExecuteStatus.Failed;
-				warnParseRunResult.Message = (ex2.Message ?? string.Empty);
+				warnParseRunResult.Message = (ex.Message ?? string.Empty);
 				// A ThreadAbortException only counts as a timeout when the run has lasted more
 				// than 50 seconds; an earlier abort keeps the plain failure message.
-				if (ex2 is ThreadAbortException && warnParseRunResult.TimeSpan.RealTimeSpan.TotalSeconds > 50.0)
+				if (ex is ThreadAbortException && warnParseRunResult.TimeSpan.RealTimeSpan.TotalSeconds > 50.0)
 				{
 					warnParseRunResult.MessageCode = "BAS_YWJK_SOLUTION_RUN_TIMEOUT";
 					warnParseRunResult.Message = ResManager.LoadKDString("业务监控执行失败,原因可能是方案执行超时，当前监控方案的数据量过大，请调整监控条件缩小监控数据量后重新执行！", "002002030034886", SubSystemType.BASE, new object[0]);
@@ -175,7 +175,7 @@ namespace Kingdee.BOS.App.Core.Warn
 				// This wraps whatever message is set by now, timeout text included, in the general
 				// failure format; an empty message leaves the placeholder empty.
 				warnParseRunResult.Message = string.Format(ResManager.LoadKDString("业务监控执行失败：{0}", "002002030024345", SubSystemType.BASE, new object[0]), warnParseRunResult.Message.IsEmpty() ? "" : (ResManager.LoadKDString("：", "002002030013315", SubSystemType.BASE, new object[0]) + warnParseRunResult.Message));
-				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex2);
+				Logger.Error("BAS", string.Format("excuting warn id '{0}' parse is error.", warnSchedule.WarnId), ex);
 			}
 			finally
 			{
@@ -244,34 +244,34 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		protected virtual ParsingContext OnCreateParsingContext(Context ctx, WarnSchedule warnSchedule)
 		{
-			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(ctx, warnSchedule.WarnObject);
-			BusinessInfo businessInfo = (formMetadata == null) ? null : formMetadata.BusinessInfo;
+			FormMetadata warnObjectMetadata = WarnParserHelper.GetFormMetadata(ctx, warnSchedule.WarnObject);
+			BusinessInfo warnObjectBusinessInfo = (warnObjectMetadata == null) ? null : warnObjectMetadata.BusinessInfo;
 			// The warn object's form must be a WarnForm; otherwise the data source id cannot be
 			// read.
-			WarnForm warnForm = businessInfo.GetForm() as WarnForm;
-			FormMetadata formMetadata2 = WarnParserHelper.GetFormMetadata(ctx, warnForm.DataSourceId);
-			FormMetadata formMetadata3 = WarnParserHelper.GetFormMetadata(ctx, "BAS_WarnSolution");
-			BusinessInfo businessInfo2 = formMetadata3.BusinessInfo;
+			WarnForm warnForm = warnObjectBusinessInfo.GetForm() as WarnForm;
+			FormMetadata dataSourceMetadata = WarnParserHelper.GetFormMetadata(ctx, warnForm.DataSourceId);
+			FormMetadata solutionMetadata = WarnParserHelper.GetFormMetadata(ctx, "BAS_WarnSolution");
+			BusinessInfo solutionBusinessInfo = solutionMetadata.BusinessInfo;
 			// WarnHelper has to exist before the plug-ins are created, because each plug-in
 			// receives it through SetContext.
-			this.WarnHelper = new WarnHelper(this.Context, businessInfo, formMetadata2, businessInfo2);
-			List<AbstractWarnServicePlugIn> list = this.CreateWarnServicePlugIns(businessInfo);
-			foreach (AbstractWarnServicePlugIn abstractWarnServicePlugIn in list)
+			this.WarnHelper = new WarnHelper(this.Context, warnObjectBusinessInfo, dataSourceMetadata, solutionBusinessInfo);
+			List<AbstractWarnServicePlugIn> plugIns = this.CreateWarnServicePlugIns(warnObjectBusinessInfo);
+			foreach (AbstractWarnServicePlugIn plugIn in plugIns)
 			{
-				abstractWarnServicePlugIn.SetContext(this.Context, this.WarnHelper);
+				plugIn.SetContext(this.Context, this.WarnHelper);
 			}
-			this.PlugInProxy = new WarnServicePlugInProxy(list);
+			this.PlugInProxy = new WarnServicePlugInProxy(plugIns);
 			WarnParserHelper.Debug("the warn service plugnin list count:{0}.the first type:{1}", new object[]
 			{
-				list.Count,
-				(list.Count > 0) ? list.FirstOrDefault<AbstractWarnServicePlugIn>().GetType().FullName : string.Empty
+				plugIns.Count,
+				(plugIns.Count > 0) ? plugIns.FirstOrDefault<AbstractWarnServicePlugIn>().GetType().FullName : string.Empty
 			});
 			WarnParserHelper.Debug("the warn schedule warnid '{0}' CreateWarnMessage.", new object[]
 			{
 				warnSchedule.WarnId
 			});
 			WarnMessage warnMessage = this.OnCreateWarnMessage(warnSchedule);
-			WarnSoultionData soultionData = new WarnSoultionData(warnSchedule.ScheduleId, formMetadata3, formMetadata, formMetadata2);
+			WarnSoultionData soultionData = new WarnSoultionData(warnSchedule.ScheduleId, solutionMetadata, warnObjectMetadata, dataSourceMetadata);
 			ParsingContext parsingContext = new ParsingContext(ctx, soultionData, warnMessage, warnSchedule);
 			if (!parsingContext.IsReportDataSource)
 			{
@@ -283,7 +283,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			// asks for it, and is added at most once.
 			if (!parsingContext.IsReportDataSource)
 			{
-				string pkFieldName = formMetadata2.BusinessInfo.GetForm().PkFieldName;
+				string pkFieldName = dataSourceMetadata.BusinessInfo.GetForm().PkFieldName;
 				if (!parsingContext.WarnDataFiledKeyValues.Contains(pkFieldName))
 				{
 					parsingContext.WarnDataFiledKeyValues.Add(pkFieldName);
@@ -344,24 +344,24 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				throw new KDException(ExecuteStatus.MessageSettingMissing.ToString(), "");
 			}
-			string text = string.Empty;
+			string missingSettings = string.Empty;
 			// Each missing part is appended to the same text through the "{0}" prefix, so one
 			// exception lists every missing part.
 			if ((warnMessageSetting.Receivers == null || warnMessageSetting.Receivers.Receivers == null || warnMessageSetting.Receivers.Receivers.Count == 0) && this.TestUserids == null)
 			{
-				text = string.Format(ResManager.LoadKDString("{0}缺失接收人设置;", "002002030021241", SubSystemType.BASE, new object[0]), text);
+				missingSettings = string.Format(ResManager.LoadKDString("{0}缺失接收人设置;", "002002030021241", SubSystemType.BASE, new object[0]), missingSettings);
 			}
 			if (StringUtils.IsEmpty(warnMessageSetting.TitleSetting))
 			{
-				text = string.Format(ResManager.LoadKDString("{0}缺失主题设置;", "002002030013342", SubSystemType.BASE, new object[0]), text);
+				missingSettings = string.Format(ResManager.LoadKDString("{0}缺失主题设置;", "002002030013342", SubSystemType.BASE, new object[0]), missingSettings);
 			}
 			if (StringUtils.IsEmpty(warnMessageSetting.ContentSetting))
 			{
-				text = string.Format(ResManager.LoadKDString("{0}缺失正文设置。", "002002030013345", SubSystemType.BASE, new object[0]), text);
+				missingSettings = string.Format(ResManager.LoadKDString("{0}缺失正文设置。", "002002030013345", SubSystemType.BASE, new object[0]), missingSettings);
 			}
-			if (!StringUtils.IsEmpty(text))
+			if (!StringUtils.IsEmpty(missingSettings))
 			{
-				throw new KDException(ExecuteStatus.MessageSettingMissing.ToString(), text);
+				throw new KDException(ExecuteStatus.MessageSettingMissing.ToString(), missingSettings);
 			}
 			return warnMessage;
 		}
@@ -469,8 +469,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			this.ParseCreateMessage(parsingContext, afterParseWMsgEvnentArgs);
 			this.PlugInProxy.FireAfterParseWarnMessage(afterParseWMsgEvnentArgs);
 			this.AfterPaserResetWarnMessage(parsingContext.WarnMessage);
-			bool flag = parsingContext.WarnMessage.MessageEntityList == null || parsingContext.WarnMessage.MessageEntityList.Cast<object>().Count<object>() == 0;
-			if (flag)
+			if (parsingContext.WarnMessage.MessageEntityList == null || parsingContext.WarnMessage.MessageEntityList.Cast<object>().Count<object>() == 0)
 			{
 				throw new KDException(ExecuteStatus.MessageItemMissing.ToString(), "");
 			}
@@ -520,15 +519,13 @@ namespace Kingdee.BOS.App.Core.Warn
 		{
 			if (parsingContext.IsReportDataSource)
 			{
-				AfterRptWarnConditionParseArgs afterRptWarnConditionParseArgs = null;
-				afterRptWarnConditionParseArgs = (parsingContext.WcParseArgs as AfterRptWarnConditionParseArgs);
+				AfterRptWarnConditionParseArgs afterRptWarnConditionParseArgs = (parsingContext.WcParseArgs as AfterRptWarnConditionParseArgs);
 				RptParams rptParams = new ParameterFilterBuilder().CreateReportFilterParam(parsingContext.Context, parsingContext.WarnDataSourceBusinessInfo, parsingContext.WarnCondition.FilterString);
 				afterRptWarnConditionParseArgs.Para = rptParams;
 				parsingContext.WarnDataFilterParameter = new WarnDataFilterParameter(rptParams);
 				return;
 			}
-			AfterInvoiceWarnConditionParseArgs afterInvoiceWarnConditionParseArgs = null;
-			afterInvoiceWarnConditionParseArgs = (parsingContext.WcParseArgs as AfterInvoiceWarnConditionParseArgs);
+			AfterInvoiceWarnConditionParseArgs afterInvoiceWarnConditionParseArgs = (parsingContext.WcParseArgs as AfterInvoiceWarnConditionParseArgs);
 			// Entry sequence columns are added to the query before the filter and select
 			// parameters are built from it.
 			this.AddFSeqToQyryInofo(parsingContext, parsingContext.WarnMessage, parsingContext.WarnDataSourceQueryInfo.QueryInfo);
@@ -612,32 +609,32 @@ namespace Kingdee.BOS.App.Core.Warn
 			}
 			else
 			{
-				DynamicObject[] array = DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, parsingContext.WarnDataSourceQueryInfo.QueryInfo, (parsingContext.WcParseArgs as AfterInvoiceWarnConditionParseArgs).Para);
-				args.WarnMessage.WarnObjectDynamicObjects = array;
-				args.WarnMessage.WarnObjectDataCollection = new WarnDynamicObjectCollection(array);
+				DynamicObject[] rows = DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, parsingContext.WarnDataSourceQueryInfo.QueryInfo, (parsingContext.WcParseArgs as AfterInvoiceWarnConditionParseArgs).Para);
+				args.WarnMessage.WarnObjectDynamicObjects = rows;
+				args.WarnMessage.WarnObjectDataCollection = new WarnDynamicObjectCollection(rows);
 			}
 			return args.WarnMessage.WarnObjectDataCollection;
 		}
 
 		protected virtual List<WarnMessageVeriable> ParseBeforeEventWarnMessageVeriableList(ParsingContext parsingContext, BeforeParseWarnMessageEventArgs beforeParseWarnArgs)
 		{
-			List<WarnMessageVeriable> list = new List<WarnMessageVeriable>();
+			List<WarnMessageVeriable> variables = new List<WarnMessageVeriable>();
 			if (!parsingContext.IsReportDataSource)
 			{
-				foreach (string text in beforeParseWarnArgs.KeyValueFieldNames)
+				foreach (string keyFieldName in beforeParseWarnArgs.KeyValueFieldNames)
 				{
 					// A key field that cannot be resolved to a "{entity.field}" code ends the run
 					// as Terminate.
-					string keyValueFieldInputFiledCode = this.GetKeyValueFieldInputFiledCode(parsingContext.WarnDataSourceBusinessInfo, text);
+					string keyValueFieldInputFiledCode = this.GetKeyValueFieldInputFiledCode(parsingContext.WarnDataSourceBusinessInfo, keyFieldName);
 					if (StringUtils.IsEmpty(keyValueFieldInputFiledCode))
 					{
-						throw new KDException(ExecuteStatus.Terminate.ToString(), string.Format(ResManager.LoadKDString("传入的关键字段{0}不存在", "002002030021243", SubSystemType.BASE, new object[0]), text));
+						throw new KDException(ExecuteStatus.Terminate.ToString(), string.Format(ResManager.LoadKDString("传入的关键字段{0}不存在", "002002030021243", SubSystemType.BASE, new object[0]), keyFieldName));
 					}
 					List<WarnMessageVeriable> veriablesListFromString = WarnMessageVeriableHelper.GetVeriablesListFromString(keyValueFieldInputFiledCode, parsingContext.IsReportDataSource);
-					list.AddRange(veriablesListFromString);
+					variables.AddRange(veriablesListFromString);
 				}
 			}
-			return list;
+			return variables;
 		}
 
 		/// <summary>
@@ -653,10 +650,10 @@ namespace Kingdee.BOS.App.Core.Warn
 			select x).ToList<WarnMessageVeriable>();
 			string pkValue = pkFieldName + "='" + parsingContext.WarnSchedule.WarnId + "'";
 			SqlBuilderParameter filterParam = new ParameterFilterBuilder().CreateSqlFilterParam(queryInfo, vars, pkValue);
-			DynamicObject[] array = DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, queryInfo, filterParam);
-			if (array.Length > 0)
+			DynamicObject[] rows = DBServiceHelper.LoadDynamicObjectData(parsingContext.Context, queryInfo, filterParam);
+			if (rows.Length > 0)
 			{
-				return array[0];
+				return rows[0];
 			}
 			return null;
 		}
@@ -672,14 +669,14 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private void AddFSeqToQyryInofo(ParsingContext parsingContext, List<WarnNameVariableField> warnVariableFields, QueryInfo queryInfo)
 		{
-			List<WarnMessageVeriable> source = parsingContext.Context.GetService<IWarnVeriableService>().GetVeriables(parsingContext.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, null, (from c in parsingContext.WarnDataSourceBusinessInfo.Entrys
+			List<WarnMessageVeriable> entryVariables = parsingContext.Context.GetService<IWarnVeriableService>().GetVeriables(parsingContext.Context, parsingContext.WarnSolutionBusinessInfo, parsingContext.WarnDataSourceBusinessInfo, null, (from c in parsingContext.WarnDataSourceBusinessInfo.Entrys
 			select c.Key).ToArray<string>());
-			List<WarnMessageVeriable> source2 = (from o in source
+			List<WarnMessageVeriable> seqVariables = (from o in entryVariables
 			where o.IsFSeq && warnVariableFields.Any((WarnNameVariableField ws) => ws.Key.EqualsIgnoreCase(o.Key))
 			select o).ToList<WarnMessageVeriable>();
-			foreach (WarnMessageVeriable warnMessageVeriable in source2)
+			foreach (WarnMessageVeriable seqVariable in seqVariables)
 			{
-				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(warnMessageVeriable.EntityKey);
+				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(seqVariable.EntityKey);
 				if (queryInfo.GetSelectField(entity.SeqFieldKey) == null)
 				{
 					SelectField selectField = new SelectField();
@@ -703,12 +700,12 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private void AddFSeqToQyryInofo(ParsingContext parsingContext, WarnMessage warnMessage, QueryInfo queryInfo)
 		{
-			List<WarnMessageVeriable> list = (from o in warnMessage.MessageVariablies
+			List<WarnMessageVeriable> seqVariables = (from o in warnMessage.MessageVariablies
 			where o.IsFSeq
 			select o).ToList<WarnMessageVeriable>();
-			foreach (WarnMessageVeriable warnMessageVeriable in list)
+			foreach (WarnMessageVeriable seqVariable in seqVariables)
 			{
-				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(warnMessageVeriable.EntityKey);
+				Entity entity = parsingContext.WarnDataSourceMetadata.BusinessInfo.GetEntity(seqVariable.EntityKey);
 				SelectField selectField = new SelectField();
 				selectField.FullFieldName = string.Format("{0}.{1}", entity.TableAlias, entity.SeqFieldKey);
 				selectField.FieldType = SqlStorageType.Sqlchar;
@@ -724,7 +721,7 @@ namespace Kingdee.BOS.App.Core.Warn
 
 		private string FormatFilterString(string strFilterString, QueryInfo queryInfo, SqlBuilderParameter sqlBuilderParameter)
 		{
-			List<string> list = new List<string>();
+			List<string> placeholders = new List<string>();
 			// The "." in the pattern is unescaped, so it matches any character between the two
 			// word runs.
 			Match match = Regex.Match(strFilterString.Trim(), "{\\w+.\\w+}");
@@ -732,27 +729,27 @@ namespace Kingdee.BOS.App.Core.Warn
 			{
 				while (match.Success)
 				{
-					list.Add(match.Value);
+					placeholders.Add(match.Value);
 					match = match.NextMatch();
 				}
 			}
-			foreach (string placeholder in list)
+			foreach (string placeholder in placeholders)
 			{
 				// Placeholders match case-insensitively as "{ENTITYKEY.FIELDNAME}". When a
 				// placeholder's table is not yet selected, it is added so the replaced column
 				// resolves.
-				List<SelectField> list2 = (from o in queryInfo.SelectFields
+				List<SelectField> selectFields = (from o in queryInfo.SelectFields
 				where o.EntityTable != null && "{" + o.EntityTable.Key.ToUpperInvariant() + "." + o.FieldName.ToUpperInvariant() + "}" == placeholder.ToUpperInvariant()
 				select o).ToList<SelectField>();
-				if (list2.Count > 0 && list2.First<SelectField>() != null)
+				if (selectFields.Count > 0 && selectFields.First<SelectField>() != null)
 				{
-					strFilterString = strFilterString.Replace(placeholder, list2.First<SelectField>().FullFieldName);
-					List<EntityTable> list3 = (from o in sqlBuilderParameter.SelectEntityTables
-					where o.Key == list2.First<SelectField>().EntityTable.Key
+					strFilterString = strFilterString.Replace(placeholder, selectFields.First<SelectField>().FullFieldName);
+					List<EntityTable> selectedTables = (from o in sqlBuilderParameter.SelectEntityTables
+					where o.Key == selectFields.First<SelectField>().EntityTable.Key
 					select o).ToList<EntityTable>();
-					if (list3.Count == 0)
+					if (selectedTables.Count == 0)
 					{
-						sqlBuilderParameter.SelectEntityTables.Add(list2.First<SelectField>().EntityTable);
+						sqlBuilderParameter.SelectEntityTables.Add(selectFields.First<SelectField>().EntityTable);
 					}
 				}
 			}
@@ -784,16 +781,16 @@ namespace Kingdee.BOS.App.Core.Warn
 		private WarnCondition CreateWarnCondition(ParsingContext parsingContext)
 		{
 			WarnForm warnForm = (WarnForm)parsingContext.WarnObjectBusinessInfo.GetForm();
-			string text = warnForm.ConditionForm;
-			if (StringUtils.IsEmpty(text))
+			string conditionFormId = warnForm.ConditionForm;
+			if (StringUtils.IsEmpty(conditionFormId))
 			{
-				text = "BAS_WarnCondition";
+				conditionFormId = "BAS_WarnCondition";
 			}
-			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(parsingContext.Context, text);
+			FormMetadata formMetadata = WarnParserHelper.GetFormMetadata(parsingContext.Context, conditionFormId);
 			WarnCondition warnCondition = new WarnCondition
 			{
 				Id = (parsingContext.WarnSchedule.WCPKId ?? ""),
-				DataRuleFormId = text,
+				DataRuleFormId = conditionFormId,
 				DataRuleTable = formMetadata.BusinessInfo.GetEntity(0).TableName,
 				PrimaryKey = formMetadata.BusinessInfo.GetForm().PkFieldName
 			};
@@ -811,64 +808,64 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		private string SetMergeTitleInfo(MergeTitleInfo mergeTitleInfo, string strMergeTitle)
 		{
-			string text = strMergeTitle;
-			List<string> list = this.DistilCalculatedItems(text, "\\{Group\\.\\w+\\.\\w+\\}");
-			List<string> list2 = this.DistilCalculatedItems(text, "\\{SUM\\.\\w+\\.\\w+\\}");
-			text = this.ReplaceString(text, list, "Group.");
-			text = this.ReplaceString(text, list2, "SUM.");
-			this.AddCalculateItems(mergeTitleInfo, list, list2);
-			return text;
+			string mergeTitle = strMergeTitle;
+			List<string> groupItems = this.DistilCalculatedItems(mergeTitle, "\\{Group\\.\\w+\\.\\w+\\}");
+			List<string> sumItems = this.DistilCalculatedItems(mergeTitle, "\\{SUM\\.\\w+\\.\\w+\\}");
+			mergeTitle = this.ReplaceString(mergeTitle, groupItems, "Group.");
+			mergeTitle = this.ReplaceString(mergeTitle, sumItems, "SUM.");
+			this.AddCalculateItems(mergeTitleInfo, groupItems, sumItems);
+			return mergeTitle;
 		}
 
 		private void AddCalculateItems(MergeTitleInfo mergeTitleInfo, List<string> liGroupItems, List<string> liSumItems)
 		{
-			foreach (string item in liGroupItems)
+			foreach (string groupItem in liGroupItems)
 			{
-				mergeTitleInfo.GroupItems.Add(item.Replace("Group.", ""));
+				mergeTitleInfo.GroupItems.Add(groupItem.Replace("Group.", ""));
 			}
-			foreach (string item2 in liSumItems)
+			foreach (string sumItem in liSumItems)
 			{
-				mergeTitleInfo.SumItems.Add(item2.Replace("SUM.", ""));
+				mergeTitleInfo.SumItems.Add(sumItem.Replace("SUM.", ""));
 			}
 		}
 
 		private string ReplaceString(string strGoal, List<string> liMatch, string strReplaceString)
 		{
-			string text = strGoal;
-			foreach (string text2 in liMatch)
+			string result = strGoal;
+			foreach (string matchedItem in liMatch)
 			{
-				text = text.Replace(text2, text2.Replace(strReplaceString, ""));
+				result = result.Replace(matchedItem, matchedItem.Replace(strReplaceString, ""));
 			}
-			return text;
+			return result;
 		}
 
 		private List<string> DistilCalculatedItems(string strMergeMessageTitle, string strMatchRule)
 		{
-			List<string> list = new List<string>();
+			List<string> calculatedItems = new List<string>();
 			Match match = Regex.Match(strMergeMessageTitle, strMatchRule);
 			if (match.Success)
 			{
 				while (match.Success)
 				{
-					list.Add(match.Value);
+					calculatedItems.Add(match.Value);
 					match = match.NextMatch();
 				}
 			}
-			return list;
+			return calculatedItems;
 		}
 
 		private List<WarnMessageVeriable> CreateWarnMessageVariablies(ParsingContext parsingContext, WarnMessage warnMessage)
 		{
-			List<WarnMessageVeriable> list = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting, parsingContext.IsReportDataSource);
-			List<WarnMessageVeriable> collection = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.TitleSetting, parsingContext.IsReportDataSource);
-			list.AddRange(collection);
-			List<WarnMessageVeriable> collection2 = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.ContentSetting, parsingContext.IsReportDataSource);
-			list.AddRange(collection2);
-			List<WarnMessageVeriable> collection3 = new WarnMessageReceiverService().CreateWarnMessageVeriableList(parsingContext.ReceiverMembers, parsingContext.IsReportDataSource);
-			list.AddRange(collection3);
+			List<WarnMessageVeriable> variables = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.SendMessageRule.MergeTitleSetting, parsingContext.IsReportDataSource);
+			List<WarnMessageVeriable> titleVariables = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.TitleSetting, parsingContext.IsReportDataSource);
+			variables.AddRange(titleVariables);
+			List<WarnMessageVeriable> contentVariables = WarnMessageVeriableHelper.GetVeriablesListFromString(warnMessage.MessageSetting.ContentSetting, parsingContext.IsReportDataSource);
+			variables.AddRange(contentVariables);
+			List<WarnMessageVeriable> receiverVariables = new WarnMessageReceiverService().CreateWarnMessageVeriableList(parsingContext.ReceiverMembers, parsingContext.IsReportDataSource);
+			variables.AddRange(receiverVariables);
 			warnMessage.MobileContent = warnMessage.MessageSetting.ContentSetting;
 			warnMessage.MobileTitle = warnMessage.MessageSetting.TitleSetting;
-			return list;
+			return variables;
 		}
 
 		/// <summary>
@@ -884,20 +881,20 @@ namespace Kingdee.BOS.App.Core.Warn
 			}
 			if (filed.ToUpperInvariant() == "FID")
 			{
-				string field = string.Format("{0}.{1}", warnDataSourceBusinessInfo.GetEntity(0).Key.ToUpperInvariant(), filed);
-				return "{" + field + "}";
+				string fullKey = string.Format("{0}.{1}", warnDataSourceBusinessInfo.GetEntity(0).Key.ToUpperInvariant(), filed);
+				return "{" + fullKey + "}";
 			}
 			Entity entity = warnDataSourceBusinessInfo.Entrys.FirstOrDefault((Entity x) => x.EntryPkFieldName.ToUpperInvariant() == filed.ToUpperInvariant());
 			if (entity != null)
 			{
-				string field2 = string.Format("{0}.{1}", entity.Key, filed);
-				return "{" + field2 + "}";
+				string fullKey = string.Format("{0}.{1}", entity.Key, filed);
+				return "{" + fullKey + "}";
 			}
-			Field field3 = warnDataSourceBusinessInfo.GetFieldList().FirstOrDefault((Field x) => x.Key.ToUpperInvariant() == filed.ToUpperInvariant());
-			if (field3 != null)
+			Field field = warnDataSourceBusinessInfo.GetFieldList().FirstOrDefault((Field x) => x.Key.ToUpperInvariant() == filed.ToUpperInvariant());
+			if (field != null)
 			{
-				string field4 = string.Format("{0}.{1}", field3.EntityKey, field3.Key);
-				return "{" + field4 + "}";
+				string fullKey = string.Format("{0}.{1}", field.EntityKey, field.Key);
+				return "{" + fullKey + "}";
 			}
 			return string.Empty;
 		}
@@ -915,25 +912,25 @@ namespace Kingdee.BOS.App.Core.Warn
 		private List<IMember> GetAllWanrMessageReceviers(WarnMessage warnMessage)
 		{
 			WarnMessageSetting messageSetting = warnMessage.MessageSetting;
-			List<IMember> list = new List<IMember>();
+			List<IMember> receivers = new List<IMember>();
 			if (messageSetting.Receivers != null && messageSetting.Receivers.Receivers != null)
 			{
-				list.AddRange(messageSetting.Receivers.Receivers);
+				receivers.AddRange(messageSetting.Receivers.Receivers);
 			}
 			if (messageSetting.MailAddReceivers != null && messageSetting.MailAddReceivers.Receivers != null)
 			{
-				list.AddRange(messageSetting.MailAddReceivers.Receivers);
+				receivers.AddRange(messageSetting.MailAddReceivers.Receivers);
 			}
 			if ((messageSetting.Receivers == null || messageSetting.Receivers.Receivers == null || messageSetting.Receivers.Receivers.Count == 0) && this.TestUserids != null)
 			{
-				List<IMember> collection = (from c in this.TestUserids
+				List<IMember> testUsers = (from c in this.TestUserids
 				select new UserMember
 				{
 					Id = c.ToString()
 				}).ToList<IMember>();
-				list.AddRange(collection);
+				receivers.AddRange(testUsers);
 			}
-			return list;
+			return receivers;
 		}
 
 		private void SetLightAppSettingVariableSelectFields(ParsingContext parsingContext, WarnObjectDataCollection warnObjectDataCollection, WarnLightAppSetting warnLightAppSetting)
@@ -949,20 +946,20 @@ namespace Kingdee.BOS.App.Core.Warn
 			List<string> fields = warnObjectDataCollection.GetFields();
 			if (fields != null)
 			{
-				foreach (WarnNameVariableField value in parsingContext.WarnLightAppSetting.AllSummaryVariableFields)
+				foreach (WarnNameVariableField summaryField in parsingContext.WarnLightAppSetting.AllSummaryVariableFields)
 				{
 					foreach (string filedName in fields)
 					{
 						// A summary variable binds to the first loaded column that matches its
 						// form field key, its property name or its field name.
-						if (value.FormField != null && (value.FormField.Key.ToUpperInvariant() == filedName.ToUpperInvariant() || value.FormField.PropertyName == filedName.ToUpperInvariant()))
+						if (summaryField.FormField != null && (summaryField.FormField.Key.ToUpperInvariant() == filedName.ToUpperInvariant() || summaryField.FormField.PropertyName == filedName.ToUpperInvariant()))
 						{
-							value.SelectFieldName = filedName;
+							summaryField.SelectFieldName = filedName;
 							break;
 						}
-						if (value.FieldName == filedName.ToUpperInvariant())
+						if (summaryField.FieldName == filedName.ToUpperInvariant())
 						{
-							value.SelectFieldName = filedName;
+							summaryField.SelectFieldName = filedName;
 							break;
 						}
 					}
@@ -1001,10 +998,10 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// </summary>
 		public void SetWarnVariaFormFiled(WarnSoultionData WarnSoultionData, List<WarnVariableField> fileds)
 		{
-			List<Field> list = WarnSoultionData.DataSourceBusinessInfo.GetFieldList();
+			List<Field> fieldList = WarnSoultionData.DataSourceBusinessInfo.GetFieldList();
 			foreach (WarnVariableField filed in fileds)
 			{
-				Field field = list.FirstOrDefault((Field c) => c.Key.Equals(filed.Key, StringComparison.OrdinalIgnoreCase) || c.Key.Equals(filed.FieldName, StringComparison.OrdinalIgnoreCase));
+				Field field = fieldList.FirstOrDefault((Field c) => c.Key.Equals(filed.Key, StringComparison.OrdinalIgnoreCase) || c.Key.Equals(filed.FieldName, StringComparison.OrdinalIgnoreCase));
 				filed.FormField = field;
 			}
 		}
