@@ -1314,13 +1314,13 @@ namespace Kingdee.BOS.App.Core.Warn
 					{
 						if (summaryField.FormField.Key.ToUpperInvariant() == fieldName.ToUpperInvariant() || summaryField.FormField.PropertyName == fieldName.ToUpperInvariant())
 						{
-							((WarnVariableField)summaryField).SelectFieldName = fieldName;
+							summaryField.SelectFieldName = fieldName;
 							break;
 						}
 					}
 					if (summaryField.FieldName == fieldName.ToUpperInvariant())
 					{
-						((WarnVariableField)summaryField).SelectFieldName = fieldName;
+						summaryField.SelectFieldName = fieldName;
 						break;
 					}
 				}
@@ -1364,7 +1364,7 @@ namespace Kingdee.BOS.App.Core.Warn
 				{
 					key = "{" + key.Substring("{GROUP.".Length);
 				}
-				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.FieldName));
+				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(c.Key, key) || StringUtils.EqualsIgnoreCase(c.Key, variableField.Key) || StringUtils.EqualsIgnoreCase(c.Key, variableField.FieldName));
 				variableField.FormField = field;
 			}
 		}
@@ -1379,7 +1379,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			select c).ToList<WarnVariableField>();
 			foreach (WarnVariableField variableField in solutionFields)
 			{
-				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.Key) || StringUtils.EqualsIgnoreCase(((AbstractElement)c).Key, variableField.FieldName));
+				Field field = fieldList.FirstOrDefault((Field c) => StringUtils.EqualsIgnoreCase(c.Key, variableField.Key) || StringUtils.EqualsIgnoreCase(c.Key, variableField.FieldName));
 				variableField.FormField = field;
 			}
 		}
