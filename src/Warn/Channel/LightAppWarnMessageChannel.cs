@@ -101,13 +101,13 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 		{
 			// Only summary fields marked as sum or count feed the overall totals; if none qualify,
 			// no summary arithmetic is built and each stored total is the empty JSON object "{}".
-			List<WarnVariableField> list = (from c in this.WarnLightAppSetting.SummaryFields
+			List<WarnVariableField> summaryFields = (from c in this.WarnLightAppSetting.SummaryFields
 											where c.IsSum || c.IsCount
 											select c).Select((WarnNameVariableField c) => (WarnVariableField)c).ToList<WarnVariableField>();
 			SummaryArithmetic summaryArithmetic = null;
-			if (list.Count > 0)
+			if (summaryFields.Count > 0)
 			{
-				summaryArithmetic = new SummaryArithmetic(list);
+				summaryArithmetic = new SummaryArithmetic(summaryFields);
 				summaryArithmetic.VariableValueReader = this.ParsingContext.VariableValueReader;
 			}
 			WarnMessageGroupSummary msgGroupSummary = null;
@@ -125,16 +125,15 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 						VariableValueReader = this.ParsingContext.VariableValueReader
 					};
 				}
-				SummaryArithmetic summaryArithmetic2 = null;
+				SummaryArithmetic groupSummaryArithmetic = null;
 				if (this.WarnLightAppDetialSetting.SummaryField != null)
 				{
-					summaryArithmetic2 = new SummaryArithmetic(new List<WarnVariableField> { this.WarnLightAppDetialSetting.SummaryField });
-					summaryArithmetic2.VariableValueReader = this.ParsingContext.VariableValueReader;
+					groupSummaryArithmetic = new SummaryArithmetic(new List<WarnVariableField> { this.WarnLightAppDetialSetting.SummaryField });
+					groupSummaryArithmetic.VariableValueReader = this.ParsingContext.VariableValueReader;
 				}
-				msgGroupSummary = new WarnMessageGroupSummary(groupingArithmetic, summaryArithmetic2);
+				msgGroupSummary = new WarnMessageGroupSummary(groupingArithmetic, groupSummaryArithmetic);
 			}
-			SendLightAppMessageCollection result = this.SendByUserCollection(summaryArithmetic, msgGroupSummary);
-			return result;
+			return this.SendByUserCollection(summaryArithmetic, msgGroupSummary);
 		}
 
 		/// <summary>
@@ -149,10 +148,10 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 			using (LightAppRepository lightAppRepository = new LightAppRepository(this.Context, this.WarnLightAppSetting.WarnSoluctionId, this.WarnLightAppSetting))
 			{
 				lightAppRepository.CreateSummaryDataCache(userWarnMessageCollection.Count);
-				foreach (KeyValuePair<long, UserWarnMessage> item in userWarnMessageCollection)
+				foreach (KeyValuePair<long, UserWarnMessage> userMessage in userWarnMessageCollection)
 				{
-					long key = item.Key;
-					List<WarnMessageItem> messageItems = item.Value.GetMessageItems();
+					long userId = userMessage.Key;
+					List<WarnMessageItem> messageItems = userMessage.Value.GetMessageItems();
 					// Recipients with no items are skipped entirely: no summary row is stored and
 					// they get no entry in the returned collection.
 					if (messageItems.Count >= 1)
@@ -164,35 +163,35 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 							SummaryResult summaryResult = summaryArithmetic.Sumary(messageItems);
 							summaryResultJsonString = summaryResult.GetSummaryResultKeyValueJsonString();
 						}
-						DataRow dataRow = lightAppRepository.AddSummaryResult(summaryResultJsonString, this.Context.UserId, contentFormat);
+						DataRow summaryRow = lightAppRepository.AddSummaryResult(summaryResultJsonString, this.Context.UserId, contentFormat);
 						// The new summary's FID links the recipient row, the group rows and every
 						// message row to this summary.
-						long num = (long)dataRow["FID"];
-						DataRow dataRow2 = lightAppRepository.AddSummaryResultUser(key, num);
-						string text = dataRow2["FENTRYID"].ToString();
+						long summaryId = (long)summaryRow["FID"];
+						DataRow summaryUserRow = lightAppRepository.AddSummaryResultUser(userId, summaryId);
+						string userSummaryId = summaryUserRow["FENTRYID"].ToString();
 						if (msgGroupSummary != null)
 						{
 							WarnMessageSummaryResult warnMessageSummaryResult = msgGroupSummary.ExcuteSummary(messageItems);
 							lightAppRepository.CreateMessageSummaryDataCache(warnMessageSummaryResult.Count);
 							foreach (GroupSummaryResult gsr in warnMessageSummaryResult)
 							{
-								DataRow dataRow3 = this.AddGroupSummaryResult(lightAppRepository, num, gsr);
-								this.SendUserLightAppMessage(key, num, (long)dataRow3["FID"], gsr.WarMessageItems, lightAppRepository);
+								DataRow groupSummaryRow = this.AddGroupSummaryResult(lightAppRepository, summaryId, gsr);
+								this.SendUserLightAppMessage(userId, summaryId, (long)groupSummaryRow["FID"], gsr.WarMessageItems, lightAppRepository);
 							}
 						}
 						else
 						{
 							// Without grouping, all of the recipient's items hang under a single
 							// group record whose descriptive fields are all empty.
-							DataRow dataRow4 = lightAppRepository.AddMsgSummary(num, string.Empty, string.Empty, string.Empty, string.Empty, "", "");
-							this.SendUserLightAppMessage(key, num, (long)dataRow4["FID"], messageItems, lightAppRepository);
+							DataRow groupSummaryRow = lightAppRepository.AddMsgSummary(summaryId, string.Empty, string.Empty, string.Empty, string.Empty, "", "");
+							this.SendUserLightAppMessage(userId, summaryId, (long)groupSummaryRow["FID"], messageItems, lightAppRepository);
 						}
-						sendLightAppMessageCollection.Add(key, new SendLightAppMessage
+						sendLightAppMessageCollection.Add(userId, new SendLightAppMessage
 						{
-							SummaryMessage = dataRow,
-							Id = num.ToString(),
-							UserId = key,
-							UserSummaryId = text
+							SummaryMessage = summaryRow,
+							Id = summaryId.ToString(),
+							UserId = userId,
+							UserSummaryId = userSummaryId
 						});
 					}
 				}
@@ -219,27 +218,27 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 					SummaryResult summaryResult = summaryArithmetic.Sumary(messageEntityList);
 					summaryResultJsonString = summaryResult.GetSummaryResultKeyValueJsonString();
 				}
-				DataRow dataRow = lightAppRepository.AddSummaryResult(summaryResultJsonString, this.Context.UserId, contentFormat);
-				long num = (long)dataRow["FID"];
+				DataRow summaryRow = lightAppRepository.AddSummaryResult(summaryResultJsonString, this.Context.UserId, contentFormat);
+				long summaryId = (long)summaryRow["FID"];
 				if (msgGroupSummary != null)
 				{
 					WarnMessageSummaryResult warnMessageSummaryResult = msgGroupSummary.ExcuteSummary(messageEntityList);
 					foreach (GroupSummaryResult gsr in warnMessageSummaryResult)
 					{
-						DataRow dataRow2 = this.AddGroupSummaryResult(lightAppRepository, num, gsr);
-						this.SendLightAppMessage(num, (long)dataRow2["FID"], gsr.WarMessageItems, lightAppRepository);
+						DataRow groupSummaryRow = this.AddGroupSummaryResult(lightAppRepository, summaryId, gsr);
+						this.SendLightAppMessage(summaryId, (long)groupSummaryRow["FID"], gsr.WarMessageItems, lightAppRepository);
 					}
 				}
 				else
 				{
-					DataRow dataRow3 = lightAppRepository.AddMsgSummary(num, string.Empty, string.Empty, string.Empty, string.Empty, "", "");
-					this.SendLightAppMessage(num, (long)dataRow3["FID"], messageEntityList, lightAppRepository);
+					DataRow groupSummaryRow = lightAppRepository.AddMsgSummary(summaryId, string.Empty, string.Empty, string.Empty, string.Empty, "", "");
+					this.SendLightAppMessage(summaryId, (long)groupSummaryRow["FID"], messageEntityList, lightAppRepository);
 				}
 				List<long> userIds = this.ParsingContext.WarnSendMessageCollection.GetAllWarnUserMsgUserIds().Distinct<long>().ToList<long>();
 				lightAppRepository.CreateSummaryUserDataCache(userIds.Count);
 				foreach (long summaryUserId in userIds)
 				{
-					lightAppRepository.AddSummaryResultUser(summaryUserId, num);
+					lightAppRepository.AddSummaryResultUser(summaryUserId, summaryId);
 				}
 				lightAppRepository.Save();
 			}
@@ -265,17 +264,17 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 					lightAppRepository.CreateAppMsgGroupDataCache(warnUserMsgIdDictionary.Count);
 					foreach (KeyValuePair<long, UserMsgIdCollection<string>> keyValuePair in warnUserMsgIdDictionary)
 					{
-						long key = keyValuePair.Key;
-						string text = string.Empty;
+						long userId = keyValuePair.Key;
+						string messageId = string.Empty;
 						// Only the first message id is kept for a user who has several; with none,
 						// an empty id is stored.
 						if (keyValuePair.Value.Count > 0)
 						{
-							text = keyValuePair.Value.FirstOrDefault<string>();
+							messageId = keyValuePair.Value.FirstOrDefault<string>();
 						}
-						lightAppRepository.AddMessageRecevier(key, (long)dataRow["FMSGID"], text);
-						lightAppRepository.AddUserMessageSummary(key, summaryId, msgSummaryId, (long)dataRow["FMSGID"]);
-						this.ParsingContext.WarnSendMessageCollection.AddLightAppWarnMessage(warnMessageItem, key, (long)dataRow["FMSGID"]);
+						lightAppRepository.AddMessageRecevier(userId, (long)dataRow["FMSGID"], messageId);
+						lightAppRepository.AddUserMessageSummary(userId, summaryId, msgSummaryId, (long)dataRow["FMSGID"]);
+						this.ParsingContext.WarnSendMessageCollection.AddLightAppWarnMessage(warnMessageItem, userId, (long)dataRow["FMSGID"]);
 					}
 				}
 			}
@@ -296,17 +295,16 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 				// The returned dictionary is not used here; only the lookup below decides which
 				// message id is stored.
 				warnSendMessageCollection.GetWarnUserMsgIdDictionary(warnMessageItem);
-				string text = string.Empty;
-				bool flag = warnSendMessageCollection.TryGetWarnUserMsgId(warnMessageItem, userId, out text);
+				string messageId = string.Empty;
 				// A failed lookup must not leave a partial value behind, so the id is reset to
 				// empty.
-				if (!flag)
+				if (!warnSendMessageCollection.TryGetWarnUserMsgId(warnMessageItem, userId, out messageId))
 				{
-					text = string.Empty;
+					messageId = string.Empty;
 				}
 				string warnVariableDispalyJsonString = WarnParserHelper.GetWarnVariableDispalyJsonString(this.ParsingContext.VariableValueReader, warnMessageItem.WarnRowData, this.WarnLightAppDetialSetting.DisplayFields);
 				DataRow dataRow = lightAppRepository.AddLightAppMessage(summaryId, warnVariableDispalyJsonString);
-				lightAppRepository.AddMessageRecevier(userId, (long)dataRow["FMSGID"], text);
+				lightAppRepository.AddMessageRecevier(userId, (long)dataRow["FMSGID"], messageId);
 				lightAppRepository.AddUserMessageSummary(userId, summaryId, msgSummaryId, (long)dataRow["FMSGID"]);
 				this.ParsingContext.WarnSendMessageCollection.AddLightAppWarnMessage(warnMessageItem, userId, (long)dataRow["FMSGID"]);
 			}
@@ -319,8 +317,8 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 		/// </summary>
 		public DataRow AddGroupSummaryResult(LightAppRepository lightAppRepository, long summaryId, GroupSummaryResult groupSummaryResult)
 		{
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string groupValue = string.Empty;
+			string groupDisplayValue = string.Empty;
 			string formIdStr = string.Empty;
 			string displayOfFieldName = string.Empty;
 			string measureUnitName = string.Empty;
@@ -330,12 +328,12 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 				displayOfFieldName = ((keyValuePair.Key.FormField != null) ? keyValuePair.Key.FormField.Name[this.LCID] : string.Empty);
 				// The raw group value is used as the display text unless a display value can be
 				// read from the group's first item.
-				text2 = (text = keyValuePair.Value);
+				groupDisplayValue = (groupValue = keyValuePair.Value);
 				WarnVariableField key = keyValuePair.Key;
-				object obj = null;
-				if (this.ParsingContext.VariableValueReader.TryGetDisplayValue(groupSummaryResult.WarMessageItems.FirstOrDefault<WarnMessageItem>().WarnRowData, key, out obj))
+				object displayValue = null;
+				if (this.ParsingContext.VariableValueReader.TryGetDisplayValue(groupSummaryResult.WarMessageItems.FirstOrDefault<WarnMessageItem>().WarnRowData, key, out displayValue))
 				{
-					text2 = ((obj != null) ? obj.ToString() : string.Empty);
+					groupDisplayValue = ((displayValue != null) ? displayValue.ToString() : string.Empty);
 				}
 				// For base-data group fields, the form id of the looked-up object is stored with
 				// the group.
@@ -344,25 +342,23 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
 					formIdStr = (key.FormField as BaseDataField).LookUpObject.FormId;
 				}
 			}
-			string text3 = string.Empty;
+			string summaryValue = string.Empty;
 			if (groupSummaryResult.SummaryResult != null && groupSummaryResult.SummaryResult.Count > 0)
 			{
 				SummaryField summaryField = groupSummaryResult.SummaryResult.First<SummaryField>();
-				text3 = summaryField.ValueString;
+				summaryValue = summaryField.ValueString;
 				if (summaryField.WarnVariableField != null && summaryField.WarnVariableField.FormField != null)
 				{
 					// The summary field's localized name is stored in the measure-unit column.
 					measureUnitName = summaryField.WarnVariableField.FormField.Name[this.LCID];
 				}
 			}
-			DataRow result = lightAppRepository.AddMsgSummary(summaryId, text, text3, text2, displayOfFieldName, measureUnitName, formIdStr);
-			return result;
+			return lightAppRepository.AddMsgSummary(summaryId, groupValue, summaryValue, groupDisplayValue, displayOfFieldName, measureUnitName, formIdStr);
 		}
 
 		public bool IsExistsVariablesReceiver()
 		{
-			bool result = WarnMessageReceiverService.IsExistsVariablesReceiver(this.ParsingContext.ReceiverMembers);
-			return result;
+			return WarnMessageReceiverService.IsExistsVariablesReceiver(this.ParsingContext.ReceiverMembers);
 		}
 	}
 }
