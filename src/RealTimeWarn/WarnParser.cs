@@ -58,8 +58,8 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 });
                 return warnResult;
             }
-            List<RealTimeWarnRule> list = new List<RealTimeWarnRule>();
-            List<RealTimeWarnRule> list2 = new List<RealTimeWarnRule>();
+            List<RealTimeWarnRule> matchedRules = new List<RealTimeWarnRule>();
+            List<RealTimeWarnRule> operationRules = new List<RealTimeWarnRule>();
             foreach (RealTimeWarnRule rule in rules)
             {
                 // Rules with no operation codes are neither evaluated nor recorded.
@@ -67,18 +67,18 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 {
                     if (rule.OperationCodes.Contains(warnParseInfo.OperationCode))
                     {
-                        list2.Add(rule);
+                        operationRules.Add(rule);
                     }
                     if (rule.OperationCodes.Contains(warnParseInfo.OperationCode) && rule.OperationEvent == warnParseInfo.OperationEvent)
                     {
-                        list.Add(rule);
+                        matchedRules.Add(rule);
                     }
                     else
                     {
-                        // A rule bound to this operation but to a different event is in list2, so
+                        // A rule bound to this operation but to a different event is in operationRules, so
                         // it is skipped without a record. Only rules not bound to this operation
                         // at all get a NOSignRule record.
-                        if (!list2.Exists((RealTimeWarnRule x) => x.RuleId == rule.RuleId))
+                        if (!operationRules.Exists((RealTimeWarnRule x) => x.RuleId == rule.RuleId))
                         {
                             this.RecordRTWarnExecuteRst(ctx, warnParseInfo, rule, RuleExecuteStatus.NOSignRule, null);
                         }
@@ -87,7 +87,7 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
             }
             // No rule matches both the operation code and the event, so nothing is evaluated and
             // no earlier records are deleted.
-            if (ListUtils.IsEmpty<RealTimeWarnRule>(list))
+            if (ListUtils.IsEmpty<RealTimeWarnRule>(matchedRules))
             {
                 LogHelper.Debug("the object warn rule is empty.objecttypeid:{0},opercatio code:{1}", new object[]
                 {
@@ -98,9 +98,9 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
             }
             // Earlier execution records of the affected solutions are cleared before ParseByRule
             // queues the new ones. A failure here is only logged, and evaluation still goes on.
-            DeleteExecution(ctx, list);
-            List<RuleParserResult> list3 = this.ParseByRule(ctx, warnParseInfo, list);
-            foreach (RuleParserResult ruleParseReuslt in list3)
+            DeleteExecution(ctx, matchedRules);
+            List<RuleParserResult> ruleResults = this.ParseByRule(ctx, warnParseInfo, matchedRules);
+            foreach (RuleParserResult ruleParseReuslt in ruleResults)
             {
                 // IsWarning is true if any rule warned. Levle ends up holding the level of the
                 // last result in the list.
@@ -108,14 +108,14 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 warnResult.Levle = ruleParseReuslt.Levle;
                 // The rule name is looked up by RuleId among the evaluated rules, so each message
                 // carries the name of the rule that sent it.
-                RealTimeWarnRule tempRule = list.FirstOrDefault((RealTimeWarnRule c) => c.RuleId == ruleParseReuslt.RuleId);
+                RealTimeWarnRule tempRule = matchedRules.FirstOrDefault((RealTimeWarnRule c) => c.RuleId == ruleParseReuslt.RuleId);
                 if (ruleParseReuslt.SendMsgResult != null && ruleParseReuslt.SendMsgResult.MessageItemSendResults != null)
                 {
-                    foreach (MessageItemSendResultInfo item in ruleParseReuslt.SendMsgResult.MessageItemSendResults)
+                    foreach (MessageItemSendResultInfo sendResult in ruleParseReuslt.SendMsgResult.MessageItemSendResults)
                     {
                         warnResult.WarnMessageInfo.Add(new WarnMessageInfo
                         {
-                            MessageId = item.Id,
+                            MessageId = sendResult.Id,
                             WarnData = warnParseInfo.WarnData,
                             RuleName = tempRule.RuleName
                         });
