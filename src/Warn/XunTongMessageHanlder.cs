@@ -49,8 +49,8 @@ namespace Kingdee.BOS.App.Core.Warn
             try
             {
                 // A long always converts to a non-empty string, so this guard never skips a send.
-                string str = userId.ToString();
-                if (!string.IsNullOrWhiteSpace(str))
+                string userIdText = userId.ToString();
+                if (!string.IsNullOrWhiteSpace(userIdText))
                 {
                     // Link messages need a light-app URL to point at; without one the message is
                     // dropped and only an info line is written.
@@ -60,12 +60,11 @@ namespace Kingdee.BOS.App.Core.Warn
                     }
                     else
                     {
-                        WarnParserHelper.Debug("send xun tong message.userid:{0},content:{1}.link url:{2}.", str, content, msgLinkUrl);
+                        WarnParserHelper.Debug("send xun tong message.userid:{0},content:{1}.link url:{2}.", userIdText, content, msgLinkUrl);
                         IXunTongService service = ServiceHelper.GetService<IXunTongService>();
-                        string str2 = msgTitle;
                         // The date shown in the link message is server local time at send time,
                         // formatted to the minute, for example 2024-03-05 14:07.
-                        string str3 = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                        string sendTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                         // Plain text carries no title, date or URL; msgLinkUrl is ignored on this
                         // path.
                         if (!this.IsLinkUrl)
@@ -79,7 +78,7 @@ namespace Kingdee.BOS.App.Core.Warn
                                 PubAcctCode = this.MobilePubAcctCode,
                                 PubAcctKey = this.MobilePubAcctPrivateKey,
                                 Text = content,
-                                Users = new System.Collections.Generic.List<string> { str }
+                                Users = new System.Collections.Generic.List<string> { userIdText }
                             }, "YOUR_TEXT_APP_ID");
                         }
                         else
@@ -89,14 +88,14 @@ namespace Kingdee.BOS.App.Core.Warn
                                 msgSource = "BOS_Warn",
                                 msgSummary = msgTitle,
                                 AppId = "YOUR_LINK_APP_ID",
-                                Date = str3,
+                                Date = sendTime,
                                 IsOpenUser = false,
                                 PubAcctCode = this.MobilePubAcctCode,
                                 PubAcctKey = this.MobilePubAcctPrivateKey,
                                 Text = content,
-                                Title = str2,
+                                Title = msgTitle,
                                 Url = msgLinkUrl,
-                                Users = new System.Collections.Generic.List<string> { str }
+                                Users = new System.Collections.Generic.List<string> { userIdText }
                             }, "YOUR_LINK_APP_ID");
                         }
                     }
@@ -118,7 +117,7 @@ namespace Kingdee.BOS.App.Core.Warn
             {
                 return string.Empty;
             }
-            string str = "?";
+            string querySeparator = "?";
             string uriString = mobileCustomLightAppUrl;
             // Backslashes become forward slashes first, so a trailing double backslash is also
             // trimmed by the next check.
@@ -127,7 +126,7 @@ namespace Kingdee.BOS.App.Core.Warn
             {
                 uriString = uriString.Substring(0, uriString.Length - 1);
             }
-            return (uriString + str + string.Format("ap0={0}&ap1={1}", msgMegerId, warnObject));
+            return (uriString + querySeparator + string.Format("ap0={0}&ap1={1}", msgMegerId, warnObject));
         }
 
         /// <summary>
