@@ -285,10 +285,10 @@ namespace Kingdee.BOS.App.Core.Warn
             int maxNum = 1000;
             if (warnMessage.MessageSetting != null && warnMessage.MessageSetting.SendMessageRule != null) maxNum = warnMessage.MessageSetting.SendMessageRule.ResultMaxNum;
 
-            int num1 = maxNum;
+            int totalMaxNum = maxNum;
             if (warnMessage.MessageSetting != null && warnMessage.MessageSetting.SendMessageRule != null)
             {
-                num1 = warnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
+                totalMaxNum = warnMessage.MessageSetting.SendMessageRule.TotalResultMaxNum;
             }
             // 2052 is the fallback locale id used only when the context has no user locale.
             int defaultLocal = 2052;
@@ -327,7 +327,7 @@ namespace Kingdee.BOS.App.Core.Warn
                     runResult.ExecuteStatus = WarnEnums.ExecuteStatus.OutOfWarnMsgTotalNumber;
                     runResult.Message_L = WarnParserHelper.LoadAllLanguageValue(ctx,runResult.Message,"002002030033050");
                     runResult.MessageCode = "BAS_YWJK_SOLUTION_RUN_MSGCOUNTOUT";
-                    runResult.MessageParameters.Add("W.FCOUNT", num1.ToString());
+                    runResult.MessageParameters.Add("W.FCOUNT", totalMaxNum.ToString());
                     break;
                 case "SettingMissing":
                     runResult.ExecuteStatus = WarnEnums.ExecuteStatus.SettingMissing;
