@@ -45,13 +45,13 @@ namespace Kingdee.BOS.App.Core.Warn.Data
             // pkArray has entries. A null pkArray throws.
             IDbDriver dbDriver = new Kingdee.BOS.App.Data.OLEDbDriver(ctx);
             IDataManager dataManager = DataManagerUtils.GetDataManager((IDataEntityType)type, dbDriver, null);
-            object[] array = pkArray.Distinct<object>().ToArray<object>();
-            DynamicObject[] array2 = DataManagerUtils.ToArray<DynamicObject>(dataManager.Read(array, null));
+            object[] distinctPkValues = pkArray.Distinct<object>().ToArray<object>();
+            DynamicObject[] dataObjects = DataManagerUtils.ToArray<DynamicObject>(dataManager.Read(distinctPkValues, null));
             if (loadReferenceData)
             {
-                ServiceHelper.GetService<IDBService>().LoadReferenceObject(ctx, array2, type, false);
+                ServiceHelper.GetService<IDBService>().LoadReferenceObject(ctx, dataObjects, type, false);
             }
-            return array2;
+            return dataObjects;
         }
 
 
