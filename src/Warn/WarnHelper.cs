@@ -1485,7 +1485,7 @@ namespace Kingdee.BOS.App.Core.Warn
         {
             // The plugin type is resolved by its class name through TypesContainer and created
             // with its parameterless constructor.
-            return (T)((object)Activator.CreateInstance(TypesContainer.GetOrRegister(plugin.ClassName))); ;
+            return (T)Activator.CreateInstance(TypesContainer.GetOrRegister(plugin.ClassName)); ;
         }
     }
 }

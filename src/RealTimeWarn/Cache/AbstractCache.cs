@@ -21,12 +21,12 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn.Cache
 
         public virtual void SetCache(Context ctx, string region, string strCacheKey, object obj)
         {
-            CacheUtil.SetCache(ctx.DBId, region, strCacheKey, (object)obj);
+            CacheUtil.SetCache(ctx.DBId, region, strCacheKey, obj);
         }
 
         public virtual void SetCache(string area, string region, string strCacheKey, object obj)
         {
-            CacheUtil.SetCache(area, region, strCacheKey, (object)obj);
+            CacheUtil.SetCache(area, region, strCacheKey, obj);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace Kingdee.BOS.App.Core.Warn.Channel
                         if ((object)warnSysParamObj != null && System.Convert.ToString(warnSysParamObj["FMailApprovalEnable"]).Equals("True"))
                         {
                             // The trailing '/' is trimmed; a missing URL becomes an empty string.
-                            string serverUrl = ((object)warnSysParamObj["FMailApprovalServerUrl"] ?? (object)"").ToString().TrimEnd('/');
+                            string serverUrl = (warnSysParamObj["FMailApprovalServerUrl"] ?? "").ToString().TrimEnd('/');
                             string link = this.CreateLink(ctx, serverUrl, emParser, useremailInfo, otherParms, warnDisCol);
                             string processContent = this.CreateEnableProcessContent(warnSysParamObj, link);
                             mailMsgInfo.MailWarnContent += processContent;

@@ -269,7 +269,7 @@ namespace Kingdee.BOS.App.Core.Warn.Parser
             }
             IVariableValueReader variableValueReader =
                 this.ParsingContext.VariableValueReader;
-            var returnObj = (object)null;
+            object returnObj = null;
             var warnVariableField =
                 new WarnVariableField(dataSourceOrgField.FieldName)
                     {
