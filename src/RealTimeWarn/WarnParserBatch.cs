@@ -90,11 +90,11 @@ namespace Kingdee.BOS.App.Core.RealTimeWarn
                 {
                     // One WarnMessageInfo is produced per sent message item, and all of them carry
                     // the rule name.
-                    foreach (var result1 in ruleParseReuslt.SendMsgResult.MessageItemSendResults)
+                    foreach (var sendResult in ruleParseReuslt.SendMsgResult.MessageItemSendResults)
                     {
                         result.WarnMessageInfo.Add(new WarnMessageInfo()
                         {
-                            MessageId = result1.Id,
+                            MessageId = sendResult.Id,
                             WarnData = warnParseInfo.WarnData,
                             RuleName = matchRule.RuleName,
                         });
