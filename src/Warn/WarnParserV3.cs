@@ -1187,8 +1187,7 @@ namespace Kingdee.BOS.App.Core.Warn
 				return warnCondition;
 			}
 			IPermissionService service = ServiceHelper.GetService<IPermissionService>();
-			warnCondition = (service.GetDataRule(this.Context, warnCondition) as WarnCondition);
-			return warnCondition;
+			return service.GetDataRule(this.Context, warnCondition) as WarnCondition;
 		}
 
 		/// <summary>
