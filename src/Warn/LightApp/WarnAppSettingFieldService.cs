@@ -48,16 +48,16 @@ namespace Kingdee.BOS.App.Core.Warn.LightApp
             string sql = string.Empty;
             string sqlLang = string.Empty;
 
-            int flag = CheckModel(ctx, modelList[0].LappsetId);
+            int existingFieldId = CheckModel(ctx, modelList[0].LappsetId);
             // Without a user locale, names are stored under LCID 2052.
-            int localeId = ((int) 2052);
+            int localeId = 2052;
             if (ctx.UserLocale != null)
             {
                 localeId = ctx.UserLocale.LCID;
             }
 
             //说明有   需要先删除相应配置
-            if (flag> 0) {
+            if (existingFieldId> 0) {
 
                 // Ids are read before the delete, because afterwards the main rows that identify
                 // the language rows are gone.
