@@ -161,10 +161,10 @@ namespace Kingdee.BOS.App.Core.Warn.Task
                     proxy.SetValue("FCreateDate",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                     proxy.SetValue("FModifyDate",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                     ConvertService convert = new ConvertService();
-                    bool flag= convert.IsKingdeeIsv(Context, ObjectUtils.GetString(metaObj["PackageId"]));
+                    bool isKingdeeIsv= convert.IsKingdeeIsv(Context, ObjectUtils.GetString(metaObj["PackageId"]));
                     // Forms from a non-Kingdee package take the supplier name from the ISV.
                     // Kingdee packages are marked as system preset.
-                    if (!flag)
+                    if (!isKingdeeIsv)
                     {
                         proxy.SetValue("FSupplierName", meta.ISV.Name);
                     }
