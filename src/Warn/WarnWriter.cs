@@ -238,7 +238,7 @@ namespace Kingdee.BOS.App.Core.Warn
                 insideMessageEntity["FCREATETIME"] = DateTime.Now;
                 insideMessageEntity["FWARNID"] = warnSchedule.WarnId;
                 // Over-limit notices are always written at level 0.
-                insideMessageEntity["FWARNLEVEL"] = ((int)0).ToString();
+                insideMessageEntity["FWARNLEVEL"] = 0.ToString();
 
                 insideMessageEntity["FSTATUS"] = "0";
 
@@ -1013,7 +1013,7 @@ WHERE T_BAS_WARNEXECUTERESULT.FEXECUTERESULTID= T_BAS_WARNEXECUTERESULT_L.FEXECU
                 insideMessageEntity["FSENDERID_Id"] = int.Parse(messageSetDO["Sender_Id"].ToString());
                 insideMessageEntity["FCREATETIME"] = DateTime.Now;
                 insideMessageEntity["FWARNID"] = warnSchedule.WarnId;
-                insideMessageEntity["FWARNLEVEL"] = ((int)0).ToString();
+                insideMessageEntity["FWARNLEVEL"] = 0.ToString();
                 insideMessageEntity["FSTATUS"] = "0";
 
                 insideMessageEntityList.Add(insideMessageEntity);
@@ -1045,7 +1045,7 @@ WHERE T_BAS_WARNEXECUTERESULT.FEXECUTERESULTID= T_BAS_WARNEXECUTERESULT_L.FEXECU
                 insideMessageEntity["FSENDERID_Id"] = int.Parse(messageSetDO["Sender_Id"].ToString());
                 insideMessageEntity["FCREATETIME"] = DateTime.Now;
                 insideMessageEntity["FWARNID"] = warnSchedule.WarnId;
-                insideMessageEntity["FWARNLEVEL"] = ((int)0).ToString();
+                insideMessageEntity["FWARNLEVEL"] = 0.ToString();
                 insideMessageEntity["FSTATUS"] = "0";
 
                 insideMessageEntityList.Add(insideMessageEntity);
