@@ -426,7 +426,7 @@ namespace Kingdee.BOS.App.Core.Warn
 			string warnId = warnSchedule.WarnId;
 			FormMetadata warnObjectMetadata = WarnParserHelper.GetFormMetadata(ctx, warnSchedule.WarnObject);
 			BusinessInfo warnObjectBusinessInfo = (warnObjectMetadata == null) ? null : warnObjectMetadata.BusinessInfo;
-			// businessInfo is null when the watched object's metadata is missing, and this
+			// warnObjectBusinessInfo is null when the watched object's metadata is missing, and this
 			// dereference then throws. That lands in the generic error path.
 			WarnForm warnForm = warnObjectBusinessInfo.GetForm() as WarnForm;
 			FormMetadata dataSourceMetadata = WarnParserHelper.GetFormMetadata(ctx, warnForm.DataSourceId);
