@@ -241,26 +241,26 @@ namespace Kingdee.BOS.App.Core
 		/// <returns>没有查到返回string.Empty</returns>
 		public string GetPrimaryKey(Context ctx, string tableName)
 		{
-			string text = string.Empty;
-			// Only SQL Server and the Oracle-style types have a query. Any other type leaves text
+			string sql = string.Empty;
+			// Only SQL Server and the Oracle-style types have a query. Any other type leaves sql
 			// empty, and the method returns string.Empty without touching the database.
 			switch (ctx.DatabaseType)
 			{
 			case DatabaseType.MsSql:
-				text = "/*dialect*/SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE TABLE_NAME=@TABLE_NAME";
+				sql = "/*dialect*/SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE TABLE_NAME=@TABLE_NAME";
 				break;
 			case DatabaseType.Oracle:
 			case DatabaseType.GBase:
 			case DatabaseType.PostgreSql:
-				text = "/*dialect*/select col.COLUMN_NAME from user_cons_columns col, user_constraints cons where col.constraint_name = cons.constraint_name and cons.constraint_type = 'P' and cons.table_name = @TABLE_NAME";
+				sql = "/*dialect*/select col.COLUMN_NAME from user_cons_columns col, user_constraints cons where col.constraint_name = cons.constraint_name and cons.constraint_type = 'P' and cons.table_name = @TABLE_NAME";
 				break;
 			}
-			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(sql))
 			{
 				return string.Empty;
 			}
 			SqlParam param = new SqlParam("@TABLE_NAME", DbType.String, tableName);
-			using (IDataReader dataReader = DBUtils.ExecuteReader(ctx, text, param))
+			using (IDataReader dataReader = DBUtils.ExecuteReader(ctx, sql, param))
 			{
 				// Only the first row is read. For a key over several columns, just one column name
 				// comes back, and which one depends on the row order the server returns.
@@ -324,7 +324,7 @@ namespace Kingdee.BOS.App.Core
 		[SuppressMessage("Microsoft.Performance", "CA1820:TestForEmptyStringsUsingStringLength", Justification = "对性能没有影响")]
 		public Dictionary<string, DbTableSchema> GetTableSchema(Context ctx, List<string> tables)
 		{
-			Dictionary<string, DbTableSchema> dictionary = new Dictionary<string, DbTableSchema>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, DbTableSchema> schemas = new Dictionary<string, DbTableSchema>(StringComparer.OrdinalIgnoreCase);
 			// Each name has its single quotes doubled and is then wrapped in quotes, so O'X
 			// becomes 'O''X'. A null name becomes an empty quoted literal. The HashSet drops exact
 			// duplicates only, because upper-casing happens after this.
@@ -333,65 +333,65 @@ namespace Kingdee.BOS.App.Core
 			// With no table names there is nothing to query, and an empty dictionary comes back.
 			if (hashSet.Count == 0)
 			{
-				return dictionary;
+				return schemas;
 			}
-			DataTable dataTable = null;
-			DataTable dataTable2 = null;
-			DataTable dataTable3 = null;
-			DataTable dataTable4 = null;
-			DataTable dataTable5 = null;
+			DataTable columnTable = null;
+			DataTable indexTable = null;
+			DataTable keyTable = null;
+			DataTable triggerTable = null;
+			DataTable constraintTable = null;
 			// The quoted list is upper-cased as a whole, so names are matched against the catalog
 			// in upper case. For example, 't_a','t_b' becomes 'T_A','T_B'.
-			string text = string.Join(",", hashSet).ToUpperInvariant();
-			string text2;
+			string tableList = string.Join(",", hashSet).ToUpperInvariant();
+			string sql;
 			DataSet dataSet;
 			// The Oracle, PostgreSql and GBase branch runs four separate dictionary queries, one
 			// each for columns, indexes, keys and triggers. It has no constraint query, so
-			// dataTable5 stays null on this path.
+			// constraintTable stays null on this path.
 			if (ctx.DatabaseType == DatabaseType.Oracle || ctx.DatabaseType == DatabaseType.PostgreSql || ctx.DatabaseType == DatabaseType.GBase)
 			{
-				text2 = $"/*dialect*/SELECT TABLE_NAME AS table_name,\r\n       COLUMN_NAME AS column_name,\r\n       DATA_TYPE AS column_datatype,\r\n       DATA_LENGTH AS column_length,\r\n       NVL(DATA_PRECISION,0) AS column_precision,\r\n       NVL(DATA_SCALE,0) AS column_scale,\r\n       CASE WHEN NULLABLE = 'Y' THEN '1' ELSE '0' END AS column_nullable,\r\n       DATA_DEFAULT AS column_default_value\r\nFROM user_tab_columns \r\nWHERE table_name IN({text})";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
-				dataTable = dataSet.Tables[0];
+				sql = $"/*dialect*/SELECT TABLE_NAME AS table_name,\r\n       COLUMN_NAME AS column_name,\r\n       DATA_TYPE AS column_datatype,\r\n       DATA_LENGTH AS column_length,\r\n       NVL(DATA_PRECISION,0) AS column_precision,\r\n       NVL(DATA_SCALE,0) AS column_scale,\r\n       CASE WHEN NULLABLE = 'Y' THEN '1' ELSE '0' END AS column_nullable,\r\n       DATA_DEFAULT AS column_default_value\r\nFROM user_tab_columns \r\nWHERE table_name IN({tableList})";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
+				columnTable = dataSet.Tables[0];
 				// Unique indexes are labelled CLUSTERED and all others NONCLUSTERED, so index_type
 				// uses the same words as the SQL Server type_desc values.
-				text2 = $"/*dialect*/SELECT  i.TABLE_NAME AS table_name,\r\n        i.INDEX_NAME AS index_name , \r\n        CASE WHEN i.UNIQUENESS = 'UNIQUE' THEN 'CLUSTERED' ELSE 'NONCLUSTERED' END AS index_type,   \r\n        c.COLUMN_NAME AS index_key   \r\nFROM user_indexes i\r\nINNER JOIN user_ind_columns c ON i.INDEX_NAME = c.INDEX_NAME\r\nWHERE i.table_name IN({text})";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
-				dataTable2 = dataSet.Tables[0];
-				text2 = $"/*dialect*/SELECT  c.table_name AS table_name,\r\n        c.constraint_name AS key_name ,\r\n        CASE WHEN c.constraint_type='P' THEN 'PK' ELSE 'FK' END AS key_type ,\r\n\t\tcl.column_name AS key_field\r\nFROM user_constraints c \r\nINNER JOIN user_cons_columns cl ON c.constraint_name=cl.constraint_name\r\nWHERE c.constraint_type IN ('P','R') \r\nAND c.table_name IN({text})";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
-				dataTable3 = dataSet.Tables[0];
-				text2 = $"/*dialect*/SELECT table_name AS table_name, trigger_name AS trigger_name\r\nFROM all_triggers \r\nWHERE table_name IN({text})";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
-				dataTable4 = dataSet.Tables[0];
+				sql = $"/*dialect*/SELECT  i.TABLE_NAME AS table_name,\r\n        i.INDEX_NAME AS index_name , \r\n        CASE WHEN i.UNIQUENESS = 'UNIQUE' THEN 'CLUSTERED' ELSE 'NONCLUSTERED' END AS index_type,   \r\n        c.COLUMN_NAME AS index_key   \r\nFROM user_indexes i\r\nINNER JOIN user_ind_columns c ON i.INDEX_NAME = c.INDEX_NAME\r\nWHERE i.table_name IN({tableList})";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
+				indexTable = dataSet.Tables[0];
+				sql = $"/*dialect*/SELECT  c.table_name AS table_name,\r\n        c.constraint_name AS key_name ,\r\n        CASE WHEN c.constraint_type='P' THEN 'PK' ELSE 'FK' END AS key_type ,\r\n\t\tcl.column_name AS key_field\r\nFROM user_constraints c \r\nINNER JOIN user_cons_columns cl ON c.constraint_name=cl.constraint_name\r\nWHERE c.constraint_type IN ('P','R') \r\nAND c.table_name IN({tableList})";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
+				keyTable = dataSet.Tables[0];
+				sql = $"/*dialect*/SELECT table_name AS table_name, trigger_name AS trigger_name\r\nFROM all_triggers \r\nWHERE table_name IN({tableList})";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
+				triggerTable = dataSet.Tables[0];
 			}
 			else
 			{
 				// Any other database type gets an empty dictionary and no query is run.
 				if (ctx.DatabaseType != DatabaseType.MsSql)
 				{
-					return dictionary;
+					return schemas;
 				}
 				// This is a single batch of five SELECTs. The result sets come back in order:
 				// columns, indexes, keys (FK rows and then PK rows), triggers, and constraints (P,
 				// U, C, D, R).
-				text2 = $"/*dialect*/SELECT  o.name AS table_name,\r\n        col.name AS column_name ,       \r\n        t.name AS column_datatype ,\r\n        col.length AS column_length ,\r\n\t\tISNULL(col.prec, 0) AS column_precision ,\r\n\t\tISNULL(col.scale, 0) AS column_scale ,        \r\n        CASE WHEN col.isnullable = 1 THEN '1' ELSE '0' END AS column_nullable ,\r\n        ISNULL(comm.text, '') AS column_default_value\r\nFROM    syscolumns col\r\n        INNER JOIN systypes t ON col.xtype = t.xusertype   \r\n        INNER JOIN sysobjects o ON col.id = o.id\r\n        LEFT JOIN syscomments comm ON col.cdefault = comm.id       \r\nWHERE   o.name IN ({text});\r\nSELECT  t.name AS table_name,\r\n        i.name AS index_name ,\t\t\r\n\t\ti.type_desc AS index_type,\t\t\r\n        c.name AS index_key\r\nFROM    sys.indexes i\r\n        INNER JOIN sys.index_columns ic ON i.object_id = ic.object_id AND i.index_id = ic.index_id\r\n        INNER JOIN sys.columns c ON i.object_id = c.object_id AND ic.column_id = c.column_id\r\n        INNER JOIN sys.tables t ON i.object_id = t.object_id AND t.type = 'U'\r\nWHERE   t.name IN ({text});\r\nSELECT  t.name AS table_name,\r\n        fk.name AS [key_name] ,\r\n        'FK' AS key_type ,\r\n\t\tc.name AS key_field\r\nFROM    sys.foreign_keys fk\r\n        INNER JOIN sys.foreign_key_columns fkc ON fk.object_id = fkc.constraint_object_id\r\n        INNER JOIN sys.columns c ON fk.parent_object_id = c.object_id AND fkc.parent_column_id = c.column_id\r\n        INNER JOIN sys.tables t ON fk.parent_object_id = t.object_id AND t.type = 'U'\r\nWHERE   t.name IN ({text})\r\nUNION ALL\r\nSELECT  t.name AS table_name,\r\n        i.name AS [key_name] ,\r\n        'PK' AS key_type ,\r\n        c.name AS key_field\r\nFROM    sys.indexes i\r\n        INNER JOIN sys.index_columns ic ON i.object_id = ic.object_id AND i.index_id = ic.index_id\r\n        INNER JOIN sys.columns c ON i.object_id = c.object_id AND ic.column_id = c.column_id\r\n        INNER JOIN sys.tables t ON i.object_id = t.object_id AND t.type = 'U'\r\nWHERE   i.is_primary_key = 1\r\n        AND t.name IN ({text});\r\nSELECT o.name AS table_name, tr.name AS trigger_name\r\nFROM sys.triggers tr\r\nINNER JOIN sysobjects o ON tr.parent_id = o.id\r\nWHERE tr.type = 'TR' \r\nAND o.name IN ({text});\r\nSELECT   TAB.NAME AS [table_name], 'P' AS [constraint_type], IDX.NAME AS [key_name],\r\n                 COL.NAME AS [key_field],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_PRIMARY_KEY = 1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({text})\r\nUNION ALL\r\nSELECT   TAB.NAME AS [table_name], 'U' AS [constraint_type], \r\n                IDX.NAME AS [key_name], COL.NAME AS [key_field],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_UNIQUE_CONSTRAINT = 1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({text})                \r\nUNION ALL\r\nSELECT   TAB.NAME AS [table_name], 'U' AS [constraint_type],\r\n                IDX.NAME AS [key_field],\r\n                COL.NAME AS [key_name],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_UNIQUE_CONSTRAINT = 0 AND IS_PRIMARY_KEY = 0 AND IDX.IS_UNIQUE=1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({text})              \r\nUNION ALL\r\nSELECT\r\n  TAB.NAME AS [table_name],'C' AS [constraint_type],\r\n  CHK.NAME AS [key_name],\r\n  COL.NAME AS [key_field],\r\n  CHK.DEFINITION AS [key_desc]\r\nFROM\r\n  SYS.CHECK_CONSTRAINTS CHK\r\n    JOIN SYS.TABLES TAB\r\n      ON (CHK.PARENT_OBJECT_ID = TAB.OBJECT_ID)\r\n    JOIN SYS.COLUMNS COL\r\n      ON (CHK.PARENT_OBJECT_ID = COL.OBJECT_ID\r\n          AND CHK.PARENT_COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({text})\r\nUNION ALL\r\nSELECT OBJ.NAME AS [table_name],\r\n\t'D' AS [constraint_type],\r\n\tDFC.NAME AS [key_name],\r\n\tCOL.NAME AS [key_field],\r\n\tDFC.DEFINITION AS [key_desc]\r\nFROM SYS.DEFAULT_CONSTRAINTS DFC\r\nINNER JOIN SYS.SYSOBJECTS OBJ ON OBJ.ID = DFC.PARENT_OBJECT_ID\r\nINNER JOIN sys.columns COL ON DFC.PARENT_OBJECT_ID = COL.object_id and DFC.parent_column_id=COL.column_id\r\nWHERE OBJ.NAME IN ({text})\r\nUNION ALL\r\nSELECT SUBOBJ.name AS [table_name],'R' AS [constraint_type],fk.name AS [key_name],SUBOBJ.NAME+'.'+SUBCOL.name+','+MAINOBJ.name+'.'+MAINCOL.name AS [key_field],'' AS [key_desc] FROM SYS.FOREIGN_KEYS FK\r\nINNER JOIN SYS.sysobjects MAINOBJ ON FK.referenced_object_id=MAINOBJ.ID\r\nINNER JOIN SYS.sysobjects SUBOBJ ON FK.parent_object_id=SUBOBJ.ID\r\nINNER JOIN SYS.foreign_key_columns FKCOLS ON FK.object_id=FKCOLS.constraint_object_id\r\nINNER JOIN SYS.syscolumns SUBCOL ON (SUBOBJ.id=SUBCOL.ID AND FKCOLS.parent_column_id=SUBCOL.colid)\r\nINNER JOIN SYS.SYSCOLUMNS MAINCOL ON (MAINOBJ.id=MAINCOL.id AND FKCOLS.referenced_column_id=MAINCOL.colid)\r\nWHERE SUBOBJ.NAME IN ({text});";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
+				sql = $"/*dialect*/SELECT  o.name AS table_name,\r\n        col.name AS column_name ,       \r\n        t.name AS column_datatype ,\r\n        col.length AS column_length ,\r\n\t\tISNULL(col.prec, 0) AS column_precision ,\r\n\t\tISNULL(col.scale, 0) AS column_scale ,        \r\n        CASE WHEN col.isnullable = 1 THEN '1' ELSE '0' END AS column_nullable ,\r\n        ISNULL(comm.text, '') AS column_default_value\r\nFROM    syscolumns col\r\n        INNER JOIN systypes t ON col.xtype = t.xusertype   \r\n        INNER JOIN sysobjects o ON col.id = o.id\r\n        LEFT JOIN syscomments comm ON col.cdefault = comm.id       \r\nWHERE   o.name IN ({tableList});\r\nSELECT  t.name AS table_name,\r\n        i.name AS index_name ,\t\t\r\n\t\ti.type_desc AS index_type,\t\t\r\n        c.name AS index_key\r\nFROM    sys.indexes i\r\n        INNER JOIN sys.index_columns ic ON i.object_id = ic.object_id AND i.index_id = ic.index_id\r\n        INNER JOIN sys.columns c ON i.object_id = c.object_id AND ic.column_id = c.column_id\r\n        INNER JOIN sys.tables t ON i.object_id = t.object_id AND t.type = 'U'\r\nWHERE   t.name IN ({tableList});\r\nSELECT  t.name AS table_name,\r\n        fk.name AS [key_name] ,\r\n        'FK' AS key_type ,\r\n\t\tc.name AS key_field\r\nFROM    sys.foreign_keys fk\r\n        INNER JOIN sys.foreign_key_columns fkc ON fk.object_id = fkc.constraint_object_id\r\n        INNER JOIN sys.columns c ON fk.parent_object_id = c.object_id AND fkc.parent_column_id = c.column_id\r\n        INNER JOIN sys.tables t ON fk.parent_object_id = t.object_id AND t.type = 'U'\r\nWHERE   t.name IN ({tableList})\r\nUNION ALL\r\nSELECT  t.name AS table_name,\r\n        i.name AS [key_name] ,\r\n        'PK' AS key_type ,\r\n        c.name AS key_field\r\nFROM    sys.indexes i\r\n        INNER JOIN sys.index_columns ic ON i.object_id = ic.object_id AND i.index_id = ic.index_id\r\n        INNER JOIN sys.columns c ON i.object_id = c.object_id AND ic.column_id = c.column_id\r\n        INNER JOIN sys.tables t ON i.object_id = t.object_id AND t.type = 'U'\r\nWHERE   i.is_primary_key = 1\r\n        AND t.name IN ({tableList});\r\nSELECT o.name AS table_name, tr.name AS trigger_name\r\nFROM sys.triggers tr\r\nINNER JOIN sysobjects o ON tr.parent_id = o.id\r\nWHERE tr.type = 'TR' \r\nAND o.name IN ({tableList});\r\nSELECT   TAB.NAME AS [table_name], 'P' AS [constraint_type], IDX.NAME AS [key_name],\r\n                 COL.NAME AS [key_field],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_PRIMARY_KEY = 1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({tableList})\r\nUNION ALL\r\nSELECT   TAB.NAME AS [table_name], 'U' AS [constraint_type], \r\n                IDX.NAME AS [key_name], COL.NAME AS [key_field],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_UNIQUE_CONSTRAINT = 1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({tableList})                \r\nUNION ALL\r\nSELECT   TAB.NAME AS [table_name], 'U' AS [constraint_type],\r\n                IDX.NAME AS [key_field],\r\n                COL.NAME AS [key_name],'' AS [key_desc]\r\nFROM      SYS.INDEXES IDX JOIN\r\n                SYS.INDEX_COLUMNS IDXCOL ON (IDX.OBJECT_ID = IDXCOL.OBJECT_ID AND IDX.INDEX_ID = IDXCOL.INDEX_ID AND\r\n                IDX.IS_UNIQUE_CONSTRAINT = 0 AND IS_PRIMARY_KEY = 0 AND IDX.IS_UNIQUE=1) JOIN\r\n                SYS.TABLES TAB ON (IDX.OBJECT_ID = TAB.OBJECT_ID) JOIN\r\n                SYS.COLUMNS COL ON (IDX.OBJECT_ID = COL.OBJECT_ID AND IDXCOL.COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({tableList})              \r\nUNION ALL\r\nSELECT\r\n  TAB.NAME AS [table_name],'C' AS [constraint_type],\r\n  CHK.NAME AS [key_name],\r\n  COL.NAME AS [key_field],\r\n  CHK.DEFINITION AS [key_desc]\r\nFROM\r\n  SYS.CHECK_CONSTRAINTS CHK\r\n    JOIN SYS.TABLES TAB\r\n      ON (CHK.PARENT_OBJECT_ID = TAB.OBJECT_ID)\r\n    JOIN SYS.COLUMNS COL\r\n      ON (CHK.PARENT_OBJECT_ID = COL.OBJECT_ID\r\n          AND CHK.PARENT_COLUMN_ID = COL.COLUMN_ID)\r\nWHERE TAB.NAME IN ({tableList})\r\nUNION ALL\r\nSELECT OBJ.NAME AS [table_name],\r\n\t'D' AS [constraint_type],\r\n\tDFC.NAME AS [key_name],\r\n\tCOL.NAME AS [key_field],\r\n\tDFC.DEFINITION AS [key_desc]\r\nFROM SYS.DEFAULT_CONSTRAINTS DFC\r\nINNER JOIN SYS.SYSOBJECTS OBJ ON OBJ.ID = DFC.PARENT_OBJECT_ID\r\nINNER JOIN sys.columns COL ON DFC.PARENT_OBJECT_ID = COL.object_id and DFC.parent_column_id=COL.column_id\r\nWHERE OBJ.NAME IN ({tableList})\r\nUNION ALL\r\nSELECT SUBOBJ.name AS [table_name],'R' AS [constraint_type],fk.name AS [key_name],SUBOBJ.NAME+'.'+SUBCOL.name+','+MAINOBJ.name+'.'+MAINCOL.name AS [key_field],'' AS [key_desc] FROM SYS.FOREIGN_KEYS FK\r\nINNER JOIN SYS.sysobjects MAINOBJ ON FK.referenced_object_id=MAINOBJ.ID\r\nINNER JOIN SYS.sysobjects SUBOBJ ON FK.parent_object_id=SUBOBJ.ID\r\nINNER JOIN SYS.foreign_key_columns FKCOLS ON FK.object_id=FKCOLS.constraint_object_id\r\nINNER JOIN SYS.syscolumns SUBCOL ON (SUBOBJ.id=SUBCOL.ID AND FKCOLS.parent_column_id=SUBCOL.colid)\r\nINNER JOIN SYS.SYSCOLUMNS MAINCOL ON (MAINOBJ.id=MAINCOL.id AND FKCOLS.referenced_column_id=MAINCOL.colid)\r\nWHERE SUBOBJ.NAME IN ({tableList});";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
 				// The five tables are read by position, so the batch must yield exactly five
 				// result sets. Any other count returns an empty dictionary.
 				if (dataSet.Tables.Count != 5)
 				{
-					return dictionary;
+					return schemas;
 				}
-				dataTable = dataSet.Tables[0];
-				dataTable2 = dataSet.Tables[1];
-				dataTable3 = dataSet.Tables[2];
-				dataTable4 = dataSet.Tables[3];
-				dataTable5 = dataSet.Tables[4];
+				columnTable = dataSet.Tables[0];
+				indexTable = dataSet.Tables[1];
+				keyTable = dataSet.Tables[2];
+				triggerTable = dataSet.Tables[3];
+				constraintTable = dataSet.Tables[4];
 			}
 			// Column rows are grouped by table name, with case ignored. The first row for a table
 			// creates its schema entry.
-			foreach (DataRow row in dataTable.Rows)
+			foreach (DataRow row in columnTable.Rows)
 			{
 				DbTableColumn dbTableColumn = new DbTableColumn
 				{
@@ -403,128 +403,128 @@ namespace Kingdee.BOS.App.Core
 					Nullable = (row["column_nullable"].ToString() == "1"),
 					DefaultValue = Convert.ToString(row["column_default_value"])
 				};
-				string key = Convert.ToString(row["table_name"]);
-				if (dictionary.ContainsKey(key))
+				string tableName = Convert.ToString(row["table_name"]);
+				if (schemas.ContainsKey(tableName))
 				{
-					dictionary[key].Columns.Add(dbTableColumn);
+					schemas[tableName].Columns.Add(dbTableColumn);
 					continue;
 				}
-				DbTableSchema dbTableSchema = new DbTableSchema(key);
+				DbTableSchema dbTableSchema = new DbTableSchema(tableName);
 				dbTableSchema.Columns.Add(dbTableColumn);
-				dictionary[key] = dbTableSchema;
+				schemas[tableName] = dbTableSchema;
 			}
-			Dictionary<string, DbTableIndex> dictionary2 = new Dictionary<string, DbTableIndex>(StringComparer.OrdinalIgnoreCase);
-			Dictionary<string, string> dictionary3 = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, DbTableIndex> indexes = new Dictionary<string, DbTableIndex>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, string> indexTableNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			// Index rows are grouped by index name alone, across all requested tables. Each later
 			// row for the same name appends its column to Fields, with a comma placed between
 			// the names. The table an index is filed under is the one on its first row.
-			foreach (DataRow row in dataTable2.Rows)
+			foreach (DataRow row in indexTable.Rows)
 			{
-				string text3 = Convert.ToString(row["index_name"]);
-				if (!dictionary2.ContainsKey(text3))
+				string indexName = Convert.ToString(row["index_name"]);
+				if (!indexes.ContainsKey(indexName))
 				{
 					DbTableIndex dbTableIndex = new DbTableIndex();
 					dbTableIndex.Name = Convert.ToString(row["index_name"]);
 					dbTableIndex.Type = Convert.ToString(row["index_type"]);
 					dbTableIndex.Fields = Convert.ToString(row["index_key"]);
-					dictionary2[text3] = dbTableIndex;
+					indexes[indexName] = dbTableIndex;
 				}
 				else
 				{
-					dictionary2[text3].Fields += "," + Convert.ToString(row["index_key"]);
+					indexes[indexName].Fields += "," + Convert.ToString(row["index_key"]);
 				}
-				if (!dictionary3.ContainsKey(text3))
+				if (!indexTableNames.ContainsKey(indexName))
 				{
-					dictionary3[text3] = Convert.ToString(row["table_name"]);
+					indexTableNames[indexName] = Convert.ToString(row["table_name"]);
 				}
 			}
 			// An index whose table had no column rows still gets a schema entry, holding only that
 			// index.
-			foreach (KeyValuePair<string, string> item in dictionary3)
+			foreach (KeyValuePair<string, string> pair in indexTableNames)
 			{
-				if (dictionary.ContainsKey(item.Value))
+				if (schemas.ContainsKey(pair.Value))
 				{
-					dictionary[item.Value].Indexes.Add(dictionary2[item.Key]);
+					schemas[pair.Value].Indexes.Add(indexes[pair.Key]);
 					continue;
 				}
-				DbTableSchema dbTableSchema2 = new DbTableSchema(item.Value);
-				dbTableSchema2.Indexes.Add(dictionary2[item.Key]);
-				dictionary[item.Value] = dbTableSchema2;
+				DbTableSchema dbTableSchema = new DbTableSchema(pair.Value);
+				dbTableSchema.Indexes.Add(indexes[pair.Key]);
+				schemas[pair.Value] = dbTableSchema;
 			}
-			Dictionary<string, DbTableKey> dictionary4 = new Dictionary<string, DbTableKey>(StringComparer.OrdinalIgnoreCase);
-			Dictionary<string, string> dictionary5 = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, DbTableKey> keys = new Dictionary<string, DbTableKey>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, string> keyTableNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			// Key rows are merged the same way as index rows: grouped by key_name, later key_field
 			// values appended after a comma, and the table taken from the first row.
-			foreach (DataRow row2 in dataTable3.Rows)
+			foreach (DataRow row in keyTable.Rows)
 			{
-				string text5 = Convert.ToString(row2["key_name"]);
-				if (!dictionary4.ContainsKey(text5))
+				string keyName = Convert.ToString(row["key_name"]);
+				if (!keys.ContainsKey(keyName))
 				{
 					DbTableKey dbTableKey = new DbTableKey();
-					dbTableKey.Name = Convert.ToString(row2["key_name"]);
-					dbTableKey.Type = Convert.ToString(row2["key_type"]);
-					dbTableKey.Fields = Convert.ToString(row2["key_field"]);
-					dictionary4[text5] = dbTableKey;
+					dbTableKey.Name = Convert.ToString(row["key_name"]);
+					dbTableKey.Type = Convert.ToString(row["key_type"]);
+					dbTableKey.Fields = Convert.ToString(row["key_field"]);
+					keys[keyName] = dbTableKey;
 				}
 				else
 				{
-					dictionary4[text5].Fields += "," + Convert.ToString(row2["key_field"]);
+					keys[keyName].Fields += "," + Convert.ToString(row["key_field"]);
 				}
-				if (!dictionary5.ContainsKey(text5))
+				if (!keyTableNames.ContainsKey(keyName))
 				{
-					dictionary5[text5] = Convert.ToString(row2["table_name"]);
+					keyTableNames[keyName] = Convert.ToString(row["table_name"]);
 				}
 			}
-			foreach (KeyValuePair<string, string> item2 in dictionary5)
+			foreach (KeyValuePair<string, string> pair in keyTableNames)
 			{
-				if (dictionary.ContainsKey(item2.Value))
+				if (schemas.ContainsKey(pair.Value))
 				{
-					dictionary[item2.Value].Keys.Add(dictionary4[item2.Key]);
+					schemas[pair.Value].Keys.Add(keys[pair.Key]);
 					continue;
 				}
-				DbTableSchema dbTableSchema3 = new DbTableSchema(item2.Value);
-				dbTableSchema3.Keys.Add(dictionary4[item2.Key]);
-				dictionary[item2.Value] = dbTableSchema3;
+				DbTableSchema dbTableSchema = new DbTableSchema(pair.Value);
+				dbTableSchema.Keys.Add(keys[pair.Key]);
+				schemas[pair.Value] = dbTableSchema;
 			}
 			// Each trigger row adds one trigger. There is no grouping, so a name that repeats is
 			// added again.
-			foreach (DataRow row3 in dataTable4.Rows)
+			foreach (DataRow row in triggerTable.Rows)
 			{
 				DbTableTrigger dbTableTrigger = new DbTableTrigger();
-				dbTableTrigger.Name = Convert.ToString(row3["trigger_name"]);
-				string key2 = Convert.ToString(row3["table_name"]);
-				if (dictionary.ContainsKey(key2))
+				dbTableTrigger.Name = Convert.ToString(row["trigger_name"]);
+				string tableName = Convert.ToString(row["table_name"]);
+				if (schemas.ContainsKey(tableName))
 				{
-					dictionary[key2].Triggers.Add(dbTableTrigger);
+					schemas[tableName].Triggers.Add(dbTableTrigger);
 					continue;
 				}
-				DbTableSchema dbTableSchema4 = new DbTableSchema(key2);
-				dbTableSchema4.Triggers.Add(dbTableTrigger);
-				dictionary[key2] = dbTableSchema4;
+				DbTableSchema dbTableSchema = new DbTableSchema(tableName);
+				dbTableSchema.Triggers.Add(dbTableTrigger);
+				schemas[tableName] = dbTableSchema;
 			}
 			// Constraint rows come only from the SQL Server batch. Each row becomes its own
 			// constraint, so a multi-column constraint shows up once per column.
-			if (dataTable5 != null)
+			if (constraintTable != null)
 			{
-				foreach (DataRow row4 in dataTable5.Rows)
+				foreach (DataRow row in constraintTable.Rows)
 				{
 					DbTableConstraint dbTableConstraint = new DbTableConstraint();
-					dbTableConstraint.Name = Convert.ToString(row4["key_name"]);
-					dbTableConstraint.Type = Convert.ToString(row4["constraint_type"]);
-					dbTableConstraint.Description = Convert.ToString(row4["key_desc"]);
-					dbTableConstraint.ColName = Convert.ToString(row4["key_field"]);
-					string key3 = Convert.ToString(row4["table_name"]);
-					if (dictionary.ContainsKey(key3))
+					dbTableConstraint.Name = Convert.ToString(row["key_name"]);
+					dbTableConstraint.Type = Convert.ToString(row["constraint_type"]);
+					dbTableConstraint.Description = Convert.ToString(row["key_desc"]);
+					dbTableConstraint.ColName = Convert.ToString(row["key_field"]);
+					string tableName = Convert.ToString(row["table_name"]);
+					if (schemas.ContainsKey(tableName))
 					{
-						dictionary[key3].Constraints.Add(dbTableConstraint);
+						schemas[tableName].Constraints.Add(dbTableConstraint);
 						continue;
 					}
-					DbTableSchema dbTableSchema5 = new DbTableSchema(key3);
-					dbTableSchema5.Constraints.Add(dbTableConstraint);
-					dictionary[key3] = dbTableSchema5;
+					DbTableSchema dbTableSchema = new DbTableSchema(tableName);
+					dbTableSchema.Constraints.Add(dbTableConstraint);
+					schemas[tableName] = dbTableSchema;
 				}
 			}
-			return dictionary;
+			return schemas;
 		}
 
 		/// <summary>
@@ -534,31 +534,31 @@ namespace Kingdee.BOS.App.Core
 		[SuppressMessage("Microsoft.Performance", "CA1820:TestForEmptyStringsUsingStringLength", Justification = "对性能没有影响")]
 		public Dictionary<string, DbTableColumnSchema> GetTableColumnSchema(Context ctx, List<string> tables)
 		{
-			Dictionary<string, DbTableColumnSchema> dictionary = new Dictionary<string, DbTableColumnSchema>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, DbTableColumnSchema> schemas = new Dictionary<string, DbTableColumnSchema>(StringComparer.OrdinalIgnoreCase);
 			HashSet<string> hashSet = new HashSet<string>(from e in tables
 				select $"'{e?.Replace("'", "''")}'");
 			if (hashSet.Count == 0)
 			{
-				return dictionary;
+				return schemas;
 			}
 			DataTable dataTable = null;
-			string text = string.Join(",", hashSet).ToUpperInvariant();
-			string text2;
+			string tableList = string.Join(",", hashSet).ToUpperInvariant();
+			string sql;
 			DataSet dataSet;
 			if (ctx.DatabaseType == DatabaseType.Oracle || ctx.DatabaseType == DatabaseType.PostgreSql || ctx.DatabaseType == DatabaseType.GBase)
 			{
-				text2 = $"/*dialect*/SELECT TABLE_NAME AS table_name,\r\n       COLUMN_NAME AS column_name,\r\n       DATA_TYPE AS column_datatype,\r\n       DATA_LENGTH AS column_length,\r\n       NVL(DATA_PRECISION,0) AS column_precision,\r\n       NVL(DATA_SCALE,0) AS column_scale,\r\n       CASE WHEN NULLABLE = 'Y' THEN '1' ELSE '0' END AS column_nullable,\r\n       DATA_DEFAULT AS column_default_value\r\nFROM user_tab_columns\r\nWHERE table_name IN({text})";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
+				sql = $"/*dialect*/SELECT TABLE_NAME AS table_name,\r\n       COLUMN_NAME AS column_name,\r\n       DATA_TYPE AS column_datatype,\r\n       DATA_LENGTH AS column_length,\r\n       NVL(DATA_PRECISION,0) AS column_precision,\r\n       NVL(DATA_SCALE,0) AS column_scale,\r\n       CASE WHEN NULLABLE = 'Y' THEN '1' ELSE '0' END AS column_nullable,\r\n       DATA_DEFAULT AS column_default_value\r\nFROM user_tab_columns\r\nWHERE table_name IN({tableList})";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
 				dataTable = dataSet.Tables[0];
 			}
 			else
 			{
 				if (ctx.DatabaseType != DatabaseType.MsSql)
 				{
-					return dictionary;
+					return schemas;
 				}
-				text2 = $"/*dialect*/SELECT  o.name AS table_name,\r\n        col.name AS column_name ,\r\n        t.name AS column_datatype ,\r\n        col.length AS column_length ,\r\n\t\tISNULL(col.prec, 0) AS column_precision ,\r\n\t\tISNULL(col.scale, 0) AS column_scale ,\r\n        CASE WHEN col.isnullable = 1 THEN '1' ELSE '0' END AS column_nullable ,\r\n        ISNULL(comm.text, '') AS column_default_value\r\nFROM    syscolumns col\r\n        INNER JOIN systypes t ON col.xtype = t.xusertype\r\n        INNER JOIN sysobjects o ON col.id = o.id\r\n        LEFT JOIN syscomments comm ON col.cdefault = comm.id\r\nWHERE   o.name IN ({text});";
-				dataSet = DBUtils.ExecuteDataSet(ctx, text2);
+				sql = $"/*dialect*/SELECT  o.name AS table_name,\r\n        col.name AS column_name ,\r\n        t.name AS column_datatype ,\r\n        col.length AS column_length ,\r\n\t\tISNULL(col.prec, 0) AS column_precision ,\r\n\t\tISNULL(col.scale, 0) AS column_scale ,\r\n        CASE WHEN col.isnullable = 1 THEN '1' ELSE '0' END AS column_nullable ,\r\n        ISNULL(comm.text, '') AS column_default_value\r\nFROM    syscolumns col\r\n        INNER JOIN systypes t ON col.xtype = t.xusertype\r\n        INNER JOIN sysobjects o ON col.id = o.id\r\n        LEFT JOIN syscomments comm ON col.cdefault = comm.id\r\nWHERE   o.name IN ({tableList});";
+				dataSet = DBUtils.ExecuteDataSet(ctx, sql);
 				dataTable = dataSet.Tables[0];
 			}
 			foreach (DataRow row in dataTable.Rows)
@@ -573,17 +573,17 @@ namespace Kingdee.BOS.App.Core
 					Nullable = (row["column_nullable"].ToString() == "1"),
 					DefaultValue = Convert.ToString(row["column_default_value"])
 				};
-				string key = Convert.ToString(row["table_name"]);
-				if (dictionary.ContainsKey(key))
+				string tableName = Convert.ToString(row["table_name"]);
+				if (schemas.ContainsKey(tableName))
 				{
-					dictionary[key].Columns.Add(dbTableColumn);
+					schemas[tableName].Columns.Add(dbTableColumn);
 					continue;
 				}
-				DbTableColumnSchema dbTableColumnSchema = new DbTableColumnSchema(key);
+				DbTableColumnSchema dbTableColumnSchema = new DbTableColumnSchema(tableName);
 				dbTableColumnSchema.Columns.Add(dbTableColumn);
-				dictionary[key] = dbTableColumnSchema;
+				schemas[tableName] = dbTableColumnSchema;
 			}
-			return dictionary;
+			return schemas;
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:验证公共方法的参数", Justification = "<挂起>")]
@@ -601,27 +601,27 @@ namespace Kingdee.BOS.App.Core
 
 		public bool GetIsKDEntity(Context ctx, string entityId, string baseFormId)
 		{
-			string text = string.Empty;
+			string inheritPath = string.Empty;
 			string strSQL = $"select FInheritPath from {"T_META_OBJECTTYPE"} where FId = @FormID";
 			using (IDataReader dataReader = DBUtils.ExecuteReader(ctx, strSQL, new SqlParam("@FormID", KDDbType.AnsiString, baseFormId)))
 			{
 				if (dataReader.Read())
 				{
-					text = DBReaderUtils.GetString(dataReader, "FInheritPath");
+					inheritPath = DBReaderUtils.GetString(dataReader, "FInheritPath");
 				}
 				dataReader.Close();
 			}
 			// A stored inherit path is assumed to start and end with commas, and the form's own id
 			// is added to the end. For example, ",A,B," with form C gives ",A,B,C,". With no
 			// stored path the list is just ",C,".
-			text = ((!string.IsNullOrEmpty(text)) ? $"{text}{baseFormId}," : $",{baseFormId},");
+			inheritPath = ((!string.IsNullOrEmpty(inheritPath)) ? $"{inheritPath}{baseFormId}," : $",{baseFormId},");
 			entityId = entityId?.Replace("'", "''");
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append(" WHERE FId IN ('");
 			// The outer commas are trimmed and the inner ones become quote separators, so
 			// ",A,B,C," becomes the filter FId IN ('A','B','C'). This covers the form and every
 			// ancestor in its path.
-			stringBuilder.Append(text.Replace("'", "''").Trim(',').Replace(",", "','"));
+			stringBuilder.Append(inheritPath.Replace("'", "''").Trim(',').Replace(",", "','"));
 			stringBuilder.Append("')");
 			if (ctx.DatabaseType == DatabaseType.MsSql)
 			{
