@@ -574,8 +574,8 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             {
                 // Convert.ToInt64 turns a null use-organization id into 0, which then only matches
                 // a policy keyed by 0.
-                long num = Convert.ToInt64(use.RefIDDynamicProperty.GetValue(entity));
-                if (basedataControl.TryGetValue(num, out ctrlPropertys))
+                long useOrgId = Convert.ToInt64(use.RefIDDynamicProperty.GetValue(entity));
+                if (basedataControl.TryGetValue(useOrgId, out ctrlPropertys))
                 {
                     this.AdjDataAccToBDCPolicy(entity, ctrlPropertys, base.Context, this.BusinessInfo, isModified);
                 }
@@ -597,8 +597,8 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             DynamicObjectCollection ctrlPropertys;
             foreach (DynamicObject entity in dataEntities)
             {
-                long num = Convert.ToInt64(use.RefIDDynamicProperty.GetValue(entity));
-                if (basedataControl.TryGetValue(num, out ctrlPropertys))
+                long useOrgId = Convert.ToInt64(use.RefIDDynamicProperty.GetValue(entity));
+                if (basedataControl.TryGetValue(useOrgId, out ctrlPropertys))
                 {
                     this.AdjDataAccToBDCPolicyFast(entity, ctrlPropertys, base.Context, this.BusinessInfo, isModified, tbAllocateCollection);
                 }
@@ -794,8 +794,8 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
 
             Form form = info.GetForm();
             // ToDictionary throws when the policy has two rows with the same FKEY.
-            Dictionary<string, DynamicObject> dictionary3 =
-                                    basedataOrgEntry.ToDictionary<DynamicObject, string>(key => key["FKEY"] as string);
+            Dictionary<string, DynamicObject> policyRows =
+                                    basedataOrgEntry.ToDictionary<DynamicObject, string>(row => row["FKEY"] as string);
 
 
             // These report-relationship fields of HR_ORG_HRPOST decide whether the FReportEntitys
@@ -822,36 +822,36 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                 // cleared nor defaulted, only re-resolved.
                 int controlType = 1;
                 string fieldKey = field.Key;
-                DynamicObject obj3;
-                if (dictionary3.TryGetValue(fieldKey, out obj3))
+                DynamicObject policyRow;
+                if (policyRows.TryGetValue(fieldKey, out policyRow))
                 {
-                    controlType = Convert.ToInt32(obj3["FCONTROLTYPEID"]);
+                    controlType = Convert.ToInt32(policyRow["FCONTROLTYPEID"]);
                 }
-                int num3;
-                bool flag = this.hsCtrlPropertys.TryGetValue
-                                (fieldKey, out num3);
-                if (flag)
+                int constrainedType;
+                bool isConstrained = this.hsCtrlPropertys.TryGetValue
+                                (fieldKey, out constrainedType);
+                if (isConstrained)
                 {
                     // A constraint from the non-modifiable list overrides the organization's
                     // policy row for the same field.
-                    controlType = num3;
+                    controlType = constrainedType;
                 }
                 // Pass split: with isModified true only unconstrained fields go on; with false
                 // only constrained ones do.
-                if ((isModified && flag) || (!isModified && !flag))
+                if ((isModified && isConstrained) || (!isModified && !isConstrained))
                 {
                     continue;
                 }
-                Field field2 = info.GetField(fieldKey);
+                Field fieldByKey = info.GetField(fieldKey);
                 // Number and organization fields are never changed by the policy; they were set
                 // when cloning.
-                if (field2 == null || field2.Key == form.NumberFieldKey || field2.Key == form.UseOrgFieldKey || field2.Key == form.CreateOrgFieldKey)
+                if (fieldByKey == null || fieldByKey.Key == form.NumberFieldKey || fieldByKey.Key == form.UseOrgFieldKey || fieldByKey.Key == form.CreateOrgFieldKey)
                 {
                     continue;
                 }
-                if (field2 is ImageField)
+                if (fieldByKey is ImageField)
                 {
-                    valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                    valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                     continue;
                 }
                 // Types 3 and 2 end the field's handling with continue; only other types reach the
@@ -859,7 +859,7 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                 switch (controlType)
                 {
                     case 3:
-                        valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                        valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                         if (CheckPreRepotFieldIsSetNull(info.GetForm().Id, controlType, field, sNumFields))
                         {
                             sNumSetNullFields.Add(fieldKey);
@@ -867,35 +867,35 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                         continue;
                     case 2:
                         {
-                            string str2 = obj3["FDEFAULTVALUE"] as string;
-                            if (ObjectUtils.IsNullOrEmpty(str2))
+                            string defaultValue = policyRow["FDEFAULTVALUE"] as string;
+                            if (ObjectUtils.IsNullOrEmpty(defaultValue))
                             {
-                                valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                                valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                                 continue;
                             }
-                            valueSetter.SetObjValue(obj, str2, field2);
+                            valueSetter.SetObjValue(obj, defaultValue, fieldByKey);
                             continue;
                         }
                 }
-                if (field2 is ItemClassField)
+                if (fieldByKey is ItemClassField)
                 {
-                    ItemClassField ifield = (ItemClassField)field2;
+                    ItemClassField ifield = (ItemClassField)fieldByKey;
                     if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(ifield.OrgFieldKey))
                     {
                         itemClassFields.Add(ifield);
                     }
                 }
-                else if (field2 is ILookUpField)
+                else if (fieldByKey is ILookUpField)
                 {
-                    ILookUpField field5 = (ILookUpField)field2;
-                    if ((field5.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(field5.LookUpObject.StrategyType) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.MasterIdFieldName))
+                    ILookUpField lookUpField = (ILookUpField)fieldByKey;
+                    if ((lookUpField.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(lookUpField.LookUpObject.StrategyType) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.MasterIdFieldName))
                     {
-                        lookupFields.Add(field5);
+                        lookupFields.Add(lookUpField);
                     }
                 }
-                if ((field2 is IRelatedFlexGroupField))
+                if ((fieldByKey is IRelatedFlexGroupField))
                 {
-                    flexFields.Add(field2 as IRelatedFlexGroupField);
+                    flexFields.Add(fieldByKey as IRelatedFlexGroupField);
                 }
             }
 
@@ -937,7 +937,7 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             List<IRelatedFlexGroupField> flexFields = new List<IRelatedFlexGroupField>();
 
             Form form = info.GetForm();
-            Dictionary<string, DynamicObject> dictionary3 = basedataOrgEntry.ToDictionary<DynamicObject, string>(key => key["FKEY"] as string);
+            Dictionary<string, DynamicObject> policyRows = basedataOrgEntry.ToDictionary<DynamicObject, string>(row => row["FKEY"] as string);
 
 
             List<string> sNumFields =
@@ -960,36 +960,36 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                 }
                 int controlType = 1;
                 string fieldKey = field.Key;
-                DynamicObject obj3;
-                if (dictionary3.TryGetValue(fieldKey, out obj3))
+                DynamicObject policyRow;
+                if (policyRows.TryGetValue(fieldKey, out policyRow))
                 {
-                    controlType = Convert.ToInt32(obj3["FCONTROLTYPEID"]);
+                    controlType = Convert.ToInt32(policyRow["FCONTROLTYPEID"]);
                 }
-                int num3;
-                bool flag = this.hsCtrlPropertys.TryGetValue
-                                (fieldKey, out num3);
-                if (flag)
+                int constrainedType;
+                bool isConstrained = this.hsCtrlPropertys.TryGetValue
+                                (fieldKey, out constrainedType);
+                if (isConstrained)
                 {
-                    controlType = num3;
+                    controlType = constrainedType;
                 }
-                if ((isModified && flag) || (!isModified && !flag))
+                if ((isModified && isConstrained) || (!isModified && !isConstrained))
                 {
                     continue;
                 }
-                Field field2 = info.GetField(fieldKey);
-                if (field2 == null || field2.Key == form.NumberFieldKey || field2.Key == form.UseOrgFieldKey || field2.Key == form.CreateOrgFieldKey)
+                Field fieldByKey = info.GetField(fieldKey);
+                if (fieldByKey == null || fieldByKey.Key == form.NumberFieldKey || fieldByKey.Key == form.UseOrgFieldKey || fieldByKey.Key == form.CreateOrgFieldKey)
                 {
                     continue;
                 }
-                if (field2 is ImageField)
+                if (fieldByKey is ImageField)
                 {
-                    valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                    valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                     continue;
                 }
                 switch (controlType)
                 {
                     case 3:
-                        valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                        valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                         if (CheckPreRepotFieldIsSetNull(info.GetForm().Id, controlType, field, sNumFields))
                         {
                             sNumSetNullFields.Add(fieldKey);
@@ -997,35 +997,35 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                         continue;
                     case 2:
                         {
-                            string str2 = obj3["FDEFAULTVALUE"] as string;
-                            if (ObjectUtils.IsNullOrEmpty(str2))
+                            string defaultValue = policyRow["FDEFAULTVALUE"] as string;
+                            if (ObjectUtils.IsNullOrEmpty(defaultValue))
                             {
-                                valueSetter.SetEmptyValue(obj, emtryDynamicObject, field2);
+                                valueSetter.SetEmptyValue(obj, emtryDynamicObject, fieldByKey);
                                 continue;
                             }
-                            valueSetter.SetObjValue(obj, str2, field2);
+                            valueSetter.SetObjValue(obj, defaultValue, fieldByKey);
                             continue;
                         }
                 }
-                if (field2 is ItemClassField)
+                if (fieldByKey is ItemClassField)
                 {
-                    ItemClassField ifield = (ItemClassField)field2;
+                    ItemClassField ifield = (ItemClassField)fieldByKey;
                     if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(ifield.OrgFieldKey))
                     {
                         itemClassFields.Add(ifield);
                     }
                 }
-                else if (field2 is ILookUpField)
+                else if (fieldByKey is ILookUpField)
                 {
-                    ILookUpField field5 = (ILookUpField)field2;
-                    if ((field5.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(field5.LookUpObject.StrategyType) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.MasterIdFieldName))
+                    ILookUpField lookUpField = (ILookUpField)fieldByKey;
+                    if ((lookUpField.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(lookUpField.LookUpObject.StrategyType) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.MasterIdFieldName))
                     {
-                        lookupFields.Add(field5);
+                        lookupFields.Add(lookUpField);
                     }
                 }
-                if ((field2 is IRelatedFlexGroupField))
+                if ((fieldByKey is IRelatedFlexGroupField))
                 {
-                    flexFields.Add(field2 as IRelatedFlexGroupField);
+                    flexFields.Add(fieldByKey as IRelatedFlexGroupField);
                 }
             }
 
@@ -1062,18 +1062,18 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             {
                 if (StringUtils.IsEmpty(field.FieldName) || (field is ProxyField)) continue;
                 string fieldKey = field.Key;
-                Field field1 = info.GetField(fieldKey);
+                Field fieldByKey = info.GetField(fieldKey);
 
-                if (field1 == null || field1.Key == form.NumberFieldKey || field1.Key == form.UseOrgFieldKey || field1.Key == form.CreateOrgFieldKey)
+                if (fieldByKey == null || fieldByKey.Key == form.NumberFieldKey || fieldByKey.Key == form.UseOrgFieldKey || fieldByKey.Key == form.CreateOrgFieldKey)
                 {
                     continue;
                 }
-                if (field1 is ILookUpField)
+                if (fieldByKey is ILookUpField)
                 {
-                    ILookUpField field5 = (ILookUpField)field1;
-                    if (((field5.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(field5.LookUpObject.StrategyType)) && (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(field5.LookUpObject.MasterIdFieldName)))
+                    ILookUpField lookUpField = (ILookUpField)fieldByKey;
+                    if (((lookUpField.LookUpObject != null) && BaseDataField.CheckOrgSeprStrategyType(lookUpField.LookUpObject.StrategyType)) && (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.OrgFieldName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(lookUpField.LookUpObject.MasterIdFieldName)))
                     {
-                        lookupFields.Add(field5);
+                        lookupFields.Add(lookUpField);
                     }
                 }
             }
@@ -1092,15 +1092,15 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             {
                 if (StringUtils.IsEmpty(field.FieldName) || (field is ProxyField)) continue;
                 string fieldKey = field.Key;
-                Field field1 = info.GetField(fieldKey);
+                Field fieldByKey = info.GetField(fieldKey);
 
-                if (field1 == null || field1.Key == form.NumberFieldKey || field1.Key == form.UseOrgFieldKey || field1.Key == form.CreateOrgFieldKey)
+                if (fieldByKey == null || fieldByKey.Key == form.NumberFieldKey || fieldByKey.Key == form.UseOrgFieldKey || fieldByKey.Key == form.CreateOrgFieldKey)
                 {
                     continue;
                 }
-                if (field1 is ItemClassField)
+                if (fieldByKey is ItemClassField)
                 {
-                    ItemClassField ifield = (ItemClassField)field1;
+                    ItemClassField ifield = (ItemClassField)fieldByKey;
                     if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(ifield.OrgFieldKey))
                     {
                         lookupFields.Add(ifield);
@@ -1165,11 +1165,11 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                     listId.Add(pkId.ToString());
                 }
 
-                var sqlFormat3 = StringUtils.GetSqlWithCardinality(listId.Distinct().Count(), "@FSourceId", 2);
+                var sourceIdTableSql = StringUtils.GetSqlWithCardinality(listId.Distinct().Count(), "@FSourceId", 2);
 
                 // Rows with FHEADSOURCEID = ' ' are included together with header rows
                 // (FHEADSOURCEID = FSOURCEID), so both kinds count as existing allocations.
-                string sql = string.Format("select FENTRYID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID from {0} \r\n                             where EXISTS (" + sqlFormat3 + " WHERE b.FID={0}.FSourceId) and FFORMID = @FFORMID and (FHEADSOURCEID = FSOURCEID or FHEADSOURCEID = ' ')", allocateTableName);
+                string sql = string.Format("select FENTRYID, FSOURCEID, FDESTID, FSOURCEORGID, FDESTORGID from {0} \r\n                             where EXISTS (" + sourceIdTableSql + " WHERE b.FID={0}.FSourceId) and FFORMID = @FFORMID and (FHEADSOURCEID = FSOURCEID or FHEADSOURCEID = ' ')", allocateTableName);
 
                 sqlParams.Add(new SqlParam("@FSourceId", KDDbType.udt_varchartable, listId.ToArray()));
                 sqlParams.Add(new SqlParam("@FFORMID", KDDbType.String, _businessInfo.GetForm().Id));
@@ -1377,8 +1377,8 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             private void AddError(ValidateContext validateContext, ExtendedDataEntity dataEntity, string allert, string numberPN)
             {
                 var rawObj = _allocateObjDic[dataEntity.DataEntity];
-                object pk1 = rawObj["Id"];
-                string pk = pk1 == null ? "" : pk1.ToString();
+                object pkValue = rawObj["Id"];
+                string pk = pkValue == null ? "" : pkValue.ToString();
 
                 ValidationErrorInfo validationErrorInfo = new ValidationErrorInfo(pk, pk, dataEntity.DataEntityIndex, dataEntity.RowIndex, pk, allert, dataEntity.DataEntity[numberPN] == null ? "" : dataEntity.DataEntity[numberPN].ToString(), Kingdee.BOS.Core.Validation.ErrorLevel.FatalError);
                 validateContext.AddError(dataEntity.DataEntity, validationErrorInfo);
@@ -1387,8 +1387,8 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
             private void AddError(ValidateContext validateContext, ExtendedDataEntity dataEntity, string allert, string numberPN, Dictionary<string, object> customerParameter)
             {
                 var rawObj = _allocateObjDic[dataEntity.DataEntity];
-                object pk1 = rawObj["Id"];
-                string pk = pk1 == null ? "" : pk1.ToString();
+                object pkValue = rawObj["Id"];
+                string pk = pkValue == null ? "" : pkValue.ToString();
 
                 ValidationErrorInfo validationErrorInfo = new ValidationErrorInfo(pk, pk, dataEntity.DataEntityIndex, dataEntity.RowIndex, pk, allert, dataEntity.DataEntity[numberPN] == null ? "" : dataEntity.DataEntity[numberPN].ToString(), customerParameter, Kingdee.BOS.Core.Validation.ErrorLevel.FatalError);
                 validateContext.AddError(dataEntity.DataEntity, validationErrorInfo);
