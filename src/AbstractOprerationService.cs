@@ -1155,25 +1155,25 @@ namespace Kingdee.BOS.App.Core
         /// y用特殊的字段填充方式。
         /// </summary>
         /// <param name="validate"></param>
-        /// <param name="str"></param>
+        /// <param name="expression"></param>
         /// <returns></returns>
-        private bool UseSpecialReferenceFields(AbstractValidation validate, string str)
+        private bool UseSpecialReferenceFields(AbstractValidation validate, string expression)
         {
-            bool flag = false;
-            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(str))
+            bool useSpecial = false;
+            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(expression))
             {
                 // An expression containing ":" or ";" after position 0 is read as a field-mapping
                 // list rather than a formula, except for condition validations.
-                if ((str.IndexOf(":") > 0) || str.IndexOf(";") > 0)
+                if ((expression.IndexOf(":") > 0) || expression.IndexOf(";") > 0)
                 {
                     if (validate is Kingdee.BOS.Core.Metadata.FormValidationElement.ConditionValidation)//对无界面的校验，不应选择性取字段
                     {
                         return false;
                     }
-                    flag = true;
+                    useSpecial = true;
                 }
             }
-            return flag;
+            return useSpecial;
         }
 
         #region 准备字段
@@ -1413,10 +1413,10 @@ namespace Kingdee.BOS.App.Core
                     string[] strArray = str.Split(new char[] { '=' });
                     if ((strArray != null) && (strArray.Count<string>() == 2))
                     {
-                        string str2 = strArray[1];
-                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(str2) && formFields.Contains(str2) && !lstFieldKeys.Contains(str2))
+                        string fieldKey = strArray[1];
+                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldKey) && formFields.Contains(fieldKey) && !lstFieldKeys.Contains(fieldKey))
                         {
-                            lstFieldKeys.Add(str2);
+                            lstFieldKeys.Add(fieldKey);
                         }
                     }
                 }
@@ -1462,10 +1462,10 @@ namespace Kingdee.BOS.App.Core
                 }
                 // Each item is a:field, and the second part is the field key, for example
                 // "x:FNumber" adds FNumber.
-                string[] array3 = str.Split(':');
-                if (array3.Length > 1)
+                string[] parts = str.Split(':');
+                if (parts.Length > 1)
                 {
-                    lstFieldKeys.Add(array3[1]);
+                    lstFieldKeys.Add(parts[1]);
                 }
             }
         }
@@ -1481,10 +1481,9 @@ namespace Kingdee.BOS.App.Core
             // Only the part before the first "|" is read, with brackets trimmed, for example
             // "[a:F1;b:F2]|..." adds F1 and F2.
             string str = strArray[0].Trim(new char[] { '[', ']' });
-            string[] strArray2 = str.Split(';');
-            foreach (string str2 in strArray2)
+            string[] items = str.Split(';');
+            foreach (string item in items)
             {
-                string item = str2;
                 if (!string.IsNullOrWhiteSpace(item) && (item.IndexOf(':') > 0))
                 {
                     if (!lstFieldKeys.Contains(item.Split(':')[1]))
@@ -2309,13 +2308,13 @@ namespace Kingdee.BOS.App.Core
                     IAppFormBusinessService appService = this._dctCacheService[service.Id];
                     if (appService != null)
                     {
-                        bool flag2 = false;
+                        bool isAtActionPoint = false;
                         // A service that supports action points runs at the point configured in
                         // metadata; one that does not runs at the point it declares itself; 0 is
                         // before the operation and 1 is after it.
-                        flag2 = flag2 || (appService.SupportActionPoint && service.ActionPoint == iActionPoint); //支持切面后保存metadata的ActionPoint字段到缓存中
-                        flag2 = flag2 || ((!appService.SupportActionPoint && appService.ActionPoint == iActionPoint));
-                        if (flag2)
+                        isAtActionPoint = isAtActionPoint || (appService.SupportActionPoint && service.ActionPoint == iActionPoint); //支持切面后保存metadata的ActionPoint字段到缓存中
+                        isAtActionPoint = isAtActionPoint || ((!appService.SupportActionPoint && appService.ActionPoint == iActionPoint));
+                        if (isAtActionPoint)
                         {
                             // Non-batch services are called once per record, and the first failure
                             // throws, rolling back the transaction; warnings are collected and
@@ -2724,21 +2723,21 @@ namespace Kingdee.BOS.App.Core
             {
                 if (OperationResult.SuccessDataEnity != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(pkValue))
                 {
-                    var _dynamicObject = OperationResult.SuccessDataEnity.FirstOrDefault(a => ((object)a["Id"]).ToString() == pkValue);
+                    var successEntity = OperationResult.SuccessDataEnity.FirstOrDefault(a => a["Id"].ToString() == pkValue);
                     // When no record matches by Id, a match on msterId is tried, for entry-level
                     // business objects.
-                    if (_dynamicObject == null)
-                        _dynamicObject = OperationResult.SuccessDataEnity.FirstOrDefault(a => a.DynamicObjectType.Properties.ContainsKey("msterId") && ((object)a["msterId"]).ToString() == pkValue);//适用分录业务对象
+                    if (successEntity == null)
+                        successEntity = OperationResult.SuccessDataEnity.FirstOrDefault(a => a.DynamicObjectType.Properties.ContainsKey("msterId") && a["msterId"].ToString() == pkValue);//适用分录业务对象
                     OrgField field = GetMainOrUseOrgField(BusinessInfo);
-                    if (field != null && _dynamicObject != null && _dynamicObject.Contains(field.PropertyName + "_Id"))
+                    if (field != null && successEntity != null && successEntity.Contains(field.PropertyName + "_Id"))
                     {
                         // The organisation id is read from the property named field plus "_Id",
                         // and long.Parse will throw if that value is not numeric.
-                        bizOrgId = long.Parse(_dynamicObject[field.PropertyName + "_Id"].ToString());
+                        bizOrgId = long.Parse(successEntity[field.PropertyName + "_Id"].ToString());
                     }
-                    if (BillNoFiled != null && _dynamicObject != null && _dynamicObject.Contains(BillNoFiled.PropertyName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(_dynamicObject[BillNoFiled.PropertyName]))
+                    if (BillNoFiled != null && successEntity != null && successEntity.Contains(BillNoFiled.PropertyName) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(successEntity[BillNoFiled.PropertyName]))
                     {
-                        EncodeId = _dynamicObject[BillNoFiled.PropertyName].ToString();
+                        EncodeId = successEntity[BillNoFiled.PropertyName].ToString();
                     }
                 }
             }
