@@ -381,9 +381,9 @@ namespace Kingdee.BOS.App.Core
                 LocaleValue systemloc = systemObj["FName"] as LocaleValue;
                 foreach (var item in locVal)
                 {
-                    foreach (var item1 in systemloc)
+                    foreach (var systemItem in systemloc)
                     {
-                        if (item.Key == item1.Key && item.Value == item1.Value)
+                        if (item.Key == systemItem.Key && item.Value == systemItem.Value)
                         {
                             isFind = true;
                             // This break leaves only the inner loop. The isFind check just below
@@ -517,20 +517,20 @@ namespace Kingdee.BOS.App.Core
         /// minimum date therefore becomes an empty range bound instead of filtering from year 1. A
         /// valid value is returned as the original object, not as the parsed DateTime.
         /// </summary>
-        private object GetRealDateTime(object obj)
+        private object GetRealDateTime(object value)
         {
-            if (obj == null)
+            if (value == null)
             {
                 return null;
             }
             DateTime time;
-            if (DateTime.TryParse(obj.ToString(), out time))
+            if (DateTime.TryParse(value.ToString(), out time))
             {
                 if (DateTime.MinValue == time)
                 {
                     return null;
                 }
-                return obj;
+                return value;
             }
             return null;
         }
@@ -607,7 +607,7 @@ namespace Kingdee.BOS.App.Core
             // from the chart's data source form.
             if (formMetadata == null)
             {
-                formMetadata = GetFormMetadata(ctx, ((object)businessChartObj["FDATASOURCEOBJECT"]).ToString());
+                formMetadata = GetFormMetadata(ctx, businessChartObj["FDATASOURCEOBJECT"].ToString());
             }
             QueryInfo queryInfo = new QueryInfo(formMetadata.BusinessInfo);
             Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart = new Kingdee.BOS.Core.BusinessChart.BusinessChart(businessChartObj, formMetadata, ctx);
@@ -640,7 +640,7 @@ namespace Kingdee.BOS.App.Core
             bool isDashboard = true;
             if (formMetadata == null)
             {
-                formMetadata = GetFormMetadata(ctx, ((object)businessChartObj["FDATASOURCEOBJECT"]).ToString());
+                formMetadata = GetFormMetadata(ctx, businessChartObj["FDATASOURCEOBJECT"].ToString());
             }
             QueryInfo queryInfo = new QueryInfo(formMetadata.BusinessInfo);
             Kingdee.BOS.Core.BusinessChart.BusinessChart businessChart = new Kingdee.BOS.Core.BusinessChart.BusinessChart(businessChartObj, formMetadata, ctx);
@@ -699,14 +699,14 @@ namespace Kingdee.BOS.App.Core
                     else if (businessChart.XField is BillStatusField)//如果是单据状态，需要做多语言处理 
                     {
                         var items = (businessChart.XField as BillStatusField).StatusItems;
-                        var item2 = items.SingleOrDefault(x => x.StatusValue == xvalue);
-                        if (item2 == null)
+                        var statusItem = items.SingleOrDefault(x => x.StatusValue == xvalue);
+                        if (statusItem == null)
                         {
                             xvalue = ResManager.LoadKDString("其他", "002002030022573", SubSystemType.BOS);
                         }
                         else
                         {
-                            xvalue = item2.StatusName[ctx.LogLocale.LCID];
+                            xvalue = statusItem.StatusName[ctx.LogLocale.LCID];
                         }
                     }
                     else if (businessChart.XField is ComboField)
@@ -764,7 +764,7 @@ namespace Kingdee.BOS.App.Core
                     //判断当前数据是否只有一年的
                     foreach (DynamicObject item in chartData)
                     {
-                        string curData = ((object)item[gatherKeyField]).ToString();
+                        string curData = item[gatherKeyField].ToString();
                         if (curData.Length > 4)
                         {
                             if (!StringUtils.IsEmpty(firstYear) && firstYear != curData.Substring(0, 4))
@@ -820,10 +820,10 @@ namespace Kingdee.BOS.App.Core
                     seriesPointsStore[xRealKey] = yvalue;
                     if (businessChart.IsGatherByMonth)
                     {
-                        seriesPointsStore["xfactvalue_" + xRealKey] = ((object)item[gatherKeyField]).ToString();
+                        seriesPointsStore["xfactvalue_" + xRealKey] = item[gatherKeyField].ToString();
                         if (!realKeyAndRealValueMapping.ContainsKey(xRealKey))
                         {
-                            realKeyAndRealValueMapping.Add(xRealKey, ((object)item[gatherKeyField]).ToString());
+                            realKeyAndRealValueMapping.Add(xRealKey, item[gatherKeyField].ToString());
                         }
                     }
                 }
@@ -938,7 +938,7 @@ namespace Kingdee.BOS.App.Core
         {
             foreach (DynamicObject item in chartData)
             {
-                string xString = ((object)item[xGatherFieldKey]).ToString();
+                string xString = item[xGatherFieldKey].ToString();
                 //如果是按月统计（2010.01--2010.12）
                 if (!StringUtils.IsEmpty(xString) && xString.Length > 5)
                 {
@@ -1191,7 +1191,7 @@ namespace Kingdee.BOS.App.Core
                     FilterObject tempFilterObj = new FilterObject();
                     tempFilterObj.FilterMetaData = GetCachedFilterMetaData(ctx);
                     IMetaDataService svcIMetaDataService = ServiceHelper.GetService<IMetaDataService>();
-                    FormMetadata formMetadata = GetFormMetadata(ctx, ((object)businessChartObj["FDATASOURCEOBJECT"]).ToString());
+                    FormMetadata formMetadata = GetFormMetadata(ctx, businessChartObj["FDATASOURCEOBJECT"].ToString());
                     BusinessInfo info = formMetadata.BusinessInfo;
                     InitFieldList(info, tempFilterObj, ctx);
                     tempFilterObj.Setting = businessChartCondition.FilterSetting;
@@ -1211,7 +1211,7 @@ namespace Kingdee.BOS.App.Core
             }
             if (needJoinRuleFilter)
             {
-                FormMetadata formMetadata = GetFormMetadata(ctx, ((object)businessChartObj["FDATASOURCEOBJECT"]).ToString());
+                FormMetadata formMetadata = GetFormMetadata(ctx, businessChartObj["FDATASOURCEOBJECT"].ToString());
                 QueryInfo queryInfo = new QueryInfo(formMetadata.BusinessInfo);
                 IPermissionService service = ServiceHelper.GetService<IPermissionService>();
                 DataRuleFilterParamenter pamenter = new DataRuleFilterParamenter(queryInfo.Businessinfo.GetForm().Id)
@@ -1535,15 +1535,15 @@ namespace Kingdee.BOS.App.Core
             if (result.Contains(".") && result.EndsWith("0"))
             {
                 string[] values = result.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                int num = 0;
+                int zeroCount = 0;
                 for (int i = values[1].Length - 1; i > 1; i--)
                 {
                     if (values[1][i] == '0')
                     {
-                        num++;
+                        zeroCount++;
                     }
                 }
-                result = num > 0 ? result.Substring(0, result.Length - num) : result;
+                result = zeroCount > 0 ? result.Substring(0, result.Length - zeroCount) : result;
             }
             return result;
         }
@@ -1768,14 +1768,14 @@ namespace Kingdee.BOS.App.Core
                 if (businessChartObj["FTIMERANGESTART"] is DateTime)
                 {
                     DateTime startTime;
-                    DateTime.TryParse(((object)businessChartObj["FTIMERANGESTART"]).ToString(), out startTime);
+                    DateTime.TryParse(businessChartObj["FTIMERANGESTART"].ToString(), out startTime);
                     string startTimeSt = "{ts'" + startTime.ToString("yyyy-M-d HH:mm:ss") + "'}";
                     filterSB.Append(timeRangeKey).Append(">=").Append(startTimeSt);
                 }
                 if (businessChartObj["FTIMERANGEEND"] is DateTime)
                 {
                     DateTime endTime;
-                    DateTime.TryParse(((object)businessChartObj["FTIMERANGEEND"]).ToString(), out endTime);
+                    DateTime.TryParse(businessChartObj["FTIMERANGEEND"].ToString(), out endTime);
                     if (endTime != DateTime.MinValue)
                     {
                         string endTimeSt = "{ts'" + endTime.ToString("yyyy-M-d HH:mm:ss") + "'}";
@@ -1991,7 +1991,7 @@ namespace Kingdee.BOS.App.Core
             {
                 // The comparison ignores case and surrounding spaces, so "Sales " and "sales"
                 // count as the same name.
-                if (StringUtils.EqualsIgnoreCase(((object)item["FNAME"]).ToString().Trim(), chartName.Trim()))
+                if (StringUtils.EqualsIgnoreCase(item["FNAME"].ToString().Trim(), chartName.Trim()))
                 {
                     return true;
                 }
