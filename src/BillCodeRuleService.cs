@@ -1281,10 +1281,10 @@ namespace Kingdee.BOS.App.Core
                 BillTypeField billTypeField = Businessinfo.GetFieldList()
                     .Find(p => p is BillTypeField) as BillTypeField;
                 List<DynamicObject> lstBillType = billTypeField.BillTypeInfo;
-                DynamicObject obj = lstBillType.Find(p => ((object)p["Id"]).ToString().Equals(billTypeId, StringComparison.OrdinalIgnoreCase));
+                DynamicObject obj = lstBillType.Find(p => p["Id"].ToString().Equals(billTypeId, StringComparison.OrdinalIgnoreCase));
                 if (obj != null && obj["BillCodeRuleID"] != null)
                 {
-                    billTypeRule = ((object)obj["BillCodeRuleID_Id"]).ToString();
+                    billTypeRule = obj["BillCodeRuleID_Id"].ToString();
                 }
                 if (billTypeRule.Length > 0)
                 {
@@ -2454,13 +2454,13 @@ namespace Kingdee.BOS.App.Core
                 if (oBillType != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(oBillType["Id"]))
                 {
                     List<DynamicObject> lstBillType = billTypeField.BillTypeInfo;
-                    DynamicObject obj = lstBillType.Find(p => ((object)p["Id"]).ToString().Equals(((object)oBillType["Id"]).ToString()));
+                    DynamicObject obj = lstBillType.Find(p => p["Id"].ToString().Equals(oBillType["Id"].ToString()));
                     if (obj != null)
                     {
                         BillType objBillType = (BillType)obj;
                         if (objBillType.BillCodeRuleID != null && objBillType.BillCodeRuleID["Id"] != null)
                         {
-                            ruleId = ((object)objBillType.BillCodeRuleID["Id"]).ToString();
+                            ruleId = objBillType.BillCodeRuleID["Id"].ToString();
                         }
                     }
                 }
