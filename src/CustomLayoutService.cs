@@ -453,19 +453,19 @@ namespace Kingdee.BOS.App.Core
                 new SqlParam("@FPARAMETEROBJID",KDDbType.AnsiString,formId)};
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, sql, param)) {
                 if (reader.Read()) {
-                    string value1 = DBReaderUtils.GetString(reader, "FPARAMETERS");
+                    string parameterXml = DBReaderUtils.GetString(reader, "FPARAMETERS");
                     // The stored value is a single <DefaultCustomLayout> element holding
                     // comma-separated ids. Both offsets subtract the opening tag length (name
                     // length 19 plus 2, so 21), so for
                     // "<DefaultCustomLayout>a,b</DefaultCustomLayout>" the start is 21 and the
                     // length is 24 - 21 = 3, giving "a,b".
-                    int startIndex = value1.IndexOf("<" + "DefaultCustomLayout" + ">") + "DefaultCustomLayout".Length + 2;
-                    int length = value1.IndexOf("</" + "DefaultCustomLayout" + ">") - ("DefaultCustomLayout".Length + 2);
+                    int startIndex = parameterXml.IndexOf("<" + "DefaultCustomLayout" + ">") + "DefaultCustomLayout".Length + 2;
+                    int length = parameterXml.IndexOf("</" + "DefaultCustomLayout" + ">") - ("DefaultCustomLayout".Length + 2);
                     // An empty list body gives a length of 0 and a missing closing tag gives a
                     // negative length; in both cases the result stays an empty list instead of
                     // Substring throwing.
                     if (length >= 0) {
-                        result = value1.Substring(startIndex, length).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
+                        result = parameterXml.Substring(startIndex, length).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
                 }
                 reader.Close();
