@@ -68,11 +68,11 @@ namespace Kingdee.BOS.App.Core
             RemoveSubClassMetaDataCache(ctx, metadata.Id);
 
             //清除所以引用它的对象
-            string sql1 = "SELECT FOBJECTTYPEID FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID=@FREFOBJECTTYPEID";
-            SqlParam[] param1 = new SqlParam[] { new SqlParam("@FREFOBJECTTYPEID", System.Data.DbType.AnsiString, metadata.Id) };
-            var list1 = DBUtils.ExecuteEnumerable(ctx, sql1, CommandType.Text, param1).Select(p => DBReaderUtils.GetValue<string>(p, "FOBJECTTYPEID"));
+            string sql = "SELECT FOBJECTTYPEID FROM T_META_OBJECTTYPEREF WHERE FREFOBJECTTYPEID=@FREFOBJECTTYPEID";
+            SqlParam[] param = new SqlParam[] { new SqlParam("@FREFOBJECTTYPEID", System.Data.DbType.AnsiString, metadata.Id) };
+            var referrerIds = DBUtils.ExecuteEnumerable(ctx, sql, CommandType.Text, param).Select(p => DBReaderUtils.GetValue<string>(p, "FOBJECTTYPEID"));
 
-            RemoveObjectCache(ctx, list1.ToArray());
+            RemoveObjectCache(ctx, referrerIds.ToArray());
             RemoveObjectCache(ctx, new string[] { metadata.Id });
 
         }
