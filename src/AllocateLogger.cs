@@ -621,7 +621,7 @@ namespace Kingdee.BOS.App.Core
             DataTable dtObjL = GetALLOCLOGDETAIL_LTable();
             int[] id = dbSerive.GetSequenceInt32(ctx, "T_ORG_AUTOALLOCLOGDETAIL", count);
             int[] localeId = dbSerive.GetSequenceInt32(ctx, "T_ORG_AUTOALLOCLOGDETAIL_L", count);
-            int num = 0;
+            int detailCount = 0;
             foreach (ValidationErrorInfo error in result.ValidationErrors)
             {
                 BeforeSaveObject objInfo = null;
@@ -632,7 +632,7 @@ namespace Kingdee.BOS.App.Core
                     DataRow dr = dtObj.NewRow();
                     dtObj.Rows.Add(dr);
                     dr["FID"] = allocaLogId; //日志Id
-                    dr["FAUTOALLOCLOGDETAILID"] = id[num];
+                    dr["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                     dr["FDETAILOBJECTTYPEID"] = objInfo.ObjectTypeId;
                     dr["FDETAILSTATUS"] = "F";
                     dr["FCREATEORGID"] = objInfo.CreateOrgId;
@@ -653,13 +653,13 @@ namespace Kingdee.BOS.App.Core
                     }
                     DataRow drl = dtObjL.NewRow();
                     dtObjL.Rows.Add(drl);
-                    drl["FPKID"] = localeId[num];
-                    drl["FAUTOALLOCLOGDETAILID"] = id[num];
+                    drl["FPKID"] = localeId[detailCount];
+                    drl["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                     drl["FLOCALEID"] = ctx.UserLocale == null || ctx.UserLocale.LCID == 0 ? 2052 : ctx.UserLocale.LCID;
                     drl["FDETAILOBJECTTYPENAME"] = objInfo.ObjectTypeName;
                     drl["FDETAILTITLE"] = title;
                     drl["FDETAILREMARK"] = message;
-                    num++;
+                    detailCount++;
                 }
             }
             foreach (OperateResult p in result.OperateResult)
@@ -674,7 +674,7 @@ namespace Kingdee.BOS.App.Core
                         DataRow dr = dtObj.NewRow();
                         dtObj.Rows.Add(dr);
                         dr["FID"] = allocaLogId; //日志Id
-                        dr["FAUTOALLOCLOGDETAILID"] = id[num];
+                        dr["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                         dr["FDETAILOBJECTTYPEID"] = objInfo.ObjectTypeId;
                         dr["FDETAILSTATUS"] = p.SuccessStatus ? "S" : "F";
                         dr["FCREATEORGID"] = objInfo.CreateOrgId;
@@ -693,18 +693,18 @@ namespace Kingdee.BOS.App.Core
                         }
                         DataRow drl = dtObjL.NewRow();
                         dtObjL.Rows.Add(drl);
-                        drl["FPKID"] = localeId[num];
-                        drl["FAUTOALLOCLOGDETAILID"] = id[num];
+                        drl["FPKID"] = localeId[detailCount];
+                        drl["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                         drl["FLOCALEID"] = ctx.UserLocale == null || ctx.UserLocale.LCID == 0 ? 2052 : ctx.UserLocale.LCID;
                         drl["FDETAILOBJECTTYPENAME"] = objInfo.ObjectTypeName;
                         drl["FDETAILTITLE"] = title;
                         drl["FDETAILREMARK"] = message;
 
-                        num++;
+                        detailCount++;
                     }
                 }
             }
-            if (num == 0)
+            if (detailCount == 0)
             {
                 return;
             }
@@ -731,7 +731,7 @@ namespace Kingdee.BOS.App.Core
             //加载单据类型名，用于记录日志
             Dictionary<string, DetailObjectTypeInfoMore> objectTypeInfs
                 = LoadObjectTypeInf(ctx, allocateParameter, allocateParameter.CreateOrgId, result);
-            int num = 0;
+            int detailCount = 0;
             HashSet<string> notEffectResult = new HashSet<string>();
             foreach (ValidationErrorInfo error in result.ValidationErrors)
             {
@@ -766,7 +766,7 @@ namespace Kingdee.BOS.App.Core
                 DataRow dr = dtObj.NewRow();
                 dtObj.Rows.Add(dr);
                 dr["FID"] = allocateParameter.AllocateLogId; //日志Id
-                dr["FAUTOALLOCLOGDETAILID"] = id[num];
+                dr["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                 dr["FDETAILOBJECTTYPEID"] = objInfo.ObjectTypeId;
                 dr["FDETAILSTATUS"] = "F";
                 dr["FCREATEORGID"] = allocateParameter.CreateOrgId;
@@ -785,14 +785,14 @@ namespace Kingdee.BOS.App.Core
                 }
                 DataRow drl = dtObjL.NewRow();
                 dtObjL.Rows.Add(drl);
-                drl["FPKID"] = localeId[num];
-                drl["FAUTOALLOCLOGDETAILID"] = id[num];
+                drl["FPKID"] = localeId[detailCount];
+                drl["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                 drl["FLOCALEID"] = ctx.UserLocale == null || ctx.UserLocale.LCID == 0 ? 2052 : ctx.UserLocale.LCID;
                 drl["FDETAILOBJECTTYPENAME"] = objInfo.ObjectTypeName;
                 drl["FDETAILTITLE"] = title;
                 drl["FDETAILREMARK"] = message;
 
-                num++;
+                detailCount++;
             }
             bool successObj = IsRecordSuccessLogDetails(ctx);
             string masterFieldPropertyName = GetMasterFieldPropertyName(allocateParameter);
@@ -848,7 +848,7 @@ namespace Kingdee.BOS.App.Core
                           DataRow dr = dtObj.NewRow();
                           dtObj.Rows.Add(dr);
                           dr["FID"] = allocateParameter.AllocateLogId; //日志Id
-                          dr["FAUTOALLOCLOGDETAILID"] = id[num];
+                          dr["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                           dr["FDETAILOBJECTTYPEID"] = objInfo.ObjectTypeId;
                           dr["FDETAILSTATUS"] = p.SuccessStatus ? "S" : "F";
                           dr["FCREATEORGID"] = allocateParameter.CreateOrgId;
@@ -877,19 +877,19 @@ namespace Kingdee.BOS.App.Core
                           }
                           DataRow drl = dtObjL.NewRow();
                           dtObjL.Rows.Add(drl);
-                          drl["FPKID"] = localeId[num];
-                          drl["FAUTOALLOCLOGDETAILID"] = id[num];
+                          drl["FPKID"] = localeId[detailCount];
+                          drl["FAUTOALLOCLOGDETAILID"] = id[detailCount];
                           drl["FLOCALEID"] = ctx.UserLocale == null || ctx.UserLocale.LCID == 0 ? 2052 : ctx.UserLocale.LCID;
                           drl["FDETAILOBJECTTYPENAME"] = objInfo.ObjectTypeName;
                           drl["FDETAILTITLE"] = title;
                           drl["FDETAILREMARK"] = message;
 
-                          num++;
+                          detailCount++;
                     }
                   
                 }
             }
-            if (num == 0)
+            if (detailCount == 0)
             {
                 return;
             }
