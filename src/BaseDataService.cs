@@ -986,7 +986,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
         /// </summary>
         private string GetBaseObjectId(Context ctx, string fid)
         {
-            string flag = "2";
+            string devType = "2";
             string oldFid = string.Empty;
 
             for (int i = 0; i < 100; i++)
@@ -997,8 +997,8 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                 {
                     while (reader.Read())
                     {
-                        flag = reader[0].ToString();
-                        if (flag == "0" || flag == "1")
+                        devType = reader[0].ToString();
+                        if (devType == "0" || devType == "1")
                         {//非扩展
                             return fid;
                         }
