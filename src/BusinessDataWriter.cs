@@ -205,10 +205,10 @@ namespace Kingdee.BOS.App.Core
             parameter.Add(new SqlParam("@FparaSettingXML", KDDbType.Xml, dataObjString));
             parameter.Add(new SqlParam("@FBILLTYPEID", KDDbType.String, billTypeId));
 
-            int num = DBUtils.Execute(this.Context, sqlBuilder, parameter);
+            int updatedRows = DBUtils.Execute(this.Context, sqlBuilder, parameter);
             // Zero rows updated means the bill type was not found. In that case false is returned
             // and the cache is left alone.
-            if (num == 0)
+            if (updatedRows == 0)
             {
                 return false;
             }
