@@ -293,16 +293,16 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         private bool ExecuteBusinessServiceOrNot(ExtendedDataEntity dataEntity, Field pushServiceBindField)
         {
-            bool flag = true;
+            bool runServices = true;
             if (dataEntity.DataEntity.DynamicObjectType != null && dataEntity.DataEntity.DynamicObjectType.Properties.ContainsKey(pushServiceBindField.PropertyName))
             {
-                var num = dataEntity.DataEntity[pushServiceBindField.PropertyName];
-                if (num != null && Convert.ToDecimal(num) == 0)
+                var splitValue = dataEntity.DataEntity[pushServiceBindField.PropertyName];
+                if (splitValue != null && Convert.ToDecimal(splitValue) == 0)
                 {
-                    flag = false;
+                    runServices = false;
                 }
             }
-            return flag;
+            return runServices;
         }
     }
 }
