@@ -359,8 +359,7 @@ namespace Kingdee.BOS.App.Core
             // then either null or partly loaded, and at runtime nothing is cached.
             try
             {
-                obj = (DynamicObject)serialization.DeserializeFromString(paraXmlString) as
-                    DynamicObject;
+                obj = (DynamicObject)serialization.DeserializeFromString(paraXmlString);
                 IDbDriver driver = new OLEDbDriver(Context);
                 DynamicObjectType type = obj.DynamicObjectType;
 
@@ -438,7 +437,7 @@ namespace Kingdee.BOS.App.Core
                     System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(2052); // 简体中文
                     //获得编码的字符串
                     binder.Culture = culture;
-                    obj = (DynamicObject)serialization.DeserializeFromString(formXml) as DynamicObject;
+                    obj = (DynamicObject)serialization.DeserializeFromString(formXml);
                 }
                 #endregion
 
