@@ -1629,7 +1629,7 @@ namespace Kingdee.BOS.App.Core
                         {
                             if (!fieldKeys.Contains(value))
                             {
-                                fieldKeys.Add((string)value.GetString(1, "."));
+                                fieldKeys.Add(value.GetString(1, "."));
                             }
                         }
                     }
@@ -1649,7 +1649,7 @@ namespace Kingdee.BOS.App.Core
                             }
                         }
                     }
-                    fieldKeys.Add((string)_var.GetString(1, "."));
+                    fieldKeys.Add(_var.GetString(1, "."));
                 }
             }
         }
