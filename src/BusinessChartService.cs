@@ -1654,8 +1654,7 @@ namespace Kingdee.BOS.App.Core
             {
                 //如果是图表的实现方式是3的则使用分组SQL
                 strSql = CreateGroupBySql(strSql, queryInfo, businessChart);
-                DynamicObject[] result2 = service.ExecuteDynamicObject(ctx, strSql, null, null, System.Data.CommandType.Text, strSqlParams).ToArray();
-                return result2;
+                return service.ExecuteDynamicObject(ctx, strSql, null, null, System.Data.CommandType.Text, strSqlParams).ToArray();
             }
             else
             {
