@@ -1874,12 +1874,12 @@ namespace Kingdee.BOS.App.Core
                         // example, a node whose FFULLPARENTID is ".1.5" has level 3. Root children
                         // (key 0) keep level 1 and an unpadded sequence.
                         level = Convert.ToString(dr["FFULLPARENTID"]).Count((char c) => c == '.') + 1;
-                        var ss2 = i.ToString();
+                        var position = i.ToString();
                         // A child's sequence part is its sibling position padded to five digits,
                         // followed by (level - 1). For example, the 3rd child at level 3 gives
                         // "00003" + "2" = "000032". A position of 100000 or more would make the
                         // pad count negative, and the string constructor would throw.
-                        sequence = new string('0', 5 - ss2.Length) + ss2 + (level - 1);
+                        sequence = new string('0', 5 - position.Length) + position + (level - 1);
                     }
 
                     // A row whose FID equals its own FPARENTID is skipped. Such a row is never
