@@ -173,18 +173,18 @@ namespace Kingdee.BOS.App.Core
                         continue;
 
 
-                    foreach (LookUpObject object2 in item.LookUpObjectList)
+                    foreach (LookUpObject lookUpObject in item.LookUpObjectList)
                     {
-                        if (object2 == null || string.IsNullOrWhiteSpace(object2.FormId))
+                        if (lookUpObject == null || string.IsNullOrWhiteSpace(lookUpObject.FormId))
                             continue;
 
                         // Each lookup form's metadata is loaded once and shared by all item class
                         // fields.
-                        if (!dicLookEntitys.Keys.Contains(object2.FormId))
+                        if (!dicLookEntitys.Keys.Contains(lookUpObject.FormId))
                         {
-                            FormMetadata billLook = (FormMetadata)reader.Load(object2.FormId, true, false, false, 0, false);
+                            FormMetadata billLook = (FormMetadata)reader.Load(lookUpObject.FormId, true, false, false, 0, false);
                             BusinessInfo lookbusinessInfo = billLook.BusinessInfo;
-                            dicLookEntitys.Add(object2.FormId, lookbusinessInfo);
+                            dicLookEntitys.Add(lookUpObject.FormId, lookbusinessInfo);
                         }
                     }
 
