@@ -749,8 +749,8 @@ namespace Kingdee.BOS.App.Core
             List<string> ruleIdList = new List<string>();
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(paraRuleId))
             {
-                var enumerable = tbRuleEntrys.Select().Where(p => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(p["FRULEID"])).Select(p => p["FRULEID"].ToString());
-                ruleIdList = enumerable.Distinct().ToList();
+                var entryRuleIds = tbRuleEntrys.Select().Where(p => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(p["FRULEID"])).Select(p => p["FRULEID"].ToString());
+                ruleIdList = entryRuleIds.Distinct().ToList();
             }
             else
             {
@@ -1179,8 +1179,8 @@ namespace Kingdee.BOS.App.Core
             List<string> ruleIdList = new List<string>();
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(paraRuleId))
             {
-                var enumerable = tbRuleEntrys.Select().Where(p => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(p["FRULEID"])).Select(p => p["FRULEID"].ToString());
-                ruleIdList = enumerable.Distinct().ToList();
+                var entryRuleIds = tbRuleEntrys.Select().Where(p => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(p["FRULEID"])).Select(p => p["FRULEID"].ToString());
+                ruleIdList = entryRuleIds.Distinct().ToList();
             }
             else
             {
