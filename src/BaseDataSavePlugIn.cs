@@ -46,9 +46,9 @@ namespace Kingdee.BOS.App.Core
 					return;
 				}
 				var createOrg = form.CreateOrgFieldKey;
-				var userOrg = form.UseOrgFieldKey;
+				var useOrg = form.UseOrgFieldKey;
 				var createOrgProperty = this.BusinessInfo.GetField(createOrg).PropertyName;
-				var userOrgProperty = this.BusinessInfo.GetField(userOrg).PropertyName;
+				var useOrgProperty = this.BusinessInfo.GetField(useOrg).PropertyName;
 				//分配或非分配
 				Boolean handle = false;
 
@@ -56,14 +56,14 @@ namespace Kingdee.BOS.App.Core
 				{
 					// Both organization properties must exist on the entity; a form whose entities
 					// lack either one never triggers allocation.
-					Boolean same = DynamicObjectUtils.Contains(dataEntity, createOrgProperty) && DynamicObjectUtils.Contains(dataEntity, userOrgProperty);
+					Boolean same = DynamicObjectUtils.Contains(dataEntity, createOrgProperty) && DynamicObjectUtils.Contains(dataEntity, useOrgProperty);
 					if (same)
 					{
 						var createOrgValue = dataEntity[createOrgProperty];
-						var userOrgValue = dataEntity[userOrgProperty];
+						var useOrgValue = dataEntity[useOrgProperty];
 						// One entity whose creating and using organization match is enough to hand
 						// on the whole batch, including entities where they differ.
-						if (createOrgValue != null && userOrgValue != null && createOrgValue.Equals(userOrgValue))
+						if (createOrgValue != null && useOrgValue != null && createOrgValue.Equals(useOrgValue))
 						{
 							handle = true;
 							break;
