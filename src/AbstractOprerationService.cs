@@ -1662,8 +1662,7 @@ namespace Kingdee.BOS.App.Core
         /// <returns></returns>
         protected virtual IOperationResult CreateOperationResult()
         {
-            OperationResult _result = new OperationResult(this.DataEntities, this._entityListStartIndex);
-            return _result;
+            return new OperationResult(this.DataEntities, this._entityListStartIndex);
         }
 
         #region 校验
@@ -1919,9 +1918,9 @@ namespace Kingdee.BOS.App.Core
                 RequiredValidation required = new RequiredValidation();
                 required.FieldKey = field.Key;
                 required.DisplayToFieldKey = new LocaleValue(field.Key);
-                AbstractValidator required2 = required.CreateValidator();
-                required2.EntityKey = field.Entity.Key;
-                tmpValidates.Add(required2);
+                AbstractValidator requiredValidator = required.CreateValidator();
+                requiredValidator.EntityKey = field.Entity.Key;
+                tmpValidates.Add(requiredValidator);
             }
             return tmpValidates;
         }
