@@ -524,7 +524,7 @@ namespace Kingdee.BOS.App.Core
                             //缓存类型不是Local时要clone,以免在多线程环境下引起问题
                             //2013/11/19增加该机制,解决界面在缓存机制下出现取消单据时影响到业务层的问题
                             DynamicObject objClone = new DynamicObject(dt);
-                            //避免技术帖347637、373828
+                            //逐个属性复制：简单属性直接赋值，复杂属性深拷贝
                             foreach (DynamicProperty dp in dt.Properties)
                             {
                                 object objVal = dp.GetValue((DynamicObject)obj);
@@ -602,7 +602,7 @@ namespace Kingdee.BOS.App.Core
                 foreach (DynamicObject d in listTemp)
                 {
                     DynamicObject objClone = new DynamicObject(dt);
-                    //避免技术帖347637、373828
+                    //逐个属性复制：简单属性直接赋值，复杂属性深拷贝
                     foreach (DynamicProperty dp in dt.Properties)
                     {
                         object objVal = dp.GetValue(d);

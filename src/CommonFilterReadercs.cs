@@ -81,7 +81,7 @@ namespace Kingdee.BOS.App.Core
         }
         public static List<CompareType> GetCompareType(Context ctx, string filter)
         {
-            // #2553675 根据表中是否存在类型名称来给是否进行数据库查询，是为了兼容数据库没升级的情况
+            // 根据表中是否存在类型名称来给是否进行数据库查询，是为了兼容数据库没升级的情况
             string existColumn = "SELECT 1 FROM KSQL_USERCOLUMNS WHERE KSQL_COL_TABNAME = 'T_MDL_FILTERCONDITION' AND KSQL_COL_NAME IN ('FCLASSNAME')";
             var existFlag = DBUtils.ExecuteScalar<int>(ctx, existColumn, 0);
 

@@ -193,7 +193,7 @@ namespace Kingdee.BOS.App.Core
             newScheme["SchemeId"] = schemeEntity.SchemeID;
             newScheme["Seq"] = quickScheme.Length == 0 ? GetMaxSchemeShowCount() : Convert.ToInt32(quickScheme.Max(d => d["Seq"])) + 1;
 
-            // #8931542 标志发布到卡片池
+            // 标志发布到卡片池
             if (IsH5DataCard)
             {
                 newScheme["FISH5DataCard"] = 1;
