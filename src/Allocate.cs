@@ -141,15 +141,15 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
         public List<DynamicObject> GetAllocatedOfbs(DynamicObject[] objs)
         {
             var objsAllocated = new List<DynamicObject>();
-            int num = 0;
+            int cloneIndex = 0;
             SequenceReader sequence = new SequenceReader(this.Context);
             int length = objs.Length;
             DynamicProperty key = this.BusinessInfo.GetDynamicObjectType().PrimaryKey;
             string numberPropertyName = this.BusinessInfo.GetField(this.BusinessInfo.GetForm().NumberFieldKey).PropertyName;
-            string str = string.Empty;
+            string useOrgPropertyName = string.Empty;
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this.BusinessInfo.GetForm().UseOrgFieldKey))
             {
-                str = this.BusinessInfo.GetField(this.BusinessInfo.GetForm().UseOrgFieldKey).PropertyName;
+                useOrgPropertyName = this.BusinessInfo.GetField(this.BusinessInfo.GetForm().UseOrgFieldKey).PropertyName;
             }
             BusinessDataReader rdhandle = new BusinessDataReader(this.Ctx);
 
@@ -196,14 +196,14 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                     DynamicObject objAlloated = (DynamicObject)OrmUtils.Clone(obj, false, true);
                     _allocateObjDic.Add(objAlloated, obj);
                     // Forms without a use-organization field keep the cloned organization values.
-                    if (str != string.Empty)
+                    if (useOrgPropertyName != string.Empty)
                     {
-                        objAlloated[str + "_Id"] = nDestOrgId;
+                        objAlloated[useOrgPropertyName + "_Id"] = nDestOrgId;
                         // The reference object is always OrgObj, even when several target ids are
                         // written; only the _Id value differs per clone.
-                        objAlloated[str] = this.OrgObj;
+                        objAlloated[useOrgPropertyName] = this.OrgObj;
                     }
-                    objAlloated[key] = seqNumberList[num++];
+                    objAlloated[key] = seqNumberList[cloneIndex++];
                     objsAllocated.Add(objAlloated);
                 }
             }
@@ -1270,16 +1270,16 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
 
                 foreach (ExtendedDataEntity dataEntity in dataEntities)
                 {
-                    string text = string.Empty;
+                    string message = string.Empty;
                     if (Exists(hasExist, dataEntity))
                     {
-                        text = string.Format(ResManager.LoadKDString("编码为“{1}”的{2}已经分配到组织“{0}”中，如需重新分配请先操作“取消分配”。", "002002030033202", SubSystemType.BOS),
+                        message = string.Format(ResManager.LoadKDString("编码为“{1}”的{2}已经分配到组织“{0}”中，如需重新分配请先操作“取消分配”。", "002002030033202", SubSystemType.BOS),
                                                 GetUseOrgName(dataEntity.DataEntity, AllocateParameter), dataEntity.DataEntity[numberPN], formName);
 
                         long useOrgId = GetUseOrgId(dataEntity.DataEntity, AllocateParameter);
                         var customizeParam = new Dictionary<string, object>();
                         customizeParam.Add("useOrgId", useOrgId);
-                        AddError(validateContext, dataEntity, text, numberPN, customizeParam);
+                        AddError(validateContext, dataEntity, message, numberPN, customizeParam);
                     }
                 }
 
