@@ -328,10 +328,10 @@ namespace Kingdee.BOS.App.Core
 			// Each name has its single quotes doubled and is then wrapped in quotes, so O'X
 			// becomes 'O''X'. A null name becomes an empty quoted literal. The HashSet drops exact
 			// duplicates only, because upper-casing happens after this.
-			HashSet<string> hashSet = new HashSet<string>(from e in tables
+			HashSet<string> quotedNames = new HashSet<string>(from e in tables
 				select $"'{e?.Replace("'", "''")}'");
 			// With no table names there is nothing to query, and an empty dictionary comes back.
-			if (hashSet.Count == 0)
+			if (quotedNames.Count == 0)
 			{
 				return schemas;
 			}
@@ -342,7 +342,7 @@ namespace Kingdee.BOS.App.Core
 			DataTable constraintTable = null;
 			// The quoted list is upper-cased as a whole, so names are matched against the catalog
 			// in upper case. For example, 't_a','t_b' becomes 'T_A','T_B'.
-			string tableList = string.Join(",", hashSet).ToUpperInvariant();
+			string tableList = string.Join(",", quotedNames).ToUpperInvariant();
 			string sql;
 			DataSet dataSet;
 			// The Oracle, PostgreSql and GBase branch runs four separate dictionary queries, one
@@ -535,14 +535,14 @@ namespace Kingdee.BOS.App.Core
 		public Dictionary<string, DbTableColumnSchema> GetTableColumnSchema(Context ctx, List<string> tables)
 		{
 			Dictionary<string, DbTableColumnSchema> schemas = new Dictionary<string, DbTableColumnSchema>(StringComparer.OrdinalIgnoreCase);
-			HashSet<string> hashSet = new HashSet<string>(from e in tables
+			HashSet<string> quotedNames = new HashSet<string>(from e in tables
 				select $"'{e?.Replace("'", "''")}'");
-			if (hashSet.Count == 0)
+			if (quotedNames.Count == 0)
 			{
 				return schemas;
 			}
 			DataTable dataTable = null;
-			string tableList = string.Join(",", hashSet).ToUpperInvariant();
+			string tableList = string.Join(",", quotedNames).ToUpperInvariant();
 			string sql;
 			DataSet dataSet;
 			if (ctx.DatabaseType == DatabaseType.Oracle || ctx.DatabaseType == DatabaseType.PostgreSql || ctx.DatabaseType == DatabaseType.GBase)
@@ -616,19 +616,19 @@ namespace Kingdee.BOS.App.Core
 			// stored path the list is just ",C,".
 			inheritPath = ((!string.IsNullOrEmpty(inheritPath)) ? $"{inheritPath}{baseFormId}," : $",{baseFormId},");
 			entityId = entityId?.Replace("'", "''");
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.Append(" WHERE FId IN ('");
+			StringBuilder formFilter = new StringBuilder();
+			formFilter.Append(" WHERE FId IN ('");
 			// The outer commas are trimmed and the inner ones become quote separators, so
 			// ",A,B,C," becomes the filter FId IN ('A','B','C'). This covers the form and every
 			// ancestor in its path.
-			stringBuilder.Append(inheritPath.Replace("'", "''").Trim(',').Replace(",", "','"));
-			stringBuilder.Append("')");
+			formFilter.Append(inheritPath.Replace("'", "''").Trim(',').Replace(",", "','"));
+			formFilter.Append("')");
 			if (ctx.DatabaseType == DatabaseType.MsSql)
 			{
 				// This returns 1 when the entity id appears as a head, entry, sub-head or
 				// sub-entry entity in the kernel XML of any form in that list, and that form's
 				// package matches one of the package, ISV or developer codes listed.
-				strSQL = $"/*dialect*/SELECT TOP 1 1 \r\nFROM (SELECT FKERNELXML.exist('//HeadEntity[Id=\"{entityId}\"]') AS HeadEntityIdExists,\r\n             FKERNELXML.exist('//EntryEntity[Id=\"{entityId}\"]') AS EntryEntityIdExists,\r\n             FKERNELXML.exist('//SubHeadEntity[Id=\"{entityId}\"]') AS SubHeadEntityIdExists,\r\n             FKERNELXML.exist('//SubEntryEntity[Id=\"{entityId}\"]') AS SubEntryEntityIdExists,FPACKAGEID FROM T_META_OBJECTTYPE {stringBuilder.ToString()}) A \r\nLEFT JOIN t_bos_installedpackage B ON A.FPACKAGEID=B.FPKGID \r\nWHERE (A.HeadEntityIdExists=1 OR A.EntryEntityIdExists=1 OR A.SubHeadEntityIdExists=1 OR A.SubEntryEntityIdExists=1)\r\nAND (B.FPKGID='K3CLOUD_ERP' OR B.FISVID='KINGDEE' OR B.FDEVCODE='KINGDEE')";
+				strSQL = $"/*dialect*/SELECT TOP 1 1 \r\nFROM (SELECT FKERNELXML.exist('//HeadEntity[Id=\"{entityId}\"]') AS HeadEntityIdExists,\r\n             FKERNELXML.exist('//EntryEntity[Id=\"{entityId}\"]') AS EntryEntityIdExists,\r\n             FKERNELXML.exist('//SubHeadEntity[Id=\"{entityId}\"]') AS SubHeadEntityIdExists,\r\n             FKERNELXML.exist('//SubEntryEntity[Id=\"{entityId}\"]') AS SubEntryEntityIdExists,FPACKAGEID FROM T_META_OBJECTTYPE {formFilter.ToString()}) A \r\nLEFT JOIN t_bos_installedpackage B ON A.FPACKAGEID=B.FPKGID \r\nWHERE (A.HeadEntityIdExists=1 OR A.EntryEntityIdExists=1 OR A.SubHeadEntityIdExists=1 OR A.SubEntryEntityIdExists=1)\r\nAND (B.FPKGID='K3CLOUD_ERP' OR B.FISVID='KINGDEE' OR B.FDEVCODE='KINGDEE')";
 				if (DBUtils.ExecuteScalar(ctx, strSQL, 0) > 0)
 				{
 					return true;
@@ -638,7 +638,7 @@ namespace Kingdee.BOS.App.Core
 			{
 				// This is the same test using EXISTSNODE. Here the codes are compared in upper
 				// case, and rownum=1 keeps at most one row.
-				strSQL = $"/*dialect*/SELECT 1 \r\nFROM (SELECT EXISTSNODE(FKERNELXML,'//HeadEntity[Id=\"{entityId}\"]') AS HeadEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//EntryEntity[Id=\"{entityId}\"]') AS EntryEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//SubHeadEntity[Id=\"{entityId}\"]') AS SubHeadEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//SubEntryEntity[Id=\"{entityId}\"]') AS SubEntryEntityIdExists,FPACKAGEID FROM T_META_OBJECTTYPE {stringBuilder.ToString()}) A \r\nLEFT JOIN t_bos_installedpackage B ON A.FPACKAGEID=B.FPKGID \r\nWHERE (A.HeadEntityIdExists=1 OR A.EntryEntityIdExists=1 OR A.SubHeadEntityIdExists=1 OR A.SubEntryEntityIdExists=1)\r\nAND (UPPER(B.FPKGID)='K3CLOUD_ERP' OR UPPER(B.FISVID)='KINGDEE' OR UPPER(B.FDEVCODE)='KINGDEE') \r\nAND rownum=1";
+				strSQL = $"/*dialect*/SELECT 1 \r\nFROM (SELECT EXISTSNODE(FKERNELXML,'//HeadEntity[Id=\"{entityId}\"]') AS HeadEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//EntryEntity[Id=\"{entityId}\"]') AS EntryEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//SubHeadEntity[Id=\"{entityId}\"]') AS SubHeadEntityIdExists,\r\n             EXISTSNODE(FKERNELXML,'//SubEntryEntity[Id=\"{entityId}\"]') AS SubEntryEntityIdExists,FPACKAGEID FROM T_META_OBJECTTYPE {formFilter.ToString()}) A \r\nLEFT JOIN t_bos_installedpackage B ON A.FPACKAGEID=B.FPKGID \r\nWHERE (A.HeadEntityIdExists=1 OR A.EntryEntityIdExists=1 OR A.SubHeadEntityIdExists=1 OR A.SubEntryEntityIdExists=1)\r\nAND (UPPER(B.FPKGID)='K3CLOUD_ERP' OR UPPER(B.FISVID)='KINGDEE' OR UPPER(B.FDEVCODE)='KINGDEE') \r\nAND rownum=1";
 				if (DBUtils.ExecuteScalar(ctx, strSQL, 0) > 0)
 				{
 					return true;
