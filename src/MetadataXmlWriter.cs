@@ -94,15 +94,15 @@ namespace Kingdee.BOS.App.Core
 		public void Delete(string formId, ISV currentIsv)
 		{
 			this.BeforeDelete(formId, currentIsv);
-			AbstractBusinessMetadata table = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
-			if (table != null)
+			AbstractBusinessMetadata metadata = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
+			if (metadata != null)
 			{
-				this.CreateMetadtaServicePlugInProxy(table.ModelTypeId);
-				this.Proxy.Metadata = table;
+				this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
+				this.Proxy.Metadata = metadata;
 			}
-			bool flag = table is FormMetadata;
-			List<string> list = new List<string>();
-			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out list))
+			bool isForm = metadata is FormMetadata;
+			List<string> notExistColumns = new List<string>();
+			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out notExistColumns))
 			{
 				if (formType.Read())
 				{
@@ -113,69 +113,69 @@ namespace Kingdee.BOS.App.Core
 			{
 				new SqlParam("@FID", KDDbType.AnsiString, formId)
 			};
-			List<string> list2 = new List<string>();
+			List<string> deleteSqls = new List<string>();
 			// The delete order matters wherever a sub-select reads the table that a later
 			// statement clears. Function and console-detail language rows go before
 			// T_META_CONSOLEDETAIL, and mobile-console children go before T_BAS_MOBILECONSOLE. If
 			// these were reversed, the IN sub-selects would match nothing and leave orphan rows.
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
-			if (flag)
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
+			if (isForm)
 			{
-				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
-				list2.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
-				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
 			}
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_ObjectFuncInterface"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FFormID=@FID", "T_META_LOOKUPCLASS"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE_L"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FFLOWID = @FID", "T_META_CONVERTLOOKUP"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_ObjectFuncInterface"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FFormID=@FID", "T_META_LOOKUPCLASS"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FBaseDataTypeID=@FID", "T_META_BASEDATATYPE_L"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FFLOWID = @FID", "T_META_CONVERTLOOKUP"));
 			// This is a sub-select text, not a statement. It is embedded into three DELETEs that
 			// must all run before T_META_CONSOLEDETAIL itself is cleared.
-			string arg = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
+			string consoleDetailFuncIdsSql = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
 			// This sub-select is reused by two DELETEs, so the T_BAS_MOBILECONSOLE rows must
 			// survive until both have run.
-			string arg2 = string.Format("SELECT FID FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE");
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN ({1})", "T_BAS_MOBILECONSOLE_L", arg2));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FFUNCTIONID IN ({1})", "T_BAS_MOBILEUSERFUNCTION", arg2));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
+			string mobileConsoleIdsSql = string.Format("SELECT FID FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE");
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID IN ({1})", "T_BAS_MOBILECONSOLE_L", mobileConsoleIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FFUNCTIONID IN ({1})", "T_BAS_MOBILEUSERFUNCTION", mobileConsoleIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_BAS_MOBILECONSOLE"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
 			// Layout views hang off the object through FDEPENDENCYOBJECTID. Their language rows
 			// are removed first, while the parent view rows still exist to resolve the FID
 			// sub-select.
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
 			// The warning-object tables are cleared only for model type 1300. Other model types
 			// never touch them.
-			if (table != null && table.ModelTypeId == 1300)
+			if (metadata != null && metadata.ModelTypeId == 1300)
 			{
-				list2.Add("DELETE FROM T_BAS_WARNOBJPLUGIN_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID)");
-				list2.Add("DELETE FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID");
-				list2.Add("DELETE FROM T_BAS_WARNOBJECT_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID)");
-				list2.Add("DELETE FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID");
+				deleteSqls.Add("DELETE FROM T_BAS_WARNOBJPLUGIN_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID)");
+				deleteSqls.Add("DELETE FROM T_BAS_WARNOBJPLUGIN WHERE FWARNOBJECT=@FID");
+				deleteSqls.Add("DELETE FROM T_BAS_WARNOBJECT_L WHERE FID IN (SELECT FID FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID)");
+				deleteSqls.Add("DELETE FROM T_BAS_WARNOBJECT WHERE FNUMBER=@FID");
 			}
 			// Every statement uses the same @FID parameter list, so each one must filter only on
 			// @FID.
-			DBUtils.ExecuteBatch(base.Context, list2.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
+			DBUtils.ExecuteBatch(base.Context, deleteSqls.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
 			// The version bump uses the current tick count as the new version. For example, a
 			// delete at tick 638000000000000000 stamps that value on the affected object so that
 			// readers comparing versions reload it.
-			this.UpdateMetaCacheForDelete(table, DateTime.Now.Ticks);
-			if (table != null)
+			this.UpdateMetaCacheForDelete(metadata, DateTime.Now.Ticks);
+			if (metadata != null)
 			{
 				this.Proxy.FireAfterDelete();
 				// After an extension is deleted, the extended-name rows of its first non-extended
 				// object are rebuilt, because those rows are derived from the whole extension
 				// chain.
-				if (flag && table.DevType == Enu_DevType.Extend)
+				if (isForm && metadata.DevType == Enu_DevType.Extend)
 				{
-					this.UpdateObjectTypeExtName(base.Context, table.FirstNonExtendObjectID);
+					this.UpdateObjectTypeExtName(base.Context, metadata.FirstNonExtendObjectID);
 				}
 			}
 		}
@@ -190,13 +190,13 @@ namespace Kingdee.BOS.App.Core
 			{
 				throw new KDBusinessException("####", ResManager.LoadKDString("您不是当前业务对象的开发商，不可以删除！", "002002030007933", SubSystemType.BOS, new object[0]));
 			}
-			bool flag = false;
+			bool hasSubClass = false;
 			string subClassName = "";
 			using (IDataReader subClassInfo = FormDBUtils.GetSubClassInfo(formId, base.Context))
 			{
 				while (subClassInfo.Read())
 				{
-					flag = true;
+					hasSubClass = true;
 					int lcid = base.Context.UserLocale.LCID;
 					int? intEx = DBReaderUtils.GetIntEx(subClassInfo, "FLocaleId");
 					// The loop prefers the sub-object name in the user's locale and stops at the
@@ -211,7 +211,7 @@ namespace Kingdee.BOS.App.Core
 			}
 			// Any sub-object row blocks deletion, whatever its locale. The locale only decides
 			// whether the message can name the sub-object.
-			if (flag)
+			if (hasSubClass)
 			{
 				if (subClassName != null && subClassName.Length > 0)
 				{
@@ -271,31 +271,31 @@ namespace Kingdee.BOS.App.Core
 
 		public void UpdateBarItemTmplate(BarDataManager barDataManager, DomainModel domainModel, int elementTypeID)
 		{
-			string text = string.Empty;
-			string value = string.Empty;
+			string sql = string.Empty;
+			string xml = string.Empty;
 			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(new DomainModleDcxmlBinder(domainModel));
-			value = dcxmlSerializer.SerializeToString(barDataManager, null);
+			xml = dcxmlSerializer.SerializeToString(barDataManager, null);
 			barDataManager.GetAllBarItems();
-			text = string.Format(" delete {0} WHERE felementtype = @FElementType and fmenuid = @FMenuID ; \n", "T_MDL_FORMMENUTPL");
-			List<SqlParam> list = new List<SqlParam>();
-			list.Add(new SqlParam("@FElementType", DbType.Int64, elementTypeID));
-			list.Add(new SqlParam("@FMenuID", DbType.AnsiString, barDataManager.Id));
-			DBUtils.Execute(base.Context, text, list);
-			text = string.Format("INSERT INTO {0} (FID, felementtype, fmenuid, fiscustom, FXml)", "T_MDL_FORMMENUTPL") + "  VALUES (@FID, @FElementType, @FMenuID, @FIsCustom, @FXml)";
-			string value2 = SequentialGuid.NewGuid().ToString();
-			string text2 = barDataManager.Id;
-			if (string.IsNullOrWhiteSpace(text2))
+			sql = string.Format(" delete {0} WHERE felementtype = @FElementType and fmenuid = @FMenuID ; \n", "T_MDL_FORMMENUTPL");
+			List<SqlParam> deleteParams = new List<SqlParam>();
+			deleteParams.Add(new SqlParam("@FElementType", DbType.Int64, elementTypeID));
+			deleteParams.Add(new SqlParam("@FMenuID", DbType.AnsiString, barDataManager.Id));
+			DBUtils.Execute(base.Context, sql, deleteParams);
+			sql = string.Format("INSERT INTO {0} (FID, felementtype, fmenuid, fiscustom, FXml)", "T_MDL_FORMMENUTPL") + "  VALUES (@FID, @FElementType, @FMenuID, @FIsCustom, @FXml)";
+			string templateId = SequentialGuid.NewGuid().ToString();
+			string menuId = barDataManager.Id;
+			if (string.IsNullOrWhiteSpace(menuId))
 			{
-				text2 = SequentialGuid.NewGuid().ToString();
-				barDataManager.Id = text2;
+				menuId = SequentialGuid.NewGuid().ToString();
+				barDataManager.Id = menuId;
 			}
-			List<SqlParam> list2 = new List<SqlParam>();
-			list2.Add(new SqlParam("@FID", DbType.AnsiString, value2));
-			list2.Add(new SqlParam("@FElementType", DbType.Int32, elementTypeID));
-			list2.Add(new SqlParam("@FMenuID", DbType.AnsiString, text2));
-			list2.Add(new SqlParam("@FIsCustom", DbType.Int32, 1));
-			list2.Add(new SqlParam("@FXml", DbType.Xml, value));
-			DBUtils.Execute(base.Context, text, list2);
+			List<SqlParam> parameters = new List<SqlParam>();
+			parameters.Add(new SqlParam("@FID", DbType.AnsiString, templateId));
+			parameters.Add(new SqlParam("@FElementType", DbType.Int32, elementTypeID));
+			parameters.Add(new SqlParam("@FMenuID", DbType.AnsiString, menuId));
+			parameters.Add(new SqlParam("@FIsCustom", DbType.Int32, 1));
+			parameters.Add(new SqlParam("@FXml", DbType.Xml, xml));
+			DBUtils.Execute(base.Context, sql, parameters);
 			List<int> useLanguageIds = base.Context.UseLanguageIds;
 			using (List<int>.Enumerator enumerator = useLanguageIds.GetEnumerator())
 			{
@@ -308,17 +308,17 @@ namespace Kingdee.BOS.App.Core
 						LocaleValue localeValue = new LocaleValue(barItem.Name, sysLanguageId);
 						resourceData.AddItem(new ResItem
 						{
-							Name = string.Format("{0}.{1}.{2}", text2, barItem.Key, barItem.Name),
+							Name = string.Format("{0}.{1}.{2}", menuId, barItem.Key, barItem.Name),
 							Value = localeValue[sysLanguageId]
 						});
 					}
-					value = dcxmlSerializer.SerializeToString(resourceData, null);
-					text = string.Format("INSERT INTO {0}(FID, FLocaleID, FXml)", "T_MDL_FORMMENUTPL_L") + " VALUES (@FId, @FLocaleID, @FXml)";
-					list2.Clear();
-					list2.Add(new SqlParam("@FId", DbType.AnsiString, value2));
-					list2.Add(new SqlParam("@FLocaleID", DbType.Int32, sysLanguageId));
-					list2.Add(new SqlParam("@FXml", DbType.Xml, value));
-					DBUtils.Execute(base.Context, text, list2);
+					xml = dcxmlSerializer.SerializeToString(resourceData, null);
+					sql = string.Format("INSERT INTO {0}(FID, FLocaleID, FXml)", "T_MDL_FORMMENUTPL_L") + " VALUES (@FId, @FLocaleID, @FXml)";
+					parameters.Clear();
+					parameters.Add(new SqlParam("@FId", DbType.AnsiString, templateId));
+					parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, sysLanguageId));
+					parameters.Add(new SqlParam("@FXml", DbType.Xml, xml));
+					DBUtils.Execute(base.Context, sql, parameters);
 				}
 			}
 			dcxmlSerializer = null;
@@ -333,23 +333,22 @@ namespace Kingdee.BOS.App.Core
 			{
 				string oldId = metadata.OldId;
 				string id = metadata.Id;
-				bool flag = string.IsNullOrWhiteSpace(oldId);
 				// The duplicate check runs only for a new object or a renamed one. Re-saving under
 				// the same id, ignoring case, would otherwise find its own row and fail.
-				if (flag || !id.Equals(oldId, StringComparison.OrdinalIgnoreCase))
+				if (string.IsNullOrWhiteSpace(oldId) || !id.Equals(oldId, StringComparison.OrdinalIgnoreCase))
 				{
-					string text = string.Empty;
+					string sql = string.Empty;
 					// On these database types the comparison is made explicitly case-insensitive
 					// with upper(). On the others a plain equality is used.
 					if (base.Context.DatabaseType == DatabaseType.MS_SQL_Server || base.Context.DatabaseType == DatabaseType.DM || base.Context.DatabaseType == DatabaseType.KBaseDB)
 					{
-						text = string.Format("select count(fid) from {0} where upper(fid)=upper(@FormID)", this.TableName);
+						sql = string.Format("select count(fid) from {0} where upper(fid)=upper(@FormID)", this.TableName);
 					}
 					else
 					{
-						text = string.Format("select count(fid) from {0} where fid=@FormID", this.TableName);
+						sql = string.Format("select count(fid) from {0} where fid=@FormID", this.TableName);
 					}
-					if (DBUtils.ExecuteScalar<int>(base.Context, text, 0, new SqlParam[]
+					if (DBUtils.ExecuteScalar<int>(base.Context, sql, 0, new SqlParam[]
 					{
 						new SqlParam("@FormID", KDDbType.AnsiString, id)
 					}) > 0)
@@ -425,11 +424,11 @@ namespace Kingdee.BOS.App.Core
 				{
 					ideoperateResult.MessageTitle = ex.Message;
 				}
-				KDExceptionDatabase ex2 = ex as KDExceptionDatabase;
-				if (ex2 != null)
+				KDExceptionDatabase dbException = ex as KDExceptionDatabase;
+				if (dbException != null)
 				{
-					string message = "Code:" + ex2.Code + ",FormId:" + metadata.Id + ",SqlSource:" + ex2.SqlSource;
-					Kingdee.BOS.Log.Logger.Error("BOS", message, ex2);
+					string message = "Code:" + dbException.Code + ",FormId:" + metadata.Id + ",SqlSource:" + dbException.SqlSource;
+					Kingdee.BOS.Log.Logger.Error("BOS", message, dbException);
 				}
 				ideoperateResult.MessageDetail = ex.StackTrace;
 				ideoperateResult.IsSuccess = false;
@@ -446,10 +445,10 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		private void DoSave(AbstractBusinessMetadata metadata, bool bUpdateVersion)
 		{
-			string value = string.Empty;
-			string text = string.Empty;
-			string text2 = string.Empty;
-			string text3 = string.Empty;
+			string statement = string.Empty;
+			string xml = string.Empty;
+			string oldKernelXml = string.Empty;
+			string newKernelXml = string.Empty;
 			this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
 			this.Proxy.Metadata = metadata;
 			// SetTableName can redirect TableName and LangTableName through a plug-in, so it must
@@ -458,14 +457,14 @@ namespace Kingdee.BOS.App.Core
 			this.CheckBeforeSave(metadata);
 			string oldId = metadata.OldId;
 			string id = metadata.Id;
-			bool flag = string.IsNullOrWhiteSpace(oldId);
-			bool flag2 = metadata is FormMetadata;
-			bool flag3 = metadata is ConvertRuleMetaData;
-			Dictionary<int, string> dictionary = new Dictionary<int, string>();
-			Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+			bool isNew = string.IsNullOrWhiteSpace(oldId);
+			bool isForm = metadata is FormMetadata;
+			bool isConvertRule = metadata is ConvertRuleMetaData;
+			Dictionary<int, string> oldLangXmls = new Dictionary<int, string>();
+			Dictionary<int, string> newLangXmls = new Dictionary<int, string>();
 			// The previous XML is kept only to fill the change log, and only for forms and
 			// conversion rules being re-saved. A new object logs an empty source.
-			if (!flag && (flag2 || flag3))
+			if (!isNew && (isForm || isConvertRule))
 			{
 				string sql = string.Format("SELECT FKERNELXML FROM {0} WHERE FID=@FID", this.TableName);
 				List<SqlParam> parameters = new List<SqlParam>
@@ -476,7 +475,7 @@ namespace Kingdee.BOS.App.Core
 				{
 					if (dataReader.Read())
 					{
-						text2 = Convert.ToString(dataReader[0]);
+						oldKernelXml = Convert.ToString(dataReader[0]);
 					}
 					dataReader.Close();
 				}
@@ -491,7 +490,7 @@ namespace Kingdee.BOS.App.Core
 				{
 					while (dataReader.Read())
 					{
-						dictionary[Convert.ToInt32(dataReader[0])] = Convert.ToString(dataReader[1]);
+						oldLangXmls[Convert.ToInt32(dataReader[0])] = Convert.ToString(dataReader[1]);
 					}
 					dataReader.Close();
 				}
@@ -512,57 +511,55 @@ namespace Kingdee.BOS.App.Core
 				// The old rows are deleted under OldId, not Id, so a rename removes the row under
 				// the previous key. Language rows are removed only for the used languages, so rows
 				// for other locales survive the re-save.
-				if (!flag)
+				if (!isNew)
 				{
-					List<SqlObject> list = new List<SqlObject>();
+					List<SqlObject> deleteSqls = new List<SqlObject>();
 					List<SqlParam> oldIdParams = new List<SqlParam>
 					{
 						new SqlParam("@FID", KDDbType.AnsiString, oldId)
 					};
-					value = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
-					list.Add(new SqlObject(value, oldIdParams));
-					value = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", this.LangTableName, string.Join<int>(",", base.Context.UseLanguageIds));
-					list.Add(new SqlObject(value, oldIdParams));
-					if (flag2)
+					statement = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
+					deleteSqls.Add(new SqlObject(statement, oldIdParams));
+					statement = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", this.LangTableName, string.Join<int>(",", base.Context.UseLanguageIds));
+					deleteSqls.Add(new SqlObject(statement, oldIdParams));
+					if (isForm)
 					{
-						value = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID = @FID";
-						list.Add(new SqlObject(value, oldIdParams));
-						value = string.Format("DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID=@FID AND FLOCALEID IN ({0})", string.Join<int>(",", base.Context.UseLanguageIds));
-						list.Add(new SqlObject(value, oldIdParams));
+						statement = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID = @FID";
+						deleteSqls.Add(new SqlObject(statement, oldIdParams));
+						statement = string.Format("DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID=@FID AND FLOCALEID IN ({0})", string.Join<int>(",", base.Context.UseLanguageIds));
+						deleteSqls.Add(new SqlObject(statement, oldIdParams));
 					}
-					DBUtils.ExecuteBatch(base.Context, list);
+					DBUtils.ExecuteBatch(base.Context, deleteSqls);
 				}
 				long ticks = DateTime.Now.Ticks;
 				// The kernel XML is serialized under culture 2052 with ResetLoacaleValueBy2052
 				// set. Per-language text is written separately in the loop below, with
 				// OnlyLocaleVale switched on.
 				dcxmlSerializer.ResetLoacaleValueBy2052 = true;
-				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				AbstractBusinessMetadata baseMetadata = null;
 				// When a base object exists, it is loaded so the serializer can write only the
 				// differences from it. With no base, the full metadata is written.
-				bool flag4 = !string.IsNullOrWhiteSpace(metadata.BaseObjectId);
-				if (flag4)
+				if (!string.IsNullOrWhiteSpace(metadata.BaseObjectId))
 				{
 					// The last loader argument depends on the parallel-extension setting. When
 					// that setting is on, an extension loads its base with that argument false.
 					if (!KDConfiguration.Current.IsEnableParallelExtendMetaData)
 					{
 						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, true);
-						abstractBusinessMetadata = metaDataLoadService.Load("");
+						baseMetadata = metaDataLoadService.Load("");
 					}
 					else
 					{
 						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, metadata.DevType != Enu_DevType.Extend);
-						abstractBusinessMetadata = metaDataLoadService.Load("");
+						baseMetadata = metaDataLoadService.Load("");
 					}
 				}
-				CultureInfo cultureInfo = new CultureInfo(2052);
-				dcxmlBinder.Culture = cultureInfo;
-				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-				text3 = text;
+				dcxmlBinder.Culture = new CultureInfo(2052);
+				xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+				newKernelXml = xml;
 				dcxmlSerializer.OnlyLocaleVale = false;
-				string inheritPath = (abstractBusinessMetadata == null) ? "" : abstractBusinessMetadata.InheritPath;
-				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FMainVersion, FKernelXml,FBaseObjectID,FDevType,FInheritPath,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FPACKAGEID)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FInheritPath,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FPACKAGEID)";
+				string inheritPath = (baseMetadata == null) ? "" : baseMetadata.InheritPath;
+				statement = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FMainVersion, FKernelXml,FBaseObjectID,FDevType,FInheritPath,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FPACKAGEID)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FInheritPath,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FPACKAGEID)";
 				List<SqlParam> parameters = new List<SqlParam>
 				{
 					new SqlParam("@FId", KDDbType.AnsiString, id),
@@ -571,7 +568,7 @@ namespace Kingdee.BOS.App.Core
 					new SqlParam("@FModelTypeSubId", KDDbType.Int64, metadata.ModelTypeSubId),
 					new SqlParam("@FVersion", KDDbType.Int64, bUpdateVersion ? ticks : Convert.ToInt64(metadata.Version)),
 					new SqlParam("@FMainVersion", KDDbType.Int64, ticks),
-					new SqlParam("@FKernelXml", KDDbType.Xml, text),
+					new SqlParam("@FKernelXml", KDDbType.Xml, xml),
 					new SqlParam("@FBaseObjectID", KDDbType.AnsiString, metadata.BaseObjectId),
 					new SqlParam("@FDevType", KDDbType.Int64, (int)metadata.DevType),
 					new SqlParam("@FInheritPath", KDDbType.String, inheritPath),
@@ -583,7 +580,7 @@ namespace Kingdee.BOS.App.Core
 				// An empty or whitespace PackageId is stored as NULL. CanEdit treats NULL as
 				// editable by anyone.
 				parameters.Add(new SqlParam("@FPACKAGEID", KDDbType.AnsiString, string.IsNullOrWhiteSpace(metadata.PackageId) ? ((object)DBNull.Value) : metadata.PackageId));
-				DBUtils.Execute(base.Context, value, parameters);
+				DBUtils.Execute(base.Context, statement, parameters);
 				// Saving an extension bumps the version of both its direct base and the first
 				// non-extended object, and clears the cached object-type data of the latter. This
 				// lets readers of either id reload the merged metadata.
@@ -607,89 +604,89 @@ namespace Kingdee.BOS.App.Core
 				// The just-written XML is deserialized over the base to obtain the merged result.
 				// That merged object is then the diff base for each language's XML, so language
 				// rows hold only text that differs from the merged kernel.
-				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
-				List<SqlObject> list2 = new List<SqlObject>();
+				baseMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(xml, baseMetadata);
+				List<SqlObject> saveSqls = new List<SqlObject>();
 				dcxmlSerializer.OnlyLocaleVale = true;
-				if (flag2)
+				if (isForm)
 				{
-					value = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
+					statement = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
 					parameters = new List<SqlParam>
 					{
 						new SqlParam("@FID", KDDbType.AnsiString, id)
 					};
-					list2.Add(new SqlObject(value, parameters));
+					saveSqls.Add(new SqlObject(statement, parameters));
 				}
 				using (List<int>.Enumerator enumerator = base.Context.UseLanguageIds.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						int num = enumerator.Current;
+						int localeId = enumerator.Current;
 						// The thread culture is switched to each language while serializing and
 						// then restored. It is left unchanged when it already equals the target
 						// LCID, in which case the saved value stays null.
-						dcxmlBinder.Culture = new CultureInfo(num);
-						CultureInfo cultureInfo2 = null;
-						if (CultureInfo.CurrentCulture.LCID != num)
+						dcxmlBinder.Culture = new CultureInfo(localeId);
+						CultureInfo savedCulture = null;
+						if (CultureInfo.CurrentCulture.LCID != localeId)
 						{
-							cultureInfo2 = Thread.CurrentThread.CurrentCulture;
-							Thread.CurrentThread.CurrentCulture = new CultureInfo(num);
+							savedCulture = Thread.CurrentThread.CurrentCulture;
+							Thread.CurrentThread.CurrentCulture = new CultureInfo(localeId);
 						}
-						text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-						dictionary2[num] = text;
-						if (cultureInfo2 != null)
+						xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+						newLangXmls[localeId] = xml;
+						if (savedCulture != null)
 						{
-							Thread.CurrentThread.CurrentCulture = cultureInfo2;
+							Thread.CurrentThread.CurrentCulture = savedCulture;
 						}
-						value = string.Format("INSERT INTO {0} (FID, FLocaleID, FName, FKernelXmlLang) VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)", this.LangTableName);
+						statement = string.Format("INSERT INTO {0} (FID, FLocaleID, FName, FKernelXmlLang) VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)", this.LangTableName);
 						parameters = new List<SqlParam>
 						{
 							new SqlParam("@FId", KDDbType.AnsiString, id),
-							new SqlParam("@FLocaleID", KDDbType.Int32, num),
-							new SqlParam("@FName", KDDbType.String, metadata.Name[num]),
-							new SqlParam("@FKernelXmlLang", KDDbType.Xml, text)
+							new SqlParam("@FLocaleID", KDDbType.Int32, localeId),
+							new SqlParam("@FName", KDDbType.String, metadata.Name[localeId]),
+							new SqlParam("@FKernelXmlLang", KDDbType.Xml, xml)
 						};
-						list2.Add(new SqlObject(value, parameters));
-						if (flag2)
+						saveSqls.Add(new SqlObject(statement, parameters));
+						if (isForm)
 						{
-							value = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+							statement = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
 							parameters = new List<SqlParam>
 							{
 								new SqlParam("@FENTRYID", KDDbType.AnsiString, id),
-								new SqlParam("@FLOCALEID", KDDbType.Int32, num),
-								new SqlParam("@FNAMEEX", KDDbType.String, metadata.Name[num])
+								new SqlParam("@FLOCALEID", KDDbType.Int32, localeId),
+								new SqlParam("@FNAMEEX", KDDbType.String, metadata.Name[localeId])
 							};
-							list2.Add(new SqlObject(value, parameters));
+							saveSqls.Add(new SqlObject(statement, parameters));
 						}
 					}
 				}
-				if (flag2)
+				if (isForm)
 				{
-					if (!flag)
+					if (!isNew)
 					{
 						if (!StringUtils.EqualsIgnoreCase(oldId, id))
 						{
-							value = "UPDATE T_META_OBJECTTYPE_E SET FID=@NewFId WHERE FID=@OldFID";
+							statement = "UPDATE T_META_OBJECTTYPE_E SET FID=@NewFId WHERE FID=@OldFID";
 							parameters = new List<SqlParam>
 							{
 								new SqlParam("@NewFId", KDDbType.AnsiString, id),
 								new SqlParam("@OldFID", KDDbType.AnsiString, oldId)
 							};
-							list2.Add(new SqlObject(value, parameters));
+							saveSqls.Add(new SqlObject(statement, parameters));
 						}
 					}
 					else
 					{
-						value = "INSERT INTO T_META_OBJECTTYPE_E (FID,FSEQ) VALUES (@FId,0)";
+						statement = "INSERT INTO T_META_OBJECTTYPE_E (FID,FSEQ) VALUES (@FId,0)";
 						parameters = new List<SqlParam>
 						{
 							new SqlParam("@FId", KDDbType.AnsiString, id)
 						};
-						list2.Add(new SqlObject(value, parameters));
+						saveSqls.Add(new SqlObject(statement, parameters));
 					}
 				}
-				if (!ListUtils.IsEmpty<SqlObject>(list2))
+				if (!ListUtils.IsEmpty<SqlObject>(saveSqls))
 				{
-					DBUtils.ExecuteBatch(base.Context, list2);
+					DBUtils.ExecuteBatch(base.Context, saveSqls);
 				}
 				// Supplier name and password are recomputed from the kernel XML that was just
 				// inserted, so this call must stay after that insert and inside the same
@@ -697,7 +694,7 @@ namespace Kingdee.BOS.App.Core
 				this.UpdateSupplierInfo(id);
 				// Only a newly created extension receives copies of its base object's layout
 				// views. A re-save does not copy them again.
-				if (flag && metadata.DevType == Enu_DevType.Extend)
+				if (isNew && metadata.DevType == Enu_DevType.Extend)
 				{
 					this.CopyLayout(metadata.BaseObjectId, metadata.Id, metadata.ISV.Name, null);
 				}
@@ -716,17 +713,15 @@ namespace Kingdee.BOS.App.Core
 			// write-back rules (6) log the old XML, the new diff XML, a full serialization with no
 			// base, and the language XML on both sides. Print templates (4) log only their own XML
 			// with the declaration stripped. Any other metadata type writes no log.
-			if (flag2)
+			if (isForm)
 			{
 				metadataLogParam.MetadataType = 1;
-				metadataLogParam.SourceXml = text2;
-				metadataLogParam.VersionXml = text3;
-				CultureInfo culture = new CultureInfo(2052);
-				dcxmlBinder.Culture = culture;
-				string text4 = dcxmlSerializer.SerializeToString(metadata, null);
-				metadataLogParam.FullVersionXml = text4;
-				metadataLogParam.SourceLangXmls = dictionary;
-				metadataLogParam.VersionLangXmls = dictionary2;
+				metadataLogParam.SourceXml = oldKernelXml;
+				metadataLogParam.VersionXml = newKernelXml;
+				dcxmlBinder.Culture = new CultureInfo(2052);
+				metadataLogParam.FullVersionXml = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.SourceLangXmls = oldLangXmls;
+				metadataLogParam.VersionLangXmls = newLangXmls;
 				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
 				return;
 			}
@@ -743,28 +738,24 @@ namespace Kingdee.BOS.App.Core
 			if (metadata is ConvertRuleMetaData)
 			{
 				metadataLogParam.MetadataType = 5;
-				metadataLogParam.SourceXml = text2;
-				metadataLogParam.VersionXml = text3;
-				CultureInfo culture2 = new CultureInfo(2052);
-				dcxmlBinder.Culture = culture2;
-				string text5 = dcxmlSerializer.SerializeToString(metadata, null);
-				metadataLogParam.FullVersionXml = text5;
-				metadataLogParam.SourceLangXmls = dictionary;
-				metadataLogParam.VersionLangXmls = dictionary2;
+				metadataLogParam.SourceXml = oldKernelXml;
+				metadataLogParam.VersionXml = newKernelXml;
+				dcxmlBinder.Culture = new CultureInfo(2052);
+				metadataLogParam.FullVersionXml = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.SourceLangXmls = oldLangXmls;
+				metadataLogParam.VersionLangXmls = newLangXmls;
 				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
 				return;
 			}
 			if (metadata is WriteBackRuleMetadata)
 			{
 				metadataLogParam.MetadataType = 6;
-				metadataLogParam.SourceXml = text2;
-				metadataLogParam.VersionXml = text3;
-				CultureInfo culture3 = new CultureInfo(2052);
-				dcxmlBinder.Culture = culture3;
-				string text6 = dcxmlSerializer.SerializeToString(metadata, null);
-				metadataLogParam.FullVersionXml = text6;
-				metadataLogParam.SourceLangXmls = dictionary;
-				metadataLogParam.VersionLangXmls = dictionary2;
+				metadataLogParam.SourceXml = oldKernelXml;
+				metadataLogParam.VersionXml = newKernelXml;
+				dcxmlBinder.Culture = new CultureInfo(2052);
+				metadataLogParam.FullVersionXml = dcxmlSerializer.SerializeToString(metadata, null);
+				metadataLogParam.SourceLangXmls = oldLangXmls;
+				metadataLogParam.VersionLangXmls = newLangXmls;
 				FormDBUtils.WriteMetadataLog(base.Context, metadataLogParam);
 				return;
 			}
@@ -824,21 +815,21 @@ namespace Kingdee.BOS.App.Core
 
 		private void ClearUserFormParameter(AbstractBusinessMetadata metadata, string formId)
 		{
-			string text = formId;
+			string paraObjectId = formId;
 			// For an extension, form parameters are keyed by the first non-extended object's id.
 			// The LIKE pattern also removes keys that start with that id followed by at least one
 			// character; for example, id "BD_X" matches "BD_X_1".
 			if (metadata.DevType == Enu_DevType.Extend && !ObjectUtils.IsNullOrEmpty(metadata.FirstNonExtendObjectID))
 			{
-				text = metadata.FirstNonExtendObjectID;
+				paraObjectId = metadata.FirstNonExtendObjectID;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendFormat("    DELETE FROM {0} WHERE FPARAOBJID = @FPARAOBJID or FPARAOBJID like @FPARAOBJIDLIKE", "T_BAS_FormParameter");
 			string sql = stringBuilder.ToString();
 			DBUtils.Execute(base.Context, sql, new List<SqlParam>
 			{
-				new SqlParam("@FPARAOBJID", KDDbType.AnsiString, text),
-				new SqlParam("@FPARAOBJIDLIKE", KDDbType.AnsiString, "%" + text + "_%")
+				new SqlParam("@FPARAOBJID", KDDbType.AnsiString, paraObjectId),
+				new SqlParam("@FPARAOBJIDLIKE", KDDbType.AnsiString, "%" + paraObjectId + "_%")
 			});
 		}
 
@@ -856,12 +847,12 @@ namespace Kingdee.BOS.App.Core
 
 		internal void SaveLayoutView(AbstractBusinessMetadata metadata)
 		{
-			string value = string.Empty;
-			string text = string.Empty;
-			string text2 = string.Empty;
-			string text3 = string.Empty;
-			Dictionary<int, string> dictionary = new Dictionary<int, string>();
-			Dictionary<int, string> dictionary2 = new Dictionary<int, string>();
+			string statement = string.Empty;
+			string xml = string.Empty;
+			string oldKernelXml = string.Empty;
+			string newKernelXml = string.Empty;
+			Dictionary<int, string> oldLangXmls = new Dictionary<int, string>();
+			Dictionary<int, string> newLangXmls = new Dictionary<int, string>();
 			this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
 			this.Proxy.Metadata = metadata;
 			// A layout view is stored under LayoutViewId. Id is overwritten here, so later code
@@ -875,11 +866,11 @@ namespace Kingdee.BOS.App.Core
 			}
 			// Names longer than 50 characters are cut to 50 before storage. For example, a
 			// 60-character name keeps its first 50 characters.
-			foreach (int num in base.Context.UseLanguageIds)
+			foreach (int localeId in base.Context.UseLanguageIds)
 			{
-				if (metadata.Name[num].Length > 50)
+				if (metadata.Name[localeId].Length > 50)
 				{
-					metadata.Name[num] = metadata.Name[num].Substring(0, 50);
+					metadata.Name[localeId] = metadata.Name[localeId].Substring(0, 50);
 				}
 			}
 			if (!string.IsNullOrWhiteSpace(metadata.OldLayoutViewId))
@@ -893,7 +884,7 @@ namespace Kingdee.BOS.App.Core
 				{
 					while (dataReader.Read())
 					{
-						text2 = Convert.ToString(dataReader[0]);
+						oldKernelXml = Convert.ToString(dataReader[0]);
 					}
 					dataReader.Close();
 				}
@@ -902,13 +893,13 @@ namespace Kingdee.BOS.App.Core
 				{
 					new SqlParam("@FID", KDDbType.AnsiString, metadata.OldLayoutViewId)
 				};
-				using (IDataReader dataReader2 = DBUtils.ExecuteReader(base.Context, sql, parameters))
+				using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
 				{
-					while (dataReader2.Read())
+					while (dataReader.Read())
 					{
-						dictionary[Convert.ToInt32(dataReader2[0])] = Convert.ToString(dataReader2[1]);
+						oldLangXmls[Convert.ToInt32(dataReader[0])] = Convert.ToString(dataReader[1]);
 					}
-					dataReader2.Close();
+					dataReader.Close();
 				}
 			}
 			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
@@ -921,68 +912,67 @@ namespace Kingdee.BOS.App.Core
 					{
 						new SqlParam("@FID", KDDbType.AnsiString, id)
 					};
-					value = string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPEVIEW");
-					DBUtils.Execute(base.Context, value, idParams);
-					value = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", "T_META_OBJECTTYPEVIEW_L", string.Join<int>(",", base.Context.UseLanguageIds));
-					DBUtils.Execute(base.Context, value, idParams);
+					statement = string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPEVIEW");
+					DBUtils.Execute(base.Context, statement, idParams);
+					statement = string.Format("DELETE FROM {0} WHERE FID=@FID AND FLOCALEID IN ({1})", "T_META_OBJECTTYPEVIEW_L", string.Join<int>(",", base.Context.UseLanguageIds));
+					DBUtils.Execute(base.Context, statement, idParams);
 				}
 				long ticks = DateTime.Now.Ticks;
 				DcxmlBinder dcxmlBinder = this.Proxy.CreateDcxmlBinder();
 				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
 				dcxmlSerializer.ResetLoacaleValueBy2052 = true;
-				AbstractBusinessMetadata abstractBusinessMetadata = null;
+				AbstractBusinessMetadata baseMetadata = null;
 				// The diff base for a view is its dependency object, loaded with BaseObjectId. An
 				// empty diff means nothing changed, and the view is refused.
 				MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.DependencyObjectId, false, false, metadata.ModelTypeId, null, false);
-				abstractBusinessMetadata = metaDataLoadService.Load(metadata.BaseObjectId);
-				CultureInfo cultureInfo = new CultureInfo(2052);
-				dcxmlBinder.Culture = cultureInfo;
-				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-				text3 = text;
-				if (string.IsNullOrEmpty(text))
+				baseMetadata = metaDataLoadService.Load(metadata.BaseObjectId);
+				dcxmlBinder.Culture = new CultureInfo(2052);
+				xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+				newKernelXml = xml;
+				if (string.IsNullOrEmpty(xml))
 				{
 					throw new KDException("###", ResManager.LoadKDString("由于未做任何修改，不允许创建视图。", "002002030029041", SubSystemType.BOS, new object[0]));
 				}
 				dcxmlSerializer.OnlyLocaleVale = false;
-				value = string.Format("INSERT INTO {0} (FId, FVersion,FMainVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FDependencyObjectID,FPACKAGEID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion,@FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FDependencyObjectID,@FPACKAGEID)";
-				List<SqlParam> list = new List<SqlParam>();
-				list.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
-				list.Add(new SqlParam("@FVersion", KDDbType.Int64, ticks));
-				list.Add(new SqlParam("@FMainVersion", KDDbType.Int64, ticks));
-				list.Add(new SqlParam("@FKernelXml", KDDbType.Xml, text));
+				statement = string.Format("INSERT INTO {0} (FId, FVersion,FMainVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD,FDependencyObjectID,FPACKAGEID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion,@FMainVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD,@FDependencyObjectID,@FPACKAGEID)";
+				List<SqlParam> insertParams = new List<SqlParam>();
+				insertParams.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
+				insertParams.Add(new SqlParam("@FVersion", KDDbType.Int64, ticks));
+				insertParams.Add(new SqlParam("@FMainVersion", KDDbType.Int64, ticks));
+				insertParams.Add(new SqlParam("@FKernelXml", KDDbType.Xml, xml));
 				// An empty BaseObjectId is stored as a single space rather than NULL or an empty
 				// string.
-				list.Add(new SqlParam("@FBaseObjectID", KDDbType.AnsiString, ObjectUtils.IsNullOrEmpty(metadata.BaseObjectId) ? " " : metadata.BaseObjectId));
-				list.Add(new SqlParam("@FDevType", KDDbType.Int64, 0));
-				list.Add(new SqlParam("@FModifierId", KDDbType.Int64, base.Context.UserId));
-				list.Add(new SqlParam("@FComputerInfo", KDDbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)));
-				list.Add(new SqlParam("@FSUPPLIERNAME", KDDbType.AnsiString, metadata.ISV.Name));
-				list.Add(new SqlParam("@FPASSWORD", KDDbType.Binary, DBNull.Value));
-				list.Add(new SqlParam("@FDependencyObjectID", KDDbType.AnsiString, metadata.DependencyObjectId));
-				list.Add(new SqlParam("@FPACKAGEID", KDDbType.AnsiString, metadata.ISV.IsKingdee() ? "K3Cloud_ERP" : ((object)DBNull.Value)));
-				DBUtils.Execute(base.Context, value, list);
+				insertParams.Add(new SqlParam("@FBaseObjectID", KDDbType.AnsiString, ObjectUtils.IsNullOrEmpty(metadata.BaseObjectId) ? " " : metadata.BaseObjectId));
+				insertParams.Add(new SqlParam("@FDevType", KDDbType.Int64, 0));
+				insertParams.Add(new SqlParam("@FModifierId", KDDbType.Int64, base.Context.UserId));
+				insertParams.Add(new SqlParam("@FComputerInfo", KDDbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)));
+				insertParams.Add(new SqlParam("@FSUPPLIERNAME", KDDbType.AnsiString, metadata.ISV.Name));
+				insertParams.Add(new SqlParam("@FPASSWORD", KDDbType.Binary, DBNull.Value));
+				insertParams.Add(new SqlParam("@FDependencyObjectID", KDDbType.AnsiString, metadata.DependencyObjectId));
+				insertParams.Add(new SqlParam("@FPACKAGEID", KDDbType.AnsiString, metadata.ISV.IsKingdee() ? "K3Cloud_ERP" : ((object)DBNull.Value)));
+				DBUtils.Execute(base.Context, statement, insertParams);
 				// Saving a view bumps the version of the first non-extended object in
 				// T_META_OBJECTTYPE, so that cached form metadata reloads with its views.
 				FormDBUtils.UpdateFormTypeVersion(metadata.FirstNonExtendObjectID, ticks, base.Context, 0, "T_META_OBJECTTYPE");
-				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
-				List<SqlObject> list2 = new List<SqlObject>();
+				baseMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(xml, baseMetadata);
+				List<SqlObject> langSqls = new List<SqlObject>();
 				dcxmlSerializer.OnlyLocaleVale = true;
-				foreach (int num2 in base.Context.UseLanguageIds)
+				foreach (int localeId in base.Context.UseLanguageIds)
 				{
-					dcxmlBinder.Culture = new CultureInfo(num2);
-					text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-					dictionary2[num2] = text;
-					value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
-					list = new List<SqlParam>();
-					list.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
-					list.Add(new SqlParam("@FLocaleID", KDDbType.Int32, num2));
-					list.Add(new SqlParam("@FName", KDDbType.String, metadata.Name[num2]));
-					list.Add(new SqlParam("@FKernelXmlLang", KDDbType.Xml, text));
-					list2.Add(new SqlObject(value, list));
+					dcxmlBinder.Culture = new CultureInfo(localeId);
+					xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+					newLangXmls[localeId] = xml;
+					statement = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+					insertParams = new List<SqlParam>();
+					insertParams.Add(new SqlParam("@FId", KDDbType.AnsiString, id));
+					insertParams.Add(new SqlParam("@FLocaleID", KDDbType.Int32, localeId));
+					insertParams.Add(new SqlParam("@FName", KDDbType.String, metadata.Name[localeId]));
+					insertParams.Add(new SqlParam("@FKernelXmlLang", KDDbType.Xml, xml));
+					langSqls.Add(new SqlObject(statement, insertParams));
 				}
-				if (!ListUtils.IsEmpty<SqlObject>(list2))
+				if (!ListUtils.IsEmpty<SqlObject>(langSqls))
 				{
-					DBUtils.ExecuteBatch(base.Context, list2);
+					DBUtils.ExecuteBatch(base.Context, langSqls);
 				}
 				kdtransactionScope.Complete();
 			}
@@ -997,11 +987,11 @@ namespace Kingdee.BOS.App.Core
 			MetadataLogParam metadataLogParam = new MetadataLogParam();
 			metadataLogParam.ObjectId = id;
 			metadataLogParam.MetadataType = 3;
-			metadataLogParam.SourceXml = text2;
-			metadataLogParam.VersionXml = text3;
+			metadataLogParam.SourceXml = oldKernelXml;
+			metadataLogParam.VersionXml = newKernelXml;
 			metadataLogParam.FullVersionXml = string.Empty;
-			metadataLogParam.SourceLangXmls = dictionary;
-			metadataLogParam.VersionLangXmls = dictionary2;
+			metadataLogParam.SourceLangXmls = oldLangXmls;
+			metadataLogParam.VersionLangXmls = newLangXmls;
 			metadataLogParam.Remark = string.Empty;
 			string editType;
 			this.Option.TryGetVariableValue<string>("EditType", out editType);
@@ -1017,126 +1007,124 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		private void CopyLayout(string baseObjectId, string extendObjectId, string ISVName, string password)
 		{
-			string value = string.Empty;
-			value = string.Format("select FID, FVersion, FKernelXml from {0} where FDependencyObjectID = @FDependencyObjectID ", "T_META_OBJECTTYPEVIEW");
-			List<SqlObject> list = new List<SqlObject>();
+			string sql = string.Empty;
+			sql = string.Format("select FID, FVersion, FKernelXml from {0} where FDependencyObjectID = @FDependencyObjectID ", "T_META_OBJECTTYPEVIEW");
+			List<SqlObject> viewSqls = new List<SqlObject>();
 			List<SqlParam> parameters = new List<SqlParam>
 			{
 				new SqlParam("@FDependencyObjectID", DbType.AnsiString, baseObjectId)
 			};
-			Dictionary<string, Tuple<string, long, string>> dictionary = new Dictionary<string, Tuple<string, long, string>>();
-			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, value, parameters))
+			Dictionary<string, Tuple<string, long, string>> viewCopies = new Dictionary<string, Tuple<string, long, string>>();
+			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, parameters))
 			{
 				while (dataReader.Read())
 				{
-					string value2 = DBReaderUtils.GetValue<string>(dataReader, "FID");
-					string value3 = SequentialGuid.NewGuid().ToString();
-					dictionary[value2] = new Tuple<string, long, string>(value3, DBReaderUtils.GetValue<long>(dataReader, "FVersion"), DBReaderUtils.GetValue<string>(dataReader, "FKernelXml"));
+					string viewId = DBReaderUtils.GetValue<string>(dataReader, "FID");
+					string newViewId = SequentialGuid.NewGuid().ToString();
+					viewCopies[viewId] = new Tuple<string, long, string>(newViewId, DBReaderUtils.GetValue<long>(dataReader, "FVersion"), DBReaderUtils.GetValue<string>(dataReader, "FKernelXml"));
 				}
 			}
-			List<SqlObject> list2 = new List<SqlObject>();
-			Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-			Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
+			List<SqlObject> langSqls = new List<SqlObject>();
+			Dictionary<string, string> renamedViewNames = new Dictionary<string, string>();
+			Dictionary<string, string> viewNames = new Dictionary<string, string>();
 			string selectLangSql = string.Format("select FID, FLocaleID, FName, FKernelXmlLang from {0} where fid = @FID ", "T_META_OBJECTTYPEVIEW_L");
-			value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
-			foreach (KeyValuePair<string, Tuple<string, long, string>> keyValuePair in dictionary)
+			sql = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", "T_META_OBJECTTYPEVIEW_L") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+			foreach (KeyValuePair<string, Tuple<string, long, string>> view in viewCopies)
 			{
 				parameters = new List<SqlParam>
 				{
-					new SqlParam("@FID", DbType.AnsiString, keyValuePair.Key)
+					new SqlParam("@FID", DbType.AnsiString, view.Key)
 				};
-				using (IDataReader dataReader2 = DBUtils.ExecuteReader(base.Context, selectLangSql, parameters))
+				using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, selectLangSql, parameters))
 				{
-					while (dataReader2.Read())
+					while (dataReader.Read())
 					{
 						parameters = new List<SqlParam>
 						{
-							new SqlParam("@FId", DbType.AnsiString, keyValuePair.Value.Item1),
-							new SqlParam("@FLocaleID", DbType.Int32, DBReaderUtils.GetValue<int>(dataReader2, "FLocaleID"))
+							new SqlParam("@FId", DbType.AnsiString, view.Value.Item1),
+							new SqlParam("@FLocaleID", DbType.Int32, DBReaderUtils.GetValue<int>(dataReader, "FLocaleID"))
 						};
-						string value4 = DBReaderUtils.GetValue<string>(dataReader2, "FName");
-						string text = value4;
-						dictionary3[keyValuePair.Key] = text;
-						string val = ResManager.LoadKDString("_扩展", "002002030007939", SubSystemType.BOS, new object[0]);
+						string viewName = DBReaderUtils.GetValue<string>(dataReader, "FName");
+						viewNames[view.Key] = viewName;
+						string suffix = ResManager.LoadKDString("_扩展", "002002030007939", SubSystemType.BOS, new object[0]);
 						// LastIndexOf is used so that only the final suffix is counted. For
 						// example, "V_扩展2" becomes "V_扩展3", while "V_扩展x" becomes "V_扩展x_扩展1".
-						int num = value4.LastIndexOf(val);
-						if (num > -1)
+						int suffixIndex = viewName.LastIndexOf(suffix);
+						if (suffixIndex > -1)
 						{
-							string s = value4.Substring(num + val.Length);
-							int num2 = 0;
-							if (int.TryParse(s, out num2))
+							string counterText = viewName.Substring(suffixIndex + suffix.Length);
+							int counter = 0;
+							if (int.TryParse(counterText, out counter))
 							{
-								string str = value4.Substring(0, num);
-								value4 = str + val + (num2 + 1);
+								viewName = viewName.Substring(0, suffixIndex) + suffix + (counter + 1);
 							}
 							else
 							{
-								value4 = value4 + val + "1";
+								viewName = viewName + suffix + "1";
 							}
 						}
 						else
 						{
-							value4 = value4 + val + "1";
+							viewName = viewName + suffix + "1";
 						}
-						if (value4.Length > 50)
+						if (viewName.Length > 50)
 						{
-							value4 = value4.Substring(0, 50);
+							viewName = viewName.Substring(0, 50);
 						}
-						parameters.Add(new SqlParam("@FName", DbType.String, value4));
-						string value5 = DBReaderUtils.GetValue<string>(dataReader2, "FKernelXmlLang");
+						parameters.Add(new SqlParam("@FName", DbType.String, viewName));
+						string langXml = DBReaderUtils.GetValue<string>(dataReader, "FKernelXmlLang");
 						// When a language row has no XML, the new name is kept so that it can be
 						// written into the kernel XML's Form Name below instead. Otherwise the
 						// name is replaced directly in the language XML.
-						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(value5))
+						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(langXml))
 						{
-							dictionary2[keyValuePair.Key] = value4;
+							renamedViewNames[view.Key] = viewName;
 						}
 						else
 						{
-							value5 = Regex.Replace(value5, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + value4 + "${3}");
+							langXml = Regex.Replace(langXml, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + viewName + "${3}");
 						}
-						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, value5));
-						list2.Add(new SqlObject(value, parameters));
+						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, langXml));
+						langSqls.Add(new SqlObject(sql, parameters));
 					}
 				}
 			}
-			value = string.Format("INSERT INTO {0} (FId, FVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD, FDependencyObjectID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD, @FDependencyObjectID)";
-			foreach (KeyValuePair<string, Tuple<string, long, string>> keyValuePair2 in dictionary)
+			sql = string.Format("INSERT INTO {0} (FId, FVersion, FKernelXml,FBaseObjectID,FDevType,FModifierId,FModifyDate,FComputerInfo,FSUPPLIERNAME,FPASSWORD, FDependencyObjectID)", "T_META_OBJECTTYPEVIEW") + "  VALUES (@FId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType,@FModifierId,getdate(),@FComputerInfo,@FSUPPLIERNAME,@FPASSWORD, @FDependencyObjectID)";
+			foreach (KeyValuePair<string, Tuple<string, long, string>> view in viewCopies)
 			{
 				parameters = new List<SqlParam>
 				{
-					new SqlParam("@FId", DbType.AnsiString, keyValuePair2.Value.Item1),
-					new SqlParam("@FVersion", DbType.Int64, keyValuePair2.Value.Item2)
+					new SqlParam("@FId", DbType.AnsiString, view.Value.Item1),
+					new SqlParam("@FVersion", DbType.Int64, view.Value.Item2)
 				};
 				// The Form Name element in the kernel XML is rewritten only when a language row
 				// had empty XML. If several such rows exist, the last one read sets the name.
-				if (dictionary2.ContainsKey(keyValuePair2.Key) && dictionary3.ContainsKey(keyValuePair2.Key))
+				if (renamedViewNames.ContainsKey(view.Key) && viewNames.ContainsKey(view.Key))
 				{
-					string value6 = Regex.Replace(keyValuePair2.Value.Item3, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + dictionary2[keyValuePair2.Key] + "${3}");
-					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, value6));
+					string kernelXml = Regex.Replace(view.Value.Item3, "(<Form [.\\s\\S]*?<Name>)(.*?)(</Name>[.\\s\\S]*?</Form>)", "${1}" + renamedViewNames[view.Key] + "${3}");
+					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, kernelXml));
 				}
 				else
 				{
-					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, keyValuePair2.Value.Item3));
+					parameters.Add(new SqlParam("@FKernelXml", DbType.Xml, view.Value.Item3));
 				}
-				parameters.Add(new SqlParam("@FBaseObjectID", DbType.AnsiString, keyValuePair2.Key));
+				parameters.Add(new SqlParam("@FBaseObjectID", DbType.AnsiString, view.Key));
 				parameters.Add(new SqlParam("@FDevType", DbType.Int64, 0));
 				parameters.Add(new SqlParam("@FModifierId", DbType.Int64, base.Context.UserId));
 				parameters.Add(new SqlParam("@FComputerInfo", DbType.AnsiString, string.Format("{0};{1}", base.Context.IpAddress, base.Context.ComputerName)));
 				parameters.Add(new SqlParam("@FSUPPLIERNAME", DbType.AnsiString, ISVName));
 				parameters.Add(new SqlParam("@FPASSWORD", DbType.Binary, DBNull.Value));
 				parameters.Add(new SqlParam("@FDependencyObjectID", DbType.AnsiString, extendObjectId));
-				list.Add(new SqlObject(value, parameters));
+				viewSqls.Add(new SqlObject(sql, parameters));
 			}
 			// The view rows are inserted before their language rows, in two batches.
-			if (!ListUtils.IsEmpty<SqlObject>(list))
+			if (!ListUtils.IsEmpty<SqlObject>(viewSqls))
 			{
-				DBUtils.ExecuteBatch(base.Context, list);
+				DBUtils.ExecuteBatch(base.Context, viewSqls);
 			}
-			if (!ListUtils.IsEmpty<SqlObject>(list2))
+			if (!ListUtils.IsEmpty<SqlObject>(langSqls))
 			{
-				DBUtils.ExecuteBatch(base.Context, list2);
+				DBUtils.ExecuteBatch(base.Context, langSqls);
 			}
 		}
 
