@@ -1161,8 +1161,8 @@ namespace Kingdee.BOS.App.Core
 				{
 					string packageId = package.PackageId;
 					string devCode = "";
-					string sql2 = "select FMODELTYPEID from T_META_OBJECTTYPE where FID=@FID";
-					string text = DBUtils.ExecuteScalar<string>(base.Context, sql2, "Kingdee", new SqlParam[]
+					string modelTypeSql = "select FMODELTYPEID from T_META_OBJECTTYPE where FID=@FID";
+					string modelTypeId = DBUtils.ExecuteScalar<string>(base.Context, modelTypeSql, "Kingdee", new SqlParam[]
 					{
 						new SqlParam("@FID", DbType.AnsiString, id)
 					});
@@ -1172,13 +1172,13 @@ namespace Kingdee.BOS.App.Core
 					}
 					else
 					{
-						string sql3 = "select FDEVCODE from T_BOS_INSTALLEDPACKAGE where FPKGID=@FPKGID";
-						devCode = DBUtils.ExecuteScalar<string>(base.Context, sql3, "Kingdee", new SqlParam[]
+						string devCodeSql = "select FDEVCODE from T_BOS_INSTALLEDPACKAGE where FPKGID=@FPKGID";
+						devCode = DBUtils.ExecuteScalar<string>(base.Context, devCodeSql, "Kingdee", new SqlParam[]
 						{
 							new SqlParam("@FPKGID", DbType.AnsiString, packageId)
 						});
 					}
-					if (Convert.ToInt32(text) == 1600)
+					if (Convert.ToInt32(modelTypeId) == 1600)
 					{
 						result = true;
 					}
@@ -1201,18 +1201,18 @@ namespace Kingdee.BOS.App.Core
 
 		private void UpdateSupplierInfo(string id)
 		{
-			string text = string.Empty;
+			string supplierName = string.Empty;
 			string sql = string.Empty;
-			string str = string.Empty;
-			byte[] array = null;
-			List<SqlParam> list = new List<SqlParam>();
+			string kernelXml = string.Empty;
+			byte[] password = null;
+			List<SqlParam> parameters = new List<SqlParam>();
 			sql = string.Format("SELECT FKernelXml FROM {0} WHERE FId = @FId", this.TableName);
-			list.Clear();
-			list.Add(new SqlParam("@FId", DbType.AnsiString, id));
+			parameters.Clear();
+			parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
 			// This expects the kernel row to exist already; it is called right after the insert in
 			// DoSave.
-			str = DBUtils.ExecuteScalar(base.Context, sql, list).ToString();
-			bool flag = false;
+			kernelXml = DBUtils.ExecuteScalar(base.Context, sql, parameters).ToString();
+			bool hasRegInfo = false;
 			// Only the first registration row is used. When the table is empty, the supplier
 			// columns are left as written by the insert.
 			sql = string.Format("SELECT TOP 1 FSupplierName,FPassword FROM {0}", "T_META_BOSREGINFO");
@@ -1220,22 +1220,22 @@ namespace Kingdee.BOS.App.Core
 			{
 				if (dataReader.Read())
 				{
-					text = DBReaderUtils.GetValue<string>(dataReader, "FSupplierName");
-					array = DBReaderUtils.GetValue<byte[]>(dataReader, "FPassword");
-					array = FormDBUtils.ComputePassword(str, array);
-					flag = true;
+					supplierName = DBReaderUtils.GetValue<string>(dataReader, "FSupplierName");
+					password = DBReaderUtils.GetValue<byte[]>(dataReader, "FPassword");
+					password = FormDBUtils.ComputePassword(kernelXml, password);
+					hasRegInfo = true;
 				}
 			}
-			if (!flag)
+			if (!hasRegInfo)
 			{
 				return;
 			}
 			sql = string.Format("UPDATE {0} SET FSupplierName=@FSupplierName, FPassword=@FPassword WHERE FId=@FId", this.TableName);
-			list.Clear();
-			list.Add(new SqlParam("@FId", DbType.AnsiString, id));
-			list.Add(new SqlParam("@FSupplierName", DbType.AnsiString, text));
-			list.Add(new SqlParam("@FPassword", DbType.Binary, array));
-			DBUtils.Execute(base.Context, sql, list);
+			parameters.Clear();
+			parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
+			parameters.Add(new SqlParam("@FSupplierName", DbType.AnsiString, supplierName));
+			parameters.Add(new SqlParam("@FPassword", DbType.Binary, password));
+			DBUtils.Execute(base.Context, sql, parameters);
 		}
 
 		/// <summary>
@@ -1245,8 +1245,8 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		internal void Save3(AbstractBusinessMetadata metadata, string fid)
 		{
-			string value = string.Empty;
-			string text = string.Empty;
+			string sql = string.Empty;
+			string xml = string.Empty;
 			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
 			DomainModel domainModel = domainModelReader.GetDomainModel(metadata.ModelTypeId);
 			string id = metadata.Id;
@@ -1264,17 +1264,16 @@ namespace Kingdee.BOS.App.Core
 				long ticks = DateTime.Now.Ticks;
 				DcxmlBinder dcxmlBinder = new DomainModleDcxmlBinder(domainModel);
 				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
-				AbstractBusinessMetadata abstractBusinessMetadata = null;
-				bool flag2 = !string.IsNullOrEmpty(metadata.BaseObjectId);
-				if (flag2)
+				AbstractBusinessMetadata baseMetadata = null;
+				if (!string.IsNullOrEmpty(metadata.BaseObjectId))
 				{
 					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, false);
-					abstractBusinessMetadata = metaDataLoadService.Load("");
+					baseMetadata = metaDataLoadService.Load("");
 				}
 				CultureInfo cultureInfo = new CultureInfo("");
 				dcxmlBinder.Culture = cultureInfo;
-				text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName + "2") + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
+				xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+				sql = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName + "2") + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
 				List<SqlParam> parameters = new List<SqlParam>
 				{
 					new SqlParam("@FId", DbType.AnsiString, id),
@@ -1282,25 +1281,25 @@ namespace Kingdee.BOS.App.Core
 					new SqlParam("@FSubSysId", DbType.AnsiString, metadata.SubSystemId),
 					new SqlParam("@FModelTypeSubId", DbType.Int64, metadata.ModelTypeSubId),
 					new SqlParam("@FVersion", DbType.Int64, ticks),
-					new SqlParam("@FKernelXml", DbType.Xml, text),
+					new SqlParam("@FKernelXml", DbType.Xml, xml),
 					new SqlParam("@FBaseObjectID", DbType.AnsiString, metadata.BaseObjectId),
 					new SqlParam("@FDevType", DbType.Int64, (int)metadata.DevType)
 				};
-				DBUtils.Execute(base.Context, value, parameters);
-				abstractBusinessMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(text, abstractBusinessMetadata);
-				foreach (int num in base.Context.UseLanguageIds)
+				DBUtils.Execute(base.Context, sql, parameters);
+				baseMetadata = (AbstractBusinessMetadata)dcxmlSerializer.DeserializeFromString(xml, baseMetadata);
+				foreach (int localeId in base.Context.UseLanguageIds)
 				{
-					if (num != cultureInfo.LCID)
+					if (localeId != cultureInfo.LCID)
 					{
-						dcxmlBinder.Culture = new CultureInfo(num);
-						text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
-						value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName + "2") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+						dcxmlBinder.Culture = new CultureInfo(localeId);
+						xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
+						sql = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName + "2") + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
 						parameters.Clear();
 						parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
-						parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, num));
-						parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[num]));
-						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, text));
-						DBUtils.Execute(base.Context, value, parameters);
+						parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, localeId));
+						parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[localeId]));
+						parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, xml));
+						DBUtils.Execute(base.Context, sql, parameters);
 					}
 				}
 				kdtransactionScope.Complete();
@@ -1309,19 +1308,19 @@ namespace Kingdee.BOS.App.Core
 
 		internal void Save2(AbstractBusinessMetadata metadata)
 		{
-			string value = string.Empty;
-			string text = string.Empty;
+			string sql = string.Empty;
+			string xml = string.Empty;
 			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
 			DomainModel domainModel = domainModelReader.GetDomainModel(metadata.ModelTypeId);
 			string oldId = metadata.OldId;
 			string id = metadata.Id;
-			bool flag = string.IsNullOrWhiteSpace(oldId);
+			bool isNew = string.IsNullOrWhiteSpace(oldId);
 			// Unlike CheckBeforeSave, this comparison is case-sensitive and is always run against
 			// TableName.
-			if (flag || !metadata.Id.Equals(metadata.OldId))
+			if (isNew || !metadata.Id.Equals(metadata.OldId))
 			{
-				value = string.Format("select count(fid) from {0} where fid=@FID", this.TableName);
-				if (Convert.ToInt32(DBUtils.ExecuteScalar(base.Context, value, new List<SqlParam>
+				sql = string.Format("select count(fid) from {0} where fid=@FID", this.TableName);
+				if (Convert.ToInt32(DBUtils.ExecuteScalar(base.Context, sql, new List<SqlParam>
 				{
 					new SqlParam("@FID", DbType.AnsiString, metadata.Id)
 				})) > 0)
@@ -1332,32 +1331,32 @@ namespace Kingdee.BOS.App.Core
 			MetadtaServicePlugInProxy metadtaServicePlugInProxy = new MetadtaServicePlugInProxy(base.Context, domainModel);
 			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
 			{
-				if (!flag)
+				if (!isNew)
 				{
 					List<SqlParam> oldIdParams = new List<SqlParam>
 					{
 						new SqlParam("@FID", DbType.AnsiString, oldId)
 					};
-					value = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
-					DBUtils.Execute(base.Context, value, oldIdParams);
-					value = string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName);
-					DBUtils.Execute(base.Context, value, oldIdParams);
+					sql = string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName);
+					DBUtils.Execute(base.Context, sql, oldIdParams);
+					sql = string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName);
+					DBUtils.Execute(base.Context, sql, oldIdParams);
 				}
 				long ticks = DateTime.Now.Ticks;
 				DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(new DomainModleDcxmlBinder(domainModel));
-				AbstractBusinessMetadata abstractBusinessMetadata = null;
-				bool flag2 = !string.IsNullOrEmpty(metadata.BaseObjectId);
-				if (flag2)
+				AbstractBusinessMetadata baseMetadata = null;
+				bool hasBaseObject = !string.IsNullOrEmpty(metadata.BaseObjectId);
+				if (hasBaseObject)
 				{
 					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, metadata.BaseObjectId, false, false, metadata.ModelTypeId, null, false);
-					abstractBusinessMetadata = metaDataLoadService.Load("");
-					text = dcxmlSerializer.SerializeToString(metadata, abstractBusinessMetadata);
+					baseMetadata = metaDataLoadService.Load("");
+					xml = dcxmlSerializer.SerializeToString(metadata, baseMetadata);
 				}
 				else
 				{
-					text = metadtaServicePlugInProxy.Serialize(metadata);
+					xml = metadtaServicePlugInProxy.Serialize(metadata);
 				}
-				value = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
+				sql = string.Format("INSERT INTO {0} (FId, FModelTypeID, FSubSysId, FModelTypeSubId, FVersion, FKernelXml,FBaseObjectID,FDevType)", this.TableName) + "  VALUES (@FId, @FModelTypeID, @FSubSysId, @FModelTypeSubId, @FVersion, @FKernelXml,@FBaseObjectID,@FDevType)";
 				List<SqlParam> parameters = new List<SqlParam>
 				{
 					new SqlParam("@FId", DbType.AnsiString, id),
@@ -1365,40 +1364,40 @@ namespace Kingdee.BOS.App.Core
 					new SqlParam("@FSubSysId", DbType.AnsiString, metadata.SubSystemId),
 					new SqlParam("@FModelTypeSubId", DbType.Int64, metadata.ModelTypeSubId),
 					new SqlParam("@FVersion", DbType.Int64, ticks),
-					new SqlParam("@FKernelXml", DbType.Xml, text),
+					new SqlParam("@FKernelXml", DbType.Xml, xml),
 					new SqlParam("@FBaseObjectID", DbType.AnsiString, metadata.BaseObjectId),
 					new SqlParam("@FDevType", DbType.Int64, (int)metadata.DevType)
 				};
-				DBUtils.Execute(base.Context, value, parameters);
-				foreach (int num in base.Context.UseLanguageIds)
+				DBUtils.Execute(base.Context, sql, parameters);
+				foreach (int localeId in base.Context.UseLanguageIds)
 				{
 					// With a base object, each language's resources are serialized as a diff
 					// against the base's resources. Without one, the full resource set is written,
 					// or an empty string when there is none.
-					if (flag2)
+					if (hasBaseObject)
 					{
-						metadtaServicePlugInProxy.Metadata = abstractBusinessMetadata;
-						ResourceData metadataResource = metadtaServicePlugInProxy.GetMetadataResource(num);
+						metadtaServicePlugInProxy.Metadata = baseMetadata;
+						ResourceData baseResource = metadtaServicePlugInProxy.GetMetadataResource(localeId);
 						metadtaServicePlugInProxy.Metadata = metadata;
-						ResourceData metadataResource2 = metadtaServicePlugInProxy.GetMetadataResource(num);
-						text = dcxmlSerializer.SerializeToString(metadataResource2, metadataResource);
+						ResourceData ownResource = metadtaServicePlugInProxy.GetMetadataResource(localeId);
+						xml = dcxmlSerializer.SerializeToString(ownResource, baseResource);
 					}
 					else
 					{
-						ResourceData metadataResource = metadtaServicePlugInProxy.GetMetadataResource(num);
-						text = "";
+						ResourceData metadataResource = metadtaServicePlugInProxy.GetMetadataResource(localeId);
+						xml = "";
 						if (metadataResource != null)
 						{
-							text = dcxmlSerializer.SerializeToString(metadataResource, null);
+							xml = dcxmlSerializer.SerializeToString(metadataResource, null);
 						}
 					}
-					value = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName) + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
+					sql = string.Format("INSERT INTO {0}(FID, FLocaleID, FName, FKernelXmlLang)", this.LangTableName) + " VALUES (@FId, @FLocaleID, @FName, @FKernelXmlLang)";
 					parameters.Clear();
 					parameters.Add(new SqlParam("@FId", DbType.AnsiString, id));
-					parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, num));
-					parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[num]));
-					parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, text));
-					DBUtils.Execute(base.Context, value, parameters);
+					parameters.Add(new SqlParam("@FLocaleID", DbType.Int32, localeId));
+					parameters.Add(new SqlParam("@FName", DbType.String, metadata.Name[localeId]));
+					parameters.Add(new SqlParam("@FKernelXmlLang", DbType.Xml, xml));
+					DBUtils.Execute(base.Context, sql, parameters);
 				}
 				metadtaServicePlugInProxy.FireAfterSave();
 				kdtransactionScope.Complete();
@@ -1413,22 +1412,22 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		private void ReSave()
 		{
-			string value = string.Format("select fid from {0}", this.TableName);
-			string[] formIds = (from p in DBUtils.ExecuteEnumerable(base.Context, value, CommandType.Text, new SqlParam[0])
+			string sql = string.Format("select fid from {0}", this.TableName);
+			string[] formIds = (from p in DBUtils.ExecuteEnumerable(base.Context, sql, CommandType.Text, new SqlParam[0])
 			select p.GetString(0)).ToArray<string>();
 			using (KDTransactionScope kdtransactionScope = new KDTransactionScope(TransactionScopeOption.Required))
 			{
-				value = string.Format("Delete From {0}", this.LangTableName + "2");
-				DBUtils.Execute(base.Context, value);
-				value = string.Format("Delete From {0}", "T_META_OBJECTTYPE2");
-				DBUtils.Execute(base.Context, value);
-				foreach (string text in formIds)
+				sql = string.Format("Delete From {0}", this.LangTableName + "2");
+				DBUtils.Execute(base.Context, sql);
+				sql = string.Format("Delete From {0}", "T_META_OBJECTTYPE2");
+				DBUtils.Execute(base.Context, sql);
+				foreach (string formId in formIds)
 				{
 					try
 					{
-						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, text, false, false, 0, null, false);
+						MetaDataLoadService metaDataLoadService = new MetaDataLoadService(base.Context, formId, false, false, 0, null, false);
 						AbstractBusinessMetadata metadata = metaDataLoadService.Load("");
-						this.Save3(metadata, text);
+						this.Save3(metadata, formId);
 					}
 					catch (Exception)
 					{
@@ -1438,14 +1437,14 @@ namespace Kingdee.BOS.App.Core
 			}
 			// The renames run after commit, each as its own statement. The live tables must be
 			// moved to "3" before the "2" tables can take their names.
-			value = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.TableName);
-			DBUtils.Execute(base.Context, value);
-			value = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.LangTableName);
-			DBUtils.Execute(base.Context, value);
-			value = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.TableName);
-			DBUtils.Execute(base.Context, value);
-			value = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.LangTableName);
-			DBUtils.Execute(base.Context, value);
+			sql = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.TableName);
+			DBUtils.Execute(base.Context, sql);
+			sql = string.Format("EXECUTE sp_rename N'{0}', N'{0}3', 'OBJECT' ", this.LangTableName);
+			DBUtils.Execute(base.Context, sql);
+			sql = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.TableName);
+			DBUtils.Execute(base.Context, sql);
+			sql = string.Format("EXECUTE sp_rename N'{0}2', N'{0}', 'OBJECT' ", this.LangTableName);
+			DBUtils.Execute(base.Context, sql);
 		}
 
 		/// <summary>
@@ -1457,10 +1456,10 @@ namespace Kingdee.BOS.App.Core
 			if (metadata is FormMetadata)
 			{
 				FormMetadata formMetadata = metadata as FormMetadata;
-				List<Entity> list = (from p in formMetadata.BusinessInfo.Entrys
+				List<Entity> entities = (from p in formMetadata.BusinessInfo.Entrys
 				where p.EntityType != 2
 				select p).ToList<Entity>();
-				using (List<Entity>.Enumerator enumerator = list.GetEnumerator())
+				using (List<Entity>.Enumerator enumerator = entities.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -1468,8 +1467,8 @@ namespace Kingdee.BOS.App.Core
 						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entity.SrcEntityDisaFieldKey))
 						{
 							List<Field> fields = entity.Fields;
-							List<Field> list2 = fields.Where((Field p) => p.ElementType == 41 && object.ReferenceEquals(p.Entity, entity)).ToList<Field>();
-							if (list2 != null && list2.Count > 0)
+							List<Field> splitQtyFields = fields.Where((Field p) => p.ElementType == 41 && object.ReferenceEquals(p.Entity, entity)).ToList<Field>();
+							if (splitQtyFields != null && splitQtyFields.Count > 0)
 							{
 								throw new KDException("###", string.Format(ResManager.LoadKDString("实体【{0}】设计了【拆分数量】字段，但是没有设计【拆分源单实体内码字段】属性，保存失败！", "002002000003405", SubSystemType.BOS, new object[0]), entity.Name.ToString()));
 							}
@@ -1484,16 +1483,16 @@ namespace Kingdee.BOS.App.Core
 			if (metadata is FormMetadata)
 			{
 				FormMetadata formMetadata = metadata as FormMetadata;
-				Entity[] array = formMetadata.BusinessInfo.Entrys.Where((Entity t) => t.EntityType == 2).ToArray<Entity>();
+				Entity[] linkEntities = formMetadata.BusinessInfo.Entrys.Where((Entity t) => t.EntityType == 2).ToArray<Entity>();
 				// Fields are removed before their entity, and both loops run backwards so that
 				// removal does not shift the indexes still to be visited.
-				for (int i = array.Length - 1; i >= 0; i--)
+				for (int i = linkEntities.Length - 1; i >= 0; i--)
 				{
-					for (int j = array[i].Fields.Count - 1; j >= 0; j--)
+					for (int j = linkEntities[i].Fields.Count - 1; j >= 0; j--)
 					{
-						formMetadata.BusinessInfo.Remove(array[i].Fields[j]);
+						formMetadata.BusinessInfo.Remove(linkEntities[i].Fields[j]);
 					}
-					formMetadata.BusinessInfo.Remove(array[i]);
+					formMetadata.BusinessInfo.Remove(linkEntities[i]);
 				}
 			}
 		}
@@ -1527,71 +1526,71 @@ namespace Kingdee.BOS.App.Core
 				else
 				{
 					MetaDataLoadService metaDataLoadService = new MetaDataLoadService(ctx, id, true, false, 0, null, false);
-					AbstractBusinessMetadata abstractBusinessMetadata = metaDataLoadService.Load("");
-					if (abstractBusinessMetadata == null)
+					AbstractBusinessMetadata metadata = metaDataLoadService.Load("");
+					if (metadata == null)
 					{
 						result = false;
 					}
 					else
 					{
-						List<SqlObject> list = new List<SqlObject>();
-						string text = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID=@FID";
-						List<SqlParam> list2 = new List<SqlParam>();
-						list2.Add(new SqlParam("@FID", KDDbType.AnsiString, id));
-						list.Add(new SqlObject(text, list2));
-						text = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
+						List<SqlObject> sqlObjects = new List<SqlObject>();
+						string statement = "DELETE FROM T_META_OBJECTTYPENAMEEX WHERE FID=@FID";
+						List<SqlParam> parameters = new List<SqlParam>();
+						parameters.Add(new SqlParam("@FID", KDDbType.AnsiString, id));
+						sqlObjects.Add(new SqlObject(statement, parameters));
+						statement = "INSERT INTO T_META_OBJECTTYPENAMEEX (FENTRYID,FID) VALUES (@FID,@FID)";
 						// The DELETE and INSERT share one parameter list holding @FID, so the list
 						// must not be changed between them.
-						list.Add(new SqlObject(text, list2));
+						sqlObjects.Add(new SqlObject(statement, parameters));
 						string sql = "DELETE FROM T_META_OBJECTTYPENAMEEX_L WHERE FENTRYID=@FENTRYID AND FLOCALEID=@FLOCALEID";
-						text = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
-						foreach (int num in ctx.SysLanguageIds)
+						statement = "INSERT INTO T_META_OBJECTTYPENAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+						foreach (int localeId in ctx.SysLanguageIds)
 						{
-							string text2 = abstractBusinessMetadata.Name[num];
-							if (!string.IsNullOrEmpty(text2))
+							string name = metadata.Name[localeId];
+							if (!string.IsNullOrEmpty(name))
 							{
-								list2 = new List<SqlParam>();
-								list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
-								list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num));
-								list.Add(new SqlObject(sql, list2));
-								list2 = new List<SqlParam>();
-								list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
-								list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num));
-								list2.Add(new SqlParam("@FNAMEEX", KDDbType.String, text2));
-								list.Add(new SqlObject(text, list2));
+								parameters = new List<SqlParam>();
+								parameters.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+								parameters.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, localeId));
+								sqlObjects.Add(new SqlObject(sql, parameters));
+								parameters = new List<SqlParam>();
+								parameters.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+								parameters.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, localeId));
+								parameters.Add(new SqlParam("@FNAMEEX", KDDbType.String, name));
+								sqlObjects.Add(new SqlObject(statement, parameters));
 							}
 						}
 						// The cast assumes the loaded metadata is FormMetadata. Any other type
 						// throws here and is caught below as a false result.
-						Element element = ((FormMetadata)abstractBusinessMetadata).BusinessInfo.Elements.FirstOrDefault((Element o) => o is BillTypeField);
+						Element element = ((FormMetadata)metadata).BusinessInfo.Elements.FirstOrDefault((Element o) => o is BillTypeField);
 						if (element != null)
 						{
-							text = "DELETE FROM T_META_NEEDTYPEBILLNAMEEX WHERE FBILLFORMID=@FBILLFORMID";
-							list2 = new List<SqlParam>();
-							list2.Add(new SqlParam("@FBILLFORMID", KDDbType.AnsiString, id));
-							list.Add(new SqlObject(text, list2));
-							text = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX (FENTRYID,FBILLFORMID) VALUES (@FBILLFORMID,@FBILLFORMID)";
-							list.Add(new SqlObject(text, list2));
+							statement = "DELETE FROM T_META_NEEDTYPEBILLNAMEEX WHERE FBILLFORMID=@FBILLFORMID";
+							parameters = new List<SqlParam>();
+							parameters.Add(new SqlParam("@FBILLFORMID", KDDbType.AnsiString, id));
+							sqlObjects.Add(new SqlObject(statement, parameters));
+							statement = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX (FENTRYID,FBILLFORMID) VALUES (@FBILLFORMID,@FBILLFORMID)";
+							sqlObjects.Add(new SqlObject(statement, parameters));
 							sql = "DELETE FROM T_META_NEEDTYPEBILLNAMEEX_L WHERE FENTRYID=@FENTRYID AND FLOCALEID=@FLOCALEID";
-							text = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
-							foreach (int num2 in ctx.SysLanguageIds)
+							statement = "INSERT INTO T_META_NEEDTYPEBILLNAMEEX_L (FENTRYID,FLOCALEID,FNAMEEX) VALUES (@FENTRYID,@FLOCALEID,@FNAMEEX)";
+							foreach (int localeId in ctx.SysLanguageIds)
 							{
-								string text3 = abstractBusinessMetadata.Name[num2];
-								if (!string.IsNullOrEmpty(text3))
+								string name = metadata.Name[localeId];
+								if (!string.IsNullOrEmpty(name))
 								{
-									list2 = new List<SqlParam>();
-									list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
-									list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num2));
-									list.Add(new SqlObject(sql, list2));
-									list2 = new List<SqlParam>();
-									list2.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
-									list2.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, num2));
-									list2.Add(new SqlParam("@FNAMEEX", KDDbType.String, text3));
-									list.Add(new SqlObject(text, list2));
+									parameters = new List<SqlParam>();
+									parameters.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+									parameters.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, localeId));
+									sqlObjects.Add(new SqlObject(sql, parameters));
+									parameters = new List<SqlParam>();
+									parameters.Add(new SqlParam("@FENTRYID", KDDbType.AnsiString, id));
+									parameters.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, localeId));
+									parameters.Add(new SqlParam("@FNAMEEX", KDDbType.String, name));
+									sqlObjects.Add(new SqlObject(statement, parameters));
 								}
 							}
 						}
-						DBUtils.ExecuteBatch(ctx, list);
+						DBUtils.ExecuteBatch(ctx, sqlObjects);
 						result = true;
 					}
 				}
@@ -1607,19 +1606,19 @@ namespace Kingdee.BOS.App.Core
 		public void DeleteWarnObject(string formId, ISV currentIsv)
 		{
 			this.BeforeDelete(formId, currentIsv);
-			AbstractBusinessMetadata table = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
-			if (table != null)
+			AbstractBusinessMetadata metadata = new MetadataXmlReader(base.Context).Load(formId, false, true, false, 0, false);
+			if (metadata != null)
 			{
-				this.CreateMetadtaServicePlugInProxy(table.ModelTypeId);
+				this.CreateMetadtaServicePlugInProxy(metadata.ModelTypeId);
 				// Before any SQL runs, BeforeDelete throws if the caller does not own the object
 				// or if sub-objects still exist. The metadata loaded below may be null; in that
 				// case no proxy is created and the post-delete plug-in and cache steps are
 				// skipped.
-				this.Proxy.Metadata = table;
+				this.Proxy.Metadata = metadata;
 			}
-			bool flag = table is FormMetadata;
-			List<string> list = new List<string>();
-			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out list))
+			bool isForm = metadata is FormMetadata;
+			List<string> notExistColumns = new List<string>();
+			using (IDataReader formType = FormDBUtils.GetFormType(formId, base.Context, out notExistColumns))
 			{
 				if (formType.Read())
 				{
@@ -1630,38 +1629,38 @@ namespace Kingdee.BOS.App.Core
 			{
 				new SqlParam("@FID", KDDbType.AnsiString, formId)
 			};
-			List<string> list2 = new List<string>();
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
-			if (flag)
+			List<string> deleteSqls = new List<string>();
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", this.TableName));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", this.LangTableName));
+			if (isForm)
 			{
-				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
-				list2.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
-				list2.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPENAMEEX"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FENTRYID = @FID", "T_META_OBJECTTYPENAMEEX_L"));
+				deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID = @FID", "T_META_OBJECTTYPE_E"));
 			}
-			string arg = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", arg));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
-			list2.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
+			string consoleDetailFuncIdsSql = string.Format("SELECT FDETAILFUNCID FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL");
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FSUBFUNCID IN ({2}))", "T_BAS_FUNCTION_L", "T_BAS_FUNCTION", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FSUBFUNCID IN ({1})", "T_BAS_FUNCTION", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FDETAILFUNCID IN ({1})", "T_META_CONSOLEDETAIL_L", consoleDetailFuncIdsSql));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FObjectId = @FID", "T_META_CONSOLEDETAIL"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE fobjecttypeid = @FID", "t_SEC_ObjectTypePermission"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID IN (SELECT FID FROM {1} WHERE FDEPENDENCYOBJECTID = @FID)", "T_META_OBJECTTYPEVIEW_L", "T_META_OBJECTTYPEVIEW"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FDEPENDENCYOBJECTID=@FID", "T_META_OBJECTTYPEVIEW"));
+			deleteSqls.Add(string.Format("DELETE FROM {0} WHERE FID=@FID", "T_META_OBJECTTYPECACHE"));
 			// Every statement shares the single @FID parameter list, so each DELETE must filter on
 			// that one name. The whole list runs as one batch.
-			DBUtils.ExecuteBatch(base.Context, list2.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
+			DBUtils.ExecuteBatch(base.Context, deleteSqls.Select((string sql) => new SqlObject(sql, idParams)).ToList<SqlObject>());
 			// The version bump runs after the rows are gone so that caches keyed on the parent or
 			// own id reload. It returns at once when the metadata is null.
-			this.UpdateMetaCacheForDelete(table, DateTime.Now.Ticks);
-			if (table != null)
+			this.UpdateMetaCacheForDelete(metadata, DateTime.Now.Ticks);
+			if (metadata != null)
 			{
 				this.Proxy.FireAfterDelete();
 				// Deleting an extension changes the extended-name rows of the first non-extended
 				// object, so those rows are rebuilt from that object's metadata.
-				if (flag && table.DevType == Enu_DevType.Extend)
+				if (isForm && metadata.DevType == Enu_DevType.Extend)
 				{
-					this.UpdateObjectTypeExtName(base.Context, table.FirstNonExtendObjectID);
+					this.UpdateObjectTypeExtName(base.Context, metadata.FirstNonExtendObjectID);
 				}
 			}
 		}
