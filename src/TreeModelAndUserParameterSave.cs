@@ -33,25 +33,25 @@ namespace Kingdee.BOS.App.Core
 			{
 				// Records not yet loaded from the database are new and get fresh numbers. Loaded
 				// records may have changed parent and are renumbered.
-				IEnumerable<DynamicObject> source = from p in e.DataEntitys
+				IEnumerable<DynamicObject> newEntities = from p in e.DataEntitys
 				where !p.DataEntityState.FromDatabase
 				select p;
 
-				if (!source.IsEmpty<DynamicObject>())
+				if (!newEntities.IsEmpty<DynamicObject>())
 				{
-					foreach (DynamicObject dataEntity in source.ToArray<DynamicObject>())
+					foreach (DynamicObject dataEntity in newEntities.ToArray<DynamicObject>())
 					{
 						this.InsertTVRelationTable(new DynamicObject[] { dataEntity });
 					}
 				}
 
-				IEnumerable<DynamicObject> source2 = from p in e.DataEntitys
+				IEnumerable<DynamicObject> loadedEntities = from p in e.DataEntitys
 				where p.DataEntityState.FromDatabase
 				select p;
 
-				if (!source2.IsEmpty<DynamicObject>())
+				if (!loadedEntities.IsEmpty<DynamicObject>())
 				{
-					foreach (DynamicObject dataEntity in source2.ToArray<DynamicObject>())
+					foreach (DynamicObject dataEntity in loadedEntities.ToArray<DynamicObject>())
 					{
 						this.MoveTVRelation(new DynamicObject[] { dataEntity });
 					}
@@ -83,169 +83,169 @@ namespace Kingdee.BOS.App.Core
 			}
 			string pkFieldName = base.BusinessInfo.GetForm().PkFieldName;
 			DynamicProperty primaryKey = dataEntities[0].DynamicObjectType.PrimaryKey;
-			string text = primaryKey.GetValue(dataEntities[0]).ToString();
-			string text2 = base.BusinessInfo.Entrys[0].TableName + "_TVRelation";
-			string text3 = "";
+			string recordId = primaryKey.GetValue(dataEntities[0]).ToString();
+			string relationTable = base.BusinessInfo.Entrys[0].TableName + "_TVRelation";
+			string sql = "";
 			DataTable dataTable = null;
-			string text4 = "";
-			string text5 = "";
+			string newParentId = "";
+			string oldParentId = "";
 			// This reads the parent id as it is still stored in the main table, which is compared
 			// with the parent now held in memory.
-			text3 = string.Format("SELECT FPARENTID FROM {1} WHERE {2}='{3}'", new object[]
+			sql = string.Format("SELECT FPARENTID FROM {1} WHERE {2}='{3}'", new object[]
 			{
 				parentKey,
 				base.BusinessInfo.Entrys[0].TableName,
 				pkFieldName,
-				EscapeLiteral(text)
+				EscapeLiteral(recordId)
 			});
-			dataTable = DBUtils.ExecuteDataSet(base.Context, text3).Tables[0];
+			dataTable = DBUtils.ExecuteDataSet(base.Context, sql).Tables[0];
 			if (dataTable != null && dataTable.Rows.Count == 1)
 			{
-				text5 = dataTable.Rows[0][0].ToString();
+				oldParentId = dataTable.Rows[0][0].ToString();
 			}
 			if (dataEntities[0][parentKey] != null)
 			{
-				text4 = ((DynamicObject)dataEntities[0][parentKey])["Id"].ToString();
+				newParentId = ((DynamicObject)dataEntities[0][parentKey])["Id"].ToString();
 			}
 			// If the parent is unchanged, the numbers stay as they are. An empty value on both
 			// sides also counts as unchanged.
-			if (text4.Equals(text5))
+			if (newParentId.Equals(oldParentId))
 			{
 				return;
 			}
-			long num = 0L;
-			long num2 = 0L;
-			long num3 = 0L;
-			long num4 = 0L;
-			long num5 = 0L;
+			long newParentLeft = 0L;
+			long newParentRight = 0L;
+			long oldParentRight = 0L;
+			long nodeLeft = 0L;
+			long nodeRight = 0L;
 			// One query fetches the old parent, the new parent and the moved record. Rows that are
 			// not found leave their numbers at 0.
-			text3 = string.Format("select {0}, FLEFT, FRIGHT From {1} where {0} IN ('{2}','{3}', '{4}')", new object[]
+			sql = string.Format("select {0}, FLEFT, FRIGHT From {1} where {0} IN ('{2}','{3}', '{4}')", new object[]
 			{
 				pkFieldName,
-				text2,
-				EscapeLiteral(text5),
-				EscapeLiteral(text4),
-				EscapeLiteral(text)
+				relationTable,
+				EscapeLiteral(oldParentId),
+				EscapeLiteral(newParentId),
+				EscapeLiteral(recordId)
 			});
-			dataTable = DBUtils.ExecuteDataSet(base.Context, text3).Tables[0];
+			dataTable = DBUtils.ExecuteDataSet(base.Context, sql).Tables[0];
 			if (dataTable == null)
 			{
 				return;
 			}
-			DataRow[] array = null;
-			array = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(text5)));
-			if (array.Length > 0)
+			DataRow[] rows = null;
+			rows = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(oldParentId)));
+			if (rows.Length > 0)
 			{
-				Convert.ToInt64(array[0]["FLEFT"]);
-				// num3 is the old parent's right value.
-				num3 = Convert.ToInt64(array[0]["FRIGHT"]);
+				Convert.ToInt64(rows[0]["FLEFT"]);
+				// oldParentRight is the old parent's right value.
+				oldParentRight = Convert.ToInt64(rows[0]["FRIGHT"]);
 			}
-			array = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(text)));
-			if (array.Length > 0)
+			rows = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(recordId)));
+			if (rows.Length > 0)
 			{
-				num4 = Convert.ToInt64(array[0]["FLEFT"]);
-				num5 = Convert.ToInt64(array[0]["FRIGHT"]);
+				nodeLeft = Convert.ToInt64(rows[0]["FLEFT"]);
+				nodeRight = Convert.ToInt64(rows[0]["FRIGHT"]);
 			}
-			array = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(text4)));
-			if (array.Length > 0)
+			rows = dataTable.Select(string.Format(" {0} = '{1}'", pkFieldName, EscapeLiteral(newParentId)));
+			if (rows.Length > 0)
 			{
-				num = Convert.ToInt64(array[0]["FLEFT"]);
-				num2 = Convert.ToInt64(array[0]["FRIGHT"]);
+				newParentLeft = Convert.ToInt64(rows[0]["FLEFT"]);
+				newParentRight = Convert.ToInt64(rows[0]["FRIGHT"]);
 			}
 			else
 			{
-				num = 0L;
-				text3 = string.Format("SELECT ISNULL(MAX(FRIGHT),0) + 1 FROM {0}", text2);
-				dataTable = DBUtils.ExecuteDataSet(base.Context, text3).Tables[0];
+				newParentLeft = 0L;
+				sql = string.Format("SELECT ISNULL(MAX(FRIGHT),0) + 1 FROM {0}", relationTable);
+				dataTable = DBUtils.ExecuteDataSet(base.Context, sql).Tables[0];
 				if (dataTable != null && dataTable.Rows.Count > 0)
 				{
-					num2 = Convert.ToInt64(dataTable.Rows[0][0]);
+					newParentRight = Convert.ToInt64(dataTable.Rows[0][0]);
 				}
 				else
 				{
-					num2 = 1L;
+					newParentRight = 1L;
 				}
 			}
 			// If the new parent's right value is below the subtree's left value, the subtree moves to
 			// lower numbers and starts just after the new parent's left value. Otherwise it moves to
 			// higher numbers and ends just below the new parent's right value.
-			long num6 = (num2 < num4) ? (num + 1L - num4) : (num2 - num5 - 1L);
-			long num7 = num4 + num6;
-			long num8 = num5 + num6;
-			// num9 is the subtree width. For example, left 4 and right 9 give a width of 6, which
+			long offset = (newParentRight < nodeLeft) ? (newParentLeft + 1L - nodeLeft) : (newParentRight - nodeRight - 1L);
+			long newLeft = nodeLeft + offset;
+			long newRight = nodeRight + offset;
+			// width is the subtree width. For example, left 4 and right 9 give a width of 6, which
 			// is how far the nodes in between shift the other way.
-			long num9 = num5 - num4 + 1L;
-			List<SqlObject> list = new List<SqlObject>();
+			long width = nodeRight - nodeLeft + 1L;
+			List<SqlObject> sqlObjects = new List<SqlObject>();
 			// The subtree's values are negated first, so the range shifts below cannot touch them.
 			// They are restored at the end. This relies on every stored value being positive.
-			text3 = string.Format("UPDATE {0} SET FLEFT = 0 - FLEFT WHERE FLEFT >= {1} AND FLEFT <= {2}", text2, num4, num5);
-			list.Add(new SqlObject(text3, new List<SqlParam>()));
-			text3 = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT WHERE FRIGHT >= {1} AND FRIGHT <= {2}", text2, num4, num5);
-			list.Add(new SqlObject(text3, new List<SqlParam>()));
-			if (num2 < num4)
+			sql = string.Format("UPDATE {0} SET FLEFT = 0 - FLEFT WHERE FLEFT >= {1} AND FLEFT <= {2}", relationTable, nodeLeft, nodeRight);
+			sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
+			sql = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT WHERE FRIGHT >= {1} AND FRIGHT <= {2}", relationTable, nodeLeft, nodeRight);
+			sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
+			if (newParentRight < nodeLeft)
 			{
 				// On a leftward move, the nodes from the subtree's new start up to its old start
 				// move right by the subtree width.
-				text3 = string.Format("UPDATE {0} SET FLEFT = FLEFT + {1} WHERE FLEFT >= {2} AND FLEFT < {3}", new object[]
+				sql = string.Format("UPDATE {0} SET FLEFT = FLEFT + {1} WHERE FLEFT >= {2} AND FLEFT < {3}", new object[]
 				{
-					text2,
-					num9,
-					num7,
-					num4
+					relationTable,
+					width,
+					newLeft,
+					nodeLeft
 				});
-				list.Add(new SqlObject(text3, new List<SqlParam>()));
-				text3 = string.Format("UPDATE {0} SET FRIGHT = FRIGHT + {1} WHERE FRIGHT >= {2} AND FRIGHT < {3}", new object[]
+				sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
+				sql = string.Format("UPDATE {0} SET FRIGHT = FRIGHT + {1} WHERE FRIGHT >= {2} AND FRIGHT < {3}", new object[]
 				{
-					text2,
-					num9,
-					num7,
-					num4
+					relationTable,
+					width,
+					newLeft,
+					nodeLeft
 				});
-				list.Add(new SqlObject(text3, new List<SqlParam>()));
+				sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
 			}
 			else
 			{
 				// On a rightward move, the nodes after the subtree up to its new end move left by
 				// the subtree width.
-				text3 = string.Format("UPDATE {0} SET FLEFT = FLEFT - {1} WHERE FLEFT > {2} AND FLEFT <= {3}", new object[]
+				sql = string.Format("UPDATE {0} SET FLEFT = FLEFT - {1} WHERE FLEFT > {2} AND FLEFT <= {3}", new object[]
 				{
-					text2,
-					num9,
-					num5,
-					num8
+					relationTable,
+					width,
+					nodeRight,
+					newRight
 				});
-				list.Add(new SqlObject(text3, new List<SqlParam>()));
-				text3 = string.Format("UPDATE {0} SET FRIGHT = FRIGHT - {1} WHERE  FRIGHT > {2} AND FRIGHT <= {3}", new object[]
+				sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
+				sql = string.Format("UPDATE {0} SET FRIGHT = FRIGHT - {1} WHERE  FRIGHT > {2} AND FRIGHT <= {3}", new object[]
 				{
-					text2,
-					num9,
-					num5,
-					num8
+					relationTable,
+					width,
+					nodeRight,
+					newRight
 				});
-				list.Add(new SqlObject(text3, new List<SqlParam>()));
+				sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
 			}
 			// The parked negative values are restored, and the move offset is added: -v becomes v
-			// + num6.
-			text3 = string.Format("UPDATE {0} SET FLEFT = 0 - FLEFT + {1} WHERE FLEFT >= {2} AND FLEFT <= {3}", new object[]
+			// + offset.
+			sql = string.Format("UPDATE {0} SET FLEFT = 0 - FLEFT + {1} WHERE FLEFT >= {2} AND FLEFT <= {3}", new object[]
 			{
-				text2,
-				num6,
-				-num5,
-				-num4
+				relationTable,
+				offset,
+				-nodeRight,
+				-nodeLeft
 			});
-			list.Add(new SqlObject(text3, new List<SqlParam>()));
-			text3 = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT + {1} WHERE FRIGHT >= {2} AND FRIGHT <= {3}", new object[]
+			sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
+			sql = string.Format("UPDATE {0} SET FRIGHT = 0 - FRIGHT + {1} WHERE FRIGHT >= {2} AND FRIGHT <= {3}", new object[]
 			{
-				text2,
-				num6,
-				-num5,
-				-num4
+				relationTable,
+				offset,
+				-nodeRight,
+				-nodeLeft
 			});
-			list.Add(new SqlObject(text3, new List<SqlParam>()));
+			sqlObjects.Add(new SqlObject(sql, new List<SqlParam>()));
 			// The statements are order-dependent and run in one batch: park, shift, then restore.
 			// Reordering them would corrupt the numbering.
-			DBUtils.ExecuteBatch(base.Context, list);
+			DBUtils.ExecuteBatch(base.Context, sqlObjects);
 		}
 
 		/// <summary>
@@ -260,55 +260,55 @@ namespace Kingdee.BOS.App.Core
 			}
 			string pkFieldName = base.BusinessInfo.GetForm().PkFieldName;
 			DynamicProperty primaryKey = dataEntities[0].DynamicObjectType.PrimaryKey;
-			string text = primaryKey.GetValue(dataEntities[0]).ToString();
-			string text2 = base.BusinessInfo.Entrys[0].TableName + "_TVRelation";
-			string text3 = "";
-			long num = 1L;
+			string recordId = primaryKey.GetValue(dataEntities[0]).ToString();
+			string relationTable = base.BusinessInfo.Entrys[0].TableName + "_TVRelation";
+			string sql = "";
+			long insertPoint = 1L;
 			string parentKey = base.BusinessInfo.GetField("FParentID").PropertyName;
-			string text4 = "";
+			string parentId = "";
 			if (dataEntities[0][parentKey] != null)
 			{
-				text4 = ((DynamicObject)dataEntities[0][parentKey])["Id"].ToString();
+				parentId = ((DynamicObject)dataEntities[0][parentKey])["Id"].ToString();
 			}
 			// A parent id that is empty or "0" means a root node. It goes after the current
 			// maximum, so an empty table gives 1 and 2.
-			if (text4.Trim() != "" && text4.Trim() != "0")
+			if (parentId.Trim() != "" && parentId.Trim() != "0")
 			{
-				text3 = string.Format("select FRight From {0} where {1} = '{2}'", text2, pkFieldName, EscapeLiteral(text4));
+				sql = string.Format("select FRight From {0} where {1} = '{2}'", relationTable, pkFieldName, EscapeLiteral(parentId));
 			}
 			else
 			{
-				text3 = string.Format("select isnull( Max(FRight),0) + 1 as FRight From {0} ", text2);
+				sql = string.Format("select isnull( Max(FRight),0) + 1 as FRight From {0} ", relationTable);
 			}
-			DataTable dataTable = DBUtils.ExecuteDataSet(base.Context, text3).Tables[0];
+			DataTable dataTable = DBUtils.ExecuteDataSet(base.Context, sql).Tables[0];
 			if (dataTable != null && dataTable.Rows.Count > 0)
 			{
-				// If the lookup returns nothing or the value does not parse, TryParse leaves num
+				// If the lookup returns nothing or the value does not parse, TryParse leaves insertPoint
 				// at 0 rather than the initial 1.
-				long.TryParse(dataTable.Rows[0][0].ToString(), out num);
+				long.TryParse(dataTable.Rows[0][0].ToString(), out insertPoint);
 			}
-			List<SqlObject> list = new List<SqlObject>();
+			List<SqlObject> sqlObjects = new List<SqlObject>();
 			// Every value at or after the insert point moves up by 2, which makes room. For
 			// example, if the parent's right value is 5, the new node gets 5 and 6 and the parent
 			// becomes 7.
-			text3 = string.Format("update {0} set FRight=FRight+2 where FRight>={1}", text2, num);
-			SqlObject item = new SqlObject(text3, new List<SqlParam>());
-			list.Add(item);
-			text3 = string.Format("update {0} set FLeft=FLeft+2 where FLeft>={1}", text2, num);
-			item = new SqlObject(text3, new List<SqlParam>());
-			list.Add(item);
-			text3 = string.Format("Insert Into {0}({1},FLeft,FRight) Values(@FId,{2},{3})", new object[]
+			sql = string.Format("update {0} set FRight=FRight+2 where FRight>={1}", relationTable, insertPoint);
+			SqlObject item = new SqlObject(sql, new List<SqlParam>());
+			sqlObjects.Add(item);
+			sql = string.Format("update {0} set FLeft=FLeft+2 where FLeft>={1}", relationTable, insertPoint);
+			item = new SqlObject(sql, new List<SqlParam>());
+			sqlObjects.Add(item);
+			sql = string.Format("Insert Into {0}({1},FLeft,FRight) Values(@FId,{2},{3})", new object[]
 			{
-				text2,
+				relationTable,
 				pkFieldName,
-				num,
-				num + 1L
+				insertPoint,
+				insertPoint + 1L
 			});
 			List<SqlParam> insertParams = new List<SqlParam>();
-			insertParams.Add(new SqlParam("@FId", DbType.String, text));
-			item = new SqlObject(text3, insertParams);
-			list.Add(item);
-			DBUtils.ExecuteBatch(base.Context, list);
+			insertParams.Add(new SqlParam("@FId", DbType.String, recordId));
+			item = new SqlObject(sql, insertParams);
+			sqlObjects.Add(item);
+			DBUtils.ExecuteBatch(base.Context, sqlObjects);
 		}
 
 		/// <summary>
@@ -344,39 +344,38 @@ namespace Kingdee.BOS.App.Core
 		protected override void ExecuteOperatinTransaction(DynamicObject[] objs)
 		{
 			string cachekey = UserParameterUtils.ReturnUserParameterCacheKey(this.UserId, this.BusinessInfo.GetForm().Id, this.ParameterObjId, "");
-			string text = "";
+			string rowId = "";
 			DcxmlBinder dcxmlBinder = new DynamicObjectDcxmlBinder(this.BusinessInfo);
 			dcxmlBinder.OnlyDbProperty = false;
 			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
 			// Culture 2052 is fixed, so the XML does not depend on the caller's culture.
-			CultureInfo cultureInfo = new CultureInfo(2052);
-			dcxmlBinder.Culture = cultureInfo;
+			dcxmlBinder.Culture = new CultureInfo(2052);
 			string xml = dcxmlSerializer.SerializeToString(objs[0], null);
 			StringBuilder stringBuilder = new StringBuilder();
-			List<SqlParam> list = new List<SqlParam>();
+			List<SqlParam> parameters = new List<SqlParam>();
 			// Only the empty string inserts. A null Id falls through to the update branch.
 			if (objs[0] != null && this.Id == "")
 			{
-				text = SequentialGuid.NewGuid().ToString();
+				rowId = SequentialGuid.NewGuid().ToString();
 				stringBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters) ", "T_BAS_UserParameter"));
 				stringBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters)");
-				list.Add(new SqlParam("@FId", DbType.String, text));
-				list.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
-				list.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
-				list.Add(new SqlParam("@FParameters", DbType.Xml, xml));
+				parameters.Add(new SqlParam("@FId", DbType.String, rowId));
+				parameters.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
+				parameters.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
+				parameters.Add(new SqlParam("@FParameters", DbType.Xml, xml));
 			}
 			else
 			{
-				text = this.Id;
+				rowId = this.Id;
 				stringBuilder.Append(string.Format("UPDATE {0} SET FPARAMETERS = @FParameters", "T_BAS_UserParameter"));
 				stringBuilder.Append(" WHERE FID = @FId");
-				list.Add(new SqlParam("@FParameters", DbType.Xml, xml));
-				list.Add(new SqlParam("@FId", DbType.String, text));
+				parameters.Add(new SqlParam("@FParameters", DbType.Xml, xml));
+				parameters.Add(new SqlParam("@FId", DbType.String, rowId));
 			}
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), list);
+			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), parameters);
 			// ReturnId holds the row id, either newly made or given, so the caller can update the
 			// same row next time.
-			this.ReturnId = text;
+			this.ReturnId = rowId;
 			CacheUtil.ClearCache(this.Ctx.GetDBCacheKey(), UserParameterUtils.RuturnUserParameterRegion(), cachekey);
 		}
 
@@ -441,32 +440,31 @@ namespace Kingdee.BOS.App.Core
 			{
 				stringBuilder.Append(" AND (FKey is null or FKey ='' or FKey =' ')");
 			}
-			List<SqlParam> list = new List<SqlParam>();
-			list.Add(new SqlParam("@FParameterObjId", KDDbType.String, this.ParameterObjId));
-			list.Add(new SqlParam("@FUserId", KDDbType.Int64, this.UserId));
+			List<SqlParam> deleteParams = new List<SqlParam>();
+			deleteParams.Add(new SqlParam("@FParameterObjId", KDDbType.String, this.ParameterObjId));
+			deleteParams.Add(new SqlParam("@FUserId", KDDbType.Int64, this.UserId));
 			// IsNullOrEmpty is used here, but the SQL check above uses IsNullOrWhiteSpace. A
 			// whitespace-only key therefore adds a parameter that the statement does not use.
 			if (!string.IsNullOrEmpty(this.Key))
 			{
-				list.Add(new SqlParam("@FKEY", KDDbType.String, this.Key));
+				deleteParams.Add(new SqlParam("@FKEY", KDDbType.String, this.Key));
 			}
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), list);
+			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), deleteParams);
 			DcxmlBinder dcxmlBinder = new DynamicObjectDcxmlBinder(this.BusinessInfo);
 			dcxmlBinder.OnlyDbProperty = false;
 			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
-			CultureInfo cultureInfo = new CultureInfo(2052);
-			dcxmlBinder.Culture = cultureInfo;
+			dcxmlBinder.Culture = new CultureInfo(2052);
 			string xml = dcxmlSerializer.SerializeToString(objs[0], null);
 			stringBuilder.Clear();
 			stringBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters,FKEY) ", this.UserParamterTable));
 			stringBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters,@FKEY)");
-			List<SqlParam> list2 = new List<SqlParam>();
-			list2.Add(new SqlParam("@FId", DbType.String, SequentialGuid.NewGuid().ToString()));
-			list2.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
-			list2.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
-			list2.Add(new SqlParam("@FParameters", DbType.Xml, xml));
-			list2.Add(new SqlParam("@FKEY", DbType.String, string.IsNullOrWhiteSpace(this.Key) ? (object)DBNull.Value : this.Key));
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), list2);
+			List<SqlParam> insertParams = new List<SqlParam>();
+			insertParams.Add(new SqlParam("@FId", DbType.String, SequentialGuid.NewGuid().ToString()));
+			insertParams.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
+			insertParams.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
+			insertParams.Add(new SqlParam("@FParameters", DbType.Xml, xml));
+			insertParams.Add(new SqlParam("@FKEY", DbType.String, string.IsNullOrWhiteSpace(this.Key) ? (object)DBNull.Value : this.Key));
+			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), insertParams);
 			bool clearFormParameter = false;
 			if (objs[0] != null && objs[0].DynamicObjectType.Properties.ContainsKey("FAutoSaveLayout"))
 			{
@@ -482,12 +480,12 @@ namespace Kingdee.BOS.App.Core
 				formParams.Add(new SqlParam("@FUserId", KDDbType.Int64, this.Ctx.UserId));
 				DBUtils.Execute(this.Ctx, sql, formParams);
 			}
-			List<string> list3 = new List<string>();
-			list3.Add(cachekey);
+			List<string> cacheKeys = new List<string>();
+			cacheKeys.Add(cachekey);
 			// Both the cache key and its "_EMPTY" variant are cleared, so a cached "no value"
 			// entry is not served after the save.
-			list3.Add(cachekey + "_EMPTY");
-			new BusinessDataService().ClearCache(UserParameterUtils.RuturnUserParameterRegion(), this.Ctx.GetDBCacheKey(), list3);
+			cacheKeys.Add(cachekey + "_EMPTY");
+			new BusinessDataService().ClearCache(UserParameterUtils.RuturnUserParameterRegion(), this.Ctx.GetDBCacheKey(), cacheKeys);
 		}
 
 		protected override void AddValidators(List<AbstractValidator> validators)
