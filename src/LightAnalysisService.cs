@@ -94,20 +94,20 @@ namespace Kingdee.BOS.App.Core
 			// stored type get defaults. Strings default to empty, the two flags to false, and the
 			// access model to "1".
 			FormMetadata formMetadata = ServiceHelper.GetService<IMetaDataService>().Load(ctx, "BAS_LightAnalyzeTest", true) as FormMetadata;
-			DynamicObject dynamicObject = ServiceHelper.GetService<ISystemParameterService>().Load(ctx, 0L, 0L, "BAS_LightAnalyzeTest", 0L, true);
+			DynamicObject storedConfig = ServiceHelper.GetService<ISystemParameterService>().Load(ctx, 0L, 0L, "BAS_LightAnalyzeTest", 0L, true);
 			DynamicObject result;
-			if (dynamicObject != null && formMetadata != null)
+			if (storedConfig != null && formMetadata != null)
 			{
-				DynamicObject dynamicObject2 = new DynamicObject(formMetadata.BusinessInfo.GetDynamicObjectType());
-				dynamicObject2["FUrl"] = dynamicObject["FUrl"];
-				dynamicObject2["FUrlHttps"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FUrlHttps") ? dynamicObject["FUrlHttps"] : string.Empty);
-				dynamicObject2["FMailK3CloudUrl"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FMailK3CloudUrl") ? dynamicObject["FMailK3CloudUrl"] : string.Empty);
-				dynamicObject2["FDataK3CloudUrl"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FDataK3CloudUrl") ? dynamicObject["FDataK3CloudUrl"] : string.Empty);
-				dynamicObject2["FDataQingUrl"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FDataQingUrl") ? dynamicObject["FDataQingUrl"] : string.Empty);
-				dynamicObject2["FWriteLog"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FWriteLog") ? dynamicObject["FWriteLog"] : false);
-				dynamicObject2["FLoadJs"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FLoadJs") ? dynamicObject["FLoadJs"] : false);
-				dynamicObject2["FDataAccessModel"] = (dynamicObject.DynamicObjectType.Properties.ContainsKey("FDataAccessModel") ? dynamicObject["FDataAccessModel"] : "1");
-				result = dynamicObject2;
+				DynamicObject config = new DynamicObject(formMetadata.BusinessInfo.GetDynamicObjectType());
+				config["FUrl"] = storedConfig["FUrl"];
+				config["FUrlHttps"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FUrlHttps") ? storedConfig["FUrlHttps"] : string.Empty);
+				config["FMailK3CloudUrl"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FMailK3CloudUrl") ? storedConfig["FMailK3CloudUrl"] : string.Empty);
+				config["FDataK3CloudUrl"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FDataK3CloudUrl") ? storedConfig["FDataK3CloudUrl"] : string.Empty);
+				config["FDataQingUrl"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FDataQingUrl") ? storedConfig["FDataQingUrl"] : string.Empty);
+				config["FWriteLog"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FWriteLog") ? storedConfig["FWriteLog"] : false);
+				config["FLoadJs"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FLoadJs") ? storedConfig["FLoadJs"] : false);
+				config["FDataAccessModel"] = (storedConfig.DynamicObjectType.Properties.ContainsKey("FDataAccessModel") ? storedConfig["FDataAccessModel"] : "1");
+				result = config;
 			}
 			else
 			{
@@ -131,10 +131,10 @@ namespace Kingdee.BOS.App.Core
 			{
 				// The http address is used only when the effective scheme is http and that address
 				// is set. In every other case the https value is returned, even if it is empty.
-				string text = (qingConfig["FUrl"] ?? string.Empty).ToString();
-				if (StringUtils.EqualsIgnoreCase(GetCloudUrlScheme(), "http") && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+				string httpUrl = (qingConfig["FUrl"] ?? string.Empty).ToString();
+				if (StringUtils.EqualsIgnoreCase(GetCloudUrlScheme(), "http") && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(httpUrl))
 				{
-					result = text;
+					result = httpUrl;
 				}
 				else
 				{
@@ -149,110 +149,109 @@ namespace Kingdee.BOS.App.Core
 			string qingHostUrl = this.GetQingHostUrl(ctx);
 			if (string.IsNullOrWhiteSpace(qingHostUrl))
 			{
-				HttpContext current = HttpContext.Current;
-				Uri url = current.Request.Url;
-				string text = url.Host;
-				bool flag = false;
+				Uri url = HttpContext.Current.Request.Url;
+				string host = url.Host;
+				bool isPublicHost = false;
 				IPAddress iPAddress;
-				if (IPAddress.TryParse(text, out iPAddress))
+				if (IPAddress.TryParse(host, out iPAddress))
 				{
 					if (iPAddress.AddressFamily.HasFlag(AddressFamily.InterNetwork) && !LightAnalysisService.IsPrivateIp(iPAddress.Address))
 					{
-						flag = true;
+						isPublicHost = true;
 					}
 				}
-				else if (text.IndexOf(".") > 0)
+				else if (host.IndexOf(".") > 0)
 				{
-					flag = true;
+					isPublicHost = true;
 				}
-				string text2 = url.Scheme;
-				qingHostUrl = (StringUtils.EqualsIgnoreCase(text2, "https") ? "https://localhost:1950/" : "http://localhost:1800/");
-				string text3 = string.Empty;
+				string scheme = url.Scheme;
+				qingHostUrl = (StringUtils.EqualsIgnoreCase(scheme, "https") ? "https://localhost:1950/" : "http://localhost:1800/");
+				string port = string.Empty;
 				Uri uri = new Uri(qingHostUrl);
-				string typeKeyConfig = CommonUtil.GetTypeKeyConfig("PublishHostName");
-				if (!string.IsNullOrWhiteSpace(typeKeyConfig))
+				string publishHostName = CommonUtil.GetTypeKeyConfig("PublishHostName");
+				if (!string.IsNullOrWhiteSpace(publishHostName))
 				{
-					text = typeKeyConfig;
+					host = publishHostName;
 				}
 				// The request's own port is kept only for a public host, and only when the request
 				// is not plain http on its default port. Otherwise the port of the local fallback
 				// address is used, 1950 for https and 1800 for http.
-				if ((!url.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase) || !url.IsDefaultPort) && flag)
+				if ((!url.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase) || !url.IsDefaultPort) && isPublicHost)
 				{
-					text3 = ":" + url.Port;
+					port = ":" + url.Port;
 				}
 				else
 				{
-					text3 = ":" + uri.Port;
+					port = ":" + uri.Port;
 				}
-				string typeKeyConfig2 = CommonUtil.GetTypeKeyConfig("PublishPort");
-				if (!string.IsNullOrWhiteSpace(typeKeyConfig2))
+				string publishPort = CommonUtil.GetTypeKeyConfig("PublishPort");
+				if (!string.IsNullOrWhiteSpace(publishPort))
 				{
-					text3 = ":" + typeKeyConfig2;
+					port = ":" + publishPort;
 				}
-				string text5 = "";
+				string forwardedScheme = "";
 				// ForwardLoginUrl is split on ':' and '/' into scheme, host and an optional port.
 				// A part written as {Name} is read from the request header of that name, so
 				// "{X-Forwarded-Proto}://{X-Forwarded-Host}:{X-Forwarded-Port}" resolves each part
 				// from the proxy headers.
-				string typeKeyConfig3 = CommonUtil.GetTypeKeyConfig("ForwardLoginUrl");
-				if (!string.IsNullOrEmpty(typeKeyConfig3))
+				string forwardLoginUrl = CommonUtil.GetTypeKeyConfig("ForwardLoginUrl");
+				if (!string.IsNullOrEmpty(forwardLoginUrl))
 				{
 					HttpRequest request = HttpContext.Current.Request;
-					string[] array = typeKeyConfig3.Split(new char[]
+					string[] urlParts = forwardLoginUrl.Split(new char[]
 					{
 						':',
 						'/'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					if (array.Length >= 2)
+					if (urlParts.Length >= 2)
 					{
-						if (array[0].StartsWith("{") && array[0].EndsWith("}"))
+						if (urlParts[0].StartsWith("{") && urlParts[0].EndsWith("}"))
 						{
-							string name = array[0].Replace("{", "").Replace("}", "").Trim();
-							if (request.Headers[name] != null)
+							string schemeHeader = urlParts[0].Replace("{", "").Replace("}", "").Trim();
+							if (request.Headers[schemeHeader] != null)
 							{
-								text5 = request.Headers[name];
+								forwardedScheme = request.Headers[schemeHeader];
 							}
 						}
 						else
 						{
-							text5 = array[0];
+							forwardedScheme = urlParts[0];
 						}
-						if (array[1].StartsWith("{") && array[1].EndsWith("}"))
+						if (urlParts[1].StartsWith("{") && urlParts[1].EndsWith("}"))
 						{
-							string name2 = array[1].Replace("{", "").Replace("}", "").Trim();
-							if (request.Headers[name2] != null)
+							string hostHeader = urlParts[1].Replace("{", "").Replace("}", "").Trim();
+							if (request.Headers[hostHeader] != null)
 							{
 								// A forwarded host header may carry a comma-separated chain, and
 								// the last entry is taken. For "a.com,b.com" the host becomes
 								// "b.com".
-								string[] array2 = request.Headers[name2].Split(new char[]
+								string[] forwardedHosts = request.Headers[hostHeader].Split(new char[]
 								{
 									','
 								});
-								if (array2.Length > 0)
+								if (forwardedHosts.Length > 0)
 								{
-									text = array2[array2.Length - 1];
+									host = forwardedHosts[forwardedHosts.Length - 1];
 								}
 							}
 						}
 						else
 						{
-							text = array[1];
+							host = urlParts[1];
 						}
-						if (array.Length >= 3)
+						if (urlParts.Length >= 3)
 						{
-							if (array[2].StartsWith("{") && array[2].EndsWith("}"))
+							if (urlParts[2].StartsWith("{") && urlParts[2].EndsWith("}"))
 							{
-								string name3 = array[2].Replace("{", "").Replace("}", "").Trim();
-								if (request.Headers[name3] != null)
+								string portHeader = urlParts[2].Replace("{", "").Replace("}", "").Trim();
+								if (request.Headers[portHeader] != null)
 								{
-									text3 = ":" + request.Headers[name3];
+									port = ":" + request.Headers[portHeader];
 								}
 							}
 							else
 							{
-								text3 = ":" + array[2];
+								port = ":" + urlParts[2];
 							}
 						}
 					}
@@ -262,37 +261,37 @@ namespace Kingdee.BOS.App.Core
 				// so it wins when the scheme is https but the port is :80. With no forwarded
 				// scheme, only :80 and :443 are mapped, so PublishPort and the request port
 				// computed above are otherwise kept.
-				if (!string.IsNullOrEmpty(text5))
+				if (!string.IsNullOrEmpty(forwardedScheme))
 				{
-					if (StringUtils.EqualsIgnoreCase(text5, "http") || text3 == ":80")
+					if (StringUtils.EqualsIgnoreCase(forwardedScheme, "http") || port == ":80")
 					{
-						text3 = ":1800";
+						port = ":1800";
 					}
-					if (StringUtils.EqualsIgnoreCase(text5, "https") || text3 == ":443")
+					if (StringUtils.EqualsIgnoreCase(forwardedScheme, "https") || port == ":443")
 					{
-						text3 = ":1950";
+						port = ":1950";
 					}
-					if (!StringUtils.EqualsIgnoreCase(text2, "k3cloud"))
+					if (!StringUtils.EqualsIgnoreCase(scheme, "k3cloud"))
 					{
-						text2 = text5;
+						scheme = forwardedScheme;
 					}
 				}
 				else
 				{
-					if (text3 == ":80")
+					if (port == ":80")
 					{
-						text3 = ":1800";
+						port = ":1800";
 					}
-					if (text3 == ":443")
+					if (port == ":443")
 					{
-						text3 = ":1950";
+						port = ":1950";
 					}
 				}
 				qingHostUrl = string.Format("{0}://{1}{2}{3}", new object[]
 				{
-					text2,
-					text,
-					text3,
+					scheme,
+					host,
+					port,
 					uri.PathAndQuery
 				});
 			}
@@ -301,29 +300,29 @@ namespace Kingdee.BOS.App.Core
 		public string GetCloudHostUrl(Context ctx)
 		{
 			HttpRequest request = HttpContext.Current.Request;
-			string text = request.Headers.Get("X-Forwarded-Proto");
-			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			string scheme = request.Headers.Get("X-Forwarded-Proto");
+			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(scheme))
 			{
-				text = request.Url.Scheme;
+				scheme = request.Url.Scheme;
 			}
-			string text2 = request.Headers.Get("X-Forwarded-Port");
-			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text2))
+			string port = request.Headers.Get("X-Forwarded-Port");
+			if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(port))
 			{
-				text2 = request.Url.Port.ToString();
+				port = request.Url.Port.ToString();
 			}
-			if ("80".Equals(text2, StringComparison.OrdinalIgnoreCase) || "443".Equals(text2, StringComparison.OrdinalIgnoreCase))
+			if ("80".Equals(port, StringComparison.OrdinalIgnoreCase) || "443".Equals(port, StringComparison.OrdinalIgnoreCase))
 			{
-				text2 = string.Empty;
+				port = string.Empty;
 			}
-			string text3 = string.Format("{0}://{1}{2}{3}", new object[]
+			string hostUrl = string.Format("{0}://{1}{2}{3}", new object[]
 			{
-				text,
+				scheme,
 				request.Url.Host,
-				ObjectUtils.IsNullOrEmptyOrWhiteSpace(text2) ? "" : (":" + text2),
+				ObjectUtils.IsNullOrEmptyOrWhiteSpace(port) ? "" : (":" + port),
 				request.ApplicationPath
 			});
 			// The address always ends with exactly one '/'.
-			return text3.TrimEnd(new char[]
+			return hostUrl.TrimEnd(new char[]
 			{
 				'/'
 			}) + "/";
@@ -339,8 +338,7 @@ namespace Kingdee.BOS.App.Core
 			{
 				while (dataReader.Read())
 				{
-					string @string = ObjectUtils.GetString(dataReader[0]);
-					list.Add(@string);
+					list.Add(ObjectUtils.GetString(dataReader[0]));
 				}
 			}
 			return list;
@@ -361,22 +359,22 @@ namespace Kingdee.BOS.App.Core
 		}
 		private static bool IsPrivateIp(long ipVal)
 		{
-			long[] array = new long[]
+			long[] rangeStarts = new long[]
 			{
 				IPAddress.Parse("10.0.0.0").Address,
 				IPAddress.Parse("172.16.0.0").Address,
 				IPAddress.Parse("192.168.0.0").Address
 			};
-			long[] array2 = new long[]
+			long[] rangeEnds = new long[]
 			{
 				IPAddress.Parse("10.255.255.255").Address,
 				IPAddress.Parse("172.31.255.255").Address,
 				IPAddress.Parse("192.168.255.255").Address
 			};
 			bool result = false;
-			for (int i = array.Length - 1; i >= 0; i--)
+			for (int i = rangeStarts.Length - 1; i >= 0; i--)
 			{
-				if (ipVal >= array[i] && ipVal <= array2[i])
+				if (ipVal >= rangeStarts[i] && ipVal <= rangeEnds[i])
 				{
 					result = true;
 					break;
@@ -388,33 +386,33 @@ namespace Kingdee.BOS.App.Core
 		{
 			BusinessDataService businessDataService = new BusinessDataService();
 			string parameterCacheKey = SysParaSave.GetParameterCacheKey("BAS_LightAnalyzeTest", 0L, 0L, 0L);
-			string[] array = new string[]
+			string[] cacheKeys = new string[]
 			{
 				parameterCacheKey,
 				"BAS_LightAnalyzeTest",
 				parameterCacheKey + "_EMPTY"
 			};
-			businessDataService.ClearCache("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey(), array.ToList<string>());
+			businessDataService.ClearCache("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey(), cacheKeys.ToList<string>());
 		}
 		public string GetUserTokenMap(Context ctx)
 		{
 			// The token is stored under a fresh GUID in the global cache, so only the GUID leaves
 			// the server. The cache type is loaded by name to avoid a compile-time reference.
 			string userToken = CommonDataService.GetUserToken(ctx.UserToken);
-			string text = SequentialGuid.NewNativeGuid().ToString();
-			Type orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.ServiceFacade.KDServiceFx.GlobalCacheManager, Kingdee.BOS.ServiceFacade.KDServiceFx");
-			if (orRegister == null)
+			string tokenKey = SequentialGuid.NewNativeGuid().ToString();
+			Type cacheManagerType = TypesContainer.GetOrRegister("Kingdee.BOS.ServiceFacade.KDServiceFx.GlobalCacheManager, Kingdee.BOS.ServiceFacade.KDServiceFx");
+			if (cacheManagerType == null)
 			{
 				throw new Exception(string.Format("{0} failed to  Create Instance.", "Kingdee.BOS.ServiceFacade.KDServiceFx"));
 			}
-			object obj = Activator.CreateInstance(orRegister);
-			MethodInfo method = orRegister.GetMethod("TryAdd");
-			method.Invoke(obj, new object[]
+			object cacheManager = Activator.CreateInstance(cacheManagerType);
+			MethodInfo method = cacheManagerType.GetMethod("TryAdd");
+			method.Invoke(cacheManager, new object[]
 			{
-				text,
+				tokenKey,
 				userToken
 			});
-			return text;
+			return tokenKey;
 		}
 		public List<string> GetQingMailUrls(Context ctx, string data)
 		{
@@ -456,9 +454,9 @@ namespace Kingdee.BOS.App.Core
 				return lstResult;
 			}
 			string protocolVersion = "V1";
-			string text2 = "StartAppPlugin";
+			string pluginKey = "StartAppPlugin";
 			Dictionary<string, string> typeConfig = CommonUtil.GetTypeConfig(typeof(Context));
-			Dictionary<string, string> dictionary = new Dictionary<string, string>
+			Dictionary<string, string> protocolByPlugin = new Dictionary<string, string>
 			{
 				{
 					"Kingdee.BOS.ServiceFacade.StartApp.MacVerify,Kingdee.BOS.ServiceFacade.StartApp",
@@ -475,9 +473,9 @@ namespace Kingdee.BOS.App.Core
 			};
 			// The StartAppPlugin config value picks the signature protocol. An unlisted value
 			// keeps V1, while "Default" or the V2 verifier selects V2.
-			if (typeConfig.ContainsKey(text2) && dictionary.ContainsKey(typeConfig[text2]))
+			if (typeConfig.ContainsKey(pluginKey) && protocolByPlugin.ContainsKey(typeConfig[pluginKey]))
 			{
-				protocolVersion = dictionary[typeConfig[text2]];
+				protocolVersion = protocolByPlugin[typeConfig[pluginKey]];
 			}
 			List<long> userIdList = new List<long>();
 			// Entries that are not numeric are skipped silently. Because of that, only parsed
@@ -498,11 +496,11 @@ namespace Kingdee.BOS.App.Core
 				return lstResult;
 			}
 			string sql = string.Format("SELECT FNAME FROM T_SEC_USER WHERE FUSERID IN ({0})", string.Join<long>(",", userIdList));
-			List<string> list = (from m in DBUtils.ExecuteDynamicObject(ctx, sql, null, null, CommandType.Text, new SqlParam[0])
+			List<string> userNames = (from m in DBUtils.ExecuteDynamicObject(ctx, sql, null, null, CommandType.Text, new SqlParam[0])
 			select ObjectUtils.Object2String(m["FNAME"])).ToList<string>();
 			// One link is produced per user name found. Ids with no matching user, or with a blank
 			// name, yield no link, so the result can be shorter than the id list.
-			list.ForEach(delegate(string m)
+			userNames.ForEach(delegate(string m)
 			{
 				if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(m))
 				{
@@ -524,7 +522,7 @@ namespace Kingdee.BOS.App.Core
 			}
 			else
 			{
-				string text = DateTimeFormatUtils.GetTimestamp(DateTime.Now).ToString();
+				string timestamp = DateTimeFormatUtils.GetTimestamp(DateTime.Now).ToString();
 				string dBId = ctx.DBId;
 				// The signature covers the database id, user name, app id, secret and timestamp.
 				// The secret itself is never placed in the link.
@@ -534,73 +532,69 @@ namespace Kingdee.BOS.App.Core
 					userName,
 					"QingAppId",
 					appSecret,
-					text
+					timestamp
 				});
 				// The V1 payload is pipe-delimited in a fixed field order, with three empty fields
 				// before the page address. A '|' inside the user name or the page address would
 				// shift the fields.
-				string text2 = string.Format("|{0}|{1}|{2}|{3}|{4}|{5}|{6}||||{7}", new object[]
+				string payload = string.Format("|{0}|{1}|{2}|{3}|{4}|{5}|{6}||||{7}", new object[]
 				{
 					dBId,
 					userName,
 					"QingAppId",
 					signature,
-					text,
+					timestamp,
 					localeId,
 					"LightAnalysisMenu",
 					qingPageUrl
 				});
-				string text3;
-				if ((text3 = protocolVersion) != null)
+				if (protocolVersion == "V2")
 				{
-					if (text3 == "V2")
+					string userFrom = null;
+					object v2Payload = new
 					{
-						string userFrom = null;
-						object obj = new
-						{
-							DatabaseId = dBId,
-							AppId = "QingAppId",
-							ViewerName = userName,
-							Sign = signature,
-							Timestamp = text,
-							LCID = localeId,
-							UserFrom = userFrom,
-							RedirectFormId = "LightAnalysisMenu",
-							RedirectFormLayoutId = qingPageUrl,
-							Mode = "SimPas"
-						};
-						text2 = JsonUtil.Serialize(obj, true);
-					}
+						DatabaseId = dBId,
+						AppId = "QingAppId",
+						ViewerName = userName,
+						Sign = signature,
+						Timestamp = timestamp,
+						LCID = localeId,
+						UserFrom = userFrom,
+						RedirectFormId = "LightAnalysisMenu",
+						RedirectFormLayoutId = qingPageUrl,
+						Mode = "SimPas"
+					};
+					payload = JsonUtil.Serialize(v2Payload, true);
 				}
 				// Both the pipe string and the V2 JSON are encoded to bytes with the start-app
 				// encoding and then base64'd into the ud query parameter.
-				text2 = StartAppParameterUtils.GetUDArgsEncode().GetBytes(text2).ToBase64();
-				result = string.Format("{0}/html5/index.aspx?ud={1}", serverUrl, text2);
+				payload = StartAppParameterUtils.GetUDArgsEncode().GetBytes(payload).ToBase64();
+				result = string.Format("{0}/html5/index.aspx?ud={1}", serverUrl, payload);
 			}
 			return result;
 		}
 		private string GetQingMailAppSecret(Context ctx)
 		{
-			string text = DBUtils.ExecuteScalar<string>(ctx, "SELECT FAPPSECRET FROM T_SEC_SIMPLEPASSPORT WHERE FAPPID=@FAPPID AND FFORBIDSTATUS='A'", "", new SqlParam[]
+			string appSecret = DBUtils.ExecuteScalar<string>(ctx, "SELECT FAPPSECRET FROM T_SEC_SIMPLEPASSPORT WHERE FAPPID=@FAPPID AND FFORBIDSTATUS='A'", "", new SqlParam[]
 			{
 				new SqlParam("@FAPPID", KDDbType.AnsiString, "QingAppId")
 			});
 			// A 32-character value is used as stored. Any other non-empty value is taken as base64
 			// AES ciphertext and is decrypted and re-encoded as base64 before use.
-			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text) && text.Length != 32)
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(appSecret) && appSecret.Length != 32)
 			{
-				text = new AESEncryptor("SimplePassport").Decrypt(Convert.FromBase64String(text)).ToBase64();
+				appSecret = new AESEncryptor("SimplePassport").Decrypt(Convert.FromBase64String(appSecret)).ToBase64();
 			}
-			return text;
+			return appSecret;
 		}
 		public string GetQingDataUrl(Context ctx)
 		{
 			DynamicObject qingConfig = this.GetQingConfig(ctx);
-			string text = ObjectUtils.Object2String(qingConfig["FDataQingUrl"]);
+			string dataQingUrl = ObjectUtils.Object2String(qingConfig["FDataQingUrl"]);
 			string result;
-			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(dataQingUrl))
 			{
-				result = text;
+				result = dataQingUrl;
 			}
 			else
 			{
@@ -611,12 +605,12 @@ namespace Kingdee.BOS.App.Core
 		public string GetCloudDataUrl(Context ctx)
 		{
 			DynamicObject qingConfig = this.GetQingConfig(ctx);
-			string text = ObjectUtils.Object2String(qingConfig["FDataK3CloudUrl"]);
+			string dataCloudUrl = ObjectUtils.Object2String(qingConfig["FDataK3CloudUrl"]);
 			string currentSiteUrl = KDConfiguration.Current.CurrentSiteUrl;
 			string result;
-			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(dataCloudUrl))
 			{
-				result = text;
+				result = dataCloudUrl;
 			}
 			else
 			{
@@ -636,11 +630,11 @@ namespace Kingdee.BOS.App.Core
 		public string GetCloudInternetUrl(Context ctx)
 		{
 			DynamicObject qingConfig = this.GetQingConfig(ctx);
-			string text = ObjectUtils.Object2String(qingConfig["FMailK3CloudUrl"]);
+			string mailCloudUrl = ObjectUtils.Object2String(qingConfig["FMailK3CloudUrl"]);
 			string result;
-			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(mailCloudUrl))
 			{
-				result = text;
+				result = mailCloudUrl;
 			}
 			else
 			{
@@ -659,15 +653,15 @@ namespace Kingdee.BOS.App.Core
 			{
 				// A missing board or a blank version counts as "1". The same applies to a null
 				// ver, so an unversioned board matches an unversioned request.
-				string text = DBUtils.ExecuteScalar<string>(ctx, "SELECT FVERNO FROM T_BAS_BOARDMANAGER WHERE FID=@FID", "1", new SqlParam[]
+				string boardVersion = DBUtils.ExecuteScalar<string>(ctx, "SELECT FVERNO FROM T_BAS_BOARDMANAGER WHERE FID=@FID", "1", new SqlParam[]
 				{
 					new SqlParam("@FID", KDDbType.Int64, boardid)
 				});
-				if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+				if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(boardVersion))
 				{
-					text = "1";
+					boardVersion = "1";
 				}
-				result = (ver ?? "1").Trim().Equals(text.Trim());
+				result = (ver ?? "1").Trim().Equals(boardVersion.Trim());
 			}
 			return result;
 		}
