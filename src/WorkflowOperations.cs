@@ -152,11 +152,11 @@ namespace Kingdee.BOS.App.Core
             {
                 // DocumentStatusFieldKey wins. SubmitStatusFieldKey is used only when it is blank.
                 // The same choice is repeated when the status is written.
-                Func<WfCancelAssignInfo, string> func = m => ObjectUtils.IsNullOrEmptyOrWhiteSpace(m.DocumentStatusFieldKey) ? m.SubmitStatusFieldKey : m.DocumentStatusFieldKey;
-                Func<string, bool> predicate = m => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(m);
-                IEnumerable<string> first = cancelAssignInfoList.Select<WfCancelAssignInfo, string>(func).Where<string>(predicate).Distinct<string>(StringComparer.OrdinalIgnoreCase);
-                first = first.Except<string>(fieldKeys, StringComparer.OrdinalIgnoreCase);
-                fieldKeys.AddRange(first);
+                Func<WfCancelAssignInfo, string> getStatusFieldKey = m => ObjectUtils.IsNullOrEmptyOrWhiteSpace(m.DocumentStatusFieldKey) ? m.SubmitStatusFieldKey : m.DocumentStatusFieldKey;
+                Func<string, bool> isNotBlank = m => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(m);
+                IEnumerable<string> statusFieldKeys = cancelAssignInfoList.Select<WfCancelAssignInfo, string>(getStatusFieldKey).Where<string>(isNotBlank).Distinct<string>(StringComparer.OrdinalIgnoreCase);
+                statusFieldKeys = statusFieldKeys.Except<string>(fieldKeys, StringComparer.OrdinalIgnoreCase);
+                fieldKeys.AddRange(statusFieldKeys);
             }
             base.PreparePropertys(fieldKeys);
         }
@@ -181,16 +181,15 @@ namespace Kingdee.BOS.App.Core
                 base.CallOperatinTransaction(objs);
                 // Only entries whose AssignId is blank or "0" get their bill status set here.
                 // Every other entry is left to the service alone.
-                List<WfCancelAssignInfo> list = cancelAssignInfoList.Where<WfCancelAssignInfo>(m => ObjectUtils.IsNullOrEmptyOrWhiteSpace(m.AssignId) || m.AssignId.EqualsIgnoreCase("0")).ToList<WfCancelAssignInfo>();
-                if (!ListUtils.IsEmpty<WfCancelAssignInfo>(list) && !ListUtils.IsEmpty<DynamicObject>(objs))
+                List<WfCancelAssignInfo> unassignedInfos = cancelAssignInfoList.Where<WfCancelAssignInfo>(m => ObjectUtils.IsNullOrEmptyOrWhiteSpace(m.AssignId) || m.AssignId.EqualsIgnoreCase("0")).ToList<WfCancelAssignInfo>();
+                if (!ListUtils.IsEmpty<WfCancelAssignInfo>(unassignedInfos) && !ListUtils.IsEmpty<DynamicObject>(objs))
                 {
                     // Walks every returned PKValue, not just the successful ones. Each one is
                     // matched to an entry by KeyValue, ignoring case.
-                    string[] keyvalus = result.OperateResult.Select<OperateResult, string>(m => ObjectUtils.Object2String(m.PKValue)).ToArray<string>();
-                    foreach (string id in keyvalus)
+                    string[] pkValues = result.OperateResult.Select<OperateResult, string>(m => ObjectUtils.Object2String(m.PKValue)).ToArray<string>();
+                    foreach (string keyValue in pkValues)
                     {
-                        string keyValue = id;
-                        WfCancelAssignInfo wfInfo = list.FirstOrDefault<WfCancelAssignInfo>(m => m.KeyValue.EqualsIgnoreCase(keyValue));
+                        WfCancelAssignInfo wfInfo = unassignedInfos.FirstOrDefault<WfCancelAssignInfo>(m => m.KeyValue.EqualsIgnoreCase(keyValue));
                         if (wfInfo != null)
                         {
                             // The bill is found by comparing its first property, as a string, with
@@ -235,7 +234,7 @@ namespace Kingdee.BOS.App.Core
             BillStatusField field = (BillStatusField) base.BusinessInfo.GetField(statusFieldKey);
             if (field != null)
             {
-                DynamicObject dynamicObject = dataEntity;
+                DynamicObject statusRow = dataEntity;
                 if (field.Entity is SubHeadEntity)
                 {
                     DynamicObjectCollection entityEntries = (DynamicObjectCollection) field.Entity.DynamicProperty.GetValue(dataEntity);
@@ -243,13 +242,13 @@ namespace Kingdee.BOS.App.Core
                     {
                         return;
                     }
-                    dynamicObject = entityEntries[0];
+                    statusRow = entityEntries[0];
                 }
                 // The status item is looked up before the value is set, so its operator and date
                 // keys can be applied. When no item matches, the status is still written and
                 // SetOperationInfo does nothing.
                 StatusItem item = field.StatusItems.Where<StatusItem>(m => m.StatusValue == this.ConvertItem.ConvertStatusValue).FirstOrDefault<StatusItem>();
-                field.DynamicProperty.SetValue(dynamicObject, this.ConvertItem.ConvertStatusValue);
+                field.DynamicProperty.SetValue(statusRow, this.ConvertItem.ConvertStatusValue);
                 this.SetOperationInfo(dataEntity, item);
             }
         }
@@ -261,50 +260,50 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         private void SetOperationInfo(DynamicObject dataEntity, StatusItem item)
         {
-            DynamicObject dynamicObject = dataEntity;
+            DynamicObject targetRow = dataEntity;
             if (item != null)
             {
                 Field field = base.BusinessInfo.GetField(item.OperationerKey);
                 if (field is UserField)
                 {
-                    UserField field2 = (UserField) field;
-                    if (field2.Entity is SubHeadEntity)
+                    UserField userField = (UserField) field;
+                    if (userField.Entity is SubHeadEntity)
                     {
-                        DynamicObjectCollection entityEntries = (DynamicObjectCollection) field2.Entity.DynamicProperty.GetValue(dataEntity);
-                        dynamicObject = entityEntries[0];
+                        DynamicObjectCollection entityEntries = (DynamicObjectCollection) userField.Entity.DynamicProperty.GetValue(dataEntity);
+                        targetRow = entityEntries[0];
                     }
                     if (!item.IsClearOperationKey)
                     {
-                        this.LoadCurrentOperater(field2);
+                        this.LoadCurrentOperater(userField);
                         // Both the user object and its reference id are written, so the two stay
                         // consistent.
-                        field2.DynamicProperty.SetValue(dynamicObject, this._operater);
-                        field2.RefIDDynamicProperty.SetValue(dynamicObject, base.Context.UserId);
+                        userField.DynamicProperty.SetValue(targetRow, this._operater);
+                        userField.RefIDDynamicProperty.SetValue(targetRow, base.Context.UserId);
                     }
                     else
                     {
-                        field2.DynamicProperty.ResetValue(dynamicObject);
-                        field2.RefIDDynamicProperty.ResetValue(dynamicObject);
+                        userField.DynamicProperty.ResetValue(targetRow);
+                        userField.RefIDDynamicProperty.ResetValue(targetRow);
                     }
                 }
-                Field field3 = base.BusinessInfo.GetField(item.OperationDateKey);
-                if (field3 != null)
+                Field dateField = base.BusinessInfo.GetField(item.OperationDateKey);
+                if (dateField != null)
                 {
-                    if (field3.Entity is SubHeadEntity)
+                    if (dateField.Entity is SubHeadEntity)
                     {
-                        DynamicObjectCollection objects2 = (DynamicObjectCollection) field3.Entity.DynamicProperty.GetValue(dataEntity);
-                        dynamicObject = objects2[0];
+                        DynamicObjectCollection dateEntries = (DynamicObjectCollection) dateField.Entity.DynamicProperty.GetValue(dataEntity);
+                        targetRow = dateEntries[0];
                     }
                     if (!item.IsClearOperationKey)
                     {
                         // Server time is used, so the stamp does not depend on the client clock.
                         ITimeService service = ServiceHelper.GetService<ITimeService>();
                         DateTime systemDateTime = service.GetSystemDateTime(base.Context);
-                        field3.DynamicProperty.SetValue(dynamicObject, systemDateTime);
+                        dateField.DynamicProperty.SetValue(targetRow, systemDateTime);
                     }
                     else
                     {
-                        field3.DynamicProperty.ResetValue(dynamicObject);
+                        dateField.DynamicProperty.ResetValue(targetRow);
                     }
                 }
             }
@@ -319,20 +318,20 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         private static void AddNewCtrlSetting(JArray ar, JArray newArrary)
         {
-            bool flag = false;
-            string strA = ar[0].Value<string>();
+            bool exists = false;
+            string controlKey = ar[0].Value<string>();
             string uiType = (ar.Count > 2) ? ar[2].Value<string>() : "wpf";
-            foreach (JArray array3 in newArrary)
+            foreach (JArray setting in newArrary)
             {
-                string str3 = (array3.Count > 2) ? array3[2].Value<string>() : "wpf";
-                string str4 = array3[0].Value<string>();
-                flag = (str4 == strA) && (str3 == uiType);
-                if (flag)
+                string settingUiType = (setting.Count > 2) ? setting[2].Value<string>() : "wpf";
+                string settingKey = setting[0].Value<string>();
+                exists = (settingKey == controlKey) && (settingUiType == uiType);
+                if (exists)
                 {
                     break;
                 }
             }
-            if (!flag)
+            if (!exists)
             {
                 newArrary.Add(ar);
             }
@@ -352,85 +351,84 @@ namespace Kingdee.BOS.App.Core
             }
             try
             {
-                JArray array = null;
+                JArray savedSettings = null;
                 try
                 {
-                    array = JArray.Parse(loadsetting);
+                    savedSettings = JArray.Parse(loadsetting);
                 }
                 catch (Exception exception)
                 {
                     Logger.Error("BOS", $"UserFormParameterUtil.ConvertClientSetting is Error. At oldsarry transformer, loadsetting: {loadsetting}, sContent: {sContent}", exception);
                 }
-                JArray l = null;
+                JArray incomingSettings = null;
                 try
                 {
-                    l = JArray.Parse(sContent);
-                    if ((l.Count > 0) && (l[0] is JObject))
+                    incomingSettings = JArray.Parse(sContent);
+                    if ((incomingSettings.Count > 0) && (incomingSettings[0] is JObject))
                     {
                         return sContent;
                     }
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Logger.Error("BOS", $"UserFormParameterUtil.ConvertClientSetting is Error. At oldsarry transformer, loadsetting: {loadsetting}, sContent: {sContent}", exception2);
+                    Logger.Error("BOS", $"UserFormParameterUtil.ConvertClientSetting is Error. At oldsarry transformer, loadsetting: {loadsetting}, sContent: {sContent}", exception);
                 }
-                if ((array == null) || (l == null))
+                if ((savedSettings == null) || (incomingSettings == null))
                 {
                     return string.Empty;
                 }
                 JArray newArrary = new JArray();
-                List<string> source = new List<string>();
-                List<string> list3 = new List<string>();
-                foreach (JArray array3 in l)
+                List<string> flaggedKeys = new List<string>();
+                List<string> seenKeys = new List<string>();
+                foreach (JArray setting in incomingSettings)
                 {
-                    Func<JToken, bool> predicate = null;
-                    string controlKey = array3[0].Value<string>();
-                    string uiType = (array3.Count > 2) ? array3[2].Value<string>() : "";
+                    string controlKey = setting[0].Value<string>();
+                    string uiType = (setting.Count > 2) ? setting[2].Value<string>() : "";
                     // A legacy UI type of "1" or "0" is really the flag. It is moved to index 3,
                     // and the UI type is then filled from the client type. For example,
                     // ["k","v","1"] becomes ["k","v","wpf","1"] on a desktop client.
                     if ((uiType == "1") || (uiType == "0"))
                     {
-                        if (array3.Count == 3)
+                        if (setting.Count == 3)
                         {
-                            array3.Add(array3[2]);
+                            setting.Add(setting[2]);
                         }
                         else
                         {
-                            array3[3] = array3[2];
+                            setting[3] = setting[2];
                         }
                         uiType = "";
                     }
                     if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(uiType))
                     {
                         uiType = (ctx.ClientType == ClientType.Mobile) ? "Html5" : "wpf";
-                        if (array3.Count == 2)
+                        if (setting.Count == 2)
                         {
-                            array3.Add(uiType);
+                            setting.Add(uiType);
                         }
                         else
                         {
-                            array3[2] = uiType;
+                            setting[2] = uiType;
                         }
                     }
                     // Read again because the branch above may have rewritten index 2. A missing
                     // flag counts as "1".
-                    uiType = (array3.Count > 2) ? array3[2].Value<string>() : "wpf";
-                    bool flag = (array3.Count > 3) ? (array3[3].Value<string>() == "1") : true;
+                    uiType = (setting.Count > 2) ? setting[2].Value<string>() : "wpf";
+                    bool isFlagged = (setting.Count > 3) ? (setting[3].Value<string>() == "1") : true;
                     // Records every control key seen in sContent, ignoring case. The second pass
                     // over the saved settings uses this list.
-                    if (list3.Count<string>(x => x.EqualsIgnoreCase(controlKey)) == 0)
+                    if (seenKeys.Count<string>(x => x.EqualsIgnoreCase(controlKey)) == 0)
                     {
-                        list3.Add(controlKey);
+                        seenKeys.Add(controlKey);
                     }
                     // Only the first flagged entry for a key is kept, and any later flagged
                     // duplicates are dropped. This list is case-sensitive, unlike the list above.
-                    if (flag && !source.Contains(controlKey))
+                    if (isFlagged && !flaggedKeys.Contains(controlKey))
                     {
-                        source.Add(controlKey);
-                        AddNewCtrlSetting(array3, newArrary);
+                        flaggedKeys.Add(controlKey);
+                        AddNewCtrlSetting(setting, newArrary);
                     }
-                    else if (flag && source.Contains(controlKey))
+                    else if (isFlagged && flaggedKeys.Contains(controlKey))
                     {
                         continue;
                     }
@@ -438,27 +436,22 @@ namespace Kingdee.BOS.App.Core
                     {
                         // For an unflagged entry whose key also appears in the saved settings, the
                         // entry is kept, together with the saved entries for other UI types.
-                        JArray array5 = array;
-                        if (predicate == null)
+                        List<JToken> savedMatches = savedSettings.Where<JToken>(x => (x as JArray)[0].Value<string>().EqualsIgnoreCase(controlKey)).ToList<JToken>();
+                        if ((savedMatches != null) && (savedMatches.Count > 0))
                         {
-                            predicate = x => (x as JArray)[0].Value<string>().EqualsIgnoreCase(controlKey);
-                        }
-                        List<JToken> list = array5.Where<JToken>(predicate).ToList<JToken>();
-                        if ((list != null) && (list.Count > 0))
-                        {
-                            AddNewCtrlSetting(array3, newArrary);
-                            foreach (JArray array6 in list)
+                            AddNewCtrlSetting(setting, newArrary);
+                            foreach (JArray savedSetting in savedMatches)
                             {
-                                string strA = (array6.Count > 2) ? array6[2].Value<string>() : "wpf";
-                                if (strA != uiType)
+                                string savedUiType = (savedSetting.Count > 2) ? savedSetting[2].Value<string>() : "wpf";
+                                if (savedUiType != uiType)
                                 {
-                                    AddNewCtrlSetting(array6, newArrary);
+                                    AddNewCtrlSetting(savedSetting, newArrary);
                                 }
                             }
                         }
-                        else if (!flag)
+                        else if (!isFlagged)
                         {
-                            AddNewCtrlSetting(array3, newArrary);
+                            AddNewCtrlSetting(setting, newArrary);
                         }
                     }
                 }
@@ -466,32 +459,32 @@ namespace Kingdee.BOS.App.Core
                 // restored only if it belongs to a different UI type than the current client. On a
                 // "wpf" client, an unflagged entry for another UI type is also restored, and its
                 // key is then removed from the list.
-                foreach (JArray array7 in array)
+                foreach (JArray savedSetting in savedSettings)
                 {
-                    string str4 = array7[0].Value<string>();
-                    string str5 = (array7.Count > 2) ? array7[2].Value<string>() : "wpf";
-                    string str6 = (ctx.ClientType == ClientType.Mobile) ? "Html5" : "wpf";
-                    bool flag2 = (array7.Count > 3) ? (array7[3].Value<string>() == "1") : true;
-                    bool flag3 = list3.Count<string>(x => x.EqualsIgnoreCase(str4)) == 0;
-                    if (flag3 && (str5 != str6))
+                    string savedKey = savedSetting[0].Value<string>();
+                    string savedUiType = (savedSetting.Count > 2) ? savedSetting[2].Value<string>() : "wpf";
+                    string clientUiType = (ctx.ClientType == ClientType.Mobile) ? "Html5" : "wpf";
+                    bool isSavedFlagged = (savedSetting.Count > 3) ? (savedSetting[3].Value<string>() == "1") : true;
+                    bool isKeyUnseen = seenKeys.Count<string>(x => x.EqualsIgnoreCase(savedKey)) == 0;
+                    if (isKeyUnseen && (savedUiType != clientUiType))
                     {
-                        newArrary.Add(array7);
+                        newArrary.Add(savedSetting);
                     }
-                    else if ((!flag3 && (str6 == "wpf")) && ((str5 != str6) && source.Contains(str4)))
+                    else if ((!isKeyUnseen && (clientUiType == "wpf")) && ((savedUiType != clientUiType) && flaggedKeys.Contains(savedKey)))
                     {
-                        if (flag2)
+                        if (isSavedFlagged)
                         {
                             continue;
                         }
-                        AddNewCtrlSetting(array7, newArrary);
-                        source.Remove(str4);
+                        AddNewCtrlSetting(savedSetting, newArrary);
+                        flaggedKeys.Remove(savedKey);
                     }
                 }
                 return KDObjectConverter.SerializeObject(newArrary);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Logger.Error("BOS", "UserFormParameterUtil.ConvertClientSetting is Error", exception3);
+                Logger.Error("BOS", "UserFormParameterUtil.ConvertClientSetting is Error", exception);
             }
             return sContent;
         }
