@@ -66,7 +66,7 @@ namespace Kingdee.BOS.App.Core
 				metaVersion = metaVersionAsyncCache.GetMetaVersion(base.Context, formId, modelTypeId);
 				if (ObjectUtils.IsNullOrEmpty(metaVersion))
 				{
-					string text = "T_META_OBJECTTYPE";
+					string tableName = "T_META_OBJECTTYPE";
 					if (modelTypeId != 0)
 					{
 						DomainModelReader domainModelReader = new DomainModelReader(base.Context);
@@ -74,18 +74,18 @@ namespace Kingdee.BOS.App.Core
 						// A negative model type id is treated by its absolute value when looking
 						// up the domain model. The signed value is still used as the version-cache
 						// key, so -5 and 5 share a domain model but keep separate cache entries.
-						int num = (modelTypeId < 0) ? (-modelTypeId) : modelTypeId;
-						domainModel = domainModelReader.GetDomainModel(num);
+						int domainModelTypeId = (modelTypeId < 0) ? (-modelTypeId) : modelTypeId;
+						domainModel = domainModelReader.GetDomainModel(domainModelTypeId);
 						MetadtaServicePlugInProxy metadtaServicePlugInProxy = new MetadtaServicePlugInProxy(base.Context, domainModel);
 						GetTableNameArgs getTableNameArgs = metadtaServicePlugInProxy.FireOnGetTableName();
 						// A plug-in may redirect the version lookup to another table. A null table
 						// name keeps T_META_OBJECTTYPE.
 						if (getTableNameArgs.TableName != null)
 						{
-							text = getTableNameArgs.TableName;
+							tableName = getTableNameArgs.TableName;
 						}
 					}
-					IDataReader formTypeVersion = FormDBUtils.GetFormTypeVersion(formId, base.Context, text);
+					IDataReader formTypeVersion = FormDBUtils.GetFormTypeVersion(formId, base.Context, tableName);
 					try
 					{
 						if (formTypeVersion.Read())
@@ -157,11 +157,11 @@ namespace Kingdee.BOS.App.Core
 		public List<DynamicObject> GetEnumObjectList()
 		{
 			List<DynamicObject> list = new List<DynamicObject>();
-			string text = "Select t1.*,t2.FName From T_META_FORMENUM t1 ";
+			string sql = "Select t1.*,t2.FName From T_META_FORMENUM t1 ";
 			// LCID is an integer, so concatenating it into the SQL text adds no quoted input.
-			text = text + " Left join T_META_FORMENUM_L t2 on t1.FID = t2.FID and t2.FLocaleID = " + base.Context.UserLocale.LCID;
+			sql = sql + " Left join T_META_FORMENUM_L t2 on t1.FID = t2.FID and t2.FLocaleID = " + base.Context.UserLocale.LCID;
 			List<SqlParam> sqlParams = new List<SqlParam>();
-			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, text, sqlParams);
+			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, sqlParams);
 			try
 			{
 				while (dataReader.Read())
@@ -186,10 +186,10 @@ namespace Kingdee.BOS.App.Core
 		public List<EnumObjectHIS> GetRecycleEnumObjectList()
 		{
 			List<EnumObjectHIS> list = new List<EnumObjectHIS>();
-			string text = "SELECT t1.*,t2.FName,t3.FName DeleteUserName FROM T_META_FORMENUMHIS t1 ";
-			text = text + " LEFT JOIN T_META_FORMENUMHIS_L t2 ON t1.FID = t2.FID AND t2.FLocaleID = " + base.Context.UserLocale.LCID;
-			text += " LEFT JOIN T_SEC_USER t3 ON t1.FDeleteUser = t3.FUserId";
-			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, text);
+			string sql = "SELECT t1.*,t2.FName,t3.FName DeleteUserName FROM T_META_FORMENUMHIS t1 ";
+			sql = sql + " LEFT JOIN T_META_FORMENUMHIS_L t2 ON t1.FID = t2.FID AND t2.FLocaleID = " + base.Context.UserLocale.LCID;
+			sql += " LEFT JOIN T_SEC_USER t3 ON t1.FDeleteUser = t3.FUserId";
+			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql);
 			try
 			{
 				while (dataReader.Read())
@@ -305,19 +305,19 @@ namespace Kingdee.BOS.App.Core
 		{
 			List<ConsoleDetailFunc> list = new List<ConsoleDetailFunc>();
 			List<SqlParam> sqlParams = new List<SqlParam>();
-			string text = string.Format(" Select t1.*,t2.FName From {0} t1 left join {1} t2 on t1.FDETAILFUNCID=t2.FDETAILFUNCID AND FLocaleId=@FLocaleId", "T_META_CONSOLEDETAIL", "T_META_CONSOLEDETAIL_L");
+			string sql = string.Format(" Select t1.*,t2.FName From {0} t1 left join {1} t2 on t1.FDETAILFUNCID=t2.FDETAILFUNCID AND FLocaleId=@FLocaleId", "T_META_CONSOLEDETAIL", "T_META_CONSOLEDETAIL_L");
 			sqlParams.Add(new SqlParam("@FLocaleId", DbType.Int32, base.Context.UserLocale.LCID));
 			if (!StringUtils.IsEmpty(strSubFuncID))
 			{
 				sqlParams.Add(new SqlParam("@FSubFuncID", DbType.AnsiString, strSubFuncID));
 				// The format argument is unused; the value is passed only through @FSubFuncID.
-				text += string.Format(" where t1.FSubFuncID=@FSubFuncID Order By fseq", strSubFuncID);
+				sql += string.Format(" where t1.FSubFuncID=@FSubFuncID Order By fseq", strSubFuncID);
 			}
 			else
 			{
-				text += " Order By FSubFuncID,fseq ";
+				sql += " Order By FSubFuncID,fseq ";
 			}
-			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, text, sqlParams);
+			IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, sqlParams);
 			try
 			{
 				while (dataReader.Read())
@@ -376,33 +376,33 @@ namespace Kingdee.BOS.App.Core
 		{
 			List<ConsoleSubFunc> list = new List<ConsoleSubFunc>();
 			List<SqlParam> sqlParams = new List<SqlParam>();
-			string text = " Select *\r\n                    From T_META_CONSOLESUBFUNC";
+			string sql = " Select *\r\n                    From T_META_CONSOLESUBFUNC";
 			// Users other than the administrator do not see the three organization sub-functions.
 			if (base.Context.UserId != FormConst.AdministratorID)
 			{
-				text += string.Format(" where FSubFuncID not in ('{0}','{1}','{2}') ", FormConst.SubFunc_Organization, FormConst.SubFunc_OrgRelation, FormConst.SubFunc_OrgFastOpen);
+				sql += string.Format(" where FSubFuncID not in ('{0}','{1}','{2}') ", FormConst.SubFunc_Organization, FormConst.SubFunc_OrgRelation, FormConst.SubFunc_OrgFastOpen);
 			}
-			text += " Order By FSeq ";
+			sql += " Order By FSeq ";
 			// All localized names are loaded in one query and grouped by sub-function id.
 			// Sub-functions with no name row are left out of the result.
 			DataTable dataTable = GetSubFuncLang().Tables[0];
-			Dictionary<string, List<DataRow>> dictionary = new Dictionary<string, List<DataRow>>();
+			Dictionary<string, List<DataRow>> langRowsBySubFunc = new Dictionary<string, List<DataRow>>();
 			foreach (DataRow dataRow in dataTable.Rows)
 			{
-				string text2 = ObjectUtils.Object2String(dataRow["FSubFuncID"]);
-				if (dictionary.ContainsKey(text2))
+				string subFuncId = ObjectUtils.Object2String(dataRow["FSubFuncID"]);
+				if (langRowsBySubFunc.ContainsKey(subFuncId))
 				{
-					dictionary[text2].Add(dataRow);
+					langRowsBySubFunc[subFuncId].Add(dataRow);
 				}
 				else
 				{
-					dictionary.Add(text2, new List<DataRow>
+					langRowsBySubFunc.Add(subFuncId, new List<DataRow>
 					{
 						dataRow
 					});
 				}
 			}
-			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, text, sqlParams))
+			using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, sql, sqlParams))
 			{
 				try
 				{
@@ -413,14 +413,14 @@ namespace Kingdee.BOS.App.Core
 						consoleSubFunc.SubSystemID = DBReaderUtils.GetString(dataReader, "FSubSystemID");
 						consoleSubFunc.Number = DBReaderUtils.GetString(dataReader, "FNumber");
 						consoleSubFunc.Seq = DBReaderUtils.GetInt(dataReader, "FSeq");
-						if (dictionary.ContainsKey(consoleSubFunc.SubFuncID))
+						if (langRowsBySubFunc.ContainsKey(consoleSubFunc.SubFuncID))
 						{
-							List<DataRow> list2 = dictionary[consoleSubFunc.SubFuncID];
+							List<DataRow> langRows = langRowsBySubFunc[consoleSubFunc.SubFuncID];
 							consoleSubFunc.Name = new LocaleValue();
-							foreach (DataRow dataRow2 in list2)
+							foreach (DataRow langRow in langRows)
 							{
-								int num = Convert.ToInt32(dataRow2["FLocaleId"]);
-								consoleSubFunc.Name[num] = Convert.ToString(dataRow2["FName"]);
+								int localeId = Convert.ToInt32(langRow["FLocaleId"]);
+								consoleSubFunc.Name[localeId] = Convert.ToString(langRow["FName"]);
 							}
 							list.Add(consoleSubFunc);
 						}
@@ -466,8 +466,8 @@ namespace Kingdee.BOS.App.Core
 			((AbstractElement)form).ElementType = modelTypeID;
 			businessInfo.Add(form);
 			// Element type 34 is used for the bill header entity.
-			ElementType elementType2 = domainModel.GetElementType(34);
-			Kingdee.BOS.Core.Metadata.EntityElement.Entity entity = (Kingdee.BOS.Core.Metadata.EntityElement.Entity)elementType2.CreateElement("FBillHead");
+			ElementType entityType = domainModel.GetElementType(34);
+			Kingdee.BOS.Core.Metadata.EntityElement.Entity entity = (Kingdee.BOS.Core.Metadata.EntityElement.Entity)entityType.CreateElement("FBillHead");
 			// Model types 100 and 400 get a physical table name. A sequence number is taken and
 			// incremented until no existing table matches. The name is prefixed with the ISV dev
 			// code for ISVs other than Kingdee; for example, dev code ABC and sequence 7 give
@@ -475,37 +475,37 @@ namespace Kingdee.BOS.App.Core
 			if (elementType.Id == 100 || elementType.Id == 400)
 			{
 				SequenceReader sequenceReader = new SequenceReader(base.Context);
-				int num = sequenceReader.GetSequence("t_BOS_CustTable", 1).First<int>();
-				string text = "";
+				int seq = sequenceReader.GetSequence("t_BOS_CustTable", 1).First<int>();
+				string devCodePrefix = "";
 				if (isv != null && !"Kingdee".Equals(isv.Id))
 				{
-					text = string.Format("{0}_", isv.DevCode);
+					devCodePrefix = string.Format("{0}_", isv.DevCode);
 				}
-				string text2 = string.Empty;
-				string empty = string.Empty;
-				bool flag = true;
-				while (flag)
+				string tableName = string.Empty;
+				string entryName = string.Empty;
+				bool tableExists = true;
+				while (tableExists)
 				{
-					text2 = string.Format("{0}t_Cust{1}", text, num);
-					empty = string.Format("{0}Cust{1}", text, num);
-					flag = DBUtils.IsExistTable(base.Context, text2);
-					num++;
+					tableName = string.Format("{0}t_Cust{1}", devCodePrefix, seq);
+					entryName = string.Format("{0}Cust{1}", devCodePrefix, seq);
+					tableExists = DBUtils.IsExistTable(base.Context, tableName);
+					seq++;
 				}
-				entity.TableName = text2;
-				entity.EntryName = empty;
+				entity.TableName = tableName;
+				entity.EntryName = entryName;
 			}
 			else
 			{
 				// Other model types get no table name, only a random entry name starting with K.
 				entity.EntryName = "K" + MetadataXmlReader.GuidTo16String();
 			}
-			PropertyUtil.SetBusinessDefaultValue(entity, elementType2, base.Context.UserLocale.LCID);
+			PropertyUtil.SetBusinessDefaultValue(entity, entityType, base.Context.UserLocale.LCID);
 			businessInfo.Add(entity);
 			ElementProperty elementProperty = elementType.GetProperty("LayoutKey");
 			// When the element type defines no LayoutKey property, the layout key falls back to
 			// _Default.
-			string text3 = (elementProperty == null) ? "_Default" : elementProperty.DefaultValue;
-			LayoutInfo layoutInfo = new LayoutInfo(text3);
+			string layoutKey = (elementProperty == null) ? "_Default" : elementProperty.DefaultValue;
+			LayoutInfo layoutInfo = new LayoutInfo(layoutKey);
 			layoutInfo.IsRuntime = false;
 			Appearance appearance = elementType.CreateAppearance("_Bill");
 			PropertyUtil.SetAppearenceDefaultValue(appearance, elementType, base.Context.UserLocale.LCID);
@@ -523,10 +523,10 @@ namespace Kingdee.BOS.App.Core
 				}
 			}
 			formMetadata.AddLayoutInfo(layoutInfo);
-			Appearance appearance2 = elementType2.CreateAppearance("FBillHead");
-			PropertyUtil.SetAppearenceDefaultValue(appearance2, elementType2, base.Context.UserLocale.LCID);
-			((EntityAppearance)appearance2).Entity = (Kingdee.BOS.Core.Metadata.EntityElement.Entity)businessInfo.GetElement("FBillHead");
-			layoutInfo.Add(appearance2);
+			Appearance entityAppearance = entityType.CreateAppearance("FBillHead");
+			PropertyUtil.SetAppearenceDefaultValue(entityAppearance, entityType, base.Context.UserLocale.LCID);
+			((EntityAppearance)entityAppearance).Entity = (Kingdee.BOS.Core.Metadata.EntityElement.Entity)businessInfo.GetElement("FBillHead");
+			layoutInfo.Add(entityAppearance);
 			return formMetadata;
 		}
 
@@ -537,15 +537,14 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		public static string GuidTo16String()
 		{
-			long num = 1L;
+			long product = 1L;
 			Guid guid = Guid.NewGuid();
-			byte[] array = guid.ToByteArray();
-			for (int i = 0; i < array.Length; i++)
+			byte[] bytes = guid.ToByteArray();
+			for (int i = 0; i < bytes.Length; i++)
 			{
-				byte b = array[i];
-				num *= (long)(b + 1);
+				product *= (long)(bytes[i] + 1);
 			}
-			return string.Format("{0:x}", num - DateTime.Now.Ticks);
+			return string.Format("{0:x}", product - DateTime.Now.Ticks);
 		}
 
 		/// <summary>
@@ -555,13 +554,13 @@ namespace Kingdee.BOS.App.Core
 		/// </summary>
 		internal BarDataManager GetMenuTemplates(int elementTypeID)
 		{
-			string text = string.Empty;
+			string xml = string.Empty;
 			IDataReader barItemTemplates = BarUtils.GetBarItemTemplates(elementTypeID, base.Context);
 			try
 			{
 				if (barItemTemplates.Read())
 				{
-					text = DBReaderUtils.GetString(barItemTemplates, "FXml");
+					xml = DBReaderUtils.GetString(barItemTemplates, "FXml");
 				}
 				else
 				{
@@ -576,7 +575,7 @@ namespace Kingdee.BOS.App.Core
 			DomainModelReader domainModelReader = new DomainModelReader(base.Context);
 			DomainModel domainModel = domainModelReader.GetDomainModel(elementTypeID);
 			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(new DomainModleDcxmlBinder(domainModel));
-			BarDataManager barDataManager = (BarDataManager)dcxmlSerializer.DeserializeFromString(text, null);
+			BarDataManager barDataManager = (BarDataManager)dcxmlSerializer.DeserializeFromString(xml, null);
 			IDataReader barItemTemplatesLang = BarUtils.GetBarItemTemplatesLang(elementTypeID, base.Context);
 			IDataReader dataReader = barItemTemplatesLang;
 			BarDataManager result;
@@ -585,10 +584,10 @@ namespace Kingdee.BOS.App.Core
 				while (dataReader.Read())
 				{
 					int localeId = DBReaderUtils.GetInt(dataReader, "FLocaleId");
-					text = DBReaderUtils.GetString(dataReader, "FXml");
-					if (!StringUtils.IsEmpty(text))
+					xml = DBReaderUtils.GetString(dataReader, "FXml");
+					if (!StringUtils.IsEmpty(xml))
 					{
-						Resource.ResourceData resourceData = (Resource.ResourceData)dcxmlSerializer.DeserializeFromString(text, null);
+						Resource.ResourceData resourceData = (Resource.ResourceData)dcxmlSerializer.DeserializeFromString(xml, null);
 						Convert.ToString(dataReader["FMenuID"]);
 						MetadataXmlReader.LoadBarResource(barDataManager, resourceData, domainModel, localeId);
 					}
