@@ -79,7 +79,7 @@ namespace Kingdee.BOS.App.Core
         if (primaryKey == null)
           return;
         if (primaryKey.PropertyType == typeof (int))
-          this.SetPrimaryKey<int>(e.DataEntities, primaryKey, SequenceReader.GetSequenceName(e.DataEntityType), (Func<string, int, IEnumerable<int>>) ((key, count) =>
+          this.SetPrimaryKey<int>(e.DataEntities, primaryKey, SequenceReader.GetSequenceName(e.DataEntityType), (key, count) =>
           {
             IEnumerable<int> sequence = this.GetSequence(key, count);
             // A first value of exactly 100001 means the sequence was just created from the floor,
@@ -116,13 +116,13 @@ namespace Kingdee.BOS.App.Core
               sequence = this.GetSequence(key, count);
             }
             return sequence;
-          }), (Func<int, bool>) (value => value == 0));
+          }, value => value == 0);
         else if (primaryKey.PropertyType == typeof (long))
         {
           IEnumerable<object> dataEntities = e.DataEntities;
           ISimpleProperty pkProperty = primaryKey;
           string sequenceName = SequenceReader.GetSequenceName(e.DataEntityType);
-          Func<string, int, IEnumerable<long>> pkCreate = (Func<string, int, IEnumerable<long>>) ((key, count) =>
+          Func<string, int, IEnumerable<long>> pkCreate = (key, count) =>
           {
             IEnumerable<long> sequence = this.GetSequence<long>(key, count);
             // This is the same recovery as the int32 branch, for int64 keys.
@@ -151,8 +151,8 @@ namespace Kingdee.BOS.App.Core
               sequence = this.GetSequence<long>(key, count);
             }
             return sequence;
-          });
-          Func<long, bool> defaultValueFunc = (Func<long, bool>) (value => value == 0L);
+          };
+          Func<long, bool> defaultValueFunc = value => value == 0L;
           this.SetPrimaryKey<long>(dataEntities, pkProperty, sequenceName, pkCreate, defaultValueFunc);
         }
         else if (primaryKey.PropertyType == typeof (string))
@@ -162,8 +162,8 @@ namespace Kingdee.BOS.App.Core
           string sequenceName = SequenceReader.GetSequenceName(e.DataEntityType);
           // String and Guid keys are never checked against existing rows, since their values do
           // not come from a counter.
-          Func<string, int, IEnumerable<string>> pkCreate = (Func<string, int, IEnumerable<string>>) ((key, count) => this.GetSequence<string>(key, count));
-          Func<string, bool> defaultValueFunc = (Func<string, bool>) (value => string.IsNullOrEmpty(value));
+          Func<string, int, IEnumerable<string>> pkCreate = (key, count) => this.GetSequence<string>(key, count);
+          Func<string, bool> defaultValueFunc = value => string.IsNullOrEmpty(value);
           this.SetPrimaryKey<string>(dataEntities, pkProperty, sequenceName, pkCreate, defaultValueFunc);
         }
         else if (primaryKey.PropertyType == typeof (Guid))
@@ -171,8 +171,8 @@ namespace Kingdee.BOS.App.Core
           IEnumerable<object> dataEntities = e.DataEntities;
           ISimpleProperty pkProperty = primaryKey;
           string sequenceName = SequenceReader.GetSequenceName(e.DataEntityType);
-          Func<string, int, IEnumerable<Guid>> pkCreate = (Func<string, int, IEnumerable<Guid>>) ((key, count) => this.GetSequence<Guid>(key, count));
-          Func<Guid, bool> defaultValueFunc = (Func<Guid, bool>) (value => value == Guid.Empty);
+          Func<string, int, IEnumerable<Guid>> pkCreate = (key, count) => this.GetSequence<Guid>(key, count);
+          Func<Guid, bool> defaultValueFunc = value => value == Guid.Empty;
           this.SetPrimaryKey<Guid>(dataEntities, pkProperty, sequenceName, pkCreate, defaultValueFunc);
         }
         else
@@ -217,11 +217,11 @@ namespace Kingdee.BOS.App.Core
           this.AutoCreateOracleSequence(this.GetOracleSequenceNameByKey(sequenceName), sequenceName, isInt32);
           break;
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
       // The method recurses into complex-property types, so nested entities get their sequences
       // created too.
-      foreach (IComplexProperty complexProperty in (IEnumerable<IComplexProperty>) OrmUtils.GetComplexProperties(entityType.Properties, true))
+      foreach (IComplexProperty complexProperty in OrmUtils.GetComplexProperties(entityType.Properties, true))
         this.AutoCreateSequenceTable(complexProperty.ComplexPropertyType);
     }
 
@@ -232,14 +232,14 @@ namespace Kingdee.BOS.App.Core
     /// </summary>
     private void SetPrimaryKey<T>(IEnumerable<object> dataEntities, ISimpleProperty pkProperty, string key, Func<string, int, IEnumerable<T>> pkCreate, Func<T, bool> defaultValueFunc)
     {
-      T obj1;
+      T pkValue;
       ForWriteList<object> forWriteList = new ForWriteList<object>();
       foreach (object dataEntity in dataEntities)
       {
         if (dataEntity != null)
         {
-          obj1 = (T) pkProperty.GetValue(dataEntity);
-          if ((object) obj1 == null || defaultValueFunc(obj1))
+          pkValue = (T) pkProperty.GetValue(dataEntity);
+          if ((object) pkValue == null || defaultValueFunc(pkValue))
             forWriteList.Add(dataEntity);
         }
       }
@@ -247,11 +247,11 @@ namespace Kingdee.BOS.App.Core
       if (forWriteList.Count <= 0)
         return;
       IEnumerator<T> enumerator = pkCreate(key, forWriteList.Count).GetEnumerator();
-      foreach (object obj2 in forWriteList)
+      foreach (object dataEntity in forWriteList)
       {
         // This relies on pkCreate returning at least as many values as were requested.
         enumerator.MoveNext();
-        pkProperty.SetValue(obj2, (object) enumerator.Current);
+        pkProperty.SetValue(dataEntity, enumerator.Current);
       }
     }
 
@@ -345,19 +345,19 @@ namespace Kingdee.BOS.App.Core
       switch (this.Context.DatabaseType)
       {
         case DatabaseType.MySql:
-          return this.GetMySQLSequence<long>(key, count, true, (Func<object, long>) (id => Convert.ToInt64(id)));
+          return this.GetMySQLSequence<long>(key, count, true, id => Convert.ToInt64(id));
         case DatabaseType.Oracle:
         case DatabaseType.OracleServiceName:
         case DatabaseType.OracleDBName:
           // Here Oracle passes isInt32 as false, which only affects the flag handed to sequence
           // creation on retry.
-          return this.GetOracleSequence<long>(key, count, false, (Func<Decimal, long>) (id => Convert.ToInt64(id)));
+          return this.GetOracleSequence<long>(key, count, false, id => Convert.ToInt64(id));
         case DatabaseType.PostgreSQL:
-          return (IEnumerable<long>) this.GetPostgreSQLSequenceInt64(key, count, false);
+          return this.GetPostgreSQLSequenceInt64(key, count, false);
         case DatabaseType.SqlServer:
-          return this.GetSqlServerSequence<long>(key, count, true, (Func<object, long>) (id => Convert.ToInt64(id)));
+          return this.GetSqlServerSequence<long>(key, count, true, id => Convert.ToInt64(id));
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
     }
 
@@ -366,17 +366,17 @@ namespace Kingdee.BOS.App.Core
       switch (this.Context.DatabaseType)
       {
         case DatabaseType.MySql:
-          return this.GetMySQLSequence<int>(key, count, true, (Func<object, int>) (id => Convert.ToInt32(id)));
+          return this.GetMySQLSequence<int>(key, count, true, id => Convert.ToInt32(id));
         case DatabaseType.Oracle:
         case DatabaseType.OracleServiceName:
         case DatabaseType.OracleDBName:
-          return this.GetOracleSequence<int>(key, count, true, (Func<Decimal, int>) (id => Convert.ToInt32(id)));
+          return this.GetOracleSequence<int>(key, count, true, id => Convert.ToInt32(id));
         case DatabaseType.PostgreSQL:
-          return (IEnumerable<int>) this.GetPostgreSQLSequenceInt32(key, count, true);
+          return this.GetPostgreSQLSequenceInt32(key, count, true);
         case DatabaseType.SqlServer:
-          return this.GetSqlServerSequence<int>(key, count, true, (Func<object, int>) (id => Convert.ToInt32(id)));
+          return this.GetSqlServerSequence<int>(key, count, true, id => Convert.ToInt32(id));
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
     }
 
@@ -437,7 +437,7 @@ namespace Kingdee.BOS.App.Core
           this.AutoCreateSqlServerSequenceTable(sequenceTableByKey2, key, isInt32);
           break;
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
     }
 
@@ -460,7 +460,7 @@ namespace Kingdee.BOS.App.Core
           string sequenceTableByKey2 = SequenceReader.GetSqlServerSequenceTableByKey(key);
           return this.HasSqlServerSequenceTable(sequenceTableByKey2);
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
     }
 
@@ -479,7 +479,7 @@ namespace Kingdee.BOS.App.Core
         case DatabaseType.SqlServer:
           return SequenceReader.GetSqlServerSequenceTableByKey(key);
         default:
-          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), (object) this.Context.DatabaseType));
+          throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
     }
 
@@ -494,7 +494,7 @@ namespace Kingdee.BOS.App.Core
       // Names longer than 30 characters are rejected so the generated name stays within the
       // identifier limit used across all supported databases.
       if (seqName.Length > 30)
-        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列表时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002248", SubSystemType.FORM, new object[0]), (object) tableName));
+        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列表时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002248", SubSystemType.FORM, new object[0]), tableName));
       lock (SequenceReader.lockObject)
       {
         // This re-checks inside the lock, so a second caller that lost the race returns without
@@ -506,7 +506,7 @@ namespace Kingdee.BOS.App.Core
         // The counter starts one above the table max. With an empty table, max is 100000 and the
         // first issued id is 100001.
         long _seqValue = num + 1L;
-        string _sql = string.Format("/*dialect*/ CREATE TABLE {0}(Id bigint NOT NULL) ", (object) seqName);
+        string _sql = string.Format("/*dialect*/ CREATE TABLE {0}(Id bigint NOT NULL) ", seqName);
         // RequiresNew commits the creation independently of any caller transaction, so a later
         // rollback cannot remove the sequence table.
         using (KDTransactionScope kdTransactionScope = new KDTransactionScope(TransactionScopeOption.RequiresNew))
@@ -514,7 +514,7 @@ namespace Kingdee.BOS.App.Core
           try
           {
             DBUtils.Execute(this.Context, _sql);
-            _sql = string.Format("INSERT INTO {0} VALUES ({1});", (object) seqName, (object) _seqValue);
+            _sql = string.Format("INSERT INTO {0} VALUES ({1});", seqName, _seqValue);
             DBUtils.Execute(this.Context, _sql);
           }
           catch (Exception)
@@ -534,9 +534,9 @@ namespace Kingdee.BOS.App.Core
     {
       long _seqValue;
       if (isInt32)
-        _seqValue = (long) this.GetMySQLSequence<int>(key, 1, true, (Func<object, int>) (p => Convert.ToInt32(p))).First<int>();
+        _seqValue = (long) this.GetMySQLSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
-        _seqValue = this.GetMySQLSequence<long>(key, 1, true, (Func<object, long>) (p => Convert.ToInt64(p))).First<long>();
+        _seqValue = this.GetMySQLSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
       long num = _seqValue + 1L;
       this.RepairMySQLMaxValue(seqName, tableName, num);
     }
@@ -549,7 +549,7 @@ namespace Kingdee.BOS.App.Core
       long num = tableMaxSeq + 1L;
       // This adds tableMax+1 to the stored counter rather than setting it. For example, counter
       // 100005 with table max 100200 gives a counter of 200206.
-      string str = string.Format("/*dialect*/ UPDATE {0} SET Id=LAST_INSERT_ID(Id+{1});", (object) seqName, (object) num);
+      string str = string.Format("/*dialect*/ UPDATE {0} SET Id=LAST_INSERT_ID(Id+{1});", seqName, num);
       DBUtils.Execute(this.Context, str);
     }
 
@@ -567,11 +567,11 @@ namespace Kingdee.BOS.App.Core
       string _sql1 = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=?tableName";
       object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
       {
-        new SqlParam("?tableName", DbType.String, (object) tableName)
+        new SqlParam("?tableName", DbType.String, tableName)
       });
       if (_dbValue1 == DBNull.Value || _dbValue1 == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, (object) tableName);
+      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
@@ -596,7 +596,7 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ Select Count(*) From INFORMATION_SCHEMA.TABLES Where TABLE_SCHEMA = SCHEMA() And TABLE_NAME=?A";
       return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam("?A", DbType.String, (object) tableName)
+        new SqlParam("?A", DbType.String, tableName)
       })) > 0M;
     }
 
@@ -616,7 +616,7 @@ namespace Kingdee.BOS.App.Core
       string tableName = SequenceReader.GetMySQLSequenceTableByKey(key);
       // The UPDATE advances the counter by count and stores the new top in LAST_INSERT_ID. The
       // SELECT reads it back on the same connection.
-      string seqSql = string.Format("/*dialect*/ UPDATE {0} SET id=LAST_INSERT_ID(id+{1});\r\n                                        SELECT LAST_INSERT_ID();\r\n            ", (object) tableName, (object) count);
+      string seqSql = string.Format("/*dialect*/ UPDATE {0} SET id=LAST_INSERT_ID(id+{1});\r\n                                        SELECT LAST_INSERT_ID();\r\n            ", tableName, count);
       bool canRetry = true;
       T[] objArray = new T[count];
       while (true)
@@ -637,8 +637,8 @@ namespace Kingdee.BOS.App.Core
             kdTransactionScope.Complete();
           }
           for (int index = 0; index < count; ++index)
-            objArray[count - index - 1] = convertFunc((object) (seq - (long) index));
-          return (IEnumerable<T>) objArray;
+            objArray[count - index - 1] = convertFunc(seq - (long) index);
+          return objArray;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -682,15 +682,15 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ Select Count(*) From user_sequences Where Sequence_Name = :A";
       return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) seqName.ToUpperInvariant())
+        new SqlParam(":A", DbType.String, seqName.ToUpperInvariant())
       })) > 0M;
     }
 
     private IEnumerable<T> GetOracleSequence<T>(string key, int count, bool isInt32, Func<Decimal, T> convertFunc)
     {
-      string str1 = this.GetOracleSequenceNameByKey(key);
+      string sequenceName = this.GetOracleSequenceNameByKey(key);
       // CONNECT BY LEVEL produces count rows from dual, and each row draws its own nextval.
-      string _sql = string.Format("/*dialect*/ Select  {0}.nextval as fkey From dual CONNECT BY LEVEL<=:count", (object) str1);
+      string _sql = string.Format("/*dialect*/ Select  {0}.nextval as fkey From dual CONNECT BY LEVEL<=:count", sequenceName);
       bool canRetry = true;
       T[] objArray = new T[count];
       while (true)
@@ -698,7 +698,7 @@ namespace Kingdee.BOS.App.Core
         try
         {
           int index1 = 0;
-          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, (object) count);
+          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           // Suppress runs the draw outside any ambient transaction. Oracle sequence values are not
           // transactional anyway.
           using (new KDTransactionScope(TransactionScopeOption.Suppress))
@@ -713,7 +713,7 @@ namespace Kingdee.BOS.App.Core
               dataReader.Close();
             }
           }
-          return (IEnumerable<T>) objArray;
+          return objArray;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -724,7 +724,7 @@ namespace Kingdee.BOS.App.Core
             if (canRetry && ((DbException) ex.InnerException).ErrorCode == -2147467259)
             {
               canRetry = false;
-              this.AutoCreateOracleSequence(str1, key, isInt32);
+              this.AutoCreateOracleSequence(sequenceName, key, isInt32);
               continue;
             }
             canRetry = false;
@@ -736,7 +736,7 @@ namespace Kingdee.BOS.App.Core
           if (canRetry && ex.ErrorCode == -2147467259)
           {
             canRetry = false;
-            this.AutoCreateOracleSequence(str1, key, isInt32);
+            this.AutoCreateOracleSequence(sequenceName, key, isInt32);
             continue;
           }
           canRetry = false;
@@ -748,21 +748,20 @@ namespace Kingdee.BOS.App.Core
     private void AutoCreateOracleSequence(string seqName, string tableName, bool isInt32)
     {
       if (seqName.Length > 30)
-        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列{1}时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002242", SubSystemType.FORM, new object[0]), (object) tableName, (object) seqName));
+        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列{1}时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002242", SubSystemType.FORM, new object[0]), tableName, seqName));
       lock (SequenceReader.lockObject)
       {
         if (this.HasOracleSequence(seqName))
           return;
         long tableMaxSeq = this.GetOracleTableMaxSeq(tableName);
-        long num1 = tableMaxSeq;
-        long _seqValue = num1 + 1L;
+        long _seqValue = tableMaxSeq + 1L;
         string str;
         // With NOCACHE every nextval goes to the database. With CACHE, values held in memory can
         // be lost as gaps on restart.
         if (this._oracleSeqUseCacheCnt == 0)
-          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                NOCACHE", (object) seqName, (object) _seqValue);
+          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                NOCACHE", seqName, _seqValue);
         else
-          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                CACHE {2}", (object) seqName, (object) _seqValue, (object) this._oracleSeqUseCacheCnt);
+          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                CACHE {2}", seqName, _seqValue, this._oracleSeqUseCacheCnt);
         try
         {
           DBUtils.Execute(this.Context, str);
@@ -778,9 +777,9 @@ namespace Kingdee.BOS.App.Core
     {
       long _seqValue;
       if (isInt32)
-        _seqValue = (long) this.GetOracleSequence<int>(key, 1, true, (Func<Decimal, int>) (p => Convert.ToInt32(p))).First<int>();
+        _seqValue = (long) this.GetOracleSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
-        _seqValue = this.GetOracleSequence<long>(key, 1, true, (Func<Decimal, long>) (p => Convert.ToInt64(p))).First<long>();
+        _seqValue = this.GetOracleSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
       long num = _seqValue + 1L;
       this.RepairOracleMaxValue(seqName, tableName, num);
     }
@@ -793,12 +792,12 @@ namespace Kingdee.BOS.App.Core
       // This temporarily sets the increment to the gap, draws once to jump, then restores
       // increment 1. For example, seqValue 100051 with max 100200 gives an increment of 150.
       long num = tableMaxSeq - seqValue + 1L;
-      string _sql1 = string.Format("/*dialect*/ alter sequence {0} increment by {1}", (object) seqName, (object) num);
+      string _sql1 = string.Format("/*dialect*/ alter sequence {0} increment by {1}", seqName, num);
       DBUtils.Execute(this.Context, _sql1);
-      string _sql2 = string.Format("/*dialect*/ select {0}.nextval from dual", (object) seqName);
+      string _sql2 = string.Format("/*dialect*/ select {0}.nextval from dual", seqName);
       // This draw is what applies the enlarged increment, so it must come between the two ALTERs.
       DBUtils.Execute(this.Context, _sql2);
-      string _sql3 = string.Format("/*dialect*/ alter sequence {0} increment by 1", (object) seqName);
+      string _sql3 = string.Format("/*dialect*/ alter sequence {0} increment by 1", seqName);
       DBUtils.Execute(this.Context, _sql3);
     }
 
@@ -809,7 +808,7 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ Select Count(*) From user_tables Where Table_Name = :A";
       if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) tableName.ToUpperInvariant())
+        new SqlParam(":A", DbType.String, tableName.ToUpperInvariant())
       })) <= 0M)
         return 100000;
       // The column is taken from the table's primary-key constraint, and only the first row
@@ -817,11 +816,11 @@ namespace Kingdee.BOS.App.Core
       string _sql1 = "/*dialect*/ select b.column_name\r\n                          from user_constraints a, user_cons_columns b\r\n                         where a.table_name = :A\r\n                           AND a.CONSTRAINT_TYPE = 'P'\r\n                           and a.constraint_name = b.constraint_name";
       object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) tableName.ToUpperInvariant())
+        new SqlParam(":A", DbType.String, tableName.ToUpperInvariant())
       });
       if (_dbValue1 == DBNull.Value || _dbValue1 == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, (object) tableName);
+      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
@@ -841,7 +840,7 @@ namespace Kingdee.BOS.App.Core
       if (string.IsNullOrEmpty(tableName))
         throw new ArgumentNullException(tableName);
       if (seqName.Length > 30)
-        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列表时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002248", SubSystemType.FORM, new object[0]), (object) tableName));
+        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列表时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002248", SubSystemType.FORM, new object[0]), tableName));
       string str;
       // This is the name of the primary-key constraint, for example Z_BD_UNIT becomes PZ_BD_UNIT.
       // It must not clash with other object names in the database.
@@ -858,7 +857,7 @@ namespace Kingdee.BOS.App.Core
         long _seqValue = num + 1L;
         // The IDENTITY seed is max+1, so the first inserted row gets the first id. Column1 exists
         // only because a row needs a non-identity column to insert.
-        string sql = string.Format("/*dialect*/ \r\n                    IF NOT Exists(SELECT 1 FROM SYSOBJECTS WHERE name = '{0}')\r\n                    BEGIN\r\n                    CREATE TABLE {0}(\r\n                                \t[Id] [bigint] IDENTITY({1},1) NOT NULL,\r\n                                    [Column1] [int] NOT NULL\r\n                     CONSTRAINT [{2}] PRIMARY KEY CLUSTERED \r\n                    (\r\n                    \t[Id] ASC\r\n                    ))\r\n                    END", (object) seqName, (object) _seqValue, (object) str);
+        string sql = string.Format("/*dialect*/ \r\n                    IF NOT Exists(SELECT 1 FROM SYSOBJECTS WHERE name = '{0}')\r\n                    BEGIN\r\n                    CREATE TABLE {0}(\r\n                                \t[Id] [bigint] IDENTITY({1},1) NOT NULL,\r\n                                    [Column1] [int] NOT NULL\r\n                     CONSTRAINT [{2}] PRIMARY KEY CLUSTERED \r\n                    (\r\n                    \t[Id] ASC\r\n                    ))\r\n                    END", seqName, _seqValue, str);
         using (KDTransactionScope kdTransactionScope = new KDTransactionScope(TransactionScopeOption.RequiresNew))
         {
           try
@@ -878,9 +877,9 @@ namespace Kingdee.BOS.App.Core
     {
       long _seqValue;
       if (isInt32)
-        _seqValue = (long) this.GetSqlServerSequence<int>(key, 1, true, (Func<object, int>) (p => Convert.ToInt32(p))).First<int>();
+        _seqValue = (long) this.GetSqlServerSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
-        _seqValue = this.GetSqlServerSequence<long>(key, 1, true, (Func<object, long>) (p => Convert.ToInt64(p))).First<long>();
+        _seqValue = this.GetSqlServerSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
       long num = _seqValue + 1L;
       this.RepairSqlMaxValue(seqName, tableName, num);
     }
@@ -892,7 +891,7 @@ namespace Kingdee.BOS.App.Core
         return;
       long num = tableMaxSeq + 1L;
       // RESEED sets the current identity to max+1. Later inserts therefore continue from there.
-      string str = string.Format("/*dialect*/ DBCC CHECKIDENT ({0}, RESEED, {1})", (object) seqName, (object) num);
+      string str = string.Format("/*dialect*/ DBCC CHECKIDENT ({0}, RESEED, {1})", seqName, num);
       DBUtils.Execute(this.Context, str);
     }
 
@@ -909,11 +908,11 @@ namespace Kingdee.BOS.App.Core
       string _sql1 = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=@tableName";
       object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
       {
-        new SqlParam("@tableName", DbType.String, (object) tableName)
+        new SqlParam("@tableName", DbType.String, tableName)
       });
       if (_dbValue1 == DBNull.Value || _dbValue1 == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, (object) tableName);
+      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
@@ -940,7 +939,7 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ Select Count(*) From SysObjects Where xtype='U' And Name=@A";
       return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam("@A", DbType.String, (object) tableName)
+        new SqlParam("@A", DbType.String, tableName)
       })) > 0M;
     }
 
@@ -958,7 +957,7 @@ namespace Kingdee.BOS.App.Core
       // back. Identity values are not returned by a rollback, so the ids stay consumed while the
       // table stays empty. Up to 100 ids are inserted one at a time using SCOPE_IDENTITY. Larger
       // batches lock the table, bulk-insert count rows and read back every row in it.
-      string seqSql = string.Format("/*dialect*/ DECLARE @icount INT\r\n                    SET NOCOUNT ON\r\n                    SET @icount=0\r\n                    DECLARE @OutIdTable TABLE (Id BIGINT)\r\n                    DECLARE @lastValue INT\r\n\t\t\t\t\tDECLARE @trancount int\r\n\r\n                    set @trancount=@@TRANCOUNT\r\n\t\t\t\t\r\n                    if @trancount>0\r\n                        save transaction sp\r\n                    else\r\n                        begin transaction\r\n\r\n                begin try\r\n\t\t\t\t\tif @count<=100\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\tWHILE @icount<@count\r\n\t\t\t\t\t\t\tBEGIN\r\n                        INSERT INTO {0}\r\n                                ( Column1 )\r\n                        VALUES  ( 0  -- Column1 - int\r\n                                );\r\n                        INSERT INTO @OutIdTable\r\n                                ( Id )\r\n\t\t\t\t\t\t\t\tVALUES  (SCOPE_IDENTITY());\r\n                        SET @icount=@icount + 1\r\n\t\t\t\t\t\t\tEND\r\n\t\t\t\t\t\t\tSELECT id FROM @OutIdTable;\r\n\t\t\t\t\t\tend\r\n\t\t\t\t\telse\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\t\tupdate {0} with(tablock) set Column1=Column1;\r\n\t\t\t\t\t\t\texec sp_executesql N'insert into {0}(column1)\r\n\t\t\t\t\t\t\t\tselect top(@count) 1 from master..spt_values x cross join master..spt_values y  cross join (select top 200 * from master..spt_values) n',N'@count int',@count=@count;\r\n\t\t\t\t\t\t\tselect id from {0} with(tablock);\r\n\t\t\t\t\t\tend\r\n\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n                end try\r\n                begin catch\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n\r\n                    declare @errmessage nvarchar(4000)\r\n\t                declare @errserverity int\r\n\t                declare @errstate int\r\n\t                select @errmessage=ERROR_MESSAGE(),@errserverity=ERROR_SEVERITY(),@errstate=ERROR_STATE()\r\n\t                raiserror(@errmessage,@errserverity,@errstate)\r\n               end catch\r\n\r\n            ", (object) tableName);
+      string seqSql = string.Format("/*dialect*/ DECLARE @icount INT\r\n                    SET NOCOUNT ON\r\n                    SET @icount=0\r\n                    DECLARE @OutIdTable TABLE (Id BIGINT)\r\n                    DECLARE @lastValue INT\r\n\t\t\t\t\tDECLARE @trancount int\r\n\r\n                    set @trancount=@@TRANCOUNT\r\n\t\t\t\t\r\n                    if @trancount>0\r\n                        save transaction sp\r\n                    else\r\n                        begin transaction\r\n\r\n                begin try\r\n\t\t\t\t\tif @count<=100\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\tWHILE @icount<@count\r\n\t\t\t\t\t\t\tBEGIN\r\n                        INSERT INTO {0}\r\n                                ( Column1 )\r\n                        VALUES  ( 0  -- Column1 - int\r\n                                );\r\n                        INSERT INTO @OutIdTable\r\n                                ( Id )\r\n\t\t\t\t\t\t\t\tVALUES  (SCOPE_IDENTITY());\r\n                        SET @icount=@icount + 1\r\n\t\t\t\t\t\t\tEND\r\n\t\t\t\t\t\t\tSELECT id FROM @OutIdTable;\r\n\t\t\t\t\t\tend\r\n\t\t\t\t\telse\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\t\tupdate {0} with(tablock) set Column1=Column1;\r\n\t\t\t\t\t\t\texec sp_executesql N'insert into {0}(column1)\r\n\t\t\t\t\t\t\t\tselect top(@count) 1 from master..spt_values x cross join master..spt_values y  cross join (select top 200 * from master..spt_values) n',N'@count int',@count=@count;\r\n\t\t\t\t\t\t\tselect id from {0} with(tablock);\r\n\t\t\t\t\t\tend\r\n\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n                end try\r\n                begin catch\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n\r\n                    declare @errmessage nvarchar(4000)\r\n\t                declare @errserverity int\r\n\t                declare @errstate int\r\n\t                select @errmessage=ERROR_MESSAGE(),@errserverity=ERROR_SEVERITY(),@errstate=ERROR_STATE()\r\n\t                raiserror(@errmessage,@errserverity,@errstate)\r\n               end catch\r\n\r\n            ", tableName);
       bool canRetry = true;
       T[] objArray = new T[count];
       while (true)
@@ -968,7 +967,7 @@ namespace Kingdee.BOS.App.Core
           using (new KDTransactionScope(TransactionScopeOption.RequiresNew))
           {
             int index = 0;
-            SqlParam sqlParam = new SqlParam("@count", DbType.Int32, (object) count);
+            SqlParam sqlParam = new SqlParam("@count", DbType.Int32, count);
             using (IDataReader dataReader = DBUtils.ExecuteReader(this.Context, seqSql, sqlParam, true))
             {
               while (dataReader.Read())
@@ -979,7 +978,7 @@ namespace Kingdee.BOS.App.Core
               dataReader.Close();
             }
           }
-          return (IEnumerable<T>) objArray;
+          return objArray;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -1015,7 +1014,7 @@ namespace Kingdee.BOS.App.Core
             canRetry = false;
             using (KDTransactionScope kdTransactionScope = new KDTransactionScope(TransactionScopeOption.RequiresNew))
             {
-              string sql = string.Format("delete from {0} where 1 = 1;", (object) tableName);
+              string sql = string.Format("delete from {0} where 1 = 1;", tableName);
               DBUtils.Execute(this.Context, sql);
               kdTransactionScope.Complete();
             }
@@ -1044,7 +1043,7 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ Select count(*) from pg_class where relkind = 'S' and relname = :A";
       return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) seqName.ToLowerInvariant())
+        new SqlParam(":A", DbType.String, seqName.ToLowerInvariant())
       })) > 0M;
     }
 
@@ -1054,14 +1053,14 @@ namespace Kingdee.BOS.App.Core
       // nextval takes the first id, and setval moves the sequence to first+count-1, reserving the
       // block. ExecuteScalar returns the first statement's value. For example, nextval 200 with
       // count 5 reserves 200 to 204.
-      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", (object) postgreSqlSequenceNameByKey);
+      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", postgreSqlSequenceNameByKey);
       bool canRetry = true;
       int[] numArray = new int[count];
       while (true)
       {
         try
         {
-          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, (object) count);
+          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           using (new KDTransactionScope(TransactionScopeOption.Suppress))
           {
             int int32 = Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
@@ -1104,14 +1103,14 @@ namespace Kingdee.BOS.App.Core
     private long[] GetPostgreSQLSequenceInt64(string key, int count, bool isInt32)
     {
       string postgreSqlSequenceNameByKey = this.GetPostgreSQLSequenceNameByKey(key);
-      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", (object) postgreSqlSequenceNameByKey);
+      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", postgreSqlSequenceNameByKey);
       bool canRetry = true;
       long[] numArray = new long[count];
       while (true)
       {
         try
         {
-          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, (object) count);
+          SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           using (new KDTransactionScope(TransactionScopeOption.Suppress))
           {
             long int64 = Convert.ToInt64(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
@@ -1154,7 +1153,7 @@ namespace Kingdee.BOS.App.Core
     private void AutoCreatePostgreSQLSequence(string seqName, string tableName, bool isInt32)
     {
       if (seqName.Length > 30)
-        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列{1}时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002242", SubSystemType.FORM, new object[0]), (object) tableName, (object) seqName));
+        throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列{1}时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002242", SubSystemType.FORM, new object[0]), tableName, seqName));
       lock (SequenceReader.lockObject)
       {
         if (this.HasPostgreSQLSequence(seqName))
@@ -1163,7 +1162,7 @@ namespace Kingdee.BOS.App.Core
         long num = postgreSqlTableMaxSeq;
         long _seqValue = num + 1L;
         // CACHE 500 is fixed here. The Oracle cache setting does not apply to PostgreSQL.
-        string str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                INCREMENT 1\r\n                                MINVALUE {1}\r\n                                START {1}\r\n                                CACHE 500", (object) seqName, (object) _seqValue);
+        string str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                INCREMENT 1\r\n                                MINVALUE {1}\r\n                                START {1}\r\n                                CACHE 500", seqName, _seqValue);
         try
         {
           DBUtils.Execute(this.Context, str);
@@ -1194,7 +1193,7 @@ namespace Kingdee.BOS.App.Core
       long num = sequenceTableMaxSeq + 1L;
       // nextval runs first so that currval-dependent code sees an initialised session. setval to
       // max+1 makes the next nextval return max+2.
-      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', {1})", (object) seqName, (object) num);
+      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', {1})", seqName, num);
       DBUtils.Execute(this.Context, _sql);
     }
 
@@ -1205,7 +1204,7 @@ namespace Kingdee.BOS.App.Core
       string str = "/*dialect*/ select Count(*) from pg_class where relname = :A";
       if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) tableName.ToLowerInvariant())
+        new SqlParam(":A", DbType.String, tableName.ToLowerInvariant())
       })) <= 0M)
         return 100000;
       // conkey[1] is the first column of the primary key, so a composite key is read by its first
@@ -1213,11 +1212,11 @@ namespace Kingdee.BOS.App.Core
       string _sql1 = "/*dialect*/ select pg_attribute.attname\r\n                        from pg_constraint  \r\n                        inner join pg_class on pg_constraint.conrelid = pg_class.oid \r\n                        inner join pg_attribute on pg_attribute.attrelid = pg_class.oid and  pg_attribute.attnum = pg_constraint.conkey[1] \r\n                        where pg_class.relname = :A and pg_constraint.contype='p'";
       object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
       {
-        new SqlParam(":A", DbType.String, (object) tableName.ToLowerInvariant())
+        new SqlParam(":A", DbType.String, tableName.ToLowerInvariant())
       });
       if (_dbValue1 == DBNull.Value || _dbValue1 == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, (object) tableName);
+      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
@@ -1253,7 +1252,7 @@ namespace Kingdee.BOS.App.Core
         else
         {
           ConcurrentBag<string> concurrentBag = new ConcurrentBag<string>();
-          string _sql = string.Format("SELECT FOBJECTID FROM {0}", (object) "T_BAS_SEQUNCENOREPAIRFORMS");
+          string _sql = string.Format("SELECT FOBJECTID FROM {0}", "T_BAS_SEQUNCENOREPAIRFORMS");
           List<string> stringList = new List<string>();
           string _item;
           using (IDataReader dataReader = DBUtils.ExecuteReader(ctx, _sql))
@@ -1286,7 +1285,7 @@ namespace Kingdee.BOS.App.Core
                 if (!entry.TableName.IsNullOrEmptyOrWhiteSpace() && entry.SchemaType == SchemaType.MASTER)
                 {
                   concurrentBag.Add(entry.TableName);
-                  if (entry.Fields.Any<Field>((Func<Field, bool>) (a => a is MultiLangTextField)))
+                  if (entry.Fields.Any<Field>(a => a is MultiLangTextField))
                     concurrentBag.Add(entry.TableName + "_L");
                   if (entry.SplitTables != null)
                   {
@@ -1295,10 +1294,10 @@ namespace Kingdee.BOS.App.Core
                   }
                 }
               }
-              IEnumerable<MulBaseDataField> mulBaseDataFields = ((IEnumerable<Field>) formMetadata.BusinessInfo.GetFieldList()).Where<Field>((Func<Field, bool>) (p => p is MulBaseDataField)).Select<Field, MulBaseDataField>((Func<Field, MulBaseDataField>) (p => (MulBaseDataField) p));
+              IEnumerable<MulBaseDataField> mulBaseDataFields = formMetadata.BusinessInfo.GetFieldList().Where<Field>(p => p is MulBaseDataField).Select<Field, MulBaseDataField>(p => (MulBaseDataField) p);
               foreach (MulBaseDataField mulBaseDataField in mulBaseDataFields)
                 concurrentBag.Add(mulBaseDataField.TableName);
-              IEnumerable<MulAssistantField> mulAssistantFields = ((IEnumerable<Field>) formMetadata.BusinessInfo.GetFieldList()).Where<Field>((Func<Field, bool>) (p => p is MulAssistantField)).Select<Field, MulAssistantField>((Func<Field, MulAssistantField>) (p => (MulAssistantField) p));
+              IEnumerable<MulAssistantField> mulAssistantFields = formMetadata.BusinessInfo.GetFieldList().Where<Field>(p => p is MulAssistantField).Select<Field, MulAssistantField>(p => (MulAssistantField) p);
               foreach (MulAssistantField mulAssistantField in mulAssistantFields)
                 concurrentBag.Add(mulAssistantField.TableName);
             }
