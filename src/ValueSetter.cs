@@ -251,7 +251,7 @@ namespace Kingdee.BOS.App.Core
                 {
                     return;
                 }
-                string formId = obj[controlField.PropertyName] == null ? string.Empty : ((object)obj[controlField.PropertyName]).ToString();
+                string formId = obj[controlField.PropertyName] == null ? string.Empty : obj[controlField.PropertyName].ToString();
                 foreach (LookUpObject lookup in curLookUpObjects)
                 {
                     if (lookup.FormId == formId)
@@ -265,7 +265,7 @@ namespace Kingdee.BOS.App.Core
             {
                 // This collects the master id of the referenced data, not its own id. The lookup
                 // table is keyed by master id.
-                SetTableIdsDic(lookUpObject, (object)((DynamicObject)value)["msterId"]);
+                SetTableIdsDic(lookUpObject, ((DynamicObject)value)["msterId"]);
             }
             if (value is DynamicObjectCollection)
             {
@@ -274,7 +274,7 @@ namespace Kingdee.BOS.App.Core
                     var mulbaseDataField = field as MulBaseDataField;
                     if (mulbaseDataField != null)
                     {
-                        SetTableIdsDic(lookUpObject, (object)mulbaseDataField.RefIDDynamicProperty.GetValue(v));
+                        SetTableIdsDic(lookUpObject, mulbaseDataField.RefIDDynamicProperty.GetValue(v));
                     }
                 }
             }
@@ -461,7 +461,7 @@ namespace Kingdee.BOS.App.Core
             }
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(objId))
             {
-                objId = ((object)obj[string.Format("{0}_Id", field.PropertyName)]).ToString();
+                objId = obj[string.Format("{0}_Id", field.PropertyName)].ToString();
             }
             string tableName;
             if (!GetFormTable(obj, lookUpField, out tableName))
@@ -528,7 +528,7 @@ namespace Kingdee.BOS.App.Core
             foreach (DynamicObject item in targetEntityObjs)
             {
                 // No break here, so when ids repeat the last matching row wins.
-                if (((object)item["Id"]).ToString() == Key)
+                if (item["Id"].ToString() == Key)
                 {
                     targetObj = item;
                 }
@@ -785,7 +785,7 @@ namespace Kingdee.BOS.App.Core
             EntityAllcationDelInfo delInfo = new EntityAllcationDelInfo();
             //获取映射关系，key,目标分录表主键，value，来源分录表主键
             //返回字典的KEY值是目标组织下的分录主键，value是源单下的分录主键
-            Dictionary<string, string> maps = this.GetAllocationInfo(ctx, curEntryEntity, ((object)targetObj["Id"]).ToString());
+            Dictionary<string, string> maps = this.GetAllocationInfo(ctx, curEntryEntity, targetObj["Id"].ToString());
             DynamicObjectCollection sourceEntityObjs = (DynamicObjectCollection)sourceObj[curEntryEntity.DynamicProperty];
 
             EntityAllcationClearInfo clearInfo = new EntityAllcationClearInfo();
@@ -903,7 +903,7 @@ namespace Kingdee.BOS.App.Core
         {
             // Every allocation info recorded until EndInit is tied to this target and source pair
             // and this table.
-            entityAllocateionInfos.BeginInit(((object)targetObj["Id"]).ToString(), ((object)sourceObj["Id"]).ToString(), field.Entity.TableName);
+            entityAllocateionInfos.BeginInit(targetObj["Id"].ToString(), sourceObj["Id"].ToString(), field.Entity.TableName);
 
             if (field.Entity is Kingdee.BOS.Core.Metadata.EntityElement.SubEntryEntity)
             {
@@ -920,11 +920,11 @@ namespace Kingdee.BOS.App.Core
                 var sourceParentObjEntrys = (DynamicObjectCollection)sourceObj[parentEntity.DynamicProperty];
                 // For a sub-entry field, the parent rows are paired first through the allocation
                 // table, and the sub rows are paired inside each pair.
-                var parentMaps = this.GetAllocationInfo(this.CTX, parentEntity, ((object)targetObj["Id"]).ToString());
+                var parentMaps = this.GetAllocationInfo(this.CTX, parentEntity, targetObj["Id"].ToString());
                 foreach (var parentObj in parentObjEntrys)
                 {
                     string targetParentSourceId;
-                    if (!parentMaps.TryGetValue(parentObj["Id"] == null ? "" : ((object)parentObj["Id"]).ToString(),
+                    if (!parentMaps.TryGetValue(parentObj["Id"] == null ? "" : parentObj["Id"].ToString(),
                         out targetParentSourceId))
                     {
                         continue;
@@ -1017,13 +1017,13 @@ namespace Kingdee.BOS.App.Core
 
                 var parentObjEntrys = (DynamicObjectCollection)targetObj[parentEntity.DynamicProperty];
                 var sourceParentObjEntrys = (DynamicObjectCollection)sourceObj[parentEntity.DynamicProperty];
-                var parentMaps = this.GetAllocationInfo(this.CTX, parentEntity, ((object)targetObj["Id"]).ToString());
+                var parentMaps = this.GetAllocationInfo(this.CTX, parentEntity, targetObj["Id"].ToString());
 
                 foreach (var parentObj in parentObjEntrys)
                 {
                     if (parentObj != null)
                     {
-                        var key = ((object)parentObj["Id"]).ToString();
+                        var key = parentObj["Id"].ToString();
                         string targetParentSourceId;
                         if (!parentMaps.TryGetValue(key, out targetParentSourceId))
                         {
@@ -1031,7 +1031,7 @@ namespace Kingdee.BOS.App.Core
                         }
 
                         var targetSubEntryObjEntrys = parentObj[field.Entity.DynamicProperty] as DynamicObjectCollection;
-                        DynamicObject sourceParentObj = sourceParentObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && ((object)sEntityObj["Id"]).ToString() == targetParentSourceId).FirstOrDefault();
+                        DynamicObject sourceParentObj = sourceParentObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && sEntityObj["Id"].ToString() == targetParentSourceId).FirstOrDefault();
                         if (sourceParentObj == null)
                         {
                             continue;
@@ -1049,7 +1049,7 @@ namespace Kingdee.BOS.App.Core
                             {
                                 continue;
                             }
-                            var curObjId = ((object)SubEntryObj["Id"]).ToString(); //targetObj entry下的Id
+                            var curObjId = SubEntryObj["Id"].ToString(); //targetObj entry下的Id
                             string targetParentSourceId_;
 
                             // A target sub row with no source counterpart keeps its own reference,
@@ -1068,7 +1068,7 @@ namespace Kingdee.BOS.App.Core
                                 continue;
                             }
 
-                            DynamicObject sourceSubEntryObj = sourceSubEntryObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && ((object)sEntityObj["Id"]).ToString() == targetParentSourceId_).FirstOrDefault();
+                            DynamicObject sourceSubEntryObj = sourceSubEntryObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && sEntityObj["Id"].ToString() == targetParentSourceId_).FirstOrDefault();
                             if (sourceSubEntryObj == null)
                             {
                                 continue;
@@ -1082,12 +1082,12 @@ namespace Kingdee.BOS.App.Core
             {
                 var SubEntryObjEntrys = (DynamicObjectCollection)targetObj[field.Entity.DynamicProperty];
                 var sourceSubEntryObjEntrys = (DynamicObjectCollection)sourceObj[field.Entity.DynamicProperty];
-                var parentMaps = this.GetAllocationInfo(this.CTX, field.Entity as EntryEntity, ((object)targetObj["Id"]).ToString());
+                var parentMaps = this.GetAllocationInfo(this.CTX, field.Entity as EntryEntity, targetObj["Id"].ToString());
                 foreach (var SubEntryObj in SubEntryObjEntrys)
                 {
                     if (SubEntryObj != null)
                     {
-                        var key = ((object)SubEntryObj["Id"]).ToString();
+                        var key = SubEntryObj["Id"].ToString();
                         string sourceEntityKey;
 
                         if (!parentMaps.TryGetValue(key, out sourceEntityKey))
@@ -1105,7 +1105,7 @@ namespace Kingdee.BOS.App.Core
                             continue;
                         }
 
-                        DynamicObject sourceParentObj = sourceSubEntryObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && ((object)sEntityObj["Id"]).ToString() == sourceEntityKey).FirstOrDefault();
+                        DynamicObject sourceParentObj = sourceSubEntryObjEntrys.Where(sEntityObj => sEntityObj["Id"] != null && sEntityObj["Id"].ToString() == sourceEntityKey).FirstOrDefault();
                         if (sourceParentObj == null)
                         {
                             continue;
@@ -1156,19 +1156,19 @@ namespace Kingdee.BOS.App.Core
 
         private void setSeqs(DynamicObject sourceObj, DynamicObject targetObj, EntryEntity entryEntity, DynamicObject HeadsourceObj, bool hasChild)
         {
-            var parentMaps = this.GetAllocationInfo(this.CTX, entryEntity, ((object)targetObj["Id"]).ToString());
+            var parentMaps = this.GetAllocationInfo(this.CTX, entryEntity, targetObj["Id"].ToString());
             var sourceEntryObjEntrys = sourceObj[entryEntity.DynamicProperty] as DynamicObjectCollection;
             var targetEntryObjEntrys = targetObj[entryEntity.DynamicProperty] as DynamicObjectCollection;
             foreach (var targetEntryObj in targetEntryObjEntrys)
             {
                 if (targetEntryObj != null)
                 {
-                    var key = ((object)targetEntryObj["Id"]).ToString();
+                    var key = targetEntryObj["Id"].ToString();
                     string sourceEntryId;
 
                     if (parentMaps.TryGetValue(key, out sourceEntryId))
                     {
-                        var sourceEntryObj = sourceEntryObjEntrys.Where(source => source != null && ((object)source["Id"]).ToString() == sourceEntryId).FirstOrDefault();
+                        var sourceEntryObj = sourceEntryObjEntrys.Where(source => source != null && source["Id"].ToString() == sourceEntryId).FirstOrDefault();
                         if (sourceEntryObj != null)
                         {
                             // 如果需要扩展处理子单据
@@ -1629,7 +1629,7 @@ namespace Kingdee.BOS.App.Core
             }
             string relateFieldId = string.Format("{0}_Id", relatedField.PropertyName);
             // When the related base data is empty or "0", the flex group value is cleared as well.
-            if (obj[relateFieldId] == null || "0".Equals(((object)obj[relateFieldId]).ToString()))
+            if (obj[relateFieldId] == null || "0".Equals(obj[relateFieldId].ToString()))
             {
                 SetValue(flexObj, null, flexField);
             }
@@ -1680,7 +1680,7 @@ namespace Kingdee.BOS.App.Core
             foreach (LookUpObject lookup in curLookUpObjects)
             {
                 // The last lookup whose form id matches the control field's value is used.
-                string cur = (string)(object)entityObj[field.ControlField.DynamicProperty];
+                string cur = (string)entityObj[field.ControlField.DynamicProperty];
                 if (cur == lookup.FormId)
                 {
                     destlookup = lookup;
