@@ -818,7 +818,7 @@ namespace Kingdee.BOS.App.Core
                             {
                                 // This is a linear scan over the pooled org objects, comparing ids
                                 // as strings.
-                                if (((object)mnd["id"]).ToString() == ((object)nd[multiOrgFieldId]).ToString())
+                                if (mnd["id"].ToString() == nd[multiOrgFieldId].ToString())
                                 {
                                     temp = mnd;
                                     break;

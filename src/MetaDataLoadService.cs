@@ -1092,7 +1092,7 @@ namespace Kingdee.BOS.App.Core
                 string errorMsg = ResManager.LoadKDString("标示为[{0}]的业务对象xml元数据为空字符串, 请检查表格{1}", "002002030026318", Kingdee.BOS.Resource.SubSystemType.AppCore, _id, TableName);
                 throw new KDBusinessException("bos", errorMsg);
             }
-            AbstractBusinessMetadata meta = _dcxmlSerializer.DeserializeFromString(node.KernelXml, (object)baseMetadata) as AbstractBusinessMetadata;
+            AbstractBusinessMetadata meta = _dcxmlSerializer.DeserializeFromString(node.KernelXml, baseMetadata) as AbstractBusinessMetadata;
             meta.RunTime = _bRunTime;
             _proxy.Metadata = (meta);
 

@@ -1929,7 +1929,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 {
                     // Keys are compared as strings, because the ids come in as strings whatever
                     // the primary key type is.
-                    dyCurrent = billTypeAndStatusObjs.FirstOrDefault(p => ((object)p[pkFieldName]).ToString().Equals(currentBillId));
+                    dyCurrent = billTypeAndStatusObjs.FirstOrDefault(p => p[pkFieldName].ToString().Equals(currentBillId));
                 }
                 string billTypeID = string.Empty;
                 if (billTypeField != null
@@ -1944,7 +1944,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 if (!ObjectUtils.IsNullOrEmpty(billTypeID) && ObjectUtils.IsNullOrEmpty(settingReportId))
                 {
                     // 个性设置中没有套打方案时取单据类型默认的套打模板
-                    var curBillType = billTypeField.BillTypeInfo.Find(p => ((object)p["Id"]).ToString().Equals(billTypeID));
+                    var curBillType = billTypeField.BillTypeInfo.Find(p => p["Id"].ToString().Equals(billTypeID));
                     if (curBillType != null)
                     {
                         settingReportId = curBillType["DefPrintTemplate"] == null ? string.Empty : curBillType["DefPrintTemplate"].ToString();
@@ -2278,7 +2278,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 return null;
             }
             //将单据ID从数据库中获取得到的顺序调整和导出顺序一致（如果少了则剔除）
-            var dictValidDatas = dycollValid.ToLookup(p => ((object)p[pkFieldName]).ToString()).ToDictionary(p => p.Key, p => p.First());
+            var dictValidDatas = dycollValid.ToLookup(p => p[pkFieldName].ToString()).ToDictionary(p => p.Key, p => p.First());
             // The result follows the caller's id order, not the database order. Ids that do not
             // match are dropped, and duplicate ids in the input are kept.
             return billIDs.Where(m => dictValidDatas.ContainsKey(m)).ToArray();

@@ -56,13 +56,13 @@ namespace Kingdee.BOS.App.Core
                     string subEntryId = enumerator.Current;
                     ExtendedDataEntity data = System.Linq.Enumerable.FirstOrDefault<ExtendedDataEntity>(System.Linq.Enumerable.Where<ExtendedDataEntity>((IEnumerable<ExtendedDataEntity>)this.dataEntitys, (ExtendedDataEntity n) =>
                     {
-                        return ((object)n.DataEntity["Id"]).ToString() == subEntryId;
+                        return n.DataEntity["Id"].ToString() == subEntryId;
                     }));
                     // FirstOrDefault returns an empty entry whose DataEntity is null when no row of
                     // the status entity has this id, so such ids are skipped.
                     if (data.DataEntity != null)
                     {
-                        ((object)((Field)this.StatusField).DynamicProperty.GetValue(data.DataEntity)).ToString();
+                        ((Field)this.StatusField).DynamicProperty.GetValue(data.DataEntity).ToString();
                         base.SetBillStatus(data.DataEntity, base.Paras);
                     }
                 }
@@ -86,7 +86,7 @@ namespace Kingdee.BOS.App.Core
             for (int i = 0; i < numArray.Length; i++)
             {
                 ExtendedDataEntity data = numArray[i];
-                if (this.pkSubEntryIds.Contains(((object)data.DataEntity["Id"]).ToString()))
+                if (this.pkSubEntryIds.Contains(data.DataEntity["Id"].ToString()))
                 {
                     OperateResult operateResult = new OperateResult();
                     operateResult.PKValue = data["Id"];
@@ -176,11 +176,11 @@ namespace Kingdee.BOS.App.Core
                 {
                     row = Convert.ToInt32(parentEntity.SeqDynamicProperty.GetValue(data.DataEntity));
                 }
-                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("对应的{0}子单据体第{1}行，", "002002000004179", SubSystemType.BOS,new object[0]), ((object)parEntry.Name).ToString(), row));
+                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("对应的{0}子单据体第{1}行，", "002002000004179", SubSystemType.BOS,new object[0]), parEntry.Name.ToString(), row));
             }
             else
             {
-                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("{0}单据体第{1}行，", "002002000004180", SubSystemType.BOS, new object[0]), ((object)entity.Name).ToString(), data.RowIndex + 1));
+                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("{0}单据体第{1}行，", "002002000004180", SubSystemType.BOS, new object[0]), entity.Name.ToString(), data.RowIndex + 1));
             }
         }
 

@@ -59,7 +59,7 @@ namespace Kingdee.BOS.App.Core
             // When the main and sub business info are the same object, primary keys are assigned
             // up front from the sequence, using the first entity's type; an empty array would
             // throw here.
-            if (ReferenceEquals((object)this.BusinessInfo, (object)this._subBusinessInfo))
+            if (ReferenceEquals(this.BusinessInfo, this._subBusinessInfo))
             {
                 DynamicObjectType dynamicObjectType = dataEntities[0].DynamicObjectType;
                 new SequenceReader(this.Context).AutoSetPrimaryKey(dataEntities, dynamicObjectType);
@@ -82,13 +82,13 @@ namespace Kingdee.BOS.App.Core
         protected override void CallOperatinTransaction(DynamicObject[] objs)
         {
             List<DynamicObject> dyObjs = new List<DynamicObject>();
-            if (!ReferenceEquals((object)this.BusinessInfo, (object)this._subBusinessInfo))
+            if (!ReferenceEquals(this.BusinessInfo, this._subBusinessInfo))
             {
                 DynamicObject[] allObjs = objs;
                 // Drafts (status "Z") are always saved before submitting, whether or not the
                 // caller asked for a save.
-                IEnumerable<DynamicObject> tempSaveObjs = ((IEnumerable<DynamicObject>)allObjs).Where((Func<DynamicObject, bool>)(p => p[this.StatusField.PropertyName].Equals((object)"Z")));
-                List<object> tempSaveIds = tempSaveObjs.Select<DynamicObject, object>((Func<DynamicObject, object>)(p => p["Id"])).ToList<object>();
+                IEnumerable<DynamicObject> tempSaveObjs = ((IEnumerable<DynamicObject>)allObjs).Where(p => p[this.StatusField.PropertyName].Equals("Z"));
+                List<object> tempSaveIds = tempSaveObjs.Select<DynamicObject, object>(p => p["Id"]).ToList<object>();
                 if (this.NeedSave())
                 {
                     DynamicObject[] saveObjs = objs;
@@ -166,13 +166,13 @@ namespace Kingdee.BOS.App.Core
         {
             // Operation id 8 is looked up as the form's save operation; a form without it cannot
             // be submitted along this path.
-            FormOperation tempOp = this.BusinessInfo.GetForm().FormOperations.Where<FormOperation>((Func<FormOperation, bool>)(p => p.OperationId == 8L)).FirstOrDefault<FormOperation>();
+            FormOperation tempOp = this.BusinessInfo.GetForm().FormOperations.Where<FormOperation>(p => p.OperationId == 8L).FirstOrDefault<FormOperation>();
             if (tempOp == null)
-                throw new ApplicationException(string.Format(Kingdee.BOS.Resource.ResManager.LoadKDString("表单'{0}'未定义保存操作，不能保存。", "002002030002119", SubSystemType.BOS, new object[0]), (object)this.BusinessInfo.GetForm().Name));
+                throw new ApplicationException(string.Format(Kingdee.BOS.Resource.ResManager.LoadKDString("表单'{0}'未定义保存操作，不能保存。", "002002030002119", SubSystemType.BOS, new object[0]), this.BusinessInfo.GetForm().Name));
             var save = new Save(this.Context);
             // The option is copied so the validate flag set for the save does not leak into the
             // submit's own option.
-            OperateOption option = (OperateOption)ObjectUtils.CreateCopy((object)this.Option);
+            OperateOption option = (OperateOption)ObjectUtils.CreateCopy(this.Option);
             OperateOptionUtils.SetBOSValidateFlag(option, true);
             save.Initialize(this.BusinessInfo, tempOp.Operation, option);
             SaveOperationResult tempObjs = (SaveOperationResult)save.Excute(objs);
@@ -265,7 +265,7 @@ namespace Kingdee.BOS.App.Core
                 // found.
                 string title = !opname.IsNullOrEmptyOrWhiteSpace() ? opname + "：" + this.GetBillPKId(extendedDataEntity) : this.GetBillPKId(extendedDataEntity);
                 if (string.IsNullOrWhiteSpace(billNo))
-                    validateContext.AddError((object)extendedDataEntity, new ValidationErrorInfo(Kingdee.BOS.Resource.ResManager.LoadKDString("单据编号", "002002030008011", SubSystemType.BOS, new object[0]), System.Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex, extendedDataEntity.RowIndex, "E50", Kingdee.BOS.Resource.ResManager.LoadKDString("单据编号不能为空，请保存生成单据编号后再提交", "002002030008014", SubSystemType.BOS, new object[0]), title, ErrorLevel.FatalError));
+                    validateContext.AddError(extendedDataEntity, new ValidationErrorInfo(Kingdee.BOS.Resource.ResManager.LoadKDString("单据编号", "002002030008011", SubSystemType.BOS, new object[0]), System.Convert.ToString(extendedDataEntity["Id"]), extendedDataEntity.DataEntityIndex, extendedDataEntity.RowIndex, "E50", Kingdee.BOS.Resource.ResManager.LoadKDString("单据编号不能为空，请保存生成单据编号后再提交", "002002030008014", SubSystemType.BOS, new object[0]), title, ErrorLevel.FatalError));
             }
         }
         private string GetBillPKId(ExtendedDataEntity row)

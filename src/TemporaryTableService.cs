@@ -357,9 +357,9 @@ namespace Kingdee.BOS.App.Core
             foreach (string lstTableName in lstTableNames)
             {
                 tempRow = table.NewRow();
-                tempRow["FTABLENAME"] = (object)lstTableName;
-                tempRow["FUSERTOKEN"] = (object)ctx.UserToken;
-                tempRow["FUSERTRANSACTIONID"] = (object)GetUserTransactionId(ctx);
+                tempRow["FTABLENAME"] = lstTableName;
+                tempRow["FUSERTOKEN"] = ctx.UserToken;
+                tempRow["FUSERTRANSACTIONID"] = GetUserTransactionId(ctx);
                 table.Rows.Add(tempRow);
             }
             using (KDTransactionScope tscope = new KDTransactionScope(TransactionScopeOption.RequiresNew))
