@@ -98,8 +98,8 @@ namespace Kingdee.BOS.App.Core
             }
             if (businessInfo != null)
             {
-                Entity entity2 = businessInfo.GetEntity(0);
-                if (string.IsNullOrEmpty(entity2.TableName))
+                Entity headEntity = businessInfo.GetEntity(0);
+                if (string.IsNullOrEmpty(headEntity.TableName))
                 {
                     throw new KDBusinessException("ImportData", string.Format(ResManager.LoadKDString("表单{0}未定义单据头对应的表，不能保存。请尝试在BOS设计器中定义表名称。", "002002030008005", SubSystemType.BASE), businessInfo.GetForm().Name));
                 }

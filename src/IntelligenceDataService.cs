@@ -207,8 +207,7 @@ namespace Kingdee.BOS.App.Core
             string str = null;
             for (var i = 0; i < outputBytes.Length; i++)
             {
-                string str2 = outputBytes[i].ToString("x2");
-                str += str2;
+                str += outputBytes[i].ToString("x2");
             }
             return str;
         }

@@ -1614,12 +1614,12 @@ namespace Kingdee.BOS.App.Core
                 StreamReader sr = new StreamReader(resp.GetResponseStream(),
                         System.Text.Encoding.Default);
                 string output = sr.ReadToEnd();
-                string[] list = output.Split('&');
+                string[] pairs = output.Split('&');
                 results = new Dictionary<string, string>();
 
-                foreach (string list2 in list)
+                foreach (string pair in pairs)
                 {
-                    string[] item = list2.Split('=');
+                    string[] item = pair.Split('=');
                     results.Add(item[0], item[1]);
                 }
 

@@ -133,22 +133,22 @@ namespace Kingdee.BOS.App.Core
                 {
                     //针对需特定校验的分录，只选择需要的进行校验
                     IEnumerable<DynamicObject> subDataEntities = (IEnumerable<DynamicObject>)((Entity)entryEntity).DynamicProperty.GetValue(dataEntity);
-                    ForWriteList<ExtendedDataEntity> list2 = dict[entryEntity.Key];
+                    ForWriteList<ExtendedDataEntity> entryRows = dict[entryEntity.Key];
                     string billNo = base.GetBillNo(info, dataEntity);
                     //获取当前主表ID对应的需校验的分录ID
                     var entryIds = GetEntryIds(PkEntryIds, dataEntity["Id"].ToString());
                     int index = 0;
-                    foreach (DynamicObject obj4 in subDataEntities)
+                    foreach (DynamicObject entryRow in subDataEntities)
                     {
                         // Ids are matched as strings, so a key of 5 and "5" count as the same row.
                         // Index still advances for skipped rows, keeping each row's index equal to
                         // its position in the whole entry collection.
-                        if (entryIds.Contains(obj4["Id"].ToString()))
+                        if (entryIds.Contains(entryRow["Id"].ToString()))
                         {
-                            list2.Add(new ExtendedDataEntity(obj4, dataEntityIndex, index, billNo));
+                            entryRows.Add(new ExtendedDataEntity(entryRow, dataEntityIndex, index, billNo));
                             if (entryEntity.ChildEntitys.Count > 0)
                             {
-                                base.ParseChildEntitys(dataEntityIndex, index, dict, entryEntity, obj4, billNo);
+                                base.ParseChildEntitys(dataEntityIndex, index, dict, entryEntity, entryRow, billNo);
                             }
                         }
                         index++;

@@ -74,11 +74,11 @@ namespace Kingdee.BOS.App.Core
             List<EntryEntity> entryEntities = this.BusinessInfo.Entrys.OfType<EntryEntity>().ToList().OfType<EntryEntity>().ToList();
             using (DynamicFormModelProxy dynamicFormModelProxy = DynamicFormModelHelper.CreateModelProxy(this.Ctx, this.BusinessInfo, null))
             {
-                int num;
+                int rowNo;
                 DynamicObjectCollection dataEntityDataObject;
                 foreach (EntryEntity entity in entryEntities)
                 {
-                    num = 1;
+                    rowNo = 1;
                     dynamicFormModelProxy.DataObject = obj;
                     dataEntityDataObject = dynamicFormModelProxy.GetEntityDataObject(entity);
                     // An entity with a single row is left untouched, even if its id is empty.
@@ -87,26 +87,26 @@ namespace Kingdee.BOS.App.Core
                         HashSet<string> usedIds = new HashSet<string>(dataEntityDataObject
                             .Where(o => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(o["Id"]) && o["Id"].ToString() != "0")
                             .Select(o => o["Id"].ToString()));
-                        foreach (DynamicObject obj2 in dataEntityDataObject) {
+                        foreach (DynamicObject entryRow in dataEntityDataObject) {
                             if (entity.PkFieldType == typeof(int) || entity.PkFieldType == typeof(long))
                             {
-                                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj2["Id"]) || obj2["Id"].ToString() == "0")
+                                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entryRow["Id"]) || entryRow["Id"].ToString() == "0")
                                 {
-                                    while (usedIds.Contains(num.ToString())) num++;
-                                    obj2["Id"] = num;
-                                    usedIds.Add(num.ToString());
+                                    while (usedIds.Contains(rowNo.ToString())) rowNo++;
+                                    entryRow["Id"] = rowNo;
+                                    usedIds.Add(rowNo.ToString());
                                 }
                             }
-                            else if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj2["Id"]) || obj2["Id"].ToString() == "0")
+                            else if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entryRow["Id"]) || entryRow["Id"].ToString() == "0")
                             {
-                                while (usedIds.Contains(num.ToString())) num++;
-                                obj2["Id"] = num.ToString();
-                                usedIds.Add(num.ToString());
+                                while (usedIds.Contains(rowNo.ToString())) rowNo++;
+                                entryRow["Id"] = rowNo.ToString();
+                                usedIds.Add(rowNo.ToString());
                             }
                             // The counter advances for every row, including rows that keep their
                             // id, so an assigned id equals the row position unless another row
                             // already holds that value.
-                            num++;
+                            rowNo++;
                         }
                     }
                 }
@@ -127,14 +127,14 @@ namespace Kingdee.BOS.App.Core
             paramList[3] = new SqlParam("@FACCTPOLICYID", KDDbType.Int64, this.AcctpolicyID);
 
 
-            int result = DBUtils.ExecuteScalar<int>(this.Ctx, strSql, 0, paramList);
+            int existingCount = DBUtils.ExecuteScalar<int>(this.Ctx, strSql, 0, paramList);
             
             // Runs before serialization so that blank or zero entry ids are already filled in the
             // stored XML and in the change log.
             this.ResetEntityPrimaryId(objs[0]);
             if (this.BusinessInfo.GetForm().DataMonitorEnabled)
             {
-                this.AddParaDataLog(objs[0], this.BusinessInfo.GetForm().Id, this.ParameterObjId, this.OrgId, this.AcctBookId, result == 0);
+                this.AddParaDataLog(objs[0], this.BusinessInfo.GetForm().Id, this.ParameterObjId, this.OrgId, this.AcctBookId, existingCount == 0);
             }
 
             DcxmlBinder cxmlBinder = new DynamicObjectDcxmlBinder(this.BusinessInfo);
@@ -145,9 +145,9 @@ namespace Kingdee.BOS.App.Core
             // Invariant culture keeps numbers and dates in the stored XML independent of the
             // server locale.
             cxmlBinder.Culture = CultureInfo.InvariantCulture;
-            string str2 = dcxmlSerializer.SerializeToString(objs[0]);
+            string parametersXml = dcxmlSerializer.SerializeToString(objs[0]);
             List<SqlParam> paramsList = new List<SqlParam>();
-            if (result == 0)
+            if (existingCount == 0)
             {
                 strSql = String.Format("INSERT INTO {0} (FId, FParameterObjId, FOrgId,FAcctBookId,FParameters, FACCTPOLICYID)", "T_BAS_SysParameter")
                                 + "  VALUES (@FId, @FParameterObjId, @FOrgId, @FAcctBookId, @FParameters, @FACCTPOLICYID)";
@@ -156,13 +156,13 @@ namespace Kingdee.BOS.App.Core
                 paramsList.Add(new SqlParam("@FParameterObjId", KDDbType.String, this.ParameterObjId));
                 paramsList.Add(new SqlParam("@FOrgId", KDDbType.Int64, this.OrgId));
                 paramsList.Add(new SqlParam("@FAcctBookId", KDDbType.Int64, this.AcctBookId));
-                paramsList.Add(new SqlParam("@FParameters", KDDbType.Xml, str2));
+                paramsList.Add(new SqlParam("@FParameters", KDDbType.Xml, parametersXml));
                 paramsList.Add(new SqlParam("@FACCTPOLICYID", KDDbType.Int64, this.AcctpolicyID));
             }
             else
             {
                 strSql = String.Format("UPDATE {0} SET FPARAMETERS = @FParameters WHERE FParameterObjId = @FParameterObjId AND FOrgId=@FOrgId AND FAcctBookId=@FAcctBookId AND FACCTPOLICYID = @FACCTPOLICYID ", "T_BAS_SysParameter");
-                paramsList.Add(new SqlParam("@FParameters", KDDbType.Xml, str2));
+                paramsList.Add(new SqlParam("@FParameters", KDDbType.Xml, parametersXml));
                 paramsList.Add(new SqlParam("@FParameterObjId", KDDbType.String, this.ParameterObjId));
                 paramsList.Add(new SqlParam("@FOrgId", KDDbType.Int64, this.OrgId));
                 paramsList.Add(new SqlParam("@FAcctBookId", KDDbType.Int64, this.AcctBookId));

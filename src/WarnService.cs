@@ -78,11 +78,11 @@ namespace Kingdee.BOS.App.Core
 		{
 			if (!(schedule is WarnSchedule warnSchedule))
 			{
-				string str2 = ResManager.LoadKDString("预警方案执行失败,", "002002000006002", SubSystemType.BOS);
+				string failurePrefix = ResManager.LoadKDString("预警方案执行失败,", "002002000006002", SubSystemType.BOS);
 				return new ResultInfo()
 				{
 					Successful = false,
-					Message = (str2 + ResManager.LoadKDString("预警计划任务不存在。", "002002000006004", SubSystemType.BOS))
+					Message = (failurePrefix + ResManager.LoadKDString("预警计划任务不存在。", "002002000006004", SubSystemType.BOS))
 				};
 			}
 			//参数excutetype 有三个值1.NEW 2.OLD 3.空 ，只有OLD时按OLD执行，其余按NEW执行
