@@ -197,8 +197,8 @@ namespace Kingdee.BOS.App.Core
         return;
       // This also skips names with "_v_" at positions 1 to 4, such as "T_V_..." style view names.
       // A "_v_" further along the name does not count.
-      int num = sequenceName.IndexOf("_v_", StringComparison.OrdinalIgnoreCase);
-      if (num > 0 && num < 5)
+      int viewMarkIndex = sequenceName.IndexOf("_v_", StringComparison.OrdinalIgnoreCase);
+      if (viewMarkIndex > 0 && viewMarkIndex < 5)
         return;
       switch (this.Context.DatabaseType)
       {
@@ -502,10 +502,9 @@ namespace Kingdee.BOS.App.Core
         if (this.HasMySQLSequenceTable(seqName))
           return;
         long mySqlTableMaxSeq = this.GetMySQLTableMaxSeq(tableName);
-        long num = mySqlTableMaxSeq;
         // The counter starts one above the table max. With an empty table, max is 100000 and the
         // first issued id is 100001.
-        long _seqValue = num + 1L;
+        long _seqValue = mySqlTableMaxSeq + 1L;
         string _sql = string.Format("/*dialect*/ CREATE TABLE {0}(Id bigint NOT NULL) ", seqName);
         // RequiresNew commits the creation independently of any caller transaction, so a later
         // rollback cannot remove the sequence table.
@@ -537,8 +536,8 @@ namespace Kingdee.BOS.App.Core
         _seqValue = (long) this.GetMySQLSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
         _seqValue = this.GetMySQLSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
-      long num = _seqValue + 1L;
-      this.RepairMySQLMaxValue(seqName, tableName, num);
+      long nextValue = _seqValue + 1L;
+      this.RepairMySQLMaxValue(seqName, tableName, nextValue);
     }
 
     private void RepairMySQLMaxValue(string seqName, string tableName, long seqValue)
@@ -546,11 +545,11 @@ namespace Kingdee.BOS.App.Core
       long tableMaxSeq = this.GetMySQLTableMaxSeq(tableName);
       if (seqValue > tableMaxSeq)
         return;
-      long num = tableMaxSeq + 1L;
+      long increment = tableMaxSeq + 1L;
       // This adds tableMax+1 to the stored counter rather than setting it. For example, counter
       // 100005 with table max 100200 gives a counter of 200206.
-      string str = string.Format("/*dialect*/ UPDATE {0} SET Id=LAST_INSERT_ID(Id+{1});", seqName, num);
-      DBUtils.Execute(this.Context, str);
+      string sql = string.Format("/*dialect*/ UPDATE {0} SET Id=LAST_INSERT_ID(Id+{1});", seqName, increment);
+      DBUtils.Execute(this.Context, sql);
     }
 
     /// <summary>
@@ -575,15 +574,15 @@ namespace Kingdee.BOS.App.Core
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
-      long num = 100000;
+      long maxSeq = 100000;
       try
       {
-        num = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(_dbValue2);
       }
       catch
       {
       }
-      return Math.Max(num, 100000L);
+      return Math.Max(maxSeq, 100000L);
     }
 
     private bool HasMySQLSequenceTable(string seqName)
@@ -593,8 +592,8 @@ namespace Kingdee.BOS.App.Core
 
     private bool HasMySQLTable(string tableName)
     {
-      string str = "/*dialect*/ Select Count(*) From INFORMATION_SCHEMA.TABLES Where TABLE_SCHEMA = SCHEMA() And TABLE_NAME=?A";
-      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ Select Count(*) From INFORMATION_SCHEMA.TABLES Where TABLE_SCHEMA = SCHEMA() And TABLE_NAME=?A";
+      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam("?A", DbType.String, tableName)
       })) > 0M;
@@ -679,8 +678,8 @@ namespace Kingdee.BOS.App.Core
 
     private bool HasOracleSequence(string seqName)
     {
-      string str = "/*dialect*/ Select Count(*) From user_sequences Where Sequence_Name = :A";
-      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ Select Count(*) From user_sequences Where Sequence_Name = :A";
+      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, seqName.ToUpperInvariant())
       })) > 0M;
@@ -755,16 +754,16 @@ namespace Kingdee.BOS.App.Core
           return;
         long tableMaxSeq = this.GetOracleTableMaxSeq(tableName);
         long _seqValue = tableMaxSeq + 1L;
-        string str;
+        string sql;
         // With NOCACHE every nextval goes to the database. With CACHE, values held in memory can
         // be lost as gaps on restart.
         if (this._oracleSeqUseCacheCnt == 0)
-          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                NOCACHE", seqName, _seqValue);
+          sql = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                NOCACHE", seqName, _seqValue);
         else
-          str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                CACHE {2}", seqName, _seqValue, this._oracleSeqUseCacheCnt);
+          sql = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                MINVALUE {1}\r\n                                START WITH {1}\r\n                                INCREMENT BY 1\r\n                                CACHE {2}", seqName, _seqValue, this._oracleSeqUseCacheCnt);
         try
         {
-          DBUtils.Execute(this.Context, str);
+          DBUtils.Execute(this.Context, sql);
         }
         catch
         {
@@ -780,8 +779,8 @@ namespace Kingdee.BOS.App.Core
         _seqValue = (long) this.GetOracleSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
         _seqValue = this.GetOracleSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
-      long num = _seqValue + 1L;
-      this.RepairOracleMaxValue(seqName, tableName, num);
+      long nextValue = _seqValue + 1L;
+      this.RepairOracleMaxValue(seqName, tableName, nextValue);
     }
 
     private void RepairOracleMaxValue(string seqName, string tableName, long seqValue)
@@ -791,8 +790,8 @@ namespace Kingdee.BOS.App.Core
         return;
       // This temporarily sets the increment to the gap, draws once to jump, then restores
       // increment 1. For example, seqValue 100051 with max 100200 gives an increment of 150.
-      long num = tableMaxSeq - seqValue + 1L;
-      string _sql1 = string.Format("/*dialect*/ alter sequence {0} increment by {1}", seqName, num);
+      long increment = tableMaxSeq - seqValue + 1L;
+      string _sql1 = string.Format("/*dialect*/ alter sequence {0} increment by {1}", seqName, increment);
       DBUtils.Execute(this.Context, _sql1);
       string _sql2 = string.Format("/*dialect*/ select {0}.nextval from dual", seqName);
       // This draw is what applies the enlarged increment, so it must come between the two ALTERs.
@@ -805,8 +804,8 @@ namespace Kingdee.BOS.App.Core
     {
       if (string.IsNullOrEmpty(tableName))
         return 100000;
-      string str = "/*dialect*/ Select Count(*) From user_tables Where Table_Name = :A";
-      if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ Select Count(*) From user_tables Where Table_Name = :A";
+      if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, tableName.ToUpperInvariant())
       })) <= 0M)
@@ -824,15 +823,15 @@ namespace Kingdee.BOS.App.Core
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
-      long num = 100000;
+      long maxSeq = 100000;
       try
       {
-        num = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(_dbValue2);
       }
       catch
       {
       }
-      return Math.Max(num, 100000L);
+      return Math.Max(maxSeq, 100000L);
     }
 
     private void AutoCreateSqlServerSequenceTable(string seqName, string tableName, bool isInt32)
@@ -841,23 +840,22 @@ namespace Kingdee.BOS.App.Core
         throw new ArgumentNullException(tableName);
       if (seqName.Length > 30)
         throw new ApplicationException(string.Format(ResManager.LoadKDString("哦，真糟糕，为表{0}建立的序列表时发现表名称太长了（超过了30个字符），尝试在BOS设计器中修订表名称。", "002002030002248", SubSystemType.FORM, new object[0]), tableName));
-      string str;
+      string pkConstraintName;
       // This is the name of the primary-key constraint, for example Z_BD_UNIT becomes PZ_BD_UNIT.
       // It must not clash with other object names in the database.
       if (seqName.StartsWith("Z_", StringComparison.OrdinalIgnoreCase))
-        str = "PZ_" + seqName.Substring(2);
+        pkConstraintName = "PZ_" + seqName.Substring(2);
       else
-        str = "PZ_" + seqName;
+        pkConstraintName = "PZ_" + seqName;
       lock (SequenceReader.lockObject)
       {
         if (this.HasSqlServerSequenceTable(seqName))
           return;
         long tableMaxSeq = this.GetSqlServerTableMaxSeq(tableName);
-        long num = tableMaxSeq;
-        long _seqValue = num + 1L;
+        long _seqValue = tableMaxSeq + 1L;
         // The IDENTITY seed is max+1, so the first inserted row gets the first id. Column1 exists
         // only because a row needs a non-identity column to insert.
-        string sql = string.Format("/*dialect*/ \r\n                    IF NOT Exists(SELECT 1 FROM SYSOBJECTS WHERE name = '{0}')\r\n                    BEGIN\r\n                    CREATE TABLE {0}(\r\n                                \t[Id] [bigint] IDENTITY({1},1) NOT NULL,\r\n                                    [Column1] [int] NOT NULL\r\n                     CONSTRAINT [{2}] PRIMARY KEY CLUSTERED \r\n                    (\r\n                    \t[Id] ASC\r\n                    ))\r\n                    END", seqName, _seqValue, str);
+        string sql = string.Format("/*dialect*/ \r\n                    IF NOT Exists(SELECT 1 FROM SYSOBJECTS WHERE name = '{0}')\r\n                    BEGIN\r\n                    CREATE TABLE {0}(\r\n                                \t[Id] [bigint] IDENTITY({1},1) NOT NULL,\r\n                                    [Column1] [int] NOT NULL\r\n                     CONSTRAINT [{2}] PRIMARY KEY CLUSTERED \r\n                    (\r\n                    \t[Id] ASC\r\n                    ))\r\n                    END", seqName, _seqValue, pkConstraintName);
         using (KDTransactionScope kdTransactionScope = new KDTransactionScope(TransactionScopeOption.RequiresNew))
         {
           try
@@ -880,8 +878,8 @@ namespace Kingdee.BOS.App.Core
         _seqValue = (long) this.GetSqlServerSequence<int>(key, 1, true, p => Convert.ToInt32(p)).First<int>();
       else
         _seqValue = this.GetSqlServerSequence<long>(key, 1, true, p => Convert.ToInt64(p)).First<long>();
-      long num = _seqValue + 1L;
-      this.RepairSqlMaxValue(seqName, tableName, num);
+      long nextValue = _seqValue + 1L;
+      this.RepairSqlMaxValue(seqName, tableName, nextValue);
     }
 
     private void RepairSqlMaxValue(string seqName, string tableName, long seqValue)
@@ -889,10 +887,10 @@ namespace Kingdee.BOS.App.Core
       long tableMaxSeq = this.GetSqlServerTableMaxSeq(tableName);
       if (seqValue > tableMaxSeq)
         return;
-      long num = tableMaxSeq + 1L;
+      long reseedValue = tableMaxSeq + 1L;
       // RESEED sets the current identity to max+1. Later inserts therefore continue from there.
-      string str = string.Format("/*dialect*/ DBCC CHECKIDENT ({0}, RESEED, {1})", seqName, num);
-      DBUtils.Execute(this.Context, str);
+      string sql = string.Format("/*dialect*/ DBCC CHECKIDENT ({0}, RESEED, {1})", seqName, reseedValue);
+      DBUtils.Execute(this.Context, sql);
     }
 
     /// <summary>
@@ -916,15 +914,15 @@ namespace Kingdee.BOS.App.Core
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
-      long num = 100000;
+      long maxSeq = 100000;
       try
       {
-        num = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(_dbValue2);
       }
       catch
       {
       }
-      return Math.Max(num, 100000L);
+      return Math.Max(maxSeq, 100000L);
     }
 
     private bool HasSqlServerSequenceTable(string seqName)
@@ -936,8 +934,8 @@ namespace Kingdee.BOS.App.Core
     {
       // xtype 'U' limits the match to user tables, so a view or other object with the same name
       // does not count.
-      string str = "/*dialect*/ Select Count(*) From SysObjects Where xtype='U' And Name=@A";
-      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ Select Count(*) From SysObjects Where xtype='U' And Name=@A";
+      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam("@A", DbType.String, tableName)
       })) > 0M;
@@ -1027,21 +1025,21 @@ namespace Kingdee.BOS.App.Core
 
     private string GetPostgreSQLSequenceNameByKey(string key)
     {
-      string str;
+      string sequenceName;
       // Names are lowercased because unquoted PostgreSQL identifiers fold to lower case, and
       // pg_class stores them that way.
       string lowerKey = key.ToLowerInvariant();
       if (lowerKey.StartsWith("t_"))
-        str = "z_" + lowerKey.Substring(2);
+        sequenceName = "z_" + lowerKey.Substring(2);
       else
-        str = "z_" + lowerKey;
-      return str;
+        sequenceName = "z_" + lowerKey;
+      return sequenceName;
     }
 
     private bool HasPostgreSQLSequence(string seqName)
     {
-      string str = "/*dialect*/ Select count(*) from pg_class where relkind = 'S' and relname = :A";
-      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ Select count(*) from pg_class where relkind = 'S' and relname = :A";
+      return Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, seqName.ToLowerInvariant())
       })) > 0M;
@@ -1159,13 +1157,12 @@ namespace Kingdee.BOS.App.Core
         if (this.HasPostgreSQLSequence(seqName))
           return;
         long postgreSqlTableMaxSeq = this.GetPostgreSQLTableMaxSeq(tableName);
-        long num = postgreSqlTableMaxSeq;
-        long _seqValue = num + 1L;
+        long _seqValue = postgreSqlTableMaxSeq + 1L;
         // CACHE 500 is fixed here. The Oracle cache setting does not apply to PostgreSQL.
-        string str = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                INCREMENT 1\r\n                                MINVALUE {1}\r\n                                START {1}\r\n                                CACHE 500", seqName, _seqValue);
+        string sql = string.Format("/*dialect*/ CREATE SEQUENCE {0}\r\n                                INCREMENT 1\r\n                                MINVALUE {1}\r\n                                START {1}\r\n                                CACHE 500", seqName, _seqValue);
         try
         {
-          DBUtils.Execute(this.Context, str);
+          DBUtils.Execute(this.Context, sql);
         }
         catch
         {
@@ -1181,8 +1178,8 @@ namespace Kingdee.BOS.App.Core
         _seqValue = (long) this.GetPostgreSQLSequenceInt32(key, 1, true).First<int>();
       else
         _seqValue = this.GetPostgreSQLSequenceInt64(key, 1, false).First<long>();
-      long num = _seqValue + 1L;
-      this.RepairPostgreSQLMaxValue(seqName, tableName, num);
+      long nextValue = _seqValue + 1L;
+      this.RepairPostgreSQLMaxValue(seqName, tableName, nextValue);
     }
 
     private void RepairPostgreSQLMaxValue(string seqName, string tableName, long seqValue)
@@ -1190,10 +1187,10 @@ namespace Kingdee.BOS.App.Core
       long sequenceTableMaxSeq = this.GetPostgreSQLTableMaxSeq(tableName);
       if (seqValue > sequenceTableMaxSeq)
         return;
-      long num = sequenceTableMaxSeq + 1L;
+      long newValue = sequenceTableMaxSeq + 1L;
       // nextval runs first so that currval-dependent code sees an initialised session. setval to
       // max+1 makes the next nextval return max+2.
-      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', {1})", seqName, num);
+      string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', {1})", seqName, newValue);
       DBUtils.Execute(this.Context, _sql);
     }
 
@@ -1201,8 +1198,8 @@ namespace Kingdee.BOS.App.Core
     {
       if (string.IsNullOrEmpty(tableName))
         return 100000;
-      string str = "/*dialect*/ select Count(*) from pg_class where relname = :A";
-      if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, str, new List<SqlParam>()
+      string sql = "/*dialect*/ select Count(*) from pg_class where relname = :A";
+      if (Convert.ToDecimal(DBUtils.ExecuteScalar(this.Context, sql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, tableName.ToLowerInvariant())
       })) <= 0M)
@@ -1220,15 +1217,15 @@ namespace Kingdee.BOS.App.Core
       object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
       if (_dbValue2 == DBNull.Value || _dbValue2 == null)
         return 100000;
-      long num = 100000;
+      long maxSeq = 100000;
       try
       {
-        num = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(_dbValue2);
       }
       catch
       {
       }
-      return Math.Max(num, 100000L);
+      return Math.Max(maxSeq, 100000L);
     }
 
     /// <summary>
@@ -1263,20 +1260,20 @@ namespace Kingdee.BOS.App.Core
               stringList.Add(_item);
             }
           }
-          foreach (string str in stringList)
+          foreach (string formId in stringList)
           {
             MetaDataService service = new MetaDataService();
             FormMetadata formMetadata = (FormMetadata) null;
             try
             {
-              formMetadata = service.Load(ctx, str, true) as FormMetadata;
+              formMetadata = service.Load(ctx, formId, true) as FormMetadata;
             }
             catch
             {
             }
             if (formMetadata == null)
             {
-              concurrentBag.Add(str);
+              concurrentBag.Add(formId);
             }
             else
             {
