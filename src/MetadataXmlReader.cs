@@ -731,10 +731,10 @@ namespace Kingdee.BOS.App.Core
 						// both load embedded references into the same object.
 						if (!abstractBusinessMetadata.EmbedRefObjectLoaded)
 						{
-							bool flag = false;
+							bool lockTaken = false;
 							try
 							{
-								Monitor.Enter(abstractBusinessMetadata2, ref flag);
+								Monitor.Enter(abstractBusinessMetadata2, ref lockTaken);
 								if (!abstractBusinessMetadata.EmbedRefObjectLoaded)
 								{
 									this.LoadEmbedRefObject(id, null, runtime, getBaseObject, modeltypeId, isLoadSubObject, abstractBusinessMetadata, metaDataLoadService);
@@ -742,7 +742,7 @@ namespace Kingdee.BOS.App.Core
 							}
 							finally
 							{
-								if (flag)
+								if (lockTaken)
 								{
 									Monitor.Exit(abstractBusinessMetadata2);
 								}
@@ -823,11 +823,11 @@ namespace Kingdee.BOS.App.Core
 							// therefore serialized across all forms.
 							if (!abstractBusinessMetadata.EmbedRefObjectLoaded)
 							{
-								bool flag = false;
+								bool lockTaken = false;
 								object syncRoot = MetadataXmlReader.lk;
 								try
 								{
-									Monitor.Enter(syncRoot, ref flag);
+									Monitor.Enter(syncRoot, ref lockTaken);
 									if (!abstractBusinessMetadata.EmbedRefObjectLoaded)
 									{
 										metaDataLoadService = this.LoadEmbedRefObject(id, layoutViewId, runtime, getBaseObject, modeltypeId, isLoadSubObject, abstractBusinessMetadata, metaDataLoadService);
@@ -835,7 +835,7 @@ namespace Kingdee.BOS.App.Core
 								}
 								finally
 								{
-									if (flag)
+									if (lockTaken)
 									{
 										Monitor.Exit(syncRoot);
 									}
@@ -921,16 +921,16 @@ namespace Kingdee.BOS.App.Core
 					}
 					if (MetadataXmlReader._systemMetaData.ContainsKey(id))
 					{
-						bool flag = false;
+						bool lockTaken = false;
 						object syncRoot = MetadataXmlReader.lk;
 						try
 						{
-							Monitor.Enter(syncRoot, ref flag);
+							Monitor.Enter(syncRoot, ref lockTaken);
 							MetadataXmlReader._systemMetaDataCache[id] = abstractBusinessMetadata;
 						}
 						finally
 						{
-							if (flag)
+							if (lockTaken)
 							{
 								Monitor.Exit(syncRoot);
 							}
@@ -1007,16 +1007,16 @@ namespace Kingdee.BOS.App.Core
 					AbstractBusinessMetadata abstractBusinessMetadata2 = metaDataLoadService.Load(layoutViewId);
 					if (MetadataXmlReader._systemMetaData.ContainsKey(layoutViewId))
 					{
-						bool flag = false;
+						bool lockTaken = false;
 						object syncRoot = MetadataXmlReader.lk;
 						try
 						{
-							Monitor.Enter(syncRoot, ref flag);
+							Monitor.Enter(syncRoot, ref lockTaken);
 							MetadataXmlReader._systemMetaDataCache[layoutViewId] = abstractBusinessMetadata2;
 						}
 						finally
 						{
-							if (flag)
+							if (lockTaken)
 							{
 								Monitor.Exit(syncRoot);
 							}
