@@ -27,42 +27,40 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 			}
 			else
 			{
-				IEnumerable<ComboField> enumerable = from p in metaData.BusinessInfo.GetFieldList()
+				IEnumerable<ComboField> formComboFields = from p in metaData.BusinessInfo.GetFieldList()
 				where p is ComboField
 				select (ComboField)p;
-				IEnumerable<FilterGridAppearance> enumerable2 = from p in metaData.GetLayoutInfo().Appearances
+				IEnumerable<FilterGridAppearance> filterGrids = from p in metaData.GetLayoutInfo().Appearances
 				where p is FilterGridAppearance
 				select (FilterGridAppearance)p;
 				// Filter grid columns can be bound to combo fields too; those are added after the
 				// form's own fields, so a form field wins when both share an enum.
-				IEnumerable<ComboField> enumerable3 = from a in (from p in enumerable2
-				from p1 in p.FieldList
+				IEnumerable<ComboField> gridComboFields = from a in (from grid in filterGrids
+				from column in grid.FieldList
 				select new
 				{
-					p,
-					p1
-				}).Where(a => a.p1.Field != null && a.p1.Field is ComboField)
-				select (ComboField)a.p1.Field;
-				List<ComboField> list = new List<ComboField>();
-				list.AddRange(enumerable);
-				list.AddRange(enumerable3);
-				result = this.Generate(ctx, list, iLocaleId);
+					grid,
+					column
+				}).Where(a => a.column.Field != null && a.column.Field is ComboField)
+				select (ComboField)a.column.Field;
+				List<ComboField> comboFields = new List<ComboField>();
+				comboFields.AddRange(formComboFields);
+				comboFields.AddRange(gridComboFields);
+				result = this.Generate(ctx, comboFields, iLocaleId);
 			}
 			return result;
 		}
 
 		private IEnumerable<IPreInsertData> Generate(Context ctx, List<ComboField> fields, int iLocaleId)
 		{
-			bool flag = ListUtils.IsEmpty<ComboField>(fields);
 			IEnumerable<IPreInsertData> result;
-			if (flag)
+			if (ListUtils.IsEmpty<ComboField>(fields))
 			{
 				result = null;
 			}
 			else
 			{
-				bool flag2 = base.IsGenerateMultiLanguageObject(iLocaleId);
-				if (flag2)
+				if (base.IsGenerateMultiLanguageObject(iLocaleId))
 				{
 					EnumTypes_L enumTypes_L = new EnumTypes_L();
 					EnumType_L enumType_L = null;
@@ -70,8 +68,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 					{
 						// Fields with no enum object or no enum type name are skipped; they have
 						// nothing to seed.
-						bool flag3 = comboField.EnumObject == null || StringUtils.IsEmpty(comboField.EnumType);
-						if (!flag3)
+						if (!(comboField.EnumObject == null || StringUtils.IsEmpty(comboField.EnumType)))
 						{
 							enumType_L = new EnumType_L();
 							enumType_L.LocaleId = iLocaleId;
@@ -79,13 +76,11 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 							enumType_L.SetValue(comboField.EnumObject);
 							// The same enum can be bound to several fields or grids; only its
 							// first occurrence is kept.
-							bool flag4 = enumTypes_L.ContainType(enumType_L);
-							if (!flag4)
+							if (!enumTypes_L.ContainType(enumType_L))
 							{
 								// A localized type is kept if it has either a name or at least one
 								// item, so a name-only entry is still written.
-								bool flag5 = !StringUtils.IsEmpty(enumType_L.Name) || !ListUtils.IsEmpty<EnumDetail_L>(enumType_L.items);
-								if (flag5)
+								if (!StringUtils.IsEmpty(enumType_L.Name) || !ListUtils.IsEmpty<EnumDetail_L>(enumType_L.items))
 								{
 									enumTypes_L.items.Add(enumType_L);
 								}
@@ -93,8 +88,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 						}
 					}
 					// Returns null rather than an empty list when no type qualified.
-					bool flag6 = ListUtils.IsEmpty<IPreInsertData>(enumTypes_L.items);
-					if (flag6)
+					if (ListUtils.IsEmpty<IPreInsertData>(enumTypes_L.items))
 					{
 						result = null;
 					}
@@ -109,23 +103,20 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 					EnumType enumType = null;
 					foreach (ComboField comboField in fields)
 					{
-						bool flag7 = comboField.EnumObject == null || StringUtils.IsEmpty(comboField.EnumType);
-						if (!flag7)
+						if (!(comboField.EnumObject == null || StringUtils.IsEmpty(comboField.EnumType)))
 						{
 							enumType = new EnumType();
 							enumType.SetValue(comboField.EnumObject);
 							enumType.CDT = DateTime.Now.ToString();
 							// A neutral type with no items is dropped, unlike the localized branch
 							// which keeps name-only entries.
-							bool flag8 = !ListUtils.IsEmpty<EnumDetail>(enumType.items) && !enumTypes.ContainType(enumType);
-							if (flag8)
+							if (!ListUtils.IsEmpty<EnumDetail>(enumType.items) && !enumTypes.ContainType(enumType))
 							{
 								enumTypes.items.Add(enumType);
 							}
 						}
 					}
-					bool flag9 = ListUtils.IsEmpty<IPreInsertData>(enumTypes.items);
-					if (flag9)
+					if (ListUtils.IsEmpty<IPreInsertData>(enumTypes.items))
 					{
 						result = null;
 					}
@@ -140,9 +131,8 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 
 		public override List<ExecuteResult> ExecuteUpdate(Context ctx, IPreInsertData data, bool bAddNotExistsData)
 		{
-			bool flag = data == null;
 			List<ExecuteResult> result;
-			if (flag)
+			if (data == null)
 			{
 				result = base._results;
 			}
@@ -150,52 +140,47 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 			{
 				new BusinessDataReader(ctx);
 				new SaveService();
-				List<SqlObject> list = new List<SqlObject>();
-				List<IPreInsertData> list2 = null;
-				string format = "DELETE FROM {0} WHERE FID=@FID AND FLOCALEID=@FLOCALEID";
-				string format2 = "INSERT INTO {0}(FPKID,FID,FLOCALEID,FNAME) VALUES (@FPKID,@FID,@FLOCALEID,@FNAME) ";
-				string format3 = "DELETE FROM {0} WHERE FENUMID=@FENUMID AND FLOCALEID=@FLOCALEID";
-				string format4 = "INSERT INTO {0}(FPKID,FENUMID,FLOCALEID,FCAPTION) VALUES (@FPKID,@FENUMID,@FLOCALEID,@FCAPTION) ";
-				bool flag2 = base.IsMultiLanguageObject(data);
-				if (flag2)
+				List<SqlObject> sqlObjects = new List<SqlObject>();
+				List<IPreInsertData> dataItems = null;
+				string deleteLocaleTypeSql = "DELETE FROM {0} WHERE FID=@FID AND FLOCALEID=@FLOCALEID";
+				string insertLocaleTypeSql = "INSERT INTO {0}(FPKID,FID,FLOCALEID,FNAME) VALUES (@FPKID,@FID,@FLOCALEID,@FNAME) ";
+				string deleteLocaleItemSql = "DELETE FROM {0} WHERE FENUMID=@FENUMID AND FLOCALEID=@FLOCALEID";
+				string insertLocaleItemSql = "INSERT INTO {0}(FPKID,FENUMID,FLOCALEID,FCAPTION) VALUES (@FPKID,@FENUMID,@FLOCALEID,@FCAPTION) ";
+				if (base.IsMultiLanguageObject(data))
 				{
 					EnumTypes_L enumTypes_L = data as EnumTypes_L;
 					// Data that is not already a type collection is converted to a list of entries
 					// first.
 					if (enumTypes_L == null)
 					{
-						list2 = base.CreateListPreDataStruct(data);
+						dataItems = base.CreateListPreDataStruct(data);
 					}
 					else
 					{
-						list2 = enumTypes_L.items;
+						dataItems = enumTypes_L.items;
 					}
-					foreach (EnumType_L enumType_L in list2)
+					foreach (EnumType_L enumType_L in dataItems)
 					{
 						// Loads the stored enum once per type; the result is reused for every item
 						// check below. A null result means the type is not yet in the database.
 						EnumObject enumTypeObj = this.GetEnumTypeObj(ctx, enumType_L.Id);
 						// A PkId that is empty or "0" means no localized header row is written,
 						// though the item captions below are still processed.
-						bool flag3 = !StringUtils.IsEmpty(enumType_L.PkId) && !StringUtils.EqualsIgnoreCase(enumType_L.PkId, "0");
-						if (flag3)
+						if (!StringUtils.IsEmpty(enumType_L.PkId) && !StringUtils.EqualsIgnoreCase(enumType_L.PkId, "0"))
 						{
 							// The localized name is replaced when the type is unknown, has no name
 							// in this locale, or is not system preset. Existing preset names are
 							// kept.
-							bool flag4 = enumTypeObj == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumTypeObj.Name[enumType_L.LocaleId]) || enumTypeObj.IsSysPreset == "0";
-							if (flag4)
+							if (enumTypeObj == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumTypeObj.Name[enumType_L.LocaleId]) || enumTypeObj.IsSysPreset == "0")
 							{
 								// The delete before each insert keeps one row per id and locale,
 								// so running the seed twice does not duplicate rows.
-								list.Add(new SqlObject(string.Format(format, "T_META_FORMENUM_L"), new List<SqlParam>
+								sqlObjects.Add(new SqlObject(string.Format(deleteLocaleTypeSql, "T_META_FORMENUM_L"), new List<SqlParam>
 								{
 									new SqlParam("@FID", DbType.String, enumType_L.Id),
 									new SqlParam("@FLOCALEID", DbType.Int32, enumType_L.LocaleId)
 								}));
-								List<SqlObject> list3 = list;
-								string sql = string.Format(format2, "T_META_FORMENUM_L");
-								list3.Add(new SqlObject(sql, new List<SqlParam>
+								sqlObjects.Add(new SqlObject(string.Format(insertLocaleTypeSql, "T_META_FORMENUM_L"), new List<SqlParam>
 								{
 									new SqlParam("@FPKID", DbType.String, enumType_L.PkId),
 									new SqlParam("@FID", DbType.String, enumType_L.Id),
@@ -207,31 +192,24 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 						foreach (EnumDetail_L enumDetail_L in enumType_L.items)
 						{
 							// Items without a PkId are skipped entirely.
-							bool flag5 = StringUtils.IsEmpty(enumDetail_L.PkId);
-							if (!flag5)
+							if (!StringUtils.IsEmpty(enumDetail_L.PkId))
 							{
 								EnumItem enumItem = null;
-								bool flag6 = enumTypeObj != null;
-								if (flag6)
+								if (enumTypeObj != null)
 								{
-									DynamicObjectViewCollection<EnumItem> items = enumTypeObj.Items;
-									Func<EnumItem, bool> predicate = (EnumItem a) => StringUtils.EqualsIgnoreCase(a.EnumId, enumDetail_L.Id);
-									enumItem = items.FirstOrDefault(predicate);
+									enumItem = enumTypeObj.Items.FirstOrDefault((EnumItem item) => StringUtils.EqualsIgnoreCase(item.EnumId, enumDetail_L.Id));
 								}
 								// An item caption is replaced when the item is unknown, has no
 								// caption in this locale, or is not system preset; a preset item
 								// with a caption is left untouched.
-								bool flag7 = enumItem == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumItem.Caption[enumDetail_L.LocaleId]) || !enumItem.IsSysPreSet;
-								if (flag7)
+								if (enumItem == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumItem.Caption[enumDetail_L.LocaleId]) || !enumItem.IsSysPreSet)
 								{
-									list.Add(new SqlObject(string.Format(format3, "T_META_FORMENUMITEM_L"), new List<SqlParam>
+									sqlObjects.Add(new SqlObject(string.Format(deleteLocaleItemSql, "T_META_FORMENUMITEM_L"), new List<SqlParam>
 									{
 										new SqlParam("@FENUMID", DbType.String, enumDetail_L.Id),
 										new SqlParam("@FLOCALEID", DbType.Int32, enumDetail_L.LocaleId)
 									}));
-									List<SqlObject> list4 = list;
-									string sql = string.Format(format4, "T_META_FORMENUMITEM_L");
-									list4.Add(new SqlObject(sql, new List<SqlParam>
+									sqlObjects.Add(new SqlObject(string.Format(insertLocaleItemSql, "T_META_FORMENUMITEM_L"), new List<SqlParam>
 									{
 										new SqlParam("@FPKID", DbType.String, enumDetail_L.PkId),
 										new SqlParam("@FENUMID", DbType.String, enumDetail_L.Id),
@@ -242,47 +220,44 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 							}
 						}
 					}
-					bool flag8 = !ListUtils.IsEmpty<SqlObject>(list);
-					if (flag8)
+					if (!ListUtils.IsEmpty<SqlObject>(sqlObjects))
 					{
 						// All deletes and inserts for every type go in one batch, after all the
 						// lookups; nothing is written when no statement was queued.
-						DBUtils.ExecuteBatch(ctx, list);
+						DBUtils.ExecuteBatch(ctx, sqlObjects);
 					}
 					result = base._results;
 				}
 				else
 				{
 					EnumTypes enumTypes = data as EnumTypes;
-					bool flag9 = enumTypes == null;
-					if (flag9)
+					if (enumTypes == null)
 					{
-						list2 = base.CreateListPreDataStruct(data);
+						dataItems = base.CreateListPreDataStruct(data);
 					}
 					else
 					{
-						list2 = enumTypes.items;
+						dataItems = enumTypes.items;
 					}
-					string format5 = "DELETE FROM {0} WHERE FID=@FID";
+					string deleteTypeSql = "DELETE FROM {0} WHERE FID=@FID";
 					// FISSYSPRESET is always written as '1', so a type inserted here is treated as
 					// preset on the next run and will not be overwritten again.
-					string format6 = "INSERT INTO {0}(FID,FCATEGORY,FISSYSPRESET) VALUES (@FID,@FCATEGORY,'1')";
-					string format7 = "DELETE FROM {0} WHERE FID=@FID AND FENUMID=@FENUMID";
-					string format8 = "INSERT INTO {0}(FID,FENUMID,FVALUE,FSEQ,FINVALID) VALUES (@FID,@FENUMID,@FVALUE,@FSEQ,@FINVALID)";
-					foreach (EnumType enumType in list2)
+					string insertTypeSql = "INSERT INTO {0}(FID,FCATEGORY,FISSYSPRESET) VALUES (@FID,@FCATEGORY,'1')";
+					string deleteItemSql = "DELETE FROM {0} WHERE FID=@FID AND FENUMID=@FENUMID";
+					string insertItemSql = "INSERT INTO {0}(FID,FENUMID,FVALUE,FSEQ,FINVALID) VALUES (@FID,@FENUMID,@FVALUE,@FSEQ,@FINVALID)";
+					foreach (EnumType enumType in dataItems)
 					{
 						EnumObject enumTypeObj = this.GetEnumTypeObj(ctx, enumType.Id);
 						// A type row is rewritten only when it is missing, has an empty id, or is
 						// explicitly marked not system preset ("0"); system preset types keep
 						// their stored row.
-						bool flag10 = enumTypeObj == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumTypeObj.Id) || enumTypeObj.IsSysPreset == "0";
-						if (flag10)
+						if (enumTypeObj == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(enumTypeObj.Id) || enumTypeObj.IsSysPreset == "0")
 						{
-							list.Add(new SqlObject(string.Format(format5, "T_META_FORMENUM"), new List<SqlParam>
+							sqlObjects.Add(new SqlObject(string.Format(deleteTypeSql, "T_META_FORMENUM"), new List<SqlParam>
 							{
 								new SqlParam("@FID", DbType.String, enumType.Id)
 							}));
-							list.Add(new SqlObject(string.Format(format6, "T_META_FORMENUM"), new List<SqlParam>
+							sqlObjects.Add(new SqlObject(string.Format(insertTypeSql, "T_META_FORMENUM"), new List<SqlParam>
 							{
 								new SqlParam("@FID", DbType.String, enumType.Id),
 								new SqlParam("@FCATEGORY", DbType.String, enumType.Category)
@@ -291,25 +266,21 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 						foreach (EnumDetail enumDetail in enumType.items)
 						{
 							EnumItem enumItem = null;
-							bool flag11 = enumTypeObj != null;
-							if (flag11)
+							if (enumTypeObj != null)
 							{
-								DynamicObjectViewCollection<EnumItem> items2 = enumTypeObj.Items;
-								Func<EnumItem, bool> predicate2 = (EnumItem a) => StringUtils.EqualsIgnoreCase(a.EnumId, enumDetail.DetailId);
-								enumItem = items2.FirstOrDefault(predicate2);
+								enumItem = enumTypeObj.Items.FirstOrDefault((EnumItem item) => StringUtils.EqualsIgnoreCase(item.EnumId, enumDetail.DetailId));
 							}
 							// Items that are system preset keep their stored value, order and
 							// invalid flag; every other detail is deleted and reinserted, so
 							// repeated runs leave one row per item.
-							bool flag12 = enumItem == null || !enumItem.IsSysPreSet;
-							if (flag12)
+							if (enumItem == null || !enumItem.IsSysPreSet)
 							{
-								list.Add(new SqlObject(string.Format(format7, "T_META_FORMENUMITEM"), new List<SqlParam>
+								sqlObjects.Add(new SqlObject(string.Format(deleteItemSql, "T_META_FORMENUMITEM"), new List<SqlParam>
 								{
 									new SqlParam("@FID", DbType.String, enumDetail.Id),
 									new SqlParam("@FENUMID", DbType.String, enumDetail.DetailId)
 								}));
-								list.Add(new SqlObject(string.Format(format8, "T_META_FORMENUMITEM"), new List<SqlParam>
+								sqlObjects.Add(new SqlObject(string.Format(insertItemSql, "T_META_FORMENUMITEM"), new List<SqlParam>
 								{
 									new SqlParam("@FID", DbType.String, enumDetail.Id),
 									new SqlParam("@FENUMID", DbType.String, enumDetail.DetailId),
@@ -320,10 +291,9 @@ namespace Kingdee.BOS.App.Core.PreInsertData
 							}
 						}
 					}
-					bool flag13 = !ListUtils.IsEmpty<SqlObject>(list);
-					if (flag13)
+					if (!ListUtils.IsEmpty<SqlObject>(sqlObjects))
 					{
-						DBUtils.ExecuteBatch(ctx, list);
+						DBUtils.ExecuteBatch(ctx, sqlObjects);
 					}
 					result = base._results;
 				}
