@@ -31,8 +31,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Fault
 		{
 			base.Check();
 			IMetaDataService service = ServiceHelper.GetService<IMetaDataService>();
-			List<DomainModel> list = service.GetDomainModelList(base.CheckContext.Context);
-			foreach (DomainModel domainModel in list)
+			List<DomainModel> domainModels = service.GetDomainModelList(base.CheckContext.Context);
+			foreach (DomainModel domainModel in domainModels)
 			{
 				// Cancellation is checked once per domain model, so a model that has already begun
 				// is compared across all seven classes before the loop stops.
@@ -44,132 +44,132 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Fault
 				// model id is skipped without a result.
 				if (this._defaultClassDictionary.ContainsKey(domainModel.Id))
 				{
-					ConcurrentDictionary<string, string> concurrentDictionary = this._defaultClassDictionary[domainModel.Id];
+					ConcurrentDictionary<string, string> defaultClasses = this._defaultClassDictionary[domainModel.Id];
 					// The registered value has all spaces removed before the case-insensitive
 					// compare, so "A.B, Asm" matches a default stored as "A.B,Asm". The unmodified
 					// value is what appears in the message.
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["ModelClass"], domainModel.ModelClass.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["ModelClass"], domainModel.ModelClass.Replace(" ", "")))
 					{
 						// The null test is always true, so a result is always filled in and added
 						// whenever the compare fails.
-						BosCheckResult item;
-						if ((item = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item.CheckObject = "DomainModel";
-							item.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ModelClass】是否被篡改", "0151515155404000023002", SubSystemType.BOS, new object[0]);
-							item.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ModelClass】{1}被篡改为{2}。", "0151515155404000023003", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ModelClass】是否被篡改", "0151515155404000023002", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ModelClass】{1}被篡改为{2}。", "0151515155404000023003", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["ModelClass"],
+								defaultClasses["ModelClass"],
 								domainModel.ModelClass
 							});
 						}
-						base.AddCheckResult(item);
+						base.AddCheckResult(checkResult);
 					}
 					// Each class is compared on its own, so a single domain model can add up to
 					// seven results in one run.
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["ViewClass"], domainModel.ViewClass.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["ViewClass"], domainModel.ViewClass.Replace(" ", "")))
 					{
-						BosCheckResult item2;
-						if ((item2 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item2.CheckObject = "DomainModel";
-							item2.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ViewClass】是否被篡改", "0151515155404000023004", SubSystemType.BOS, new object[0]);
-							item2.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item2.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ViewClass】{1}被篡改为{2}。", "0151515155404000023005", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ViewClass】是否被篡改", "0151515155404000023004", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ViewClass】{1}被篡改为{2}。", "0151515155404000023005", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["ViewClass"],
+								defaultClasses["ViewClass"],
 								domainModel.ViewClass
 							});
 						}
-						base.AddCheckResult(item2);
+						base.AddCheckResult(checkResult);
 					}
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["Controller"], domainModel.Controller.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["Controller"], domainModel.Controller.Replace(" ", "")))
 					{
-						BosCheckResult item3;
-						if ((item3 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item3.CheckObject = "DomainModel";
-							item3.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【Controller】是否被篡改", "0151515155404000023006", SubSystemType.BOS, new object[0]);
-							item3.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item3.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【Controller】{1}被篡改为{2}。", "0151515155404000023007", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【Controller】是否被篡改", "0151515155404000023006", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【Controller】{1}被篡改为{2}。", "0151515155404000023007", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["Controller"],
+								defaultClasses["Controller"],
 								domainModel.Controller
 							});
 						}
-						base.AddCheckResult(item3);
+						base.AddCheckResult(checkResult);
 					}
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["ModelEventProxy"], domainModel.ModelEventProxy.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["ModelEventProxy"], domainModel.ModelEventProxy.Replace(" ", "")))
 					{
-						BosCheckResult item4;
-						if ((item4 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item4.CheckObject = "DomainModel";
-							item4.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ModelEventProxy】是否被篡改", "0151515155404000023008", SubSystemType.BOS, new object[0]);
-							item4.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item4.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ModelEventProxy】{1}被篡改为{2}。", "0151515155404000023009", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ModelEventProxy】是否被篡改", "0151515155404000023008", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ModelEventProxy】{1}被篡改为{2}。", "0151515155404000023009", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["ModelEventProxy"],
+								defaultClasses["ModelEventProxy"],
 								domainModel.ModelEventProxy
 							});
 						}
-						base.AddCheckResult(item4);
+						base.AddCheckResult(checkResult);
 					}
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["ViewEventProxy"], domainModel.ViewEventProxy.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["ViewEventProxy"], domainModel.ViewEventProxy.Replace(" ", "")))
 					{
-						BosCheckResult item5;
-						if ((item5 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item5.CheckObject = "DomainModel";
-							item5.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ViewEventProxy】是否被篡改", "0151515155404000023010", SubSystemType.BOS, new object[0]);
-							item5.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item5.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ViewEventProxy】{1}被篡改为{2}。", "0151515155404000023011", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【ViewEventProxy】是否被篡改", "0151515155404000023010", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【ViewEventProxy】{1}被篡改为{2}。", "0151515155404000023011", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["ViewEventProxy"],
+								defaultClasses["ViewEventProxy"],
 								domainModel.ViewEventProxy
 							});
 						}
-						base.AddCheckResult(item5);
+						base.AddCheckResult(checkResult);
 					}
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["DesignerClass"], domainModel.DesignerClass.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["DesignerClass"], domainModel.DesignerClass.Replace(" ", "")))
 					{
-						BosCheckResult item6;
-						if ((item6 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item6.CheckObject = "DomainModel";
-							item6.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【DesignerClass】是否被篡改", "0151515155404000023012", SubSystemType.BOS, new object[0]);
-							item6.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item6.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【DesignerClass】{1}被篡改为{2}。", "0151515155404000023013", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【DesignerClass】是否被篡改", "0151515155404000023012", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【DesignerClass】{1}被篡改为{2}。", "0151515155404000023013", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["DesignerClass"],
+								defaultClasses["DesignerClass"],
 								domainModel.DesignerClass
 							});
 						}
-						base.AddCheckResult(item6);
+						base.AddCheckResult(checkResult);
 					}
-					if (!StringUtils.EqualsIgnoreCase(concurrentDictionary["MetadataServiceClass"], domainModel.MetadataServiceClass.Replace(" ", "")))
+					if (!StringUtils.EqualsIgnoreCase(defaultClasses["MetadataServiceClass"], domainModel.MetadataServiceClass.Replace(" ", "")))
 					{
-						BosCheckResult item7;
-						if ((item7 = new BosCheckResult()) != null)
+						BosCheckResult checkResult;
+						if ((checkResult = new BosCheckResult()) != null)
 						{
-							item7.CheckObject = "DomainModel";
-							item7.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【MetadataServiceClass】是否被篡改", "0151515155404000023014", SubSystemType.BOS, new object[0]);
-							item7.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
-							item7.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【MetadataServiceClass】{1}被篡改为{2}。", "0151515155404000023015", SubSystemType.BOS, new object[0]), new object[]
+							checkResult.CheckObject = "DomainModel";
+							checkResult.CheckSubItemName = ResManager.LoadKDString("检查领域模型注册插件类【MetadataServiceClass】是否被篡改", "0151515155404000023014", SubSystemType.BOS, new object[0]);
+							checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Risk;
+							checkResult.CheckResult = string.Format(ResManager.LoadKDString("领域模型【{0}】的注册插件类【MetadataServiceClass】{1}被篡改为{2}。", "0151515155404000023015", SubSystemType.BOS, new object[0]), new object[]
 							{
 								domainModel.Name,
-								concurrentDictionary["MetadataServiceClass"],
+								defaultClasses["MetadataServiceClass"],
 								domainModel.MetadataServiceClass
 							});
 						}
-						base.AddCheckResult(item7);
+						base.AddCheckResult(checkResult);
 					}
 				}
 			}
