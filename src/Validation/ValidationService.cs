@@ -120,45 +120,44 @@ namespace Kingdee.BOS.App.Core.Validation
 			{
 				return null;
 			}
-			Field field = businessInfo.GetFieldList().Find((Field p) => p is BillTypeField);
-			if (field == null)
+			Field billTypeField = businessInfo.GetFieldList().Find((Field p) => p is BillTypeField);
+			if (billTypeField == null)
 			{
 				return null;
 			}
 			DynamicFormModelProxy dynamicFormModelProxy = DynamicFormModelHelper.CreateModelProxy(base.Context, businessInfo, null);
 			dynamicFormModelProxy.DataObject = dataEntity;
-			object value = dynamicFormModelProxy.GetValue(field);
+			object billTypeValue = dynamicFormModelProxy.GetValue(billTypeField);
 			dynamicFormModelProxy = null;
-			if (value == null)
+			if (billTypeValue == null)
 			{
 				return null;
 			}
 			// The match compares the id's string form with the field value, so a non-string value
 			// never matches.
-			DynamicObject dynamicObject = ((BillTypeField)field).BillTypeInfo.Find((DynamicObject p) => p["Id"].ToString().Equals(value));
-			if (dynamicObject == null)
+			DynamicObject billTypeObject = ((BillTypeField)billTypeField).BillTypeInfo.Find((DynamicObject p) => p["Id"].ToString().Equals(billTypeValue));
+			if (billTypeObject == null)
 			{
 				return null;
 			}
-			BillType billType = (BillType)dynamicObject;
-			List<AbstractValidator> list = new List<AbstractValidator>();
+			BillType billType = (BillType)billTypeObject;
+			List<AbstractValidator> validators = new List<AbstractValidator>();
 			foreach (BillTypeFieldControl billTypeFieldControl in billType.FieldControlEntries)
 			{
-				Field field2 = businessInfo.GetField(billTypeFieldControl.FieldKey);
+				Field controlledField = businessInfo.GetField(billTypeFieldControl.FieldKey);
 				// Fields that are already required in metadata (MustInput 1 or more) are skipped,
 				// so the same required check is not added twice.
-				if (field2 != null && field2.MustInput < 1 && billTypeFieldControl.MustInput)
+				if (controlledField != null && controlledField.MustInput < 1 && billTypeFieldControl.MustInput)
 				{
 					RequiredValidation requiredValidation = new RequiredValidation();
 					requiredValidation.FieldKey = billTypeFieldControl.FieldKey;
 					requiredValidation.DisplayToFieldKey = new LocaleValue(billTypeFieldControl.FieldKey);
-					RequiredValidation requiredValidation2 = requiredValidation;
-					AbstractValidator abstractValidator = requiredValidation2.CreateValidator();
-					abstractValidator.EntityKey = field2.Entity.Key;
-					list.Add(abstractValidator);
+					AbstractValidator abstractValidator = requiredValidation.CreateValidator();
+					abstractValidator.EntityKey = controlledField.Entity.Key;
+					validators.Add(abstractValidator);
 				}
 			}
-			return list.ToArray();
+			return validators.ToArray();
 		}
 
 		public virtual void Validate(IEnumerable<DynamicObject> dataEntities, ValidateContext validateContext, string operationNumber)
@@ -171,14 +170,14 @@ namespace Kingdee.BOS.App.Core.Validation
 			{
 				throw new ArgumentNullException("validateContext");
 			}
-			AbstractValidator[] array;
+			AbstractValidator[] validators;
 			if (this.Validators != null)
 			{
-				array = this.Validators;
+				validators = this.Validators;
 			}
 			else
 			{
-				array = this.GetValidators(validateContext.BusinessInfo, validateContext.TimingPoint, operationNumber);
+				validators = this.GetValidators(validateContext.BusinessInfo, validateContext.TimingPoint, operationNumber);
 			}
 			if (validateContext.TimingPoint == Enum_TimingPoint.Save)
 			{
@@ -187,19 +186,19 @@ namespace Kingdee.BOS.App.Core.Validation
 				AbstractValidator[] billTypeValidators = this.GetBillTypeValidators(validateContext.BusinessInfo, dataEntities.FirstOrDefault<DynamicObject>());
 				if (billTypeValidators != null && billTypeValidators.Length > 0)
 				{
-					List<AbstractValidator> list = new List<AbstractValidator>();
-					list.AddRange(array);
-					list.AddRange(billTypeValidators);
-					array = list.ToArray();
+					List<AbstractValidator> allValidators = new List<AbstractValidator>();
+					allValidators.AddRange(validators);
+					allValidators.AddRange(billTypeValidators);
+					validators = allValidators.ToArray();
 				}
 			}
 			// With no validators, Demand is never called, so the caller gets no error from this
 			// call.
-			if (array.Length == 0)
+			if (validators.Length == 0)
 			{
 				return;
 			}
-			this.Validate(dataEntities, validateContext, array);
+			this.Validate(dataEntities, validateContext, validators);
 			// Demand runs after every validator has reported its errors, so errors from all rules
 			// are gathered first.
 			validateContext.Demand();
@@ -226,7 +225,7 @@ namespace Kingdee.BOS.App.Core.Validation
 					// second pass skips it.
 					if (!StringUtils.IsEmpty(abstractValidator.EntityKey))
 					{
-						ExtendedDataEntity[] array2 = extendedDataEntitySet.FindByEntityKey(abstractValidator.EntityKey);
+						ExtendedDataEntity[] entityRows = extendedDataEntitySet.FindByEntityKey(abstractValidator.EntityKey);
 						// The precondition is checked per row. Only rows where it is true are
 						// checked, and if none match, DataEntities stays null.
 						if (abstractValidator.Validation != null && !string.IsNullOrEmpty(abstractValidator.Validation.PreCondition))
@@ -234,8 +233,8 @@ namespace Kingdee.BOS.App.Core.Validation
 							DynamicRowModel dynamicRowModel = new DynamicRowModel(abstractValidator.EntityKey, dynamicFormModelProxy);
 							VerifyExpressionParameter verifyExpressionParameter = new VerifyExpressionParameter(dynamicRowModel, ConditionParser.PrepareExpression(abstractValidator.Validation.PreCondition), validateContext.FunctionLib);
 							verifyExpressionParameter.RowModel = dynamicRowModel;
-							List<ExtendedDataEntity> list = new List<ExtendedDataEntity>();
-							foreach (ExtendedDataEntity extendedDataEntity in array2)
+							List<ExtendedDataEntity> matchedRows = new List<ExtendedDataEntity>();
+							foreach (ExtendedDataEntity extendedDataEntity in entityRows)
 							{
 								verifyExpressionParameter.ActiveRow = extendedDataEntity.DataEntity;
 								// The model proxy must point at the row's head object before each
@@ -244,17 +243,17 @@ namespace Kingdee.BOS.App.Core.Validation
 								dynamicFormModelProxy.DataObject = DynamicFormModelHelper.GetHeadDataObject(extendedDataEntity.DataEntity);
 								if (ConditionParser.VerifyExpression(verifyExpressionParameter))
 								{
-									list.Add(extendedDataEntity);
+									matchedRows.Add(extendedDataEntity);
 								}
 							}
-							array2 = list.ToArray();
+							entityRows = matchedRows.ToArray();
 						}
 						// If no rows are left, DataEntities keeps any value it already had. A
 						// validator that is reused keeps its earlier rows.
-						if (array2 != null && array2.Length != 0)
+						if (entityRows != null && entityRows.Length != 0)
 						{
-							abstractValidator.Initialize(array2, validateContext, context);
-							abstractValidator.DataEntities = array2;
+							abstractValidator.Initialize(entityRows, validateContext, context);
+							abstractValidator.DataEntities = entityRows;
 						}
 					}
 				}
@@ -272,12 +271,12 @@ namespace Kingdee.BOS.App.Core.Validation
 			// Holds the indexes of documents that already have a Forbidden error from a
 			// required-field validator. Later validators skip those documents.
 			HashSet<int> hashMustError = new HashSet<int>();
-			foreach (AbstractValidator abstractValidator2 in validators)
+			foreach (AbstractValidator validator in validators)
 			{
-				if (!StringUtils.IsEmpty(abstractValidator2.EntityKey))
+				if (!StringUtils.IsEmpty(validator.EntityKey))
 				{
-					int num = validateContext.Error().Count;
-					if (abstractValidator2.DataEntities == null)
+					int errorCountBefore = validateContext.Error().Count;
+					if (validator.DataEntities == null)
 					{
 						// A validator with no rows is called with null, but only while no document
 						// has failed a required check.
@@ -285,25 +284,25 @@ namespace Kingdee.BOS.App.Core.Validation
 						{
 							continue;
 						}
-						abstractValidator2.Validate(null, validateContext, context);
+						validator.Validate(null, validateContext, context);
 					}
 					else
 					{
-						List<ExtendedDataEntity> list2 = (from d in abstractValidator2.DataEntities
+						List<ExtendedDataEntity> rowsToCheck = (from d in validator.DataEntities
 						where !hashMustError.Contains(d.DataEntityIndex)
 						select d).ToList<ExtendedDataEntity>();
-						if (!list2.Any<ExtendedDataEntity>())
+						if (!rowsToCheck.Any<ExtendedDataEntity>())
 						{
 							continue;
 						}
-						abstractValidator2.Validate(list2.ToArray(), validateContext, context);
+						validator.Validate(rowsToCheck.ToArray(), validateContext, context);
 					}
 					// Only errors added by this MustInputValidator are scanned, from the count
 					// taken before it ran. Because validators run in array order, a required rule
 					// only stops rules that come after it.
-					if (abstractValidator2 is MustInputValidator)
+					if (validator is MustInputValidator)
 					{
-						for (int j = num; j < validateContext.Error().Count; j++)
+						for (int j = errorCountBefore; j < validateContext.Error().Count; j++)
 						{
 							if (validateContext.Error()[j].Level == ErrorLevel.Forbidden)
 							{
@@ -320,19 +319,19 @@ namespace Kingdee.BOS.App.Core.Validation
 
 		private void TryValidateBillTypeFieldControl(ExtendedDataEntitySet dictExtendedDatas, IEnumerable<DynamicObject> dataEntities, ValidateContext validateContext)
 		{
-			bool flag = false;
+			bool billTypeValueSame = false;
 			// This runs only when the option "bBillTypeValueSame" is present and false, meaning
 			// the documents in the batch may have different bill types.
-			if (validateContext.Option != null && validateContext.Option.TryGetVariableValue<bool>("bBillTypeValueSame", out flag) && !flag)
+			if (validateContext.Option != null && validateContext.Option.TryGetVariableValue<bool>("bBillTypeValueSame", out billTypeValueSame) && !billTypeValueSame)
 			{
 				BillTypeField billTypeField = validateContext.BusinessInfo.GetFieldList().FirstOrDefault((Field p) => p is BillTypeField) as BillTypeField;
 				if (billTypeField != null)
 				{
 					foreach (DynamicObject dynamicObject in dataEntities)
 					{
-						List<AbstractValidator> list = new List<AbstractValidator>();
-						List<BillTypeFieldControl> list2 = this.ReadBillTypeFieldControls(billTypeField, dynamicObject);
-						using (List<BillTypeFieldControl>.Enumerator enumerator2 = list2.GetEnumerator())
+						List<AbstractValidator> validators = new List<AbstractValidator>();
+						List<BillTypeFieldControl> fieldControls = this.ReadBillTypeFieldControls(billTypeField, dynamicObject);
+						using (List<BillTypeFieldControl>.Enumerator enumerator2 = fieldControls.GetEnumerator())
 						{
 							while (enumerator2.MoveNext())
 							{
@@ -345,40 +344,38 @@ namespace Kingdee.BOS.App.Core.Validation
 										RequiredValidation requiredValidation = new RequiredValidation();
 										requiredValidation.FieldKey = field.Key;
 										requiredValidation.DisplayToFieldKey = new LocaleValue(field.Key);
-										RequiredValidation requiredValidation2 = requiredValidation;
-										AbstractValidator abstractValidator = requiredValidation2.CreateValidator();
+										AbstractValidator abstractValidator = requiredValidation.CreateValidator();
 										abstractValidator.EntityKey = field.Entity.Key;
-										AbstractValidator abstractValidator2 = abstractValidator;
-										ExtendedDataEntity[] array = dictExtendedDatas.FindByEntityKey(abstractValidator.EntityKey);
+										ExtendedDataEntity[] entityRows = dictExtendedDatas.FindByEntityKey(abstractValidator.EntityKey);
 										// Rows are linked to their document through the row's head
 										// object, so each document is checked only against its own
 										// bill type's rules.
-										abstractValidator2.DataEntities = (from p in array
+										abstractValidator.DataEntities = (from p in entityRows
 										where object.ReferenceEquals(DynamicFormModelHelper.GetHeadDataObject(p.DataEntity), dynamicObject)
 										select p).ToArray<ExtendedDataEntity>();
-										list.Add(abstractValidator);
+										validators.Add(abstractValidator);
 									}
 								}
 							}
 						}
-						foreach (AbstractValidator abstractValidator3 in list)
+						foreach (AbstractValidator validator in validators)
 						{
-							if (!StringUtils.IsEmpty(abstractValidator3.EntityKey))
+							if (!StringUtils.IsEmpty(validator.EntityKey))
 							{
-								int num = validateContext.Error().Count;
-								abstractValidator3.Validate(abstractValidator3.DataEntities, validateContext, base.Context);
-								if (abstractValidator3 is MustInputValidator)
+								int errorCountBefore = validateContext.Error().Count;
+								validator.Validate(validator.DataEntities, validateContext, base.Context);
+								if (validator is MustInputValidator)
 								{
-									bool flag2 = false;
-									for (int i = num; i < validateContext.Error().Count; i++)
+									bool hasForbiddenError = false;
+									for (int i = errorCountBefore; i < validateContext.Error().Count; i++)
 									{
 										if (validateContext.Error()[i].Level == ErrorLevel.Forbidden)
 										{
-											flag2 = true;
+											hasForbiddenError = true;
 											break;
 										}
 									}
-									if (flag2)
+									if (hasForbiddenError)
 									{
 										// After the first required-field validator that adds a
 										// Forbidden error, the rest of this document's bill-type
@@ -397,22 +394,22 @@ namespace Kingdee.BOS.App.Core.Validation
 		/// Returns the field control entries of the document's bill type. It never returns null;
 		/// the list is empty when the field, property or bill type is missing.
 		/// </summary>
-		private List<BillTypeFieldControl> ReadBillTypeFieldControls(BillTypeField billTypeField, DynamicObject item)
+		private List<BillTypeFieldControl> ReadBillTypeFieldControls(BillTypeField billTypeField, DynamicObject dataEntity)
 		{
 			List<BillTypeFieldControl> list = new List<BillTypeFieldControl>();
 			if (billTypeField == null)
 			{
 				return list;
 			}
-			if (!item.DynamicObjectType.Properties.ContainsKey(billTypeField.PropertyName))
+			if (!dataEntity.DynamicObjectType.Properties.ContainsKey(billTypeField.PropertyName))
 			{
 				return list;
 			}
-			string billTypeId = billTypeField.RefIDDynamicProperty.GetValue<string>(item);
-			DynamicObject dynamicObject = billTypeField.BillTypeInfo.Find((DynamicObject p) => p["Id"].ToString().Equals(billTypeId));
-			if (dynamicObject != null)
+			string billTypeId = billTypeField.RefIDDynamicProperty.GetValue<string>(dataEntity);
+			DynamicObject billTypeObject = billTypeField.BillTypeInfo.Find((DynamicObject p) => p["Id"].ToString().Equals(billTypeId));
+			if (billTypeObject != null)
 			{
-				list = ((BillType)dynamicObject).FieldControlEntries;
+				list = ((BillType)billTypeObject).FieldControlEntries;
 			}
 			if (list == null)
 			{
@@ -485,12 +482,12 @@ namespace Kingdee.BOS.App.Core.Validation
 			}
 			if (validateContext != null && validateContext.BusinessInfo != null && !validateContext.BusinessInfo.Entrys.IsEmpty<Entity>())
 			{
-				IEnumerable<Entity> enumerable = from e in validateContext.BusinessInfo.Entrys
+				IEnumerable<Entity> headEntities = from e in validateContext.BusinessInfo.Entrys
 				where e is HeadEntity
 				select e;
-				if (!enumerable.IsEmpty<Entity>())
+				if (!headEntities.IsEmpty<Entity>())
 				{
-					newvalidator.EntityKey = enumerable.First<Entity>().Key;
+					newvalidator.EntityKey = headEntities.First<Entity>().Key;
 					list.Add(newvalidator);
 					return list.ToArray();
 				}
@@ -519,27 +516,27 @@ namespace Kingdee.BOS.App.Core.Validation
 			}
 			DynamicObjectType dynamicObjectType = validateContext.BusinessInfo.GetDynamicObjectType();
 			BusinessDataReader businessDataReader = new BusinessDataReader(base.Context);
-			DynamicObject[] array = businessDataReader.Load(objID, dynamicObjectType, false);
+			DynamicObject[] dataObjects = businessDataReader.Load(objID, dynamicObjectType, false);
 			ExtendedDataEntitySet extendedDataEntitySet = new ExtendedDataEntitySet();
-			extendedDataEntitySet.Parse(array, validateContext.BusinessInfo);
+			extendedDataEntitySet.Parse(dataObjects, validateContext.BusinessInfo);
 			Context context = base.Context;
 			foreach (AbstractValidator abstractValidator in validators)
 			{
 				// A validator with an empty EntityKey finds no rows here, so it is neither
 				// initialized nor run.
-				ExtendedDataEntity[] array3 = extendedDataEntitySet.FindByEntityKey(abstractValidator.EntityKey);
-				if (array3 != null && array3.Length > 0)
+				ExtendedDataEntity[] entityRows = extendedDataEntitySet.FindByEntityKey(abstractValidator.EntityKey);
+				if (entityRows != null && entityRows.Length > 0)
 				{
-					abstractValidator.Initialize(array3, validateContext, context);
+					abstractValidator.Initialize(entityRows, validateContext, context);
 				}
 			}
 			validateContext.BatchRequest.Submit(base.Context);
-			foreach (AbstractValidator abstractValidator2 in validators)
+			foreach (AbstractValidator validator in validators)
 			{
-				ExtendedDataEntity[] array3 = extendedDataEntitySet.FindByEntityKey(abstractValidator2.EntityKey);
-				if (array3 != null && array3.Length > 0)
+				ExtendedDataEntity[] entityRows = extendedDataEntitySet.FindByEntityKey(validator.EntityKey);
+				if (entityRows != null && entityRows.Length > 0)
 				{
-					abstractValidator2.Validate(array3, validateContext, context);
+					validator.Validate(entityRows, validateContext, context);
 				}
 			}
 			validateContext.Demand();
