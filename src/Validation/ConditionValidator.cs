@@ -91,13 +91,13 @@ namespace Kingdee.BOS.App.Core.Validation
 			{
 				return;
 			}
-			string text = "";
+			string operationName = "";
 			if (!ObjectUtils.IsNullOrEmpty(validateContext.OperationNumber))
 			{
 				FormOperation operation = validateContext.BusinessInfo.GetForm().GetOperation(validateContext.OperationNumber);
 				if (operation != null)
 				{
-					text = (string)operation.OperationName;
+					operationName = (string)operation.OperationName;
 				}
 			}
 			using (DynamicFormModelProxy dynamicFormModelProxy = DynamicFormModelHelper.CreateModelProxy(ctx, validateContext.BusinessInfo, null))
@@ -107,12 +107,12 @@ namespace Kingdee.BOS.App.Core.Validation
 				DynamicRowModel dynamicRowModel = new DynamicRowModel(EntityKey, dynamicFormModelProxy);
 				VerifyExpressionParameter verifyExpressionParameter = new VerifyExpressionParameter(dynamicRowModel, ConditionValidation.BosExpression, validateContext.FunctionLib);
 				verifyExpressionParameter.RowModel = dynamicRowModel;
-				int num = 0;
+				int rowNumber = 0;
 				foreach (ExtendedDataEntity extendedDataEntity in dataEntities)
 				{
 					// Counts entities from 1, so the first entity is reported as row 1 where the
 					// message uses this number.
-					num++;
+					rowNumber++;
 					// Stops adding checks for an entity once its error count passes 50, which
 					// bounds the error list on large batches.
 					if (!validateContext.ExceedErrorCount(extendedDataEntity, 50))
@@ -121,29 +121,29 @@ namespace Kingdee.BOS.App.Core.Validation
 						// The head data object must be set before verifying so expressions that
 						// reference header fields resolve against this entity's bill.
 						dynamicFormModelProxy.DataObject = DynamicFormModelHelper.GetHeadDataObject(extendedDataEntity.DataEntity);
-						string text2 = Verify(verifyExpressionParameter);
-						if (!string.IsNullOrWhiteSpace(text2))
+						string errorMessage = Verify(verifyExpressionParameter);
+						if (!string.IsNullOrWhiteSpace(errorMessage))
 						{
-							string text3 = (string)this.ConditionValidation.DisplayToFieldKey;
+							string displayName = (string)this.ConditionValidation.DisplayToFieldKey;
 							// With no display field, the error is labelled by operation name and
 							// bill number, e.g. "Save：BN001", falling back to the root Id when the
 							// bill number is blank.
-							if (string.IsNullOrWhiteSpace(text3))
+							if (string.IsNullOrWhiteSpace(displayName))
 							{
 								if (!extendedDataEntity.BillNo.IsNullOrEmptyOrWhiteSpace())
 								{
-									text3 = (text.IsNullOrEmptyOrWhiteSpace() ? extendedDataEntity.BillNo : (text + "：" + extendedDataEntity.BillNo));
+									displayName = (operationName.IsNullOrEmptyOrWhiteSpace() ? extendedDataEntity.BillNo : (operationName + "：" + extendedDataEntity.BillNo));
 								}
 								else
 								{
-									text3 = (text.IsNullOrEmptyOrWhiteSpace() ? this.GetBillPKId(extendedDataEntity) : (text + "：" + this.GetBillPKId(extendedDataEntity)));
+									displayName = (operationName.IsNullOrEmptyOrWhiteSpace() ? this.GetBillPKId(extendedDataEntity) : (operationName + "：" + this.GetBillPKId(extendedDataEntity)));
 								}
 							}
 							else if (validateContext.BusinessInfo.GetField((string)this.ConditionValidation.DisplayToFieldKey) != null)
 							{
-								text3 = (string)validateContext.BusinessInfo.GetField((string)this.ConditionValidation.DisplayToFieldKey).Name;
+								displayName = (string)validateContext.BusinessInfo.GetField((string)this.ConditionValidation.DisplayToFieldKey).Name;
 							}
-							validateContext.AddError(extendedDataEntity.DataEntity, new ValidationErrorInfo((string)this.ConditionValidation.DisplayToFieldKey, this.GetBillPKId(extendedDataEntity), extendedDataEntity.DataEntityIndex, extendedDataEntity.RowIndex, "E1", this.GetMessage(extendedDataEntity, validateContext, text2, num), text3, (ErrorLevel)this.Validation.LevelId));
+							validateContext.AddError(extendedDataEntity.DataEntity, new ValidationErrorInfo((string)this.ConditionValidation.DisplayToFieldKey, this.GetBillPKId(extendedDataEntity), extendedDataEntity.DataEntityIndex, extendedDataEntity.RowIndex, "E1", this.GetMessage(extendedDataEntity, validateContext, errorMessage, rowNumber), displayName, (ErrorLevel)this.Validation.LevelId));
 						}
 					}
 				}
@@ -167,8 +167,7 @@ namespace Kingdee.BOS.App.Core.Validation
 			}
 			// If any double quote appears, only quoted keys are replaced; braced keys are then
 			// left as they are.
-			bool flag = alertInfo.Contains('"');
-			string arg = flag ? "(\"){0}\\1" : "(\\{{){0}(?(1)\\}})";
+			string keyPatternFormat = alertInfo.Contains('"') ? "(\"){0}\\1" : "(\\{{){0}(?(1)\\}})";
 			BusinessInfo businessInfo = validateContext.BusinessInfo;
 			Dictionary<string, Field> dicFields = (from f in businessInfo.GetFieldList()
 			where alertMsgKeyword.Contains(f.Key, StringComparer.OrdinalIgnoreCase)
@@ -176,7 +175,7 @@ namespace Kingdee.BOS.App.Core.Validation
 			for (int j = 0; j < alertMsgKeyword.Count; j++)
 			{
 				string key = alertMsgKeyword[j];
-				string pattern = string.Format(arg, key);
+				string pattern = string.Format(keyPatternFormat, key);
 				alertInfo = Regex.Replace(alertInfo, pattern, delegate(Match m)
 				{
 					// Keys that are not fields, or whose property the row lacks, keep their
@@ -190,21 +189,21 @@ namespace Kingdee.BOS.App.Core.Validation
 					{
 						return m.Value;
 					}
-					object obj = dataEntity[propertyName];
-					DynamicObject dynamicObject = obj as DynamicObject;
-					if (dynamicObject != null)
+					object fieldValue = dataEntity[propertyName];
+					DynamicObject refObject = fieldValue as DynamicObject;
+					if (refObject != null)
 					{
 						// Reference values are shown by their Name property; references without
 						// one keep the original text.
-						if (dynamicObject.DynamicObjectType.Properties.Contains("Name"))
+						if (refObject.DynamicObjectType.Properties.Contains("Name"))
 						{
-							return string.Format("\"{0}\"", dynamicObject["Name"]);
+							return string.Format("\"{0}\"", refObject["Name"]);
 						}
 						return m.Value;
 					}
 					else
 					{
-						return string.Format("\"{0}\"", obj);
+						return string.Format("\"{0}\"", fieldValue);
 					}
 				}, RegexOptions.IgnoreCase);
 			}
@@ -217,13 +216,13 @@ namespace Kingdee.BOS.App.Core.Validation
 		/// </summary>
 		private string GetMessage(ExtendedDataEntity row, ValidateContext validateContext, string errMessage, int rowIndex = 0)
 		{
-			string text = GetAlertMessage(row.DataEntity, validateContext, errMessage);
+			string message = GetAlertMessage(row.DataEntity, validateContext, errMessage);
 			Entity entity = validateContext.BusinessInfo.GetEntity(this.EntityKey);
 			if (entity == null)
 			{
-				return text;
+				return message;
 			}
-			string text2 = "";
+			string billPrefix = "";
 			// Calls Trim on BillNo directly, so a null bill number would throw here.
 			if (row.BillNo.Trim() != "")
 			{
@@ -232,16 +231,16 @@ namespace Kingdee.BOS.App.Core.Validation
 				{
 					if (!row.BillNo.IsNullOrEmptyOrWhiteSpace())
 					{
-						text2 = string.Format(ResManager.LoadKDString("{0}为“{1}”的{2}，", "002002030007981", SubSystemType.FORM, new object[0]), billNoField.Name, row.BillNo, validateContext.BusinessInfo.GetForm().Name);
+						billPrefix = string.Format(ResManager.LoadKDString("{0}为“{1}”的{2}，", "002002030007981", SubSystemType.FORM, new object[0]), billNoField.Name, row.BillNo, validateContext.BusinessInfo.GetForm().Name);
 					}
 					else
 					{
-						text2 = string.Format(ResManager.LoadKDString("选定的第{0}行记录，{1}", "002002030023654", SubSystemType.FORM, new object[0]), rowIndex, validateContext.BusinessInfo.GetForm().Name);
+						billPrefix = string.Format(ResManager.LoadKDString("选定的第{0}行记录，{1}", "002002030023654", SubSystemType.FORM, new object[0]), rowIndex, validateContext.BusinessInfo.GetForm().Name);
 					}
 				}
 				else
 				{
-					text2 = string.Format(ResManager.LoadKDString("编号为“{0}”的{1}，", "002002030008173", SubSystemType.FORM, new object[0]), row.BillNo, validateContext.BusinessInfo.GetForm().Name);
+					billPrefix = string.Format(ResManager.LoadKDString("编号为“{0}”的{1}，", "002002030008173", SubSystemType.FORM, new object[0]), row.BillNo, validateContext.BusinessInfo.GetForm().Name);
 				}
 			}
 			if (entity is HeadEntity)
@@ -250,41 +249,41 @@ namespace Kingdee.BOS.App.Core.Validation
 				// directly.
 				if (base.Context.UserLocale.LCID == 1033)
 				{
-					return string.Format("{0} {1}", text2, text).Trim();
+					return string.Format("{0} {1}", billPrefix, message).Trim();
 				}
-				return string.Format("{0}{1}", text2, text).Trim();
+				return string.Format("{0}{1}", billPrefix, message).Trim();
 			}
 			else if (entity is Kingdee.BOS.Core.Metadata.EntityElement.EntryEntity && !(entity is SubEntryEntity))
 			{
-				int num = row.RowIndex + 1;
+				int rowNumber = row.RowIndex + 1;
 				if (entity.SeqDynamicProperty != null && row.DataEntity.DynamicObjectType.Properties.ContainsKey(entity.SeqDynamicProperty.Name))
 				{
-					num = Convert.ToInt32(entity.SeqDynamicProperty.GetValue(row.DataEntity));
+					rowNumber = Convert.ToInt32(entity.SeqDynamicProperty.GetValue(row.DataEntity));
 				}
-				return string.Format(ResManager.LoadKDString("{0}第{1}行分录，{2}", "002002030002320", SubSystemType.FORM, new object[0]), text2, num, text).Trim();
+				return string.Format(ResManager.LoadKDString("{0}第{1}行分录，{2}", "002002030002320", SubSystemType.FORM, new object[0]), billPrefix, rowNumber, message).Trim();
 			}
 			else
 			{
-				int num2 = row.RowIndex + 1;
+				int parentRowNumber = row.RowIndex + 1;
 				// Any entity that is neither a head nor a plain entry is treated as a sub-entry;
 				// its parent row supplies the entry row number.
 				SubEntryEntity subEntryEntity = entity as SubEntryEntity;
-				DynamicObject dynamicObject = row.DataEntity.Parent as DynamicObject;
-				if (subEntryEntity.ParentEntity != null && subEntryEntity.ParentEntity.SeqDynamicProperty != null && dynamicObject != null && dynamicObject.DynamicObjectType.Properties.ContainsKey(subEntryEntity.ParentEntity.SeqDynamicProperty.Name))
+				DynamicObject parentRow = row.DataEntity.Parent as DynamicObject;
+				if (subEntryEntity.ParentEntity != null && subEntryEntity.ParentEntity.SeqDynamicProperty != null && parentRow != null && parentRow.DynamicObjectType.Properties.ContainsKey(subEntryEntity.ParentEntity.SeqDynamicProperty.Name))
 				{
-					num2 = Convert.ToInt32(subEntryEntity.ParentEntity.SeqDynamicProperty.GetValue(dynamicObject));
+					parentRowNumber = Convert.ToInt32(subEntryEntity.ParentEntity.SeqDynamicProperty.GetValue(parentRow));
 				}
-				int num3 = row.SubRowIndex + 1;
+				int subRowNumber = row.SubRowIndex + 1;
 				if (entity.SeqDynamicProperty != null && row.DataEntity.DynamicObjectType.Properties.ContainsKey(entity.SeqDynamicProperty.Name))
 				{
-					num3 = Convert.ToInt32(entity.SeqDynamicProperty.GetValue(row.DataEntity));
+					subRowNumber = Convert.ToInt32(entity.SeqDynamicProperty.GetValue(row.DataEntity));
 				}
 				return string.Format(ResManager.LoadKDString("{0}第{1}行分录的第{2}行子分录，{3}", "002002030002323", SubSystemType.FORM, new object[0]), new object[]
 				{
-					text2,
-					num2,
-					num3,
-					text
+					billPrefix,
+					parentRowNumber,
+					subRowNumber,
+					message
 				}).Trim();
 			}
 		}
@@ -295,15 +294,15 @@ namespace Kingdee.BOS.App.Core.Validation
 		/// </summary>
 		private string Verify(VerifyExpressionParameter verifyParam)
 		{
-			bool flag = ConditionParser.VerifyExpression(verifyParam);
+			bool isExpressionTrue = ConditionParser.VerifyExpression(verifyParam);
 			if (ConditionValidation.ErrorWhenExpressIsTrue)
 			{
-				if (flag)
+				if (isExpressionTrue)
 				{
 					return ErrMessage;
 				}
 			}
-			else if (!flag)
+			else if (!isExpressionTrue)
 			{
 				return ErrMessage;
 			}
