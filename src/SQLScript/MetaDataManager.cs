@@ -262,11 +262,11 @@ namespace Kingdee.BOS.App.Core.SQLScript
                             continue;
                         }
                         // A primary key value goes into the attribute escaped for XML.
-                        object strVal = reader.GetValue(col.Index);
+                        object columnValue = reader.GetValue(col.Index);
 
                         if (primaryKeys.Contains(col.Name))
                         {
-                            sbPk.AppendFormat("<Column Name= \"{0}\" Value = \"{1}\" Type = \"{2}\"/>", col.Name.ToUpperInvariant(), HandleXmlSpecialChar(strVal.ToString()), col.Type);
+                            sbPk.AppendFormat("<Column Name= \"{0}\" Value = \"{1}\" Type = \"{2}\"/>", col.Name.ToUpperInvariant(), HandleXmlSpecialChar(columnValue.ToString()), col.Type);
                         }
 
                         string xmlValue = string.Empty;
@@ -287,13 +287,13 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         // FNAME and the other values are escaped for XML before they are written.
                         if (col.Name.ToUpperInvariant() == "FNAME")
                         {
-                            string strValResult = strVal.ToString();
+                            string strValResult = columnValue.ToString();
                             strValResult = HandleXmlSpecialChar(strValResult);
                             sbData.Append(strValResult);
                         }
                         else
                         {
-                            sbData.Append(HandleXmlSpecialChar(strVal.ToString()));
+                            sbData.Append(HandleXmlSpecialChar(columnValue.ToString()));
                         }
                         sbData.AppendFormat("</{0}>", col.Name.ToUpperInvariant());
                     }
@@ -594,7 +594,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 return "null";
             }
 
-            StringBuilder str2 = new StringBuilder();
+            StringBuilder sqlLiteral = new StringBuilder();
             string name = col.Name;
             string type = col.Type;
 
@@ -607,11 +607,11 @@ namespace Kingdee.BOS.App.Core.SQLScript
                     {
                         if (type.EqualsIgnoreCase("NVARCHAR") || type.EqualsIgnoreCase("NVARCHAR2") || type.EqualsIgnoreCase("VARGRAPHIC"))
                         {
-                            str2.Append("N");
+                            sqlLiteral.Append("N");
                         }
                         else if (type.EqualsIgnoreCase("DATETIME") || type.EqualsIgnoreCase("DATE"))
                         {
-                            str2.Append("{ts'");
+                            sqlLiteral.Append("{ts'");
                         }
                     }
                 }
@@ -625,7 +625,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 || type.EqualsIgnoreCase("CHAR")
                 || type.EqualsIgnoreCase("CHAR2"))
             {
-                str2.Append("'");
+                sqlLiteral.Append("'");
             }
 
 
@@ -635,13 +635,12 @@ namespace Kingdee.BOS.App.Core.SQLScript
             if (type.EqualsIgnoreCase("DECIMAL") && rs.GetDecimal(col.Index) == ZERO)
             {
                 //如果是小数并且小数为0，则增加两个0，为了保证标准版的sql小数点后有两位
-                str2.Append("0.00");
+                sqlLiteral.Append("0.00");
             }
             else if (type.EqualsIgnoreCase("XMLTYPE"))
             {
                 object utilValue = rs.GetValue(col.Index);
-                string str5 = utilValue == null ? "" : utilValue.ToString();
-                xmlValue = str5;
+                xmlValue = utilValue == null ? "" : utilValue.ToString();
                 // On databases other than SQL Server and Kdbase the XML declaration is removed by
                 // reparsing and keeping only the root element's markup. Invalid XML throws here.
                 if (base.Context.DatabaseType != DatabaseType.SqlServer && base.Context.DatabaseType != DatabaseType.Kdbase)
@@ -658,25 +657,25 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 if (col.IsNull)
                 {
                     // 可以为空
-                    str2.Append("null");
+                    sqlLiteral.Append("null");
                 }
                 else
                 {
                     // 不可以为空
-                    str2.Append("'<xml></xml>'");
+                    sqlLiteral.Append("'<xml></xml>'");
                 }
             }
             else
             {
-                object obj2 = rs.GetValue(col.Index);
-                string str = obj2 == null ? "" : obj2.ToString();
+                object cellValue = rs.GetValue(col.Index);
+                string valueText = cellValue == null ? "" : cellValue.ToString();
                 // Single quotes are doubled for SQL, and an empty string becomes a single space.
-                str = str.Replace("'", "''");
-                if (str.Length == 0)
+                valueText = valueText.Replace("'", "''");
+                if (valueText.Length == 0)
                 {
-                    str = " ";
+                    valueText = " ";
                 }
-                str2.Append(str);
+                sqlLiteral.Append(valueText);
             }
             if (type.EqualsIgnoreCase("NVARCHAR")
                 || type.EqualsIgnoreCase("NVARCHAR2")
@@ -687,13 +686,13 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 || type.EqualsIgnoreCase("CHAR")
                 || type.EqualsIgnoreCase("CHAR2"))
             {
-                str2.Append("'");
+                sqlLiteral.Append("'");
             }
             else if (type.EqualsIgnoreCase("DATETIME") || type.EqualsIgnoreCase("DATE"))
             {
-                str2.Append("'}");
+                sqlLiteral.Append("'}");
             }
-            return str2.ToString();
+            return sqlLiteral.ToString();
         }
 
         // 处理xml的特殊字符
