@@ -40,10 +40,10 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             string id = formMetadata.BusinessInfo.GetForm().Id;
 
                             //检查【引用属性】是都已经不存在
-                            List<BaseDataField> list = formMetadata.BusinessInfo.GetFieldList().OfType<BaseDataField>().ToList<BaseDataField>();
+                            List<BaseDataField> baseDataFields = formMetadata.BusinessInfo.GetFieldList().OfType<BaseDataField>().ToList<BaseDataField>();
                             // An empty list skips every later check for this form, including the
                             // exact-type checks below, since they would find no fields either.
-                            if (ListUtils.IsEmpty<BaseDataField>(list))
+                            if (ListUtils.IsEmpty<BaseDataField>(baseDataFields))
                             {
                                 continue;
                             }
@@ -52,38 +52,38 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                                 CheckObject = id,
                                 CheckSubItemName = ResManager.LoadKDString("检查【引用属性】是否已经不存在", "00215132030036135", SubSystemType.WEB, new object[0])
                             };
-                            StringBuilder stringBuilder = new StringBuilder();
-                            foreach (BaseDataField baseField in list)
+                            StringBuilder staleKeyLines = new StringBuilder();
+                            foreach (BaseDataField baseField in baseDataFields)
                             {
                                 // A null key list means nothing to compare; a null property
                                 // collection marks every key as stale.
                                 if (baseField.RefPropertyKeys != null)
                                 {
-                                    List<RefPropertyElement> list2 = (from a in baseField.RefPropertyKeys
+                                    List<RefPropertyElement> staleKeys = (from a in baseField.RefPropertyKeys
                                                                       where baseField.RefProperties == null || !baseField.RefProperties.ExistsKey(a.Key)
                                                                       select a).ToList<RefPropertyElement>();
-                                    if (list2.Count > 0)
+                                    if (staleKeys.Count > 0)
                                     {
                                         // One line per field, e.g. "【Customer】：F1,F2 ", so every
                                         // stale key of every field ends up in a single warning.
-                                        stringBuilder.AppendLine(string.Format("【{0}】：{1} ", base.GetFieldDisplayName(baseField), string.Join(",", list2.Select((RefPropertyElement a) => a.Key))));
+                                        staleKeyLines.AppendLine(string.Format("【{0}】：{1} ", base.GetFieldDisplayName(baseField), string.Join(",", staleKeys.Select((RefPropertyElement a) => a.Key))));
                                     }
                                 }
                             }
-                            if (stringBuilder.Length > 0)
+                            if (staleKeyLines.Length > 0)
                             {
                                 bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.WARNING;
-                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下基础资料的【引用属性】部分属性已经不存在，请清理无效引用属性设置：\r\n{0}。", "00215132030036137", SubSystemType.WEB, new object[0]), stringBuilder.ToString());
+                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下基础资料的【引用属性】部分属性已经不存在，请清理无效引用属性设置：\r\n{0}。", "00215132030036137", SubSystemType.WEB, new object[0]), staleKeyLines.ToString());
                             }
                             // The stale-property result is added even without findings, as a
                             // warning only when some key is stale.
                             base.AddCheckResult(bosCheckResult);
 
                             //检查【基础资料类型】属性是否为空
-                            BaseDataField[] array = (from o in formMetadata.BusinessInfo.GetFieldList()
+                            BaseDataField[] exactBaseDataFields = (from o in formMetadata.BusinessInfo.GetFieldList()
                                                      where o.GetType().Name == typeof(BaseDataField).Name
                                                      select o).Cast<BaseDataField>().ToArray<BaseDataField>();
-                            if (ListUtils.IsEmpty<BaseDataField>(array))
+                            if (ListUtils.IsEmpty<BaseDataField>(exactBaseDataFields))
                             {
                                 // With no exact BaseDataField instances, the form ends here after
                                 // the stale-property result alone.
@@ -94,13 +94,13 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                                 CheckObject = id,
                                 CheckSubItemName = ResManager.LoadKDString("检查【基础资料类型】属性是否为空", "00215132030032210", SubSystemType.WEB, new object[0])
                             };
-                            BaseDataField[] array2 = (from o in array
+                            BaseDataField[] faultyFields = (from o in exactBaseDataFields
                                                       where ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.LookUpObjectID)
                                                       select o).ToArray<BaseDataField>();
-                            if (!ListUtils.IsEmpty<BaseDataField>(array2))
+                            if (!ListUtils.IsEmpty<BaseDataField>(faultyFields))
                             {
                                 bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.ERROR;
-                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【基础资料类型】属性为空，会导致运行时基础资料字段无法显示数据，请核查后修复：\r\n{0}。", "00215132030032547", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(array2));
+                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【基础资料类型】属性为空，会导致运行时基础资料字段无法显示数据，请核查后修复：\r\n{0}。", "00215132030032547", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(faultyFields));
                             }
                             base.AddCheckResult(bosCheckResult);
 
@@ -112,17 +112,17 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             };
                             // User fields are left out of the search-field check; they may leave
                             // the name empty.
-                            array2 = (from o in array
+                            faultyFields = (from o in exactBaseDataFields
                                       where !(o is UserField)
                                       && ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.SrcFindFieldName)
                                       select o).ToArray<BaseDataField>();
-                            if (!ListUtils.IsEmpty<BaseDataField>(array2))
+                            if (!ListUtils.IsEmpty<BaseDataField>(faultyFields))
                             {
                                 // Empty search fields are reported with result type CORRECT even
                                 // though the message asks for a fix, so they do not count as
                                 // errors or warnings.
                                 bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.CORRECT;
-                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【关联检索字段】属性为空,可能会造成运行时基础资料字段数据过滤异常，请核查后修复：\r\n{0}。", "00215132030032548", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(array2));
+                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【关联检索字段】属性为空,可能会造成运行时基础资料字段数据过滤异常，请核查后修复：\r\n{0}。", "00215132030032548", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(faultyFields));
                             }
                             base.AddCheckResult(bosCheckResult);
 
@@ -132,15 +132,15 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                                 CheckObject = id,
                                 CheckSubItemName = ResManager.LoadKDString("检查【关联基础资料字段名】属性是否为空", "00215132030032222", SubSystemType.WEB, new object[0])
                             };
-                            array2 = (from o in array
+                            faultyFields = (from o in exactBaseDataFields
                                       where ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.SrcDisplayFieldName)
                                       select o).ToArray<BaseDataField>();
-                            if (!ListUtils.IsEmpty<BaseDataField>(array2))
+                            if (!ListUtils.IsEmpty<BaseDataField>(faultyFields))
                             {
                                 // Empty display field names are reported as CORRECT in the same
                                 // way as the search-field check.
                                 bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.CORRECT;
-                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【关联基础资料字段名】属性为空，可能会造成运行时基础资料字段数据显示异常，请核查后修复：\r\n{0}。", "00215132030032549", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(array2));
+                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【关联基础资料字段名】属性为空，可能会造成运行时基础资料字段数据显示异常，请核查后修复：\r\n{0}。", "00215132030032549", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(faultyFields));
                             }
                             base.AddCheckResult(bosCheckResult);
 
@@ -149,10 +149,10 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             if (formMetadata.ModelTypeId == 100 && !base.CheckContext.Context.IsStandardEdition())
                             {
                                 //检查【使用组织】属性指定的字段是否存在
-                                array2 = (from o in array
+                                faultyFields = (from o in exactBaseDataFields
                                           where !ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.OrgFieldKey)
                                           select o).ToArray<BaseDataField>();
-                                foreach (BaseDataField baseDataField in array2)
+                                foreach (BaseDataField baseDataField in faultyFields)
                                 {
                                     // A key that names no field on the form gives one ERROR result
                                     // per field; empty keys were already filtered out.
