@@ -290,44 +290,44 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                     // fields grouped under one form id are expected to be the same kind.
                     if (fields[0] is GroupField)
                     {
-                        foreach (var field1 in fields)
+                        foreach (var groupLookUpField in fields)
                         {
-                            if (field1 is GroupField)
+                            if (groupLookUpField is GroupField)
                             {
                                 // A fresh sub business info is taken for each group field, because
                                 // its entry table name is then switched to that field's own table.
-                                BusinessInfo reBusinessInfo1 = refBuinessInfo.GetSubBusinessInfo(fields[0].GetRefPropertyKeys(), SUBBUSINESSINFOCACHEKEY);
-                                reBusinessInfo1.Entrys[0].TableName = ((GroupField)field1).TableName;
-                                List<Field> fldList = reBusinessInfo1.Entrys[0].Fields;
-                                Field field2 = fldList.FirstOrDefault(f => f.Key.EqualsIgnoreCase("FFullParentPath"));
+                                BusinessInfo subBusinessInfo = refBuinessInfo.GetSubBusinessInfo(fields[0].GetRefPropertyKeys(), SUBBUSINESSINFOCACHEKEY);
+                                subBusinessInfo.Entrys[0].TableName = ((GroupField)groupLookUpField).TableName;
+                                List<Field> fldList = subBusinessInfo.Entrys[0].Fields;
+                                Field fullParentPathField = fldList.FirstOrDefault(f => f.Key.EqualsIgnoreCase("FFullParentPath"));
                                 // The full parent path field name is set only when the group field
                                 // turns on full path.
-                                if (field2 != null && ((GroupField)field1).FullPathEnable)
+                                if (fullParentPathField != null && ((GroupField)groupLookUpField).FullPathEnable)
                                 {
-                                    field2.FieldName = "FFullParentPath";
+                                    fullParentPathField.FieldName = "FFullParentPath";
                                 }
-                                field1.RefFormDynamicObjectType = reBusinessInfo1.GetDynamicObjectType(true);
-                                field1.RefDTOType = reBusinessInfo1.BuildDTOTypeWithPrefix(formId, info.DTONS, info.DTOServiceNS);
+                                groupLookUpField.RefFormDynamicObjectType = subBusinessInfo.GetDynamicObjectType(true);
+                                groupLookUpField.RefDTOType = subBusinessInfo.BuildDTOTypeWithPrefix(formId, info.DTONS, info.DTOServiceNS);
                             }
                         }
 
                     }
                     else if (fields[0] is ItemClassField)
                     {
-                        foreach (var field3 in fields)
+                        foreach (var itemClassLookUpField in fields)
                         {
-                            BusinessInfo reBusinessInfo1 = refBuinessInfo.GetSubBusinessInfo(fields[0].GetRefPropertyKeys(), SUBBUSINESSINFOCACHEKEY);
+                            BusinessInfo subBusinessInfo = refBuinessInfo.GetSubBusinessInfo(fields[0].GetRefPropertyKeys(), SUBBUSINESSINFOCACHEKEY);
                             // If the controlling item-category field exists, the item class
                             // field's source table is replaced and the sub business info is
                             // redirected to that field's view.
-                            ItemClassTypeField icTypeField = info.GetField(((Field)field3).ControlFieldKey) as ItemClassTypeField;
+                            ItemClassTypeField icTypeField = info.GetField(((Field)itemClassLookUpField).ControlFieldKey) as ItemClassTypeField;
                             if (icTypeField != null)
                             {
-                                ((ItemClassField)field3).ReplaceSourTable(info);
-                                reBusinessInfo1.GetEntity(0).TableName = icTypeField.ViewName;
+                                ((ItemClassField)itemClassLookUpField).ReplaceSourTable(info);
+                                subBusinessInfo.GetEntity(0).TableName = icTypeField.ViewName;
                             }
-                            field3.RefFormDynamicObjectType = reBusinessInfo1.GetDynamicObjectType(true);
-                            field3.RefDTOType = reBusinessInfo1.BuildDTOTypeWithPrefix(formId, info.DTONS, info.DTOServiceNS);
+                            itemClassLookUpField.RefFormDynamicObjectType = subBusinessInfo.GetDynamicObjectType(true);
+                            itemClassLookUpField.RefDTOType = subBusinessInfo.BuildDTOTypeWithPrefix(formId, info.DTONS, info.DTOServiceNS);
                         }
                     }
                     else
