@@ -60,7 +60,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         /// </summary>
         private bool Validate(BeforeSaveMetadataArgs eventArgs)
         {
-            bool flag = true;
+            bool isValid = true;
             string confirmMessage = "";
             try
             {
@@ -68,20 +68,20 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 List<BillTrackerElement> billTrackers = formMetadata.BusinessInfo.GetForm().BillTrackers;
                 if (billTrackers == null || billTrackers.Count() <= 0)
                 {
-                    return flag;
+                    return isValid;
                 }
                 List<string> objectIds = (from o in billTrackers
                                           select o.StateTrackerID).ToList();
-                List<string> list = CheckNoExists(objectIds);
-                if (list != null && list.Count > 0)
+                List<string> missingIds = CheckNoExists(objectIds);
+                if (missingIds != null && missingIds.Count > 0)
                 {
                     // The message is built in two parts so the form id sits between the localized
                     // texts, and the {0} in the second text is then filled with the comma-joined
                     // missing ids.
                     confirmMessage = ResManager.LoadKDString("单据", "002002030001987", SubSystemType.BOS, new object[0]) + formMetadata.Id + ResManager.LoadKDString("关联的状态迁移图{0}不存在！", "002002030001990", SubSystemType.BOS, new object[0]);
-                    confirmMessage = string.Format(confirmMessage, string.Join(",", list));
-                    flag = false;
-                    return flag;
+                    confirmMessage = string.Format(confirmMessage, string.Join(",", missingIds));
+                    isValid = false;
+                    return isValid;
                 }
             }
             finally
@@ -89,15 +89,15 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 // The finally block is where the error row is attached to the event args, so every
                 // early return that has cleared the flag still reports the failure. CheckResultes
                 // is created first when it is null.
-                if (!flag)
+                if (!isValid)
                 {
-                    eventArgs.Cancel = !flag;
+                    eventArgs.Cancel = !isValid;
                     PropertyCheckResultRow item = new PropertyCheckResultRow(PropertyCheckResultRow.CheckResultType.Error, confirmMessage);
                     eventArgs.CheckResultes = ((eventArgs.CheckResultes == null) ? new PropertyCheckResult() : eventArgs.CheckResultes);
                     eventArgs.CheckResultes.Add(item);
                 }
             }
-            return flag;
+            return isValid;
         }
 
         private List<string> CheckNoExists(List<string> objectIds)
@@ -106,13 +106,13 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             // Each id gets its own numbered parameter (@FID0, @FID1, ...) so the values never go
             // into the SQL text; with three trackers the clause reads "FID IN
             // (@FID0,@FID1,@FID2)".
-            string arg = string.Join(",", objectIds.Select((string p, int index) =>
+            string paramNames = string.Join(",", objectIds.Select((string p, int index) =>
             {
                 string paramName = "@FID" + index;
                 sqlParams.Add(new SqlParam(paramName, KDDbType.String, p));
                 return paramName;
             }).ToArray());
-            string sqlCmd = string.Format("SELECT FID FROM {0} WHERE FID IN ({1})", "T_META_OBJECTTYPE", arg);
+            string sqlCmd = string.Format("SELECT FID FROM {0} WHERE FID IN ({1})", "T_META_OBJECTTYPE", paramNames);
             List<string> noExistObjects = (from o in DBUtils.ExecuteDynamicObject(base.Context, sqlCmd, (IDataEntityType)null, (IDictionary<string, Type>)null, CommandType.Text, sqlParams.ToArray())
                                            select o["FID"].ToString()).ToList();
             // The query returns the ids that do exist; the result is the requested ids minus
@@ -132,7 +132,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             UpdateNeedBillType();
             UpdateBillCodeRule();
             UpdateLinkEntry(base.Metadata);
-            UpdateFuncInterfaces((FormMetadata)(object)base.Metadata);
+            UpdateFuncInterfaces((FormMetadata)base.Metadata);
             UpdateObjectTypeRefTable();
             FuncInterfaceDoAfterSave();
             // The permission item is added to its permission object before the object type
@@ -146,9 +146,9 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         private void UpdateLinkEntry(AbstractBusinessMetadata metadata)
         {
-            if ((object)metadata is FormMetadata)
+            if (metadata is FormMetadata)
             {
-                BusinessInfo businessInfo = ((FormMetadata)(object)metadata).BusinessInfo;
+                BusinessInfo businessInfo = ((FormMetadata)metadata).BusinessInfo;
                 businessInfo.BuilderLinkEntry();
             }
         }
@@ -161,12 +161,12 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         private void UpdateObjectTypeRefTable()
         {
             ObjectTypeRefTablePIDService objectTypeRefTablePIDService = new ObjectTypeRefTablePIDService();
-            IEnumerable<IPreInsertData> enumerable = objectTypeRefTablePIDService.Generate(base.Context, (FormMetadata)(object)base.Metadata, 0);
-            if (enumerable == null)
+            IEnumerable<IPreInsertData> preInsertData = objectTypeRefTablePIDService.Generate(base.Context, (FormMetadata)base.Metadata, 0);
+            if (preInsertData == null)
             {
                 return;
             }
-            foreach (IPreInsertData item in enumerable)
+            foreach (IPreInsertData item in preInsertData)
             {
                 objectTypeRefTablePIDService.ExecuteUpdate(base.Context, item, false);
             }
@@ -175,13 +175,13 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         private void UpdateObjectTypePermission()
         {
             ObjectTypePermissionPIDService objectTypePermissionPIDService = new ObjectTypePermissionPIDService();
-            IEnumerable<IPreInsertData> enumerable = objectTypePermissionPIDService.Generate(base.Context, (FormMetadata)(object)base.Metadata, 0);
-            if (enumerable == null)
+            IEnumerable<IPreInsertData> preInsertData = objectTypePermissionPIDService.Generate(base.Context, (FormMetadata)base.Metadata, 0);
+            if (preInsertData == null)
             {
                 return;
             }
-            objectTypePermissionPIDService.MetaData = (FormMetadata)(object)base.Metadata;
-            foreach (IPreInsertData item in enumerable)
+            objectTypePermissionPIDService.MetaData = (FormMetadata)base.Metadata;
+            foreach (IPreInsertData item in preInsertData)
             {
                 objectTypePermissionPIDService.ExecuteUpdate(base.Context, item, false);
             }
@@ -189,18 +189,18 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         private void AddPermissionItemToPermissionObject()
         {
-            Form form = ((FormMetadata)(object)base.Metadata).BusinessInfo.GetForm();
+            Form form = ((FormMetadata)base.Metadata).BusinessInfo.GetForm();
             if (string.IsNullOrEmpty(form.PermissionObjectId))
             {
                 return;
             }
             PermissionObjectPIDService permissionObjectPIDService = new PermissionObjectPIDService();
-            IEnumerable<IPreInsertData> enumerable = permissionObjectPIDService.Generate(base.Context, (FormMetadata)(object)base.Metadata, 0);
-            if (enumerable == null)
+            IEnumerable<IPreInsertData> preInsertData = permissionObjectPIDService.Generate(base.Context, (FormMetadata)base.Metadata, 0);
+            if (preInsertData == null)
             {
                 return;
             }
-            foreach (IPreInsertData item in enumerable)
+            foreach (IPreInsertData item in preInsertData)
             {
                 permissionObjectPIDService.ExecuteUpdate(base.Context, item, false);
             }
@@ -212,12 +212,12 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             // that this form's permission items are built again from the saved metadata.
             SyncPermissionItemService.PermissionObjects.Remove(base.Metadata.Id);
             SyncPermissionItemService syncPermissionItemService = new SyncPermissionItemService();
-            IEnumerable<IPreInsertData> enumerable = syncPermissionItemService.Generate(base.Context, (FormMetadata)(object)base.Metadata, 0);
-            if (enumerable == null)
+            IEnumerable<IPreInsertData> preInsertData = syncPermissionItemService.Generate(base.Context, (FormMetadata)base.Metadata, 0);
+            if (preInsertData == null)
             {
                 return;
             }
-            foreach (IPreInsertData item in enumerable)
+            foreach (IPreInsertData item in preInsertData)
             {
                 syncPermissionItemService.ExecuteUpdate(base.Context, item, false);
             }
@@ -225,7 +225,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         private void CreateFormPermissionObject(Form form)
         {
-            if (((AbstractBusinessMetadata)base.Metadata).RunTime)
+            if (base.Metadata.RunTime)
             {
                 return;
             }
@@ -236,13 +236,13 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 form.PermissionObjectId = "";
                 return;
             }
-            DynamicObject[] array = LoadDynamicObjectData(FormIdConst.SEC_PermissionObject, new string[1]
+            DynamicObject[] permissionObjects = LoadDynamicObjectData(FormIdConst.SEC_PermissionObject, new string[1]
             {
                 form.PermissionObjectId
             });
-            if (array != null && array.Length > 0)
+            if (permissionObjects != null && permissionObjects.Length > 0)
             {
-                form.PermissionConfig.PermissionObject = array[0];
+                form.PermissionConfig.PermissionObject = permissionObjects[0];
             }
             else
             {
@@ -254,19 +254,18 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         private void CreateFormPermissionItem(Form form)
         {
-            if (((AbstractBusinessMetadata)base.Metadata).RunTime || StringUtils.EqualsIgnoreCase(form.Id, FormIdConst.SEC_PermissionObject) || StringUtils.EqualsIgnoreCase(form.Id, FormIdConst.SEC_PermissionItem))
+            if (base.Metadata.RunTime || StringUtils.EqualsIgnoreCase(form.Id, FormIdConst.SEC_PermissionObject) || StringUtils.EqualsIgnoreCase(form.Id, FormIdConst.SEC_PermissionItem))
             {
                 return;
             }
             List<FormOperation> formOperations = form.FormOperations;
             if (formOperations != null && formOperations.Count != 0)
             {
-                IEnumerable<string> source = formOperations.Where((FormOperation p) => !string.IsNullOrEmpty(p.PermissionItemId)).Select((FormOperation p) => p.PermissionItemId);
-                string[] array = source.ToArray();
-                if (array.Length > 0)
+                string[] permissionItemIds = formOperations.Where((FormOperation p) => !string.IsNullOrEmpty(p.PermissionItemId)).Select((FormOperation p) => p.PermissionItemId).ToArray();
+                if (permissionItemIds.Length > 0)
                 {
-                    DynamicObject[] array2 = LoadDynamicObjectData(FormIdConst.SEC_PermissionItem, array);
-                    if (array2 != null && array2.Length > 0)
+                    DynamicObject[] permissionItems = LoadDynamicObjectData(FormIdConst.SEC_PermissionItem, permissionItemIds);
+                    if (permissionItems != null && permissionItems.Length > 0)
                     {
                         foreach (FormOperation formOperation in form.FormOperations)
                         {
@@ -274,10 +273,10 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                             {
                                 continue;
                             }
-                            IEnumerable<DynamicObject> source2 = from p in array2
-                                                                 where ((object)p["Id"]).Equals(formOperation.PermissionItemId)
+                            IEnumerable<DynamicObject> matchingItems = from p in permissionItems
+                                                                 where p["Id"].Equals(formOperation.PermissionItemId)
                                                                  select p;
-                            formOperation.PermissionItem = source2.FirstOrDefault();
+                            formOperation.PermissionItem = matchingItems.FirstOrDefault();
                             if (formOperation.PermissionItem == null)
                             {
                                 // An operation whose permission item id is not among the loaded
@@ -297,12 +296,11 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             {
                 return;
             }
-            bool flag = false;
-            FormMetadata formMetadata = (FormMetadata)(object)base.Metadata;
-            flag = AlertTableUtil.UpdateFormMetadataTableWithResult(base.Context, formMetadata);
+            FormMetadata formMetadata = (FormMetadata)base.Metadata;
+            bool tableChanged = AlertTableUtil.UpdateFormMetadataTableWithResult(base.Context, formMetadata);
             // Descendant tables are only re-synced when the update of this form's own table
             // reports a change; if nothing changed the inherited forms are left alone.
-            if (flag)
+            if (tableChanged)
             {
                 // Child forms are found by matching ",<id>," anywhere in FInheritPath, so the
                 // pattern needs the commas on both sides; without them an id that is a prefix of
@@ -316,20 +314,20 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 {
                     new SqlParam("@FInheritPath", KDDbType.String, string.Format("%,{0},%", ObjectUtils.IsNullOrEmptyOrWhiteSpace(((AbstractBusinessMetadata)formMetadata).FirstNonExtendObjectID) ? ((AbstractBusinessMetadata)formMetadata).Id : ((AbstractBusinessMetadata)formMetadata).FirstNonExtendObjectID))
                 };
-                List<string> list = new List<string>();
+                List<string> childFormIds = new List<string>();
                 using (IDataReader dataReader = DBUtils.ExecuteReader(base.Context, cmdText, sqlParams))
                 {
                     while (dataReader.Read())
                     {
-                        list.Add(DBReaderUtils.GetValue<string>(dataReader, "FID"));
+                        childFormIds.Add(DBReaderUtils.GetValue<string>(dataReader, "FID"));
                     }
                 }
                 // The ids are fully read and the reader is disposed before any metadata is loaded,
                 // so the connection is not held open while each child table is altered.
-                foreach (string item in list)
+                foreach (string childFormId in childFormIds)
                 {
-                    FormMetadata formMetadata2 = GetFormMetadata(item);
-                    AlertTableUtil.UpdateFormMetadataTable(base.Context, formMetadata2);
+                    FormMetadata childFormMetadata = GetFormMetadata(childFormId);
+                    AlertTableUtil.UpdateFormMetadataTable(base.Context, childFormMetadata);
                 }
             }
         }
@@ -372,7 +370,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 }
                 if (entry is SubEntryEntity)
                 {
-                    SubEntryEntity subEntity = (SubEntryEntity)(object)entry;
+                    SubEntryEntity subEntity = (SubEntryEntity)entry;
                     if (subEntity.ParentEntity == null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(subEntity.ParentEntityKey))
                     {
                         // A sub-entry that only has a ParentEntityKey is linked to its parent by a
@@ -382,36 +380,36 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                     }
                 }
             }
-            List<SourceBillTypeField> list = new List<SourceBillTypeField>();
-            List<ComboField> list2 = new List<ComboField>();
+            List<SourceBillTypeField> sourceBillTypeFields = new List<SourceBillTypeField>();
+            List<ComboField> comboFields = new List<ComboField>();
             BillTypeField billTypeField = null;
-            List<GroupField> list3 = new List<GroupField>();
+            List<GroupField> groupFields = new List<GroupField>();
             foreach (Field field in businessInfo.GetFieldList())
             {
                 SetFieldDataScope(field);
                 if (field is SourceBillTypeField)
                 {
-                    list.Add((SourceBillTypeField)(object)field);
+                    sourceBillTypeFields.Add((SourceBillTypeField)field);
                 }
                 else if (field is ComboField)
                 {
-                    list2.Add((ComboField)(object)field);
+                    comboFields.Add((ComboField)field);
                 }
                 else if (field is BillTypeField)
                 {
                     // Only one bill type field is kept; if there are several, the last one in the
                     // field list wins.
-                    billTypeField = (BillTypeField)(object)field;
+                    billTypeField = (BillTypeField)field;
                 }
                 else if (field is GroupField)
                 {
-                    list3.Add((GroupField)(object)field);
+                    groupFields.Add((GroupField)field);
                 }
             }
-            CreateSourceBillType(formMetadata, list);
-            CreateEnumObjects(formMetadata, list2);
+            CreateSourceBillType(formMetadata, sourceBillTypeFields);
+            CreateEnumObjects(formMetadata, comboFields);
             CreateLookUpObject(formMetadata);
-            CreateFormGroup(businessInfo, form, list3);
+            CreateFormGroup(businessInfo, form, groupFields);
             CreateItemClassTypeLookUpObject(formMetadata);
             // This is called twice, once with the metadata and once with the business info.
             CreateItemClassTypeLookUpObject(businessInfo);
@@ -511,14 +509,14 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             {
                 return;
             }
-            int result = default(int);
+            int maxDataScope = default(int);
             // An unparsable or empty scope becomes 0 because TryParse leaves its output at zero on
             // failure.
-            int.TryParse(field.GetMaxDataScope(), out result);
-            int result2 = default(int);
-            int.TryParse(field.GetMinDataScope(), out result2);
-            field.MaxDataScope = result;
-            field.MinDataScope = result2;
+            int.TryParse(field.GetMaxDataScope(), out maxDataScope);
+            int minDataScope = default(int);
+            int.TryParse(field.GetMinDataScope(), out minDataScope);
+            field.MaxDataScope = maxDataScope;
+            field.MinDataScope = minDataScope;
         }
 
         private EntityTableSchema GetEntityTableSchemaFromCache(FormMetadata formMetadata, string tableName)
