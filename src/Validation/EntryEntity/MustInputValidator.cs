@@ -62,43 +62,42 @@ namespace Kingdee.BOS.App.Core.Validation.EntryEntity
 			BusinessInfo businessInfo = validateContext.BusinessInfo;
 			// First throws if the business info has no HeadEntity, so heads are looked up by that
 			// entity's key.
-			Entity entity2 = businessInfo.Entrys.First((Entity o) => o is HeadEntity);
-			ExtendedDataEntity[] array = base.ExtendedDataEntitySet.FindByEntityKey(entity2.Key);
+			Entity headEntity = businessInfo.Entrys.First((Entity o) => o is HeadEntity);
+			ExtendedDataEntity[] headRows = base.ExtendedDataEntitySet.FindByEntityKey(headEntity.Key);
 			// A null or empty detail array counts as missing rows for every head document.
-			bool flag = dataEntities == null || !(dataEntities.Length > 0);
-			string fmt = string.Format(ResManager.LoadKDString("分录实体“{0}”是必填项", "002002030008191", SubSystemType.BOS), entity.Name);
+			bool hasNoRows = dataEntities == null || !(dataEntities.Length > 0);
+			string message = string.Format(ResManager.LoadKDString("分录实体“{0}”是必填项", "002002030008191", SubSystemType.BOS), entity.Name);
 			LocaleValue name = entity.Name;
-			bool flag2 = false;
+			bool parentNotSet = false;
 			if (entity is SubEntryEntity)
 			{
 				SubEntryEntity subEntryEntity = (SubEntryEntity)entity;
 				if (subEntryEntity.ParentEntity == null)
 				{
-					flag2 = true;
+					parentNotSet = true;
 					// An unset parent replaces the must-input message, so each head document gets
 					// the parent error instead.
-					fmt = string.Format(ResManager.LoadKDString("{0}的父单据体未设置!", "002002030008188", SubSystemType.BOS), entity.Name);
+					message = string.Format(ResManager.LoadKDString("{0}的父单据体未设置!", "002002030008188", SubSystemType.BOS), entity.Name);
 				}
 			}
-			ExtendedDataEntity[] array2 = array;
-			foreach (ExtendedDataEntity obj in array2)
+			foreach (ExtendedDataEntity headRow in headRows)
 			{
 				// Head entries without a data object are skipped and neither get nor lose an
 				// error.
-				if (obj.DataEntity == null)
+				if (headRow.DataEntity == null)
 				{
 					continue;
 				}
-				string arg = Convert.ToString(entity2.DynamicObjectType.PrimaryKey.GetValueFast(obj.DataEntity));
+				string billId = Convert.ToString(headEntity.DynamicObjectType.PrimaryKey.GetValueFast(headRow.DataEntity));
 				// Every non-null head document is reported when the parent entry is unset, when no
 				// detail rows were passed, or when none of the passed rows has this head's
 				// DataEntityIndex; otherwise an earlier error from this validator is cleared.
-				if (flag2 || flag || dataEntities.All((ExtendedDataEntity o) => o.DataEntityIndex != obj.DataEntityIndex))
+				if (parentNotSet || hasNoRows || dataEntities.All((ExtendedDataEntity o) => o.DataEntityIndex != headRow.DataEntityIndex))
 				{
-					validateContext.AddError(obj.DataEntity, new ValidationErrorInfo(Validation.DisplayToFieldKey, arg, obj.DataEntityIndex, 0, "MustInputValidator", fmt, (string)name, Level));
+					validateContext.AddError(headRow.DataEntity, new ValidationErrorInfo(Validation.DisplayToFieldKey, billId, headRow.DataEntityIndex, 0, "MustInputValidator", message, (string)name, Level));
 					continue;
 				}
-				validateContext.RemoveError(obj.DataEntity, Validation.DisplayToFieldKey, 0, "MustInputValidator");
+				validateContext.RemoveError(headRow.DataEntity, Validation.DisplayToFieldKey, 0, "MustInputValidator");
 			}
 		}
 	}
