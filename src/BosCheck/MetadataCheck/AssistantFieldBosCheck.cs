@@ -39,10 +39,10 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             string id = formMetadata.BusinessInfo.GetForm().Id;
                             // Matching on the exact type name keeps subclasses of AssistantField
                             // out, unlike OfType, which would include them.
-                            AssistantField[] array = (from o in formMetadata.BusinessInfo.GetFieldList()
+                            AssistantField[] assistantFields = (from o in formMetadata.BusinessInfo.GetFieldList()
                                                       where o.GetType().Name == typeof(AssistantField).Name
                                                       select o).Cast<AssistantField>().ToArray<AssistantField>();
-                            if (!ListUtils.IsEmpty<AssistantField>(array))
+                            if (!ListUtils.IsEmpty<AssistantField>(assistantFields))
                             {
                                 // 检查字段是否设置辅助类型
                                 BosCheckResult bosCheckResult = new BosCheckResult
@@ -53,25 +53,25 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                                 // One result per form lists every field with an empty lookup type;
                                 // when none is empty the result keeps its default type and no
                                 // message.
-                                AssistantField[] array2 = (from o in array
+                                AssistantField[] matchedFields = (from o in assistantFields
                                                            where ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.LookUpObjectID)
                                                            select o).ToArray<AssistantField>();
-                                if (!ListUtils.IsEmpty<AssistantField>(array2))
+                                if (!ListUtils.IsEmpty<AssistantField>(matchedFields))
                                 {
                                     bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.ERROR;
-                                    bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【辅助资料类型】属性为空，会导致运行时无数据可用，请核查后修复：\r\n{0}。", "00215132030032514", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(array2));
+                                    bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【辅助资料类型】属性为空，会导致运行时无数据可用，请核查后修复：\r\n{0}。", "00215132030032514", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(matchedFields));
                                 }
                                 // This result is added even when nothing was found, so every form
                                 // with assistant fields reports this sub-item once.
                                 base.AddCheckResult(bosCheckResult);
 
                                 //检查【上级辅助资料】属性指定的字段是否存在
-                                array2 = (from o in array
+                                matchedFields = (from o in assistantFields
                                           where !ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.ControlFieldKey)
                                           select o).ToArray<AssistantField>();
                                 // Unlike the lookup-type check, each missing parent field gets its
                                 // own result, so one form can add several.
-                                foreach (AssistantField assistantField in array2)
+                                foreach (AssistantField assistantField in matchedFields)
                                 {
                                     if (formMetadata.BusinessInfo.GetField(assistantField.ControlFieldKey) == null)
                                     {

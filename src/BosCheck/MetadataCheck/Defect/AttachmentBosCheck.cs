@@ -63,7 +63,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
             {
                 return;
             }
-            BosCheckResult item = new BosCheckResult
+            BosCheckResult checkResult = new BosCheckResult
             {
                 CheckObject = form.Id,
                 CheckSubItemName = ResManager.LoadKDString("检查单据【附件菜单控制】状态列表字段配置是否有误", "00215132030036953", SubSystemType.BASE, new object[0])
@@ -73,15 +73,15 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
             Field field = metadata.BusinessInfo.GetField(info.ControlField);
             if (field == null)
             {
-                item.CheckResultType = BosCheckInfo.BosCheckResultType.Error;
-                item.CheckResult = string.Format(ResManager.LoadKDString("【附件菜单控制】标识为“{0}”的状态列表字段在当前单据中不存在，请检查配置是否有误。", "00215132030036954", SubSystemType.BASE, new object[0]), info.ControlField);
-                base.AddCheckResult(item);
+                checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.Error;
+                checkResult.CheckResult = string.Format(ResManager.LoadKDString("【附件菜单控制】标识为“{0}”的状态列表字段在当前单据中不存在，请检查配置是否有误。", "00215132030036954", SubSystemType.BASE, new object[0]), info.ControlField);
+                base.AddCheckResult(checkResult);
             }
             else if (!(field.Entity is HeadEntity) && !(field.Entity is SubHeadEntity))
             {
-                item.CheckResultType = BosCheckInfo.BosCheckResultType.ProblemNeedCareful;
-                item.CheckResult = string.Format(ResManager.LoadKDString("【附件菜单控制】状态列表字段只允许配置单据头或子单据头上的状态字段，请检查配置是否有误，目前的配置是：{0}", "00215132030036958", SubSystemType.BASE, new object[0]), base.GetFieldDisplayName(field));
-                base.AddCheckResult(item);
+                checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.ProblemNeedCareful;
+                checkResult.CheckResult = string.Format(ResManager.LoadKDString("【附件菜单控制】状态列表字段只允许配置单据头或子单据头上的状态字段，请检查配置是否有误，目前的配置是：{0}", "00215132030036958", SubSystemType.BASE, new object[0]), base.GetFieldDisplayName(field));
+                base.AddCheckResult(checkResult);
             }
         }
 
@@ -90,26 +90,26 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
             Form form = metadata.BusinessInfo.GetForm();
             // Forms without any attachment management operation cannot have the wrong binding, so
             // the menu scan below runs only when one exists.
-            List<FormOperation> list = (from a in form.FormOperations
+            List<FormOperation> attachmentOperations = (from a in form.FormOperations
                                         where a.OperationId == FormOperation.Operation_AttachmentMgr
                                         select a).ToList<FormOperation>();
-            if (list.Count > 0)
+            if (attachmentOperations.Count > 0)
             {
-                BosCheckResult item = new BosCheckResult
+                BosCheckResult checkResult = new BosCheckResult
                 {
                     CheckObject = form.Id,
                     CheckSubItemName = ResManager.LoadKDString("检查【附件管理】操作绑定菜单是否有误", "00215132030036955", SubSystemType.BASE, new object[0])
                 };
                 StringBuilder builder = new StringBuilder();
-                List<EntryEntityAppearance> list2 = (from e in metadata.GetLayoutInfo().GetEntityAppearances().OfType<EntryEntityAppearance>()
+                List<EntryEntityAppearance> entryAppearances = (from e in metadata.GetLayoutInfo().GetEntityAppearances().OfType<EntryEntityAppearance>()
                                                      select e).ToList<EntryEntityAppearance>();
-                foreach (EntryEntityAppearance appearance in list2)
+                foreach (EntryEntityAppearance appearance in entryAppearances)
                 {
                     if ((appearance.Menu != null) && (appearance.Menu.BarItems != null))
                     {
-                        foreach (BarItem item2 in appearance.Menu.BarItems)
+                        foreach (BarItem barItem in appearance.Menu.BarItems)
                         {
-                            foreach (FormBusinessService service in item2.ClickActions)
+                            foreach (FormBusinessService service in barItem.ClickActions)
                             {
                                 // Only click actions with action id 0x17 are examined; their first
                                 // parameter is read as the key of the operation they trigger.
@@ -129,7 +129,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
                                             // caption[key]：item caption[key]" on its own line, so
                                             // all bad bindings go into a single result instead of
                                             // one result per item.
-                                            builder.AppendFormat("{0}{1}[{2}]：{3}[{4}]", new object[] { "\r\n", appearance.Caption, appearance.Key, item2.Caption, item2.Key });
+                                            builder.AppendFormat("{0}{1}[{2}]：{3}[{4}]", new object[] { "\r\n", appearance.Caption, appearance.Key, barItem.Caption, barItem.Key });
                                         }
                                     }
                                 }
@@ -139,9 +139,9 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
                 }
                 if (builder.Length > 0)
                 {
-                    item.CheckResultType = BosCheckInfo.BosCheckResultType.ProblemNeedCareful;
-                    item.CheckResult = string.Format(ResManager.LoadKDString("操作绑定有误，【附件管理】操作不允许绑定在单据体菜单上，请选择【单据体附件管理】操作，以下是绑定有误的菜单项：{0}", "00215132030036956", SubSystemType.BASE, new object[0]), builder);
-                    base.AddCheckResult(item);
+                    checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.ProblemNeedCareful;
+                    checkResult.CheckResult = string.Format(ResManager.LoadKDString("操作绑定有误，【附件管理】操作不允许绑定在单据体菜单上，请选择【单据体附件管理】操作，以下是绑定有误的菜单项：{0}", "00215132030036956", SubSystemType.BASE, new object[0]), builder);
+                    base.AddCheckResult(checkResult);
                 }
             }
         }
