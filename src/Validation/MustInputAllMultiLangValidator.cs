@@ -89,16 +89,16 @@ namespace Kingdee.BOS.App.Core.Validation
                         // For a sub-entry, the parent row number comes from the parent entity's
                         // sequence value when the parent row has it, and otherwise from RowIndex +
                         // 1.
-                        var prowIndex1 = dataEntity.RowIndex + 1;                        
-                        var entity1 = (entity as SubEntryEntity);
+                        var parentRowIndex = dataEntity.RowIndex + 1;                        
+                        var subEntryEntity = (entity as SubEntryEntity);
                         var pdataEntity = (dataEntity.DataEntity as DataEntityBase).Parent as DynamicObject;
-                        if (entity1.ParentEntity != null && entity1.ParentEntity.SeqDynamicProperty != null &&
-                         pdataEntity != null && pdataEntity.DynamicObjectType.Properties.ContainsKey(entity1.ParentEntity.SeqDynamicProperty.Name))
+                        if (subEntryEntity.ParentEntity != null && subEntryEntity.ParentEntity.SeqDynamicProperty != null &&
+                         pdataEntity != null && pdataEntity.DynamicObjectType.Properties.ContainsKey(subEntryEntity.ParentEntity.SeqDynamicProperty.Name))
                         {
-                            prowIndex1 = Convert.ToInt32(entity1.ParentEntity.SeqDynamicProperty.GetValue(pdataEntity));
+                            parentRowIndex = Convert.ToInt32(subEntryEntity.ParentEntity.SeqDynamicProperty.GetValue(pdataEntity));
                         }
                         errMessage = string.Format(ResManager.LoadKDString("单据体“{0}”第{1}行分录对应的子单据体“{2}”第{3}行字段“{4}”所有语言必录, 请填写其它语言。", "002002030027223", SubSystemType.BASE), (field.Entity as SubEntryEntity).ParentEntity.Name.ToString(), 
-                            prowIndex1,
+                            parentRowIndex,
                             field.Entity.Name.ToString(), 
                             prowIndex,
                             field.Name);
