@@ -226,8 +226,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
             else if (colType.EqualsIgnoreCase("XMLTYPE"))
             {
                 object utilValue = rs.GetValue(col.Index);
-                string str5 = utilValue == null ? "" : utilValue.ToString();
-                xmlValue = str5;
+                xmlValue = utilValue == null ? "" : utilValue.ToString();
                 if (base.Context.DatabaseType != DatabaseType.SqlServer && base.Context.DatabaseType != DatabaseType.Kdbase)
                 {
                     // 特殊处理：删除xml头
@@ -273,8 +272,8 @@ namespace Kingdee.BOS.App.Core.SQLScript
                 }
                 else
                 {
-                    object obj2 = rs.GetValue(col.Index);
-                    string str = obj2 == null ? "" : obj2.ToString();
+                    object cellValue = rs.GetValue(col.Index);
+                    string str = cellValue == null ? "" : cellValue.ToString();
                     str = str.Replace("'", "''");
                     if (str.Length == 0)
                     {
