@@ -65,17 +65,17 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                         // Must be added before the inner loop; otherwise the node would be
                         // intersected with itself and report all of its own keys.
                         groups.Add(item.Key);
-                        foreach (KeyValuePair<string, HashSet<string>> item1 in xmlKeys)
+                        foreach (KeyValuePair<string, HashSet<string>> otherItem in xmlKeys)
                         {
-                            if(!groups.Contains(item1.Key))
+                            if(!groups.Contains(otherItem.Key))
                             {
                                 // Intersect uses the default string comparer, so keys that differ
                                 // only in letter case are not reported here.
-                                var result = item.Value.Intersect(item1.Value).ToList();
+                                var result = item.Value.Intersect(otherItem.Value).ToList();
                                 if(result.Count > 0)
                                 {
                                     isExist = true;
-                                    sb.AppendLine(string.Format(ResManager.LoadKDString("单据或扩展【{0}和{1}】存在以下相同的字段标识：{2}；", "00215132030032572", SubSystemType.BOS, new object[0]), item.Key, item1.Key, string.Join(",", result)));
+                                    sb.AppendLine(string.Format(ResManager.LoadKDString("单据或扩展【{0}和{1}】存在以下相同的字段标识：{2}；", "00215132030032572", SubSystemType.BOS, new object[0]), item.Key, otherItem.Key, string.Join(",", result)));
                                 }
                             }
                         }

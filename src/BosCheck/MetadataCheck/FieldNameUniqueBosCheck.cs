@@ -40,7 +40,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
         public override void Check()
         {
             base.Check();
-            foreach (FormMetadata item2 in CheckedObjects)
+            foreach (FormMetadata formMetadata in CheckedObjects)
             {
                 if (IsCancellationRequested())
                 {
@@ -48,15 +48,15 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // Only metadata with ModelTypeId 100 or 400 is checked; every other type is
                 // skipped silently.
-                if (((AbstractBusinessMetadata)item2).ModelTypeId != 100 && ((AbstractBusinessMetadata)item2).ModelTypeId != 400)
+                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != 100 && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != 400)
                 {
                     continue;
                 }
                 try
                 {
-                    string formPkId = item2.BusinessInfo.GetForm().Id;
+                    string formPkId = formMetadata.BusinessInfo.GetForm().Id;
 
-                    List<Kingdee.BOS.Core.Metadata.EntityElement.Entity> entrys = item2.BusinessInfo.Entrys;
+                    List<Kingdee.BOS.Core.Metadata.EntityElement.Entity> entrys = formMetadata.BusinessInfo.Entrys;
                     foreach (Kingdee.BOS.Core.Metadata.EntityElement.Entity entry in entrys)
                     {
                         // Proxy fields, multi-language text fields and blank names are left out.

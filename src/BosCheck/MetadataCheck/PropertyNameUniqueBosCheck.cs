@@ -37,22 +37,22 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
         public override void Check()
         {
             base.Check();
-            foreach (FormMetadata item2 in CheckedObjects)
+            foreach (FormMetadata formMetadata in CheckedObjects)
             {
                 if (IsCancellationRequested())
                 {
                     break;
                 }
                 // As in the field-name check, only ModelTypeId 100 or 400 is checked.
-                if (((AbstractBusinessMetadata)item2).ModelTypeId != 100 && ((AbstractBusinessMetadata)item2).ModelTypeId != 400)
+                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != 100 && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != 400)
                 {
                     continue;
                 }
                 try
                 {
-                    string formPkId = item2.BusinessInfo.GetForm().Id;
+                    string formPkId = formMetadata.BusinessInfo.GetForm().Id;
 
-                    List<Kingdee.BOS.Core.Metadata.EntityElement.Entity> entrys = item2.BusinessInfo.Entrys;
+                    List<Kingdee.BOS.Core.Metadata.EntityElement.Entity> entrys = formMetadata.BusinessInfo.Entrys;
                     foreach (Kingdee.BOS.Core.Metadata.EntityElement.Entity entry in entrys)
                     {
                         // Proxy fields, radio fields and blank names are excluded. The comparison
@@ -112,9 +112,9 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                         // HashSet.Contains here uses the default comparer and is case-sensitive,
                         // unlike the checks above. All conflicting fields in an entity go into one
                         // result.
-                        var result1 = bizPrefix.Where(o => specialPropertyNames.Contains(o.PropertyName)).ToList();
+                        var implicitNameClashes = bizPrefix.Where(o => specialPropertyNames.Contains(o.PropertyName)).ToList();
 
-                        if (result1.Count > 0)
+                        if (implicitNameClashes.Count > 0)
                         {
                             var checkResult = new BosCheckResult()
                             {
@@ -122,7 +122,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                                 CheckSubItemName = ResManager.LoadKDString("检测【绑定实体属性】名称是否和系统的隐性实体属性名称冲突", "00215132030032597", SubSystemType.BOS, new object[0])
                             };
                             checkResult.CheckResultType = BosCheckInfo.BosCheckResultType.BAD;
-                            checkResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【绑定实体属性】名称和系统的隐性实体属性名称冲突，可能会导致运行时数据错乱，【_Id】、【_Tag】等特殊字符不能用于【绑定实体属性】名称的后缀，如非设计需要，请消除此冲突：\r\n{0}。", "00215132030032598", SubSystemType.BOS, new object[0]), GetFieldDisplayName(result1));
+                            checkResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【绑定实体属性】名称和系统的隐性实体属性名称冲突，可能会导致运行时数据错乱，【_Id】、【_Tag】等特殊字符不能用于【绑定实体属性】名称的后缀，如非设计需要，请消除此冲突：\r\n{0}。", "00215132030032598", SubSystemType.BOS, new object[0]), GetFieldDisplayName(implicitNameClashes));
                             AddCheckResult(checkResult);
                         }
                     }
