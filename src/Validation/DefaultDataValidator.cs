@@ -57,22 +57,21 @@ namespace Kingdee.BOS.App.Core.Validation
 			}
 			Entity entity = base.GetEntity(this.EntityKey, validateContext.BusinessInfo);
 			Field field = base.GetField(this.EntityKey, base.Validation.FieldKey, validateContext.BusinessInfo);
-			string text = string.Empty;
+			string billPkId = string.Empty;
 			if (dataEntities.Length > 0)
 			{
-				text = this.GetPkFieldValue(entity, dataEntities[0].DataEntity);
+				billPkId = this.GetPkFieldValue(entity, dataEntities[0].DataEntity);
 			}
 			if (field != null && field is CheckBoxField)
 			{
-				string text2 = ResManager.LoadKDString("默认设置数据已被覆盖！", "002002030002335", SubSystemType.FORM, new object[0]);
+				string message = ResManager.LoadKDString("默认设置数据已被覆盖！", "002002030002335", SubSystemType.FORM, new object[0]);
 				// Error levels reject the save; lower levels clear every default flag in the table
 				// so the current record's flag becomes the only one.
-				bool flag = this.HasDefaultData(dataEntities, validateContext, ctx);
-				if (flag)
+				if (this.HasDefaultData(dataEntities, validateContext, ctx))
 				{
 					if (this.Level == ErrorLevel.Error || this.Level == ErrorLevel.FatalError)
 					{
-						text2 = ResManager.LoadKDString("系统已经进行默认数据设置，请清除后再设置默认数据！", "002002030002338", SubSystemType.FORM, new object[0]);
+						message = ResManager.LoadKDString("系统已经进行默认数据设置，请清除后再设置默认数据！", "002002030002338", SubSystemType.FORM, new object[0]);
 					}
 					else
 					{
@@ -80,7 +79,7 @@ namespace Kingdee.BOS.App.Core.Validation
 						// keeps its flag.
 						DBUtils.Execute(ctx, string.Format("update {0} set {1}='0' where not({1}='0' or {1}='' or {1} is null)", field.Entity.TableName, field.FieldName));
 					}
-					validateContext.AddError(dataEntities, new ValidationErrorInfo((string)this.Validation.DisplayToFieldKey, text, 0, 0, "DefaultDataValidator", text2, (string)field.Name, this.Level));
+					validateContext.AddError(dataEntities, new ValidationErrorInfo((string)this.Validation.DisplayToFieldKey, billPkId, 0, 0, "DefaultDataValidator", message, (string)field.Name, this.Level));
 					return;
 				}
 				// Clears an earlier error from this validator once no other default exists.
@@ -108,22 +107,22 @@ namespace Kingdee.BOS.App.Core.Validation
 			Entity entity = base.GetEntity(this.EntityKey, validateContext.BusinessInfo);
 			Field field = base.GetField(this.EntityKey, base.Validation.FieldKey, validateContext.BusinessInfo);
 			string entryPkFieldName = entity.EntryPkFieldName;
-			object value = entity.DynamicObjectType.PrimaryKey.GetValue(dataEntities[0].DataEntity);
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendLine(" select top 1 1 ");
-			stringBuilder.AppendFormat(" from {0}", field.Entity.TableName);
-			stringBuilder.AppendLine();
+			object pkValue = entity.DynamicObjectType.PrimaryKey.GetValue(dataEntities[0].DataEntity);
+			StringBuilder sql = new StringBuilder();
+			sql.AppendLine(" select top 1 1 ");
+			sql.AppendFormat(" from {0}", field.Entity.TableName);
+			sql.AppendLine();
 			// Numeric keys are written unquoted; other keys are quoted with single quotes doubled.
-			if (value is ValueType)
+			if (pkValue is ValueType)
 			{
-				stringBuilder.AppendFormat(" where {0}<>{2} and not({1}='0' or {1}='' or {1} is null)", entryPkFieldName, field.FieldName, value);
+				sql.AppendFormat(" where {0}<>{2} and not({1}='0' or {1}='' or {1} is null)", entryPkFieldName, field.FieldName, pkValue);
 			}
 			else
 			{
-				stringBuilder.AppendFormat(" where {0}<>'{2}' and not({1}='0' or {1}='' or {1} is null)", entryPkFieldName, field.FieldName, Convert.ToString(value).Replace("'", "''"));
+				sql.AppendFormat(" where {0}<>'{2}' and not({1}='0' or {1}='' or {1} is null)", entryPkFieldName, field.FieldName, Convert.ToString(pkValue).Replace("'", "''"));
 			}
-			int num = Convert.ToInt32(DBUtils.ExecuteScalar<int>(ctx, stringBuilder.ToString(), 0, new SqlParam[0]));
-			return num == 1;
+			int count = DBUtils.ExecuteScalar<int>(ctx, sql.ToString(), 0, new SqlParam[0]);
+			return count == 1;
 		}
 	}
 }
