@@ -318,7 +318,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 field.FieldName = key;
                 field.PropertyName = field.Key;
                 field.LookUpObjectID = "d629d494-b3a3-489d-97a1-bb79d64171b1";
-                LookUpObject item2 = new LookUpObject()
+                LookUpObject lookUpObject = new LookUpObject()
                 {
                     Id = "SEC_User",
                     FormId = "SEC_User",
@@ -329,7 +329,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                     NameFieldIsLocale = 1,
                     StrategyType = Enu_BaseDataStrategyType.LineRole
                 };
-                field.LookUpObject = item2;
+                field.LookUpObject = lookUpObject;
                 field.ListTabIndex = maxIndex + Tabindex;
                 field.PropertyName = field.Key;
                 field.NameProperty = new BaseDataFieldRefProperty("FName", string.Empty, userNameProName);

@@ -36,8 +36,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             string id = formMetadata.BusinessInfo.GetForm().Id;
                             // OfType also includes subclasses of BaseDataTextField, unlike the
                             // exact-name matches in the other checks.
-                            BaseDataTextField[] array = formMetadata.BusinessInfo.GetFieldList().OfType<BaseDataTextField>().ToArray<BaseDataTextField>();
-                            if (ListUtils.IsEmpty<BaseDataTextField>(array))
+                            BaseDataTextField[] baseDataTextFields = formMetadata.BusinessInfo.GetFieldList().OfType<BaseDataTextField>().ToArray<BaseDataTextField>();
+                            if (ListUtils.IsEmpty<BaseDataTextField>(baseDataTextFields))
                             {
                                 // A form with no such fields adds no result for this check.
                                 continue;
@@ -50,13 +50,13 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                             };
                             // All fields with an empty lookup type are collected into one ERROR
                             // result per form.
-                            BaseDataTextField[] array2 = (from o in array
+                            BaseDataTextField[] emptyLookUpFields = (from o in baseDataTextFields
                                                           where ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.LookUpObjectID)
                                                           select o).ToArray<BaseDataTextField>();
-                            if (!ListUtils.IsEmpty<BaseDataTextField>(array2))
+                            if (!ListUtils.IsEmpty<BaseDataTextField>(emptyLookUpFields))
                             {
                                 bosCheckResult.CheckResultType = BosCheckInfo.BosCheckResultType.ERROR;
-                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【基础资料类型】属性为空，会导致运行时基础资料字段无法显示数据，请核查后修复：\r\n{0}。", "00215132030032547", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(array2));
+                                bosCheckResult.CheckResult = string.Format(ResManager.LoadKDString("以下字段的【基础资料类型】属性为空，会导致运行时基础资料字段无法显示数据，请核查后修复：\r\n{0}。", "00215132030032547", SubSystemType.WEB, new object[0]), base.GetFieldDisplayName(emptyLookUpFields));
                             }
                             // Added even with no findings, so each form that has these fields
                             // reports the sub-item once.
