@@ -213,7 +213,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                 if (!ListUtils.IsEmpty(permissionObjDynamics))
                 {
                     DynamicObjectCollection coll = permissionObjDynamics[0]["FEntityPermission"] as DynamicObjectCollection;
-                    var ids = coll.Select(p => ((object)p["FPermissionItemId_Id"]).ToString()).ToList();
+                    var ids = coll.Select(p => p["FPermissionItemId_Id"].ToString()).ToList();
                     // Only items whose ids are not already in the stored entries are appended;
                     // existing entries, including ones added on site, are kept.
                     var newItems = paramObject.items.Where(p => !ids.Contains(p.Id));

@@ -121,7 +121,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
                     // The error is tied to the row's "Id" value, so every checked data entity is
                     // expected to carry that property.
-                    validateContext.AddError(extendDataEntity.DataEntity, new ValidationErrorInfo((string)this.Validation.DisplayToFieldKey, ((object)extendDataEntity.DataEntity["Id"]).ToString(), extendDataEntity.DataEntityIndex, extendDataEntity.RowIndex, "E1", error, field.Name, this.Level));
+                    validateContext.AddError(extendDataEntity.DataEntity, new ValidationErrorInfo((string)this.Validation.DisplayToFieldKey, extendDataEntity.DataEntity["Id"].ToString(), extendDataEntity.DataEntityIndex, extendDataEntity.RowIndex, "E1", error, field.Name, this.Level));
                     
                 }
             }
