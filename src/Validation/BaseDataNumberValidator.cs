@@ -121,7 +121,7 @@ namespace Kingdee.BOS.App.Core.Validation
         private bool VerifyInMemory(Form form, Field numberField, DynamicProperty property, ExtendedDataEntity[] dataEntities,
             ValidateContext validateContext)
         {
-            bool flag = false;
+            bool hasRepeat = false;
             // 主键字段
             var pkProperty = form.MasterIdDynamicProperty;
             // Falls back to the entity's own primary key when the form defines no master key, and
@@ -147,7 +147,7 @@ namespace Kingdee.BOS.App.Core.Validation
                     continue;
                 }
 
-                flag = true;
+                hasRepeat = true;
                 validateContext.AddError(dataEntity.DataEntity, new ValidationErrorInfo
                     (
                         "",
@@ -159,7 +159,7 @@ namespace Kingdee.BOS.App.Core.Validation
                         string.Format(ResManager.LoadKDString("{0}为{1}的{2},{0}唯一", "002002030028433", SubSystemType.BASE), numberField.Name, "\"" + dvalue + "\"", form.Name)
                     ));
             }
-            return flag;
+            return hasRepeat;
         }
         /// <summary>
         /// 在数据库中的检查

@@ -69,11 +69,9 @@ namespace Kingdee.BOS.App.Core.Validation
                 if (!validateContext.ExceedErrorCount(current, 50))
                 {
                     object propertyValue = propertyInfo.GetValueFast(current.DataEntity);
-                    bool flag = false;
-                    flag = CheckScope(fieldElement, propertyValue);
                     // The row id is the entity's "Id" value when that property exists, otherwise
                     // empty.
-                    if (flag)
+                    if (CheckScope(fieldElement, propertyValue))
                         validateContext.AddError(current.DataEntity, new ValidationErrorInfo(this.Validation.DisplayToFieldKey, current.DataEntity.DynamicObjectType.Properties.TryGetValue("Id", out property) ? current.DataEntity["Id"].ToString() : "", current.DataEntityIndex, current.RowIndex, "E1", GetErrorMessage(fieldElement, current.RowIndex), fieldElement.Name, Level));                       
                     else
                         validateContext.RemoveError(current.DataEntity, this.Validation.FieldKey, current.RowIndex, "E1");
