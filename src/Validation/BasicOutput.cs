@@ -25,8 +25,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
 		public IEnumerator<StringItem> GetEnumerator()
 		{
-			ExtendedDataEntity[] array = dataEntities;
-			foreach (ExtendedDataEntity extendedDataEntity in array)
+			foreach (ExtendedDataEntity extendedDataEntity in dataEntities)
 			{
 				yield return new StringItem
 				{

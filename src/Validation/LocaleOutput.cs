@@ -32,8 +32,7 @@ namespace Kingdee.BOS.App.Core.Validation
 
 		public IEnumerator<StringItem> GetEnumerator()
 		{
-			ExtendedDataEntity[] array = dataEntities;
-			foreach (ExtendedDataEntity extendedDataEntity in array)
+			foreach (ExtendedDataEntity extendedDataEntity in dataEntities)
 			{
 				// A null locale value yields nothing for that entity; each entity yields one item
 				// per matching language.
