@@ -68,17 +68,17 @@ namespace Kingdee.BOS.App.Core.MetaChange
 		public Dictionary<string, Kingdee.BOS.Core.Metadata.Element> GetBaseMetaElements(FormMetadata baseMetadata, Dictionary<string, Kingdee.BOS.Core.Metadata.Element> metaElements)
 		{
 			List<Element> baseElements = baseMetadata.BusinessInfo.Elements;
-			Dictionary<string, Kingdee.BOS.Core.Metadata.Element> dictionary = new Dictionary<string, Kingdee.BOS.Core.Metadata.Element>();
+			Dictionary<string, Kingdee.BOS.Core.Metadata.Element> matchedBaseElements = new Dictionary<string, Kingdee.BOS.Core.Metadata.Element>();
 			foreach (Element element in baseElements)
 			{
 				// Keys present only on the customized side get no entry here, and GetChangeList
 				// then skips them.
 				if (metaElements.Keys.Contains(element.Key))
 				{
-					dictionary[element.Key] = element;
+					matchedBaseElements[element.Key] = element;
 				}
 			}
-			return dictionary;
+			return matchedBaseElements;
 		}
 
 		/// <summary>
@@ -636,10 +636,10 @@ namespace Kingdee.BOS.App.Core.MetaChange
 					DefaultMetaDataChangeType metaChangeType = DefaultMetaDataChangeType.GetMetaChangeType(curObj, domainModel);
 					if (metaChangeType != null)
 					{
-						List<ElementChangeModel> changeList2 = metaChangeType.GetComplexChangeList(app, elelProperty.PropertyName, elelProperty.Name.ToString(), curPropValue, basePropValue);
-						if (changeList2 != null)
+						List<ElementChangeModel> typeChangeList = metaChangeType.GetComplexChangeList(app, elelProperty.PropertyName, elelProperty.Name.ToString(), curPropValue, basePropValue);
+						if (typeChangeList != null)
 						{
-							changeList.AddRange(changeList2);
+							changeList.AddRange(typeChangeList);
 						}
 					}
 				}

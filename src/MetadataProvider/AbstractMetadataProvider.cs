@@ -164,15 +164,14 @@ namespace Kingdee.BOS.App.Core.MetadataProvider
 		{
 			// Fallback key is "F" plus the type's image key, used only when the key property has
 			// no non-blank default.
-			string text = "F" + elementType.ImgKey;
+			string key = "F" + elementType.ImgKey;
 			string defaultValue = elementType.GetKeyProperty().DefaultValue;
 			defaultValue = defaultValue == null ? null : defaultValue.Trim();
 			if (defaultValue != null && defaultValue.Trim().Length != 0)
 			{
-				text = defaultValue;
+				key = defaultValue;
 			}
-			text = GetUniqueFKey(fm, text);
-			return text;
+			return GetUniqueFKey(fm, key);
 		}
 
 		//
@@ -180,18 +179,18 @@ namespace Kingdee.BOS.App.Core.MetadataProvider
 		//     创建一个唯一的key
 		protected string GetUniqueFKey(FormMetadata fm, string key)
 		{
-			string text = key;
+			string baseKey = key;
 			string name = fm.GetLayoutInfo().Key;
 			BusinessInfo businessInfo = fm.BusinessInfo;
 			LayoutInfo layoutInfoByKey = fm.GetLayoutInfoByKey(name);
-			int num = 1;
+			int suffix = 1;
 			// Keys are compared upper-cased in both business and layout info. Example: if "FText"
 			// and "FText1" exist, the loop tries FText1, then FText2, and returns "FText2".
 			// Suffixes always append to the original key, never to a previous candidate.
 			while (businessInfo.ContainsKey(key.ToUpperInvariant()) || layoutInfoByKey.ContainsKey(key.ToUpperInvariant()))
 			{
-				key = text + num;
-				num++;
+				key = baseKey + suffix;
+				suffix++;
 			}
 			return key;
 		}
