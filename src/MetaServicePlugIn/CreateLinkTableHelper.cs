@@ -82,17 +82,17 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         /// </summary>
         private static bool ExistsFieldInTableSchema(DataTable tableSchema, string fieldName)
         {
-            Boolean flag = false;
+            Boolean exists = false;
             if (tableSchema != null && !string.IsNullOrEmpty(fieldName))
             {
                 tableSchema.CaseSensitive = false;
                 DataRow[] dataRows = tableSchema.Select("ColumnName = '" + fieldName + "'");
                 if (dataRows.Length > 0)
                 {
-                    flag = true;
+                    exists = true;
                 }
             }
-            return flag;
+            return exists;
         }
 
         /// <summary>

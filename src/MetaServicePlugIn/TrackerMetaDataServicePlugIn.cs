@@ -294,7 +294,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
 
         private bool ExistsFieldInTableSchema(DataTable tableSchema, string fieldName)
         {
-            Boolean flag = false;
+            Boolean exists = false;
             if (tableSchema != null && !string.IsNullOrEmpty(fieldName))
             {
                 // The schema lookup ignores case, so "a_ID" matches an existing "A_ID".
@@ -302,10 +302,10 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
                 DataRow[] dataRows = tableSchema.Select("ColumnName = '" + fieldName + "'");
                 if (dataRows.Length > 0)
                 {
-                    flag = true;
+                    exists = true;
                 }
             }
-            return flag;
+            return exists;
         }
 
         /// <summary>
@@ -348,20 +348,20 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         /// </summary>
         private bool ExitsTable(string tableName)
         {
-            Boolean flag = false;
+            Boolean exists = false;
             if (StringUtils.IsEmpty(tableName))
             {
-                return flag;
+                return exists;
             }
 
             string strSQl = " SELECT * FROM KSQL_USERTABLES WHERE KSQL_TABNAME = @TABNAME ";
             SqlParam[] paras = new SqlParam[] { new SqlParam("@TABNAME", DbType.AnsiString, tableName) };
             foreach (IDataRecord record in DBUtils.ExecuteEnumerable(this.Context, strSQl, CommandType.Text, paras))
             {
-                flag = true;
+                exists = true;
                 break;
             }
-            return flag;
+            return exists;
         }
     }
 }
