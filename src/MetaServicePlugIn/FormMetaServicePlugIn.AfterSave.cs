@@ -453,7 +453,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         {
             // Only forms of element type 100 or 400 get search-log settings; all others return at
             // once.
-            if (form.ElementType != 100 && form.ElementType != 400)
+            if (form.ElementType != ElementTypes.ELEMENT_TYPE_BILLFORM && form.ElementType != ElementTypes.ELEMENT_TYPE_BASEFORM)
             {
                 return;
             }

@@ -115,7 +115,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
             }
 
             // 单据，基础资料，动态表单
-            if (formMetadata.ModelTypeId != 100 && formMetadata.ModelTypeId != 400 && formMetadata.ModelTypeId != 500)
+            if (formMetadata.ModelTypeId != ModelType.ModelType_Bill && formMetadata.ModelTypeId != ModelType.ModelType_BasicData && formMetadata.ModelTypeId != 500)
             {
                 return;
             }
@@ -266,7 +266,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         #region 为单据元数据动态添加单据增值信息分录
         private void AddVchFieldInfo(FormMetadata formMetadata)
         {
-            if (formMetadata.ModelTypeId != 100)
+            if (formMetadata.ModelTypeId != ModelType.ModelType_Bill)
             {
                 return;
             }

@@ -265,7 +265,7 @@ namespace Kingdee.BOS.App.Core.MetaServicePlugIn
         private void UpdateBillCodeRule()
         {
             // Numbering rules are rewritten only for model types 100 and 400.
-            if (base.Metadata.ModelTypeId == 100 || base.Metadata.ModelTypeId == 400)
+            if (base.Metadata.ModelTypeId == ModelType.ModelType_Bill || base.Metadata.ModelTypeId == ModelType.ModelType_BasicData)
             {
                 string old_formid = base.Metadata.OldId;
                 string new_formid = base.Metadata.Id;

@@ -34,7 +34,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
             if (!metaData.BusinessInfo.GetForm().IsBaseDataTypeControl)
                 return null;
 
-            if (metaData.ModelTypeId != 400)
+            if (metaData.ModelTypeId != ModelType.ModelType_BasicData)
                 return null;
 
             if (IsGenerateMultiLanguageObject(iLocaleId))

@@ -31,7 +31,7 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                 return null;
 
             //基本表单也是业务对象
-            if (metaData.ModelTypeId != 400)
+            if (metaData.ModelTypeId != ModelType.ModelType_BasicData)
                 return null;
             // Only the single-language pass of a form whose ModelTypeId is 400 reaches here, so
             // each such form yields at most one lookup row.

@@ -37,8 +37,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // Only model types 100 and 400 are checked. Every other form is skipped.
-                if (formMetaData.ModelTypeId == 100
-                    || formMetaData.ModelTypeId == 400)
+                if (formMetaData.ModelTypeId == ModelType.ModelType_Bill
+                    || formMetaData.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

@@ -32,7 +32,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 {
                     // Only model types 100 and 400 are checked; every other metadata object is
                     // skipped without a result.
-                    if (formMetadata.ModelTypeId == 100 || formMetadata.ModelTypeId == 400)
+                    if (formMetadata.ModelTypeId == ModelType.ModelType_Bill || formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                     {
                         try
                         {

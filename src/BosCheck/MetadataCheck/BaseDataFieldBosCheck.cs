@@ -33,7 +33,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
             {
                 if (!base.IsCancellationRequested())
                 {
-                    if (formMetadata.ModelTypeId == 100 || formMetadata.ModelTypeId == 400)
+                    if (formMetadata.ModelTypeId == ModelType.ModelType_Bill || formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                     {
                         try
                         {
@@ -146,7 +146,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 
                             // The organization key is checked only for model type 100 and only
                             // outside the standard edition; model type 400 never gets this check.
-                            if (formMetadata.ModelTypeId == 100 && !base.CheckContext.Context.IsStandardEdition())
+                            if (formMetadata.ModelTypeId == ModelType.ModelType_Bill && !base.CheckContext.Context.IsStandardEdition())
                             {
                                 //检查【使用组织】属性指定的字段是否存在
                                 faultyFields = (from o in exactBaseDataFields

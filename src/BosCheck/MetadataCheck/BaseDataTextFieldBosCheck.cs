@@ -29,7 +29,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
             {
                 if (!base.IsCancellationRequested())
                 {
-                    if (formMetadata.ModelTypeId == 100 || formMetadata.ModelTypeId == 400)
+                    if (formMetadata.ModelTypeId == ModelType.ModelType_Bill || formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                     {
                         try
                         {

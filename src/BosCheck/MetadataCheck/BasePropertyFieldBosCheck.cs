@@ -46,8 +46,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 
                 // Only forms whose model type id is 100 or 400 are inspected. Every other form is
                 // skipped without producing any result.
-                if (formMetadata.ModelTypeId == 100 ||
-                    formMetadata.ModelTypeId == 400)
+                if (formMetadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

@@ -41,8 +41,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // Restricted to the same two model type ids, 100 and 400, as the other checks.
-                if (formMetadata.ModelTypeId == 100 ||
-                    formMetadata.ModelTypeId == 400)
+                if (formMetadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

@@ -49,8 +49,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                     return;
                 }
 
-                if (formMetadata.ModelTypeId == 100 ||
-                    formMetadata.ModelTypeId == 400)
+                if (formMetadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

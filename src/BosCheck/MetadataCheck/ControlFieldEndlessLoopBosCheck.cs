@@ -43,7 +43,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 
                 // Model type 500 is accepted here in addition to the 100 and 400 used by the
                 // flex-group check.
-                if (item.ModelTypeId != 100 && item.ModelTypeId != 400 && item.ModelTypeId != 500)
+                if (item.ModelTypeId != ModelType.ModelType_Bill && item.ModelTypeId != ModelType.ModelType_BasicData && item.ModelTypeId != 500)
                     continue;
 
                 try

@@ -77,7 +77,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // Only forms with model type 100 or 400 are checked; all other metadata is
                 // skipped.
-                if (metadata.ModelTypeId == 100 || metadata.ModelTypeId == 400)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill || metadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

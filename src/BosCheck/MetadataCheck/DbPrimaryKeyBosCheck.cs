@@ -66,7 +66,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // Only forms with model type 100 or 400 are checked, as in the foreign-key index
                 // check.
-                if (metadata.ModelTypeId == 100 || metadata.ModelTypeId == 400)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill || metadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

@@ -41,8 +41,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // Only model type ids 100 and 400 are checked.
-                if (formMetadata.ModelTypeId == 100 ||
-                    formMetadata.ModelTypeId == 400)
+                if (formMetadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    formMetadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

@@ -45,8 +45,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // 只检查普通单据和打印模板
-                if (item.ModelTypeId == 100
-                    || item.ModelTypeId == 400)
+                if (item.ModelTypeId == ModelType.ModelType_Bill
+                    || item.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     // One failing form is logged and the loop moves on, so a bad form never stops
                     // the check of the others.

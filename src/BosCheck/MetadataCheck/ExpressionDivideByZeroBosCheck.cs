@@ -40,7 +40,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                     return;
                 // Only forms with these model type ids are scanned; every other metadata type is
                 // skipped.
-                if (item.ModelTypeId == 100 || item.ModelTypeId == 400 || item.ModelTypeId == 500)
+                if (item.ModelTypeId == ModelType.ModelType_Bill || item.ModelTypeId == ModelType.ModelType_BasicData || item.ModelTypeId == 500)
                 {
                     // A failure on one form is logged and scanning carries on with the next form.
                     try

@@ -28,7 +28,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 				if (IsCancellationRequested()) return;
 				// Only model types 100 and 400 are checked; all other metadata is skipped without
 				// producing any result.
-				if (metadata.ModelTypeId != 100 && metadata.ModelTypeId != 400) continue;
+				if (metadata.ModelTypeId != ModelType.ModelType_Bill && metadata.ModelTypeId != ModelType.ModelType_BasicData) continue;
 				// A failure on one metadata object is logged and the loop moves on, so one broken
 				// form does not stop the checks on the rest.
 				try

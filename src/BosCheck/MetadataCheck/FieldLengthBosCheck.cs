@@ -30,7 +30,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 			{
 				if (IsCancellationRequested()) return;
 				// Uses the same model-type filter as the field check, 100 and 400 only.
-				if (metadata.ModelTypeId != 100 && metadata.ModelTypeId != 400) continue;
+				if (metadata.ModelTypeId != ModelType.ModelType_Bill && metadata.ModelTypeId != ModelType.ModelType_BasicData) continue;
 				try
 				{
 					// Stays true only if no entity reports an overflow; a single passing result is

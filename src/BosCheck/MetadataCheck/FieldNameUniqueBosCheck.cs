@@ -48,7 +48,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // Only metadata with ModelTypeId 100 or 400 is checked; every other type is
                 // skipped silently.
-                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != 100 && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != 400)
+                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != ModelType.ModelType_Bill && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != ModelType.ModelType_BasicData)
                 {
                     continue;
                 }

@@ -38,7 +38,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // Only forms whose ModelTypeId is 100 or 400 are scanned, the business and
                 // base-data form kinds; any other model type is skipped without a result.
-                if (eachMeta.ModelTypeId != 100 && eachMeta.ModelTypeId != 400)
+                if (eachMeta.ModelTypeId != ModelType.ModelType_Bill && eachMeta.ModelTypeId != ModelType.ModelType_BasicData)
                 {
                     continue;
                 }

@@ -36,7 +36,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
                 // The same ModelTypeId filter as the other field checks: only values 100 and 400
                 // are examined.
-                if (eachMeta.ModelTypeId != 100 && eachMeta.ModelTypeId != 400)
+                if (eachMeta.ModelTypeId != ModelType.ModelType_Bill && eachMeta.ModelTypeId != ModelType.ModelType_BasicData)
                 {
                     continue;
                 }

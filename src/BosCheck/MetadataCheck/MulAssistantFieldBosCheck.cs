@@ -35,7 +35,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                     return;
                 }
                 // Only ModelTypeId 100 or 400 is scanned; other model types produce no result.
-                if (eachMeta.ModelTypeId != 100 && eachMeta.ModelTypeId != 400)
+                if (eachMeta.ModelTypeId != ModelType.ModelType_Bill && eachMeta.ModelTypeId != ModelType.ModelType_BasicData)
                 {
                     continue;
                 }

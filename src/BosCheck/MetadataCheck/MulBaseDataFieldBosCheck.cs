@@ -49,8 +49,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 
                 // Only model types 100 and 400 are scanned. Any other form is skipped without a
                 // result.
-                if (metadata.ModelTypeId == 100 ||
-                    metadata.ModelTypeId == 400)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    metadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     // A failure on one form is logged and the loop moves on, so one broken form
                     // never stops the scan of the rest.
@@ -142,7 +142,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                         // The organization field is checked only for model type 100 outside the
                         // standard edition. Blank org keys are left out, so only a key naming a
                         // missing field is reported.
-                        if (metadata.ModelTypeId == 100 && !this.CheckContext.Context.IsStandardEdition())
+                        if (metadata.ModelTypeId == ModelType.ModelType_Bill && !this.CheckContext.Context.IsStandardEdition())
                         {
                             objectsArray = mulBaseDataFieldArray.Where(o => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(o.OrgFieldKey)).ToArray();
                             foreach (var field in objectsArray)

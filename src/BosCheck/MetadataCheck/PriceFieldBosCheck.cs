@@ -46,8 +46,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // Only model types 100 and 400 are scanned for unit-price fields.
-                if (metadata.ModelTypeId == 100 ||
-                    metadata.ModelTypeId == 400)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    metadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

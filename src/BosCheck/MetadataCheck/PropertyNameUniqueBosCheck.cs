@@ -44,7 +44,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                     break;
                 }
                 // As in the field-name check, only ModelTypeId 100 or 400 is checked.
-                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != 100 && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != 400)
+                if (((AbstractBusinessMetadata)formMetadata).ModelTypeId != ModelType.ModelType_Bill && ((AbstractBusinessMetadata)formMetadata).ModelTypeId != ModelType.ModelType_BasicData)
                 {
                     continue;
                 }

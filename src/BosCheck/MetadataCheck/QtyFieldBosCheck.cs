@@ -44,8 +44,8 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
                 }
 
                 // Unlike the unit-price check, model type 500 is scanned here as well.
-                if (metadata.ModelTypeId == 100 ||
-                    metadata.ModelTypeId == 400 ||
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill ||
+                    metadata.ModelTypeId == ModelType.ModelType_BasicData ||
                     metadata.ModelTypeId == 500)
                 {
                     try

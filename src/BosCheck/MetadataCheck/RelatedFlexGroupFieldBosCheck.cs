@@ -43,7 +43,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 
                 // Only forms whose ModelTypeId is 100 or 400 are scanned here; any other model
                 // type is skipped without a result.
-                if (item.ModelTypeId != 100 && item.ModelTypeId != 400)
+                if (item.ModelTypeId != ModelType.ModelType_Bill && item.ModelTypeId != ModelType.ModelType_BasicData)
                     continue;
 
                 try

@@ -38,7 +38,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
                     return;
                 }
                 // Only model types 100 and 400 are checked; every other form is skipped silently.
-                if (metadata.ModelTypeId == 100 || metadata.ModelTypeId == 400)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill || metadata.ModelTypeId == ModelType.ModelType_BasicData)
                 {
                     try
                     {

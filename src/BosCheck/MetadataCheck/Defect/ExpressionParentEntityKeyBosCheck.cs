@@ -42,7 +42,7 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck.Defect
                 {
                     return;
                 }
-                if (metadata.ModelTypeId == 100 || metadata.ModelTypeId == 400 || metadata.ModelTypeId == 500)
+                if (metadata.ModelTypeId == ModelType.ModelType_Bill || metadata.ModelTypeId == ModelType.ModelType_BasicData || metadata.ModelTypeId == 500)
                 {
                     string checkObj = metadata.BusinessInfo.GetForm().Id;
                     List<FormOperation> formOperations = metadata.BusinessInfo.GetForm().FormOperations;
