@@ -107,15 +107,15 @@ namespace Kingdee.BOS.App.Core.PreInsertData
             MetaDataService service = new MetaDataService();
             // Key example: database id "A", form "BOS_BillCodeRule", version "7" gives
             // "ABOS_BillCodeRule7".
-            string str = ctx.DBId + "BOS_BillCodeRule"
+            string cacheKey = ctx.DBId + "BOS_BillCodeRule"
                 + service.GetFormMetaDataVerion(ctx, "BOS_BillCodeRule");
-            if (!dctDynamicObjectType.TryGetValue(str, out dynamicObjectType))
+            if (!dctDynamicObjectType.TryGetValue(cacheKey, out dynamicObjectType))
             {
                 FormMetadata meta = (FormMetadata)service.Load(ctx, "BOS_BillCodeRule", true);
                 dynamicObjectType = meta.BusinessInfo.GetDynamicObjectType();
                 // Concurrent callers may both load and store the type; the later write simply
                 // replaces an equal value.
-                dctDynamicObjectType[str] = dynamicObjectType;
+                dctDynamicObjectType[cacheKey] = dynamicObjectType;
             }
             if (IsMultiLanguageObject(data))
             {

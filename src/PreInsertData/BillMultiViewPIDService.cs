@@ -130,13 +130,13 @@ namespace Kingdee.BOS.App.Core.PreInsertData
             }
             DynamicObjectType dynamicObjectType;
             MetaDataService service = new MetaDataService();
-            string str = ctx.DBId + "BOS_BillMultiView"
+            string cacheKey = ctx.DBId + "BOS_BillMultiView"
                 + service.GetFormMetaDataVerion(ctx, "BOS_BillMultiView");
-            if (!dctDynamicObjectType.TryGetValue(str, out dynamicObjectType))
+            if (!dctDynamicObjectType.TryGetValue(cacheKey, out dynamicObjectType))
             {
                 FormMetadata meta = (FormMetadata)service.Load(ctx, "BOS_BillMultiView", true);
                 dynamicObjectType = meta.BusinessInfo.GetDynamicObjectType();
-                dctDynamicObjectType[str] = dynamicObjectType;
+                dctDynamicObjectType[cacheKey] = dynamicObjectType;
             }
             if (IsMultiLanguageObject(data))
             {

@@ -24,20 +24,20 @@ namespace Kingdee.BOS.App.Core.Validation
 			{
 				throw new ApplicationException(ResManager.LoadKDString("未配置要进行检查的字段，请先设置检查字段！", "002002030002332", SubSystemType.FORM, new object[0]));
 			}
-			string[] array = this.Validation.Express.Split(new char[]
+			string[] expressParts = this.Validation.Express.Split(new char[]
 			{
 				';'
 			});
-			if (array.Length > 0)
+			if (expressParts.Length > 0)
 			{
-				string text = array[0];
-				if (text.Length > 0 && text.IndexOf(':') > 0)
+				string entityFieldPair = expressParts[0];
+				if (entityFieldPair.Length > 0 && entityFieldPair.IndexOf(':') > 0)
 				{
-					this.EntityKey = text.Split(new char[]
+					this.EntityKey = entityFieldPair.Split(new char[]
 					{
 						':'
 					})[0];
-					base.Validation.FieldKey = text.Split(new char[]
+					base.Validation.FieldKey = entityFieldPair.Split(new char[]
 					{
 						':'
 					})[1];

@@ -314,10 +314,10 @@ namespace Kingdee.BOS.App.Core.BosCheck.MetadataCheck
 			objArray = dt.GetCustomAttributes(typeof(DataEntityTypeAttribute), true);
 			if (objArray != null && objArray.Length > 0)
 			{
-				string str = ((DataEntityTypeAttribute)objArray[0]).Alias;
-				if (!string.IsNullOrEmpty(str))
+				string alias = ((DataEntityTypeAttribute)objArray[0]).Alias;
+				if (!string.IsNullOrEmpty(alias))
 				{
-					return str;
+					return alias;
 				}
 			}
 			return dt.Name;

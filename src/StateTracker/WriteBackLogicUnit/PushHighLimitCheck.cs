@@ -163,10 +163,10 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
             }
             else
             {
-                decimal result2 = 0m;
-                if (this.dctPushHighLimitConst.TryGetValue(this.CurrSourceViewState.StateKey, out result2))
+                decimal constLimit = 0m;
+                if (this.dctPushHighLimitConst.TryGetValue(this.CurrSourceViewState.StateKey, out constLimit))
                 {
-                    createQty = result2;
+                    createQty = constLimit;
                 }
             }
 
