@@ -331,11 +331,11 @@ namespace Kingdee.BOS.App.Core.Validation
 					{
 						List<AbstractValidator> validators = new List<AbstractValidator>();
 						List<BillTypeFieldControl> fieldControls = this.ReadBillTypeFieldControls(billTypeField, dynamicObject);
-						using (List<BillTypeFieldControl>.Enumerator enumerator2 = fieldControls.GetEnumerator())
+						using (List<BillTypeFieldControl>.Enumerator enumerator = fieldControls.GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (enumerator.MoveNext())
 							{
-								BillTypeFieldControl billTypeFieldControl = enumerator2.Current;
+								BillTypeFieldControl billTypeFieldControl = enumerator.Current;
 								if (billTypeFieldControl != null && billTypeFieldControl.MustInput)
 								{
 									Field field = validateContext.BusinessInfo.GetField(billTypeFieldControl.FieldKey);

@@ -239,22 +239,22 @@ namespace Kingdee.BOS.App.Core.StateTracker.WriteBackLogicUnit
                     // 写原来的字段的时候，不做再次单位转换
                     OrmUtil.SetDynamicObjectItemValue(dataObject, qtyField.PropertyName, temp);
                     // 执行服务填充
-                    foreach (FormBusinessService service2 in qtyField.UpdateActions)
+                    foreach (FormBusinessService updateAction in qtyField.UpdateActions)
                     {
-                        FunctionManage mange;
+                        FunctionManage functionLib;
                         // The function library is loaded once and cached on the business service
                         // under "FunctionManage". Later rows and fields reuse it instead of
                         // loading it again.
-                        if (!service2.TryGetCacheData<FunctionManage>("FunctionManage", out mange))
+                        if (!updateAction.TryGetCacheData<FunctionManage>("FunctionManage", out functionLib))
                         {
-                            FunctionService service3 = new FunctionService();
-                            mange = service3.GetFunctionLib(base.Context);
-                            service2.SetCacheData("FunctionManage", mange);
+                            FunctionService functionService = new FunctionService();
+                            functionLib = functionService.GetFunctionLib(base.Context);
+                            updateAction.SetCacheData("FunctionManage", functionLib);
                         }
-                        PushBusinessServiceArgs e = new PushBusinessServiceArgs(base.Context, base.SourceBusinessInfo, base.SourceEntitySet, qtyField.Entity, service2, mange);
+                        PushBusinessServiceArgs e = new PushBusinessServiceArgs(base.Context, base.SourceBusinessInfo, base.SourceEntitySet, qtyField.Entity, updateAction, functionLib);
                         // Only update actions with id 2 are executed. Any other action attached to
                         // the field is ignored during write-back.
-                        if (service2.ActionId == 2L)
+                        if (updateAction.ActionId == 2L)
                         {
                             // The action runs against this single row, not the whole entity set,
                             // so it recalculates only the fields of the current row.
