@@ -99,27 +99,27 @@ namespace Kingdee.BOS.App.Core.Meta
             // the returned filter string is self-contained.
             IPermissionService permissionService = ServiceFactory.GetPermissionService(this.QueryCtx);
             // 获取数据规则
-            DataRuleFilterObject obj = permissionService.LoadDataRuleFilter(this.QueryCtx, dataRuleParam);
+            DataRuleFilterObject dataRuleFilter = permissionService.LoadDataRuleFilter(this.QueryCtx, dataRuleParam);
 
             // 没有返回数据，或者过滤条件为空字符串
-            if (obj == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj.FilterString))
+            if (dataRuleFilter == null || ObjectUtils.IsNullOrEmptyOrWhiteSpace(dataRuleFilter.FilterString))
             {
                 return;
             }
             // 只处理BOS_IDE/BOS_Note/BOS_DevReport的数据权限
             if (formId == "BOS_IDE")
             {
-                string[] pkArray = this.GetBosIdePkByFilterString(obj.FilterString);
+                string[] pkArray = this.GetBosIdePkByFilterString(dataRuleFilter.FilterString);
                 PrepareQueryBuilder(param, formId, pkArray, filterBuiledr);
             }
             else if (formId == "BOS_DevReport")
             {
-                string[] pkArray = GetPkByFilterString(formId, obj.FilterString);
+                string[] pkArray = GetPkByFilterString(formId, dataRuleFilter.FilterString);
                 PrepareQueryBuilder(param, formId, pkArray, filterBuiledr);
             }
             else if(formId=="BOS_Note")
             {
-                string[] pkArray = GetPkByFilterString(formId, obj.FilterString);
+                string[] pkArray = GetPkByFilterString(formId, dataRuleFilter.FilterString);
                 PrepareQueryBuilder(param, formId, pkArray, filterBuiledr);
             }
         }
