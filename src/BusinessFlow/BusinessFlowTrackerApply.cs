@@ -154,46 +154,46 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 }
                 if (linkEntity.WriteBackFieldKeys != null && linkEntity.WriteBackFieldKeys.Count > 0)
                 {
-                    foreach (string item in linkEntity.WriteBackFieldKeys)
+                    foreach (string writeBackFieldKey in linkEntity.WriteBackFieldKeys)
                     {
-                        AddFieldKey(fieldKeys, item);
+                        AddFieldKey(fieldKeys, writeBackFieldKey);
                     }
                 }
-                Entity entity2 = BusinessInfo.GetEntity(linkEntity.Key);
+                Entity linkBusinessEntity = BusinessInfo.GetEntity(linkEntity.Key);
                 // Every field of the link entity itself is added, without a duplicate check.
-                foreach (Field field in entity2.Fields)
+                foreach (Field field in linkBusinessEntity.Fields)
                 {
                     fieldKeys.Add(field.Key);
                 }
             }
             // 添加回写规则条件与公式中用到的字段
             List<WriteBackRuleElement> atRule = LoadRefrenceWriteBackRules();
-            foreach (WriteBackRuleElement item2 in atRule)
+            foreach (WriteBackRuleElement rule in atRule)
             {
                 // Variables are parsed once per rule and cached on the rule, so later calls use
                 // the stored keys.
-                if (item2.ConditionFieldKeys == null)
+                if (rule.ConditionFieldKeys == null)
                 {
-                    AddFormulaKeys(fieldKeys, item2.Condition, item2, false);
+                    AddFormulaKeys(fieldKeys, rule.Condition, rule, false);
                 }
                 else
                 {
                     // 添加公式变量
-                    foreach (string item3 in item2.ConditionFieldKeys)
+                    foreach (string conditionFieldKey in rule.ConditionFieldKeys)
                     {
-                        AddFieldKey(fieldKeys, item3);
+                        AddFieldKey(fieldKeys, conditionFieldKey);
                     }
                 }
-                if (item2.FormulaFieldKeys == null)
+                if (rule.FormulaFieldKeys == null)
                 {
-                    AddFormulaKeys(fieldKeys, item2.Formula, item2, true);
+                    AddFormulaKeys(fieldKeys, rule.Formula, rule, true);
                 }
                 else
                 {
                     // 添加公式变量
-                    foreach (string item4 in item2.FormulaFieldKeys)
+                    foreach (string formulaFieldKey in rule.FormulaFieldKeys)
                     {
-                        AddFieldKey(fieldKeys, item4);
+                        AddFieldKey(fieldKeys, formulaFieldKey);
                     }
                 }
             }
@@ -608,18 +608,18 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         /// <returns></returns>
         private Sheet<Kingdee.BOS.BusinessEntity.BusinessFlow.Id> CreateArticulationSheet(BusinessFlowTracker<Kingdee.BOS.BusinessEntity.BusinessFlow.Id> tracker, LinkEntity linkEntity, DynamicObject dataObject, Dictionary<string,bool> optionFirstSaveFlags)
         {
-            string rowId = Convert.ToString(dataObject["Id"]);
+            string billId = Convert.ToString(dataObject["Id"]);
             bool firstSaveFlags = false;
             // The lookup key is form Id and document Id joined by an underscore, e.g. "F1_1001";
             // documents missing from the dictionary count as not first saved.
-            string masterFormIdCid =string.Format("{0}_{1}", BusinessInfo.GetForm().Id, rowId);
+            string masterFormIdCid =string.Format("{0}_{1}", BusinessInfo.GetForm().Id, billId);
             if (optionFirstSaveFlags.ContainsKey(masterFormIdCid))
             {
                 firstSaveFlags = optionFirstSaveFlags[masterFormIdCid];
             }
             Sheet<Kingdee.BOS.BusinessEntity.BusinessFlow.Id> sheet = new Sheet<Kingdee.BOS.BusinessEntity.BusinessFlow.Id>();
             string formId = BusinessInfo.GetForm().Id;
-            sheet.Id = BuildSnapCId(formId, linkEntity.Key, rowId);
+            sheet.Id = BuildSnapCId(formId, linkEntity.Key, billId);
             // The first-save flag is stored per sheet object so CreateArticulationRow can read it
             // without the option dictionary being passed down.
             _dctFirstSaveFlags[sheet] =firstSaveFlags;
@@ -642,15 +642,15 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             if (entityRows.DeleteRows.Count > 0)
             {
                 // 快照已经删除的行
-                DynamicObject used = Kingdee.BOS.Orm.OrmUtils.Clone(dataObject, false, false) as DynamicObject;
-                DynamicObjectCollection used2 = entity.DynamicProperty.GetValue(used) as DynamicObjectCollection;
+                DynamicObject deletedSnapshot = Kingdee.BOS.Orm.OrmUtils.Clone(dataObject, false, false) as DynamicObject;
+                DynamicObjectCollection deletedEntityRows = entity.DynamicProperty.GetValue(deletedSnapshot) as DynamicObjectCollection;
                 // The cloned entry collection is emptied first so it holds only deleted rows, not
                 // the current ones.
-                used2.Clear();
+                deletedEntityRows.Clear();
                 foreach (DynamicObject deletedRow in entityRows.DeleteRows)
                 {
                     DynamicObject clonedDeleted = Kingdee.BOS.Orm.OrmUtils.Clone(deletedRow, false, false) as DynamicObject;
-                    used2.Add(clonedDeleted);
+                    deletedEntityRows.Add(clonedDeleted);
                     long entityRowId = Convert.ToInt64(clonedDeleted[0]); // “0”代表Id
                     tracker.DeleteRows[entityRowId] = clonedDeleted;
                 }
