@@ -55,11 +55,11 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                 {
                     continue;
                 }
-                Field field = tBInfo.GetField(m.TargetFactorFieldKey);
-                Field field2 = tBInfo.GetField(m.TargetTailFieldKey);
-                Field field3 = sBInfo.GetField(m.SourceFactorFieldKey);
-                Field field4 = sBInfo.GetField(m.SourceTailFieldKey);
-                TailDiff tailDiff = new TailDiff(field3, field4, field, field2, lstBase, m);
+                Field targetFactorField = tBInfo.GetField(m.TargetFactorFieldKey);
+                Field targetTailField = tBInfo.GetField(m.TargetTailFieldKey);
+                Field sourceFactorField = sBInfo.GetField(m.SourceFactorFieldKey);
+                Field sourceTailField = sBInfo.GetField(m.SourceTailFieldKey);
+                TailDiff tailDiff = new TailDiff(sourceFactorField, sourceTailField, targetFactorField, targetTailField, lstBase, m);
                 HandlerSplit(tailDiff, tsData, srcEntryPkPropertyName);
                 HandlerMerge(tailDiff, tsData, srcEntryPkPropertyName);
                 // Only maps that still have unresolved rows go on to the history check.
@@ -122,15 +122,15 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                     }
                 }
                 List<long> lstTIds = new List<long>();
-                foreach (KeyValuePair<long, List<long>> item in dicSTIds)
+                foreach (KeyValuePair<long, List<long>> sourceTargetIds in dicSTIds)
                 {
-                    lstTIds.AddRange(item.Value);
+                    lstTIds.AddRange(sourceTargetIds.Value);
                 }
                 DynamicObjectCollection hisObjs = OrmUtil.GetDynObjs(ctx, tBInfo.GetForm().Id, entryPkStr, lstTIds, lstEntryStr);
-                foreach (TailDiff tailDiff2 in lstDiff)
+                foreach (TailDiff tailDiff in lstDiff)
                 {
                     List<TailDiffRow> lstRemoveRows = new List<TailDiffRow>();
-                    foreach (TailDiffRow row in tailDiff2.Rows)
+                    foreach (TailDiffRow row in tailDiff.Rows)
                     {
                         // A zero source tail has no remainder to distribute, so the row is
                         // skipped. It is left in Rows, since it is not added to lstRemoveRows.
@@ -141,37 +141,37 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                             // another row's. Such rows are left untouched and stay in Rows.
                             if (hisDynObjs != null)
                             {
-                                decimal tFactorSumValue2 = 0m;
-                                decimal tTailSumValue2 = 0m;
-                                foreach (DynamicObject item2 in hisDynObjs)
+                                decimal tFactorSumValue = 0m;
+                                decimal tTailSumValue = 0m;
+                                foreach (DynamicObject hisDynObj in hisDynObjs)
                                 {
-                                    decimal temp2 = ObjectUtils.ToDecimal(item2[tailDiff2.TFactorField.Key], 0m);
-                                    HandlerNegativeBusiness(tailDiff2, ref temp2);
-                                    tFactorSumValue2 += temp2;
-                                    decimal temp3 = ObjectUtils.ToDecimal(item2[tailDiff2.TTailField.Key], 0m);
-                                    HandlerNegativeBusiness(tailDiff2, ref temp3);
-                                    tTailSumValue2 += temp3;
+                                    decimal hisFactorValue = ObjectUtils.ToDecimal(hisDynObj[tailDiff.TFactorField.Key], 0m);
+                                    HandlerNegativeBusiness(tailDiff, ref hisFactorValue);
+                                    tFactorSumValue += hisFactorValue;
+                                    decimal hisTailValue = ObjectUtils.ToDecimal(hisDynObj[tailDiff.TTailField.Key], 0m);
+                                    HandlerNegativeBusiness(tailDiff, ref hisTailValue);
+                                    tTailSumValue += hisTailValue;
                                 }
                                 // The factor has to be fully consumed across history plus this
                                 // conversion (earlier target rows + this row = source). If it is
                                 // not, more conversions are still expected, and the row is dropped
                                 // without any correction.
-                                if (tFactorSumValue2 + row.TFactorValue != row.SFactorValue)
+                                if (tFactorSumValue + row.TFactorValue != row.SFactorValue)
                                 {
                                     lstRemoveRows.Add(row);
                                 }
-                                else if (tTailSumValue2 + row.TTailValue != row.STailValue)
+                                else if (tTailSumValue + row.TTailValue != row.STailValue)
                                 {
                                     _isCorretTailDiff = true;
-                                    decimal value = ObjectUtils.ToDecimal(tailDiff2.TTailField.DynamicProperty.GetValue(row.TDynObj), 0m);
+                                    decimal currentTailValue = ObjectUtils.ToDecimal(tailDiff.TTailField.DynamicProperty.GetValue(row.TDynObj), 0m);
                                     // Example: source tail 100, earlier conversions hold 66.66,
                                     // this conversion holds 33.33. That gives 100 - 66.66 - 33.33
                                     // = 0.01, which is added to the row's current tail value.
-                                    decimal temp = row.STailValue - tTailSumValue2 - row.TTailValue;
-                                    HandlerNegativeBusiness(tailDiff2, ref temp);
-                                    tailDiff2.TTailField.DynamicProperty.SetValue(row.TDynObj, temp + value);
-                                    SummaryDiffs.Add(tailDiff2);
-                                    SetMarkRecordField(row.TDynObj, tailDiff2.TTailField, _markField, _recordField, temp);
+                                    decimal tailValueDiff = row.STailValue - tTailSumValue - row.TTailValue;
+                                    HandlerNegativeBusiness(tailDiff, ref tailValueDiff);
+                                    tailDiff.TTailField.DynamicProperty.SetValue(row.TDynObj, tailValueDiff + currentTailValue);
+                                    SummaryDiffs.Add(tailDiff);
+                                    SetMarkRecordField(row.TDynObj, tailDiff.TTailField, _markField, _recordField, tailValueDiff);
                                 }
                                 else
                                 {
@@ -180,11 +180,11 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                             }
                         }
                     }
-                    // Rows are removed after the loop, because removing them from tailDiff2.Rows
+                    // Rows are removed after the loop, because removing them from tailDiff.Rows
                     // while enumerating it would throw.
-                    foreach (TailDiffRow row2 in lstRemoveRows)
+                    foreach (TailDiffRow removedRow in lstRemoveRows)
                     {
-                        tailDiff2.Rows.Remove(row2);
+                        tailDiff.Rows.Remove(removedRow);
                     }
                 }
                 }
@@ -203,13 +203,13 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                     {
                         continue;
                     }
-                    bool flag = sumField.Entity is SubHeadEntity;
+                    bool isSubHeadSum = sumField.Entity is SubHeadEntity;
                     foreach (DynamicObject headObj in headObjs)
                     {
                         // A sub-head entity is a single-row collection under the header. Its first
                         // row holds the summary field, while other summary fields sit directly on
                         // the header.
-                        DynamicObject tDynObj = (flag ? Enumerable.First((IEnumerable<DynamicObject>)(headObj[sumField.Entity.EntryName] as DynamicObjectCollection)) : headObj);
+                        DynamicObject tDynObj = (isSubHeadSum ? Enumerable.First(headObj[sumField.Entity.EntryName] as DynamicObjectCollection) : headObj);
                         DynamicObjectCollection sumCol = headObj[summaryDiff.TTailField.Entity.EntryName] as DynamicObjectCollection;
                         // The whole entry collection is summed again after the corrections, so the
                         // header total stays consistent with the adjusted rows.
@@ -254,10 +254,10 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                 List<long> entryIds = new List<long>();
                 foreach (DynamicObject entry in mapKV.Value)
                 {
-                    decimal val = ObjectUtils.ToDecimal(entry[tailDiff.SFactorField.Key], 0m);
-                    tmpSFactorValueSum += val;
-                    decimal val2 = ObjectUtils.ToDecimal(entry[tailDiff.STailField.Key], 0m);
-                    tmpSTailValueSum += val2;
+                    decimal sFactorValue = ObjectUtils.ToDecimal(entry[tailDiff.SFactorField.Key], 0m);
+                    tmpSFactorValueSum += sFactorValue;
+                    decimal sTailValue = ObjectUtils.ToDecimal(entry[tailDiff.STailField.Key], 0m);
+                    tmpSTailValueSum += sTailValue;
                     entryIds.Add(ObjectUtils.Object2Int64(entry[srcPkPropertyName]));
                 }
                 // Source values are summed without HandlerNegativeBusiness, while the target
@@ -409,11 +409,11 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
             // A historical target row linked to both this row's source entries and some other
             // source entry cannot be attributed to this row alone. For that case the method
             // returns null, so no correction is made.
-            if (Enumerable.Any((IEnumerable<long>)hisIds, (Func<long, bool>)((long x) => otherHisIds.Contains(x))))
+            if (Enumerable.Any(hisIds, (long x) => otherHisIds.Contains(x)))
             {
                 return null;
             }
-            return Enumerable.Where((IEnumerable<DynamicObject>)hisObjs, (Func<DynamicObject, bool>)((DynamicObject x) => hisIds.Contains(ObjectUtils.Object2Int64(x[entryPkName])))).ToList();
+            return Enumerable.Where(hisObjs, (DynamicObject x) => hisIds.Contains(ObjectUtils.Object2Int64(x[entryPkName]))).ToList();
         }
 
         private TableDefine GetTableDefine(Kingdee.BOS.Context ctx, BusinessInfo bInfo, string entityKey)
@@ -425,21 +425,21 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
         private Dictionary<long, List<long>> GetHisLinkIds(Kingdee.BOS.Context ctx, IEnumerable<long> sIds, TableDefine sTableDefine, TableDefine tTableDefine, Dictionary<DynamicObject, IEnumerable<DynamicObject>> tsData)
         {
             Dictionary<long, List<long>> result = new Dictionary<long, List<long>>();
-            List<long> sLinkIds = ((IEnumerable<long>)sIds).Distinct().ToList();
+            List<long> sLinkIds = sIds.Distinct().ToList();
             // These are the ids of target rows in the current conversion. Links to them are
             // excluded, so only earlier conversions count as history.
-            Dictionary<long, int> tIds = Enumerable.Distinct<long>(Enumerable.Select<KeyValuePair<DynamicObject, IEnumerable<DynamicObject>>, long>((IEnumerable<KeyValuePair<DynamicObject, IEnumerable<DynamicObject>>>)tsData, (Func<KeyValuePair<DynamicObject, IEnumerable<DynamicObject>>, long>)((KeyValuePair<DynamicObject, IEnumerable<DynamicObject>> x) => ObjectUtils.Object2Int64(x.Key[0])))).ToDictionary((Func<long, long>)((long x) => x), (Func<long, int>)((long x) => 0));
+            Dictionary<long, int> tIds = Enumerable.Distinct<long>(Enumerable.Select<KeyValuePair<DynamicObject, IEnumerable<DynamicObject>>, long>(tsData, (KeyValuePair<DynamicObject, IEnumerable<DynamicObject>> x) => ObjectUtils.Object2Int64(x.Key[0]))).ToDictionary((long x) => x, (long x) => 0);
             using (new SessionScope())
             {
                 BFHisDataRepository hisRep = new BFHisDataRepository(ctx);
                 List<Tuple<string, bool>> sTableTupleResult = hisRep.GetSTableTuple(sLinkIds, sTableDefine);
-                foreach (Tuple<string, bool> item in sTableTupleResult)
+                foreach (Tuple<string, bool> sTableTuple in sTableTupleResult)
                 {
                     StringBuilder sb = new StringBuilder();
                     // The link table is filtered by table name by default. Item2 switches the
                     // filter to table sequence ids.
                     string filter = string.Format("Where t0.FSTableName = '{0}' AND t0.FTTableName = '{1}' ", sTableDefine.TableNumber, tTableDefine.TableNumber);
-                    if (item.Item2)
+                    if (sTableTuple.Item2)
                     {
                         filter = string.Format("Where t0.FSTableId = {0} AND t0.FTTableId = {1} ", sTableDefine.Seq, tTableDefine.Seq);
                     }
@@ -450,11 +450,11 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
                     // WHERE clause.
                     if (pkFilterTurple.Item2 != null)
                     {
-                        sb.AppendFormat("FROM {0} tbPk inner join {1} t0 on tbPk.FID= t0.FSID ", pkFilterTurple.Item1, item.Item1);
+                        sb.AppendFormat("FROM {0} tbPk inner join {1} t0 on tbPk.FID= t0.FSID ", pkFilterTurple.Item1, sTableTuple.Item1);
                     }
                     else
                     {
-                        sb.AppendFormat("FROM {0} t0 ", item.Item1);
+                        sb.AppendFormat("FROM {0} t0 ", sTableTuple.Item1);
                         filter = string.Format("{0} AND {1} ", filter, pkFilterTurple.Item1);
                     }
                     sb.AppendLine(filter);
@@ -521,16 +521,16 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
             List<TailBaseFactor> lstBaseFactors = new List<TailBaseFactor>();
             if (baseFactorMaps != null && baseFactorMaps.Count > 0)
             {
-                foreach (TailBaseFactorFieldMapElement item in baseFactorMaps)
+                foreach (TailBaseFactorFieldMapElement baseFactorMap in baseFactorMaps)
                 {
-                    if (!ValidBaseFatctorConfig(item))
+                    if (!ValidBaseFatctorConfig(baseFactorMap))
                     {
                         continue;
                     }
                     TailBaseFactor tailBaseFactor = new TailBaseFactor();
-                    tailBaseFactor.SBaseFactorField = sInfo.GetField(item.SourceFieldKey);
-                    tailBaseFactor.TBaseFactorField = tInfo.GetField(item.TargetFieldKey);
-                    tailBaseFactor.TypeKey = item.TypeKey;
+                    tailBaseFactor.SBaseFactorField = sInfo.GetField(baseFactorMap.SourceFieldKey);
+                    tailBaseFactor.TBaseFactorField = tInfo.GetField(baseFactorMap.TargetFieldKey);
+                    tailBaseFactor.TypeKey = baseFactorMap.TypeKey;
                     // A base factor is kept only when both of its fields exist in metadata.
                     // ValidBaseFactor relies on this and dereferences them without checks.
                     if (tailBaseFactor.SBaseFactorField != null && tailBaseFactor.TBaseFactorField != null)
@@ -617,14 +617,14 @@ namespace Kingdee.BOS.App.Core.Convertible.TailDiffPolicy
             {
                 // The diff is cast to double for formatting. This drops trailing decimal zeros in
                 // the record text.
-                string fieldName = string.Format("{0}尾差值{1};", tailField.Name.ToString(), (double)tailValue);
+                string recordNote = string.Format("{0}尾差值{1};", tailField.Name.ToString(), (double)tailValue);
                 // Notes build up per row object, so one row can carry notes for several tail
                 // fields.
                 if (!_dicRecord.ContainsKey(dynObj))
                 {
                     _dicRecord[dynObj] = new StringBuilder();
                 }
-                _dicRecord[dynObj].Append(fieldName);
+                _dicRecord[dynObj].Append(recordNote);
             }
         }
     }
