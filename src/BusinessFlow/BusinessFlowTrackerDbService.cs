@@ -354,7 +354,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 sqlBuilder.AppendLine("SELECT t0.FRouteId,t0.FInstanceId,t0.FSTableName,t0.FSID,t0.FTTableName,t0.FTID,t0.FFirstNode ");
                 if (targetIdis.Count > 500)
                 {
-                    tempTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<long>)targetIdis, null);
+                    tempTable = BFUtils.CreateTempTbWithCardinality(context, targetIdis, null);
                     sqlBuilder.AppendFormat(" FROM ({0}) t1 ", tempTable.Item2).AppendLine();
                     sqlBuilder.AppendFormat(" Inner join {0} t0 on t0.FTID = t1.FID ", "T_BF_InstanceEntry").AppendLine();
                     sqlBuilder.AppendFormat(" WHERE t0.FTTableName = @FTTableName");
@@ -421,7 +421,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 sqlBuilder.AppendLine("SELECT t0.FDetailId ,t0.FRouteId ,t0.FSourceField,t0.FTargetField, t0.FAmount ");
                 if (dicRouteIdXTracker.Keys.Count > 500)
                 {
-                    tempRouteTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)dicRouteIdXTracker.Keys, null);
+                    tempRouteTable = BFUtils.CreateTempTbWithCardinality(context, dicRouteIdXTracker.Keys, null);
 
                     sqlBuilder.AppendFormat(" FROM ({0}) t1 ", tempRouteTable.Item2).AppendLine();
                     sqlBuilder.AppendFormat(" Inner join {0} t0 on t0.FRouteId = t1.FID ", "T_BF_InstanceAmount").AppendLine();
@@ -545,7 +545,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             }
             else
             {
-                tempTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)masterIds, null);
+                tempTable = BFUtils.CreateTempTbWithCardinality(context, masterIds, null);
 
                 String fileter = string.Format(" EXISTS ( {0} WHERE b.FID = {1}.FMasterId  ) ", tempTable.Item2,
                     "T_BF_Instance");
@@ -661,7 +661,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
             if (masterIds.Count > 500)
             {
-                var tempTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)masterIds, null);
+                var tempTable = BFUtils.CreateTempTbWithCardinality(context, masterIds, null);
                 temptableinfo = tempTable;
                 otherrouteinst.AppendFormat(" FROM ({0}) t1 ", tempTable.Item2).AppendLine();
                 otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FMasterId = t1.FID ", "T_BF_Instance").AppendLine();
@@ -699,7 +699,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             var masteridsstrs = actuallyBfinstDict.Keys.ToList();
             if (masteridsstrs.Count > 500)
             {
-                var tempTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)masteridsstrs, "TM_BF_BOSSTRINGIDX");
+                var tempTable = BFUtils.CreateTempTbWithCardinality(context, masteridsstrs, "TM_BF_BOSSTRINGIDX");
                 temptableinfo2 = tempTable;
                 if (existret)
                 {
@@ -802,7 +802,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     Tuple<string, string> temptableInfo = null;
                     if (kv.Value.Count > 500)
                     {
-                        temptableInfo = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<long>)kv.Value, null);
+                        temptableInfo = BFUtils.CreateTempTbWithCardinality(context, kv.Value, null);
 
                         otherrouteinst.AppendFormat(" FROM ({0}) t1 ", temptableInfo.Item2).AppendLine();
                         otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FTID = t1.FID ", "T_BF_InstanceEntry").AppendLine();
@@ -886,7 +886,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     Tuple<string, string> temptableInfo = null;
                     if (dicRouteIdXTracker.Keys.Count > 500)
                     {
-                        temptableInfo = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)dicRouteIdXTracker.Keys, null);
+                        temptableInfo = BFUtils.CreateTempTbWithCardinality(context, dicRouteIdXTracker.Keys, null);
 
                         otherrouteinst.AppendFormat(" FROM ({0}) t1 ", temptableInfo.Item2).AppendLine();
                         otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FRouteId = t1.FID ", "T_BF_InstanceAmount").AppendLine();
@@ -999,7 +999,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             }
             else
             {
-                var tempTable = BFUtils.CreateTempTbWithCardinality(context, (IEnumerable<string>)masterIds, null);
+                var tempTable = BFUtils.CreateTempTbWithCardinality(context, masterIds, null);
                 temptableinfo = tempTable;
                 sqlbuilder.AppendFormat(" INNER JOIN ({0}) t2 ON (t2.FID = t0.FMasterId) ", tempTable.Item2);
             }
@@ -1150,7 +1150,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             {
                 using (new SessionScope())
                 {
-                    var tempTable = BFUtils.CreateTempTbWithCardinality(ctx, (IEnumerable<string>)ids, null);
+                    var tempTable = BFUtils.CreateTempTbWithCardinality(ctx, ids, null);
                     string temple = @"DELETE {0} WHERE EXISTS ({1} WHERE b.FID=FRouteId);";
                     var sqlstr1 = string.Format(temple, "T_BF_InstanceEntry", tempTable.Item2);
                     var sqlstr2 = string.Format(temple, "T_BF_InstanceAmount", tempTable.Item2);
