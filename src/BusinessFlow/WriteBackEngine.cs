@@ -1036,10 +1036,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 //反写规则允许在里面（明细界面定义）定义反写多少
                 if (writebackrow.HadRecordTakeAmount)
                 {
-                    decimal value1 = CalcTakeMaxValue(writebackrow, tRow.Item1.MaxVal);
+                    decimal takeMaxValue = CalcTakeMaxValue(writebackrow, tRow.Item1.MaxVal);
                     // Whichever value has the smaller absolute size is kept, and its sign is kept
                     // too. For example, -40 against 30 gives 30.
-                    modValue = GetAbsMinValue(calcSRow, value1);
+                    modValue = GetAbsMinValue(calcSRow, takeMaxValue);
                 }
 
                 distributeLogic.DistributeRows.Add(new DistributeRow
