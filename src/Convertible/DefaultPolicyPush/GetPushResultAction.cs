@@ -89,13 +89,13 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
             this.EventProxy.FireAfterConvert(args);
             // Only head records, those under the key of entity 0, become results; one object per
             // target bill, in the set's order.
-            ExtendedDataEntity[] array = args.Result.FindByEntityKey(this.TargetBusinessInfo.GetEntity(0).Key);
-            object[] array2 = new object[array.Length];
-            for (int i = 0; i < array2.Length; i++)
+            ExtendedDataEntity[] headEntities = args.Result.FindByEntityKey(this.TargetBusinessInfo.GetEntity(0).Key);
+            object[] pushResult = new object[headEntities.Length];
+            for (int i = 0; i < pushResult.Length; i++)
             {
-                array2[i] = array[i].DataEntity;
+                pushResult[i] = headEntities[i].DataEntity;
             }
-            this.PushResult = array2;
+            this.PushResult = pushResult;
         }
     }
 }
