@@ -117,13 +117,13 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                                       select g).ToList<IGrouping<Entity, FieldMapElement>>();
             ExtendedDataEntitySet extendedDataEntitySet = new ExtendedDataEntitySet();
             int billIndex = 0;
-            List<ExtendedDataEntity> list = new List<ExtendedDataEntity>();
+            List<ExtendedDataEntity> headEntities = new List<ExtendedDataEntity>();
             this.SrcDynObjs = new List<DynamicObject>();
-            BillTypeField field;
+            BillTypeField billTypeField;
             // Must run before CreateNewData so that the default-value calculator fills the bill
             // type of every new target from TargetBillTypeId; an empty id leaves the calculator
             // unchanged.
-            this.SetDefValueCalculatorBillType(out field);
+            this.SetDefValueCalculatorBillType(out billTypeField);
             // Resolved once, after the groupings exist, because it reads them; null means no entry
             // rows are built for any target.
             this._targetEntry = this.GetTargetEntryEntity();
@@ -134,7 +134,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
             // One target bill per grouping item; billIndex is its position and is shared by its
             // head, sub-head, entry and sub-entry records so they can be matched later. Empty
             // GroupingData yields an empty head list.
-            foreach (object current in this.GroupingData)
+            foreach (object groupingItem in this.GroupingData)
             {
                 this.ModelProxy.CreateNewData();
                 DynamicObject dataObject = this.ModelProxy.DataObject;
@@ -145,20 +145,20 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                     dataObject["FFormId"] = ((AbstractElement)this.TargetBusinessInfo.GetForm()).Id;
                 }
                 ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(dataObject, billIndex, 0);
-                List<DynamicObject> dataObjList = ConvertHelper.GetDataObjList(current);
+                List<DynamicObject> dataObjList = ConvertHelper.GetDataObjList(groupingItem);
                 extendedDataEntity[ConvertHelper.ConvSourceExtKey] = dataObjList;
                 this.SrcDynObjs.AddRange(dataObjList);
                 // Flags the object as newly created by this conversion, which later steps can
                 // read; every head, sub-head, entry and sub-entry record here gets it.
                 extendedDataEntity["_Convert_IsNewEntity_"] = true;
-                list.Add(extendedDataEntity);
+                headEntities.Add(extendedDataEntity);
                 this.CreateSubHeadEntity(extendedDataEntitySet, billIndex, dataObjList);
-                this.CreateEntryEntity(extendedDataEntitySet, billIndex, current);
+                this.CreateEntryEntity(extendedDataEntitySet, billIndex, groupingItem);
                 billIndex++;
             }
             // Head records are registered under the key of entity 0, the same key
             // GetPushResultAction reads the result back from.
-            extendedDataEntitySet.AddExtendedDataEntities(this.TargetBusinessInfo.GetEntity(0).Key, list.ToArray());
+            extendedDataEntitySet.AddExtendedDataEntities(this.TargetBusinessInfo.GetEntity(0).Key, headEntities.ToArray());
             this.ModelProxy.EndIniti();
             CreateTargetEventArgs createTargetEventArgs = new CreateTargetEventArgs(this.Context, this.GroupingData, this.TargetBusinessInfo, extendedDataEntitySet);
             // Extensions may replace the whole set, so the set on the event args, not the local
@@ -192,21 +192,21 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
         /// <param name="lstDataObjs">源数据对象集合</param>
         private void CreateSubHeadEntity(ExtendedDataEntitySet targetExtSet, int dataEntityIndex, List<DynamicObject> lstDataObjs)
         {
-            foreach (IGrouping<Entity, FieldMapElement> current in 
+            foreach (IGrouping<Entity, FieldMapElement> subHeadGrouping in 
                 from t in this._EntityIGroupings
                 where t.Key is SubHeadEntity
                 select t)
             {
-                Entity key = current.Key;
+                Entity subHeadEntity = subHeadGrouping.Key;
                 // Takes the first data object of the sub-head on the current new bill; a sub-head
                 // holds a single row per bill.
-                DynamicObject dynamicObject = this.ModelProxy.GetEntityDataObject(key)[0];
-                ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(dynamicObject, dataEntityIndex, 0);
+                DynamicObject subHeadObject = this.ModelProxy.GetEntityDataObject(subHeadEntity)[0];
+                ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(subHeadObject, dataEntityIndex, 0);
                 // A sub-head has no rows of its own, so it carries the whole bill's source
                 // objects, the same list as the head.
                 extendedDataEntity[ConvertHelper.ConvSourceExtKey] = lstDataObjs;
                 extendedDataEntity["_Convert_IsNewEntity_"] = true;
-                targetExtSet.AddExtendedDataEntities(key.Key, new ExtendedDataEntity[]
+                targetExtSet.AddExtendedDataEntities(subHeadEntity.Key, new ExtendedDataEntity[]
                 {
                     extendedDataEntity
                 });
@@ -225,7 +225,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                 return;
             }
             int rowIndex = 0;
-            List<ExtendedDataEntity> list = new List<ExtendedDataEntity>();
+            List<ExtendedDataEntity> entryEntities = new List<ExtendedDataEntity>();
             // Only an enumerable grouping item yields entry rows; otherwise an empty list is still
             // registered for the entry key.
             if (GroupingRows is IEnumerable<object>)
@@ -240,7 +240,7 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                     this.ModelProxy.BatchCreateNewEntryRow(this._targetEntry.Key, groupingCount - entryRowCount);
                 }
                 int currentRowIndex = 0;
-                foreach (object current in groupingRows)
+                foreach (object groupingRow in groupingRows)
                 {
                     // The current row is set before reading the row object so that row-scoped
                     // logic in the model sees the right row.
@@ -248,16 +248,16 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                     DynamicObject entityDataObject = this.ModelProxy.GetEntityDataObject(this._targetEntry, currentRowIndex);
                     currentRowIndex++;
                     ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(entityDataObject, dataEntityIndex, rowIndex);
-                    List<DynamicObject> dataObjList = ConvertHelper.GetDataObjList(current);
+                    List<DynamicObject> dataObjList = ConvertHelper.GetDataObjList(groupingRow);
                     this.SrcDynObjs.AddRange(dataObjList);
                     extendedDataEntity[ConvertHelper.ConvSourceExtKey] = dataObjList;
                     extendedDataEntity["_Convert_IsNewEntity_"] = true;
-                    list.Add(extendedDataEntity);
-                    this.CreateSubEntryEntity(targetExtSet, dataEntityIndex, rowIndex, current, this._targetEntry);
+                    entryEntities.Add(extendedDataEntity);
+                    this.CreateSubEntryEntity(targetExtSet, dataEntityIndex, rowIndex, groupingRow, this._targetEntry);
                     rowIndex++;
                 }
             }
-            targetExtSet.AddExtendedDataEntities(this._targetEntry.Key, list.ToArray());
+            targetExtSet.AddExtendedDataEntities(this._targetEntry.Key, entryEntities.ToArray());
         }
         /// <summary>
         /// 获取目标单据体
@@ -295,35 +295,35 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
             // being filled.
             if (grouping != null && ((SubEntryEntity)grouping.Key).ParentEntity == targetEntry)
             {
-                SubEntryEntity key = (SubEntryEntity)grouping.Key;
-                List<ExtendedDataEntity> list = new List<ExtendedDataEntity>();
+                SubEntryEntity subEntryEntity = (SubEntryEntity)grouping.Key;
+                List<ExtendedDataEntity> subEntryEntities = new List<ExtendedDataEntity>();
                 // Each entry grouping item is itself enumerated as the sub-rows of that entry row.
                 IEnumerable<object> subEntryRows = subEntryGrouping as IEnumerable<object>;
                 int subRowCount = subEntryRows.Count<object>();
                 // The row count is read for the current entry row, so the shortfall is topped up
                 // per parent row, e.g. 4 sub-rows over 1 existing adds 3.
-                int entryRowCount = this.ModelProxy.GetEntryRowCount(key.Key);
+                int entryRowCount = this.ModelProxy.GetEntryRowCount(subEntryEntity.Key);
                 if (subRowCount > entryRowCount)
                 {
-                    this.ModelProxy.BatchCreateNewEntryRow(key.Key, subRowCount - entryRowCount);
+                    this.ModelProxy.BatchCreateNewEntryRow(subEntryEntity.Key, subRowCount - entryRowCount);
                 }
                 int subRowIndex = 0;
-                foreach (object current in subEntryRows)
+                foreach (object subEntryRow in subEntryRows)
                 {
-                    this.ModelProxy.SetEntryCurrentRowIndex(key.Key, subRowIndex);
-                    DynamicObject entityDataObject = this.ModelProxy.GetEntityDataObject(key, subRowIndex);
+                    this.ModelProxy.SetEntryCurrentRowIndex(subEntryEntity.Key, subRowIndex);
+                    DynamicObject entityDataObject = this.ModelProxy.GetEntityDataObject(subEntryEntity, subRowIndex);
                     // subRowIndex advances only when a row object exists; if one is null, later
                     // source rows retry that same index.
                     if (entityDataObject != null)
                     {
                         ExtendedDataEntity extendedDataEntity = new ExtendedDataEntity(entityDataObject, dataEntityIndex, rowIndex, subRowIndex, string.Empty);
-                        extendedDataEntity[ConvertHelper.ConvSourceExtKey] = ConvertHelper.GetDataObjList(current);
+                        extendedDataEntity[ConvertHelper.ConvSourceExtKey] = ConvertHelper.GetDataObjList(subEntryRow);
                         extendedDataEntity["_Convert_IsNewEntity_"] = true;
-                        list.Add(extendedDataEntity);
+                        subEntryEntities.Add(extendedDataEntity);
                         subRowIndex++;
                     }
                 }
-                targetExtSet.AddExtendedDataEntities(key.Key, list.ToArray());
+                targetExtSet.AddExtendedDataEntities(subEntryEntity.Key, subEntryEntities.ToArray());
             }
         }
     }
