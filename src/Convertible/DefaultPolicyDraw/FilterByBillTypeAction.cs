@@ -200,15 +200,15 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
             // Each source type is classified in order. Excluded ids come first, then exact mapping
             // matches, then types with no mapping at all (counted as allowed). A type only matched
             // by a blank or "(All)" mapping is not added.
-            foreach (DynamicObject item in srcBillTypeField.BillTypeInfo)
+            foreach (DynamicObject srcBillType in srcBillTypeField.BillTypeInfo)
             {
-                if (item == null)
+                if (srcBillType == null)
                 {
                     continue;
                 }
-                string srcBillTypeId = GetBillTypeId(item);
+                string srcBillTypeId = GetBillTypeId(srcBillType);
                 if (srcTypeIds.Contains(srcBillTypeId) ) {
-                    cannotSelectedSourceTypes.Add(item);
+                    cannotSelectedSourceTypes.Add(srcBillType);
                     continue;
                 }
                 if (canDrawAll)
@@ -218,18 +218,18 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyDraw
                 //最精确的可选
                 if (billTypeMapSrcBillTypeIds.Contains(srcBillTypeId))
                 {
-                    supportedBillTypes.Add(item);
+                    supportedBillTypes.Add(srcBillType);
                     continue;
                 }
                 // 模糊搜索
                 var billTypeMap = Configuration.BillTypeMaps.FirstOrDefault(
-                    item1 => item1.SourceBillTypeId.IsNullOrEmptyOrWhiteSpace()
-                        || item1.SourceBillTypeId.EqualsIgnoreCase("(All)")
-                        || item1.SourceBillTypeId.EqualsIgnoreCase(srcBillTypeId));
+                    map => map.SourceBillTypeId.IsNullOrEmptyOrWhiteSpace()
+                        || map.SourceBillTypeId.EqualsIgnoreCase("(All)")
+                        || map.SourceBillTypeId.EqualsIgnoreCase(srcBillTypeId));
                 // 没有匹配的映射时，视为可选
                 if (null == billTypeMap)
                 {
-                    supportedBillTypes.Add(item);
+                    supportedBillTypes.Add(srcBillType);
                     continue;
                 }
             }
