@@ -28,14 +28,14 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
             // logged against the row.
             get
             {
-                bool flag = base.CanWriteBack;
+                bool canWriteBack = base.CanWriteBack;
                 if (this.SourceCommitField is QtyField == false)
                 {
-                    flag = false;
+                    canWriteBack = false;
                     string msg = "非数量字段";
                     EngineContext.WBLogHelper.AddWBRowInfo(this.WriteBackRow.Id, this.WriteBackRow.Row,
                         WBMsgType.unitTransControl, msg, this.SourceRow);
-                    return flag;
+                    return canWriteBack;
                 }
 
                 // A missing or unparsable previous value counts as zero, so a null CVal with a
@@ -48,9 +48,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
                 {
                     string msg = "数值未改变";
                     EngineContext.WBLogHelper.AddWBRowInfo(this.WriteBackRow.Id, this.WriteBackRow.Row, WBMsgType.unitTransControl, msg, this.SourceRow);
-                    flag = false;
+                    canWriteBack = false;
                 }
-                return flag;
+                return canWriteBack;
             }
         }
 
@@ -145,23 +145,23 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
             // these are the fields that get the converted value.
             IEnumerable<Field> qtyFields = this.SourceBusinessInfo.GetFieldList().Where(p => p is QtyField && StringUtils.EqualsIgnoreCase(baseQtyFieldKey, ((QtyField)p).BaseQtyFieldKey));
 
-            foreach (Field item in qtyFields)
+            foreach (Field qtyField in qtyFields)
             {
-                AddField(fields, item);
-                AddField(plusFields, item);
+                AddField(fields, qtyField);
+                AddField(plusFields, qtyField);
 
-                Field field = SourceBusinessInfo.GetField(item.ControlFieldKey);      // 单位
+                Field unitField = SourceBusinessInfo.GetField(qtyField.ControlFieldKey);      // 单位
                 // A quantity field with no unit field, or a unit with no rate field, skips only
                 // the remaining related fields of that quantity field; the scan goes on.
-                if (field == null)
+                if (unitField == null)
                     continue;
-                AddField(fields, field);
+                AddField(fields, unitField);
 
 
-                Field field2 = SourceBusinessInfo.GetField(field.ControlFieldKey);     // 单位对应折算率
-                if (field2 == null)
+                Field unitRateField = SourceBusinessInfo.GetField(unitField.ControlFieldKey);     // 单位对应折算率
+                if (unitRateField == null)
                     continue;
-                AddField(fields, field2);
+                AddField(fields, unitRateField);
             }
         }
 
