@@ -1733,10 +1733,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 }
 
                 // 获取单据编号
-                var field2 = this.TargetBusinessInfo.GetBillNoField();
+                var billNoField = this.TargetBusinessInfo.GetBillNoField();
                 HashSet<string> billNos = new HashSet<string>();
                 // 只有单据头存储了单据编号时，才取单据编号
-                if (field2 != null && field2.Entity is HeadEntity)
+                if (billNoField != null && billNoField.Entity is HeadEntity)
                 {
                     foreach (var item in dicRes)
                     {
@@ -1746,7 +1746,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         var dynObj = DataObjects.FirstOrDefault(x => ObjectUtils.Object2Int64(x["Id"],0) == item.Key);
                         if (dynObj != null)
                         {
-                            billNos.Add(ObjectUtils.Object2String(field2.GetFieldValue(dynObj)));
+                            billNos.Add(ObjectUtils.Object2String(billNoField.GetFieldValue(dynObj)));
                         }
                     }
                 }
