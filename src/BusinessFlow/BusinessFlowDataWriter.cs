@@ -529,14 +529,14 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
       private BOSExpressionContext CreateExpressionContext(DynamicObject activeRow, string entityKey, BusinessInfo info)
       {
-         BOSDynamicRow context = new BOSDynamicRow(activeRow, entityKey, info);
-         dynamic obj2 = new ExpandoObject();
-         obj2.ActiveInfo = info;
-         obj2.ActiveObject = context;
-         BOSExpressionContext context2 = new BOSExpressionContext(base.Context);
-         context2.BindGetField(new TryGetValueHandler(context.TryGetMember));
-         context2.BindSetField(new TrySetValueHandler(context.TrySetMember));
-         return context2;
+         BOSDynamicRow dynamicRow = new BOSDynamicRow(activeRow, entityKey, info);
+         dynamic activeScope = new ExpandoObject();
+         activeScope.ActiveInfo = info;
+         activeScope.ActiveObject = dynamicRow;
+         BOSExpressionContext expressionContext = new BOSExpressionContext(base.Context);
+         expressionContext.BindGetField(new TryGetValueHandler(dynamicRow.TryGetMember));
+         expressionContext.BindSetField(new TrySetValueHandler(dynamicRow.TrySetMember));
+         return expressionContext;
       }
 
       /// <summary>
