@@ -255,9 +255,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 {
                     var takeInfos = this.RFormatTakeInfo(sentryValue);
                     // The values are matched to the field pairs by index. If the stored amounts
-                    // hold fewer parts than the bill info holds pairs, takeValues[num] throws.
+                    // hold fewer parts than the bill info holds pairs, takeValues[takeIndex] throws.
                     var takeValues = this.RFormatTakeValue(ObjectUtils.Object2String(rowType.AmountsProperty.GetValue(row)));
-                    int num = 0;
+                    int takeIndex = 0;
                     foreach (var takeInfoItem in takeInfos)
                     {
                         var s = this.RFormatTakeInfoItem(takeInfoItem);
@@ -265,10 +265,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         {
                             SFld = s[0],
                             TFld = s[1],
-                            Val = ObjectUtils.ToDecimal(takeValues[num])
+                            Val = ObjectUtils.ToDecimal(takeValues[takeIndex])
                         };
                         ro.SAmounts.Add(takeInfo);
-                        num++;
+                        takeIndex++;
                     }
                 }
 
