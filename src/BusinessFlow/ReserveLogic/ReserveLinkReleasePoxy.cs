@@ -75,13 +75,13 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic
         /// </summary>
         protected override bool IsOutStock()
         {
-            bool flag = false;
+            bool isOutStock = false;
             ReleaseReserveLinkBusinessServiceMeta md = this.ReserveContext.ReserveServiceMetaData as ReleaseReserveLinkBusinessServiceMeta;
             if (md.ReleaseType == "1")
             {
-                flag = true;
+                isOutStock = true;
             }
-            return flag;
+            return isOutStock;
         }
     }
 }
