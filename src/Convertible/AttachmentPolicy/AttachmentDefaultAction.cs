@@ -237,14 +237,14 @@ namespace Kingdee.BOS.App.Core.Convertible.AttachmentPolicy
                     var head = keyValue.Key.DataEntity;
                     while (head.Parent is DynamicObject) head = (DynamicObject)head.Parent;
                     // 直接将数据存放到扩展实体上面,存放的单据体只允许是头部扩展数据容器
-                    var obj = head["BOS_ConvertTakeDataInfo"];
-                    if (obj == null)
+                    var storedTakeInfo = head["BOS_ConvertTakeDataInfo"];
+                    if (storedTakeInfo == null)
                     {
                         head["BOS_ConvertTakeDataInfo"] = taskInfo;
                     }
                     else
                     {
-                        var oldTaskInfo = (obj as ConvertTakeDataInfo);
+                        var oldTaskInfo = (storedTakeInfo as ConvertTakeDataInfo);
                         if (oldTaskInfo.Attchments == null)
                         {
                             oldTaskInfo.Attchments = actions;
