@@ -319,9 +319,9 @@ namespace Kingdee.BOS.App.Core.Convertible
             if (String.IsNullOrWhiteSpace(alias))
                 alias = sourceFieldKey;
 
-            DynamicProperty dynamicObject = null;
-            dt.Properties.TryGetValue(alias, out dynamicObject);
-            return dynamicObject;
+            DynamicProperty property = null;
+            dt.Properties.TryGetValue(alias, out property);
+            return property;
         }
 
         /// <summary>
