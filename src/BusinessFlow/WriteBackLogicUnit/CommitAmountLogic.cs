@@ -142,9 +142,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
 
             // The commit value is logged only when the source row's type still carries the commit
             // property, since a plug-in or a reduced read may leave it out.
-            var flag = $"{SourceCommitField.DynamicProperty.Name}";
+            var commitPropertyName = $"{SourceCommitField.DynamicProperty.Name}";
             //校验反写后是否把数据反写到了提交满足字段里
-            if (this.SourceRow.SourceDataEntity.DynamicObjectType.Properties.Contains(flag))
+            if (this.SourceRow.SourceDataEntity.DynamicObjectType.Properties.Contains(commitPropertyName))
             {
                 var commitFieldValue = this.SourceCommitField.DynamicProperty.GetValue(this.SourceRow.SourceDataEntity);
                 EngineContext.WBLogHelper.AddWBRowInfo(WriteBackRow.Id, WriteBackRow.Row, WBMsgType.afterCommitAmountValue, commitFieldValue, this.SourceRow);
