@@ -24,16 +24,16 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             this.BusinessFlowField = field;
             this.ExtDataEntity = dataEntity;
             this.FlowId = flowId;
-            DynamicObject dynamicObject = dataEntity.DataEntity;
+            DynamicObject rootObject = dataEntity.DataEntity;
             // Walks up to the root object so BillId is the top-level document's id even when the
             // record sits in a nested entry row.
-            while (dynamicObject.Parent != null)
+            while (rootObject.Parent != null)
             {
-                dynamicObject = (DynamicObject)dynamicObject.Parent;  
+                rootObject = (DynamicObject)rootObject.Parent;  
             }
             // Read from the root, not the row, so every row of one document shares the same
             // BillId.
-            BillId = dynamicObject["Id"];
+            BillId = rootObject["Id"];
             this.BillIndex = dataEntity.DataEntityIndex;
         }
     }
