@@ -969,9 +969,8 @@ namespace Kingdee.BOS.App.Core.Convertible
             sql += @"  ORDER BY t1.FSEQ, t0.FID";
             // The table name is formatted in last, after all the filter text has been appended.
             sql = string.Format(sql, "T_META_CONVERTRULE");
-            DynamicObjectCollection obj = DBUtils.ExecuteDynamicObject(context, sql, null, null,
+            return DBUtils.ExecuteDynamicObject(context, sql, null, null,
                 System.Data.CommandType.Text, param.ToArray());
-            return obj;
         }
 
         /// <summary>
@@ -1053,9 +1052,8 @@ namespace Kingdee.BOS.App.Core.Convertible
             param.Add(new SqlParam("@FSOURCEFORMID", DbType.AnsiString, sourceFormId));
             param.Add(new SqlParam("@FTARGETFORMID", DbType.AnsiString, targetFormId));
             sql = string.Format(sql, "T_META_CONVERTRULE");
-            DynamicObjectCollection obj = DBUtils.ExecuteDynamicObject(context, sql, null, null,
+            return DBUtils.ExecuteDynamicObject(context, sql, null, null,
                 System.Data.CommandType.Text, param.ToArray());
-            return obj;
         }
 
         /// <summary>
@@ -1078,8 +1076,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             parms.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, Context.UserLocale.LCID));
             parms.Add(new SqlParam("@FSOURCEFORMID", KDDbType.String, sourceFormId));
             parms.Add(new SqlParam("@FTARGETFORMID", KDDbType.String, targetFormId));
-            var obj = DBUtils.ExecuteDynamicObject(Context, sql, null, null, System.Data.CommandType.Text, parms.ToArray());
-            return obj;
+            return DBUtils.ExecuteDynamicObject(Context, sql, null, null, System.Data.CommandType.Text, parms.ToArray());
         }
 
         /// <summary>
