@@ -202,16 +202,16 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
 
             if (bResult)
             {
-                StringBuilder stringBuilder = new StringBuilder();
+                StringBuilder excessMessage = new StringBuilder();
                 // The message starts with the target bill, entry row and source bill, then the
                 // rule's own text, then the rule name.
                 string sMaxDistributeErrorTip = this.BuildRowIndexTip() + sCheckTipMessage;
-                stringBuilder.AppendLine(sMaxDistributeErrorTip);
+                excessMessage.AppendLine(sMaxDistributeErrorTip);
                 string sRuleMsg = string.Format(ResManager.LoadKDString("对应的超额反写规则：{0}", "002002000024708", SubSystemType.BOS), Rule.Name.ToString());
-                stringBuilder.AppendLine(sRuleMsg);
+                excessMessage.AppendLine(sRuleMsg);
                 // Warnings are only collected here; nothing is thrown, so every exceeding row adds
                 // its own message.
-                EngineContext.ExcessWarnMessages.Add(stringBuilder.ToString());
+                EngineContext.ExcessWarnMessages.Add(excessMessage.ToString());
             }
             EngineContext.WBLogHelper.AddWBRowInfo(WriteBackRow.Id, WriteBackRow.Row, WBMsgType.excessCheckLogic, bResult, SourceRow);
         }
