@@ -170,7 +170,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             newOption.SetVariableValue("TargetData", beforeDrawArgs.TargetDataObject);
             newOption.SetVariableValue("EventProxy", new ConvertPlugInProxy());
             //初始化一个较大的值，限制单据体行数
-            newOption.SetVariableValue("EntryUpperLimitValue", (Int32)10000);
+            newOption.SetVariableValue("EntryUpperLimitValue", 10000);
 
             //执行业务策略中的Action对象，调用OnBeforeDraw方法
             IEnumerable<IBusinessPolicy> policies = from p in beforeDrawArgs.ConvertRule.Policies
@@ -247,7 +247,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             // Drawing always runs with AfterFilterByFlow set to true.
             newOption.SetVariableValue("AfterFilterByFlow", true);
             //初始化一个较大的值，限制单据体行数
-            newOption.SetVariableValue("EntryUpperLimitValue", (Int32)10000);
+            newOption.SetVariableValue("EntryUpperLimitValue", 10000);
             
             IEnumerable<IBusinessPolicy> policies = from p in drawArgs.ConvertRule.Policies
                                                     select p.CreateConvertPolicy();
