@@ -1457,10 +1457,10 @@ namespace Kingdee.BOS.App.Core.Convertible
             // Every node in the batch joins the tree of the first node that already has a parent.
             // Only when none has one is a fresh BillTrackData created, and all orphans then share
             // that single instance.
-            DynamicObject FirstParent = expandNodes.ToList().FirstOrDefault(o => o.Parent != null);
-            if (FirstParent != null)
+            DynamicObject nodeWithParent = expandNodes.ToList().FirstOrDefault(o => o.Parent != null);
+            if (nodeWithParent != null)
             {
-                billTrackData = (BillTrackData)(DynamicObject)FirstParent.Parent;
+                billTrackData = (BillTrackData)nodeWithParent.Parent;
             }
             expandNodes.ToList().ForEach(o =>
             {
