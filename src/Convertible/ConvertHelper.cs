@@ -442,14 +442,12 @@ namespace Kingdee.BOS.App.Core.Convertible
         private static object GetObjValue(FieldMapElement fieldMap, string fieldName, string pkFieldName, List<DynamicObject> dataObjs)
         {
             dynamic objValue = null;
-            DynamicObject dataObj1;
-            DynamicObject dataObj2;
-            DynamicObject dataObj3;
+            DynamicObject firstRow;
             switch (fieldMap.ValueConvertMode)
             {
                 case ValueConvertMode.Default:
-                    dataObj1 = dataObjs[0];
-                    objValue = dataObj1[fieldName];
+                    firstRow = dataObjs[0];
+                    objValue = firstRow[fieldName];
                     break;
                 // Average and Sum pair each value with its entity primary key and call Distinct.
                 // This way rows repeated by joins to lower levels count once per entity row. The
@@ -477,20 +475,20 @@ namespace Kingdee.BOS.App.Core.Convertible
                         .Min();
                     break;
                 case ValueConvertMode.Sum:
-                    var objs1 = dataObjs.Cast<DynamicObject>();
-                    var Lst = objs1.Select(obj => new su<object, decimal>(obj[pkFieldName], Convert.ToDecimal(GetDeciamlFieldValue(fieldName, obj))));
-                    objValue = Lst.Distinct().Select(t => t.amount).Sum();
+                    var sumObjList = dataObjs.Cast<DynamicObject>();
+                    var sumLst = sumObjList.Select(obj => new su<object, decimal>(obj[pkFieldName], Convert.ToDecimal(GetDeciamlFieldValue(fieldName, obj))));
+                    objValue = sumLst.Distinct().Select(t => t.amount).Sum();
                     break;
                 // Customize and Custom take the first row's raw value; the formula is read but not
                 // evaluated here.
                 case ValueConvertMode.Customize:
-                    dataObj2 = dataObjs[0];
-                    objValue = dataObj2[fieldName];
+                    firstRow = dataObjs[0];
+                    objValue = firstRow[fieldName];
                     var expression = fieldMap.Formula;
                     break;
                 case ValueConvertMode.Custom:
-                    dataObj3 = dataObjs[0];
-                    objValue = dataObj3[fieldName];
+                    firstRow = dataObjs[0];
+                    objValue = firstRow[fieldName];
                     var script = fieldMap.Formula;
                     break;
                 default:
