@@ -334,11 +334,11 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             var type = dt as BusinessFlowTrackerType;
 
             BFHisDataRepository repository = new BFHisDataRepository(context);
-            foreach (KeyValuePair<string, HashSet<long>> params2 in dctTargetTableAndIds)
+            foreach (KeyValuePair<string, HashSet<long>> tableIds in dctTargetTableAndIds)
             {
-                if (repository.InstanceInHisTable(params2.Key, params2.Value))
+                if (repository.InstanceInHisTable(tableIds.Key, tableIds.Value))
                 {
-                    repository.MoveInstToCurrTable(params2.Key, params2.Value);
+                    repository.MoveInstToCurrTable(tableIds.Key, tableIds.Value);
                 }
             }
 
@@ -651,7 +651,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
             //4. 将masterids以外的上级BusinessFlowInstance数据添加到集合中
             bool existret = false; // Filter 第一次带过进去就是 and
-            List<SqlParam> masterids = new List<SqlParam>();
+            List<SqlParam> sqlParams = new List<SqlParam>();
 
             StringBuilder otherrouteinst = new StringBuilder();
             otherrouteinst.AppendLine("SELECT t0.FInstanceId, t0.FSourceId, t0.FMasterId ");
@@ -669,7 +669,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             else if (masterIds.Count == 1)
             {
                 var filter = BFUtils.GetEqualsFilter("t0.FMasterId", masterIds[0]);
-                masterids.Add(filter.Item2);
+                sqlParams.Add(filter.Item2);
                 otherrouteinst.AppendFormat(" FROM {0} t0 ", "T_BF_Instance").AppendLine();
                 otherrouteinst.AppendFormat(" WHERE {0}", filter.Item1);
                 existret = true;
@@ -679,7 +679,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 var filter = QueryUtil.GetFilterByPkName("t0.FMasterId", masterIds, true);
                 if (filter.Item2 != null)
                 {
-                    masterids.Add(filter.Item2);
+                    sqlParams.Add(filter.Item2);
                     otherrouteinst.AppendFormat(" FROM {0} t1 ", filter.Item1).AppendLine();
                     otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FMasterId = t1.FID ", "T_BF_Instance").AppendLine();
                 }
@@ -713,7 +713,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             else if (masteridsstrs.Count == 1)
             {
                 var filter = BFUtils.GetNotEqualsFilter("t0.FInstanceId", masteridsstrs[0]);
-                masterids.Add(filter.Item2);
+                sqlParams.Add(filter.Item2);
                 if (existret)
                 {
                     otherrouteinst.AppendFormat(" AND {0}", filter.Item1).AppendLine();
@@ -730,7 +730,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 {
                     if (filter.Item2 != null)
                     {
-                        masterids.Add(filter.Item2);
+                        sqlParams.Add(filter.Item2);
                     }
 
                     if (existret)
@@ -747,7 +747,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
             #endregion
 
             BFLogger.Info("SaveConvertData", "BusinessFlowTrackerDbService.ReadBusinessFlowByLevel_BusinessFlowInstance:" + otherrouteinst.ToString());
-            using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), masterids))
+            using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), sqlParams))
             {
                 while (reader.Read())
                 {
@@ -795,7 +795,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 foreach (var kv in dicTbNumberId)
                 {
                     otherrouteinst.Clear();
-                    masterids.Clear();
+                    sqlParams.Clear();
 
                     otherrouteinst.AppendLine("SELECT t0.FRouteId,t0.FInstanceId,t0.FSTableName,t0.FSID,t0.FTTableName,t0.FTID,t0.FFirstNode ");
 
@@ -811,7 +811,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     else if (kv.Value.Count == 1)
                     {
                         var filter = BFUtils.GetEqualsFilter("t0.FTID", kv.Value[0]);
-                        masterids.Add(filter.Item2);
+                        sqlParams.Add(filter.Item2);
                         otherrouteinst.AppendFormat(" FROM {0} t0 ", "T_BF_InstanceEntry").AppendLine();
                         otherrouteinst.AppendFormat(" WHERE t0.FTTableName = @FTTableName AND {0}", filter.Item1);
                     }
@@ -821,7 +821,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
 
                         if (filter.Item2 != null)
                         {
-                            masterids.Add(filter.Item2);
+                            sqlParams.Add(filter.Item2);
                             otherrouteinst.AppendFormat(" FROM {0} t1 ", filter.Item1).AppendLine();
                             otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FTID = t1.FID ", "T_BF_InstanceEntry").AppendLine();
                             otherrouteinst.AppendFormat(" WHERE FTTableName = @FTTableName");
@@ -833,8 +833,8 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         }
 
                     }
-                    masterids.Add(new SqlParam("@FTTableName", KDDbType.AnsiString, kv.Key));
-                    using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), masterids))
+                    sqlParams.Add(new SqlParam("@FTTableName", KDDbType.AnsiString, kv.Key));
+                    using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), sqlParams))
                     {
                         while (reader.Read())
                         {
@@ -878,7 +878,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                 dicTbNumberId = dicTbNumberIdNext;
                 if (dicRouteIdXTracker.Count > 0)
                 {
-                    masterids.Clear();
+                    sqlParams.Clear();
                     otherrouteinst.Clear();
 
                     otherrouteinst.AppendLine("SELECT t0.FDetailId ,t0.FRouteId ,t0.FSourceField,t0.FTargetField, t0.FAmount ");
@@ -894,7 +894,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     else if (dicRouteIdXTracker.Keys.Count == 1)
                     {
                         var filter = BFUtils.GetEqualsFilter("t0.FRouteId", dicRouteIdXTracker.Keys.ToList()[0]);
-                        masterids.Add(filter.Item2);
+                        sqlParams.Add(filter.Item2);
                         otherrouteinst.AppendFormat(" FROM {0} t0 ", "T_BF_InstanceAmount").AppendLine();
                         otherrouteinst.AppendFormat(" WHERE {0}", filter.Item1);
                     }
@@ -903,7 +903,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         var filter = QueryUtil.GetFilterByPkName("t0.FRouteId", dicRouteIdXTracker.Keys.ToList(), true);
                         if (filter.Item2 != null)
                         {
-                            masterids.Add(filter.Item2);
+                            sqlParams.Add(filter.Item2);
                             otherrouteinst.AppendFormat(" FROM {0} t1 ", filter.Item1).AppendLine();
                             otherrouteinst.AppendFormat(" Inner join {0} t0 on t0.FRouteId = t1.FID ", "T_BF_InstanceAmount").AppendLine();
                         }
@@ -915,7 +915,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     }
 
                     BFLogger.Info("SaveConvertData", "BusinessFlowTrackerDbService.ReadBusinessFlowByLevel_BF_InstanceAmount" + otherrouteinst.ToString());
-                    using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), masterids))
+                    using (IDataReader reader = DBUtils.ExecuteReader(context, otherrouteinst.ToString(), sqlParams))
                     {
                         while (reader.Read())
                         {
