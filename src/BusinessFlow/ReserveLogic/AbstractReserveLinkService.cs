@@ -428,9 +428,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic
 
                 SAmounts sAmounts = convertInfo.SAmounts;
 
-                var result1 = sAmounts.Where(p => p.TFld.Equals(this.QtyField.Key, StringComparison.OrdinalIgnoreCase));
+                var qtyAmounts = sAmounts.Where(p => p.TFld.Equals(this.QtyField.Key, StringComparison.OrdinalIgnoreCase));
 
-                if (ListUtils.IsEmpty(result1))
+                if (ListUtils.IsEmpty(qtyAmounts))
                 {
                     businessFlowConvetInfo.BaseConvertQty = 0;
 
@@ -444,7 +444,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.ReserveLogic
                 }
                 else
                 {
-                    businessFlowConvetInfo.BaseConvertQty = result1.FirstOrDefault().Val;
+                    businessFlowConvetInfo.BaseConvertQty = qtyAmounts.FirstOrDefault().Val;
                 }
 
                 result.Add(businessFlowConvetInfo);
