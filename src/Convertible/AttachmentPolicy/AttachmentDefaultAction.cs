@@ -149,15 +149,15 @@ namespace Kingdee.BOS.App.Core.Convertible.AttachmentPolicy
             var targetEntityKeyT = GetTargetEntityKey(level);
             // Targets are looked up by the entity that matches the level: FBillHead for the
             // header, otherwise the entry or sub-entry key from the default policy.
-            var exdes1 = this.TargetExtendedDataEntities.FindByEntityKey(targetEntityKeyT.Item1);
-            if (exdes1 != null && exdes1.Length > 0)
+            var targetExdes = this.TargetExtendedDataEntities.FindByEntityKey(targetEntityKeyT.Item1);
+            if (targetExdes != null && targetExdes.Length > 0)
             {
                 //获取 源、目标单据Id 及相关 ID
                 var srcBillFormId = this.SourceBusinessInfo.GetForm().Id;
                 var targetBillFormId = this.TargetBusinessInfo.GetForm().Id;
                 List<string> lstIds = new List<string>();
                 var exdeToSrcExtMap = new Dictionary<ExtendedDataEntity, List<DynamicObject>>();
-                foreach (var exde in exdes1)
+                foreach (var exde in targetExdes)
                 {
                     var lstSource = exde[ConvertHelper.ConvSourceExtKey] as List<DynamicObject>;
                     if (lstSource != null && lstSource.Count > 0)
