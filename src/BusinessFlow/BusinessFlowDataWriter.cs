@@ -161,8 +161,8 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
          {
             foreach (var item in nodes)
             {
-               var nodes2 = flow.GetTargetLinkFromMe(item.NodeId);
-               foreach (var node in nodes2)
+               var targetNodes = flow.GetTargetLinkFromMe(item.NodeId);
+               foreach (var node in targetNodes)
                {
                   LineElement line = null;
                   if (flow.TryGetLine(item.NodeId, node.NodeId, out line))
@@ -236,13 +236,13 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
          {
             BusinessInfo info = this.LoadNodeBusinessInfo(node);
             var link = new LinkEntity();
-            var link2 = info.GetForm().LinkSet.LinkEntitys;
+            var linkEntities = info.GetForm().LinkSet.LinkEntitys;
             // Only forms that have at least one link entity are mapped. The first link's parent
             // entity decides the entity and the table used for matching. Nodes without links are
             // left out, so instances ending on them fail with "not in the flowchart".
-            if (link2 != null && link2.Count > 0)
+            if (linkEntities != null && linkEntities.Count > 0)
             {
-               link = link2[0];
+               link = linkEntities[0];
                var entity = info.GetEntity(link.ParentEntityKey);
                var tableName = this.LoadTableDefine(info.GetForm().Id, entity.Key).TableNumber;
                result.Add(new NodeMapBusinessInfo()
