@@ -216,10 +216,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                     }
                     else
                     {
-                        foreach (var srcRow1 in writeBackRow.CurrSourceRows)
+                        foreach (var currSrcRow in writeBackRow.CurrSourceRows)
                         {
-                            lstInternalId = GetDictionaryValue(sourceEntryIds, srcRow1.SId.Tbl);
-                            lstInternalId.Add(srcRow1.SId.EId);
+                            lstInternalId = GetDictionaryValue(sourceEntryIds, currSrcRow.SId.Tbl);
+                            lstInternalId.Add(currSrcRow.SId.EId);
                         }
                     }
                     {
@@ -233,10 +233,10 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
                         }
                         else
                         {
-                            foreach (var srcRow2 in writeBackRow.HistorySourceRows)
+                            foreach (var hisSrcRow in writeBackRow.HistorySourceRows)
                             {
-                                lstInternalId = GetDictionaryValue(sourceEntryIds, srcRow2.SId.Tbl);
-                                lstInternalId.Add(srcRow2.SId.EId);
+                                lstInternalId = GetDictionaryValue(sourceEntryIds, hisSrcRow.SId.Tbl);
+                                lstInternalId.Add(hisSrcRow.SId.EId);
                             }
                         }
                     }
