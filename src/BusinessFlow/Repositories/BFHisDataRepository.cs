@@ -2797,11 +2797,11 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                 }
                 // A master already collected from an earlier table is not inserted again.
                 sbSql.AppendFormat(" AND not exists (select 1 from {0} t1 where t1.FMasterId= TInst.FmasterId ) ", masterIdTable).AppendLine();
-                int tm1 = DBUtils.Execute(this.Context, sbSql.ToString(), parames);
-                resCount += tm1;
+                int insertedCount = DBUtils.Execute(this.Context, sbSql.ToString(), parames);
+                resCount += insertedCount;
                 // A table whose masters were all inserted by an earlier table gets false here. The
                 // check below corrects that.
-                dicExist[tbName.Item1] = tm1 > 0;
+                dicExist[tbName.Item1] = insertedCount > 0;
             }
 
             // 重新检查一次是否存在
