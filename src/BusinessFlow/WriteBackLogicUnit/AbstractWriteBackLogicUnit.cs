@@ -541,9 +541,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.WriteBackLogicUnit
 				WBMsgType.closeRow, logInfo, SourceRow);
 
 			// Without a bill close field, the bill level is logged as not handled.
-			string logInfo2 = hadBillLevelCloseField ? (isClose ? "关闭" : "反关闭") : "未处理";
+			string billLogInfo = hadBillLevelCloseField ? (isClose ? "关闭" : "反关闭") : "未处理";
 			this.EngineContext.WBLogHelper.AddWBRowInfo(this.WriteBackRow.Id, this.WriteBackRow.Row,
-				WBMsgType.closeBill, logInfo2, SourceRow);
+				WBMsgType.closeBill, billLogInfo, SourceRow);
 		}
 
 		private void CloseEntityObject(BillStatusField closeField, string statusValue)
