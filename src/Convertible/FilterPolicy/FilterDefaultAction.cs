@@ -202,14 +202,12 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 		/// </summary>
 		private string BuildOneTargetBDOrgFilter(TargetOrgBDFilterElement filterObject, ref HashSet<string> orgBDFieldNames)
 		{
-			string filter = string.Empty;
 			string baseDataFieldKey = filterObject.BaseDataFieldKey;
 			string[] refPropertyKeys = filterObject.RefPropertyKey.Split(new char[]
 			{
 				','
 			});
-			string bdFilter = filterObject.Filter;
-			filter = bdFilter;
+			string filter = filterObject.Filter;
 			DefaultConvertPolicyElement defaultConvertPolicyElement = (from t in this.Rule.Policies
 			where t is DefaultConvertPolicyElement
 			select t).FirstOrDefault<ConvertPolicyElement>() as DefaultConvertPolicyElement;
@@ -224,10 +222,10 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 				{
 					RefPropertyElement refPropertyElement = baseDataField.RefPropertyKeys.FirstOrDefault((RefPropertyElement t) => t.Key.EqualsIgnoreCase(refPropertyKey));
 					string refPropertyName = (refPropertyElement != null && refPropertyElement.Name != null) ? refPropertyElement.Name.ToString() : refPropertyKey;
-					string item = string.Format("{0}.{1}", lookUpName, refPropertyName);
-					if (!orgBDFieldNames.Contains(item))
+					string orgBDFieldName = string.Format("{0}.{1}", lookUpName, refPropertyName);
+					if (!orgBDFieldNames.Contains(orgBDFieldName))
 					{
-						orgBDFieldNames.Add(item);
+						orgBDFieldNames.Add(orgBDFieldName);
 					}
 				}
 			}
@@ -266,28 +264,24 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 		/// </summary>
 		private string GetUseOrgFilter(BaseDataField bdField, string srcOrgFullFieldName, long useOrgId)
 		{
-			string result = string.Empty;
 			if (useOrgId == 0L && string.IsNullOrWhiteSpace(srcOrgFullFieldName))
 			{
-				return result;
+				return string.Empty;
 			}
 			string orgField = string.Format("{0}.{1}.Id.Org", bdField.Key, bdField.LookUpObject.OrgFieldName);
 			if (string.IsNullOrWhiteSpace(srcOrgFullFieldName))
 			{
-				result = string.Format("{0} = {1}", orgField, useOrgId);
-				return result;
+				return string.Format("{0} = {1}", orgField, useOrgId);
 			}
 			if (useOrgId == 0L)
 			{
-				result = string.Format("{0} = {1}", orgField, srcOrgFullFieldName);
-				return result;
+				return string.Format("{0} = {1}", orgField, srcOrgFullFieldName);
 			}
 			// With both present, a row qualifies when the source org is 0 and the master data
 			// belongs to the target org. It also qualifies when the master-data org equals the
 			// source org. For example, with useOrgId 100 and source org column S: ((X = 100 AND S
 			// = 0) OR (X = S)).
-			result = string.Format("(({0} = {1} AND {2} = 0) OR ({0} = {2}))", orgField, useOrgId, srcOrgFullFieldName);
-			return result;
+			return string.Format("(({0} = {1} AND {2} = 0) OR ({0} = {2}))", orgField, useOrgId, srcOrgFullFieldName);
 		}
 
 		/// <summary>
@@ -313,11 +307,10 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 		/// </summary>
 		private List<FilterDescription> BuildFilterDesc(FilterObject filterObject, DateTime? now)
 		{
-			List<FilterDescription> list = new List<FilterDescription>();
-			string title = string.Empty;
+			List<FilterDescription> filterDescs = new List<FilterDescription>();
 			FilterSqlBuilder filterSqlBuilder = new FilterSqlBuilder(this.Context, now);
 			List<FilterRow> rows = new List<FilterRow>(filterObject.FilterRows);
-			title = ResManager.LoadKDString("受限于过滤条件策略", "002002030024381", SubSystemType.BOS, new object[0]);
+			string title = ResManager.LoadKDString("受限于过滤条件策略", "002002030024381", SubSystemType.BOS, new object[0]);
 			List<List<FilterRow>> groups = this.SplitFilterRows(rows);
 			foreach (List<FilterRow> group in groups)
 			{
@@ -335,11 +328,11 @@ namespace Kingdee.BOS.App.Core.Convertible.FilterPolicy
 					{
 						filterDesc = (string.IsNullOrWhiteSpace(filterSql) ? "" : filterSql);
 					}
-					FilterDescription item = new FilterDescription(title, filterSql, filterDesc.Trim(), FilterModel.GetFilterRecords);
-					list.Add(item);
+					FilterDescription filterDescription = new FilterDescription(title, filterSql, filterDesc.Trim(), FilterModel.GetFilterRecords);
+					filterDescs.Add(filterDescription);
 				}
 			}
-			return list;
+			return filterDescs;
 		}
 
 		private FilterDescription BuildCustFilterDesc(string custFilterSQL)
