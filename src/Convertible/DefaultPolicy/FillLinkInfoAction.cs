@@ -937,20 +937,20 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicy
 						// passed for the operation name.
 						this.Option.TryGetVariableValue<string>("ConvertType", out convertTypeValue);
 					}
-					string description = ConvertConst.GetChineseName(convertTypeValue);
+					string operateName = ConvertConst.GetChineseName(convertTypeValue);
 					string sourceBillName = this.SourceBusinessInfo.GetForm().Name.ToString();
 					string targetBillName = this.TargetBusinessInfo.GetForm().Name.ToString();
 					List<LogObject> lstLog = new List<LogObject>();
-					foreach (var item in this._lstSourceBillNo)
+					foreach (var sourceBillNo in this._lstSourceBillNo)
 					{
 						// {0}为单据编号，{1}为源单名称，{2}为目标单名称
-						string str = string.Format(ResManager.LoadKDString("编号为“{0}”的{1}，生成{2}", "002002030032995", SubSystemType.BOS,
-							new object[0]), item, sourceBillName, targetBillName);
+						string logDescription = string.Format(ResManager.LoadKDString("编号为“{0}”的{1}，生成{2}", "002002030032995", SubSystemType.BOS,
+							new object[0]), sourceBillNo, sourceBillName, targetBillName);
 
 						LogObject log = new LogObject
 						{
-							Description = str,
-							OperateName = description,
+							Description = logDescription,
+							OperateName = operateName,
 							ObjectTypeId = this.SourceBusinessInfo.GetForm().Id,
 							SubSystemId = this.SourceBusinessInfo.GetForm().SubsysId,
 							Environment = OperatingEnvironment.OuterInclude // 单据转换由外部调用包含
