@@ -35,18 +35,15 @@ namespace Kingdee.BOS.App.Core.Convertible.GroupByPolicy
 		{
 			if (!string.IsNullOrEmpty(base.Configuration.GroupByField))
 			{
-				string groupFields = base.Configuration.GroupByField;
-				this.AddSelectorItem(groupFields);
+				this.AddSelectorItem(base.Configuration.GroupByField);
 			}
 			if (!string.IsNullOrEmpty(base.Configuration.GroupByField2))
 			{
-				string groupFields2 = base.Configuration.GroupByField2;
-				this.AddSelectorItem(groupFields2);
+				this.AddSelectorItem(base.Configuration.GroupByField2);
 			}
 			if (!string.IsNullOrEmpty(base.Configuration.GroupByField3))
 			{
-				string groupFields3 = base.Configuration.GroupByField3;
-				this.AddSelectorItem(groupFields3);
+				this.AddSelectorItem(base.Configuration.GroupByField3);
 			}
 		}
 
@@ -73,13 +70,11 @@ namespace Kingdee.BOS.App.Core.Convertible.GroupByPolicy
 					{
 						// This branch can add a second entry for a plain key when a reference item
 						// with the same key is already present.
-						SelectorItemInfo item = new SelectorItemInfo(fieldKey);
-						QueryBuilderParemeter.SelectItems.Add(item);
+						QueryBuilderParemeter.SelectItems.Add(new SelectorItemInfo(fieldKey));
 					}
 					else if (!(selectorItemInfo is SelectorRefItemInfo))
 					{
-						SelectorRefItemInfo refItem = new SelectorRefItemInfo(fieldKey);
-						QueryBuilderParemeter.SelectItems.Add(refItem);
+						QueryBuilderParemeter.SelectItems.Add(new SelectorRefItemInfo(fieldKey));
 					}
 				}
 			}
