@@ -89,15 +89,15 @@ namespace Kingdee.BOS.App.Core.Convertible.DefaultPolicyPush
                     this.TargetMainOrgID = this.MainOrgID;
                     return;
                 }
-                long value;
-                if (!this.Option.TryGetVariableValue<long>("TargetOrgId", out value))
+                long targetOrgId;
+                if (!this.Option.TryGetVariableValue<long>("TargetOrgId", out targetOrgId))
                 {
                     // Without a current organization the result is 0, which callers treat as no
                     // organization.
                     this.TargetMainOrgID = ((this.Context.CurrentOrganizationInfo == null) ? 0L : this.Context.CurrentOrganizationInfo.ID);
                     return;
                 }
-                this.TargetMainOrgID = value;
+                this.TargetMainOrgID = targetOrgId;
                 return;
             }
             else
