@@ -97,19 +97,19 @@ namespace Kingdee.BOS.App.Core.Convertible.BusinessService
                 if (value != null)
                 {
                     //值类型转换
-                    Type t = fR.DynamicProperty.PropertyType;
-                    Type t1 = value.GetType();
+                    Type propertyType = fR.DynamicProperty.PropertyType;
+                    Type valueType = value.GetType();
                     // A string going into a bool field passes through Convert.ToInt32 first, so
                     // "1" becomes 1. Other mismatches use the type converter, and
                     // Convert.ChangeType as a last resort.
-                    if (!t.IsAssignableFrom(t1))
+                    if (!propertyType.IsAssignableFrom(valueType))
                     {
-                        TypeConverter typeConverter = System.ComponentModel.TypeDescriptor.GetConverter(t);
-                        if (t == typeof(bool) && t1 == typeof(string))
+                        TypeConverter typeConverter = System.ComponentModel.TypeDescriptor.GetConverter(propertyType);
+                        if (propertyType == typeof(bool) && valueType == typeof(string))
                         {
                             value = Convert.ToInt32(value);
                         }
-                        else if (typeConverter.CanConvertFrom(t1))
+                        else if (typeConverter.CanConvertFrom(valueType))
                         {
                             value = typeConverter.ConvertFrom(value);
                         }
