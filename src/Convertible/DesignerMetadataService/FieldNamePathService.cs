@@ -76,9 +76,9 @@ namespace Kingdee.BOS.App.Core.Convertible.DesignerMetadataService
                 string[] keys = fieldKeyPath.Split('_');
                 for (int i = 1; i <= keys.Count(); i++)
                 {
-                    string temp = string.Join("_", keys.Take(i).ToArray());
-                    headEntity = _sourceInfo.Entrys.FirstOrDefault(t => t.Key.Equals(temp, System.StringComparison.OrdinalIgnoreCase));
-                    if (headEntity != null && fieldKeyPath.Length > temp.Length && headEntity.SeqFieldKey.Equals(fieldKeyPath.Substring(temp.Length + 1), System.StringComparison.OrdinalIgnoreCase))
+                    string entityKeyPrefix = string.Join("_", keys.Take(i).ToArray());
+                    headEntity = _sourceInfo.Entrys.FirstOrDefault(t => t.Key.Equals(entityKeyPrefix, System.StringComparison.OrdinalIgnoreCase));
+                    if (headEntity != null && fieldKeyPath.Length > entityKeyPrefix.Length && headEntity.SeqFieldKey.Equals(fieldKeyPath.Substring(entityKeyPrefix.Length + 1), System.StringComparison.OrdinalIgnoreCase))
                     {
                         return string.Format(ResManager.LoadKDString("{0}.序号", "002057030008548", SubSystemType.BOS), headEntity.Name);
                     }
