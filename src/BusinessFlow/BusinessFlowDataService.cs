@@ -22,8 +22,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         public ReadInstDatasWithHisResult LoadInstDatasWithHis(Kingdee.BOS.Context ctx, ReadInstDatasWithHisArgs args)
         {
             BFHisDataRepository repository = new BFHisDataRepository(ctx);
-            ReadInstDatasWithHisResult result = repository.ReadInstDatasWithHis(args);
-            return result;
+            return repository.ReadInstDatasWithHis(args);
         }
 
         public BusinessFlowInstanceCollection LoadInstancesByEntityId(Kingdee.BOS.Context ctx, LoadInstancesByEntityIdArgs args)
@@ -69,15 +68,13 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         public List<long> BillIsPush(Kingdee.BOS.Context ctx, string formId, string refParentEnityKey, Dictionary<long, List<long>> billIdEntryIds, Dictionary<string, int> exceptTargetTbNames = null)
         {
             BFHisDataRepository repository = new BFHisDataRepository(ctx);
-            var ret = repository.BillIsPush(formId, refParentEnityKey, billIdEntryIds, exceptTargetTbNames);
-            return ret;
+            return repository.BillIsPush(formId, refParentEnityKey, billIdEntryIds, exceptTargetTbNames);
         }
 
         public Dictionary<string, List<long>> GetTrackNodes(Kingdee.BOS.Context ctx, Dictionary<TableDefine, List<long>> dicTableDefineIds, bool isTrackDown)
         {
             BFHisDataRepository repository = new BFHisDataRepository(ctx);
-            var ret = repository.GetTrackNodes(dicTableDefineIds, isTrackDown);
-            return ret;
+            return repository.GetTrackNodes(dicTableDefineIds, isTrackDown);
         }
 
         /// <summary>
