@@ -118,8 +118,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         {
             IDbDriver dbDriver = new OLEDbDriver(ctx);
             BusinessFlowTrackerDbService<Kingdee.BOS.BusinessEntity.BusinessFlow.Id> dbService = new BusinessFlowTrackerDbService<Kingdee.BOS.BusinessEntity.BusinessFlow.Id>(dbDriver);
-            int count = dbService.GetUpgrateTotalCount(ctx);
-            return count;
+            return dbService.GetUpgrateTotalCount(ctx);
         }
 
         /// <summary>
@@ -129,8 +128,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         public BreakFlowResult BreakBusinessFlow(Context ctx, BreakFlowData data)
         {
             Kingdee.BOS.App.Core.BusinessFlow.BreakBusinessFlowService breaker = new Kingdee.BOS.App.Core.BusinessFlow.BreakBusinessFlowService();
-            var result = breaker.BreakBusinessFlow(ctx, data);
-            return result;
+            return breaker.BreakBusinessFlow(ctx, data);
         }
     }
 }
