@@ -51,8 +51,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         public BuildBFTrackerTempTableResult BuildBFTrackerTempTable(BuildBFTrackerTempTableArgs args)
         {
             InstanceTrackRepository repository = new InstanceTrackRepository(Context);
-            BuildBFTrackerTempTableResult result = repository.BuildBFTrackerTempTable(args);
-            return result;
+            return repository.BuildBFTrackerTempTable(args);
         }
 
         /// <summary>
