@@ -59,8 +59,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow
         internal BusinessFlowVersionMetadata ReaderVersionMetadata(string id, bool runtime = true)
         {
             MetadataXmlReader reader = new MetadataXmlReader(this.Context);
-            var metaXmlstr = reader.Load(id, runtime, true, false, 0x2f8, false) as BusinessFlowVersionMetadata;
-            return metaXmlstr;
+            return reader.Load(id, runtime, true, false, 0x2f8, false) as BusinessFlowVersionMetadata;
         }
 
         /// <summary>
