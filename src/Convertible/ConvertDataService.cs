@@ -281,8 +281,7 @@ namespace Kingdee.BOS.App.Core.Convertible
             QueryBuilderParemeter.SqlParams.Add(new SqlParam("@PKValue", pkDbType, pkValues));
 
             QueryService qs = new QueryService();
-            DynamicObjectCollection dycs = qs.GetDynamicObjectCollection(this.Context, QueryBuilderParemeter);
-            return dycs;
+            return qs.GetDynamicObjectCollection(this.Context, QueryBuilderParemeter);
         }
         #endregion
 
