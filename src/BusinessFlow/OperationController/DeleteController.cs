@@ -1,5 +1,6 @@
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
+using Kingdee.BOS.BusinessEntity.BusinessFlow.Constants;
 using Kingdee.BOS.Log;
 using Kingdee.BOS.Orm.DataEntity;
 
@@ -28,10 +29,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.OperationController
         protected override void CalcEditWriteBackRowRealAmount(WRule<T> writebackrow)
         {
             //如果历史回写状态是已关闭，当前回写状态是已关闭，则没有真实回写行.
-            if (writebackrow.WT == 2)
+            if (writebackrow.WT == (int)WriteBackStatus.Cancel)
             {
-                // Status 2 is compared as a raw number here, where other controllers use the
-                // cancel status constant.
+                // A cancelled rule produces no real rows when edited.
                 return;
             }
 
@@ -57,9 +57,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.OperationController
         protected override void CalcDeleteWriteBackRowRealAmount(WRule<T> writebackrow)
         {
             //如果历史回写状态是已关闭，当前回写状态是已关闭，则一条真实回写行；否则，一此多转时，只有当前的源单行.
-            if (writebackrow.WT == 2)
+            if (writebackrow.WT == (int)WriteBackStatus.Cancel)
             {
-                // Status 2 rows are copied with their values unchanged.
+                // Cancelled rows are copied with their values unchanged.
                 foreach (WSRow<T> row in writebackrow.HistorySourceRows)
                 {
                     WSRow<T> wsrow = row.Clone();
