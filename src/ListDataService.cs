@@ -171,8 +171,7 @@ namespace Kingdee.BOS.App.Core
 
         public int GetRowCount(Context ctx, string tableName)
         {
-            string str = "SELECT Count(1) as fcount FROM " + tableName;
-            return this.GetFCount(ctx, str);
+            return this.GetFCount(ctx, "SELECT Count(1) as fcount FROM " + tableName);
         }
 
         public int GetAllRecordsCount(Context ctx, string sSQL)
@@ -199,8 +198,7 @@ namespace Kingdee.BOS.App.Core
 
         private int GetRowCountOfPK(Context ctx, string tableName, string pk)
         {
-            string str = "SELECT COUNT(DISTINCT " + pk + ") as fcount FROM " + tableName;
-            return this.GetFCount(ctx, str);
+            return this.GetFCount(ctx, "SELECT COUNT(DISTINCT " + pk + ") as fcount FROM " + tableName);
         }
 
         private int GetFCount(Context ctx, string sql)
@@ -252,13 +250,13 @@ namespace Kingdee.BOS.App.Core
 
         public bool ExecuteBatch(Context ctx, List<string> sqlArray)
         {
-            bool flag;
+            bool result;
             using (new ReadOnlyDBScope())
             {
                 DBUtils.ExecuteBatch(ctx, sqlArray, 1);
-                flag = true;
+                result = true;
             }
-            return flag;
+            return result;
         }
 
         public List<TreeNode> GetGroupNodes(Context ctx, string groupId, string filter, GroupField groupField)
@@ -273,7 +271,7 @@ namespace Kingdee.BOS.App.Core
             using (new ReadOnlyDBScope())
             {
                 rootNodes = new List<TreeNode>();
-                Dictionary<string, TreeNode> dictionary = new Dictionary<string, TreeNode>();
+                Dictionary<string, TreeNode> nodesById = new Dictionary<string, TreeNode>();
                 StringBuilder builder = new StringBuilder();
                 if (string.IsNullOrEmpty(filter))
                 {
@@ -307,37 +305,36 @@ namespace Kingdee.BOS.App.Core
                         TreeNode node = new TreeNode {
                             id = DBReaderUtils.GetValue<int>(reader, "FID").ToString()
                         };
-                        TreeNode item = node;
                         switch (displayType)
                         {
                             case GroupField.GroupFieldDisplayType.IDAndName:
-                                item.text = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
+                                node.text = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
                                 break;
 
                             case GroupField.GroupFieldDisplayType.Name:
-                                item.text = DBReaderUtils.GetValue<string>(reader, "FName");
+                                node.text = DBReaderUtils.GetValue<string>(reader, "FName");
                                 break;
 
                             case GroupField.GroupFieldDisplayType.Number:
-                                item.text = DBReaderUtils.GetValue<string>(reader, "FNumber");
+                                node.text = DBReaderUtils.GetValue<string>(reader, "FNumber");
                                 break;
 
                             default:
-                                item.text = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
+                                node.text = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
                                 break;
                         }
-                        item.cls = "parentnode";
-                        item.parentid = DBReaderUtils.GetValue<string>(reader, "FParentID");
-                        item.children = new List<TreeNode>();
-                        dictionary.Add(item.id, item);
+                        node.cls = "parentnode";
+                        node.parentid = DBReaderUtils.GetValue<string>(reader, "FParentID");
+                        node.children = new List<TreeNode>();
+                        nodesById.Add(node.id, node);
                     }
                 }
                 List<string> parentIds = new List<string>();
-                string[] array = (from p in dictionary.Keys select p).ToArray<string>();
-                if (array.Length > 0)
+                string[] nodeIds = (from p in nodesById.Keys select p).ToArray<string>();
+                if (nodeIds.Length > 0)
                 {
-                    string sqlWithCardinality = StringUtils.GetSqlWithCardinality(array.Distinct<string>().Count<string>(), "@ids", 2, false);
-                    SqlParam idsParam = new SqlParam("@ids", KDDbType.Udt_VarcharList, array.Distinct<string>().ToArray<string>());
+                    string sqlWithCardinality = StringUtils.GetSqlWithCardinality(nodeIds.Distinct<string>().Count<string>(), "@ids", 2, false);
+                    SqlParam idsParam = new SqlParam("@ids", KDDbType.Udt_VarcharList, nodeIds.Distinct<string>().ToArray<string>());
                     string sql = string.Format("select distinct FParentID from {0} where exists (" + sqlWithCardinality + "  where b.FId=FParentID)", tableName);
                     using (IDataReader parentReader = DBUtils.ExecuteReader(ctx, sql, idsParam))
                     {
@@ -347,16 +344,16 @@ namespace Kingdee.BOS.App.Core
                         }
                     }
                 }
-                foreach (string key in dictionary.Keys)
+                foreach (string key in nodesById.Keys)
                 {
-                    TreeNode current = dictionary[key];
-                    if (!dictionary.ContainsKey(current.parentid))
+                    TreeNode current = nodesById[key];
+                    if (!nodesById.ContainsKey(current.parentid))
                     {
                         rootNodes.Add(current);
                     }
                     else
                     {
-                        dictionary[current.parentid].children.Add(current);
+                        nodesById[current.parentid].children.Add(current);
                     }
                     if (!parentIds.Contains(current.id))
                     {
@@ -495,46 +492,46 @@ namespace Kingdee.BOS.App.Core
                 {
                     while (reader.Read())
                     {
-                        string text = string.Empty;
+                        string displayText = string.Empty;
                         string name = string.Empty;
                         string number = string.Empty;
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(numberFieldName))
                         {
                             number = DBReaderUtils.GetValue<string>(reader, numberFieldName);
-                            text = number;
+                            displayText = number;
                         }
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(nameFieldName))
                         {
                             name = DBReaderUtils.GetValue<string>(reader, nameFieldName);
-                            text = name;
+                            displayText = name;
                         }
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(name) && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(number))
                         {
-                            text = string.Format("{0}({1})", number, name);
+                            displayText = string.Format("{0}({1})", number, name);
                         }
                         switch (queryPara.BaseField.GroupDisplayType)
                         {
                             case 1:
                                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(nameFieldName))
                                 {
-                                    text = number;
+                                    displayText = number;
                                     break;
                                 }
-                                text = name;
+                                displayText = name;
                                 break;
 
                             case 2:
                                 if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(numberFieldName))
                                 {
-                                    text = name;
+                                    displayText = name;
                                     break;
                                 }
-                                text = number;
+                                displayText = number;
                                 break;
                         }
                         TreeNode node = new TreeNode {
                             id = DBReaderUtils.GetValue<string>(reader, pkFieldName),
-                            text = text ?? string.Empty,
+                            text = displayText ?? string.Empty,
                             Name = name,
                             Number = number,
                             xtype = "",
@@ -616,23 +613,23 @@ namespace Kingdee.BOS.App.Core
                 {
                     while (reader.Read())
                     {
-                        string text = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
+                        string displayText = string.Format("{0}({1})", DBReaderUtils.GetValue<string>(reader, "FNumber"), DBReaderUtils.GetValue<string>(reader, "FName"));
                         if (baseField != null)
                         {
                             switch (baseField.GroupDisplayType)
                             {
                                 case 1:
-                                    text = DBReaderUtils.GetValue<string>(reader, "FName");
+                                    displayText = DBReaderUtils.GetValue<string>(reader, "FName");
                                     break;
 
                                 case 2:
-                                    text = DBReaderUtils.GetValue<string>(reader, "FNumber");
+                                    displayText = DBReaderUtils.GetValue<string>(reader, "FNumber");
                                     break;
                             }
                         }
                         TreeNode node = new TreeNode {
                             id = DBReaderUtils.GetValue<string>(reader, pkFieldName),
-                            text = text,
+                            text = displayText,
                             xtype = "",
                             cls = "floder",
                             parentid = DBReaderUtils.GetValue<string>(reader, fieldName)
@@ -647,16 +644,15 @@ namespace Kingdee.BOS.App.Core
 
         public DataTable FastLocate(Context ctx, string tablename, string key, object value)
         {
-            string str = "select fidentityid from {0} where {1}={2}";
-            str = string.Format(str, tablename, key, value);
-            DataSet set = DBUtils.ExecuteDataSet(ctx, str);
+            string sql = "select fidentityid from {0} where {1}={2}";
+            sql = string.Format(sql, tablename, key, value);
+            DataSet set = DBUtils.ExecuteDataSet(ctx, sql);
             return set.Tables[0];
         }
 
         public List<FormatCondition> GetFormateInfo(Context ctx, string formid)
         {
-            List<FormatCondition> list = new List<FormatCondition>();
-            return list;
+            return new List<FormatCondition>();
         }
 
         public object[] GetIds(Context ctx, string tableName, string primaryKey)
@@ -668,10 +664,9 @@ namespace Kingdee.BOS.App.Core
         public DynamicObject[] GetObjData(Context ctx, string tableName, BusinessInfo businessInfo, string primaryKey)
         {
             string sql = "select " + primaryKey + " from " + tableName;
-            object[] array = (from p in DBUtils.ExecuteEnumerable(ctx, sql, CommandType.Text, new SqlParam[0]) select p[0]).ToArray<object>();
+            object[] ids = (from p in DBUtils.ExecuteEnumerable(ctx, sql, CommandType.Text, new SqlParam[0]) select p[0]).ToArray<object>();
             IViewService viewService = ServiceFactory.GetViewService(ctx);
-            DynamicObject[] dataObjects = viewService.Load(ctx, array, businessInfo.GetDynamicObjectType());
-            return dataObjects;
+            return viewService.Load(ctx, ids, businessInfo.GetDynamicObjectType());
         }
 
         public void DeleteTableRows(Context ctx, string tableName, string primaryKey, string[] primaryKeyValues)
@@ -724,8 +719,8 @@ namespace Kingdee.BOS.App.Core
 
         public int GetListRowCount(Context ctx, string formId, string schemeId)
         {
-            Type orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.Web.List.ListRowCountWebService,Kingdee.BOS.Web");
-            object rowCountService = Activator.CreateInstance(orRegister);
+            Type rowCountServiceType = TypesContainer.GetOrRegister("Kingdee.BOS.Web.List.ListRowCountWebService,Kingdee.BOS.Web");
+            object rowCountService = Activator.CreateInstance(rowCountServiceType);
             IMetaDataService metaDataService = ServiceFactory.GetMetaDataService(ctx);
             ListOpenParameter parameter = new ListOpenParameter(formId, string.Empty);
             parameter.Context = ctx;
@@ -749,12 +744,12 @@ namespace Kingdee.BOS.App.Core
             provider.Add(typeof(DynamicFormViewPlugInProxy), new ListViewPlugInProxy());
             provider.Add(typeof(DynamicFormModelPlugInProxy), new ListModelPlugInProxy());
             provider.Add(typeof(IDynamicFormModelService), this.GetListModel(form));
-            Type orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.Model.ListFilter.ListFilterModel,Kingdee.BOS.Model");
-            provider.Add(typeof(IListFilterModelService), Activator.CreateInstance(orRegister));
-            orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.Business.DynamicForm.DefaultValue.DefaultValueCalculator,Kingdee.BOS.Business.DynamicForm");
-            provider.Add(typeof(IDefaultValueCalculator), Activator.CreateInstance(orRegister));
-            orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.Business.DynamicForm.DBModel.DBModelService,Kingdee.BOS.Business.DynamicForm");
-            provider.Add(typeof(IDBModelService), Activator.CreateInstance(orRegister));
+            Type serviceType = TypesContainer.GetOrRegister("Kingdee.BOS.Model.ListFilter.ListFilterModel,Kingdee.BOS.Model");
+            provider.Add(typeof(IListFilterModelService), Activator.CreateInstance(serviceType));
+            serviceType = TypesContainer.GetOrRegister("Kingdee.BOS.Business.DynamicForm.DefaultValue.DefaultValueCalculator,Kingdee.BOS.Business.DynamicForm");
+            provider.Add(typeof(IDefaultValueCalculator), Activator.CreateInstance(serviceType));
+            serviceType = TypesContainer.GetOrRegister("Kingdee.BOS.Business.DynamicForm.DBModel.DBModelService,Kingdee.BOS.Business.DynamicForm");
+            provider.Add(typeof(IDBModelService), Activator.CreateInstance(serviceType));
             return provider;
         }
 
@@ -762,8 +757,8 @@ namespace Kingdee.BOS.App.Core
         {
             if (form.ElementType == 2100)
             {
-                Type orRegister = TypesContainer.GetOrRegister("Kingdee.BOS.Web.List.IntegratedListView,Kingdee.BOS.Web");
-                return (IDynamicFormView) Activator.CreateInstance(orRegister);
+                Type integratedListViewType = TypesContainer.GetOrRegister("Kingdee.BOS.Web.List.IntegratedListView,Kingdee.BOS.Web");
+                return (IDynamicFormView) Activator.CreateInstance(integratedListViewType);
             }
             if ((form.FormGroups != null) && (form.FormGroups.Count > 0))
             {
