@@ -181,15 +181,15 @@ namespace Kingdee.BOS.App.Core
             return fieldsInfo;
         }
 
-         private bool UseSpecialReferenceFields(AbstractValidation validate, string str)
+         private bool UseSpecialReferenceFields(AbstractValidation validate, string expression)
         {
             bool result = false;
-            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(str))
+            if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(expression))
             {
                 // The checks use > 0, so a ':' or ';' at position 0 does not count. Condition
                 // validations always take the general expression parser, even when the expression
                 // contains these characters.
-                if (str.IndexOf(":") >0 || str.IndexOf(";")>0)
+                if (expression.IndexOf(":") >0 || expression.IndexOf(";")>0)
                 {
                     if (validate is ConditionValidation)
                     {
@@ -216,16 +216,16 @@ namespace Kingdee.BOS.App.Core
                 // that are real fields of the form are collected, and each is added once.
                 var arrExpress = express.Split(',');
                 var lstAllFields = info.GetFieldList().Select(p => p.Key).ToList();
-                string[] arrKeys; string str;
-                foreach (string item in arrExpress)
+                string[] arrKeys; string fieldKey;
+                foreach (string pair in arrExpress)
                 {
-                    arrKeys = item.Split('=');
+                    arrKeys = pair.Split('=');
                     if (arrKeys != null && arrKeys.Count() == 2)
                     {
-                        str = arrKeys[1];
-                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(str) && lstAllFields.Contains(str) && !lstFieldKeys.Contains(str))
+                        fieldKey = arrKeys[1];
+                        if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldKey) && lstAllFields.Contains(fieldKey) && !lstFieldKeys.Contains(fieldKey))
                         {
-                            lstFieldKeys.Add(str);
+                            lstFieldKeys.Add(fieldKey);
                         }
                     }
                 }
@@ -329,19 +329,19 @@ namespace Kingdee.BOS.App.Core
                 List<string> fieldList = fieldKeys.Select(p => p.ToUpperInvariant()).ToList();
 
                 //获取方法中去掉已存在的
-                var array = arrFields.Where(p => !fieldList.Contains(p.ToUpperInvariant())).ToArray();
+                var newVariables = arrFields.Where(p => !fieldList.Contains(p.ToUpperInvariant())).ToArray();
 
-                if (array != null && array.Count() > 0)
+                if (newVariables != null && newVariables.Count() > 0)
                 {
 
   
                     List<string> funcFields = null;
 
-                    foreach (string str in array)
+                    foreach (string variable in newVariables)
                     {
                         // A variable is first tried as a registered function named BOS_<name>.
                         // Function fields take priority over lambda and plain handling.
-                        String funcName = String.Format("BOS_{0}", str);
+                        String funcName = String.Format("BOS_{0}", variable);
                         FunctionManage functionLib = GetFunctionLib(ctx);
                         if (functionLib.TryGetFuncPreparePropertys(funcName, ref funcFields,
                                 new FuncParameter { businessInfo = info }))
@@ -364,7 +364,7 @@ namespace Kingdee.BOS.App.Core
                         {
                             // Inside lambda expressions, every dot-separated segment is added as a
                             // separate key.
-                            String[] arrFuncParams = str.Split(new string[] { @"." }, StringSplitOptions.RemoveEmptyEntries);
+                            String[] arrFuncParams = variable.Split(new string[] { @"." }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (var item in arrFuncParams)
                             {
                                 if (!fieldKeys.Contains(item))
@@ -375,7 +375,7 @@ namespace Kingdee.BOS.App.Core
                         }
                         else
                         {
-                            fieldKeys.Add(str.GetString(1, "."));
+                            fieldKeys.Add(variable.GetString(1, "."));
                         }
                     }
                 }
