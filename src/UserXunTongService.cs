@@ -257,19 +257,19 @@ namespace Kingdee.BOS.App.Core
             }
 
             long userId = 0;
-            bool flag = true;
+            bool allUserIds = true;
             foreach (var user in userIds)
             {
                 // One non-numeric entry makes the whole list count as openIds.
                 if (!long.TryParse(user, out userId))
                 {
-                    flag = false;
+                    allUserIds = false;
                     break;
                 }
             }
 
             // 不是用户ID的时候，还是原样返回
-            if (!flag)
+            if (!allUserIds)
             {
                 // The input list itself is returned, not a copy.
                 return userIds;
@@ -1054,12 +1054,12 @@ WHERE  b.FPHONE!=' ' and b.FPHONE is not null and EXISTS ({0} WHERE b.FID=a.FUSE
             string paramKey = "GetIsNeedEncry";
             string paramSubKey = ctx.DBId;
             //将获取DBID的数据转换成返回值即可
-            object obj = CacheUtil.GetCache(ctx.GetAreaCacheKey(), paramKey, paramSubKey);
+            object cachedConfig = CacheUtil.GetCache(ctx.GetAreaCacheKey(), paramKey, paramSubKey);
             // The stored value is returned as is and is shared by every caller that reads this
             // key. If something of another type sits under the key, the cast yields null.
-            if (null != obj)
+            if (null != cachedConfig)
             {
-                userOptionConfig = obj as UserOptionConfig;//如果能获取到，则返回缓存值
+                userOptionConfig = cachedConfig as UserOptionConfig;//如果能获取到，则返回缓存值
                 return userOptionConfig;
             }
 
@@ -1276,12 +1276,12 @@ WHERE  b.FPHONE!=' ' and b.FPHONE is not null and EXISTS ({0} WHERE b.FID=a.FUSE
                 var personListCopy = ForeinPhoeAddPlus(personList);
                 #endregion
 
-                bool flag = CheckUser(ctx, personList, ref xunTongUserResult);
+                bool hasValidUsers = CheckUser(ctx, personList, ref xunTongUserResult);
                 #endregion
 
                 #region 同步云之家用户数据
 
-                if (flag)
+                if (hasValidUsers)
                 {
                     try
                     {
