@@ -31,9 +31,9 @@ namespace Kingdee.BOS.App.Core
             // Each deleted entity's "Id" is handled separately, and each removal shifts the left
             // and right values of the remaining nodes.
             object[] objArr = e.DataEntitys.Select<DynamicObject, object>(p => p["Id"]).ToArray();
-            foreach (object obj in objArr)
+            foreach (object id in objArr)
             {
-                this.DeleteTVRelationTable(obj);
+                this.DeleteTVRelationTable(id);
             }
         }
         private void DeleteTVRelationTable(object Id)

@@ -168,12 +168,12 @@ namespace Kingdee.BOS.App.Core
                     ids = new ForWriteList<object>();
                     IDataEntityProperty hiterEntityProperty = e.DataEntityType.Properties[flexProperty.Item2.ReferenceTo];
                     flexCpxType = ((IComplexProperty)hiterEntityProperty).ComplexPropertyType;
-                    foreach (var item in e.DataEntities)
+                    foreach (var dataEntity in e.DataEntities)
                     {
-                        object obj = hiterEntityProperty.GetValue(item);
+                        object referenceId = hiterEntityProperty.GetValue(dataEntity);
                         // Null references are skipped, and when none remain no load is issued.
-                        if(obj!=null)
-                            ids.Add(obj);
+                        if(referenceId!=null)
+                            ids.Add(referenceId);
                     }
 
                     if(ids.Count>0)
