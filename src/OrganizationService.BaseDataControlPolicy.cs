@@ -99,13 +99,13 @@ namespace Kingdee.BOS.App.Core
             // ClearBDControlPolicyCache must build the same key to evict the entry.
             string key = GetKey(createOrgId, formId);
             BaseDataControlPolicy result = null;
-            object obj = CacheUtil.GetCache(ctx.DBId, this.GetType().FullName, key);
-            if (obj != null)
+            object cachedPolicy = CacheUtil.GetCache(ctx.DBId, this.GetType().FullName, key);
+            if (cachedPolicy != null)
             {
                 // The cached object may not cast to BaseDataControlPolicy, in which case the
                 // as-cast yields null. The policy is then reloaded from the database rather than
                 // returning null.
-                result = (obj as BaseDataControlPolicy);
+                result = (cachedPolicy as BaseDataControlPolicy);
                 //避免反序列化失败
                 if (result != null)
                 {
@@ -123,23 +123,23 @@ namespace Kingdee.BOS.App.Core
 				new SelectorItemInfo("FLOCKED")
 			};
             OQLFilter filter = new OQLFilter();
-            OQLFilterHeadEntityItem item = new OQLFilterHeadEntityItem
+            OQLFilterHeadEntityItem headFilterItem = new OQLFilterHeadEntityItem
             {
                 FilterString = string.Format(" FBASEDATATYPEID ='{0}' AND FCREATEORGID={1}", formId == null ? null : formId.Replace("'", "''"), createOrgId)
             };
-            filter.Add(item);
+            filter.Add(headFilterItem);
             BusinessDataReader businessDataReader = new BusinessDataReader(ctx);
-            DynamicObject[] array = businessDataReader.Load("ORG_BaseDataControlPolicy", selectFieldCollection, filter);
+            DynamicObject[] policies = businessDataReader.Load("ORG_BaseDataControlPolicy", selectFieldCollection, filter);
             // When there is no policy nothing is cached, so every call for an unassigned form
             // queries the database again.
-            if (array.IsEmpty<DynamicObject>())
+            if (policies.IsEmpty<DynamicObject>())
             {
                 return null;
             }
 
             // Only the first loaded policy is used and cached; any further rows for the same type
             // and creator are ignored.
-            result = (BaseDataControlPolicy)array[0];
+            result = (BaseDataControlPolicy)policies[0];
             CacheUtil.SetCache(ctx.DBId, this.GetType().FullName, key, result);
             return result;
         }
@@ -476,8 +476,8 @@ namespace Kingdee.BOS.App.Core
  inner join T_ORG_ACCTSYSENTRY t2 on t2.FACCTSYSTEMID=t1.FACCTSYSTEMID
  where t1.FACCTSYSTEMID={0} and t2.FMAINORGID in ({1}) ", acctSystemID, accordOrgID);
 
-            DynamicObjectCollection obj = DBUtils.ExecuteDynamicObject(ctx, strSql);
-            if (obj == null || obj.Count == 0)
+            DynamicObjectCollection rows = DBUtils.ExecuteDynamicObject(ctx, strSql);
+            if (rows == null || rows.Count == 0)
             {
                 //没有找到对应组织
                 return result;
@@ -485,22 +485,22 @@ namespace Kingdee.BOS.App.Core
 
             // Only the first entry's default accounting policy is used. Its currency and rate type
             // become the returned values.
-            long acctPolicyID = Convert.ToInt64(obj[0]["FACCTPOLICYID"]);
+            long acctPolicyID = Convert.ToInt64(rows[0]["FACCTPOLICYID"]);
             long currencyID = 0;
             long rateTypeID = 0;
             List<SqlParam> lstParam = new List<SqlParam>();
             lstParam.Add(new SqlParam("@AcctPolicyId", KDDbType.Int64, acctPolicyID));
             strSql = "SELECT FRATETYPEID,FCURRENCYID FROM T_FA_ACCTPOLICY WHERE FACCTPOLICYID=@AcctPolicyId ";
-            obj = DBUtils.ExecuteDynamicObject(ctx, strSql, null, null, System.Data.CommandType.Text, lstParam.ToArray());
+            rows = DBUtils.ExecuteDynamicObject(ctx, strSql, null, null, System.Data.CommandType.Text, lstParam.ToArray());
 
-            if (obj == null || obj.Count == 0)
+            if (rows == null || rows.Count == 0)
             {
                 //会计政策为空
                 return result;
             }
 
-            currencyID = Convert.ToInt64(obj[0]["FCURRENCYID"]);
-            rateTypeID = Convert.ToInt64(obj[0]["FRATETYPEID"]);
+            currencyID = Convert.ToInt64(rows[0]["FCURRENCYID"]);
+            rateTypeID = Convert.ToInt64(rows[0]["FRATETYPEID"]);
 
 
             // Callers read these two keys. GetDefCurrencyIDByBizOrgID depends on the name

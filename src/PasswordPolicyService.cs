@@ -214,9 +214,9 @@ namespace Kingdee.BOS.App.Core
                 bool _specialInPWD = false;
                 // Each character of the string is tested on its own with Contains, so the text is
                 // a plain list of characters and not a regex pattern.
-                foreach (var item in SPECIALCHARSPATTERN)
+                foreach (var specialChar in SPECIALCHARSPATTERN)
                 {
-                    if (password.Contains(item.ToString()))
+                    if (password.Contains(specialChar.ToString()))
                     {
                         _specialInPWD = true;
                         break;
@@ -1309,17 +1309,17 @@ namespace Kingdee.BOS.App.Core
         /// An empty address becomes a single space so the log text keeps its slot. The IPv6
         /// loopback "::1" is written as 127.0.0.1.
         /// </summary>
-        private string GetComputerIP(string str)
+        private string GetComputerIP(string ipAddress)
         {
-            if (StringUtils.IsEmpty(str))
+            if (StringUtils.IsEmpty(ipAddress))
             {
                 return " ";
             }
-            if (str == "::1")
+            if (ipAddress == "::1")
             {
-                str = "127.0.0.1";
+                ipAddress = "127.0.0.1";
             }
-            return str;
+            return ipAddress;
         }
 
         /// <summary>
