@@ -84,19 +84,17 @@ namespace Kingdee.BOS.App.Core
             List<DynamicObject> dyObjs = new List<DynamicObject>();
             if (!ReferenceEquals(this.BusinessInfo, this._subBusinessInfo))
             {
-                DynamicObject[] allObjs = objs;
                 // Drafts (status "Z") are always saved before submitting, whether or not the
                 // caller asked for a save.
-                IEnumerable<DynamicObject> tempSaveObjs = ((IEnumerable<DynamicObject>)allObjs).Where(p => p[this.StatusField.PropertyName].Equals("Z"));
+                IEnumerable<DynamicObject> tempSaveObjs = objs.Where(p => p[this.StatusField.PropertyName].Equals("Z"));
                 List<object> tempSaveIds = tempSaveObjs.Select<DynamicObject, object>(p => p["Id"]).ToList<object>();
                 if (this.NeedSave())
                 {
-                    DynamicObject[] saveObjs = objs;
                     // Status "A" and "D" objects are saved only when the submit parameter asks for
                     // it; their Ids join the draft Ids in one save batch.
-                    List<object> list = ((IEnumerable<DynamicObject>)saveObjs).Where((p => p[this.StatusField.PropertyName].Equals("A") || p[this.StatusField.PropertyName].Equals("D"))).Select(p => p["Id"]).ToList();
-                    if (list.Count > 0)
-                        tempSaveIds.AddRange((IEnumerable<object>)list);
+                    List<object> saveIds = objs.Where(p => p[this.StatusField.PropertyName].Equals("A") || p[this.StatusField.PropertyName].Equals("D")).Select(p => p["Id"]).ToList();
+                    if (saveIds.Count > 0)
+                        tempSaveIds.AddRange(saveIds);
                 }
                 if (tempSaveIds.Count > 0)
                 {
@@ -109,15 +107,14 @@ namespace Kingdee.BOS.App.Core
                     // still do.
                     if (tempObjs.IsSuccess || tempSaveIds.Count != 1)
                     {
-                        string[] listErrorIds = ListUtils.IsEmpty<ValidationErrorInfo>(tempObjs.ValidationErrors) ? new string[0] : ((IEnumerable<ValidationErrorInfo>)tempObjs.ValidationErrors).Select<ValidationErrorInfo, string>(m => m.BillPKID).ToArray<string>();
+                        string[] listErrorIds = ListUtils.IsEmpty<ValidationErrorInfo>(tempObjs.ValidationErrors) ? new string[0] : tempObjs.ValidationErrors.Select<ValidationErrorInfo, string>(m => m.BillPKID).ToArray<string>();
                         if (tempObjs.DataObject != null && tempObjs.DataObject.Length > 0)
                         {
-                            DynamicObject[] submitObjs = objs;
                             // Pairs each input object queued for saving with the reloaded saved
                             // copy by Id and keeps the input object, not the saved one, dropping
                             // any Id that appears in a validation error; saved "A"/"D" objects
                             // pass through this step along with drafts.
-                            DynamicObject[] bllRelObjs = ((IEnumerable<DynamicObject>)submitObjs).Where((p => tempSaveIds.Contains(p["Id"]))).SelectMany(p => tempObjs.DataObject, (p, n) => new { p, n }).Where(a => (a.p["Id"].ToString() == a.n["Id"].ToString() && !listErrorIds.Contains(a.n["Id"].ToString())))
+                            DynamicObject[] bllRelObjs = objs.Where(p => tempSaveIds.Contains(p["Id"])).SelectMany(p => tempObjs.DataObject, (p, n) => new { p, n }).Where(a => a.p["Id"].ToString() == a.n["Id"].ToString() && !listErrorIds.Contains(a.n["Id"].ToString()))
                               .Select(a => a.p).ToArray();//找到要提交的单据
                             dyObjs.AddRange(bllRelObjs);
                         }
@@ -128,8 +125,7 @@ namespace Kingdee.BOS.App.Core
                 
                 // Objects queued for saving are excluded here whether or not their save succeeded,
                 // so a failed draft is never submitted unsaved.
-                DynamicObject[] array = ((IEnumerable<DynamicObject>)objs).Where(p => !tempSaveIds.Contains(p["Id"])).ToArray();
-                dyObjs.AddRange(array);
+                dyObjs.AddRange(objs.Where(p => !tempSaveIds.Contains(p["Id"])).ToArray());
                 // Nothing left to submit, so the base transaction is skipped entirely.
                 if (dyObjs.Count == 0)
                     return;
@@ -188,8 +184,8 @@ namespace Kingdee.BOS.App.Core
                     {
                         // Objects returned by the save but not in its success set are the ones the
                         // interaction blocked.
-                        List<DynamicObject> list = tempObjs.DataObject.Except<DynamicObject>((IEnumerable<DynamicObject>)tempObjs.SuccessDataEnity).ToList<DynamicObject>();
-                        foreach (DynamicObject objBill in list)
+                        List<DynamicObject> blockedObjs = tempObjs.DataObject.Except<DynamicObject>(tempObjs.SuccessDataEnity).ToList<DynamicObject>();
+                        foreach (DynamicObject objBill in blockedObjs)
                             tempObjs.ValidationErrors.Add(new ValidationErrorInfo("", objBill["Id"].ToString(), 0, 0, "Interact", tempObjs.InteractionContext.SimpleMessage.IsNullOrEmptyOrWhiteSpace() ? Kingdee.BOS.Resource.ResManager.LoadKDString("操作不允许交互，失败", "002002030028190", SubSystemType.BOS, new object[0]) : tempObjs.InteractionContext.SimpleMessage, "", ErrorLevel.FatalError));
                     }
                     else
@@ -233,7 +229,7 @@ namespace Kingdee.BOS.App.Core
             // The check is added only when the form has a bill number field with a column name; it
             // runs against the first entry's key.
             if (billNoField != null && !billNoField.FieldName.IsNullOrEmptyOrWhiteSpace())
-                validators.Add((AbstractValidator)new BillNoValidatator()
+                validators.Add(new BillNoValidatator()
                 {
                     AlwaysValidate = true,
                     EntityKey = this.BusinessInfo.Entrys[0].Key
@@ -274,8 +270,7 @@ namespace Kingdee.BOS.App.Core
             // Walks up to the root object so entry rows report the header's Id.
             while (dataEntity.Parent != null)
                 dataEntity = dataEntity.Parent as DynamicObject;
-            string str = dataEntity["Id"] == null ? string.Empty : dataEntity["Id"].ToString();
-            return str;
+            return dataEntity["Id"] == null ? string.Empty : dataEntity["Id"].ToString();
         }
     }
 }
