@@ -111,12 +111,12 @@ namespace Kingdee.BOS.App.Core
                 FormOperation.OperationName,
                 this.Context.UserLocale.LCID == 1033 ? " " : "",
                 ResManager.LoadKDString("成功！", "002002030002089", SubSystemType.BOS, new object[0]));
-            string text = "";
+            string prefix = "";
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(this.FormOperation.AfterOpAlterInfo))
             {
-                text = this.FormOperation.GetSuccessAlterContent((string item) =>
+                prefix = this.FormOperation.GetSuccessAlterContent((string fieldKey) =>
                 {
-                    Field field = this.BusinessInfo.GetField(item);
+                    Field field = this.BusinessInfo.GetField(fieldKey);
                     if (field == null)
                     {
                         return null;
@@ -125,25 +125,25 @@ namespace Kingdee.BOS.App.Core
                 });
                 // The full-width comma is appended only when the alter text is non-empty, so no
                 // stray separator appears before the row info.
-                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(prefix))
                 {
-                    text += "，";
+                    prefix += "，";
                 }
             }
             else if (this.BillNoFiled != null)
             {
                 // The bill number always comes from the first row of the header entity, so with
                 // several documents every message shows that first document's number.
-                object value = this.dictExtendedDatas.FindByEntityKey(this.BusinessInfo.Entrys[0].Key)[0].DataEntity[this.BillNoFiled.PropertyName];
-                if (value != null && value.ToString().Length > 0 && !string.IsNullOrWhiteSpace(value.ToString()))
+                object billNo = this.dictExtendedDatas.FindByEntityKey(this.BusinessInfo.Entrys[0].Key)[0].DataEntity[this.BillNoFiled.PropertyName];
+                if (billNo != null && billNo.ToString().Length > 0 && !string.IsNullOrWhiteSpace(billNo.ToString()))
                 {
-                    text = string.Format(ResManager.LoadKDString("{0}为“{1}”的{2}，", "002002030007981", SubSystemType.BOS, new object[0]), this.BillNoFiled.Name, value, this.BusinessInfo.GetForm().Name);
+                    prefix = string.Format(ResManager.LoadKDString("{0}为“{1}”的{2}，", "002002030007981", SubSystemType.BOS, new object[0]), this.BillNoFiled.Name, billNo, this.BusinessInfo.GetForm().Name);
                 }
             }
             // sbRowInfo is cleared first, so each message carries only this row's path.
             this.sbRowInfo.Clear();
             this.BuildRowInfo(data, this.StatusField.Entity);
-            return string.Format("{0}{1},{2}", text, this.sbRowInfo.ToString(), message).Trim();
+            return string.Format("{0}{1},{2}", prefix, this.sbRowInfo.ToString(), message).Trim();
         }
 
         /// <summary>
@@ -171,12 +171,12 @@ namespace Kingdee.BOS.App.Core
                 this.BuildRowInfo(dataEntity, parentEntity);
                 // Row numbers default to the zero-based index plus one, for example SubRowIndex 2
                 // gives row 3, unless the parent's sequence property is present on the row.
-                int row = data.SubRowIndex + 1;
+                int rowNumber = data.SubRowIndex + 1;
                 if (parentEntity.SeqDynamicProperty != null && data.DataEntity.DynamicObjectType.Properties.ContainsKey(parentEntity.SeqDynamicProperty.Name))
                 {
-                    row = Convert.ToInt32(parentEntity.SeqDynamicProperty.GetValue(data.DataEntity));
+                    rowNumber = Convert.ToInt32(parentEntity.SeqDynamicProperty.GetValue(data.DataEntity));
                 }
-                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("对应的{0}子单据体第{1}行，", "002002000004179", SubSystemType.BOS,new object[0]), parEntry.Name.ToString(), row));
+                this.sbRowInfo.Append(string.Format(ResManager.LoadKDString("对应的{0}子单据体第{1}行，", "002002000004179", SubSystemType.BOS,new object[0]), parEntry.Name.ToString(), rowNumber));
             }
             else
             {
