@@ -686,9 +686,9 @@ namespace Kingdee.BOS.App.Core
 
                         if (!ListUtils.IsEmpty(validRet))
                         {
-                            foreach (var item in validRet)
+                            foreach (var validBillId in validRet)
                             {
-                                validBillIds.Add(item);
+                                validBillIds.Add(validBillId);
                                 validNoteIds.Add(advantInfo.TemplateId);
                             }
                         }
@@ -769,11 +769,11 @@ namespace Kingdee.BOS.App.Core
             // The export service lives in the web assembly and is created and called by name
             // through reflection. Any other return type than string[] gives null.
             Type exportFileServer = TypesContainer.GetOrRegister("Kingdee.BOS.Web.Printing.NoteExportService,Kingdee.BOS.Web");
-            object obj = Activator.CreateInstance(exportFileServer);
-            MethodInfo method = obj.GetType().GetMethod("GetExportFilesWithFileName");
+            object exportService = Activator.CreateInstance(exportFileServer);
+            MethodInfo method = exportService.GetType().GetMethod("GetExportFilesWithFileName");
             // The enums are passed as ints to match the called method's parameter types.
             object[] param = new object[] { view, ids, templateIds, (int)fileType, (int)exportType, exportFileName };
-            return method.Invoke(obj, param) as string[];
+            return method.Invoke(exportService, param) as string[];
         }
 
         #endregion
@@ -1628,20 +1628,20 @@ where a.FUserId in ({0})", string.Join(",", userIds));
         {
             // Accepts both numeric and boolean text. "0" gives false, any other integer such as
             // "1" or "2" gives true, "True" or "false" are parsed, and anything else gives false.
-            var obj = ObjectUtils.Object2String(input);
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj))
+            var inputText = ObjectUtils.Object2String(input);
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(inputText))
             {
                 return false;
             }
-            int result;
-            if (int.TryParse(obj, out result))
+            int intValue;
+            if (int.TryParse(inputText, out intValue))
             {
-                return Convert.ToBoolean(result);
+                return Convert.ToBoolean(intValue);
             }
-            bool result1;
-            if (bool.TryParse(obj, out result1))
+            bool boolValue;
+            if (bool.TryParse(inputText, out boolValue))
             {
-                return result1;
+                return boolValue;
             }
 
             return false;
@@ -2025,17 +2025,17 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 builder.SelectItems.Add(new SelectorItemInfo(billNoField.Key));
             }
             SqlParam idPar;
-            var type = string.Empty;
+            var splitType = string.Empty;
             //根据单据主键类型，指定拼表方式
             if (form.PkFieldType == EnumPkFieldType.String)
             {
                 idPar = new SqlParam("@FID", KDDbType.StringArray, billIds);
-                type = "2";
+                splitType = "2";
             }
             else
             {
                 idPar = new SqlParam("@FID", KDDbType.Int64Array, billIds);
-                type = "1";
+                splitType = "1";
             }
             
             builder.ExtJoinTables.Add(new ExtJoinTableDescription
@@ -2043,7 +2043,7 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 FieldName = "FID",
                 JoinOption = QueryBuilderParemeter.JoinOption.RightJoin,
                 ScourceKey = pkFieldName,
-                TableName = string.Format("table(fn_StrSplit(@FID,',',{0}))", type),
+                TableName = string.Format("table(fn_StrSplit(@FID,',',{0}))", splitType),
                 TableNameAs = "TmpBillPk"
             });
             builder.SqlParams.Add(idPar);
@@ -2074,12 +2074,12 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 // 如果是取简单套打方案，先遍历获取有values有值且key值存在的作为简单套打方案
                 for (int i = 0; i < setting.Count; i++)
                 {
-                    var item = setting[i] as Dictionary<string, object>;
-                    if (item != null && item.ContainsKey("value")
-                        && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(item["value"]) && !item["value"].Equals("empty")
-                        && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(item["key"]))
+                    var settingEntry = setting[i] as Dictionary<string, object>;
+                    if (settingEntry != null && settingEntry.ContainsKey("value")
+                        && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(settingEntry["value"]) && !settingEntry["value"].Equals("empty")
+                        && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(settingEntry["key"]))
                     {
-                        settingReportId = Convert.ToString(item["value"]);
+                        settingReportId = Convert.ToString(settingEntry["value"]);
                         break;
                     }
                 }
@@ -2089,10 +2089,10 @@ where a.FUserId in ({0})", string.Join(",", userIds));
                 // 如果是取要导出的每张单据的套打方案时，判断单据类型是否匹配，如果匹配则作为当前单据的套打方案
                 for (int i = 0; i < setting.Count; i++)
                 {
-                    var item = setting[i] as Dictionary<string, object>;
-                    if (item != null && Convert.ToString(item["key"]).Equals(billTypeId))
+                    var settingEntry = setting[i] as Dictionary<string, object>;
+                    if (settingEntry != null && Convert.ToString(settingEntry["key"]).Equals(billTypeId))
                     {
-                        settingReportId = Convert.ToString(item["value"]);
+                        settingReportId = Convert.ToString(settingEntry["value"]);
                         break;
                     }
                 }
