@@ -157,23 +157,23 @@ namespace Kingdee.BOS.App.Core
                 string sql = string.Format("select FID,fModelTypeid,FDevType,FBaseObjectID,FVersion,FMainVersion,FInheritPath,{0},{1},FPackageId" +
                     " from {2} WHERE FID=@FormID ", ("FSUPPLIERNAME"), ("FPASSWORD"),TableName);
 
-                using (IDataReader reader2 = DBUtils.ExecuteReader(Context, sql, new SqlParam("@FormID", DbType.AnsiString, _id)))
+                using (IDataReader objectTypeReader = DBUtils.ExecuteReader(Context, sql, new SqlParam("@FormID", DbType.AnsiString, _id)))
                 {
-                    if (reader2.Read())
+                    if (objectTypeReader.Read())
                     {
-                        _id = DBReaderUtils.GetString(reader2, ("FID"));
-                        _elementTypeID = DBReaderUtils.GetInt(reader2, "fModelTypeid");
-                        _devType = (Enu_DevType)DBReaderUtils.GetInt(reader2, "FDevType");
-                        _baseObjectId = DBReaderUtils.GetString(reader2, "FBaseObjectID");
-                        _version = DBReaderUtils.GetString(reader2, "FVersion");
-                        _mainversion = DBReaderUtils.GetString(reader2, "FMainVersion");
-                        _isv.Name = DBReaderUtils.GetString(reader2, ("FSUPPLIERNAME")).Trim();
-                        _isv.ISVSignal = DBReaderUtils.GetString(reader2, ("FSUPPLIERNAME")).Trim();
-                        _packageId = DBReaderUtils.GetString(reader2, ("FPackageId"));
+                        _id = DBReaderUtils.GetString(objectTypeReader, ("FID"));
+                        _elementTypeID = DBReaderUtils.GetInt(objectTypeReader, "fModelTypeid");
+                        _devType = (Enu_DevType)DBReaderUtils.GetInt(objectTypeReader, "FDevType");
+                        _baseObjectId = DBReaderUtils.GetString(objectTypeReader, "FBaseObjectID");
+                        _version = DBReaderUtils.GetString(objectTypeReader, "FVersion");
+                        _mainversion = DBReaderUtils.GetString(objectTypeReader, "FMainVersion");
+                        _isv.Name = DBReaderUtils.GetString(objectTypeReader, ("FSUPPLIERNAME")).Trim();
+                        _isv.ISVSignal = DBReaderUtils.GetString(objectTypeReader, ("FSUPPLIERNAME")).Trim();
+                        _packageId = DBReaderUtils.GetString(objectTypeReader, ("FPackageId"));
                         _found = true;
-                        _inheritPath = DBReaderUtils.GetString(reader2, "FInheritPath");
+                        _inheritPath = DBReaderUtils.GetString(objectTypeReader, "FInheritPath");
                     }
-                    reader2.Close();
+                    objectTypeReader.Close();
                 }
                 // This throws when no row was found, or when a run-time load targets an extension
                 // object.
@@ -182,30 +182,30 @@ namespace Kingdee.BOS.App.Core
             else
             {
                 List<string> dynamicPropNames;
-                using (IDataReader reader3 = FormDBUtils.GetFormType(_id, Context, out dynamicPropNames))
+                using (IDataReader formTypeReader = FormDBUtils.GetFormType(_id, Context, out dynamicPropNames))
                 {
-                    if (reader3.Read())
+                    if (formTypeReader.Read())
                     {
-                        _id = DBReaderUtils.GetString(reader3, ("FID"));
-                        _elementTypeID = DBReaderUtils.GetInt(reader3, ("fModelTypeid"));
-                        _devType = ((Enu_DevType)(DBReaderUtils.GetInt(reader3, ("FDevType"))));
-                        _baseObjectId = DBReaderUtils.GetString(reader3, ("FBaseObjectID"));
-                        _version = DBReaderUtils.GetString(reader3, ("FVersion"));
-                        _mainversion = DBReaderUtils.GetString(reader3, ("FMainVersion"));
+                        _id = DBReaderUtils.GetString(formTypeReader, ("FID"));
+                        _elementTypeID = DBReaderUtils.GetInt(formTypeReader, ("fModelTypeid"));
+                        _devType = ((Enu_DevType)(DBReaderUtils.GetInt(formTypeReader, ("FDevType"))));
+                        _baseObjectId = DBReaderUtils.GetString(formTypeReader, ("FBaseObjectID"));
+                        _version = DBReaderUtils.GetString(formTypeReader, ("FVersion"));
+                        _mainversion = DBReaderUtils.GetString(formTypeReader, ("FMainVersion"));
 
-                        _isv.Name = DBReaderUtils.GetString(reader3, ("FSUPPLIERNAME")).Trim();
-                        _isv.ISVSignal = DBReaderUtils.GetString(reader3, ("FSUPPLIERNAME")).Trim();
+                        _isv.Name = DBReaderUtils.GetString(formTypeReader, ("FSUPPLIERNAME")).Trim();
+                        _isv.ISVSignal = DBReaderUtils.GetString(formTypeReader, ("FSUPPLIERNAME")).Trim();
                         // FPackageId is read only when it is not reported as a dynamic property
                         // name.
                         if (!dynamicPropNames.Contains("FPackageId"))
                         {
-                            _packageId = DBReaderUtils.GetString(reader3, ("FPackageId"));
+                            _packageId = DBReaderUtils.GetString(formTypeReader, ("FPackageId"));
                         }
 
-                        _inheritPath = DBReaderUtils.GetString(reader3, ("FInheritPath"));
+                        _inheritPath = DBReaderUtils.GetString(formTypeReader, ("FInheritPath"));
                         _found = true;
                     }
-                    reader3.Close();
+                    formTypeReader.Close();
                 }
                 this.CheckMetaData();
 
@@ -226,19 +226,18 @@ namespace Kingdee.BOS.App.Core
 
             // A layout view replaces the base object, dependency object and package id read from
             // the object row, and adds the view version.
-            bool flag = !string.IsNullOrWhiteSpace(_layoutViewID);
-            if (flag)
+            if (!string.IsNullOrWhiteSpace(_layoutViewID))
             {
-                using (IDataReader reader4 = FormDBUtils.GetLayoutViewByID(_layoutViewID, Context))
+                using (IDataReader layoutViewReader = FormDBUtils.GetLayoutViewByID(_layoutViewID, Context))
                 {
-                    if (reader4.Read())
+                    if (layoutViewReader.Read())
                     {
-                        _layoutViewVersion = DBReaderUtils.GetString(reader4, ("fversion"));
-                        _baseObjectId = DBReaderUtils.GetString(reader4, ("fbaseobjectid"));
-                        _dependencyObjectID = DBReaderUtils.GetString(reader4, ("fdependencyobjectid"));
-                        _packageId = DBReaderUtils.GetString(reader4, ("fpackageid"));
+                        _layoutViewVersion = DBReaderUtils.GetString(layoutViewReader, ("fversion"));
+                        _baseObjectId = DBReaderUtils.GetString(layoutViewReader, ("fbaseobjectid"));
+                        _dependencyObjectID = DBReaderUtils.GetString(layoutViewReader, ("fdependencyobjectid"));
+                        _packageId = DBReaderUtils.GetString(layoutViewReader, ("fpackageid"));
                     }
-                    reader4.Close();
+                    layoutViewReader.Close();
                 }
             }
 
