@@ -71,19 +71,19 @@ namespace Kingdee.BOS.App.Core
             string region = "cn-private";
             if (ServiceHelper.GetService<IDataCenterService>().IsDeployAsPublicCloud(ctx))
             {
-                var tuple2 = GetPublicCloudInfo(ctx);
-                if (tuple2 == null)
+                var publicCloud = GetPublicCloudInfo(ctx);
+                if (publicCloud == null)
                 {
                     return;
                 }
-                cloud = tuple2.Item1;
-                region = tuple2.Item2;
+                cloud = publicCloud.Item1;
+                region = publicCloud.Item2;
             }
             var settingService = ServiceHelper.GetService<ISystemParameterService>();
             DynamicObject dynCloudInfo = settingService.Load(ctx, 0L, 0L, "BAS_IntelligenceDataSystemParam");
             var cloudHost = dynCloudInfo == null ? string.Empty : ObjectUtils.Object2String(dynCloudInfo["FIntelligenceUrl"]);
-            var tuple3 = GetCloudInfo(cloudHost, cloud, region);
-            if (tuple3 == null)
+            var cloudInfo = GetCloudInfo(cloudHost, cloud, region);
+            if (cloudInfo == null)
             {
                 return;
             }
@@ -92,8 +92,8 @@ namespace Kingdee.BOS.App.Core
                 var businessInfo = ((FormMetadata)new MetaDataService().Load(ctx, "BAS_IntelligenceDataSystemParam")).BusinessInfo;
                 dynCloudInfo = new DynamicObject(businessInfo.GetDynamicObjectType());
             }
-            dynCloudInfo["FIntelligenceUrl"] = tuple3.Item2;
-            dynCloudInfo["FIntelligenceCloud"] = tuple3.Item1;
+            dynCloudInfo["FIntelligenceUrl"] = cloudInfo.Item2;
+            dynCloudInfo["FIntelligenceCloud"] = cloudInfo.Item1;
             settingService.Save(ctx, "BAS_IntelligenceDataSystemParam", dynCloudInfo, 0L, 0L);
         }
 
@@ -116,13 +116,13 @@ namespace Kingdee.BOS.App.Core
             }
 
             var cloudJson = GetCloudBySn(serObj.accessToken, mcTenantInfo.Host);
-            var jo1 = JSONObject.Parse(cloudJson);
-            if (jo1 == null || ObjectUtils.Object2String(jo1["code"]) != "0")
+            var cloudResult = JSONObject.Parse(cloudJson);
+            if (cloudResult == null || ObjectUtils.Object2String(cloudResult["code"]) != "0")
             {
                 Logger.Info("IntelligenceConfigScheduleService", "获取Cloud失败。" + cloudJson);
                 return null;
             }
-            string dataStr = ObjectUtils.Object2String(jo1["data"]);
+            string dataStr = ObjectUtils.Object2String(cloudResult["data"]);
             CloudInfo cloudObj = KDObjectConverter.DeserializeObject<CloudInfo>(dataStr);
             if (cloudObj == null)
             {
@@ -153,20 +153,18 @@ namespace Kingdee.BOS.App.Core
             var secret = "<app-secret>";
             var type = "galaxy";
             var timestamp = DateTimeFormatUtils.CurrentTimeMillis(); //毫秒
-            var s1 = $"appId={appId}&nonce={timestamp}&type={type}";
-            var strForSign = $"{s1}&secret={secret}";
+            var baseParams = $"appId={appId}&nonce={timestamp}&type={type}";
+            var strForSign = $"{baseParams}&secret={secret}";
             var sign = MD5(strForSign.ToUpperInvariant());
-            var data = $"{s1}&sign={sign}";
-            var r = PostData(url, data);
-            return r;
+            var data = $"{baseParams}&sign={sign}";
+            return PostData(url, data);
         }
 
         private static string GetCloudBySn(string accessToken, string sn)
         {
             var url = host + url2 + accessToken;
             var postData = $"domain={sn}";
-            var r = PostData(url, postData);
-            return r;
+            return PostData(url, postData);
         }
 
         /// <summary>
@@ -201,15 +199,15 @@ namespace Kingdee.BOS.App.Core
 
         private static string MD5(string inputText)
         {
-            var t = new MD5CryptoServiceProvider();
+            var md5Provider = new MD5CryptoServiceProvider();
             var bytes = Encoding.UTF8.GetBytes(inputText);
-            var outputBytes = t.ComputeHash(bytes);
-            string str = null;
+            var outputBytes = md5Provider.ComputeHash(bytes);
+            string hash = null;
             for (var i = 0; i < outputBytes.Length; i++)
             {
-                str += outputBytes[i].ToString("x2");
+                hash += outputBytes[i].ToString("x2");
             }
-            return str;
+            return hash;
         }
 
         private static string PostData(string url, byte[] data, string contentType = "application/json", int timeout = 20)
