@@ -225,20 +225,20 @@ namespace Kingdee.BOS.App.Core
 		{
 		}
 
-		private string GetFuncDetailParam(MenuPublishInfo item)
+		private string GetFuncDetailParam(MenuPublishInfo publishInfo)
 		{
 			string result = string.Empty;
 			JSONObject jsonobject = new JSONObject();
-			switch (item.PublishType)
+			switch (publishInfo.PublishType)
 			{
 			case 0:
 				jsonobject.Put("formType", "bill");
-				jsonobject.Put("FormId", item.FormID);
+				jsonobject.Put("FormId", publishInfo.FormID);
 				result = jsonobject.ToJSONString();
 				break;
 			case 1:
 				jsonobject.Put("formType", "list");
-				jsonobject.Put("FormId", item.FormID);
+				jsonobject.Put("FormId", publishInfo.FormID);
 				result = jsonobject.ToJSONString();
 				break;
 			}
@@ -374,10 +374,10 @@ namespace Kingdee.BOS.App.Core
 			{
 				return;
 			}
-			string text = new ControlFieldEndlessLoopBosCheck().CheckForSave((FormMetadata)metadata);
-			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(text))
+			string errorMessage = new ControlFieldEndlessLoopBosCheck().CheckForSave((FormMetadata)metadata);
+			if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(errorMessage))
 			{
-				throw new KDException("###", string.Format("{0}", text));
+				throw new KDException("###", string.Format("{0}", errorMessage));
 			}
 		}
 
@@ -823,9 +823,9 @@ namespace Kingdee.BOS.App.Core
 			{
 				paraObjectId = metadata.FirstNonExtendObjectID;
 			}
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat("    DELETE FROM {0} WHERE FPARAOBJID = @FPARAOBJID or FPARAOBJID like @FPARAOBJIDLIKE", "T_BAS_FormParameter");
-			string sql = stringBuilder.ToString();
+			StringBuilder sqlBuilder = new StringBuilder();
+			sqlBuilder.AppendFormat("    DELETE FROM {0} WHERE FPARAOBJID = @FPARAOBJID or FPARAOBJID like @FPARAOBJIDLIKE", "T_BAS_FormParameter");
+			string sql = sqlBuilder.ToString();
 			DBUtils.Execute(base.Context, sql, new List<SqlParam>
 			{
 				new SqlParam("@FPARAOBJID", KDDbType.AnsiString, paraObjectId),
@@ -1140,7 +1140,7 @@ namespace Kingdee.BOS.App.Core
 			if (currentIsv != null)
 			{
 				string sql = string.Format("SELECT FPackageId FROM {0} WHERE FId = @FId", this.TableName);
-				var enumerable = from dr in DBUtils.ExecuteEnumerable(base.Context, sql, CommandType.Text, new SqlParam[]
+				var packages = from dr in DBUtils.ExecuteEnumerable(base.Context, sql, CommandType.Text, new SqlParam[]
 				{
 					new SqlParam("@FId", DbType.AnsiString, id)
 				})
@@ -1148,7 +1148,7 @@ namespace Kingdee.BOS.App.Core
 				{
 					PackageId = DBReaderUtils.GetValue<string>(dr, "FPackageId")
 				};
-				var package = enumerable.FirstOrDefault();
+				var package = packages.FirstOrDefault();
 				if (package == null)
 				{
 					result = true;
@@ -1467,7 +1467,7 @@ namespace Kingdee.BOS.App.Core
 						if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(entity.SrcEntityDisaFieldKey))
 						{
 							List<Field> fields = entity.Fields;
-							List<Field> splitQtyFields = fields.Where((Field p) => p.ElementType == 41 && object.ReferenceEquals(p.Entity, entity)).ToList<Field>();
+							List<Field> splitQtyFields = fields.Where((Field p) => p.ElementType == MetaDataType.DisassemblyQtyField && object.ReferenceEquals(p.Entity, entity)).ToList<Field>();
 							if (splitQtyFields != null && splitQtyFields.Count > 0)
 							{
 								throw new KDException("###", string.Format(ResManager.LoadKDString("实体【{0}】设计了【拆分数量】字段，但是没有设计【拆分源单实体内码字段】属性，保存失败！", "002002000003405", SubSystemType.BOS, new object[0]), entity.Name.ToString()));
