@@ -563,21 +563,21 @@ namespace Kingdee.BOS.App.Core
         return 100000;
       if (!this.HasMySQLTable(tableName))
         return 100000;
-      string _sql1 = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=?tableName";
-      object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
+      string pkColumnSql = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=?tableName";
+      object pkColumnName = DBUtils.ExecuteScalar(this.Context, pkColumnSql, new List<SqlParam>()
       {
         new SqlParam("?tableName", DbType.String, tableName)
       });
-      if (_dbValue1 == DBNull.Value || _dbValue1 == null)
+      if (pkColumnName == DBNull.Value || pkColumnName == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
-      object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
-      if (_dbValue2 == DBNull.Value || _dbValue2 == null)
+      string maxSeqSql = string.Format("/*dialect*/ select max(t.{0}) from {1} t", pkColumnName, tableName);
+      object maxSeqValue = DBUtils.ExecuteScalar(this.Context, maxSeqSql);
+      if (maxSeqValue == DBNull.Value || maxSeqValue == null)
         return 100000;
       long maxSeq = 100000;
       try
       {
-        maxSeq = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(maxSeqValue);
       }
       catch
       {
@@ -696,7 +696,7 @@ namespace Kingdee.BOS.App.Core
       {
         try
         {
-          int index1 = 0;
+          int index = 0;
           SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           // Suppress runs the draw outside any ambient transaction. Oracle sequence values are not
           // transactional anyway.
@@ -706,8 +706,8 @@ namespace Kingdee.BOS.App.Core
             {
               while (dataReader.Read())
               {
-                objArray[index1] = convertFunc(DBReaderUtils.GetValue<Decimal>(dataReader, 0));
-                ++index1;
+                objArray[index] = convertFunc(DBReaderUtils.GetValue<Decimal>(dataReader, 0));
+                ++index;
               }
               dataReader.Close();
             }
@@ -791,13 +791,13 @@ namespace Kingdee.BOS.App.Core
       // This temporarily sets the increment to the gap, draws once to jump, then restores
       // increment 1. For example, seqValue 100051 with max 100200 gives an increment of 150.
       long increment = tableMaxSeq - seqValue + 1L;
-      string _sql1 = string.Format("/*dialect*/ alter sequence {0} increment by {1}", seqName, increment);
-      DBUtils.Execute(this.Context, _sql1);
-      string _sql2 = string.Format("/*dialect*/ select {0}.nextval from dual", seqName);
+      string increaseSql = string.Format("/*dialect*/ alter sequence {0} increment by {1}", seqName, increment);
+      DBUtils.Execute(this.Context, increaseSql);
+      string jumpSql = string.Format("/*dialect*/ select {0}.nextval from dual", seqName);
       // This draw is what applies the enlarged increment, so it must come between the two ALTERs.
-      DBUtils.Execute(this.Context, _sql2);
-      string _sql3 = string.Format("/*dialect*/ alter sequence {0} increment by 1", seqName);
-      DBUtils.Execute(this.Context, _sql3);
+      DBUtils.Execute(this.Context, jumpSql);
+      string resetSql = string.Format("/*dialect*/ alter sequence {0} increment by 1", seqName);
+      DBUtils.Execute(this.Context, resetSql);
     }
 
     private long GetOracleTableMaxSeq(string tableName)
@@ -812,21 +812,21 @@ namespace Kingdee.BOS.App.Core
         return 100000;
       // The column is taken from the table's primary-key constraint, and only the first row
       // returned is used.
-      string _sql1 = "/*dialect*/ select b.column_name\r\n                          from user_constraints a, user_cons_columns b\r\n                         where a.table_name = :A\r\n                           AND a.CONSTRAINT_TYPE = 'P'\r\n                           and a.constraint_name = b.constraint_name";
-      object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
+      string pkColumnSql = "/*dialect*/ select b.column_name\r\n                          from user_constraints a, user_cons_columns b\r\n                         where a.table_name = :A\r\n                           AND a.CONSTRAINT_TYPE = 'P'\r\n                           and a.constraint_name = b.constraint_name";
+      object pkColumnName = DBUtils.ExecuteScalar(this.Context, pkColumnSql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, tableName.ToUpperInvariant())
       });
-      if (_dbValue1 == DBNull.Value || _dbValue1 == null)
+      if (pkColumnName == DBNull.Value || pkColumnName == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
-      object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
-      if (_dbValue2 == DBNull.Value || _dbValue2 == null)
+      string maxSeqSql = string.Format("/*dialect*/ select max(t.{0}) from {1} t", pkColumnName, tableName);
+      object maxSeqValue = DBUtils.ExecuteScalar(this.Context, maxSeqSql);
+      if (maxSeqValue == DBNull.Value || maxSeqValue == null)
         return 100000;
       long maxSeq = 100000;
       try
       {
-        maxSeq = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(maxSeqValue);
       }
       catch
       {
@@ -903,21 +903,21 @@ namespace Kingdee.BOS.App.Core
         return 100000;
       if (!this.HasSqlServerTable(tableName))
         return 100000;
-      string _sql1 = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=@tableName";
-      object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
+      string pkColumnSql = "/*dialect*/ SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE  \r\n                                           WHERE TABLE_NAME=@tableName";
+      object pkColumnName = DBUtils.ExecuteScalar(this.Context, pkColumnSql, new List<SqlParam>()
       {
         new SqlParam("@tableName", DbType.String, tableName)
       });
-      if (_dbValue1 == DBNull.Value || _dbValue1 == null)
+      if (pkColumnName == DBNull.Value || pkColumnName == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
-      object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
-      if (_dbValue2 == DBNull.Value || _dbValue2 == null)
+      string maxSeqSql = string.Format("/*dialect*/ select max(t.{0}) from {1} t", pkColumnName, tableName);
+      object maxSeqValue = DBUtils.ExecuteScalar(this.Context, maxSeqSql);
+      if (maxSeqValue == DBNull.Value || maxSeqValue == null)
         return 100000;
       long maxSeq = 100000;
       try
       {
-        maxSeq = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(maxSeqValue);
       }
       catch
       {
@@ -1061,12 +1061,12 @@ namespace Kingdee.BOS.App.Core
           SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           using (new KDTransactionScope(TransactionScopeOption.Suppress))
           {
-            int int32 = Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
+            int firstValue = Convert.ToInt32(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
             {
               sqlParam
             }));
             for (int index = 0; index < count; ++index)
-              numArray[index] = int32 + index;
+              numArray[index] = firstValue + index;
           }
           return numArray;
         }
@@ -1111,12 +1111,12 @@ namespace Kingdee.BOS.App.Core
           SqlParam sqlParam = new SqlParam(":count", DbType.Int32, count);
           using (new KDTransactionScope(TransactionScopeOption.Suppress))
           {
-            long int64 = Convert.ToInt64(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
+            long firstValue = Convert.ToInt64(DBUtils.ExecuteScalar(this.Context, _sql, new List<SqlParam>()
             {
               sqlParam
             }));
             for (int index = 0; index < count; ++index)
-              numArray[index] = int64 + (long) index;
+              numArray[index] = firstValue + (long) index;
           }
           return numArray;
         }
@@ -1206,21 +1206,21 @@ namespace Kingdee.BOS.App.Core
         return 100000;
       // conkey[1] is the first column of the primary key, so a composite key is read by its first
       // column only.
-      string _sql1 = "/*dialect*/ select pg_attribute.attname\r\n                        from pg_constraint  \r\n                        inner join pg_class on pg_constraint.conrelid = pg_class.oid \r\n                        inner join pg_attribute on pg_attribute.attrelid = pg_class.oid and  pg_attribute.attnum = pg_constraint.conkey[1] \r\n                        where pg_class.relname = :A and pg_constraint.contype='p'";
-      object _dbValue1 = DBUtils.ExecuteScalar(this.Context, _sql1, new List<SqlParam>()
+      string pkColumnSql = "/*dialect*/ select pg_attribute.attname\r\n                        from pg_constraint  \r\n                        inner join pg_class on pg_constraint.conrelid = pg_class.oid \r\n                        inner join pg_attribute on pg_attribute.attrelid = pg_class.oid and  pg_attribute.attnum = pg_constraint.conkey[1] \r\n                        where pg_class.relname = :A and pg_constraint.contype='p'";
+      object pkColumnName = DBUtils.ExecuteScalar(this.Context, pkColumnSql, new List<SqlParam>()
       {
         new SqlParam(":A", DbType.String, tableName.ToLowerInvariant())
       });
-      if (_dbValue1 == DBNull.Value || _dbValue1 == null)
+      if (pkColumnName == DBNull.Value || pkColumnName == null)
         return 100000;
-      string _sql2 = string.Format("/*dialect*/ select max(t.{0}) from {1} t", _dbValue1, tableName);
-      object _dbValue2 = DBUtils.ExecuteScalar(this.Context, _sql2);
-      if (_dbValue2 == DBNull.Value || _dbValue2 == null)
+      string maxSeqSql = string.Format("/*dialect*/ select max(t.{0}) from {1} t", pkColumnName, tableName);
+      object maxSeqValue = DBUtils.ExecuteScalar(this.Context, maxSeqSql);
+      if (maxSeqValue == DBNull.Value || maxSeqValue == null)
         return 100000;
       long maxSeq = 100000;
       try
       {
-        maxSeq = Convert.ToInt64(_dbValue2);
+        maxSeq = Convert.ToInt64(maxSeqValue);
       }
       catch
       {
