@@ -146,7 +146,7 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static string GetEntityBindingPath(Entity entity, BusinessInfo billBusiInfo)
         {
-            Entity headEntity = billBusiInfo.Entrys.FirstOrDefault((Func<Entity, bool>)(e => e is HeadEntity));
+            Entity headEntity = billBusiInfo.Entrys.FirstOrDefault(e => e is HeadEntity);
             if (headEntity == null)
                 return null;
             if (entity is HeadEntity)
@@ -154,7 +154,7 @@ namespace Kingdee.BOS.App.Core.Utils
             if (entity is SubEntryEntity)
             {
                 List<Entity> entityChain = DevReportUtils.GetEntityChain((SubEntryEntity)entity);
-                string subEntryPath = string.Join(".", entityChain.Select<Entity, string>((Func<Entity, string>)(c => string.Format("{0}_{1}", "R", c.TableName))));
+                string subEntryPath = string.Join(".", entityChain.Select<Entity, string>(c => string.Format("{0}_{1}", "R", c.TableName)));
                 return string.Format("{0}.{1}", headEntity.TableName, subEntryPath);
             }
             return string.Format("{0}.{1}_{2}", headEntity.TableName, "R", entity.TableName);
@@ -173,13 +173,13 @@ namespace Kingdee.BOS.App.Core.Utils
         {
             if (billData == null)
                 return null;
-            return DevReportUtils.GetEntityDatas(bdField.Entity, billData).Select<DynamicObject, DynamicObject>((Func<DynamicObject, DynamicObject>)(e => DevReportUtils.GetFieldValue(bdField, e) as DynamicObject)).Where<DynamicObject>((Func<DynamicObject, bool>)(e => e != null)).DistinctBy<DynamicObject, object>((Func<DynamicObject, object>)(e => e[0])).ToList<DynamicObject>();
+            return DevReportUtils.GetEntityDatas(bdField.Entity, billData).Select<DynamicObject, DynamicObject>(e => DevReportUtils.GetFieldValue(bdField, e) as DynamicObject).Where<DynamicObject>(e => e != null).DistinctBy<DynamicObject, object>(e => e[0]).ToList<DynamicObject>();
         }
 
         public static List<DynamicObject> GetFullBdDatas(List<object> lstPK, BusinessDataReader reader, BusinessInfo bdBusinessInfo)
         {
             List<DynamicObject> dynamicObjectList = new List<DynamicObject>();
-            Dictionary<string, DynamicObject> bdDatasByPk = reader.Load(lstPK.Where<object>((Func<object, bool>)(p => p != null)).DistinctBy<object, string>((Func<object, string>)(p => p.ToString())).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>((Func<DynamicObject, string>)(d => d[0].ToString()));
+            Dictionary<string, DynamicObject> bdDatasByPk = reader.Load(lstPK.Where<object>(p => p != null).DistinctBy<object, string>(p => p.ToString()).ToArray<object>(), bdBusinessInfo.GetDynamicObjectType(), true).ToDictionary<DynamicObject, string>(d => d[0].ToString());
             foreach (object p in lstPK)
             {
                 if (p == null)
@@ -243,7 +243,7 @@ namespace Kingdee.BOS.App.Core.Utils
             FormMetadata bdMetadata = (FormMetadata)reader.Load(bdField.LookUpObject.FormId, true, true, false, 0, false);
             BusinessInfo bdBusinessInfo = bdMetadata.BusinessInfo;
             LayoutInfo layoutInfo = bdMetadata.GetLayoutInfo();
-            List<DynamicObject> bdDatas = noFieldDatas ? null : fieldDatas.Select<object, DynamicObject>((Func<object, DynamicObject>)(d => d as DynamicObject)).ToList<DynamicObject>();
+            List<DynamicObject> bdDatas = noFieldDatas ? null : fieldDatas.Select<object, DynamicObject>(d => d as DynamicObject).ToList<DynamicObject>();
             if (!dicKey2Caption.ContainsKey(bdField.Key))
                 dicKey2Caption.Add(bdField.Key, bdField.Name[ctx.UserLocale.LCID]);
             if (!dickey2FieldName.ContainsKey(bdField.Key))
@@ -252,7 +252,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 dicFieldType.Add(bdField.Key, FormDBUtils.GetDatatableFieldType(bdField));
             if (!noFieldDatas && !dicFieldValue.ContainsKey(bdField.Key))
             {
-                List<object> objectList = bdDatas.Select<DynamicObject, object>((Func<DynamicObject, object>)(b => b == null ? null : b[0])).ToList<object>();
+                List<object> objectList = bdDatas.Select<DynamicObject, object>(b => b == null ? null : b[0]).ToList<object>();
                 dicFieldValue.Add(bdField.Key, objectList);
             }
             if (!queryInfo.SelectRefFieldsMap.ContainsKey(bdField.Key))
@@ -328,7 +328,7 @@ namespace Kingdee.BOS.App.Core.Utils
             {
                 List<object> objectList = new List<object>();
                 JSONArray jsonArray = null;
-                List<Field> flexFields = flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>((Func<Field, int>)(p => p.Tabindex)).ToList<Field>();
+                List<Field> flexFields = flexField.RelateFlexBusinessInfo.GetFieldList().OrderBy<Field, int>(p => p.Tabindex).ToList<Field>();
                 foreach (object fieldData in fieldDatas)
                 {
                     if (fieldData != null)
@@ -455,7 +455,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 dicFieldType.Add(largeTextField.Key, typeof(string));
             if (!noFieldDatas && !dicFieldValue.ContainsKey(largeTextField.Key))
             {
-                List<object> objectList = fieldDatas.Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item1)).ToList<object>();
+                List<object> objectList = fieldDatas.Select<object, object>(d => ((Tuple<object, object>)d).Item1).ToList<object>();
                 dicFieldValue.Add(largeTextField.Key, objectList);
             }
             if (!dicKey2Caption.ContainsKey(largeTextField.TagFieldName))
@@ -466,7 +466,7 @@ namespace Kingdee.BOS.App.Core.Utils
                 dicFieldType.Add(largeTextField.TagFieldName, typeof(string));
             if (noFieldDatas || dicFieldValue.ContainsKey(largeTextField.TagFieldName))
                 return;
-            List<object> tagValues = fieldDatas.Select<object, object>((Func<object, object>)(d => ((Tuple<object, object>)d).Item2)).ToList<object>();
+            List<object> tagValues = fieldDatas.Select<object, object>(d => ((Tuple<object, object>)d).Item2).ToList<object>();
             List<object> tagTexts = new List<object>();
             foreach (object tagValue in tagValues)
             {
@@ -492,7 +492,7 @@ namespace Kingdee.BOS.App.Core.Utils
             if (noFieldDatas)
                 return;
             Dictionary<string, byte[]> imagesByKey = new Dictionary<string, byte[]>();
-            List<string> imageIds = fieldDatas.Select<object, string>((Func<object, string>)(d => Convert.ToString(d))).Where<string>((Func<string, bool>)(d => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(d))).Distinct<string>().ToList<string>();
+            List<string> imageIds = fieldDatas.Select<object, string>(d => Convert.ToString(d)).Where<string>(d => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(d)).Distinct<string>().ToList<string>();
             if (imageIds.Count > 0)
             {
                 TaskFactory taskFactory = new TaskFactory();
@@ -561,7 +561,7 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static object GetControlFieldData(Field ctrlField, BusinessInfo busiInfo, Entity currentEntity, DynamicObject entityData, DynamicObject billData)
         {
-            if (ctrlField != null && busiInfo.GetQueryInfo().SelectFields.Any<SelectField>((Func<SelectField, bool>)(e => StringUtils.EqualsIgnoreCase(e.Key, ctrlField.Key))))
+            if (ctrlField != null && busiInfo.GetQueryInfo().SelectFields.Any<SelectField>(e => StringUtils.EqualsIgnoreCase(e.Key, ctrlField.Key)))
             {
                 if (!StringUtils.EqualsIgnoreCase(ctrlField.Entity.Id, currentEntity.Id))
                 {
@@ -610,20 +610,20 @@ namespace Kingdee.BOS.App.Core.Utils
 
         public static List<Field> GetNeedFields(List<Field> fields, BusinessInfo busiInfo)
         {
-            List<string> selectflds = busiInfo.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
-            return fields.Where<Field>((Func<Field, bool>)(f => selectflds.Contains(f.Key))).ToList<Field>();
+            List<string> selectflds = busiInfo.GetQueryInfo().SelectFields.Select<SelectField, string>(f => f.Key).ToList<string>();
+            return fields.Where<Field>(f => selectflds.Contains(f.Key)).ToList<Field>();
         }
 
         public static List<Field> GetNeedFieldByBindCols(
           List<Field> fieldList, BusinessInfo info, string baseTableName, List<string> bingCols)
         {
-            List<string> selectKeys = info.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
+            List<string> selectKeys = info.GetQueryInfo().SelectFields.Select<SelectField, string>(f => f.Key).ToList<string>();
             List<Field> fieldByBindCols = new List<Field>();
             foreach (string key in selectKeys)
             {
                 string bindKey = string.Format("{0}.{1}", baseTableName, key);
-                Field field = fieldList.FirstOrDefault<Field>((Func<Field, bool>)(f => StringUtils.EqualsIgnoreCase(f.Key, key)));
-                if (bingCols.Any<string>((Func<string, bool>)(f => f.Contains(bindKey))) && field != null)
+                Field field = fieldList.FirstOrDefault<Field>(f => StringUtils.EqualsIgnoreCase(f.Key, key));
+                if (bingCols.Any<string>(f => f.Contains(bindKey)) && field != null)
                     fieldByBindCols.Add(field);
             }
             return fieldByBindCols;
@@ -634,7 +634,7 @@ namespace Kingdee.BOS.App.Core.Utils
         /// </summary>
         public static List<Field> GetNeedFieldsIncludeControlField(List<Field> fields, BusinessInfo busiInfo)
         {
-            List<string> selectflds = busiInfo.GetQueryInfo().SelectFields.Select<SelectField, string>((Func<SelectField, string>)(f => f.Key)).ToList<string>();
+            List<string> selectflds = busiInfo.GetQueryInfo().SelectFields.Select<SelectField, string>(f => f.Key).ToList<string>();
             List<Field> controlFields = ((IEnumerable<Field>)(fields.Where(f => f.ControlField != null && f.ControlField.Entity.Seq <= f.Entity.Seq).Select(f => f.ControlField
             ).Distinct())).ToList();
             List<Field> allFields = fields.Union(controlFields).Distinct().ToList();
