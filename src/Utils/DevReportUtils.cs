@@ -292,22 +292,22 @@ namespace Kingdee.BOS.App.Core.Utils
                     List<object> objectList = new List<object>();
                     if (!noFieldDatas && !dicFieldValue.ContainsKey(columnName))
                     {
-                        foreach (DynamicObject dynamicObject in bdDatas)
+                        foreach (DynamicObject bdData in bdDatas)
                         {
-                            if (dynamicObject == null)
+                            if (bdData == null)
                                 objectList.Add(null);
                             else if (!StringUtils.EqualsIgnoreCase(lastKey, bdField.LookUpObject.MasterIdFieldName))
                             {
-                                object refPropertyValue = bdField.GetRefPropertyValue((object)dynamicObject, lastKey);
+                                object refPropertyValue = bdField.GetRefPropertyValue((object)bdData, lastKey);
                                 objectList.Add(refPropertyValue);
                             }
                             else if (bdBusinessInfo != null && bdBusinessInfo.GetForm().MasterIdDynamicProperty != null)
                             {
-                                object masterId = bdBusinessInfo.GetForm().MasterIdDynamicProperty.GetValue(dynamicObject);
+                                object masterId = bdBusinessInfo.GetForm().MasterIdDynamicProperty.GetValue(bdData);
                                 objectList.Add(masterId);
                             }
                             else
-                                objectList.Add(dynamicObject[FormConst.MASTER_ID]);
+                                objectList.Add(bdData[FormConst.MASTER_ID]);
                         }
                         dicFieldValue.Add(columnName, objectList);
                     }
@@ -543,20 +543,20 @@ namespace Kingdee.BOS.App.Core.Utils
 
         private static Dictionary<string, byte[]> GetImageByte(object pData)
         {
-            Dictionary<string, byte[]> dictionary = new Dictionary<string, byte[]>();
+            Dictionary<string, byte[]> imageBytesById = new Dictionary<string, byte[]>();
             if (!(pData is Tuple<Context, List<string>> tuple) || tuple.Item1 == null || tuple.Item2 == null || tuple.Item2.Count == 0)
-                return dictionary;
+                return imageBytesById;
             Context ctx = tuple.Item1;
             List<string> imageIds = tuple.Item2;
             foreach (string imageId in imageIds)
             {
                 string key = imageId.Trim();
-                if (!dictionary.ContainsKey(key))
+                if (!imageBytesById.ContainsKey(key))
                 {
-                    dictionary.Add(key, DevReportUtils.GetImageByte(ctx, key));
+                    imageBytesById.Add(key, DevReportUtils.GetImageByte(ctx, key));
                 }
             }
-            return dictionary;
+            return imageBytesById;
         }
 
         public static object GetControlFieldData(Field ctrlField, BusinessInfo busiInfo, Entity currentEntity, DynamicObject entityData, DynamicObject billData)
