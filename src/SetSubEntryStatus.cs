@@ -54,7 +54,7 @@ namespace Kingdee.BOS.App.Core
                 while (enumerator.MoveNext())
                 {
                     string subEntryId = enumerator.Current;
-                    ExtendedDataEntity data = System.Linq.Enumerable.FirstOrDefault<ExtendedDataEntity>(System.Linq.Enumerable.Where<ExtendedDataEntity>((IEnumerable<ExtendedDataEntity>)this.dataEntitys, (ExtendedDataEntity n) =>
+                    ExtendedDataEntity data = System.Linq.Enumerable.FirstOrDefault<ExtendedDataEntity>(System.Linq.Enumerable.Where<ExtendedDataEntity>(this.dataEntitys, (ExtendedDataEntity n) =>
                     {
                         return n.DataEntity["Id"].ToString() == subEntryId;
                     }));
@@ -82,10 +82,10 @@ namespace Kingdee.BOS.App.Core
 
         protected override void SetOperateResult(DynamicObject[] objs)
         {
-            ExtendedDataEntity[] numArray = this.dataEntitys;
-            for (int i = 0; i < numArray.Length; i++)
+            ExtendedDataEntity[] statusEntityRows = this.dataEntitys;
+            for (int i = 0; i < statusEntityRows.Length; i++)
             {
-                ExtendedDataEntity data = numArray[i];
+                ExtendedDataEntity data = statusEntityRows[i];
                 if (this.pkSubEntryIds.Contains(data.DataEntity["Id"].ToString()))
                 {
                     OperateResult operateResult = new OperateResult();
