@@ -59,7 +59,7 @@ namespace Kingdee.BOS.App.Core
         {
             // The start index lets the result map its entries back to positions in the caller's
             // list of entities.
-            return new SaveOperationResult((IEnumerable<DynamicObject>)this.DataEntities, this._entityListStartIndex);
+            return new SaveOperationResult(this.DataEntities, this._entityListStartIndex);
         }
 
         /// <summary>
