@@ -1404,16 +1404,16 @@ namespace Kingdee.BOS.App.Core
         {
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(express))
             {
-                string[] array = express.Split(',');
+                string[] pairs = express.Split(',');
                 var formFields = BusinessInfo.GetFieldList().Select(p => p.Key).ToList();
-                foreach (string str in array)
+                foreach (string pair in pairs)
                 {
                     // Each comma-separated item is key=field, and only the part after "=" is used,
                     // for example "Sum=FQty" adds FQty if the form has that field.
-                    string[] strArray = str.Split(new char[] { '=' });
-                    if ((strArray != null) && (strArray.Count<string>() == 2))
+                    string[] pairParts = pair.Split(new char[] { '=' });
+                    if ((pairParts != null) && (pairParts.Count<string>() == 2))
                     {
-                        string fieldKey = strArray[1];
+                        string fieldKey = pairParts[1];
                         if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(fieldKey) && formFields.Contains(fieldKey) && !lstFieldKeys.Contains(fieldKey))
                         {
                             lstFieldKeys.Add(fieldKey);
@@ -1435,7 +1435,7 @@ namespace Kingdee.BOS.App.Core
                 return;
             }
             Kingdee.BOS.App.Core.Validation.WrappedObject wrappedObject = null;
-            string[] array = new string[] { };
+            string[] items = new string[] { };
             // A JSON-wrapped expression is used when it has the Expression and RegexPattern
             // members; otherwise the raw text is split on ";".
             if (express.StartsWith("{", StringComparison.InvariantCultureIgnoreCase) && express.EndsWith("}", StringComparison.InvariantCultureIgnoreCase) && express.Contains("Expression") && express.Contains("RegexPattern"))
@@ -1444,25 +1444,25 @@ namespace Kingdee.BOS.App.Core
             }
             if (wrappedObject != null && !string.IsNullOrWhiteSpace(wrappedObject.Expression))
             {
-                array = wrappedObject.Expression.Split(';');
+                items = wrappedObject.Expression.Split(';');
             }
             else
             {
-                array = express.Split(';');
+                items = express.Split(';');
             }
-            if (array.Length == 0)
+            if (items.Length == 0)
             {
                 return;
             }
-            foreach (string str in array)//如果有被include并且包含该字段的通过stringFormat校验的列，需要同时改掉。
+            foreach (string item in items)//如果有被include并且包含该字段的通过stringFormat校验的列，需要同时改掉。
             {
-                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(str))
+                if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(item))
                 {
                     continue;
                 }
                 // Each item is a:field, and the second part is the field key, for example
                 // "x:FNumber" adds FNumber.
-                string[] parts = str.Split(':');
+                string[] parts = item.Split(':');
                 if (parts.Length > 1)
                 {
                     lstFieldKeys.Add(parts[1]);
@@ -1477,11 +1477,11 @@ namespace Kingdee.BOS.App.Core
         /// <param name="lstFieldKeys"></param>
         private void GetReferenceFieldsByPkValidation(string express, ref List<string> lstFieldKeys)
         {
-            string[] strArray = express.Split(new char[] { '|' });
+            string[] expressParts = express.Split(new char[] { '|' });
             // Only the part before the first "|" is read, with brackets trimmed, for example
             // "[a:F1;b:F2]|..." adds F1 and F2.
-            string str = strArray[0].Trim(new char[] { '[', ']' });
-            string[] items = str.Split(';');
+            string fieldsPart = expressParts[0].Trim(new char[] { '[', ']' });
+            string[] items = fieldsPart.Split(';');
             foreach (string item in items)
             {
                 if (!string.IsNullOrWhiteSpace(item) && (item.IndexOf(':') > 0))
@@ -1590,8 +1590,8 @@ namespace Kingdee.BOS.App.Core
             {
                 return;
             }
-            string[] strArray = Kingdee.BOS.Core.Util.CalcExprParser.GetExprVariables(express);
-            if ((strArray == null) || (strArray.Count<string>() == 0))
+            string[] variables = Kingdee.BOS.Core.Util.CalcExprParser.GetExprVariables(express);
+            if ((variables == null) || (variables.Count<string>() == 0))
             {
                 return;
             }
@@ -1599,22 +1599,22 @@ namespace Kingdee.BOS.App.Core
             {
                 fieldKeys = new List<string>();
             }
-            string[] strArray2;
+            string[] newVariables;
             // Variables already in the list are skipped without regard to case.
             if (fieldKeys.Count > 0)
             {
                 Dictionary<string, string> fieldList = (from p in fieldKeys
                                                         where !ObjectUtils.IsNullOrEmptyOrWhiteSpace(p)
                                                         select p).Distinct<string>(StringComparer.OrdinalIgnoreCase).ToDictionary(p => p, p => p, StringComparer.OrdinalIgnoreCase);
-                strArray2 = (from p in strArray
+                newVariables = (from p in variables
                              where !fieldList.ContainsKey(p)
                              select p).ToArray<string>();
             }
             else
             {
-                strArray2 = strArray;
+                newVariables = variables;
             }
-            foreach (string _var in strArray2)
+            foreach (string _var in newVariables)
             {
                 List<string> _args = null;
                 // A variable that matches a BOS_ function contributes the fields that function
@@ -1882,10 +1882,10 @@ namespace Kingdee.BOS.App.Core
                 return controls;
             }
             var billTypeId = field.RefIDDynamicProperty.GetValue<string>(this.DataEntities[0]);
-            DynamicObject obj = field.BillTypeInfo.Find(p => p["Id"].ToString().Equals(billTypeId));
-            if (obj != null)
+            DynamicObject billType = field.BillTypeInfo.Find(p => p["Id"].ToString().Equals(billTypeId));
+            if (billType != null)
             {
-                controls = ((BillType)obj).FieldControlEntries;
+                controls = ((BillType)billType).FieldControlEntries;
             }
             if (controls == null)
             {
