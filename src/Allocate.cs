@@ -1116,29 +1116,29 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
         /// </summary>
         private bool CheckPreRepotFieldIsSetNull(string formId, int controlType, Field field, List<string> preReportFieldList)
         {
-            bool flag = false;
+            bool isSetNull = false;
 
             if (!controlType.Equals(3))
             {
-                return flag;
+                return isSetNull;
             }
             if (!string.Equals(formId, "HR_ORG_HRPOST", System.StringComparison.OrdinalIgnoreCase))
             {
-                return flag;
+                return isSetNull;
             }
             if (!string.Equals(field.Entity.Key, "FReportEntitys", System.StringComparison.OrdinalIgnoreCase))
             {
-                return flag;
+                return isSetNull;
             }
             string fieldKey = preReportFieldList.FirstOrDefault<string>(a => a.Equals(field.Key, System.StringComparison.OrdinalIgnoreCase));
 
             if (fieldKey == null)
             {
-                return flag;
+                return isSetNull;
             }
 
-            flag = true;
-            return flag;
+            isSetNull = true;
+            return isSetNull;
         }
 
         /// <summary>
