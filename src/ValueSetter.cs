@@ -665,18 +665,18 @@ namespace Kingdee.BOS.App.Core
             // The cache key is table plus parent id, so each parent row is queried once per
             // setter. Example: table T_ENTRY with parent 1001 gives the key "T_ENTRY|1001".
             string key = string.Format("{0}|{1}", entityTable, parentSourceId);
-            Dictionary<string, string> dictionary;
-            if (dctSourceIdAndTargetId.TryGetValue(key, out dictionary))
-                return dictionary;
-            dictionary = new Dictionary<string, string>();
+            Dictionary<string, string> destToSourceIds;
+            if (dctSourceIdAndTargetId.TryGetValue(key, out destToSourceIds))
+                return destToSourceIds;
+            destToSourceIds = new Dictionary<string, string>();
             if (string.IsNullOrWhiteSpace(entityTable))
-                return dictionary;
+                return destToSourceIds;
             if (entity.SchemaType != SchemaType.Default)
-                return dictionary;
+                return destToSourceIds;
             RepairEntryTable(entityTable);
             // The cache entry is added before the query runs, so the dictionary filled by the
             // reader below is the same instance later callers get back.
-            dctSourceIdAndTargetId.Add(key, dictionary);
+            dctSourceIdAndTargetId.Add(key, destToSourceIds);
             // Each row maps a target entry id (FDest) to the source entry id it was copied from
             // (FSource), for the rows under one parent.
             string sql = string.Format(" select T0.{2} as FDest, T0.{3} as FSource from {0} T0 WHERE T0.{1} = @FSOURCEID ",
@@ -701,10 +701,10 @@ namespace Kingdee.BOS.App.Core
                 while (reader.Read())
                 {
                     // Dictionary.Add throws if two rows share the same FDest value.
-                    dictionary.Add(reader["FDest"].ToString(), reader["FSource"].ToString());
+                    destToSourceIds.Add(reader["FDest"].ToString(), reader["FSource"].ToString());
                 }
             }
-            return dictionary;
+            return destToSourceIds;
         }
         /// <summary>
         /// 判断sourceObjId是否为空
