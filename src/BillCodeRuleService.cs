@@ -713,11 +713,11 @@ namespace Kingdee.BOS.App.Core
                                 {
                                     tempNo = tempNo.Replace(seqField.FlowAddChar.ToString(), string.Empty);
                                 }
-                                decimal num;
+                                decimal parsedNo;
                                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(tempNo)
-                                   && decimal.TryParse(tempNo, out num) && num > maxNum)
+                                   && decimal.TryParse(tempNo, out parsedNo) && parsedNo > maxNum)
                                 {
-                                    maxNum = num;
+                                    maxNum = parsedNo;
                                 }
                             }
                         }
@@ -1281,10 +1281,10 @@ namespace Kingdee.BOS.App.Core
                 BillTypeField billTypeField = Businessinfo.GetFieldList()
                     .Find(p => p is BillTypeField) as BillTypeField;
                 List<DynamicObject> lstBillType = billTypeField.BillTypeInfo;
-                DynamicObject obj = lstBillType.Find(p => p["Id"].ToString().Equals(billTypeId, StringComparison.OrdinalIgnoreCase));
-                if (obj != null && obj["BillCodeRuleID"] != null)
+                DynamicObject billType = lstBillType.Find(p => p["Id"].ToString().Equals(billTypeId, StringComparison.OrdinalIgnoreCase));
+                if (billType != null && billType["BillCodeRuleID"] != null)
                 {
-                    billTypeRule = obj["BillCodeRuleID_Id"].ToString();
+                    billTypeRule = billType["BillCodeRuleID_Id"].ToString();
                 }
                 if (billTypeRule.Length > 0)
                 {
@@ -1527,9 +1527,9 @@ namespace Kingdee.BOS.App.Core
                 //如果拿到明确的编码
                 if (billNoInfoResults[i] != null)
                 {
-                    bool flag = billNoInfoResults[i] == DEFAULTBILLNO;
-                    di.BillNo = flag ? string.Empty : billNoInfoResults[i];
-                    di.EmptyTip = flag ? SAVECREATETIP : string.Empty;
+                    bool isDefaultBillNo = billNoInfoResults[i] == DEFAULTBILLNO;
+                    di.BillNo = isDefaultBillNo ? string.Empty : billNoInfoResults[i];
+                    di.EmptyTip = isDefaultBillNo ? SAVECREATETIP : string.Empty;
                 }
                 billNoInfos.Add(di);
             }
@@ -1612,9 +1612,9 @@ namespace Kingdee.BOS.App.Core
             List<string> resultList = new List<string>();
             foreach (var item in FlowNoList)
             {
-                string str = seqField.NumberValue;
-                str = str.Replace(seqField.PlaceHolder, item);
-                resultList.Add(str);
+                string billNo = seqField.NumberValue;
+                billNo = billNo.Replace(seqField.PlaceHolder, item);
+                resultList.Add(billNo);
             }
 
             return resultList;
@@ -1658,9 +1658,9 @@ namespace Kingdee.BOS.App.Core
                     }
                     if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(billCode))
                     {
-                        string str = seqField.NumberValue;
+                        string numberPattern = seqField.NumberValue;
                         string flowNo = BillCodeRuleHelper.GetBillFlowNo(Context, seqField, true).Key;
-                        billCode = str.Replace(seqField.PlaceHolder, flowNo);
+                        billCode = numberPattern.Replace(seqField.PlaceHolder, flowNo);
                     }
                     resultList.Add(billCode);
                 }
@@ -1865,18 +1865,18 @@ namespace Kingdee.BOS.App.Core
             bool updateMaxValue = false;
             bool isValidateRepeat = false;
             bool isSameBill = billNoField.Key.EqualsIgnoreCase(Businessinfo.GetBillNoField().Key);
-            object obj;
+            object optionValue;
 
             if (dctInfo != null)
             {
-                if (dctInfo.TryGetValue("UpdateMaxNum", out obj))
+                if (dctInfo.TryGetValue("UpdateMaxNum", out optionValue))
                 {
-                    updateMaxValue = Convert.ToBoolean(obj);
+                    updateMaxValue = Convert.ToBoolean(optionValue);
                 }
-                if (dctInfo.TryGetValue(ValidateRepeatDisabledKey, out obj))
+                if (dctInfo.TryGetValue(ValidateRepeatDisabledKey, out optionValue))
                 {
                     // Despite the name, true here means the duplicate check is turned off.
-                    isValidateRepeat = Convert.ToBoolean(obj);
+                    isValidateRepeat = Convert.ToBoolean(optionValue);
                 }
             }
 
@@ -2454,10 +2454,10 @@ namespace Kingdee.BOS.App.Core
                 if (oBillType != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(oBillType["Id"]))
                 {
                     List<DynamicObject> lstBillType = billTypeField.BillTypeInfo;
-                    DynamicObject obj = lstBillType.Find(p => p["Id"].ToString().Equals(oBillType["Id"].ToString()));
-                    if (obj != null)
+                    DynamicObject billType = lstBillType.Find(p => p["Id"].ToString().Equals(oBillType["Id"].ToString()));
+                    if (billType != null)
                     {
-                        BillType objBillType = (BillType)obj;
+                        BillType objBillType = (BillType)billType;
                         if (objBillType.BillCodeRuleID != null && objBillType.BillCodeRuleID["Id"] != null)
                         {
                             ruleId = objBillType.BillCodeRuleID["Id"].ToString();
