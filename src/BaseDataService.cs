@@ -363,7 +363,7 @@ namespace Kingdee.BOS.App.Core
                 if (data.FDEVTYPE == intEnu_DevType_Extend && data.FINHERITPATH.Contains(string.Format(",{0},", baseDataFromId)))
                     continue;
 
-                bool flag = false;
+                bool inInheritPath = false;
                 var strDestMetaDataId = string.Format(",{0},", data.FOBJECTTYPEID);
                 foreach (var paths in inheritPath)
                 {
@@ -371,12 +371,12 @@ namespace Kingdee.BOS.App.Core
                     // of some extension's inherit path.
                     if (paths.StartsWith(strDestMetaDataId, StringComparison.OrdinalIgnoreCase))
                     {
-                        flag = true;
+                        inInheritPath = true;
                         break;
                     }
                 }
 
-                if (!flag && data.FINHERITPATH.IndexOf("PLM_CFG_BASE", StringComparison.OrdinalIgnoreCase) <= -1)//避免其他地方有严重依赖这个类型的单据，反而影响了其他单据
+                if (!inInheritPath && data.FINHERITPATH.IndexOf("PLM_CFG_BASE", StringComparison.OrdinalIgnoreCase) <= -1)//避免其他地方有严重依赖这个类型的单据，反而影响了其他单据
                     diff.Add(data);
             }
             return diff;
@@ -709,7 +709,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                 return false;
             }
 
-            bool flag = true;
+            bool typesMatch = true;
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, sql, sqlParams))
             {
                 while (reader.Read())
@@ -727,7 +727,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                             case "nvarchar2":
                                 break;
                             default://不符合期望的类型
-                                flag = false;
+                                typesMatch = false;
                                 break;
                         }
 
@@ -741,15 +741,15 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                             case "number":
                                 break;
                             default://不符合期望的类型
-                                flag = false;
+                                typesMatch = false;
                                 break;
                         }
                     }
-                    if (!flag) break;
+                    if (!typesMatch) break;
                 }
                 reader.Close();
             }
-            return flag;
+            return typesMatch;
         }
         #endregion
 
@@ -781,7 +781,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
 
             foreach (var data in allCheckDatas)
             {
-                bool flag = false;
+                bool inInheritPath = false;
                 var strDestMetaDataId = string.Format(",{0},", data.FOBJECTTYPEID);
                 foreach (var paths in allCanUsedInheritPath)
                 {
@@ -789,11 +789,11 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                     // the item, not only at the start of the path.
                     if (paths.IndexOf(strDestMetaDataId, StringComparison.OrdinalIgnoreCase) > -1)
                     {
-                        flag = true;
+                        inInheritPath = true;
                         break;
                     }
                 }
-                if (!flag) allCheckDatasFilter.Add(data);
+                if (!inInheritPath) allCheckDatasFilter.Add(data);
             }
 
             //2, 分批次完成检测
@@ -957,7 +957,7 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                 return null;
 
             List<BaseDataRefResult> dataCheckResults = new List<BaseDataRefResult>();
-            var num = resultCount;
+            var remainingCount = resultCount;
             using (IDataReader reader = DBUtils.ExecuteReader(ctx, strB.ToString()))
             {
                 while (reader.Read())
@@ -966,12 +966,12 @@ WHERE   o.name = @tableName AND col.name = @columnName;";
                     result.Id = DBReaderUtils.GetValue<object>(reader, 0);
                     result.BillNo = DBReaderUtils.GetValue<string>(reader, 1);
                     dataCheckResults.Add(result);
-                    // A positive cap stops reading after that many rows. With -1, num never
+                    // A positive cap stops reading after that many rows. With -1, remainingCount never
                     // reaches zero through this branch, so all rows are read.
                     if (resultCount > -1)
                     {
-                        --num;
-                        if (0 == num) break;
+                        --remainingCount;
+                        if (0 == remainingCount) break;
                     }
                 }
                 reader.Close();
