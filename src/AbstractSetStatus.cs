@@ -586,22 +586,22 @@ namespace Kingdee.BOS.App.Core
                     if (this.ConvertItem.IsHeadOperation)//是否单据头转状态
                         if (this.ConvertItem.IsAllCompass)//同一结果，单据全同状态才转状态
                         {
-                            bool flag = true;
+                            bool allAtTarget = true;
                             bool entryResult = false;
                             for (int i = 0; i < entryObjs.Count(); i++)
                             {
                                 entryResult = false;
                                 DynamicObject entryObj = entryObjs[i];
                                 // Every row is compared with the conversion target, not with the
-                                // old status. An empty entry collection leaves flag true, so the
+                                // old status. An empty entry collection leaves allAtTarget true, so the
                                 // head status is still written. Example: rows B,B,A with target B
-                                // give flag false and the head is untouched.
+                                // give allAtTarget false and the head is untouched.
                                 if (entryObj[this.StatusField.PropertyName].ToString() == this.ConvertItem.ConvertStatusValue)//行状态转换目标状态
                                     entryResult = true;//全部行状态是同一状态
-                                flag &= entryResult;
+                                allAtTarget &= entryResult;
                             }
                             //变更单据头状态
-                            if (flag)//单据表体全部状态转换成功（全是同一种状态）
+                            if (allAtTarget)//单据表体全部状态转换成功（全是同一种状态）
                             {
                                 headStatus = (BillStatusField)this.BusinessInfo.GetField(this.ConvertItem.HeadStatusKey);
                                 DynamicObject stausHeadDataEntity = dataEntity;
@@ -620,7 +620,7 @@ namespace Kingdee.BOS.App.Core
                         }
                         else
                         {
-                            bool flag = true;
+                            bool allAtOldStatus = true;
                             bool entryResult = false;
                             for (int i = 0; i < entryObjs.Count(); i++)
                             {
@@ -628,13 +628,13 @@ namespace Kingdee.BOS.App.Core
                                 DynamicObject entryObj = entryObjs[i];
                                 // This branch compares the rows with the status the current row
                                 // had before conversion. The head changes as soon as at least one
-                                // row differs. Example: old status A, rows now B,A,A give flag
+                                // row differs. Example: old status A, rows now B,A,A give allAtOldStatus
                                 // false, so the head status is set.
                                 if (entryObj[this.StatusField.PropertyName].ToString() == entryStatusValue)//当前转换行状态
                                     entryResult = true;//全部行状态是同一状态
-                                flag &= entryResult;
+                                allAtOldStatus &= entryResult;
                             }
-                            if (!flag)//单据表体有一个以上和当前状态不一样
+                            if (!allAtOldStatus)//单据表体有一个以上和当前状态不一样
                             {
                                 //变更单据头状态
                                 headStatus = (BillStatusField)this.BusinessInfo.GetField(this.ConvertItem.HeadStatusKey);
