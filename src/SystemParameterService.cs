@@ -415,12 +415,12 @@ namespace Kingdee.BOS.App.Core
         /// </summary>
         public Dictionary<long, Object> GetParamter(Context ctx, List<long> orgIds, long acctBookId, string parameterObjId, string parameterName)
         {
-            Dictionary<long, Object> dictionary = new Dictionary<long, Object>();
+            Dictionary<long, Object> valuesByOrg = new Dictionary<long, Object>();
             foreach (long orgId in orgIds)
             {
-                dictionary[orgId] = GetParamter(ctx, orgId, acctBookId, parameterObjId, parameterName);
+                valuesByOrg[orgId] = GetParamter(ctx, orgId, acctBookId, parameterObjId, parameterName);
             }
-            return dictionary;
+            return valuesByOrg;
         }
 
 
@@ -633,9 +633,7 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
 
                 // Saving at organisation 0 makes this new row a push-down source; controlled
                 // fields are copied to existing organisation rows at once.
-                IOperationResult obj = this.Save(ctx, info, proxy.DataObject, orgId, accBookId, true);
-
-                return obj.IsSuccess;
+                return this.Save(ctx, info, proxy.DataObject, orgId, accBookId, true).IsSuccess;
             }
         }
         #endregion
@@ -786,10 +784,10 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
             DynamicObject objDv = this.Load(ctx, 0, 0, "BOS_EnterpriseEmail");
             if (objDv != null)
             {
-                // Keeps only the part after the first '@'; an email without '@' makes str[1]
+                // Keeps only the part after the first '@'; an email without '@' makes emailParts[1]
                 // throw, and a null value throws on Split.
-                string[] str = ((string)objDv["Email"]).Split('@');
-                enterEmail.Email = str[1];
+                string[] emailParts = ((string)objDv["Email"]).Split('@');
+                enterEmail.Email = emailParts[1];
                 enterEmail.TokenKey = (string)objDv["Otoken"];
                 enterEmail.TokenSecret = (string)objDv["Osecret"];
                 enterEmail.MicroBlogUrl = (string)objDv["MicroBlogUrl"];
