@@ -136,12 +136,12 @@ namespace Kingdee.BOS.App.Core
             para.Put("CommonDataServiceType", serviceType.ToString());
             var jArr = new JSONArray() { string.Empty, para };
             var client = new ApiClient(serverUrl);
-            var str = client.LoginByRSAAuth(jArr.ToString());
-            var jo1 = JSONObject.Parse(str);
-            if (jo1 != null && jo1.GetBool("IsSuccessByAPI"))
+            var loginResult = client.LoginByRSAAuth(jArr.ToString());
+            var loginJson = JSONObject.Parse(loginResult);
+            if (loginJson != null && loginJson.GetBool("IsSuccessByAPI"))
             {
-                string formId = jo1.GetString("FormId");
-                var con = jo1.GetJSONObject("Context");
+                string formId = loginJson.GetString("FormId");
+                var con = loginJson.GetJSONObject("Context");
                 if (con != null)
                 {
                     string userToken = con.GetString("UserToken");
