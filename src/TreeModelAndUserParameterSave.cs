@@ -351,14 +351,14 @@ namespace Kingdee.BOS.App.Core
 			// Culture 2052 is fixed, so the XML does not depend on the caller's culture.
 			dcxmlBinder.Culture = new CultureInfo(2052);
 			string xml = dcxmlSerializer.SerializeToString(objs[0], null);
-			StringBuilder stringBuilder = new StringBuilder();
+			StringBuilder sqlBuilder = new StringBuilder();
 			List<SqlParam> parameters = new List<SqlParam>();
 			// Only the empty string inserts. A null Id falls through to the update branch.
 			if (objs[0] != null && this.Id == "")
 			{
 				rowId = SequentialGuid.NewGuid().ToString();
-				stringBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters) ", "T_BAS_UserParameter"));
-				stringBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters)");
+				sqlBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters) ", "T_BAS_UserParameter"));
+				sqlBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters)");
 				parameters.Add(new SqlParam("@FId", DbType.String, rowId));
 				parameters.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
 				parameters.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
@@ -367,12 +367,12 @@ namespace Kingdee.BOS.App.Core
 			else
 			{
 				rowId = this.Id;
-				stringBuilder.Append(string.Format("UPDATE {0} SET FPARAMETERS = @FParameters", "T_BAS_UserParameter"));
-				stringBuilder.Append(" WHERE FID = @FId");
+				sqlBuilder.Append(string.Format("UPDATE {0} SET FPARAMETERS = @FParameters", "T_BAS_UserParameter"));
+				sqlBuilder.Append(" WHERE FID = @FId");
 				parameters.Add(new SqlParam("@FParameters", DbType.Xml, xml));
 				parameters.Add(new SqlParam("@FId", DbType.String, rowId));
 			}
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), parameters);
+			DBUtils.Execute(this.Ctx, sqlBuilder.ToString(), parameters);
 			// ReturnId holds the row id, either newly made or given, so the caller can update the
 			// same row next time.
 			this.ReturnId = rowId;
@@ -427,18 +427,18 @@ namespace Kingdee.BOS.App.Core
 		protected override void ExecuteOperatinTransaction(DynamicObject[] objs)
 		{
 			string cachekey = UserParameterUtils.ReturnUserParameterCacheKey(this.UserId, this.BusinessInfo.GetForm().Id, this.ParameterObjId, this.Key);
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat("DELETE FROM {0}", this.UserParamterTable);
-			stringBuilder.Append(" WHERE FParameterObjId = @FParameterObjId  AND FUserId = @FUserId");
+			StringBuilder sqlBuilder = new StringBuilder();
+			sqlBuilder.AppendFormat("DELETE FROM {0}", this.UserParamterTable);
+			sqlBuilder.Append(" WHERE FParameterObjId = @FParameterObjId  AND FUserId = @FUserId");
 			// A blank key matches rows whose key is null, empty or a single space. This mirrors
 			// the DBNull that is written below.
 			if (!string.IsNullOrWhiteSpace(this.Key))
 			{
-				stringBuilder.Append(" AND FKey = @FKEY");
+				sqlBuilder.Append(" AND FKey = @FKEY");
 			}
 			else
 			{
-				stringBuilder.Append(" AND (FKey is null or FKey ='' or FKey =' ')");
+				sqlBuilder.Append(" AND (FKey is null or FKey ='' or FKey =' ')");
 			}
 			List<SqlParam> deleteParams = new List<SqlParam>();
 			deleteParams.Add(new SqlParam("@FParameterObjId", KDDbType.String, this.ParameterObjId));
@@ -449,22 +449,22 @@ namespace Kingdee.BOS.App.Core
 			{
 				deleteParams.Add(new SqlParam("@FKEY", KDDbType.String, this.Key));
 			}
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), deleteParams);
+			DBUtils.Execute(this.Ctx, sqlBuilder.ToString(), deleteParams);
 			DcxmlBinder dcxmlBinder = new DynamicObjectDcxmlBinder(this.BusinessInfo);
 			dcxmlBinder.OnlyDbProperty = false;
 			DcxmlSerializer dcxmlSerializer = new DcxmlSerializer(dcxmlBinder);
 			dcxmlBinder.Culture = new CultureInfo(2052);
 			string xml = dcxmlSerializer.SerializeToString(objs[0], null);
-			stringBuilder.Clear();
-			stringBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters,FKEY) ", this.UserParamterTable));
-			stringBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters,@FKEY)");
+			sqlBuilder.Clear();
+			sqlBuilder.Append(string.Format("INSERT INTO {0} (FId, FParameterObjId, FUserId,FParameters,FKEY) ", this.UserParamterTable));
+			sqlBuilder.Append("  VALUES (@FId, @FParameterObjId, @FUserId,  @FParameters,@FKEY)");
 			List<SqlParam> insertParams = new List<SqlParam>();
 			insertParams.Add(new SqlParam("@FId", DbType.String, SequentialGuid.NewGuid().ToString()));
 			insertParams.Add(new SqlParam("@FParameterObjId", DbType.String, this.ParameterObjId));
 			insertParams.Add(new SqlParam("@FUserId", DbType.Int64, this.UserId));
 			insertParams.Add(new SqlParam("@FParameters", DbType.Xml, xml));
 			insertParams.Add(new SqlParam("@FKEY", DbType.String, string.IsNullOrWhiteSpace(this.Key) ? (object)DBNull.Value : this.Key));
-			DBUtils.Execute(this.Ctx, stringBuilder.ToString(), insertParams);
+			DBUtils.Execute(this.Ctx, sqlBuilder.ToString(), insertParams);
 			bool clearFormParameter = false;
 			if (objs[0] != null && objs[0].DynamicObjectType.Properties.ContainsKey("FAutoSaveLayout"))
 			{
