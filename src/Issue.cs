@@ -179,9 +179,9 @@ namespace Kingdee.BOS.App.Core
             {
                 case EnumPkFieldType.VARCHAR:
                     {
-                        foreach (var str in pkIds)
+                        foreach (var pkId in pkIds)
                         {
-                            string safeStr = Convert.ToString(str).Replace("'", "''");
+                            string safeStr = Convert.ToString(pkId).Replace("'", "''");
                             if (pkIdString == "")
                             {
                                 pkIdString = $"'{safeStr}'";
