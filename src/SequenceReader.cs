@@ -389,52 +389,52 @@ namespace Kingdee.BOS.App.Core
       switch (this.Context.DatabaseType)
       {
         case DatabaseType.MySql:
-          string sequenceTableByKey1 = SequenceReader.GetMySQLSequenceTableByKey(key);
-          if (this.HasMySQLSequenceTable(sequenceTableByKey1))
+          string mySqlSequenceTable = SequenceReader.GetMySQLSequenceTableByKey(key);
+          if (this.HasMySQLSequenceTable(mySqlSequenceTable))
           {
             // Forms listed in T_BAS_SEQUNCENOREPAIRFORMS keep their sequence as it is, even when
             // it is behind the data.
             if (this.IsNoRepairTable(key))
               break;
-            this.RepairMySQLSequence(key, sequenceTableByKey1, key, isInt32);
+            this.RepairMySQLSequence(key, mySqlSequenceTable, key, isInt32);
             break;
           }
-          this.AutoCreateMySQLSequenceTable(sequenceTableByKey1, key, isInt32);
+          this.AutoCreateMySQLSequenceTable(mySqlSequenceTable, key, isInt32);
           break;
         case DatabaseType.Oracle:
         case DatabaseType.OracleServiceName:
         case DatabaseType.OracleDBName:
-          string sequenceNameByKey = this.GetOracleSequenceNameByKey(key);
-          if (this.HasOracleSequence(sequenceNameByKey))
+          string oracleSequenceName = this.GetOracleSequenceNameByKey(key);
+          if (this.HasOracleSequence(oracleSequenceName))
           {
             if (this.IsNoRepairTable(key))
               break;
-            this.RepairOracleSequence(key, sequenceNameByKey, key, isInt32);
+            this.RepairOracleSequence(key, oracleSequenceName, key, isInt32);
             break;
           }
-          this.AutoCreateOracleSequence(sequenceNameByKey, key, isInt32);
+          this.AutoCreateOracleSequence(oracleSequenceName, key, isInt32);
           break;
         case DatabaseType.PostgreSQL:
-          string sequenceNameByKey1 = this.GetPostgreSQLSequenceNameByKey(key);
-          if (this.HasPostgreSQLSequence(sequenceNameByKey1))
+          string postgreSqlSequenceName = this.GetPostgreSQLSequenceNameByKey(key);
+          if (this.HasPostgreSQLSequence(postgreSqlSequenceName))
           {
             if (this.IsNoRepairTable(key))
               break;
-            this.RepairPostgreSQLSequence(key, sequenceNameByKey1, key, isInt32);
+            this.RepairPostgreSQLSequence(key, postgreSqlSequenceName, key, isInt32);
             break;
           }
-          this.AutoCreatePostgreSQLSequence(sequenceNameByKey1, key, isInt32);
+          this.AutoCreatePostgreSQLSequence(postgreSqlSequenceName, key, isInt32);
           break;
         case DatabaseType.SqlServer:
-          string sequenceTableByKey2 = SequenceReader.GetSqlServerSequenceTableByKey(key);
-          if (this.HasSqlServerSequenceTable(sequenceTableByKey2))
+          string sqlServerSequenceTable = SequenceReader.GetSqlServerSequenceTableByKey(key);
+          if (this.HasSqlServerSequenceTable(sqlServerSequenceTable))
           {
             if (this.IsNoRepairTable(key))
               break;
-            this.RepairSqlServerSequence(key, sequenceTableByKey2, key, isInt32);
+            this.RepairSqlServerSequence(key, sqlServerSequenceTable, key, isInt32);
             break;
           }
-          this.AutoCreateSqlServerSequenceTable(sequenceTableByKey2, key, isInt32);
+          this.AutoCreateSqlServerSequenceTable(sqlServerSequenceTable, key, isInt32);
           break;
         default:
           throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
@@ -446,19 +446,15 @@ namespace Kingdee.BOS.App.Core
       switch (this.Context.DatabaseType)
       {
         case DatabaseType.MySql:
-          string sequenceTableByKey1 = SequenceReader.GetMySQLSequenceTableByKey(key);
-          return this.HasMySQLSequenceTable(sequenceTableByKey1);
+          return this.HasMySQLSequenceTable(SequenceReader.GetMySQLSequenceTableByKey(key));
         case DatabaseType.Oracle:
         case DatabaseType.OracleServiceName:
         case DatabaseType.OracleDBName:
-          string sequenceNameByKey1 = this.GetOracleSequenceNameByKey(key);
-          return this.HasOracleSequence(sequenceNameByKey1);
+          return this.HasOracleSequence(this.GetOracleSequenceNameByKey(key));
         case DatabaseType.PostgreSQL:
-          string sequenceNameByKey2 = this.GetPostgreSQLSequenceNameByKey(key);
-          return this.HasPostgreSQLSequence(sequenceNameByKey2);
+          return this.HasPostgreSQLSequence(this.GetPostgreSQLSequenceNameByKey(key));
         case DatabaseType.SqlServer:
-          string sequenceTableByKey2 = SequenceReader.GetSqlServerSequenceTableByKey(key);
-          return this.HasSqlServerSequenceTable(sequenceTableByKey2);
+          return this.HasSqlServerSequenceTable(SequenceReader.GetSqlServerSequenceTableByKey(key));
         default:
           throw new SystemException(string.Format(ResManager.LoadKDString("未知的数据库类型{0}，请添加代码支持此数据库类型.", "002002030002239", SubSystemType.FORM, new object[0]), this.Context.DatabaseType));
       }
