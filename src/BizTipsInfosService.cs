@@ -432,7 +432,7 @@ namespace Kingdee.BOS.App.Core
             DynamicObjectType obType = bf.GetDynamicObjectType();
             List<DynamicObject> objs = new List<DynamicObject>();
 
-            List<KDBizTipsInvestigate> invests2 = invests;
+            List<KDBizTipsInvestigate> newInvests = invests;
 
             foreach (KDBizTipsInvestigate invest in invests)
             {
@@ -441,8 +441,8 @@ namespace Kingdee.BOS.App.Core
                     tmpResult[invest.Id] = true;
                 }
             }
-            ExclueExistsInvestigates(ctx, ref invests2);
-            foreach (KDBizTipsInvestigate invest in invests2)
+            ExclueExistsInvestigates(ctx, ref newInvests);
+            foreach (KDBizTipsInvestigate invest in newInvests)
             {
                 DynamicObject obj = null;
                 obj = obType.CreateInstance() as DynamicObject;
