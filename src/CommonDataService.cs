@@ -153,21 +153,21 @@ namespace Kingdee.BOS.App.Core
 
         internal static string GetCloudHostUrl(Context ctx)
         {
-            var r1 = K3CloudDefaultHostUrl;
+            var hostUrl = K3CloudDefaultHostUrl;
             System.Uri requestUrl = HttpContext.Current.Request.Url;
             int index = requestUrl.AbsoluteUri.IndexOf("Kingdee.BOS", StringComparison.OrdinalIgnoreCase);
             if (index >= 0)
             {
-                r1 = requestUrl.AbsoluteUri.Substring(0, index);
+                hostUrl = requestUrl.AbsoluteUri.Substring(0, index);
             }
             var scheme = requestUrl.Scheme;
             var forwardedProtocol = HTMLReqUrlUtils.GetXForwardedProtocol();
             forwardedProtocol = ObjectUtils.IsNullOrEmptyOrWhiteSpace(forwardedProtocol) ? HttpContext.Current.Request.Url.Scheme : forwardedProtocol;
             if (!StringUtils.EqualsIgnoreCase(forwardedProtocol, scheme))
             {
-                r1 = forwardedProtocol + r1.Substring(scheme.Length);
+                hostUrl = forwardedProtocol + hostUrl.Substring(scheme.Length);
             }
-            return r1;
+            return hostUrl;
         }
     }
 }
