@@ -189,8 +189,8 @@ namespace Kingdee.BOS.App.Core
             FunctionManage flib;
             if (!service.TryGetCacheData<FunctionManage>("FunctionManage", out flib))
             {
-                var service2 = new FunctionService();
-                flib = service2.GetFunctionLib(ctx);
+                var functionService = new FunctionService();
+                flib = functionService.GetFunctionLib(ctx);
                 service.SetCacheData("FunctionManage", flib);
             }
             PushBusinessServiceArgs pushArgs = new PushBusinessServiceArgs(ctx, info, set, loopEntity, service, flib);
