@@ -390,19 +390,19 @@ namespace Kingdee.BOS.App.Core
                             foreach (Kingdee.BOS.Core.Validation.ValidationErrorInfo info in result.ValidationErrors)
                             {
                                 
-                                    DynamicObject data3 = detailCol.DynamicCollectionItemPropertyType.CreateInstance() as DynamicObject;
+                                    DynamicObject errorDetailRow = detailCol.DynamicCollectionItemPropertyType.CreateInstance() as DynamicObject;
                                     string objTypeId;
                                     // The error's bill key is looked up as a string, matching the
                                     // ToString form used when the dictionaries were filled. An
                                     // unknown key just leaves the number and name blank.
                                     if (pkDic.TryGetValue(info.BillPKID, out objTypeId))
                                     {
-                                        data3["DetailObjectTypeId"] = objTypeId;
+                                        errorDetailRow["DetailObjectTypeId"] = objTypeId;
                                     }
                                     string objTypeName;
                                     if (nameDic.TryGetValue(info.BillPKID, out objTypeName))
                                     {
-                                        data3["DetailObjectTypeName"] = objTypeName;
+                                        errorDetailRow["DetailObjectTypeName"] = objTypeName;
                                     }
                                     string title = "";
                                     if (info.Title != null)
@@ -417,13 +417,13 @@ namespace Kingdee.BOS.App.Core
                                     {
                                         message = info.Message.Length > 2000 ? info.Message.Substring(0, 2000) : info.Message;
                                     }
-                                    data3["DetailTitle"] = title;
-                                    data3["DetailRemark"] = message;
-                                    data3["DetailStatus"] = "F";
-                                    data3["CreateOrgID_Id"] = createOrgId;
-                                    data3["AllocateOrgID_Id"] = allocateOrgID;
+                                    errorDetailRow["DetailTitle"] = title;
+                                    errorDetailRow["DetailRemark"] = message;
+                                    errorDetailRow["DetailStatus"] = "F";
+                                    errorDetailRow["CreateOrgID_Id"] = createOrgId;
+                                    errorDetailRow["AllocateOrgID_Id"] = allocateOrgID;
 
-                                    detailCol.Add(data3);
+                                    detailCol.Add(errorDetailRow);
                                
                             }
 
@@ -436,16 +436,16 @@ namespace Kingdee.BOS.App.Core
                                 // on.
                                 if (!r.SuccessStatus || recordSuccessLogDetails)
                                 {
-                                    DynamicObject data4 = detailCol.DynamicCollectionItemPropertyType.CreateInstance() as DynamicObject;
+                                    DynamicObject resultDetailRow = detailCol.DynamicCollectionItemPropertyType.CreateInstance() as DynamicObject;
                                     string objTypeId;
                                     if (pkDic.TryGetValue(r.PKValue.ToString(), out objTypeId))
                                     {
-                                        data4["DetailObjectTypeId"] = objTypeId;
+                                        resultDetailRow["DetailObjectTypeId"] = objTypeId;
                                     }
                                     string objTypeName;
                                     if (nameDic.TryGetValue(r.PKValue.ToString(), out objTypeName))
                                     {
-                                        data4["DetailObjectTypeName"] = objTypeName;
+                                        resultDetailRow["DetailObjectTypeName"] = objTypeName;
                                     }
                                     string title = "";
                                     if (r.Name != null)
@@ -457,13 +457,13 @@ namespace Kingdee.BOS.App.Core
                                     {
                                         message = r.Message.Length > 2000 ? r.Message.Substring(0, 2000) : r.Message;
                                     }
-                                    data4["DetailTitle"] = title;
-                                    data4["DetailRemark"] = message;
-                                    data4["DetailStatus"] = r.SuccessStatus ? "S" : "F";
-                                    data4["CreateOrgID_Id"] = createOrgId;
-                                    data4["AllocateOrgID_Id"] = allocateOrgID;
+                                    resultDetailRow["DetailTitle"] = title;
+                                    resultDetailRow["DetailRemark"] = message;
+                                    resultDetailRow["DetailStatus"] = r.SuccessStatus ? "S" : "F";
+                                    resultDetailRow["CreateOrgID_Id"] = createOrgId;
+                                    resultDetailRow["AllocateOrgID_Id"] = allocateOrgID;
 
-                                    detailCol.Add(data4);
+                                    detailCol.Add(resultDetailRow);
                                 }
                             }
 
