@@ -344,18 +344,15 @@ namespace Kingdee.BOS.App.Core
             }
             // Duplicate ids are removed before building the filter, so the cardinality hint and
             // the table parameter both carry the distinct count.
-            var fids = StringUtils.GetSqlWithCardinality(sIds.Distinct().Count(), "@ExtFID", 1, true);
-
-            string filterwithkey = fids;
-            SqlParam sp1 = new SqlParam("@ExtFID", KDDbType.udt_varchartable, sIds.Distinct().ToArray());
+            string filterwithkey = StringUtils.GetSqlWithCardinality(sIds.Distinct().Count(), "@ExtFID", 1, true);
+            SqlParam idsParam = new SqlParam("@ExtFID", KDDbType.udt_varchartable, sIds.Distinct().ToArray());
             // String primary keys are passed as an nvarchar table parameter; other key types use
             // the varchar table. Filter text and parameter type change together and must stay
             // matched.
             if (info.GetForm().PkFieldType == EnumPkFieldType.String)
             {
-                var fids2 = StringUtils.GetSqlWithCardinality(sIds.Distinct().Count(), "@ExtFID", 2, true);
-                filterwithkey = fids2;
-                sp1 = new SqlParam("@ExtFID", KDDbType.udt_nvarchartable, sIds.Distinct().ToArray());
+                filterwithkey = StringUtils.GetSqlWithCardinality(sIds.Distinct().Count(), "@ExtFID", 2, true);
+                idsParam = new SqlParam("@ExtFID", KDDbType.udt_nvarchartable, sIds.Distinct().ToArray());
             }
             // The key column is aliased FEntryId for both header and entry links, so callers read
             // one column name either way.
@@ -366,7 +363,7 @@ namespace Kingdee.BOS.App.Core
 
             para.SelectItems = selectFields;
             para.FilterClauseWihtKey = string.Format("{0} in ({1})", pkFieldName, filterwithkey);
-            para.SqlParams.Add(sp1); // 明细时需待条件                
+            para.SqlParams.Add(idsParam); // 明细时需待条件                
             DynamicObjectCollection dynamicObjects = service.GetDynamicObjectCollection(ctx, para);
             return dynamicObjects.ToArray();
         }
