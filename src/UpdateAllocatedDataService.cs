@@ -201,7 +201,7 @@ namespace Kingdee.BOS.App.Core
                     return;
                 }
 
-                var dogField2 = businessInfo.GetField(useOrgField).PropertyName + "_Id";
+                var useOrgIdProperty = businessInfo.GetField(useOrgField).PropertyName + "_Id";
 
                 // 控制策略对象
                 Dictionary<string, DynamicObject> controlObjs = new Dictionary<string, DynamicObject>();
@@ -251,7 +251,7 @@ namespace Kingdee.BOS.App.Core
                                 var fieldProperty = layout.GetFieldAppearance(field.Key);
                                 if (fieldProperty == null)
                                     continue;
-                                var key = field.Key.ToUpperInvariant() + "_" + targetObj[dogField2].ToString();
+                                var key = field.Key.ToUpperInvariant() + "_" + targetObj[useOrgIdProperty].ToString();
                                 DynamicObject control;
                                 // A field is copied from the source only when no policy entry
                                 // exists for this field and org, or the entry has FLocked = "1".
@@ -268,7 +268,7 @@ namespace Kingdee.BOS.App.Core
                                             continue;
                                         }
                                         LookUpFields.Add(((ILookUpField)field));
-                                        LookUpIds.Add(Convert.ToInt64(targetObj[dogField2]));
+                                        LookUpIds.Add(Convert.ToInt64(targetObj[useOrgIdProperty]));
                                         continue;
                                     }
                                     valueSetter.SetObjValue(targetObj, sourceObj, field);
