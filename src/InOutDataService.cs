@@ -354,8 +354,8 @@ namespace Kingdee.BOS.App.Core
                             for (int i = t + 1; i < arrayLists.Count; i++)
                             {
                                 //临时表（标准产品）需要分录设置上下间接的相关联基础资料值
-                                var fw1 = realBusinessInfo.RootTable.Entity.Fields.Where(o => o is BaseDataField && ((o as BaseDataField).RefFormDynamicObjectType.Name).Equals(ndy.DynamicObjectType.Name));
-                                foreach (BaseDataField bf in fw1)
+                                var refFields = realBusinessInfo.RootTable.Entity.Fields.Where(o => o is BaseDataField && ((o as BaseDataField).RefFormDynamicObjectType.Name).Equals(ndy.DynamicObjectType.Name));
+                                foreach (BaseDataField bf in refFields)
                                 {
                                     CopyBaseDataField(ctx, realBusinessInfo.RootTable.Entity, tempList[i], arrayLists[i], bf);
                                 }
