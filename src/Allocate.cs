@@ -129,8 +129,7 @@ where FISCANMODIFY = '0' AND ( FBASEDATATYPEID=@FBASEDATATYPEID {1} ) ", "T_ORG_
                 this.AjustEntitisFast(dataEntities, true, _tbAllocateCollection);
             }
 
-            var result = base.Excute(dataEntities);
-            return result;
+            return base.Excute(dataEntities);
         }
 
         /// <summary>

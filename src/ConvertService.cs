@@ -184,15 +184,13 @@ namespace Kingdee.BOS.App.Core
         public GetTargetOptionalOrgsResult GetTargetOptionalOrgs(Context ctx, GetTargetOptionalOrgsArgs args)
         {
             ConvertDataService service = new ConvertDataService(ctx);
-            var result = service.GetTargetOptionalOrgs(args);
-            return result;
+            return service.GetTargetOptionalOrgs(args);
         }
 
         public bool IsOrgMapValueEmpty(Context ctx, ConvertRuleElement rule, ListSelectedRowCollection selectedRows)
         {
             ConvertDataService service = new ConvertDataService(ctx);
-            var result = service.IsOrgMapValueEmpty(rule, selectedRows);
-            return result;
+            return service.IsOrgMapValueEmpty(rule, selectedRows);
         }
 
         public List<ConvertRuleElement> GetConvertRules(Context ctx, string sourceFormID, string targetFormID)

@@ -112,8 +112,7 @@ namespace Kingdee.BOS.App.Core
             // and no operation or validation step.
             BusinessDataWriter writer = new BusinessDataWriter(ctx);
             writer.businessinfo = info;
-            OperateResultCollection result = writer.DeleteFormGroup(groupId, Ids);
-            return result;
+            return writer.DeleteFormGroup(groupId, Ids);
         }
 
 
@@ -130,8 +129,7 @@ namespace Kingdee.BOS.App.Core
             // Same as the entry-row delete above, but for a single id and its nested rows.
             BusinessDataWriter writer = new BusinessDataWriter(ctx);
             writer.businessinfo = info;
-            OperateResultCollection result = writer.DeleteFormGroupRecursive(groupId, id);
-            return result;
+            return writer.DeleteFormGroupRecursive(groupId, id);
         }
 
     }

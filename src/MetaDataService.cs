@@ -1215,8 +1215,7 @@ WHERE l.FOBJECTID=@FOBJECTID ORDER BY l.FCREATETIME DESC";
                 sqlParams.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, ctx.UserLocale.LCID));
                 sqlParams.Add(new SqlParam("@FOBJECTID", KDDbType.AnsiString, objectId));
             }
-            var ret = DBUtils.ExecuteDynamicObject(ctx, sql, null, null, CommandType.Text, sqlParams.ToArray());
-            return ret;
+            return DBUtils.ExecuteDynamicObject(ctx, sql, null, null, CommandType.Text, sqlParams.ToArray());
         }
 
         public string GetMetadataLogDetail(Context ctx, int pkId, int objectType)
