@@ -60,12 +60,12 @@ namespace Kingdee.BOS.App.Core
         {
             using (new ReadOnlyDBScope())
             {
-                DynamicObjectCollection dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
+                DynamicObjectCollection rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
                 if (dt != (DynamicObjectType)null)
                 {
-                    new CachedLoadReferenceObjectManager(ctx, dt, new OLEDbDriver(ctx), false).Load(dynamicObjectCollection.ToArray<DynamicObject>());
+                    new CachedLoadReferenceObjectManager(ctx, dt, new OLEDbDriver(ctx), false).Load(rows.ToArray<DynamicObject>());
                 }
-                return dynamicObjectCollection;
+                return rows;
             }
         }
 
@@ -78,20 +78,20 @@ namespace Kingdee.BOS.App.Core
         {
             using (new ReadOnlyDBScope())
             {
-                DynamicObjectCollection dynamicObjectCollection;
+                DynamicObjectCollection rows;
                 if ((sqlParams != null) && (sqlParams.Count > 0))
                 {
-                    dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text, sqlParams.ToArray());
+                    rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text, sqlParams.ToArray());
                 }
                 else
                 {
-                    dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
+                    rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
                 }
                 if (dt != (DynamicObjectType)null)
                 {
-                    new CachedLoadReferenceObjectManager(ctx, dt, new OLEDbDriver(ctx), false) { IsUseLocalCache = isUseLocalCache }.Load(dynamicObjectCollection.ToArray<DynamicObject>());
+                    new CachedLoadReferenceObjectManager(ctx, dt, new OLEDbDriver(ctx), false) { IsUseLocalCache = isUseLocalCache }.Load(rows.ToArray<DynamicObject>());
                 }
-                return dynamicObjectCollection;
+                return rows;
             }
         }
 
@@ -123,13 +123,13 @@ namespace Kingdee.BOS.App.Core
                 {
                     sql = string.Format("SELECT * FROM {0} WHERE fidentityid BETWEEN {1} AND {2}", tableName, startRow, endRow);
                 }
-                DynamicObjectCollection dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
+                DynamicObjectCollection rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
                 if (dt != (DynamicObjectType)null)
                 {
                     OLEDbDriver db = new OLEDbDriver(ctx);
-                    new CachedLoadReferenceObjectManager(ctx, dt, db, false) { IsUseLocalCache = isUseLocalCache }.Load(dynamicObjectCollection.ToArray<DynamicObject>());
+                    new CachedLoadReferenceObjectManager(ctx, dt, db, false) { IsUseLocalCache = isUseLocalCache }.Load(rows.ToArray<DynamicObject>());
                 }
-                return dynamicObjectCollection;
+                return rows;
             }
         }
 
@@ -143,7 +143,7 @@ namespace Kingdee.BOS.App.Core
             string sql;
             using (new ReadOnlyDBScope())
             {
-                DynamicObjectCollection dynamicObjectCollection;
+                DynamicObjectCollection rows;
                 if (!string.IsNullOrEmpty(orderInfo))
                 {
                     sql = "SELECT * FROM (SELECT row_number() over (ORDER BY " + orderInfo + ") as num, " + tableName + ".* FROM " + tableName + ") orderTable WHERE num BETWEEN " + startRow + " AND " + endRow;
@@ -154,18 +154,18 @@ namespace Kingdee.BOS.App.Core
                 }
                 if ((sqlParams != null) && (sqlParams.Count > 0))
                 {
-                    dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text, sqlParams.ToArray());
+                    rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text, sqlParams.ToArray());
                 }
                 else
                 {
-                    dynamicObjectCollection = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
+                    rows = DBUtils.ExecuteDynamicObject(ctx, sql, dt, null, CommandType.Text);
                 }
                 if (dt != (DynamicObjectType)null)
                 {
                     OLEDbDriver db = new OLEDbDriver(ctx);
-                    new CachedLoadReferenceObjectManager(ctx, dt, db, false) { IsUseLocalCache = isUseLocalCache }.Load(dynamicObjectCollection.ToArray<DynamicObject>());
+                    new CachedLoadReferenceObjectManager(ctx, dt, db, false) { IsUseLocalCache = isUseLocalCache }.Load(rows.ToArray<DynamicObject>());
                 }
-                return dynamicObjectCollection;
+                return rows;
             }
         }
 
