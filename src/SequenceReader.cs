@@ -613,7 +613,7 @@ namespace Kingdee.BOS.App.Core
       // SELECT reads it back on the same connection.
       string seqSql = string.Format("/*dialect*/ UPDATE {0} SET id=LAST_INSERT_ID(id+{1});\r\n                                        SELECT LAST_INSERT_ID();\r\n            ", tableName, count);
       bool canRetry = true;
-      T[] objArray = new T[count];
+      T[] sequenceValues = new T[count];
       while (true)
       {
         try
@@ -632,8 +632,8 @@ namespace Kingdee.BOS.App.Core
             kdTransactionScope.Complete();
           }
           for (int index = 0; index < count; ++index)
-            objArray[count - index - 1] = convertFunc(seq - (long) index);
-          return objArray;
+            sequenceValues[count - index - 1] = convertFunc(seq - (long) index);
+          return sequenceValues;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -687,7 +687,7 @@ namespace Kingdee.BOS.App.Core
       // CONNECT BY LEVEL produces count rows from dual, and each row draws its own nextval.
       string _sql = string.Format("/*dialect*/ Select  {0}.nextval as fkey From dual CONNECT BY LEVEL<=:count", sequenceName);
       bool canRetry = true;
-      T[] objArray = new T[count];
+      T[] sequenceValues = new T[count];
       while (true)
       {
         try
@@ -702,13 +702,13 @@ namespace Kingdee.BOS.App.Core
             {
               while (dataReader.Read())
               {
-                objArray[index] = convertFunc(DBReaderUtils.GetValue<Decimal>(dataReader, 0));
+                sequenceValues[index] = convertFunc(DBReaderUtils.GetValue<Decimal>(dataReader, 0));
                 ++index;
               }
               dataReader.Close();
             }
           }
-          return objArray;
+          return sequenceValues;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -953,7 +953,7 @@ namespace Kingdee.BOS.App.Core
       // batches lock the table, bulk-insert count rows and read back every row in it.
       string seqSql = string.Format("/*dialect*/ DECLARE @icount INT\r\n                    SET NOCOUNT ON\r\n                    SET @icount=0\r\n                    DECLARE @OutIdTable TABLE (Id BIGINT)\r\n                    DECLARE @lastValue INT\r\n\t\t\t\t\tDECLARE @trancount int\r\n\r\n                    set @trancount=@@TRANCOUNT\r\n\t\t\t\t\r\n                    if @trancount>0\r\n                        save transaction sp\r\n                    else\r\n                        begin transaction\r\n\r\n                begin try\r\n\t\t\t\t\tif @count<=100\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\tWHILE @icount<@count\r\n\t\t\t\t\t\t\tBEGIN\r\n                        INSERT INTO {0}\r\n                                ( Column1 )\r\n                        VALUES  ( 0  -- Column1 - int\r\n                                );\r\n                        INSERT INTO @OutIdTable\r\n                                ( Id )\r\n\t\t\t\t\t\t\t\tVALUES  (SCOPE_IDENTITY());\r\n                        SET @icount=@icount + 1\r\n\t\t\t\t\t\t\tEND\r\n\t\t\t\t\t\t\tSELECT id FROM @OutIdTable;\r\n\t\t\t\t\t\tend\r\n\t\t\t\t\telse\r\n\t\t\t\t\t\tbegin\r\n\t\t\t\t\t\t\tupdate {0} with(tablock) set Column1=Column1;\r\n\t\t\t\t\t\t\texec sp_executesql N'insert into {0}(column1)\r\n\t\t\t\t\t\t\t\tselect top(@count) 1 from master..spt_values x cross join master..spt_values y  cross join (select top 200 * from master..spt_values) n',N'@count int',@count=@count;\r\n\t\t\t\t\t\t\tselect id from {0} with(tablock);\r\n\t\t\t\t\t\tend\r\n\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n                end try\r\n                begin catch\r\n                    if @trancount>0\r\n                        rollback transaction sp\r\n                    else\r\n                        rollback transaction\r\n\r\n                    declare @errmessage nvarchar(4000)\r\n\t                declare @errserverity int\r\n\t                declare @errstate int\r\n\t                select @errmessage=ERROR_MESSAGE(),@errserverity=ERROR_SEVERITY(),@errstate=ERROR_STATE()\r\n\t                raiserror(@errmessage,@errserverity,@errstate)\r\n               end catch\r\n\r\n            ", tableName);
       bool canRetry = true;
-      T[] objArray = new T[count];
+      T[] sequenceValues = new T[count];
       while (true)
       {
         try
@@ -966,13 +966,13 @@ namespace Kingdee.BOS.App.Core
             {
               while (dataReader.Read())
               {
-                objArray[index] = convertFunc(dataReader.GetValue(0));
+                sequenceValues[index] = convertFunc(dataReader.GetValue(0));
                 ++index;
               }
               dataReader.Close();
             }
           }
-          return objArray;
+          return sequenceValues;
         }
         catch (KDExceptionDatabase ex)
         {
