@@ -1049,7 +1049,7 @@ namespace Kingdee.BOS.App.Core
       // count 5 reserves 200 to 204.
       string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", postgreSqlSequenceNameByKey);
       bool canRetry = true;
-      int[] numArray = new int[count];
+      int[] sequenceValues = new int[count];
       while (true)
       {
         try
@@ -1062,9 +1062,9 @@ namespace Kingdee.BOS.App.Core
               sqlParam
             }));
             for (int index = 0; index < count; ++index)
-              numArray[index] = firstValue + index;
+              sequenceValues[index] = firstValue + index;
           }
-          return numArray;
+          return sequenceValues;
         }
         catch (KDExceptionDatabase ex)
         {
@@ -1099,7 +1099,7 @@ namespace Kingdee.BOS.App.Core
       string postgreSqlSequenceNameByKey = this.GetPostgreSQLSequenceNameByKey(key);
       string _sql = string.Format("/*dialect*/ select nextval('{0}'); select setval('{0}', currval('{0}') + :count -1);", postgreSqlSequenceNameByKey);
       bool canRetry = true;
-      long[] numArray = new long[count];
+      long[] sequenceValues = new long[count];
       while (true)
       {
         try
@@ -1112,9 +1112,9 @@ namespace Kingdee.BOS.App.Core
               sqlParam
             }));
             for (int index = 0; index < count; ++index)
-              numArray[index] = firstValue + (long) index;
+              sequenceValues[index] = firstValue + (long) index;
           }
-          return numArray;
+          return sequenceValues;
         }
         catch (KDExceptionDatabase ex)
         {
