@@ -41,8 +41,7 @@ namespace Kingdee.BOS.App.Core
 			BusinessDataReader reader = new BusinessDataReader(ctx);
             // Passes true and no option; the overload below differs only by forwarding the
             // caller's option.
-            DynamicObject dy = reader.LoadSingle(pk, type, true, null);
-            return dy;
+            return reader.LoadSingle(pk, type, true, null);
 		}
 
         /// <summary>
@@ -56,8 +55,7 @@ namespace Kingdee.BOS.App.Core
         public virtual DynamicObject LoadSingle(Context ctx, object pk, DynamicObjectType type, OperateOption option)
         {
             BusinessDataReader reader = new BusinessDataReader(ctx);
-            DynamicObject dy = reader.LoadSingle(pk, type, true, option);
-            return dy;
+            return reader.LoadSingle(pk, type, true, option);
         }
 
 		public virtual DynamicObject LoadSingle(Context ctx, object pk, BusinessInfo businessInfo, OQLFilter ofilter)
