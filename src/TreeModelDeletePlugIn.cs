@@ -30,8 +30,8 @@ namespace Kingdee.BOS.App.Core
         {
             // Each deleted entity's "Id" is handled separately, and each removal shifts the left
             // and right values of the remaining nodes.
-            object[] objArr = e.DataEntitys.Select<DynamicObject, object>(p => p["Id"]).ToArray();
-            foreach (object id in objArr)
+            object[] ids = e.DataEntitys.Select<DynamicObject, object>(p => p["Id"]).ToArray();
+            foreach (object id in ids)
             {
                 this.DeleteTVRelationTable(id);
             }
