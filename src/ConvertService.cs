@@ -387,8 +387,8 @@ namespace Kingdee.BOS.App.Core
             Type contextTypeForObject = ctx.GetType();
             //反射执行接口方法GetUnitTransQty
             MethodInfo method = convertClassType.GetMethod("GetUnitTransQty", new Type[] { contextTypeForObject, typeof(long), typeof(long), typeof(long), typeof(decimal) });
-            object obj = Activator.CreateInstance(convertClassType);
-            object result = method.Invoke(obj, new object[] { ctx, materialId, sourceUnitId, destUnitId, qty });
+            object converter = Activator.CreateInstance(convertClassType);
+            object result = method.Invoke(converter, new object[] { ctx, materialId, sourceUnitId, destUnitId, qty });
             // The returned value is turned into text and parsed back, so it is culture-sensitive
             // and is expected to be a decimal-compatible value.
             return decimal.Parse(result.ToString());
@@ -410,8 +410,8 @@ namespace Kingdee.BOS.App.Core
             Type contextTypeForObject = ctx.GetType();
             //反射执行接口方法GetUnitTransQty
             MethodInfo method = convertClassType.GetMethod("GetUnitTransQty", new Type[] { contextTypeForObject, typeof(long), typeof(long), typeof(decimal) });
-            object obj = Activator.CreateInstance(convertClassType);
-            object result = method.Invoke(obj, new object[] { ctx, materialId, destUnitId, qty });
+            object converter = Activator.CreateInstance(convertClassType);
+            object result = method.Invoke(converter, new object[] { ctx, materialId, destUnitId, qty });
             return decimal.Parse(result.ToString());
         }
 
@@ -431,8 +431,8 @@ namespace Kingdee.BOS.App.Core
             Type contextTypeForObject = ctx.GetType();
             //反射执行接口方法GetDestUnitQtyByBaseQty
             MethodInfo method = convertClassType.GetMethod("GetDestUnitQtyByBaseQty", new Type[] { contextTypeForObject, typeof(long), typeof(long), typeof(decimal) });
-            object obj = Activator.CreateInstance(convertClassType);
-            object result = method.Invoke(obj, new object[] { ctx, materialId, destUnitId, baseqty });
+            object converter = Activator.CreateInstance(convertClassType);
+            object result = method.Invoke(converter, new object[] { ctx, materialId, destUnitId, baseqty });
             return decimal.Parse(result.ToString());
         }
 
@@ -453,8 +453,8 @@ namespace Kingdee.BOS.App.Core
             Type contextTypeForObject = ctx.GetType();
             //反射执行接口方法GetBaseUnitQty
             MethodInfo method = convertClassType.GetMethod("GetBaseUnitQty", new Type[] { contextTypeForObject, typeof(long), typeof(long), typeof(decimal) });
-            object obj = Activator.CreateInstance(convertClassType);
-            object result = method.Invoke(obj, new object[] { ctx, materialId, unitId, qty });
+            object converter = Activator.CreateInstance(convertClassType);
+            object result = method.Invoke(converter, new object[] { ctx, materialId, unitId, qty });
             return decimal.Parse(result.ToString());
         }
         #endregion
