@@ -173,10 +173,10 @@ namespace Kingdee.BOS.App.Core
         public int GetBaseDataType(Context ctx, string Id)
         {
             int strategyType=1;
-            object obj = CacheUtil.GetCache(ctx.DBId, GetRegion() + "GetBaseDataType", Id);
-            if (obj != null)
+            object cachedValue = CacheUtil.GetCache(ctx.DBId, GetRegion() + "GetBaseDataType", Id);
+            if (cachedValue != null)
             {
-                return Convert.ToInt32(obj);
+                return Convert.ToInt32(cachedValue);
             }
             string sql = @"SELECT FStrategyType FROM t_Meta_BaseDataType WHERE FBaseDataTypeID=@Id";
             using (IDataReader reader = DBUtils.ExecuteReader(ctx,sql, new SqlParam("@Id", DbType.String, Id)))
@@ -405,10 +405,10 @@ namespace Kingdee.BOS.App.Core
         {
             string key = GetTimeZoneKey(orgId);
 
-            object obj = Kingdee.BOS.Util.CacheUtil.GetCache(ctx.DBId, "ORG_Organizations", key);
-            if (obj != null)
+            object cachedValue = Kingdee.BOS.Util.CacheUtil.GetCache(ctx.DBId, "ORG_Organizations", key);
+            if (cachedValue != null)
             {
-                KDTimeZone kdTimeZone = obj as KDTimeZone;
+                KDTimeZone kdTimeZone = cachedValue as KDTimeZone;
                 if (kdTimeZone != null)
                 {
                     return kdTimeZone;
@@ -470,11 +470,11 @@ namespace Kingdee.BOS.App.Core
         {
             string key = GetKey(createOrgId, formId);
             Dictionary<long, DynamicObjectCollection> dictPolicy = null;
-            object obj = CacheUtil.GetCache(ctx.DBId, GetType().FullName + ".GetBaseDataControlPolicyDObj", key);
+            object cachedValue = CacheUtil.GetCache(ctx.DBId, GetType().FullName + ".GetBaseDataControlPolicyDObj", key);
 
-            if (obj != null)
+            if (cachedValue != null)
             {
-                dictPolicy = obj as Dictionary<long, DynamicObjectCollection>;
+                dictPolicy = cachedValue as Dictionary<long, DynamicObjectCollection>;
                 if (dictPolicy != null)
                 {
                     return dictPolicy;
@@ -515,11 +515,11 @@ namespace Kingdee.BOS.App.Core
         {
             string key = GetKey(0, formId);
             Dictionary<long, HashSet<long>> dictPolicy = new Dictionary<long, HashSet<long>>();
-            object obj = CacheUtil.GetCache(ctx.DBId, GetType().FullName + ".GetBaseDataControlPolicyOrgs", key);
+            object cachedValue = CacheUtil.GetCache(ctx.DBId, GetType().FullName + ".GetBaseDataControlPolicyOrgs", key);
 
-            if(obj != null)
+            if(cachedValue != null)
             {
-                dictPolicy = obj as Dictionary<long, HashSet<long>>;
+                dictPolicy = cachedValue as Dictionary<long, HashSet<long>>;
                 if (dictPolicy != null)
                 {
                     return dictPolicy;
