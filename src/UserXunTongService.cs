@@ -257,19 +257,19 @@ namespace Kingdee.BOS.App.Core
             }
 
             long userId = 0;
-            bool allUserIds = true;
+            bool allAreUserIds = true;
             foreach (var user in userIds)
             {
                 // One non-numeric entry makes the whole list count as openIds.
                 if (!long.TryParse(user, out userId))
                 {
-                    allUserIds = false;
+                    allAreUserIds = false;
                     break;
                 }
             }
 
             // 不是用户ID的时候，还是原样返回
-            if (!allUserIds)
+            if (!allAreUserIds)
             {
                 // The input list itself is returned, not a copy.
                 return userIds;
