@@ -106,6 +106,29 @@ namespace Kingdee.BOS.App.Core
             return sql;
         }
 
+        /// <summary>
+        /// 用过滤值替换关键字：引号内的关键字替换为值（单引号转义），引号外的替换为参数，值作为参数传入，不拼进SQL
+        /// </summary>
+        private string ReplaceKeyWord(string sql, string keyWord, string value, List<SqlParam> paramList)
+        {
+            string paramName = "@" + keyWord.Replace("#", "").Replace("@", "");
+            StringBuilder sb = new StringBuilder();
+            int pos = 0;
+            int index;
+            while ((index = sql.IndexOf(keyWord, pos, StringComparison.Ordinal)) >= 0)
+            {
+                bool asValue = value.Length == 0 || sql.Take(index).Count(c => c == '\'') % 2 == 1;
+                sb.Append(sql, pos, index - pos).Append(asValue ? value.Replace("'", "''") : paramName);
+                if (!asValue && !paramList.Any(p => p.Name == paramName))
+                {
+                    paramList.Add(new SqlParam(paramName, KDDbType.String, value));
+                }
+                pos = index + keyWord.Length;
+            }
+
+            return sb.Append(sql, pos, sql.Length - pos).ToString();
+        }
+
 
         /// <summary>
         /// 生成简单报表以SQL语句为数据源的取数据
@@ -120,6 +143,7 @@ namespace Kingdee.BOS.App.Core
             var result = new SqlReportQueryResult();
 
             var sql = sqlDataSource.SQL;		// 取SQL语句
+            var paramList = new List<SqlParam>();
             foreach (var filterRow in filter.SQLFilterRows)
             {
                 if (IsLongDate(filterRow) && !string.IsNullOrEmpty(filterRow.Value))
@@ -131,7 +155,7 @@ namespace Kingdee.BOS.App.Core
                 else if (IsDateField(filterRow) && !string.IsNullOrEmpty(filterRow.Value))
                 {
                     var filterValue = GetSpecialWordValue(ctx, filterRow.Value);
-                    sql = sql.Replace(filterRow.FilterField.KeyWord, filterValue);
+                    sql = ReplaceKeyWord(sql, filterRow.FilterField.KeyWord, filterValue, paramList);
                 }
                 else if (RegexUtil.IsSqlInSentence(sql, filterRow.FilterField.KeyWord))
                 {
@@ -144,7 +168,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 else
                 {
-                    sql = sql.Replace(filterRow.FilterField.KeyWord, string.IsNullOrEmpty(filterRow.Value) ? "" : filterRow.Value);
+                    sql = ReplaceKeyWord(sql, filterRow.FilterField.KeyWord, string.IsNullOrEmpty(filterRow.Value) ? "" : filterRow.Value, paramList);
                 }
             }
 
@@ -160,12 +184,12 @@ namespace Kingdee.BOS.App.Core
 
             if (sqlDataSource.IsStoredProc)
             {
-                result.DataSource = CreateDataByProc(ctx, filter, sqlDataSource, sql);
+                result.DataSource = CreateDataByProc(ctx, filter, sqlDataSource, sql, paramList);
             }
             else
             {
                 // 获取统计的临时数据
-                result.TableName = CreateGroupSummaryTempData(ctx, filter, sqlDataSource, sql);
+                result.TableName = CreateGroupSummaryTempData(ctx, filter, sqlDataSource, sql, paramList);
             }
 
             result.RptGridFields = CreateRptGridField(filter, sqlDataSource);
@@ -250,7 +274,7 @@ namespace Kingdee.BOS.App.Core
             return rptGridFields;
         }
 
-        private DataTable CreateDataByProc(Context ctx, SQLFilterParameter filter, SQLDataSource sqlDataSource, string sql)
+        private DataTable CreateDataByProc(Context ctx, SQLFilterParameter filter, SQLDataSource sqlDataSource, string sql, List<SqlParam> paramList)
         {
             DataTable result;
 
@@ -309,7 +333,7 @@ namespace Kingdee.BOS.App.Core
             }
             else
             {
-                result = new SQLScriptService().GetDataFromStoredProc(ctx, DatabaseType.MS_SQL_Server, "/*dialect*/" + sql, null);
+                result = new SQLScriptService().GetDataFromStoredProc(ctx, DatabaseType.MS_SQL_Server, "/*dialect*/" + sql, paramList);
             }
 
             // 需要排序列
@@ -335,8 +359,9 @@ namespace Kingdee.BOS.App.Core
         /// <param name="filter"></param>
         /// <param name="sqlDataSource"></param>
         /// <param name="sql"></param>
+        /// <param name="paramList">sql中过滤值的参数</param>
         /// <returns></returns>
-        private string CreateGroupSummaryTempData(Context ctx, SQLFilterParameter filter, SQLDataSource sqlDataSource, string sql)
+        private string CreateGroupSummaryTempData(Context ctx, SQLFilterParameter filter, SQLDataSource sqlDataSource, string sql, List<SqlParam> paramList)
         {
             //创建临时数据信息
             string tablename = TemporaryTableUtil.CreateTemporaryTableName(ctx.GetQueryDBContext());  // 创建的表名length限制
@@ -360,7 +385,7 @@ namespace Kingdee.BOS.App.Core
                 sb.Insert(0, "/*dialect*/");
             }
 
-            DBUtils.Execute(ctx, sb.ToString());
+            DBUtils.Execute(ctx, sb.ToString(), paramList);
 
             //没有分组
             if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(filter.GroupbyString))
