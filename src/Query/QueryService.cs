@@ -109,12 +109,6 @@ namespace Kingdee.BOS.App.Core.Query
 
 			var filterNormal = para.FilterClauseWihtKey;
 
-			if (!string.IsNullOrWhiteSpace(para.KeyWord))
-			{
-				//SqlServer 单引号进行转义处理，避免sql注入
-				para.KeyWord = para.KeyWord.Replace("'", "''");
-			}
-
 			bool searchNumber;
 			var nameFilter = name;
 			var kw = para.KeyWord;
@@ -130,12 +124,19 @@ namespace Kingdee.BOS.App.Core.Query
 
 			var nameDbPrefix = GetDataBaseTypePrefix(queryInfo.Businessinfo.GetField(name));
 			var numberDbPrefix = GetDataBaseTypePrefix(queryInfo.Businessinfo.GetField(number));
+			if (!string.IsNullOrWhiteSpace(para.KeyWord))
+			{
+				//关键字作为参数传入，避免sql注入；放在最前，缓存键只取参数的前1000个字符
+				paramList = paramList ?? new List<SqlParam>();
+				paramList.InsertRange(0, new[] { new SqlParam("@FNameKeyWord", nameDbPrefix == "N" ? KDDbType.String : KDDbType.AnsiString, kw),
+					new SqlParam("@FNumberKeyWord", numberDbPrefix == "N" ? KDDbType.String : KDDbType.AnsiString, para.KeyWord) });
+			}
 
 			if (string.IsNullOrWhiteSpace(number))
 			{
 				//只有一个名称
 				para.SelectItems.Add(new SelectorItemInfo(name));
-				filter = $"( {nameFilter} Like "+ nameDbPrefix + $"'{kw}')";
+				filter = $"( {nameFilter} Like @FNameKeyWord)";
 				orderby = name;
 				searchNumber = true;
 			}
@@ -143,7 +144,7 @@ namespace Kingdee.BOS.App.Core.Query
 			{
 				//只有一个编码
 				para.SelectItems.Add(new SelectorItemInfo(name));
-				filter = $"( {name} Like " + nameDbPrefix + $"'{para.KeyWord}')";
+				filter = $"( {name} Like @FNumberKeyWord)";
 				orderby = number;
 				searchNumber = false;
 			}
@@ -151,7 +152,7 @@ namespace Kingdee.BOS.App.Core.Query
 			{
 				//只有一个编码
 				para.SelectItems.Add(new SelectorItemInfo(number));
-				filter = $"( {number} Like " + numberDbPrefix + $"'{para.KeyWord}')";
+				filter = $"( {number} Like @FNumberKeyWord)";
 				orderby = number;
 				searchNumber = false;
 			}
@@ -159,7 +160,7 @@ namespace Kingdee.BOS.App.Core.Query
 			{
 				para.SelectItems.Add(new SelectorItemInfo(number));
 				para.SelectItems.Add(new SelectorItemInfo(name));
-				filter = $"( {number} Like " + numberDbPrefix + $"'{para.KeyWord}')";
+				filter = $"( {number} Like @FNumberKeyWord)";
 				searchNumber = false;
 				orderby = number;
 			}
@@ -214,7 +215,7 @@ namespace Kingdee.BOS.App.Core.Query
 				{
 					para.CustomParams["LookUpField"] = lookUpField;
 				}
-				var searchNumberType = nameDbPrefix+$"'{kw}' and {number} not like " + numberDbPrefix + $"'{para.KeyWord}' )";
+				var searchNumberType = $"@FNameKeyWord and {number} not like @FNumberKeyWord )";
 				filter = $"( {nameFilter} Like " + searchNumberType;
 				var second = this.ExecuteQuickLookupQuery(ctx, queryInfo, para, cloneParamList, form, filter, topNum - first.Count, searchNumber);
 				for (int j = para.start.Value - 1; j < second.Count; j++)//重新计算查询出来的第二次
@@ -453,11 +454,6 @@ namespace Kingdee.BOS.App.Core.Query
 			//基础资料名称字段！ 
 			string name = form.NameFieldKey;
 			string number = form.NumberFieldKey;
-			if (!string.IsNullOrWhiteSpace(para.KeyWord))
-			{
-				//SqlServer 单引号进行转义处理，避免sql注入
-				para.KeyWord = para.KeyWord.Replace("'", "''");
-			}
 			para.SelectItems = SelectorItemInfo.CreateItems(fl);
 			//包含主键
 			var flArr = fl.Split(',');
@@ -491,6 +487,9 @@ namespace Kingdee.BOS.App.Core.Query
 					hasEscape = SpecialCharacterUtil.Escape(ctx, ref keyword);
 				}
 				string filterResult = "";
+				//关键字作为参数传入，避免sql注入；放在最前，缓存键只取参数的前1000个字符
+				paramList = paramList ?? new List<SqlParam>();
+				int keyWordIndex = 0;
 				foreach (var f in sflds)
 				{
 					string nameFilter = f;
@@ -502,13 +501,15 @@ namespace Kingdee.BOS.App.Core.Query
 					}
 
 					var dataBaseTypePrefix = GetDataBaseTypePrefix(queryInfo.Businessinfo.GetField(f));
+					string keyWordParam = "@FKeyWord" + keyWordIndex;
+					paramList.Insert(keyWordIndex++, new SqlParam(keyWordParam, dataBaseTypePrefix == "N" ? KDDbType.String : KDDbType.AnsiString, queryKey));
 					if (filterResult == "")
 					{
-						filterResult = string.Format($"{{0}} Like "+ dataBaseTypePrefix + $"'{{1}}'", nameFilter, queryKey);
+						filterResult = string.Format($"{{0}} Like {{1}}", nameFilter, keyWordParam);
 					}
 					else
 					{
-						filterResult += string.Format($" Or {{0}} Like " + dataBaseTypePrefix + $"'{{1}}'", nameFilter, queryKey);
+						filterResult += string.Format($" Or {{0}} Like {{1}}", nameFilter, keyWordParam);
 					}
 					if (hasEscape)
 					{
