@@ -261,13 +261,13 @@ namespace Kingdee.BOS.App.Core.Validation
                     tableFieldType = "(FNUMBER VARCHAR(255), FPKID int)";
                 }
 
-                // The name handed back for the session table is used in the join, and the bulk
-                // insert copies the rows into it by dt's name (its SQL names the template).
+                // The name handed back for the session table is used in the bulk insert and the
+                // join; the template name is not the table the rows go to.
                 string realTableName = DBUtils.CreateSessionTemplateTable(this.Context, tableName, tableFieldType);
                 dt.TableName = realTableName;
 
                 // 将单据头的数据插入临时表
-                DBUtils.BulkInserts(this.Context, string.Format("insert into {0}(FNUMBER, FPKID) values (@FNUMBER, @FPKID)", tableName), string.Empty, dt);
+                DBUtils.BulkInserts(this.Context, string.Format("insert into {0}(FNUMBER, FPKID) values (@FNUMBER, @FPKID)", realTableName), string.Empty, dt);
 
                 // Matches every batch row whose code already belongs to a stored record with a
                 // different key; the batch row's own stored copy is excluded by the key test.
