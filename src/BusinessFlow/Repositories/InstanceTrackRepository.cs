@@ -179,9 +179,8 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                 #endregion
             }
 
-            // Every non-MsSql database gets the dbms_stats block, which assumes the dialect
-            // accepts it.
-            if (this.Context.DatabaseType != DatabaseType.MsSql)
+            // The dbms_stats block is Oracle's dialect, so only Oracle runs it.
+            if (this.Context.DatabaseType == DatabaseType.Oracle)
             {
                 // 对临时表做统计信息操作
                 string analyzeSqlparam="/*dialect*/ Begin dbms_stats.gather_table_stats(user,'{0}',method_opt=>'for all columns size 254',cascade=>true); end;";
