@@ -234,4 +234,13 @@ public class InOutFormTests
         Assert.Equal("T23-IM", bill["BillNo"]);
         Assert.Equal("m9", ((DynamicObjectCollection)bill["FEntity"])[0]["MaterialName"]);
     }
+
+    [Fact]
+    public void ImportSheetsWithoutTheHeaderSheetAreReported()
+    {
+        var answer = (IDictionary<string, object>)Program.Call("IInOutDataService", "BuildDynamicFromDataSet", JArray.Parse("[{'Info':'BOS_TestBill','Source':{"
+            + "'明细(FEntity)':[{'FRowNo':'1','FParentRowNo':'1','FMaterialName':'m9','FQty':'4'}]}}, null]"));
+        Assert.Null(answer["return"]);
+        Assert.Equal("实体单据头为必录，不能为空！", Assert.Single(((Kingdee.BOS.Core.DynamicForm.IOperationResult)answer["result"]).OperateResult).Message);
+    }
 }

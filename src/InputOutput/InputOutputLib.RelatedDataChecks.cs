@@ -26,8 +26,7 @@ namespace Kingdee.BOS.App.Core.InputOutput
     {
         /// <summary>
         /// Returns the header's row map, whose nodes carry the linked entry and sub-entry rows as
-        /// ChildRows. A missing header table is not guarded: BuildRelate then dereferences a null
-        /// table.
+        /// ChildRows. A missing header table is reported in result and gives an empty map.
         /// </summary>
         private Dictionary<string, RelateRowData> BuildRelateData(InputOutputParameter parameter, IOperationResult result)
         {
@@ -40,6 +39,13 @@ namespace Kingdee.BOS.App.Core.InputOutput
 
             HeadEntity head = info.Entrys[0] as HeadEntity;
             DataTable dtHeader = tables.FirstOrDefault(p => StringUtils.EqualsIgnoreCase(InputOutputHelper.GetEntityKeyFromTableName(p.TableName), head.Key));
+            if (dtHeader == null)
+            {
+                // 没有单据头页签：单据头为必录，报告错误
+                InputOutputHelper.AddErrOperationResult(string.Format(ResManager.LoadKDString("实体{0}为必录，不能为空！", "002002030001906", SubSystemType.BOS), head.Name),
+                    ResManager.LoadKDString("必录项校验", "002002030001909", SubSystemType.BOS), result);
+                return new Dictionary<string, RelateRowData>();
+            }
             // The header must be registered first, because every later call looks up its parent in
             // the relates map.
             BuildRelate(head, dtHeader, relates, result);
