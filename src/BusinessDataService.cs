@@ -529,7 +529,7 @@ namespace Kingdee.BOS.App.Core {
             filter.Add(new OQLFilterHeadEntityItem {
                 EntityKey = "FBillHead",
                 FilterString = @"fid IN (select fsubsysid from t_meta_objecttype a inner join T_META_CONSOLEDETAIL b on a.fid = b.fobjectid
-                                                                                        where a.FModelTypeID = 100 or a.FModelTypeID = 400 and b.FSTATUS = '1')"
+                                                                                        where (a.FModelTypeID = 100 or a.FModelTypeID = 400) and b.FSTATUS = '1')"
             });
             DynamicObject[] subsysObjs = viewService.Load(ctx, "BOS_SubSystem", null, filter);
             List<SubSystem> subsysInfos = new List<SubSystem>();

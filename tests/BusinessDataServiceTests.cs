@@ -97,20 +97,21 @@ public class BusinessDataServiceTests
     [Fact]
     public void TheConsolesSubSystemsAreThoseOfItsFormsEachWithItsName()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM_L WHERE FID IN ('T24S', 'T24X'); DELETE FROM T_META_SUBSYSTEM WHERE FID IN ('T24S', 'T24X');"
-            + " DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID = 'T24D'; DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T24_BILL';"
-            + " INSERT INTO T_META_SUBSYSTEM (FID) VALUES ('T24S'), ('T24X'); INSERT INTO T_META_SUBSYSTEM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T24S', 'T24S', 2052, '子系统24'), ('T24X', 'T24X', 2052, '无单据');"
-            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID) VALUES ('T24_BILL', 100, 'T24S');"
-            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FOBJECTID, FSTATUS) VALUES ('T24D', 'T24_BILL', '1')");
+        DBUtils.Execute(ctx, "DELETE FROM T_META_SUBSYSTEM_L WHERE FID IN ('T24S', 'T24X', 'T24O'); DELETE FROM T_META_SUBSYSTEM WHERE FID IN ('T24S', 'T24X', 'T24O');"
+            + " DELETE FROM T_META_CONSOLEDETAIL WHERE FDETAILFUNCID IN ('T24D', 'T24E'); DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T24_BILL', 'T24_OFF');"
+            + " INSERT INTO T_META_SUBSYSTEM (FID) VALUES ('T24S'), ('T24X'), ('T24O'); INSERT INTO T_META_SUBSYSTEM_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('T24S', 'T24S', 2052, '子系统24'), ('T24X', 'T24X', 2052, '无单据'), ('T24O', 'T24O', 2052, '已禁用');"
+            + " INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID) VALUES ('T24_BILL', 100, 'T24S'), ('T24_OFF', 100, 'T24O');"
+            + " INSERT INTO T_META_CONSOLEDETAIL (FDETAILFUNCID, FOBJECTID, FSTATUS) VALUES ('T24D', 'T24_BILL', '1'), ('T24E', 'T24_OFF', '0')");
         try
         {
             var subSystems = (List<SubSystem>)Program.Call("IBusinessDataService", "GetConsoleSubSystem", new JArray());
             Assert.Equal("子系统24", subSystems.Single(s => (string)s["Id"] == "T24S").Name[2052]);
             Assert.DoesNotContain(subSystems, s => (string)s["Id"] == "T24X");
+            Assert.DoesNotContain(subSystems, s => (string)s["Id"] == "T24O");
         }
         finally
         {
-            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T24_BILL'");
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID IN ('T24_BILL', 'T24_OFF')");
         }
     }
 }
