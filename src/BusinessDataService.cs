@@ -962,7 +962,7 @@ ORDER BY T1.FDEPENDENCYOBJECTID DESC, T1.FID ,T2.FLOCALEID", "T_META_OBJECTTYPEV
         }
 
         public bool TryGetStatusByFuncDataAuth(Context ctx, BusinessInfo businessInfo, string parentFormId, string pkId, out OperationStatus status) {
-            status = OperationStatus.EDIT;
+            status = OperationStatus.VIEW;
             Form form = businessInfo.GetForm();
             FormOperation viewOp = form.FormOperations.FirstOrDefault<FormOperation>(o => o.OperationId == FormOperation.Operation_View);
             FormOperation editOp = form.FormOperations.FirstOrDefault<FormOperation>(o => o.OperationId == FormOperation.Operation_Edit);
@@ -982,7 +982,7 @@ ORDER BY T1.FDEPENDENCYOBJECTID DESC, T1.FID ,T2.FLOCALEID", "T_META_OBJECTTYPEV
             PermissionAuthResult authResult = permissionService.FuncPermissionAuth(ctx, permBusinessObj, editFuncId);
             if (!authResult.PermissionAuth) {
                 status = OperationStatus.VIEW;
-                if (!this.DoAuthIsSameModifyMaker(ctx, businessInfo, pkId)) {
+                if (this.DoAuthIsSameModifyMaker(ctx, businessInfo, pkId)) {
                     status = OperationStatus.EDIT;
                 }
                 return true;
@@ -992,7 +992,7 @@ ORDER BY T1.FDEPENDENCYOBJECTID DESC, T1.FID ,T2.FLOCALEID", "T_META_OBJECTTYPEV
                 List<string> objIds = permissionService.FilterObjectByDataRule(ctx, filterParam);
                 if (objIds.Contains(pkId)) {
                     status = OperationStatus.VIEW;
-                    if (!this.DoAuthIsSameModifyMaker(ctx, businessInfo, pkId)) {
+                    if (this.DoAuthIsSameModifyMaker(ctx, businessInfo, pkId)) {
                         status = OperationStatus.EDIT;
                     }
                     return true;

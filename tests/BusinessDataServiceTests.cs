@@ -77,7 +77,10 @@ public class BusinessDataServiceTests
         var answer = (Dictionary<string, object>)Program.Call("IBusinessDataService", "TryGetStatusByFuncDataAuth", JArray.Parse("['T29_Bill','','2291',0]"));
         Assert.False((bool)answer["return"]);
         DBUtils.Execute(ctx, "UPDATE T_SEC_OBJECTTYPEPERMISSION SET FPERMISSIONCONTROL = 0 WHERE FOBJECTTYPEID = 'T29_Bill'");
-        Assert.True((bool)((Dictionary<string, object>)Program.Call("IBusinessDataService", "TryGetStatusByFuncDataAuth", JArray.Parse("['T29_Bill','','2291',0]")))["return"]);
+        answer = (Dictionary<string, object>)Program.Call("IBusinessDataService", "TryGetStatusByFuncDataAuth", JArray.Parse("['T29_Bill','','2291',0]"));
+        Assert.True((bool)answer["return"]);
+        // With no "only the creator modifies" rule the bill opens for editing.
+        Assert.Equal(Kingdee.BOS.Core.Metadata.OperationStatus.EDIT, answer["status"]);
     }
 
     [Fact]
