@@ -84,6 +84,15 @@ public class MainConsoleCardTests
     }
 
     [Fact]
+    public void ARenameClashingInOneLocaleRenamesTheSolutionInNone()
+    {
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5CARDLAYOUTSOLUTION_L WHERE FID IN (7291, 7292);"
+            + " INSERT INTO T_BAS_H5CARDLAYOUTSOLUTION_L (FPKID, FID, FLOCALEID, FLAYOUTNAME) VALUES (72911, 7291, 2052, '旧名'), (72912, 7291, 1033, 'Old'), (72921, 7292, 2052, '已有')");
+        Assert.Contains("已有", (string)Program.Call("IMainConsoleServer", "UpdateLayoutSolutionName", JArray.Parse("[{'1033':'New','2052':'已有'},7291]")));
+        Assert.Equal("Old", DBUtils.ExecuteScalar<string>(ctx, "SELECT FLAYOUTNAME FROM T_BAS_H5CARDLAYOUTSOLUTION_L WHERE FID = 7291 AND FLOCALEID = 1033", null));
+    }
+
+    [Fact]
     public void ASmartCardsCacheIsOnlyRefreshedWhileAnEnabledCardUsesItsParameter()
     {
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_H5LAYOUTCARDINFO WHERE FID = 7301; DELETE FROM T_BAS_H5LAYOUTCARDTYPE WHERE FID = 't73';"

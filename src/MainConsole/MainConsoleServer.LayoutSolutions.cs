@@ -178,45 +178,50 @@ namespace Kingdee.BOS.App.Core.MainConsole
             // 如果编辑场景下
             if (fid > 0)
             {
-                foreach (KeyValuePair<int, string> layoutNamePair in layoutName)
+                using (KDTransactionScope trans = new KDTransactionScope(System.Transactions.TransactionScopeOption.Required))
                 {
-                    if (layoutNamePair.Key <= 0 || string.IsNullOrWhiteSpace(layoutNamePair.Value))
+                    foreach (KeyValuePair<int, string> layoutNamePair in layoutName)
                     {
-                        continue;
-                    }
-                    // Unlike CheckLayoutSolutionName, this query is not limited to the user's
-                    // schemes, so a name used by any other scheme in that locale blocks the
-                    // rename.
-                    var sqlSelStr = "SELECT FID,FLAYOUTNAME,FLOCALEID FROM T_BAS_H5CARDLAYOUTSOLUTION_L WHERE FLAYOUTNAME=@FName AND FLOCALEID=@FLOCALEID AND FID<>@FID";
-                    List<SqlParam> parms = new List<SqlParam>();
-                    parms.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, layoutNamePair.Key));
-                    parms.Add(new SqlParam("@FNAME", KDDbType.String, layoutNamePair.Value));
-                    parms.Add(new SqlParam("@FID", KDDbType.Int64, fid));
-                    using (var reader = DBUtils.ExecuteReader(ctx, sqlSelStr, parms))
-                    {
-                        if (reader.Read())
+                        if (layoutNamePair.Key <= 0 || string.IsNullOrWhiteSpace(layoutNamePair.Value))
                         {
-                            var locale = ctx.UseLanguages.FirstOrDefault(t => t.LocaleId == layoutNamePair.Key);
-                            if (locale != null)
-                            {
-                                return string.Format("[{0}]环境下存在相同的方案名称[{1}]", locale.LocaleName, layoutNamePair.Value);
-                            }
-                            return "";
+                            continue;
                         }
-                    }
+                        // Unlike CheckLayoutSolutionName, this query is not limited to the user's
+                        // schemes, so a name used by any other scheme in that locale blocks the
+                        // rename.
+                        var sqlSelStr = "SELECT FID,FLAYOUTNAME,FLOCALEID FROM T_BAS_H5CARDLAYOUTSOLUTION_L WHERE FLAYOUTNAME=@FName AND FLOCALEID=@FLOCALEID AND FID<>@FID";
+                        List<SqlParam> parms = new List<SqlParam>();
+                        parms.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, layoutNamePair.Key));
+                        parms.Add(new SqlParam("@FNAME", KDDbType.String, layoutNamePair.Value));
+                        parms.Add(new SqlParam("@FID", KDDbType.Int64, fid));
+                        using (var reader = DBUtils.ExecuteReader(ctx, sqlSelStr, parms))
+                        {
+                            if (reader.Read())
+                            {
+                                var locale = ctx.UseLanguages.FirstOrDefault(t => t.LocaleId == layoutNamePair.Key);
+                                if (locale != null)
+                                {
+                                    return string.Format("[{0}]环境下存在相同的方案名称[{1}]", locale.LocaleName, layoutNamePair.Value);
+                                }
+                                return "";
+                            }
+                        }
 
-                    // Each locale is checked and then written before the next locale is read, so a
-                    // clash found in a later locale leaves the earlier locales already renamed.
-                    sqlSelStr = "UPDATE T_BAS_H5CARDLAYOUTSOLUTION_L SET FLAYOUTNAME=@FNAME WHERE FID=@FID AND FLOCALEID=@FLOCALEID";
-                    // The list is reused for the update, and its parameters are added in a
-                    // different order; they are matched by name, not by position.
-                    parms.Clear();
-                    parms.Add(new SqlParam("@FNAME", KDDbType.String, layoutNamePair.Value));
-                    parms.Add(new SqlParam("@FID", KDDbType.Int64, fid));
-                    parms.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, layoutNamePair.Key));
-                    // The update only changes an existing row for this FID and locale; a locale
-                    // with no row yet gets no name.
-                    DBUtils.Execute(ctx, sqlSelStr, parms);
+                        // Each locale is checked and then written before the next locale is read; a
+                        // clash found in a later locale returns before the scope completes, so the
+                        // earlier locales' updates are rolled back.
+                        sqlSelStr = "UPDATE T_BAS_H5CARDLAYOUTSOLUTION_L SET FLAYOUTNAME=@FNAME WHERE FID=@FID AND FLOCALEID=@FLOCALEID";
+                        // The list is reused for the update, and its parameters are added in a
+                        // different order; they are matched by name, not by position.
+                        parms.Clear();
+                        parms.Add(new SqlParam("@FNAME", KDDbType.String, layoutNamePair.Value));
+                        parms.Add(new SqlParam("@FID", KDDbType.Int64, fid));
+                        parms.Add(new SqlParam("@FLOCALEID", KDDbType.Int32, layoutNamePair.Key));
+                        // The update only changes an existing row for this FID and locale; a locale
+                        // with no row yet gets no name.
+                        DBUtils.Execute(ctx, sqlSelStr, parms);
+                    }
+                    trans.Complete();
                 }
             }
             // The return value is empty both when all names are saved and when nothing is done
