@@ -56,8 +56,7 @@ public class BaseServicesTests
         var item = view.Forms.Single(f => f.FormId == "SEC_User").Items.Single();
         Assert.Equal("T_SEC_USER", item.TableName);
         Assert.True(item.IsActivate);
-        // Activating a field builds its shadow table, logs its upgrade and saves its setting; encrypting the rows meets the refused key material
-        // (the provider left unconfigured by a refusal earlier in the process then fails on its own).
+        // Activating a field builds its shadow table, logs its upgrade and saves its setting; encrypting the rows meets the refused key material.
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USER WHERE FUSERID = 2020; INSERT INTO T_SEC_USER (FUSERID, FNAME, FEMAIL) VALUES (2020, 'u20', 'u20@x.org');"
             + " DELETE FROM T_BOS_CVPUPGRADELOG WHERE FID = 'log20'; DELETE FROM T_BOS_CVPMJFORMSET WHERE FFIELDKEY = 'FEmail'");
         var done = (CvpActivateResult)Program.Call("ICvpService", "ProcessCvpActivate", JArray.Parse("[{IsCurrentFormFinished: true, Limit: 100, ActivateFieldItems: [{FormId: 'SEC_User',"
@@ -71,6 +70,14 @@ public class BaseServicesTests
         Assert.Equal("u20@x.org", DBUtils.ExecuteScalar<string>(ctx, "SELECT FEMAIL FROM T_SEC_USER WHERE FUSERID = 2020", null));
         Assert.Equal(1L, DBUtils.ExecuteScalar<long>(ctx, "SELECT COUNT(*) FROM T_BOS_CVPMJFORMSET WHERE FOBJECTTYPEID = 'SEC_User' AND FFIELDKEY = 'FEmail'"
             + " AND CVPKEYID = 'k20' AND FISENABLE = 1 AND FCREATORID = " + ctx.UserId, 0L));
+    }
+
+    [Fact]
+    public void AProviderWhoseKeyMaterialIsRefusedIsNotKeptButRefusedAgain()
+    {
+        var info = new CvpInfo { ID = "k20r" };
+        Assert.Throws<System.NotSupportedException>(() => Kingdee.BOS.App.Core.CvpManage.CvpProviderFactory.Instance.CreateProvider(ctx, info));
+        Assert.Throws<System.NotSupportedException>(() => Kingdee.BOS.App.Core.CvpManage.CvpProviderFactory.Instance.CreateProvider(ctx, info));
     }
 
     [Fact]

@@ -74,8 +74,8 @@ namespace Kingdee.BOS.App.Core.CvpManage
             // Providers are shared per database and provider id, e.g. database "A" and id "7" give
             // the key "A_7".
             string key = ctx.DBId + "_" + cvpInfo.ID;
-            // The check and the insert below are not atomic, so two callers can each build a
-            // provider for the same key; the later assignment wins.
+            // Two callers can each build a provider for the same key; only a configured one is
+            // stored, and the first stored is the one both get.
             AllProviders.TryGetValue(key, out abstractCvpProvider);
             if (abstractCvpProvider != null)
             {
@@ -104,10 +104,6 @@ namespace Kingdee.BOS.App.Core.CvpManage
             {
                 return null;
             }
-            // The provider is stored before InitConfig runs, so another thread can get it from the
-            // dictionary before it is configured; if InitConfig throws, the unconfigured instance
-            // stays stored.
-            AllProviders[key] = abstractCvpProvider;
             // 处理初始化配置信息
             CvpConfig cvpConfig = new CvpConfig();
             cvpConfig.DataInfo = cvpInfo.DataInfo;
@@ -118,6 +114,7 @@ namespace Kingdee.BOS.App.Core.CvpManage
             cvpConfig.LocationType = cvpInfo.LocationType;
             cvpConfig.Files = cvpInfo.Files;
             abstractCvpProvider.InitConfig(cvpConfig);
+            abstractCvpProvider = AllProviders.GetOrAdd(key, abstractCvpProvider);
             // The same instance is also registered in CvpUtils under the same key.
             CvpUtils.AllProviders[key] = abstractCvpProvider;
             return abstractCvpProvider;
