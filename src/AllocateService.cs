@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -109,7 +110,7 @@ namespace Kingdee.BOS.App.Core
                 object lockObj;
                 // The per-key lock object is created lazily. The second lookup inside lock
                 // (dicObj) keeps two threads that both missed the first lookup from adding the
-                // same key twice, which would make Add throw.
+                // same key twice, which would give them different lock objects.
                 if (!_lockObjDic.TryGetValue(lockKey, out lockObj))
                 {
                     lock (dicObj)
@@ -117,7 +118,7 @@ namespace Kingdee.BOS.App.Core
                         if (!_lockObjDic.TryGetValue(lockKey, out lockObj))
                         {
                             lockObj = new object();
-                            _lockObjDic.Add(lockKey, lockObj);
+                            _lockObjDic.TryAdd(lockKey, lockObj);
                         }
                     }
                 }
@@ -138,10 +139,10 @@ namespace Kingdee.BOS.App.Core
         #endregion
 
         /// <summary>
-        /// This map is shared across all instances and requests. It is keyed as described in
-        /// Allocate, and entries are only ever added, never removed.
+        /// This map is shared across all instances and requests, and is read without dicObj. It is
+        /// keyed as described in Allocate, and entries are only ever added, never removed.
         /// </summary>
-        private static Dictionary<string, object> _lockObjDic = new Dictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _lockObjDic = new ConcurrentDictionary<string, object>();
 
         /// <summary>
         /// This object guards only the creation of entries in _lockObjDic. It is never held while
@@ -698,7 +699,7 @@ namespace Kingdee.BOS.App.Core
                     if (!_lockObjDic.TryGetValue(lockKey, out lockObj))
                     {
                         lockObj = new object();
-                        _lockObjDic.Add(lockKey, lockObj);
+                        _lockObjDic.TryAdd(lockKey, lockObj);
                     }
                 }
             }
