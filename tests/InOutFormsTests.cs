@@ -44,10 +44,13 @@ public class InOutFormsTests
         Assert.Equal("t31n2", Assert.Single(info.NetworkCtrlMutexObjs).MutexObjId);
         Assert.Null(service.Generate(ctx, (FormMetadata)new MetaDataService().Load(ctx, "BOS_FilterScheme", true), 0));
 
-        DBUtils.Execute(ctx, "UPDATE T_BAS_NETWORKCTRLOBJECT SET FNUMBER = 'X' WHERE FID = 't31n1'; DELETE FROM T_BAS_NETWORKCTRLMUTEX WHERE FID = 't31m'");
+        // A stored mutual exclusion that the preset no longer has (t31s) goes with the import.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_NETWORKCTRLOBJECT SET FNUMBER = 'X' WHERE FID = 't31n1'; DELETE FROM T_BAS_NETWORKCTRLMUTEX WHERE FID = 't31m';"
+            + " INSERT INTO T_BAS_NETWORKCTRLMUTEX VALUES ('t31s', 't31n2', 't31n1')");
         service.ExecuteUpdate(ctx, info, true);
         Assert.Equal("N1,N2", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FNUMBER, ',' ORDER BY FNUMBER) FROM T_BAS_NETWORKCTRLOBJECT WHERE FMETAOBJECTID = 'BOS_NetworkCtrlMutex' AND FTYPE = 8"));
         Assert.Equal("t31n1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FNETCTRLID FROM T_BAS_NETWORKCTRLMUTEX WHERE FID = 't31m'"));
+        Assert.Equal("t31m", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FID, ',') FROM T_BAS_NETWORKCTRLMUTEX WHERE FID LIKE 't31%'"));
 
         // Named only in 2052: a pass of 1033 gives both definitions without a row id, and the import writes them no 1033 row.
         DBUtils.Execute(ctx, "DELETE FROM T_BAS_NETWORKCTRLOBJECT_L WHERE FID LIKE 't31%'; INSERT INTO T_BAS_NETWORKCTRLOBJECT_L (FPKID, FID, FLOCALEID, FNAME) VALUES ('t31l', 't31n1', 2052, '保存锁')");

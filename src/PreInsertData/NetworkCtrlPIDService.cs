@@ -202,17 +202,6 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                         }
                     }
                     
-                    // Rows with the incoming ids are removed first, so the save below inserts
-                    // rather than colliding with stale rows under the same keys.
-                    if (delNetCtrlids!=null && delNetCtrlids.Count>0)
-                    {
-                        // Distinct is applied both for the count and for the array, so the
-                        // placeholder count matches the bound values; with duplicates, the two
-                        // would differ.
-                        string valuesSqlClosure = StringUtils.GetSqlWithCardinality(delNetCtrlids.Distinct().Count(), "@FID", 3, false);
-                        DBUtils.Execute(ctx, string.Format(@"DELETE FROM T_BAS_NETWORKCTRLOBJECT
-                        WHERE exists(" + valuesSqlClosure + "  where b.FID=T_BAS_NETWORKCTRLOBJECT.FID)"), new SqlParam("@FID", KDDbType.AnsiStringArray, delNetCtrlids.Distinct().ToArray()));
-                    }
                     if (delMutexids!=null && delMutexids.Count>0)
                     {
                         string valuesSqlClosure = StringUtils.GetSqlWithCardinality(delMutexids.Distinct().Count(), "@FID", 3, false);
@@ -237,6 +226,17 @@ namespace Kingdee.BOS.App.Core.PreInsertData
                         DBUtils.ExecuteBatch(ctx, sqlObjects);
 
                      
+                    }
+                    // Rows with the incoming ids are removed before the save below, so it inserts
+                    // rather than colliding with stale rows under the same keys.
+                    if (delNetCtrlids!=null && delNetCtrlids.Count>0)
+                    {
+                        // Distinct is applied both for the count and for the array, so the
+                        // placeholder count matches the bound values; with duplicates, the two
+                        // would differ.
+                        string valuesSqlClosure = StringUtils.GetSqlWithCardinality(delNetCtrlids.Distinct().Count(), "@FID", 3, false);
+                        DBUtils.Execute(ctx, string.Format(@"DELETE FROM T_BAS_NETWORKCTRLOBJECT
+                        WHERE exists(" + valuesSqlClosure + "  where b.FID=T_BAS_NETWORKCTRLOBJECT.FID)"), new SqlParam("@FID", KDDbType.AnsiStringArray, delNetCtrlids.Distinct().ToArray()));
                     }
 
                     // Each list holds one object type, so the first element's type serves as the
