@@ -107,6 +107,10 @@ public class ScheduleServiceTests
         Assert.Equal("2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
         Program.Call("IScheduleBusinessService", "Initialize", new JArray());
         Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
+        // A claimed schedule is set back to Ready once its check is done.
+        Assert.True(new Kingdee.BOS.App.Core.ScheduleService.ScheduleWriter().CheckScheduleIsReadyAndUpdateStatus(ctx, Service().GetSchedule(ctx, "sv_w25")));
+        Service().UpdateScheduleStatus(ctx, "sv_w25", ScheduleStatus.Ready);
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = 'sv_w25'", ""));
         Service().DeleteSchedule(ctx, "sv_w25");
         Assert.Null(Service().GetSchedule(ctx, "sv_w25").ScheduleId);
     }

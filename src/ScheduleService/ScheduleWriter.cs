@@ -118,14 +118,9 @@ namespace Kingdee.BOS.App.Core.ScheduleService
        /// <param name="status"></param>
         public void UpdateScheduleStatus(Context ctx, string  scheduleId, ScheduleStatus status)
         {
+            // Any status is written as given, so Ready also releases a row claimed (status '2') by
+            // CheckScheduleIsReadyAndUpdateStatus once its check is done.
             string sql = "UPDATE T_BAS_SCHEDULEINFO SET FSTATUS=@FSTATUS WHERE FSCHEDULEID=@FSCHEDULEID ";
-            // Returning to Ready is skipped while the row is still in status '2' (claimed).
-            // Without this, a reset could release a schedule another worker holds and let it be
-            // claimed twice.
-            if (status == ScheduleStatus.Ready)
-            {
-                sql += " AND FSTATUS <> '2'";
-            }
             List<SqlParam> parameters = new List<SqlParam>()
             {
                 new SqlParam("@FSCHEDULEID", KDDbType.AnsiString, scheduleId),   
