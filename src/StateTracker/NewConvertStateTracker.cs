@@ -26,8 +26,11 @@ namespace Kingdee.BOS.App.Core.StateTracker
 
         /// <summary>
         /// 批量反写引擎列表
+        /// One list per thread, started by StateTrackerApply.NewSave, so requests running at the
+        /// same time do not share it.
         /// </summary>
-        public static List<WriteBackEngine> WriteBackEngines = new List<WriteBackEngine>();
+        [ThreadStatic]
+        public static List<WriteBackEngine> WriteBackEngines;
         /// <summary>
         /// 构造函数
         /// </summary>

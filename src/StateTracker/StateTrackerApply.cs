@@ -90,9 +90,9 @@ namespace Kingdee.BOS.App.Core.StateTracker
 
         public void NewSave(DynamicObject[] dataObjects)
         {
-            // WriteBackEngines is static and shared, so it is cleared first. Otherwise engines
+            // WriteBackEngines is per thread, and each call starts it anew. Otherwise engines
             // queued by an earlier call would run again in the loop at the end of this method.
-            NewConvertStateTracker<DefaultDbIdentifier>.WriteBackEngines.Clear();
+            NewConvertStateTracker<DefaultDbIdentifier>.WriteBackEngines = new List<WriteBackEngine>();
             var list = new List<TrackerAED<DefaultDbIdentifier>>();
 
             foreach (var item in _BusinessInfo.GetForm().BillTrackers)
