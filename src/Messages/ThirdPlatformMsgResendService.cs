@@ -151,7 +151,7 @@ namespace Kingdee.BOS.App.Core.Messages
                 while (reader.Read())
                 {
                     // The flat rows are folded into a tree keyed by FID, then by FENTRYID. A new
-                    // FID creates a header that carries this row's entry and receiver. A known FID
+                    // FID creates a header that carries this row's entry and any receiver. A known FID
                     // with a new entry adds that entry with its receiver, and a known entry only
                     // gains another receiver. Row order does not matter, because each lookup
                     // searches the whole list.
@@ -217,7 +217,7 @@ namespace Kingdee.BOS.App.Core.Messages
             logInfo.Url = DBReaderUtils.GetString(reader, "FURL");
             logInfo.SubTitle = DBReaderUtils.GetString(reader, "FSUBTITLE");
             logInfo.BizId = DBReaderUtils.GetString(reader, "FBIZID");
-            // Each new header starts with the entry and receiver taken from the same row.
+            // Each new header starts with the entry and any receiver taken from the same row.
             logInfo.LogInfoEntries = new List<LogInfoEntry>() { MappingLogInfoEntryByDataReader(reader) };
             return logInfo;
         }
@@ -234,7 +234,9 @@ namespace Kingdee.BOS.App.Core.Messages
                 ResultMsg = DBReaderUtils.GetString(reader, "FRESULTMSG"),
                 ResultCode = DBReaderUtils.GetInt(reader, "FRESULTCODE"),
                 InvalidUser = DBReaderUtils.GetString(reader, "FINVALIDUSER"),
-                LogInfoEntryReceivers = new List<LogInfoEntryReceiver>() { MappingLogInfoEntryReceiverByDataReader(reader) }
+                // An entry without receiver rows comes from the left join with null receiver columns
+                // and starts with no receivers.
+                LogInfoEntryReceivers = reader["FDETAILID"] is DBNull ? new List<LogInfoEntryReceiver>() : new List<LogInfoEntryReceiver>() { MappingLogInfoEntryReceiverByDataReader(reader) }
             };
         }
         private LogInfoEntryReceiver MappingLogInfoEntryReceiverByDataReader(IDataReader reader)
