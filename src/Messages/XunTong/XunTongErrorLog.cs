@@ -95,6 +95,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
         public void RepeateXuntongSendMsg(Context ctx)
         {
             string type = "StaringCheckMSG";
+            bool isFlagTaken = false;
             try
             {
                 //检查是否重发消息
@@ -111,6 +112,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                 if (!isRunning)
                 {
                     SaveConfig(ctx, type, true);
+                    isFlagTaken = true;
                     //检查错误日志
 
                     List<ErrorLogMessage> errorList = new List<ErrorLogMessage>();
@@ -144,9 +146,12 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             {
                 Logger.Error("XunTongErrorLog ", "error：" + ex.Message, ex);
             }
-            // Runs after the try/catch, so the flag is cleared even when loading or resending
-            // fails. It also runs when another run held the flag, clearing that run's flag early.
-            SaveConfig(ctx, type, false);
+            // Runs after the try/catch, so the flag this run raised is cleared even when loading
+            // or resending fails. A run that found another run's flag leaves that flag standing.
+            if (isFlagTaken)
+            {
+                SaveConfig(ctx, type, false);
+            }
         }
         /// <summary>
         /// 检查消息中心还发送失败的消息
