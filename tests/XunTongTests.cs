@@ -286,4 +286,30 @@ public class XunTongTests
         Configured(() => Program.Call("XunTongErrorLog", "Run", JArray.Parse("[{Id:'5960ab56a84b83'}]")));
         Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FSTATUS FROM T_BAS_SCHEDULEINFO WHERE FSCHEDULEID = '5960ab56a84b83'", null));
     }
+
+    [Fact]
+    public void AResendOrRecheckThatFindsAnotherRunsFlagOfTodayLeavesItStanding()
+    {
+        string[] types = { "StaringCheckMSG", "CheckMsgInfo" };
+        try
+        {
+            foreach (string type in types)
+            {
+                Program.Call("XunTongErrorLog", "SaveConfig", new JArray(type, true));
+            }
+            Program.Call("XunTongErrorLog", "RepeateXuntongSendMsg", new JArray());
+            Program.Call("XunTongErrorLog", "CheckMsgInfo", new JArray());
+            foreach (string type in types)
+            {
+                Assert.Contains("\"isStarting\":true", new Kingdee.BOS.App.Core.UserParameterService().Load(ctx, type, -1, "UserParameter"));
+            }
+        }
+        finally
+        {
+            foreach (string type in types)
+            {
+                Program.Call("XunTongErrorLog", "SaveConfig", new JArray(type, false));
+            }
+        }
+    }
 }

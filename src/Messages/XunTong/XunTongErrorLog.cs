@@ -164,6 +164,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
             lock (lockObject1)
             {
                 string type = "CheckMsgInfo";
+                bool isFlagTaken = false;
                 try
                 {
                     //检查是否重发消息
@@ -177,6 +178,7 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                     if (!isRunning)
                     {
                         SaveConfig(ctx, type, true);
+                        isFlagTaken = true;
                         List<ErrorLogMessage> errorList = new List<ErrorLogMessage>();
                         errorList = new XunTongLogService(ctx).GetLogList(ctx);
                         if (errorList.Count > 0)
@@ -200,7 +202,12 @@ namespace Kingdee.BOS.App.Core.Messages.XunTong
                 {
                     Logger.Error("XunTongErrorLog ", "error：" + ex.Message, ex);
                 }
-                SaveConfig(ctx, type, false);
+                // Only the run that raised the flag clears it; one that found another run's flag
+                // leaves it standing.
+                if (isFlagTaken)
+                {
+                    SaveConfig(ctx, type, false);
+                }
             }
         }
 
