@@ -164,6 +164,14 @@ namespace Kingdee.BOS.App.Core.K3BD
                 }
             }
 
+            // The passport restriction holds here too, when the stored list is empty or for another
+            // code.
+            if ((adv.PassportIds != null && adv.PassportIds.Count > 0) && !adv.PassportIds.Contains(ctx.KDPassportId))
+            {
+                WriteDebugLog("Advertisement Push Failed : passportid is limited!");
+                return null;
+            }
+
             // This starts a new list containing only the current user, for example "A01:p1". Any
             // ids recorded under an older code are dropped.
             advUsers = string.Format("{0}:{1}", adv.Advertisement.Code, ctx.KDPassportId);
