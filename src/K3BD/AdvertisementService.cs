@@ -76,10 +76,14 @@ namespace Kingdee.BOS.App.Core.K3BD
                 {
                     WriteDebugLog("Advertisement from Online is not empty!");
                     Kingdee.BOS.Util.CacheUtil.SetCache((ctx as Context).DBId, typeof(AdvertisementService).FullName, AdvertisementService.CACHE_KEY, adv, new TimeSpan(0, CACHE_TIMEOUT, 0));
-                    // A fresh notice from the service clears the seen-by list before the notice is
+                    // A fresh notice with another code clears the seen-by list before the notice is
                     // stored. Otherwise users recorded for the previous notice would keep the list
-                    // under the old code.
-                    SaveAdverUsers(ctx, string.Empty);
+                    // under the old code. The same notice fetched again once the cache expired keeps
+                    // its list, so users who saw it are not shown it again.
+                    if (!Kingdee.BOS.Util.StringUtils.EqualsIgnoreCase(adv.Advertisement.Code, UPSERVICE.Load(ctx, "AdvertisementService", -1, "AdvertisementUsers").Split(':')[0].Trim()))
+                    {
+                        SaveAdverUsers(ctx, string.Empty);
+                    }
                     SaveAdvertisement(ctx, adv);
                     // This reports the notice code as published for this instance. No exception is
                     // caught here, so a failed post propagates to the caller after the cache and
