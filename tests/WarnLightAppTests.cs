@@ -173,6 +173,14 @@ public class WarnLightAppTests
         Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPROCESSSTATUS FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tl-i2'", ""));
         var again = (ResultInfo)Program.Call("IWarnLightAppService", "ProcessMessage", new JArray(77801));
         Assert.Equal("所选监控消息记录都已被处理，您无需再处理", again.Message);
+        // The plan's processor, given light-app message ids, reads their messages; ids that resolve to none are reported.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_WARNINSIDEMESSAGE SET FPROCESSSTATUS = '0' WHERE FID = 'tl-i2'");
+        var meta = new Kingdee.BOS.App.Core.MetaDataService();
+        var processor = new Kingdee.BOS.App.Core.Warn.WarnMessageProcessor(ctx, new Kingdee.BOS.Core.Warn.WarnSoultionData("tl-p1",
+            (Kingdee.BOS.Core.Metadata.FormMetadata)meta.Load(ctx, "BAS_WarnSolution"), (Kingdee.BOS.Core.Metadata.FormMetadata)meta.Load(ctx, "TL_Object"), (Kingdee.BOS.Core.Metadata.FormMetadata)meta.Load(ctx, "BAS_WarnSolution")));
+        Assert.True(processor.Process(new List<long> { 77801 }).Successful);
+        Assert.Equal("1", DBUtils.ExecuteScalar<string>(ctx, "SELECT FPROCESSSTATUS FROM T_BAS_WARNINSIDEMESSAGE WHERE FID = 'tl-i2'", ""));
+        Assert.Equal("指定消息不存在或是消息内容不完整", processor.Process(new List<long> { 424242 }).Message);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Kingdee.BOS.App.Core.Warn.Plugin;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.DynamicForm;
@@ -51,10 +52,17 @@ namespace Kingdee.BOS.App.Core.Warn
 		/// <returns>处理结果</returns>
 		public virtual ResultInfo Process(List<long> ids)
 		{
-			// The ids argument is not read; the collection passed on is null, so
-			// GetMessageListFormDataCollection returns null and the list overload receives null.
-			DynamicObjectCollection objs=null;
+			// The ids are light-app message ids; each is read with the alert message it points to.
+			string sql = @"SELECT IM.FKeyValue,IM.FID,IM.FProcessStatus,IM.FTitle,IM.FContent
+  FROM T_BAS_WARNUSERMESSAGE UM
+  INNER JOIN T_BAS_WARNINSIDEMESSAGE IM ON UM.FWARNMSGID = IM.FID
+ WHERE EXISTS(" + StringUtils.GetSqlWithCardinality(ids.Distinct().Count(), "@IDS", 1, false) + " WHERE b.FID= UM.FID)";
+			DynamicObjectCollection objs = DBUtils.ExecuteDynamicObject(this.Context, sql, null, null, System.Data.CommandType.Text, new SqlParam("@IDS", KDDbType.udt_inttable, ids.ToArray()));
             List<WarnInsideMessage> messageList = GetMessageListFormDataCollection(objs);
+			if (messageList == null)
+			{
+				return new ResultInfo(ResManager.LoadKDString("指定消息不存在或是消息内容不完整", "002002030033792", SubSystemType.BOS, new object[0]), false);
+			}
 			return this.Process(messageList);
 		}
 
