@@ -137,4 +137,27 @@ public class WarnRunTests
         Assert.Equal("TR_Object", DBUtils.ExecuteScalar<string>(ctx, "SELECT string_agg(FNUMBER, ',') FROM T_BAS_WARNOBJECT WHERE FNUMBER = 'TR_Object' AND FID NOT LIKE 'tr-%' AND FMODIFYDATE > TIMESTAMP '2000-01-01'", null));
         Assert.Equal(kept, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(1) FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%'", -1));
     }
+
+    [Fact]
+    public void TheSyncSavesNoPlugInRowsForAWarnFormWithoutADataSource()
+    {
+        // TR_Bare has a plug-in and no data source, so it gets no registry entry; every other entry is newer than its form.
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'TR_Bare'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('TR_Bare', 1300, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>TR_Bare</Id><ModelTypeId>1300</ModelTypeId><BusinessInfo><Elements><WarnForm><Id>TR_Bare</Id><Key>TR_Bare</Key><ElementType>1300</ElementType>"
+            + "<WarnAppPlugins><PlugIn><Id>TrPlug</Id><ClassName>TrPlug</ClassName></PlugIn></WarnAppPlugins></WarnForm></Elements></BusinessInfo></FormMetadata>');"
+            + " UPDATE T_META_OBJECTTYPE SET FMODIFYDATE = LOCALTIMESTAMP WHERE FMODELTYPEID = 1300; DELETE FROM T_BAS_WARNOBJECT WHERE FID LIKE 'tr-%' OR FNUMBER IN (SELECT FID FROM T_META_OBJECTTYPE WHERE FMODELTYPEID = 1300);"
+            + " INSERT INTO T_BAS_WARNOBJECT (FID, FNUMBER, FMODIFYDATE) SELECT 'tr-' || FID, FID, TIMESTAMP '2999-01-01' FROM T_META_OBJECTTYPE WHERE FMODELTYPEID = 1300 AND FID <> 'TR_Bare';"
+            + " INSERT INTO T_META_OPERATESERVICEPLUGIN (FID, FFORMID, FOPERATENUMBER, FPLUGINCLASS) VALUES (990002, 'BAS_WarnObjRegPlugin', 'Save', '" + typeof(Licence.Handed).AssemblyQualifiedName + "')");
+        Licence.Handed.Last = null;
+        try
+        {
+            Program.Call("IWarnService", "ExecuteWarnObjectSyncTask", new JArray());
+        }
+        finally
+        {
+            DBUtils.Execute(ctx, "DELETE FROM T_META_OPERATESERVICEPLUGIN WHERE FID = 990002");
+        }
+        // No plug-in row is handed to its save.
+        Assert.Null(Licence.Handed.Last);
+    }
 }

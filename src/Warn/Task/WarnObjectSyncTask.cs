@@ -135,17 +135,17 @@ namespace Kingdee.BOS.App.Core.Warn.Task
                 AbstractBusinessMetadata abmodel = metaDataSvc.Load(this.Context, "BAS_WarnObject");
                 IDefaultValueCalculator calculator = new DefaultValueCalculator();
                 ISaveService saveService = ServiceHelper.GetService<ISaveService>();
-                // Plug-in rows are saved before the data source check, so an object without a data
-                // source still leaves plug-in rows behind. Type codes: 0 app, 1 message, 2
-                // solution-edit.
-                string plugidStrApp = GetPluginIdStr(warnForm.WarnAppPlugins, warnObject, "0");
-                string plugidStrMsg = GetPluginIdStr(warnForm.WarnMsgPlugins, warnObject, "1");
-                string plugidStrControl = GetPluginIdStr(warnForm.WarnSolutionEditPlugins, warnObject, "2");  
                 if (string.IsNullOrWhiteSpace(warnForm.DataSourceId))
                 {
                     Logger.Info("BAS", $"WarnObjectSyncTask同步监控对象-{warnObject}的数据源为空");
                     return;
                 }
+                // Plug-in rows are saved after the data source check, so an object that gets no
+                // registry entry leaves no plug-in rows behind. Type codes: 0 app, 1 message, 2
+                // solution-edit.
+                string plugidStrApp = GetPluginIdStr(warnForm.WarnAppPlugins, warnObject, "0");
+                string plugidStrMsg = GetPluginIdStr(warnForm.WarnMsgPlugins, warnObject, "1");
+                string plugidStrControl = GetPluginIdStr(warnForm.WarnSolutionEditPlugins, warnObject, "2");  
                 FormMetadata dataSourceMeta = (FormMetadata)ServiceFactory.GetMetaDataService(Context).Load(Context, warnForm.DataSourceId);
                 using (DynamicFormModelProxy proxy = DynamicFormModelHelper.CreateModelProxy(Context, abmodel.BusinessInfo, calculator))
                 {
