@@ -45,7 +45,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         string type = c["ColumnName"].ToString();
                         string name = c["DataTypeName"].ToString();
                         int size = (int)c["ColumnSize"];
-                        int scale = (int)c["NumbericScale"];
+                        int scale = (int)c["NumericScale"];
                         int nul = (bool)c["AllowDBNull"] ? 0 : 1;
                         string defValue = c["DefaultValue"].ToString();
 

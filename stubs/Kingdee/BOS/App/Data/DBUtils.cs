@@ -524,7 +524,7 @@ namespace Kingdee.BOS.App.Data
             { "xml", DbType.Xml }, { "boolean", DbType.Boolean }
         };
 
-        // The schema table of the platform's reader: ColumnName, ColumnSize, NumbericScale, DataTypeName and an integer ProviderType in the platform's type names,
+        // The schema table of the platform's reader: ColumnName, ColumnSize, NumericScale, DataTypeName and an integer ProviderType in the platform's type names,
         // AllowDBNull and IsKey as booleans, and DefaultValue, read from PostgreSQL's description of the statement.
         private static DataTable GetSchemaTable(Context ctx, string strSQL, IEnumerable<SqlParam> paramList, CommandType cmdType)
         {
@@ -532,7 +532,7 @@ namespace Kingdee.BOS.App.Data
             schema.Columns.Add("ColumnName", typeof(string));
             schema.Columns.Add("ColumnOrdinal", typeof(int));
             schema.Columns.Add("ColumnSize", typeof(int));
-            schema.Columns.Add("NumbericScale", typeof(int));
+            schema.Columns.Add("NumericScale", typeof(int));
             schema.Columns.Add("DataType", typeof(Type));
             schema.Columns.Add("DataTypeName", typeof(string));
             schema.Columns.Add("ProviderType", typeof(int));
