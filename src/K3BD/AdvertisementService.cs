@@ -137,6 +137,9 @@ namespace Kingdee.BOS.App.Core.K3BD
         /// </summary>
         private AdvData CheckPushingUser(Context ctx, AdvData adv, ref string advUsers)
         {
+            // An empty or null PassportIds list means every passport may see the notice. A
+            // non-empty list restricts it to those ids, whatever list is stored.
+            bool isPassportLimited = adv.PassportIds != null && adv.PassportIds.Count > 0 && !adv.PassportIds.Contains(ctx.KDPassportId);
             if (!string.IsNullOrWhiteSpace(advUsers))
             {
                 // A value without ':' or with a different code falls through and starts a new list
@@ -153,9 +156,7 @@ namespace Kingdee.BOS.App.Core.K3BD
                             userIds.Add(userId);
                         }
 
-                        // An empty or null PassportIds list means every passport may see the
-                        // notice. A non-empty list restricts it to those ids.
-                        if (userIds.Contains(ctx.KDPassportId) || ((adv.PassportIds != null && adv.PassportIds.Count > 0) && !adv.PassportIds.Contains(ctx.KDPassportId)))
+                        if (userIds.Contains(ctx.KDPassportId) || isPassportLimited)
                         {
                             WriteDebugLog("Advertisement Push Failed : current user pushed or passportid is limited!");
                             return null;
@@ -168,9 +169,7 @@ namespace Kingdee.BOS.App.Core.K3BD
                 }
             }
 
-            // The passport restriction holds here too, when the stored list is empty or for another
-            // code.
-            if ((adv.PassportIds != null && adv.PassportIds.Count > 0) && !adv.PassportIds.Contains(ctx.KDPassportId))
+            if (isPassportLimited)
             {
                 WriteDebugLog("Advertisement Push Failed : passportid is limited!");
                 return null;
