@@ -85,9 +85,8 @@ namespace Kingdee.BOS.App.Core.K3BD
                         SaveAdverUsers(ctx, string.Empty);
                     }
                     SaveAdvertisement(ctx, adv);
-                    // This reports the notice code as published for this instance. No exception is
-                    // caught here, so a failed post propagates to the caller after the cache and
-                    // stored copy are already written.
+                    // This reports the notice code as published for this instance. A failed post
+                    // is only logged, so the notice is still shown.
                     RecordPublish(prod_inst_code, adv.Advertisement.Code);
                 }
             }
@@ -243,7 +242,14 @@ namespace Kingdee.BOS.App.Core.K3BD
             dict.Add("prod_Inst_Code", prod_inst_code);
             dict.Add("advertisementCode", advCode);
 
-            Post.PostGetString(url, dict, null, null, 30000);
+            try
+            {
+                Post.PostGetString(url, dict, null, null, 30000);
+            }
+            catch (Exception ex)
+            {
+                WriteDebugLog(string.Format(" Record Advertisement Publish Failed; Exception Message:{0}; Source:{1} ", ex.Message, ex.Source));
+            }
         }
 
         private void SaveAdvertisement(Context ctx, AdvData adv)
