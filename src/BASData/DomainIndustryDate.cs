@@ -74,10 +74,9 @@ namespace Kingdee.BOS.App.Core.BASData
             }
 
             // The remote version is compared as a string with the local stamp sum. A failed
-            // version call returns an empty string, which matches an empty local table and skips
-            // the sync.
+            // version call returns an empty string, which skips the sync.
             string lastVer = GetIndustryLastVersion(ctx);
-            if (lastVer == GetVersion(ctx, IndustryTable))
+            if (string.IsNullOrEmpty(lastVer) || lastVer == GetVersion(ctx, IndustryTable))
             {
                 return;
             }
@@ -137,10 +136,9 @@ namespace Kingdee.BOS.App.Core.BASData
                 return;
             }
 
-            // Same empty-string rule as for industries: a failed version call and an empty local
-            // table compare equal.
+            // Same empty-string rule as for industries: a failed version call skips the sync.
             string lastVer = GetLastVersion(ctx);
-            if (lastVer == GetVersion(ctx, DomainTable))
+            if (string.IsNullOrEmpty(lastVer) || lastVer == GetVersion(ctx, DomainTable))
             {
                 return;
             }
