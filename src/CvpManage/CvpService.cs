@@ -2512,6 +2512,7 @@ LEFT JOIN T_BOS_CVPMJFORMSET B ON A.FOBJECTTYPEID=B.FOBJECTTYPEID AND A.FFIELDKE
             }
             catch (Exception)
             {
+                throw;
             }
 
             CacheUtil.SetCache(cache_key, region, "AllCvpsView", result);
