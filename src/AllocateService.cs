@@ -438,19 +438,24 @@ namespace Kingdee.BOS.App.Core
         }
 
         /// <summary>
-        /// All rows in the table are folded into at most one result. FormId, FormName and FOrgId
-        /// are taken from the last row read, FCount is the total number of rows, and PKIDS holds
-        /// every number read.
+        /// Each form and organization pair in the table becomes one result: FCount is its number
+        /// of rows and PKIDS holds the numbers of those rows.
         /// </summary>
         private void FindUnAllocateFieldsForAutoAllocate(Context ctx, string tempTable, List<AllocateCheckResult> results, bool isStr)
         {
-            string sqlPattern = @"select FormId,FormName,FOrgId,FNumber from {0}";
+            string sqlPattern = @"select FormId,FormName,FOrgId,FNumber from {0} order by FormId,FOrgId";
             string sqlStr = string.Format(sqlPattern, tempTable);
             var FCount = 0;var formId = string.Empty; var formName = string.Empty; var FOrgId = 0L;var FNumbers = new List<object>();
             using (var reader = DBUtils.ExecuteReader(ctx, sqlStr))
             {
                 while (reader.Read())
                 {
+                    // The rows come ordered by pair, so a new pair closes the result of the rows before it.
+                    if (FCount > 0 && (formId != DBReaderUtils.GetString(reader, "FormId") || FOrgId != Convert.ToInt64(reader["FOrgId"])))
+                    {
+                        results.Add(new AllocateCheckResult { FormId = formId, FormName = formName, FCount = FCount, FOrgId = FOrgId, PKIDS = FNumbers });
+                        FCount = 0; FNumbers = new List<object>();
+                    }
                     FCount++;
                     formId = DBReaderUtils.GetString(reader, "FormId");
                     string FNumber = DBReaderUtils.GetString(reader, "FNumber");
@@ -460,7 +465,7 @@ namespace Kingdee.BOS.App.Core
                 }
                 reader.Close();
             }
-            // An empty table leaves formId empty, so no result is added.
+            // An empty table leaves formId empty, so no result is added; otherwise the last pair is added here.
             if (!string.IsNullOrEmpty(formId))
             {
                 AllocateCheckResult result = new AllocateCheckResult

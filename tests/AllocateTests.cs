@@ -114,7 +114,7 @@ public class AllocateTests
             + " DELETE FROM T_META_OBJECTTYPE WHERE FID = 'T10_Bill'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, FKERNELXML)"
             + " SELECT 'T10_Bill', FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FDEVTYPE, REPLACE(REPLACE(FKERNELXML, 'BOS_TestBill', 'T10_Bill'), '</Elements>', '<BaseDataField><Id>FDeptId</Id><Key>FDeptId</Key>"
             + "<ElementType>13</ElementType><EntityKey>FBillHead</EntityKey><FieldName>FDEPTID</FieldName><PropertyName>DeptId</PropertyName><LookUpObject><FormId>BD_Department</FormId><TableName>T_BD_DEPARTMENT</TableName>"
-            + "<PkFieldName>FDEPTID</PkFieldName><MasterIdFieldName>FMASTERID</MasterIdFieldName><OrgFieldName>FUSEORGID</OrgFieldName><StrategyType>Allocate</StrategyType><PkFieldType>Long</PkFieldType></LookUpObject></BaseDataField></Elements>')"
+            + "<PkFieldName>FDEPTID</PkFieldName><MasterIdFieldName>FMASTERID</MasterIdFieldName><NumberFieldName>FNUMBER</NumberFieldName><OrgFieldName>FUSEORGID</OrgFieldName><StrategyType>Allocate</StrategyType><PkFieldType>Long</PkFieldType></LookUpObject></BaseDataField></Elements>')"
             + " FROM T_META_OBJECTTYPE WHERE FID = 'BOS_TestBill'; DROP TABLE IF EXISTS TMP_T10I; DROP TABLE IF EXISTS TMP_T10S");
         BusinessInfo bill = ((FormMetadata)ServiceFactory.GetService<IMetaDataService>(ctx).Load(ctx, "T10_Bill", true)).BusinessInfo;
         var para = new AllocateCheckParameter { CurBusinessInfo = bill, CheckFields = "FDeptId", CreateOrgId = 1, DestOrgIds = new List<long> { 9910 }, SourceIds = new List<object> { 1001L }, TempIntTable = "TMP_T10I", TempStrTable = "TMP_T10S" };
@@ -124,6 +124,12 @@ public class AllocateTests
         Assert.Equal(1, missing.FCount);
         para.CheckFields = " ";
         Assert.Empty(new AllocateService().CheckDistriBDFields(ctx, para));
+        // For auto-allocation, with two target orgs each missing department 9901, each org gets its own result with the number.
+        DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMP_T10I; DROP TABLE IF EXISTS TMP_T10S");
+        para.CheckFields = "FDeptId";
+        para.DestOrgIds = new List<long> { 9910, 9911 };
+        var auto = new AllocateService().CheckDistriBDFieldsForAutoAllocate(ctx, para);
+        Assert.Equal(new[] { "9910 1 T99D1", "9911 1 T99D1" }, auto.Select(r => r.FOrgId + " " + r.FCount + " " + string.Join(",", r.PKIDS)).OrderBy(r => r));
         DBUtils.Execute(ctx, "DROP TABLE IF EXISTS TMP_T10I; DROP TABLE IF EXISTS TMP_T10S");
     }
 
