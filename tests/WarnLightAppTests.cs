@@ -78,6 +78,7 @@ public class WarnLightAppTests
             + " DELETE FROM T_BAS_WARNLIGHTAPPSUMMARY WHERE FLAPPSETID = 7701; DELETE FROM T_BAS_WARNUSERSUMMARY WHERE FLAPPSETID = 7701;"
             + " DELETE FROM T_BAS_WARNAPPMSGSUMMARY WHERE FLAPPSETID = 7701; DELETE FROM T_BAS_WARNLIGHTAPPMSG WHERE FLAPPSETID = 7701;"
             + " DELETE FROM T_BAS_WARNLIGHTAPPMSGGROUP WHERE FID = 77601; DELETE FROM T_BAS_WARNUSERMESSAGE WHERE FID = 77801;"
+            + " DELETE FROM T_BAS_WARNAPPSETTINGFIELD WHERE FLAPPSETID = 7701; DELETE FROM T_BAS_WARNAPPSETTINGFIELD_L WHERE FID = 77401; DELETE FROM T_BAS_WRAPPSETDETIALSTYLE WHERE FLAPPSETID = 7701;"
             + " INSERT INTO T_BAS_WARNSOLUTION (FID, FWARNLEVEL, FWARNOBJECT) VALUES ('tl-p1', '3', 'TW_Object');"
             + " INSERT INTO T_BAS_WARNAPPSETTING VALUES (7701, 'tl-p1', now(), now());"
             + " INSERT INTO T_BAS_WARNAPPSETTING_L VALUES (7711, 7701, " + ctx.UserLocale.LCID + ", '逾期订单', '');"
@@ -121,6 +122,13 @@ public class WarnLightAppTests
         Assert.Equal("rgb(255,0,0)", summary.FontColor);
         var message = (WarnAppMessage)Program.Call("IWarnLightAppService", "GetUserWarnAppGroupMessage", new JArray(77101));
         Assert.Equal("销售部", Assert.Single(message.MessageGroup).GroupDisplay);
+        // A message stored with a blank result still gets a cell, left empty, for each display field.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_WARNLIGHTAPPMSG SET FRESULTKEYVALUE = '' WHERE FMSGID = 77301;"
+            + " INSERT INTO T_BAS_WARNAPPSETTINGFIELD (FID, FLAPPSETID, FFIELD) VALUES (77401, 7701, 'FBILLNO'); INSERT INTO T_BAS_WARNAPPSETTINGFIELD_L VALUES (77411, 77401, " + ctx.UserLocale.LCID + ", '单号');"
+            + " INSERT INTO T_BAS_WRAPPSETDETIALSTYLE (FDETIALENTRYID, FLAPPSETID, FFIELD, FNUMBERDISPLAY, FFIELDTYPE) VALUES (77421, 7701, 'FBILLNO', 0, 0)");
+        message = (WarnAppMessage)Program.Call("IWarnLightAppService", "GetUserWarnAppGroupMessage", new JArray(77101));
+        MessageValue cell = Assert.Single(Assert.Single(Assert.Single(message.MessageGroup).MessageDetialCollection).Head);
+        Assert.Equal("单号:", cell.Name + ":" + cell.Value);
 
         Assert.True(((ResultInfo)Program.Call("IWarnLightAppService", "SetUserSummaryMessageRead", new JArray(77101))).Successful);
         Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT FEDITSTATUS FROM T_BAS_WARNUSERSUMMARY WHERE FENTRYID = 77101", -1));

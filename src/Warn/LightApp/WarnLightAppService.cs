@@ -878,9 +878,9 @@ WHERE EXISTS(" + messageIdsSqlStr + " WHERE b.FID=M.FID)";
             {
                 sources.Add(new MessageValueCollection());
             }
-            // A blank json string is parsed here without a guard, so the dictionary must not come
-            // back null before TryGetValue.
-            Dictionary<string, object> dictionary = KDObjectConverter.DeserializeObject<Dictionary<string, object>>(json);
+            // A blank json string parses to null; it is read as an empty result, so every field
+            // gets an empty cell.
+            Dictionary<string, object> dictionary = KDObjectConverter.DeserializeObject<Dictionary<string, object>>(json) ?? new Dictionary<string, object>();
             displayFields = displayFields.OrderBy<LightAppDisplayField, string>(delegate (LightAppDisplayField c) {
                 return c.NumberDisplay;
             }).ToList<LightAppDisplayField>();
