@@ -125,7 +125,7 @@ namespace Kingdee.BOS.App.Core
                 strSql = "Update T_BAS_FILTERSCHEME Set fisdefault ='0'  Where fisdefault='2' And fformid = @FormId ";
                 paraList.Add(new SqlParam("@FormId", KDDbType.AnsiString, formID ?? string.Empty));
             }
-            strSql += Environment.NewLine + "Update  T_BAS_FILTERSCHEME Set fisdefault ='" + (bAutoFilterIn ? "2" : "0") + "'   Where fid = @SchemeId ";
+            strSql += Environment.NewLine + "Update  T_BAS_FILTERSCHEME Set fisdefault ='" + (bAutoFilterIn ? "2" : "0") + "'   Where FSchemeId = @SchemeId ";
             paraList.Add(new SqlParam("@SchemeId", KDDbType.AnsiString, schemeId ?? string.Empty));
 
             DBUtils.Execute(ctx, strSql, paraList);

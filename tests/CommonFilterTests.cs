@@ -44,6 +44,10 @@ public class CommonFilterTests
         Assert.Equal("Mine", scheme.Name);
         Assert.Equal("FNumber = 'A'", scheme.FilterSetting);
         Assert.False(scheme.IsDefault);
+        // Auto filter switched off on a scheme marks that scheme back as a plain one.
+        DBUtils.Execute(ctx, "UPDATE T_BAS_FILTERSCHEME SET FISDEFAULT = '2' WHERE FSCHEMEID = 't79s2'");
+        Program.Call("ICommonFilterService", "UpdateSchemeAutoFilterIn", new JArray("T79_BILL", "t79s2", false));
+        Assert.Equal("0", DBUtils.ExecuteScalar<string>(ctx, "SELECT FISDEFAULT FROM T_BAS_FILTERSCHEME WHERE FSCHEMEID = 't79s2'", null));
     }
 
     [Fact]
