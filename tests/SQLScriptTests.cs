@@ -25,6 +25,7 @@ public class SQLScriptTests
         string create = (string)Call("GenCreateTableSQL", new JArray("T_BOS_EXCELPRINT"));
         Assert.StartsWith("IF NOT EXISTS (SELECT * FROM KSQL_USERTABLES WHERE KSQL_TABNAME = 'T_BOS_EXCELPRINT')\r\nCREATE TABLE T_BOS_EXCELPRINT(", create);
         Assert.Contains("fname VARCHAR(255) DEFAULT ''", create);
+        Assert.Matches("[^,]\r\n\\);\r\n\r\n$", create);
 
         var insert = (Dictionary<string, string>)Call("GenInsertSQLScript", "SQLServer", "T_BOS_EXCELPRINT", "FBILLFORMID='T23_SCRIPT'", "FID", "t23", "FID,FNAME,FDATA", null);
         Assert.Contains("DELETE T_BOS_EXCELPRINT WHERE FBILLFORMID='T23_SCRIPT';\r\nINSERT INTO T_BOS_EXCELPRINT(FID,FNAME,FDATA) VALUES ('t23s1','it''s',null) ;", insert["SQLScript"]);

@@ -80,6 +80,7 @@ namespace Kingdee.BOS.App.Core.SQLScript
                         }
                         sbCreateTable.Append(",");
                     }
+                    sbCreateTable.Length--; //去掉最后一列后的逗号
                     sbCreateTable.Append("\r\n");
                     sbCreateTable.Append(");");
                     sbCreateTable.Append("\r\n");
