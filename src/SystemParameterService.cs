@@ -784,10 +784,10 @@ WHERE FParameterObjId = @FParameterObjId AND FOrgId = @FOrgId AND FAcctBookId = 
             DynamicObject objDv = this.Load(ctx, 0, 0, "BOS_EnterpriseEmail");
             if (objDv != null)
             {
-                // Keeps only the part after the first '@'; an email without '@' makes emailParts[1]
-                // throw, and a null value throws on Split.
-                string[] emailParts = ((string)objDv["Email"]).Split('@');
-                enterEmail.Email = emailParts[1];
+                // Keeps only the part after the first '@'; a blank email or one without '@' has no
+                // such part and gives an empty string.
+                string[] emailParts = Convert.ToString(objDv["Email"]).Split('@');
+                enterEmail.Email = emailParts.Length > 1 ? emailParts[1] : string.Empty;
                 enterEmail.TokenKey = (string)objDv["Otoken"];
                 enterEmail.TokenSecret = (string)objDv["Osecret"];
                 enterEmail.MicroBlogUrl = (string)objDv["MicroBlogUrl"];

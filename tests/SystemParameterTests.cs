@@ -56,6 +56,18 @@ public class SystemParameterTests
         Assert.Contains(books, o => o.Id == 6701);
         Assert.DoesNotContain(books, o => o.Id == 6702);
         DBUtils.Execute(ctx, "DELETE FROM T_SEC_USERORG WHERE FENTITYID IN (6711, 6712)");
+        // The enterprise mail parameter (BOS_EnterpriseEmail) saved with an address lacking '@' is read with no mail domain.
+        string fields = string.Concat(System.Array.ConvertAll(new[] { "Email", "Otoken", "Osecret", "MicroBlogUrl", "CompanyNetworkID" },
+            f => "<TextField><Id>" + f + "</Id><Key>" + f + "</Key><EntityKey>FBillHead</EntityKey><FieldName>F" + f + "</FieldName><PropertyName>" + f + "</PropertyName></TextField>"));
+        DBUtils.Execute(ctx, "DELETE FROM T_META_OBJECTTYPE WHERE FID = 'BOS_EnterpriseEmail'; INSERT INTO T_META_OBJECTTYPE (FID, FMODELTYPEID, FSUBSYSID, FVERSION, FMAINVERSION, FKERNELXML) VALUES ('BOS_EnterpriseEmail', 200, 'BOS', '1', '1',"
+            + " '<FormMetadata><Id>BOS_EnterpriseEmail</Id><ModelTypeId>200</ModelTypeId><BusinessInfo><Elements><Form><Id>BOS_EnterpriseEmail</Id><Key>BOS_EnterpriseEmail</Key><ElementType>200</ElementType><PkFieldName>FID</PkFieldName></Form>"
+            + "<HeadEntity><Id>FBillHead</Id><Key>FBillHead</Key><ElementType>34</ElementType><TableName>T_BAS_SYSPARAMETER</TableName><EntryPkFieldName>FID</EntryPkFieldName></HeadEntity>" + fields + "</Elements></BusinessInfo></FormMetadata>');"
+            + " DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_EnterpriseEmail'; INSERT INTO T_BAS_SYSPARAMETER (FPARAMETEROBJID, FORGID, FACCTBOOKID, FACCTPOLICYID, FPARAMETERS)"
+            + " VALUES ('BOS_EnterpriseEmail', 0, 0, 0, '<BOS_EnterpriseEmail><Email>mail.example.com</Email><Otoken>t1</Otoken></BOS_EnterpriseEmail>')");
+        KCacheManagerFactory.Instance.GetCacheManager("Para_Cache_SystemParameterRegion", ctx.GetDBCacheKey()).ClearRegion();
+        var mail = (Kingdee.BOS.Core.Metadata.SystemElement.EnterpriseMB)Program.Call("ISystemParameterService", "GetEnterpriseMBPara", new JArray());
+        Assert.Equal("|t1", mail.Email + "|" + mail.TokenKey);
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FPARAMETEROBJID = 'BOS_EnterpriseEmail'");
     }
 
     // The program's parameter service whose Save begins behind the licence check, as the jobs hand each parameter object to it.
