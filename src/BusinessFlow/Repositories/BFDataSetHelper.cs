@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.BusinessEntity.BusinessFlow;
@@ -208,8 +209,9 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                     i++;
                 }
 
-                // Names and values are both joined with commas, so a value that itself holds a
-                // comma shifts every later field when the row is split again.
+                // Names and values are both joined with commas. The names are the read SQL's column
+                // names; in each value a backslash becomes \\ and a comma \, so that BuildDataTable
+                // splits the row only at the joining commas.
                 result.FldNames = String.Join(",", fldNames);
                 result.Rows = new List<BFDataRow>();
                 while (rs.Read())
@@ -218,7 +220,7 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                     foreach (var col in cols)
                     {
                         string fldValue = FldValueToString(col, rs);
-                        fldValues.Add(fldValue);
+                        fldValues.Add(fldValue.Replace(@"\", @"\\").Replace(",", @"\,"));
                     }
 
                     BFDataRow row = new BFDataRow();
@@ -269,12 +271,12 @@ namespace Kingdee.BOS.App.Core.BusinessFlow.Repositories
                 foreach (var row in bfDataTable.Rows)
                 {
                     var fldInsts = new Object[colNames.Length];
-                    var valuesInst = row.FldValues.Split(',');
-                    // A row with more values than header names throws an index error here; a row
-                    // with fewer leaves the remaining slots null.
+                    // Only a comma behind an even run of backslashes joins two values; \\ and \, are
+                    // read back as \ and ,. A row with fewer values leaves the remaining slots null.
+                    var valuesInst = Regex.Split(row.FldValues, @"(?<=(?<!\\)(?:\\\\)*),");
                     for (int i = 0; i < valuesInst.Length; i++)
                     {
-                        fldInsts[i] = StringToFldValue(colNames[i], valuesInst[i]);
+                        fldInsts[i] = StringToFldValue(colNames[i], Regex.Replace(valuesInst[i], @"\\([\\,])", "$1"));
                     }
                     // Passing true accepts the row at once, so the loaded rows count as unchanged
                     // rather than added.
