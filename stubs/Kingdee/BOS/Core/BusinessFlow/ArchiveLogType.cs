@@ -10,6 +10,7 @@ namespace Kingdee.BOS.Core.BusinessFlow
         public ArchiveLogType(string tableName)
             : base(tableName, null, null, DataEntityTypeFlag.Class, new DataEntityTypeAttribute { Alias = tableName })
         {
+            this.RegisterSimpleProperty("FID", typeof(long), null, false, new SimplePropertyAttribute(true) { Alias = "FID" });
             this.FileIdProperty = this.RegisterSimpleProperty("FFileId", typeof(long), null, false, new SimplePropertyAttribute { Alias = "FFileId" });
             this.TTableIdProperty = this.RegisterSimpleProperty("FTTableId", typeof(string), null, false, new SimplePropertyAttribute { Alias = "FTTableId" });
             this.TIdProperty = this.RegisterSimpleProperty("FTId", typeof(long), null, false, new SimplePropertyAttribute { Alias = "FTId" });
