@@ -59,7 +59,12 @@ public class BusinessFlowStateTests
     [Fact]
     public void TheFirstBackupRunOnlyMarksTheArchiveFilesMovedAndTheScheduleMovesOldInstancesToHistory()
     {
-        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FID = 'IsFinishMoveFileToBack'; DELETE FROM T_BF_ARCHIVEFILES;");
+        // Ten backup instances older than the archive age make one archive file; one of their amount rows holds a comma.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FID = 'IsFinishMoveFileToBack'; DELETE FROM T_BF_ARCHIVEFILES;"
+            + " DELETE FROM T_BF_INSTBACKUP WHERE FINSTANCEID LIKE 'ABK%'; DELETE FROM T_BF_INSTENTRYBACKUP WHERE FROUTEID LIKE 'ABK%'; DELETE FROM T_BF_INSTAMOUNTBACKUP WHERE FDETAILID LIKE 'ABK%';"
+            + " INSERT INTO T_BF_INSTBACKUP (FINSTANCEID, FMASTERID, FBACKUPTIME) SELECT 'ABK' || i, 'ABK' || i, NOW() - INTERVAL '3 years' FROM generate_series(1, 10) i;"
+            + " INSERT INTO T_BF_INSTENTRYBACKUP (FROUTEID, FINSTANCEID, FTTABLEID, FTID) SELECT 'ABK' || i, 'ABK' || i, 0, 95000 + i FROM generate_series(1, 10) i;"
+            + " INSERT INTO T_BF_INSTAMOUNTBACKUP (FDETAILID, FROUTEID, FSOURCEFIELD, FTARGETFIELD, FAMOUNT) VALUES ('ABK1', 'ABK1', 'FQty', 'FQty,FAuxQty', 2)");
         Program.Call("IBusinessFlowDataService", "BackUpInstance", new JArray());
         Assert.Equal(1, DBUtils.ExecuteScalar<int>(ctx, "SELECT COUNT(*) FROM T_BAS_SYSPARAMETER WHERE FID = 'IsFinishMoveFileToBack'", 0));
         DBUtils.Execute(ctx, "DELETE FROM T_BF_INSTANCE WHERE FINSTANCEID = 'ABT1'; DELETE FROM T_BF_INSTANCEENTRY WHERE FINSTANCEID = 'ABT1';"
@@ -67,8 +72,12 @@ public class BusinessFlowStateTests
             + " INSERT INTO T_BF_INSTANCE VALUES ('ABT1', '', 'ABT1', 'ABT1', 'A', 'BOS_TestBill', 100001, 'SRC001', NOW() - INTERVAL '3 years');"
             + " INSERT INTO T_BF_INSTANCEENTRY VALUES ('ABR0', 'ABT1', 0, '', 0, 'T_TEST_BILLENTRY', 100011, '1', NOW() - INTERVAL '3 years', 0)");
         Program.Call("AutoBackupSchedule", "Run", JArray.Parse("[{ScheduleId:'ABS'}]"));
-        Assert.Equal("0 1 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT (SELECT COUNT(*) FROM T_BF_INSTANCE WHERE FINSTANCEID = 'ABT1') || ' ' || (SELECT COUNT(*) FROM T_BF_INSTANCEHIS WHERE FINSTANCEID = 'ABT1')"
-            + " || ' ' || (SELECT COUNT(*) FROM T_BF_INSTANCEENTRYHIS WHERE FINSTANCEID = 'ABT1')", ""));
+        Assert.Equal("0 1 1 1", DBUtils.ExecuteScalar<string>(ctx, "SELECT (SELECT COUNT(*) FROM T_BF_INSTANCE WHERE FINSTANCEID = 'ABT1') || ' ' || (SELECT COUNT(*) FROM T_BF_INSTANCEHIS WHERE FINSTANCEID = 'ABT1')"
+            + " || ' ' || (SELECT COUNT(*) FROM T_BF_INSTANCEENTRYHIS WHERE FINSTANCEID = 'ABT1') || ' ' || (SELECT COUNT(*) FROM T_BF_ARCHIVEFILES)", ""));
+        // With the flag gone, a backup run moves the file back to the backup tables, the value whole.
+        DBUtils.Execute(ctx, "DELETE FROM T_BAS_SYSPARAMETER WHERE FID = 'IsFinishMoveFileToBack'");
+        Program.Call("IBusinessFlowDataService", "BackUpInstance", new JArray());
+        Assert.Equal("FQty,FAuxQty 2", DBUtils.ExecuteScalar<string>(ctx, "SELECT FTARGETFIELD || ' ' || FAMOUNT::INT FROM T_BF_INSTAMOUNTBACKUP WHERE FDETAILID = 'ABK1'", ""));
     }
 
     [Fact]
